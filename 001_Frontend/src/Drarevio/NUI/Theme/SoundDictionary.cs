@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Drarevio.NUI.Theme
+{
+	/// <summary>
+	/// Maps lookup names to sounds.
+	/// </summary>
+	public class SoundDictionary : Dictionary<string, Sound> {}
+}

@@ -1,0 +1,24 @@
+using System;
+
+namespace FMOD
+{
+	/// <summary>
+	/// Bit flags combined with OR; NORMAL is zero, so it adds nothing to a combination.
+	/// </summary>
+	[Flags]
+	public enum INITFLAGS : uint
+	{
+		NORMAL = 0x00000000, 
+		STREAM_FROM_UPDATE = 0x00000001, 
+		MIX_FROM_UPDATE = 0x00000002, 
+		_3D_RIGHTHANDED = 0x00000004, 
+		CHANNEL_LOWPASS = 0x00000100, 
+		CHANNEL_DISTANCEFILTER = 0x00000200, 
+		PROFILE_ENABLE = 0x00010000, 
+		VOL0_BECOMES_VIRTUAL = 0x00020000, 
+		GEOMETRY_USECLOSEST = 0x00040000, 
+		PREFER_DOLBY_DOWNMIX = 0x00080000, 
+		THREAD_UNSAFE = 0x00100000, 
+		PROFILE_METER_ALL = 0x00200000
+	}
+}

@@ -1,0 +1,10 @@
+namespace Frontend
+{
+	public interface IVersionControl
+	{
+		/// <summary>
+		/// Returns whether switching to targetVersion succeeded.
+		/// </summary>
+		bool SwitchVersion(int targetVersion);
+	}
+}

@@ -1,0 +1,41 @@
+using SyraLin.Math;
+using SyraLin.Util;
+
+using Magma.NUI;
+using Magma.NUI.Proxy;
+
+using GameState;
+
+using Frontend.View;
+using Frontend.UI.Windows;
+using Frontend.UI.Windows.Shared;
+using Frontend.Controller;
+
+namespace Frontend.UI.Windows.Base
+{
+	/// <summary>
+	/// Fallback HUD for buildings without a special type and for all buildings in another player's
+	/// base.
+	/// </summary>
+	public class DefaultHUD : BaseEntityInformationHUD
+	{
+		public DefaultHUD(UI _ui, VisObject visObject, Vector3 _offset, string _sPostfix)
+		: base(_ui, "GUI/HUDs/DefaultHUD.raw.nui", visObject, _offset, _sPostfix)
+		{
+		}
+
+		public override void Dispose()
+		{
+			base.Dispose();
+		}
+
+		/// <summary>
+		/// Registers the layout for preloading; the path must stay the same as the one used in the
+		/// constructor.
+		/// </summary>
+		public new static void PreloadElements(PreloadTracker _tracker)
+		{
+			AddTemplate(_tracker, "GUI/HUDs/DefaultHUD.raw.nui", true);
+		}
+	}
+}

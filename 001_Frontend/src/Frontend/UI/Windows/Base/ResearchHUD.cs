@@ -1,0 +1,41 @@
+using SyraLin.Math;
+using SyraLin.Util;
+
+using Magma.NUI;
+using Magma.NUI.Proxy;
+
+using GameState;
+
+using Frontend.View;
+using Frontend.UI.Windows;
+using Frontend.UI.Windows.Shared;
+using Frontend.Controller;
+
+namespace Frontend.UI.Windows.Base
+{
+	/// <summary>
+	/// HUD for offense and defense research buildings. Its layout file must match the one preloaded
+	/// below.
+	/// </summary>
+	public class ResearchHUD : BaseEntityInformationHUD
+	{
+		public ResearchHUD(UI _ui, VisObject visObject, Vector3 _offset, string _sPostfix)
+		: base(_ui, "GUI/HUDs/ResearchHUD.raw.nui", visObject, _offset, _sPostfix)
+		{
+		}
+
+		public override void Dispose()
+		{
+			base.Dispose();
+		}
+
+		/// <summary>
+		/// Registers the layout for preloading; the path must stay the same as the one used in the
+		/// constructor.
+		/// </summary>
+		public new static void PreloadElements(PreloadTracker _tracker)
+		{
+			AddTemplate(_tracker, "GUI/HUDs/ResearchHUD.raw.nui", true);
+		}
+	}
+}

@@ -1,0 +1,36 @@
+using SyraLin.Math;
+using SyraLin.Util;
+
+using Magma.NUI;
+using Magma.NUI.Proxy;
+
+using GameState;
+
+using Frontend.View;
+using Frontend.UI.Windows;
+using Frontend.UI.Windows.Shared;
+using Frontend.Controller;
+
+namespace Frontend.UI.Windows.Base {
+	/// <summary>
+	/// HUD for resource buildings in the own base. Nuclear power plants are matched earlier by the
+	/// controller, so they never get this HUD.
+	/// </summary>
+	public class ResourceProductionHUD : BaseEntityInformationHUD {
+		public ResourceProductionHUD(UI _ui, VisObject visObject, Vector3 _offset, string _sPostfix)
+		: base(_ui, "GUI/HUDs/ResourceProductionHUD.raw.nui", visObject, _offset, _sPostfix) {
+		}
+
+		public override void Dispose() {
+			base.Dispose();
+		}
+
+		/// <summary>
+		/// Registers the layout for preloading; the path must stay the same as the one used in the
+		/// constructor.
+		/// </summary>
+		public new static void PreloadElements(PreloadTracker _tracker) {
+			AddTemplate(_tracker, "GUI/HUDs/ResourceProductionHUD.raw.nui", true);
+		}
+	}
+}

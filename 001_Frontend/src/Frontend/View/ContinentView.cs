@@ -1,0 +1,22 @@
+namespace Frontend.View
+{
+    using Frontend.View.Continent;
+    using GameLogic;
+    using GameStaticData;
+    using MagmaEngine.Core.Events;
+    using SyraLin.Input;
+    using MagmaEngine.MagmaEngine;
+    using SyraLin.Math;
+    using SyraLin.Render.Primitives;
+
+    /// <summary>
+    /// Defines the <see cref="ContinentView" />
+    /// </summary>
+    public class ContinentView : ViewEx<ViewMode<Continent.ViewModes.EModeType, ContinentView>, Continent.ViewModes.EModeType, ContinentView>
+    {
+        /// <summary>
+        /// Declared as an override so subscribers bind to this class's own event.
+        /// </summary>
+        public override event Changed ViewLoaded;
+    }
+}

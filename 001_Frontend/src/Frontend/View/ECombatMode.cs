@@ -1,0 +1,13 @@
+namespace Frontend.View
+{
+    /// <summary>
+    /// None means no combat is active.
+    /// </summary>
+    public enum ECombatMode
+    {
+        None,
+        Attack,
+        Spectate,
+        Replay,
+    }
+}

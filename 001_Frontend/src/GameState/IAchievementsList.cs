@@ -1,0 +1,22 @@
+using SyraLin.Network;
+using System.Collections.Generic;
+
+namespace GameState
+{
+    /// <summary>
+    /// Interface for the list of players AchievementList server entity.
+    /// </summary>
+    public interface IAchievementsList
+    {
+        /// <summary>
+        /// Returns all IPlayerAchievements.
+        /// </summary>
+        IEnumerable<IPlayerAchievement> AllAchievements { get; }
+
+        /// <summary>
+        /// Called when a relevant change has happened.
+        /// </summary>
+        event Change OnChange;
+
+    }
+}

@@ -1,0 +1,14 @@
+using SyraLin.Network;
+
+namespace GameState
+{
+    public interface IShopCatalog
+    {
+        /// <summary>
+        /// Raw bytes, parsed elsewhere.
+        /// </summary>
+        byte[] ShopData { get; }
+
+        event Change OnChange;
+    }
+}

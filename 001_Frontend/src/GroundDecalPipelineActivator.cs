@@ -1,0 +1,20 @@
+using SyraLin.Display;
+
+
+/// <summary>
+/// Activates the IGroundDecal pipeline.
+/// When you see compile errors for this class, you need to rebuild the project using the Build command.
+/// </summary>
+public static class GroundDecalPipelineActivator
+{
+	/// <summary>
+	/// Registers the ground decal factory for every device API through the default case.
+	/// </summary>
+	public static void Activte(IDevice device)
+	{
+        switch (device.DeviceAPI)
+        {
+			default                                     : device.RegisterPipelineConfiguration(new GroundDecalFactory()); break;
+        }
+    }
+}

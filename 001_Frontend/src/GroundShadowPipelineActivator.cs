@@ -1,0 +1,20 @@
+using SyraLin.Display;
+
+
+/// <summary>
+/// Activates the IGroundShadow pipeline.
+/// When you see compile errors for this class, you need to rebuild the project using the Build command.
+/// </summary>
+public static class GroundShadowPipelineActivator
+{
+	/// <summary>
+	/// Registers the ground shadow factory for every device API through the default case.
+	/// </summary>
+	public static void Activte(IDevice device)
+	{
+        switch (device.DeviceAPI)
+        {
+			default                                     : device.RegisterPipelineConfiguration(new GroundShadowFactory()); break;
+        }
+    }
+}

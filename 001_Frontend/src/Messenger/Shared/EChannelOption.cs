@@ -1,0 +1,12 @@
+namespace Messenger.Shared
+{
+	/// <summary>
+	/// Options a user can set per channel.
+	/// </summary>
+	public enum EChannelOption
+	{
+		IncreaseNewCounter,
+		ShowNotification,
+        PushNotifications,
+	}
+}

@@ -1,0 +1,12 @@
+namespace Messenger.Shared
+{
+	public enum EInteractionType
+	{
+		WatchedPlayerInfo,
+		InvitedToAlliance,
+		HasAttackedPlayer,
+    HasBeenAttackeByPlayer,
+		HasScoutedPlayer,
+		MessageContact,
+	}
+}

@@ -1,0 +1,2 @@
+namespace MessengerFrontend.Data {
+}

@@ -1,0 +1,7 @@
+namespace SimulationShared.Combat 
+{
+	public enum ECombatEffectType
+	{
+		TacticalWeaponEffect
+	}
+}

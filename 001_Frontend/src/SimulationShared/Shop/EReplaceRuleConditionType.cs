@@ -1,0 +1,7 @@
+namespace SimulationShared.Shop
+{
+	public enum EReplaceRuleConditionType : byte
+	{
+    ResourceBuildingStorageItemGEQ = 0x01,
+	}
+}

@@ -1,0 +1,9 @@
+namespace SyraLin.Base
+{
+    /// <summary>
+    /// Marker attribute with no members; its meaning comes from code that reads it.
+    /// </summary>
+    public class MergerCustomResetAttribute : System.Attribute
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace SyraLin.IAP
+{
+    /// <summary>
+    /// Parameterless change notification.
+    /// </summary>
+    public delegate void ChangeMethod();
+}

@@ -1,0 +1,69 @@
+using System.Runtime.CompilerServices;
+
+namespace SyraLin.Math
+{
+	public class CoordinateSystem
+	{
+		protected Matrix m_Matrix;
+
+		private static CoordinateSystem s_Origin = new CoordinateSystem();
+
+		public CoordinateSystem()
+		{
+			m_Matrix = Matrix.Identity;
+		}
+
+		public CoordinateSystem(Matrix matrix)
+		{
+			m_Matrix = matrix;
+		}
+
+		public CoordinateSystem(CoordinateSystem source)
+		{
+			m_Matrix = source.m_Matrix;
+		}
+
+		public Matrix Matrix => m_Matrix;
+
+		public Vector3 Base => new Vector3(m_Matrix.M41, m_Matrix.M42, m_Matrix.M43);
+
+		/// <summary>
+		/// Projects the direction onto the three basis rows and divides each result by the squared
+		/// length of the first row only. Example: uniform scale 2 gives length² 4, so (2,0,0) maps
+		/// to (1,0,0). A zero first row yields zero.
+		/// </summary>
+		public Vector3 GetTransformedDirectionReverse(Vector3 direction)
+		{
+			Vector3 v = new Vector3(m_Matrix.M11, m_Matrix.M12, m_Matrix.M13);
+			Vector3 v2 = new Vector3(m_Matrix.M21, m_Matrix.M22, m_Matrix.M23);
+			Vector3 v3 = new Vector3(m_Matrix.M31, m_Matrix.M32, m_Matrix.M33);
+			float num = v.LengthSquared();
+			float num2 = 0f;
+			if (num != 0f)
+			{
+				num2 = 1f / num;
+			}
+			return new Vector3(Vector3.Dot(direction, v) * num2, Vector3.Dot(direction, v2) * num2,
+				Vector3.Dot(direction, v3) * num2);
+		}
+
+		public static CoordinateSystem Origin => s_Origin;
+
+		public static void ClearStatics()
+		{
+			// Origin returns null from here until ResetStatics runs.
+			s_Origin = null;
+		}
+
+		public static void ResetStatics()
+		{
+			s_Origin = new CoordinateSystem();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
+		public static void IncrementResetCounter()
+		{
+			Frontend.VersionManager.ResetCounter++;
+		}
+	}
+}

@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using OpenTK;
+
+namespace SyraLin.Skeletalanimation
+{
+    /// <summary>
+    /// Reuses MixingStack objects; Pop allocates only when the pool is empty, and a pushed stack
+    /// comes back as it was left.
+    /// </summary>
+    public static class StackPool
+    {
+        static Stack<MixingStack> m_UnusedStacks = new Stack<MixingStack>();
+
+        public static MixingStack Pop()
+        {
+            if (m_UnusedStacks.Count > 0)
+            {
+                return m_UnusedStacks.Pop();
+            }
+            else
+            {
+                return new MixingStack();
+            }
+        }
+
+        public static void Push(MixingStack stack)
+        {
+            m_UnusedStacks.Push(stack);
+        }
+    }
+}
