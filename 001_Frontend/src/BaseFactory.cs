@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using SyraLin.Display;
 using SyraLin.Display.OpenGLES2;
 using SyraLin.Display.OpenGLES2.PipelineConfig;
-using MagmaEngine.Log;
 using SyraLin.Math;
 
 

@@ -4,7 +4,6 @@ using System.Text;
 using SyraLin.Display;
 using SyraLin.Display.OpenGLES2;
 using OpenTK.Graphics.ES20;
-using MagmaEngine.Reflection;
 
 public class BaseGroundFactory : SyraLin.Display.OpenGLES2.PipelineConfig.Factory
 {

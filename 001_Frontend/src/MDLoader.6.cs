@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using CaltaliaBinaryLoader;
 using System.Runtime.CompilerServices;
 
 public static partial class MDLoader

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SyraLin.Display;
 using SyraLin.Display.OpenGLES2;
 using SyraLin.Math;
-using MagmaEngine.Resource;
 
 public class PostDownfilterFactory : PipelineConfig.Factory
 {

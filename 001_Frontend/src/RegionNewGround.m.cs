@@ -1,10 +1,7 @@
 using System;
 using SyraLin.Base;
-using MagmaEngine.System;
 using SyraLin.Display;
-using MagmaEngine.Resource;
 using SyraLin.Draw;
-using MagmaEngine.Content;
 using SyraLin.Math;
 
 /// <summary>

@@ -1,9 +1,6 @@
 using SyraLin.Base;
-using MagmaEngine.System;
 using SyraLin.Display;
-using MagmaEngine.Resource;
 using SyraLin.Draw;
-using MagmaEngine.Content;
 using SyraLin.Math;
 
 /// <summary>

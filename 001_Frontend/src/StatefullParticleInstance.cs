@@ -1,12 +1,9 @@
 using System;
 using OpenTK.Graphics.ES20;
 using SyraLin.Math;
-using MagmaEngine.Memory;
 
 using SyraLin.Display;
 using SyraLin.Display.OpenGLES2.PipelineConfig;
-using FileIO;
-using MagmaEngine.Renderer;
 
 
 public class StatefullParticleInstance : Instance, IStatefullParticle

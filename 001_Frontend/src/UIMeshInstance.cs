@@ -1,7 +1,6 @@
 using System;
 using SyraLin.Display;
 using SyraLin.Math;
-using MagmaEngine.Var;
 using SyraLin.Draw;
 using SyraLin.Geometry;
 using SyraLin.RemoteBridge;

@@ -20,7 +20,6 @@ using SyraLin.Notification;
 using SyraLin.Storage;
 using SyraLin.Config;
 using SyraLin.Tracking;
-using MagmaEngine.Video;
 
 using Com.Adjust.Sdk;
 using Com.Chartboost.Sdk;

@@ -5,7 +5,6 @@ using MagmaEngine;
 using Android.OS;
 using Android.Support.V4.App;
 using SyraLin.Config;
-using MagmaEngine.ExConvert.Json;
 using Frontend;
 
 namespace Frontend

@@ -1,4 +1,3 @@
-using FastPath;
 using GameStaticData;
 using LZ4n;
 using Newtonsoft.Json;

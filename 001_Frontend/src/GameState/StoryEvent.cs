@@ -1,8 +1,6 @@
 using System;
-using Helper;
 using SyraLin.Network;
 using GameState.Shadow;
-using GameState.Core;
 
 namespace GameState
 {

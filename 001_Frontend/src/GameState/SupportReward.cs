@@ -1,7 +1,5 @@
-using Helper;
 using SyraLin.Network;
 using GameState.Shadow;
-using GameState.Core;
 
 namespace GameState
 {

@@ -1,6 +1,4 @@
-using Common.Helper;
 using GameStaticData.Util;
-using SyraLin.Math.Geometric;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,12 +1,8 @@
 using Frontend;
-using Frontend.IVUIL;
-using GameEvents;
 using GameStaticData;
-using HelpshiftWrapper;
 using MagmaEngine;
 using MagmaEngine.Logging;
 using SyraLin.Math;
-using MagmaEngine.Singletons;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -16,7 +12,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
-using Windows.Helpers;
 
 namespace GameStaticData
 {

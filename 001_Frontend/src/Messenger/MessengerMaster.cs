@@ -28,7 +28,7 @@ namespace Messenger
 		{
 			if (this.OnLeftChannel != null)
 			{
-				this.OnLeftChannel(DrarevioEngine.Network.EdgeClient.ParseInt64(data, ref offset));
+				this.OnLeftChannel(SyraLin.Network.EdgeClient.ParseInt64(data, ref offset));
 			}
 		}
 		public delegate void ChannelDataChanged(ChannelData _data);
@@ -49,7 +49,7 @@ namespace Messenger
 				// Both arguments read from the same offset in order, and C# evaluates arguments
 				// left to right, so the channel id is always read before the timestamp. Reordering
 				// the parameters would change the wire layout.
-				this.OnChannelOldestLastSeenChanged(DrarevioEngine.Network.EdgeClient.ParseInt64(data, ref offset), DrarevioEngine.Network.EdgeClient.ParseDateTime(data, ref offset));
+				this.OnChannelOldestLastSeenChanged(SyraLin.Network.EdgeClient.ParseInt64(data, ref offset), SyraLin.Network.EdgeClient.ParseDateTime(data, ref offset));
 			}
 		}
 		public delegate void NewMessage(MessageData _data);
@@ -69,7 +69,7 @@ namespace Messenger
 			{
 				// The channel id is read first, then the participant array, from one running
 				// offset.
-				this.OnNewParticipant(DrarevioEngine.Network.EdgeClient.ParseInt64(data, ref offset), MessengerMaster.ParseParticipantDataArray(data, ref offset));
+				this.OnNewParticipant(SyraLin.Network.EdgeClient.ParseInt64(data, ref offset), MessengerMaster.ParseParticipantDataArray(data, ref offset));
 			}
 		}
 		public delegate void ParticipantLeft(ParticipantData _participant);
@@ -119,34 +119,34 @@ namespace Messenger
 				this.OnPlayerRelationRemoved(MessengerMaster.ParseMessenger_PlayerRelationData(data, ref offset));
 			}
 		}
-		private DrarevioEngine.Network.EdgeClient m_Client;
+		private SyraLin.Network.EdgeClient m_Client;
 		/// <summary>
 		/// Every pushed event id is bound to its parser here, and all of them dispatch on the game
 		/// thread. Handlers can therefore touch game state without extra locking. Each id must be
 		/// unique and must match the server.
 		/// </summary>
-		public MessengerMaster(DrarevioEngine.Network.EdgeClient client)
+		public MessengerMaster(SyraLin.Network.EdgeClient client)
 		{
 			this.m_Client = client;
-			this.m_Client.RegisterEventParser(2649932350u, new DrarevioEngine.Network.ParseEvent(this.ParseNewChannel), DrarevioEngine.Network.EventDispatchMode.GameThread);
-			this.m_Client.RegisterEventParser(1123371853u, new DrarevioEngine.Network.ParseEvent(this.ParseLeftChannel), DrarevioEngine.Network.EventDispatchMode.GameThread);
-			this.m_Client.RegisterEventParser(67698645u, new DrarevioEngine.Network.ParseEvent(this.ParseChannelDataChanged), DrarevioEngine.Network.EventDispatchMode.GameThread);
-			this.m_Client.RegisterEventParser(2510951380u, new DrarevioEngine.Network.ParseEvent(this.ParseChannelOldestLastSeenChanged), DrarevioEngine.Network.EventDispatchMode.GameThread);
-			this.m_Client.RegisterEventParser(1176100752u, new DrarevioEngine.Network.ParseEvent(this.ParseNewMessage), DrarevioEngine.Network.EventDispatchMode.GameThread);
-			this.m_Client.RegisterEventParser(2448075783u, new DrarevioEngine.Network.ParseEvent(this.ParseNewParticipant), DrarevioEngine.Network.EventDispatchMode.GameThread);
-			this.m_Client.RegisterEventParser(2061792716u, new DrarevioEngine.Network.ParseEvent(this.ParseParticipantLeft), DrarevioEngine.Network.EventDispatchMode.GameThread);
-			this.m_Client.RegisterEventParser(303319766u, new DrarevioEngine.Network.ParseEvent(this.ParseStartSession), DrarevioEngine.Network.EventDispatchMode.GameThread);
-			this.m_Client.RegisterEventParser(670106878u, new DrarevioEngine.Network.ParseEvent(this.ParseInteractionUpdated), DrarevioEngine.Network.EventDispatchMode.GameThread);
-			this.m_Client.RegisterEventParser(977916803u, new DrarevioEngine.Network.ParseEvent(this.ParsePlayerRelationAdded), DrarevioEngine.Network.EventDispatchMode.GameThread);
-			this.m_Client.RegisterEventParser(2117302142u, new DrarevioEngine.Network.ParseEvent(this.ParsePlayerRelationRemoved), DrarevioEngine.Network.EventDispatchMode.GameThread);
+			this.m_Client.RegisterEventParser(2649932350u, new SyraLin.Network.ParseEvent(this.ParseNewChannel), SyraLin.Network.EventDispatchMode.GameThread);
+			this.m_Client.RegisterEventParser(1123371853u, new SyraLin.Network.ParseEvent(this.ParseLeftChannel), SyraLin.Network.EventDispatchMode.GameThread);
+			this.m_Client.RegisterEventParser(67698645u, new SyraLin.Network.ParseEvent(this.ParseChannelDataChanged), SyraLin.Network.EventDispatchMode.GameThread);
+			this.m_Client.RegisterEventParser(2510951380u, new SyraLin.Network.ParseEvent(this.ParseChannelOldestLastSeenChanged), SyraLin.Network.EventDispatchMode.GameThread);
+			this.m_Client.RegisterEventParser(1176100752u, new SyraLin.Network.ParseEvent(this.ParseNewMessage), SyraLin.Network.EventDispatchMode.GameThread);
+			this.m_Client.RegisterEventParser(2448075783u, new SyraLin.Network.ParseEvent(this.ParseNewParticipant), SyraLin.Network.EventDispatchMode.GameThread);
+			this.m_Client.RegisterEventParser(2061792716u, new SyraLin.Network.ParseEvent(this.ParseParticipantLeft), SyraLin.Network.EventDispatchMode.GameThread);
+			this.m_Client.RegisterEventParser(303319766u, new SyraLin.Network.ParseEvent(this.ParseStartSession), SyraLin.Network.EventDispatchMode.GameThread);
+			this.m_Client.RegisterEventParser(670106878u, new SyraLin.Network.ParseEvent(this.ParseInteractionUpdated), SyraLin.Network.EventDispatchMode.GameThread);
+			this.m_Client.RegisterEventParser(977916803u, new SyraLin.Network.ParseEvent(this.ParsePlayerRelationAdded), SyraLin.Network.EventDispatchMode.GameThread);
+			this.m_Client.RegisterEventParser(2117302142u, new SyraLin.Network.ParseEvent(this.ParsePlayerRelationRemoved), SyraLin.Network.EventDispatchMode.GameThread);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginClientReady(AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginClientReady(AsyncCallback callback, object asyncState)
 		{
 			// Every request first writes a numeric opcode, then the arguments in the exact order
 			// the server expects.
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(3826355533u);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		/// <summary>
 		/// The ready call returns no payload, so nothing is parsed. It still completes the
@@ -155,72 +155,72 @@ namespace Messenger
 		public void EndClientReady(IAsyncResult result)
 		{
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginAddRecentInteraction(long _iOtherPlayerId, byte _interactionType, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginAddRecentInteraction(long _iOtherPlayerId, byte _interactionType, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(1524747036);
 			message.Append(_iOtherPlayerId);
 			message.Append(_interactionType);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public int EndAddRecentInteraction(IAsyncResult result)
 		{
 			// The response is a segment of a larger buffer. Parsing must start at the segment's
 			// offset rather than at 0.
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
 			// A single Int32 reply, with no presence byte in front of it.
-			return DrarevioEngine.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
+			return SyraLin.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginGetRecentInteractions(AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginGetRecentInteractions(AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(1777846294);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public InteractionData[] EndGetRecentInteractions(IAsyncResult result)
 		{
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
 			// The array reply includes its own presence byte, so this can return null as well as
 			// an empty array.
 			return MessengerMaster.ParseInteractionDataArray(responseData.Array, ref offset);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginGetAllChannelMessages(long _iChannelId, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginGetAllChannelMessages(long _iChannelId, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(4240407213u);
 			message.Append(_iChannelId);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public MessageData[] EndGetAllChannelMessages(IAsyncResult result)
 		{
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
 			return MessengerMaster.ParseMessageDataArray(responseData.Array, ref offset);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginCreateConversationChannel(long _iOtherPlayerId, string _initialMessage, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginCreateConversationChannel(long _iOtherPlayerId, string _initialMessage, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(2186892281u);
 			message.Append(_iOtherPlayerId);
 			message.Append(_initialMessage);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public CreateChannelResult EndCreateConversationChannel(IAsyncResult result)
 		{
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
 			// The reply carries a presence byte, so this result can be null.
 			return MessengerMaster.ParseMessenger_CreateChannelResult(responseData.Array, ref offset);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginCreateGroupChannel(long[] _playerIds, string _channelName, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginCreateGroupChannel(long[] _playerIds, string _channelName, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(2133632759);
 
 			// Null and empty lists differ on the wire: null is sent as a count of -1, an empty
@@ -243,18 +243,18 @@ namespace Messenger
 			// exactly the count of ids written above.
 			message.Append(_channelName);
 
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public CreateChannelResult EndCreateGroupChannel(IAsyncResult result)
 		{
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
 			return MessengerMaster.ParseMessenger_CreateChannelResult(responseData.Array, ref offset);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginAddParticipantToGroupChannel(long _iChannelId, long[] _playerIds, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginAddParticipantToGroupChannel(long _iChannelId, long[] _playerIds, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(1219599057);
 			message.Append(_iChannelId);
 
@@ -274,131 +274,131 @@ namespace Messenger
 				}
 			}
 
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public int EndAddParticipantToGroupChannel(IAsyncResult result)
 		{
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
-			return DrarevioEngine.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
+			return SyraLin.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginSendMessage(long _iChannelId, string _messageContent, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginSendMessage(long _iChannelId, string _messageContent, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(3898804822u);
 			message.Append(_iChannelId);
 			message.Append(_messageContent);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public int EndSendMessage(IAsyncResult result)
 		{
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
-			return DrarevioEngine.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
+			return SyraLin.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginLeaveChannel(long _iChannelId, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginLeaveChannel(long _iChannelId, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(2788356919u);
 			message.Append(_iChannelId);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public int EndLeaveChannel(IAsyncResult result)
 		{
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
-			return DrarevioEngine.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
+			return SyraLin.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginStartViewingChannel(long _iChannelId, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginStartViewingChannel(long _iChannelId, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(1802866115);
 			message.Append(_iChannelId);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public ViewChannelResult EndStartViewingChannel(IAsyncResult result)
 		{
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
 			return MessengerMaster.ParseMessenger_ViewChannelResult(responseData.Array, ref offset);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginStopViewingChannel(long _iChannelId, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginStopViewingChannel(long _iChannelId, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(70901408);
 			message.Append(_iChannelId);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public int EndStopViewingChannel(IAsyncResult result)
 		{
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
-			return DrarevioEngine.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
+			return SyraLin.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginChangeChannelName(long _iChannelId, string _name, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginChangeChannelName(long _iChannelId, string _name, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(3564801514u);
 			message.Append(_iChannelId);
 			message.Append(_name);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public int EndChangeChannelName(IAsyncResult result)
 		{
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
-			return DrarevioEngine.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
+			return SyraLin.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
 		}
 		/// <summary>
 		/// No matching End method exists for option changes. The caller gets only completion
 		/// through the callback.
 		/// </summary>
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginChangeChannelOption(long _iChannelId, int _iOptionId, bool _bValue, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginChangeChannelOption(long _iChannelId, int _iOptionId, bool _bValue, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(1934349166);
 			message.Append(_iChannelId);
 			message.Append(_iOptionId);
 			message.Append(_bValue);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginAddPlayerRelation(byte _iRelationType, long _iOtherPlayerId, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginAddPlayerRelation(byte _iRelationType, long _iOtherPlayerId, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(553670590);
 			// The relation type is written before the player id. This order is the reverse of the
 			// recent-interaction request.
 			message.Append(_iRelationType);
 			message.Append(_iOtherPlayerId);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public int EndAddPlayerRelation(IAsyncResult result)
 		{
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
-			return DrarevioEngine.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
+			return SyraLin.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
 		}
-		public DrarevioEngine.Network.ICancelableAssyncResult BeginRemovePlayerRelation(byte _iRelationType, long _iOtherPlayerId, AsyncCallback callback, object asyncState)
+		public SyraLin.Network.ICancelableAssyncResult BeginRemovePlayerRelation(byte _iRelationType, long _iOtherPlayerId, AsyncCallback callback, object asyncState)
 		{
-			DrarevioEngine.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
+			SyraLin.Network.EdgeClient.Message message = this.m_Client.BeginNewMessage(false);
 			message.Append(3392384092u);
 			message.Append(_iRelationType);
 			message.Append(_iOtherPlayerId);
-			return message.Send(callback, asyncState, DrarevioEngine.Network.EdgeClient.RequestDispatchMode.GameThread);
+			return message.Send(callback, asyncState, SyraLin.Network.EdgeClient.RequestDispatchMode.GameThread);
 		}
 		public int EndRemovePlayerRelation(IAsyncResult result)
 		{
-			ArraySegment<byte> responseData = DrarevioEngine.Network.EdgeClient.GetResponseData(result);
+			ArraySegment<byte> responseData = SyraLin.Network.EdgeClient.GetResponseData(result);
 			int offset = responseData.Offset;
 
-			return DrarevioEngine.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
+			return SyraLin.Network.EdgeClient.ParseInt32(responseData.Array, ref offset);
 		}
 		/// <summary>
 		/// Rejects a negative count or one larger than the remaining bytes. It is only a lower

@@ -1,31 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Frontend.Audio;
 using Frontend.Data;
-using Frontend.Moonpie;
-using Frontend.Services;
 using Magma.NUI;
 using Magma.NUI.Proxy;
 using MagmaEngine;
-using MagmaEngine.Audio;
-using MagmaEngine.Filesystem;
 using SyraLin.Math;
-using MagmaEngine.Platform;
 using Messenger;
 using Messenger.Shared;
 using MessengerFrontend.Data;
-using Moonpie.Data;
 using SmoothOperations = Frontend.SmoothOperations;
 using Localization = SyraLin.Localization.Localization;
 using Magma.NUI.Events;
-using Magma.NUI.Handler;
 using Frontend.UI;
 using Frontend.UI.Windows;
-using Frontend.SimpleJson;
-using Frontend.Services.IRCService;
-using LemonUtils.JSUtils;
-using Frontend.Services.WebsocketProxy;
 
 namespace MessengerFrontend
 {

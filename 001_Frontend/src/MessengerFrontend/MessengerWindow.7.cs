@@ -5,19 +5,12 @@ using System.Linq;
 using Frontend.UI.Windows;
 using Magma.NUI;
 using Magma.NUI.Events;
-using Magma.NUI.InteractionEvents;
 using Magma.NUI.Proxy;
-using Magma.NUI.Utility;
 using SyraLin.Localization;
-using MagmaEngine.Data;
-using MagmaEngine.Entities;
-using MagmaEngine.Core;
 using SyraLin.Math;
 using Messenger;
-using Messenger.Client.Data;
 using Messenger.Shared;
 using MessengerFrontend.Data;
-using Core = MagmaEngine.Core.Core;
 
 namespace MessengerFrontend
 {

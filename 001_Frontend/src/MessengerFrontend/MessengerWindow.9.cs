@@ -6,8 +6,6 @@ using System.Linq;
 #endregion
 
 #region Magma
-using Magma.Client;
-using Magma.Input.Shared;
 using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
@@ -15,7 +13,6 @@ using Magma.NUI.Proxy;
 
 #region Messenger
 using Messenger;
-using Messenger.Client;
 using Messenger.Shared;
 #endregion
 
@@ -24,7 +21,6 @@ using MessengerFrontend.Data;
 #endregion
 
 #region Frontend
-using Frontend.Network;
 #endregion
 
 #region MagmaEngine

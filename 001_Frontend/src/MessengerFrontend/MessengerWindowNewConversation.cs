@@ -7,11 +7,9 @@ namespace MessengerFrontend
 	using Messenger;
 	using Messenger.Shared;
 	using Magma.NUI;
-	using Data;
 	using Frontend;
 	using Magma.NUI.Events;
 	using Magma.NUI.Proxy;
-	using MagmaEngine.NUI;
 	using Newtonsoft.Json.Linq;
 	
 	public partial class MessengerWindow

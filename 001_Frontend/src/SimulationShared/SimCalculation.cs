@@ -3,8 +3,6 @@ using MagmaEngine;
 using SyraLin.Math;
 using SimulationShared.Combat;
 using SimulationShared.Combat.Math;
-using SimulationShared.Combat.Snapshots;
-using SimulationShared.PathFinding;
 
 namespace SimulationShared {
     /// <summary>

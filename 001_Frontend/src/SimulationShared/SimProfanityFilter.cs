@@ -2,7 +2,6 @@ using GameStaticData;
 using MagmaEngine;
 using SyraLin.Math;
 using SimulationShared.Combat;
-using SimulationShared.Combat.Snapshots;
 using System;
 using System.Collections.Generic;
 using System.IO;

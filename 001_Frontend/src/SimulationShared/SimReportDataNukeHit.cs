@@ -3,7 +3,6 @@ using System.IO;
 using GameStaticData;
 using SyraLin.Math;
 using SimulationShared.Combat;
-using SimulationShared.Combat.Snapshots;
 
 namespace SimulationShared {
     /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
-namespace Drarevio.NUI
+namespace Magma.NUI
 {
 	/// <summary>
 	/// Utility class to parse BBcode strings.

@@ -1,9 +1,8 @@
 using System;
-using DrarevioEngine.Math;
-using DrarevioEngine.Base.IO;
-using Drarevio.NUI.Layout;
+using SyraLin.Math;
+using Magma.NUI.Layout;
 
-namespace Drarevio.NUI
+namespace Magma.NUI
 {
 	/// <summary>
 	/// Base class for bitmapped nodes like cliprect, bevel,
@@ -23,7 +22,7 @@ namespace Drarevio.NUI
 		/// The theme texture to be used, we're looking for a
 		/// texture based on its lookup name.
 		/// </summary>
-		protected Drarevio.NUI.Theme.ThemeReferenceTexture			m_Texture;
+		protected Magma.NUI.Theme.ThemeReferenceTexture			m_Texture;
 
 		/// <summary>
 		/// Defines how the bitmap states its aspect ratio
@@ -48,7 +47,7 @@ namespace Drarevio.NUI
 		public BitmapBase()
 		{
 			m_Brush		= null;
-			Texture		= new Drarevio.NUI.Theme.ThemeReferenceTexture();
+			Texture		= new Magma.NUI.Theme.ThemeReferenceTexture();
 		}
 
 		/// <summary>
@@ -77,7 +76,7 @@ namespace Drarevio.NUI
 		/// <summary>
 		/// Gets or sets the current bitmap texture.
 		/// </summary>
-		public Drarevio.NUI.Theme.ThemeReferenceTexture Texture
+		public Magma.NUI.Theme.ThemeReferenceTexture Texture
 		{
 			get
 			{
@@ -269,7 +268,7 @@ namespace Drarevio.NUI
 				throw new NotSupportedException("The bitmap file format changed dramatically. Please rebuild all NUI files with the current asset pipeline.");
 
 			// Setting Texture also clears any existing brush.
-			Texture					= new Drarevio.NUI.Theme.ThemeReferenceTexture();
+			Texture					= new Magma.NUI.Theme.ThemeReferenceTexture();
 			Texture.Deserialize(reader);
 			// The setter relayouts if the mode differs from the current value.
 			MaintainAspectRatio		= (EAspectRatioMode)reader.ReadByte();

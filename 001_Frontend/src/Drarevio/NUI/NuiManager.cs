@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DrarevioEngine.Base;
-using DrarevioEngine.Math;
-using Drarevio.NUI.Events;
-using Drarevio.NUI.Proxy;
+using SyraLin.Base;
+using SyraLin.Math;
+using Magma.NUI.Events;
+using Magma.NUI.Proxy;
 using System.Threading;
 
-namespace Drarevio.NUI
+namespace Magma.NUI
 {
     public class NuiManager
     {
@@ -90,7 +90,7 @@ namespace Drarevio.NUI
 
         #region Fields
         private Queue<Action> m_ActionQueue = new Queue<Action>();
-        private DrarevioEngine.Base.Timer m_Timer = new DrarevioEngine.Base.Timer();
+        private SyraLin.Base.Timer m_Timer = new SyraLin.Base.Timer();
         private float m_fHorizontalDPI = 96;
         private float m_fVerticalDPI = 96;
         private float? m_fPointScaleFactorOverride = null;
@@ -156,7 +156,7 @@ namespace Drarevio.NUI
             m_FocusedControlGroup = null;
             m_ActiveControl = null;
 
-            ShowFrameType = Drarevio.NUI.ShowFrameType.SelectedElementAndSubelements;
+            ShowFrameType = Magma.NUI.ShowFrameType.SelectedElementAndSubelements;
             m_bRelayoutAll = false;
 
             // This is a fixed scratch buffer for the update loops. Invalidation sets larger than
@@ -301,19 +301,19 @@ namespace Drarevio.NUI
 
         public Dictionary<int, Vector4> LayerColorsAdditive { get; set; }
 
-        DrarevioEngine.Math.BoundingRect RootWindowBoundingRect
+        SyraLin.Math.BoundingRect RootWindowBoundingRect
         {
             get
             {
-                return new DrarevioEngine.Math.BoundingRect(RootWindow.DesiredWidth.Value.Count, RootWindow.DesiredHeight.Value.Count);
+                return new SyraLin.Math.BoundingRect(RootWindow.DesiredWidth.Value.Count, RootWindow.DesiredHeight.Value.Count);
             }
         }
 
-        DrarevioEngine.Math.Vector2 RootWindowTranslation
+        SyraLin.Math.Vector2 RootWindowTranslation
         {
             get
             {
-                return new DrarevioEngine.Math.Vector2(RootWindow.TranslationX.Count, RootWindow.TranslationY.Count);
+                return new SyraLin.Math.Vector2(RootWindow.TranslationX.Count, RootWindow.TranslationY.Count);
             }
         }
 
@@ -1251,7 +1251,7 @@ namespace Drarevio.NUI
             }
         }
 
-        public Node HitTest(DrarevioEngine.Math.Vector2 mouse, Node startNode = null)
+        public Node HitTest(SyraLin.Math.Vector2 mouse, Node startNode = null)
         {
             // With no start node given, hit testing starts at the topmost modal window. Nodes
             // outside that window cannot be hit while it is open.
@@ -1440,7 +1440,7 @@ namespace Drarevio.NUI
             }
             
             // The clip rect extends one unit past each edge of the root window.
-            var renderBoundingRect = new DrarevioEngine.Math.BoundingRect(new Vector2(-1, -1), new Vector2(RootWindow.DesiredWidth.Value.Count + 1, RootWindow.DesiredHeight.Value.Count + 1));
+            var renderBoundingRect = new SyraLin.Math.BoundingRect(new Vector2(-1, -1), new Vector2(RootWindow.DesiredWidth.Value.Count + 1, RootWindow.DesiredHeight.Value.Count + 1));
             DrawContext.SetClipRect(Matrix3x2.Identity, renderBoundingRect);
 
             RootWindow.DrawWithLayerColor(Matrix3x2.Identity, Vector4.One, Vector4.Zero, WindowLayers, LayerColors, LayerColorsAdditive, Matrix3x2.Identity, Matrix3x2.Identity, renderBoundingRect, DrawContext);
@@ -1767,22 +1767,22 @@ namespace Drarevio.NUI
         /// </summary>
         public static void Reset()
         {
-            Drarevio.NUI.NuiManager.s_bForceHitTest = false;
-            Drarevio.NUI.NuiManager.s_eMode = Drarevio.NUI.NuiManager.EMode.Game;
-            Drarevio.NUI.NuiManager.s_iVersion = 0;
-            Drarevio.NUI.NuiManager.s_PrimaryThread = null;
-            Drarevio.NUI.NuiManager.s_SecondaryInstance = null;
-            Drarevio.NUI.NuiManager.s_Instance = null;
+            Magma.NUI.NuiManager.s_bForceHitTest = false;
+            Magma.NUI.NuiManager.s_eMode = Magma.NUI.NuiManager.EMode.Game;
+            Magma.NUI.NuiManager.s_iVersion = 0;
+            Magma.NUI.NuiManager.s_PrimaryThread = null;
+            Magma.NUI.NuiManager.s_SecondaryInstance = null;
+            Magma.NUI.NuiManager.s_Instance = null;
         }
 
         public static void ResetStaticFields()
         {
-            Drarevio.NUI.NuiManager.s_Instance = null;
-            Drarevio.NUI.NuiManager.s_SecondaryInstance = null;
-            Drarevio.NUI.NuiManager.s_PrimaryThread = null;
-            Drarevio.NUI.NuiManager.s_iVersion = 18;
-            Drarevio.NUI.NuiManager.s_eMode = Drarevio.NUI.NuiManager.EMode.Game;
-            Drarevio.NUI.NuiManager.s_bForceHitTest = false;
+            Magma.NUI.NuiManager.s_Instance = null;
+            Magma.NUI.NuiManager.s_SecondaryInstance = null;
+            Magma.NUI.NuiManager.s_PrimaryThread = null;
+            Magma.NUI.NuiManager.s_iVersion = 18;
+            Magma.NUI.NuiManager.s_eMode = Magma.NUI.NuiManager.EMode.Game;
+            Magma.NUI.NuiManager.s_bForceHitTest = false;
         }
 
         /// <summary>

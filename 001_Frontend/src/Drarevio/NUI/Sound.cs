@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
-namespace Drarevio.NUI {
+namespace Magma.NUI {
 	[Serializable]
 	public class Sound {
 		public List<Mapping> Mappings {get; private set;}

@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Drarevio.NUI.Events;
-using Drarevio.NUI.Layout;
-using Drarevio.NUI.Theme;
-using Drarevio.Shared.Attributes;
-using DrarevioEngine.Math;
+using Magma.NUI.Events;
+using Magma.NUI.Layout;
+using Magma.NUI.Theme;
+using Magma.Shared.Attributes;
+using SyraLin.Math;
 
-namespace Drarevio.NUI
+namespace Magma.NUI
 {
-    [Toolbox(@"pack://application:,,,/Drarevio.NUI;component/Images/VirtualListBox.png", "VirtualListBox", "NUI")]
+    [Toolbox(@"pack://application:,,,/Magma.NUI;component/Images/VirtualListBox.png", "VirtualListBox", "NUI")]
     public class VirtualListBox : Group
     {
         #region Fields

@@ -1,8 +1,7 @@
 using System;
-using DrarevioEngine.Math;
-using DrarevioEngine.Base.IO;
+using SyraLin.Math;
 
-namespace Drarevio.NUI
+namespace Magma.NUI
 {
 	/// <summary>
 	/// Base class for all visible nodes. This means every

@@ -1,4 +1,4 @@
-namespace Drarevio.NUI
+namespace Magma.NUI
 {
     using System;
     using System.Collections.Generic;
@@ -6,20 +6,18 @@ namespace Drarevio.NUI
     using System.IO;
     using System.Xml.Serialization;
     using SyraLin;
-    using SyraLin.Extensions;
     using SyraLin.Math;
-    using Drarevio.NUI.Animation;
-    using Drarevio.NUI.Events;
-    using Drarevio.NUI.Layout;
-    using Drarevio.NUI.Rendering;
-    using Drarevio.NUI.Theme;
-    using Drarevio.Shared.Attributes;
+    using Magma.NUI.Animation;
+    using Magma.NUI.Events;
+    using Magma.NUI.Layout;
+    using Magma.NUI.Theme;
+    using Magma.Shared.Attributes;
 
     /// <summary>
     /// Windows are Groups that open and close with animations, ignore input while closed and can be
     /// placed at a screen corner or edge.
     /// </summary>
-    [Toolbox("pack://application:,,,/Drarevio.NUI;component/Images/Window.png", "Window", "NUI")]
+    [Toolbox("pack://application:,,,/Magma.NUI;component/Images/Window.png", "Window", "NUI")]
     public class Window : Group
     {
         #region WINDOW STATE

@@ -1,15 +1,15 @@
-using DrarevioEngine.Math;
+using SyraLin.Math;
 using System;
-using Drarevio.Shared.Attributes;
-using Drarevio.NUI.Layout;
+using Magma.Shared.Attributes;
+using Magma.NUI.Layout;
 
-namespace Drarevio.NUI
+namespace Magma.NUI
 {
 	/// <summary>
 	/// Defines a bevel, which copies parts of a bitmap using
 	/// extra-ruler sizes.
 	/// </summary>
-	[Toolbox("pack://application:,,,/Drarevio.NUI;component/Images/Bevel.png", "Bevel", "NUI")]
+	[Toolbox("pack://application:,,,/Magma.NUI;component/Images/Bevel.png", "Bevel", "NUI")]
 	public class Bevel : BitmapBase
 	{
 		#region Variables

@@ -9,7 +9,6 @@ using GameStateServer;
 using GameStaticData;
 using SimulationShared.Support;
 using System.Linq;
-using Logger = MagmaEngine.General.Logger;
 
 namespace Frontend.Data
 {

@@ -1,4 +1,3 @@
-using Frontend.OptionsManagement;
 
 namespace Frontend.Data
 {

@@ -1,4 +1,3 @@
-using Frontend.UI.Windows.Lobby;
 
 namespace Frontend.Data
 {

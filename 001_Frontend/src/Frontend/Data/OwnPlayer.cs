@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GameState = Game.EntitySystem;
-using Game.Logic;
 using Values = Game.Logic.Values;
 using SyraLin.Network;
 using Frontend.DataExtensions;

@@ -5,7 +5,6 @@ using System.IO;
 using Magma.Math;
 using Frontend.DataExtensions;
 using GameStaticData;
-using GameState = Game.EntitySystem;
 
 namespace Frontend.Data
 {

@@ -1,5 +1,4 @@
 using System;
-using Frontend.Authentication;
 using SimulationShared;
 
 namespace Frontend.Data

@@ -3,7 +3,6 @@ using System.IO;
 using SyraLin.Config;
 using SyraLin.Storage;
 using SimulationShared.Terrain;
-using MagmaEngine.Diagnostics;
 using SyraLin.Math;
 
 namespace Frontend.Data

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using GameState;
-using GameState.Changeable;
 using GameStaticData;
 using SimulationShared;
 using MagmaEngine;

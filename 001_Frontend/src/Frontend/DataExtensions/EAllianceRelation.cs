@@ -1,4 +1,3 @@
-using Peers.IMMessaging;
 using SimulationShared;
 
 namespace Frontend.DataExtensions

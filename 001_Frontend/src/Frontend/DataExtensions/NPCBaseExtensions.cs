@@ -4,7 +4,6 @@ using Frontend.Data;
 using GameState;
 using GameStateServer;
 using GameStaticData;
-using MagmaEngine.Apps;
 using SyraLin.Localization;
 using SyraLin.Network;
 

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using MagmaEngine.Unity;
-using MagmaEngine.Utils;
 using SyraLin.Math;
 using SyraLin.Network;
 using SyraLin.Config;
-using MagmaEngine.Log;
 
 using GameState;
 using GameStateUser;
@@ -19,15 +16,11 @@ using SimulationShared.Combat;
 using GameStaticData;
 
 using Frontend.Data;
-using Frontend.Screen;
 
 using Frontend.View;
-using Frontend.View.Components;
-using Frontend.View.Components.Misc;
 using Frontend.View.Region;
 using Frontend.View.Region.VisEntities;
 
-using APIWrapper;
 
 /*
  * EXTENSION METHOD file for GameState::Player 

@@ -1,10 +1,7 @@
 using Frontend.Data;
-using GameModel;
-using GameModel.Network;
 using GameState;
 using GameStateServer;
 using GameStaticData;
-using MagmaEngine.Apps;
 using SyraLin.Math;
 using SyraLin.Network;
 

@@ -21,7 +21,6 @@ using SyraLin.Sound;
 using SyraLin.Localization;
 using SyraLin.Config;
 using SyraLin.Util;
-using MagmaEngine.Social;
 using System;
 using System.Collections.Generic;
 using Frontend.UI.Windows.Alliance;

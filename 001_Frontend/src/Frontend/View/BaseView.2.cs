@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Frontend.Achievements;
 using Frontend.Achievements.StepConditions;
-using Frontend.Ads;
-using Frontend.Claims;
-using Frontend.Claims.Data;
 using Frontend.Data;
 using Frontend.DataExtensions;
-using Frontend.GifLibrary;
 using Frontend.Sound;
 using Frontend.View.Base;
 using Frontend.View.Base.ViewModes;
@@ -32,7 +28,6 @@ using IUpgradeableLight = SimulationShared.Entities.IUpgradeable;
 using IBase = GameState.IBase;
 using Unit = GameState.Unit;
 using GridUtils = Frontend.View.Base.VisEntities.GridUtils;
-using MagmaEngine.EventLogging;
 using BaseExtensions = Frontend.DataExtensions.BaseExtensions;
 
 namespace Frontend.View

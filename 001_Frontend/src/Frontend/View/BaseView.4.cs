@@ -7,18 +7,12 @@ using Frontend.ExtensionMethods;
 using GameState;
 using GameStaticData;
 using Frontend.View.Base.VisEntities;
-using Frontend.Misc;
 using SimulationShared;
-using GameState.DataClasses;
 using SimulationShared.Combat;
 using SimulationShared.Combat.Math;
 using Frontend.View.Base.ViewModes;
-using Frontend.Events;
-using Frontend.UI.HUDs;
-using Frontend.VisParticleSystems;
 using Frontend.Data;
 using Frontend.DataExtensions;
-using Frontend.Communication;
 using Frontend.Achievements;
 using Frontend.Achievements.StepConditions;
 

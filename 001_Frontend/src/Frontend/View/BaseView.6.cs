@@ -7,18 +7,11 @@ using Frontend.Achievements;
 using Frontend.Achievements.StepConditions;
 using Frontend.Data;
 using Frontend.DataExtensions;
-using Frontend.PersistentState;
 using Frontend.UI;
-using Frontend.UI.Base.Popups;
-using Frontend.UI.Common;
 using Frontend.View.Base.VisEntities;
 using Frontend.View.Base.Effects;
 using Frontend.View.Base;
-using Frontend.View.Common;
-using Frontend.View.Common.SharedVisEntities;
-using GameLogic;
 using GameState;
-using GameState.Entities;
 using GameStaticData;
 
 namespace Frontend.View

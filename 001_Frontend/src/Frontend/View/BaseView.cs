@@ -21,8 +21,6 @@ using SyraLin.Math;
 using SyraLin.Math.Base;
 using SyraLin.Network;
 using SyraLin.Sound;
-using Plugins.HyperTable.Util;
-using Plugins.Interface;
 using SimulationShared;
 using SimulationShared.Support;
 

@@ -23,18 +23,11 @@ using SyraLin.Math;
 using SyraLin.Math.Base;
 using SyraLin.Terrain;
 using SyraLin.Sound;
-using GameStaticData.Base;
-using GameStaticData.Base.DataProperty;
-using Frontend.Data.StoryMode.Events;
-using Frontend.View.Combat.Effects.EntityDrops;
 using Frontend.DataExtensions;
 using Frontend.ExtensionMethods;
-using Frontend.Realtime;
 using Frontend.Sound;
-using Frontend.Actions;
 using Frontend.Achievements;
 using Frontend.Achievements.StepConditions;
-using Frontend.Genuine;
 
 namespace Frontend.View
 {

@@ -1,22 +1,9 @@
-using Frontend.Combat;
-using Frontend.Combat.ShipAction;
-using Frontend.Combat.StatusText;
-using Frontend.Core;
 using Frontend.Data;
-using Frontend.Renderer;
-using Frontend.Services;
 using Frontend.View.Camera;
-using Frontend.Widgets;
-using MagmaEngine.Audio;
 using SyraLin.Draw;
-using SyraLin.Draw.Shader;
 using SyraLin.Math;
 using SimulationShared;
 using SimulationShared.Combat;
-using SimulationShared.Entities;
-using SimulationShared.Epic;
-using SimulationShared.Missions;
-using SimulationShared.Utilities;
 
 namespace Frontend.View
 {

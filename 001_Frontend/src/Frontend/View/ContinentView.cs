@@ -1,13 +1,9 @@
 namespace Frontend.View
 {
     using Frontend.View.Continent;
-    using GameLogic;
     using GameStaticData;
-    using MagmaEngine.Core.Events;
     using SyraLin.Input;
-    using MagmaEngine.MagmaEngine;
     using SyraLin.Math;
-    using SyraLin.Render.Primitives;
 
     /// <summary>
     /// Defines the <see cref="ContinentView" />

@@ -10,9 +10,6 @@ using SyraLin.Config;
 using SyraLin.Display;
 using SyraLin.Draw.FX;
 using SyraLin.Sound;
-using SyraLin.Base.OS;
-using Ext = SyraLin.Base.Extension;
-using Com = SyraLin.Base.Communication;
 
 using Frontend.Data;
 using Frontend.UI;

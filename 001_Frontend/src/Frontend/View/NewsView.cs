@@ -7,9 +7,7 @@ using SyraLin.Display;
 using SyraLin.Draw;
 using SyraLin.Math;
 using SyraLin.Math.Base;
-using MagmaEngine.Video;
 
-using GameStaticData = SimulationShared.GameStaticData;
 
 using Frontend.UI;
 using Frontend.View.News;

@@ -2,13 +2,10 @@ using System.Collections.Generic;
 
 using SyraLin.Draw;
 using SyraLin.Input;
-using SyraLin.Input.Gesture;
 using SyraLin.Math;
-using SyraLin.Sound.Base;
 
 using SyraLin.Display;
 
-using SimulationStatic;
 
 using Frontend.ExtensionMethods;
 

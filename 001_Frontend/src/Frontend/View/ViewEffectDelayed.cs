@@ -1,4 +1,3 @@
-using Frontend.Scenetemplates;
 
 namespace Frontend.View
 {

@@ -4,7 +4,6 @@ using Frontend.Data;
 using Frontend.DataExtensions;
 using Frontend.ExtensionMethods;
 using GameState;
-using GameState.Logic;
 using GameStaticData;
 using SyraLin.Display;
 using SyraLin.Draw;

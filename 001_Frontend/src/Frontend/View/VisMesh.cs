@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using SyraLin.Draw;
 using SyraLin.Math;
-using MagmaEngine.Physics;
-using MagmaEngine.Setup;
 using GameStaticData;
 using SyraLin.Scene;
 using SyraLin.Base;
-using MagmaEngine.Pick;
 using SyraLin.Skeletalanimation;
 
 namespace Frontend.View

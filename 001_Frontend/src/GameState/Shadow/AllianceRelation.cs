@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Galtator.SpaceGame.Engine;
-using Galtator.SpaceGame.Engine.Network;
-using Galtator.SpaceGame.Engine.Utils;
 using GameState;
 using SyraLin.Network;
 

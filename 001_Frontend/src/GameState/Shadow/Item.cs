@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using SyraLin.Network;
-using GameState.Extensions;
 
 namespace GameState.Shadow
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Galtator.SpaceGame.Engine;
-using Galtator.SpaceGame.Engine.Network;
-using Galtator.SpaceGame.Engine.Utils;
 using GameState;
 using SyraLin.Network;
 

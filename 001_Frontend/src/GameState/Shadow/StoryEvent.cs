@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using SyraLin.Network;
-using GameState.Extensions;
 
 namespace GameState.Shadow
 {

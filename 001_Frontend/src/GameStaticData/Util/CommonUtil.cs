@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using SyraLin.Math;
-using SyraLin.Math.Geometric;
 
 namespace GameStaticData.Util
 {

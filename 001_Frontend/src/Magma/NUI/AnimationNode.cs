@@ -1,6 +1,5 @@
 using System;
 using SyraLin.Math;
-using Magma.NUI.Shaders;
 using Magma.NUI.Proxy;
 using System.IO;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Magma.Shared;
-using MagmaEngine;
 using SyraLin.Math;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;

@@ -1,7 +1,5 @@
 using System;
-using Magma.NUI.Graphics;
 using Magma.Shared;
-using MagmaEngine;
 using SyraLin.Math;
 
 namespace Magma.NUI

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
-using MagmaEngine;
 using Magma.Shared.Attributes;
 using System.Globalization;
-using Magma.NUI.Fonts;
 using Newtonsoft.Json;
 
 

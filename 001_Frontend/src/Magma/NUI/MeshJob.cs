@@ -1,6 +1,4 @@
-using Magma.NUI.Graphics;
 using Magma.Shared;
-using MagmaEngine;
 using SyraLin.Math;
 
 namespace Magma.NUI

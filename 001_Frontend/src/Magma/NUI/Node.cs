@@ -2,7 +2,6 @@ using Magma.NUI.Animation;
 using Magma.NUI.Events;
 using Magma.NUI.Layout;
 using Magma.NUI.Theme;
-using MagmaEngine.Extensions;
 using SyraLin.Math;
 using System;
 using System.Collections.Generic;

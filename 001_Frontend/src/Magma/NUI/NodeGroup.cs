@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MagmaEngine;
 using Magma.NUI.Events;
 using Magma.NUI.Helpers;
 using SyraLin.Math;

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using Magma.NUI.Animation;
 using Magma.NUI.Events;
 using Magma.Shared.Attributes;
-using OpenTK;
 
 #endregion
 

@@ -2,15 +2,8 @@ using Frontend.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Frontend.CoreComponents.Messenger;
 using Messenger.Shared;
-using Frontend.Data.Configs;
 using Messenger;
-using Magma.Network.EdgeFramework;
-using Frontend.CoreComponents.Missions;
-using Magma.Common;
-using MagmaEngine.Gui.Controls;
-using MessengerFrontend.Security;
 
 namespace MessengerFrontend.Data
 {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
-using SimulationShared.Util;
 
 namespace SimulationShared.Combat
 {

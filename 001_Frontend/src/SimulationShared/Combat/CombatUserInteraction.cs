@@ -1,7 +1,5 @@
 namespace SimulationShared.Combat
 {
-    using DebugTrace;
-    using Math;
     using System;
     using System.Collections.Generic;
     using System.IO;

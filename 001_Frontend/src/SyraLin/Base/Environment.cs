@@ -1,12 +1,9 @@
 using System;
 
 #if __IOS__
-using Foundation;
-using UIKit;
 #elif __ANDROID__
 using Android.OS;
 using Android.Content.Res;
-using Android.Preferences;
 #else
 #endif
 

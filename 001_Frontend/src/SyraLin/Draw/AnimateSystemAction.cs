@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using SyraLin.Display;
-using MagmaEngine.Materials;
 using SyraLin.Math;
 using SyraLin.Math.Base;
 using SyraLin.Scene;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using SyraLin.Display;
-using MagmaEngine.Materials;
 using SyraLin.Storage;
 using SyraLin.Draw.FX;
 

@@ -3,7 +3,6 @@ using Android.Provider;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Java.Util;
 using Android.Gms.Games;
 using Android.Gms.Common.Apis;
 using WebSocket4Net;

@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Provider;
 using Android.Graphics;
-using Java.Util;
 
 
 

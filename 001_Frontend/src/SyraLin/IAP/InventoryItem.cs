@@ -1,7 +1,5 @@
 using System;
 using Java.Lang;
-using Android.Gms.Games.Multiplayer.Turnbased;
-using Java.Util;
 using Android.Content.Res;
 using Android.Content;
 using Android.Provider;

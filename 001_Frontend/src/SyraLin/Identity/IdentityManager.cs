@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
-using SyraLin.Debug;
 using System.Security.Cryptography;
 using SyraLin.Network;
-using SyraLin.Singleton;
 
 namespace SyraLin.Identity
 {

@@ -83,7 +83,7 @@ namespace SyraLin.Network
 					{
 						int ts = req.Timestamp;
 						int wait = (now >= ts) ? now - ts : (int.MaxValue - ts + now); 
-						maxWait = Math.Max(maxWait, wait);
+						maxWait = System.Math.Max(maxWait, wait);
 					}
 				}
 				

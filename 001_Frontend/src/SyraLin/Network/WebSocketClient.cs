@@ -95,7 +95,7 @@ namespace SyraLin.Network
 				{
 					// Backoff doubles per failed attempt and caps at 2s: attempt 1 waits 250ms, 2
 					// waits 500ms, 4 and later wait 2000ms.
-					int delay = Math.Min ((int)Math.Pow (2, m_ReopenCounter) * 125, 2000);
+					int delay = System.Math.Min ((int)System.Math.Pow (2, m_ReopenCounter) * 125, 2000);
 					Thread.Sleep (delay);
 				}
 				WebSocket webSocket;

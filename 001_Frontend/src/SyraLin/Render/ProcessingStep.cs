@@ -1,6 +1,5 @@
 using SyraLin.Display;
 using SyraLin.Math;
-using MagmaEngine.Var;
 
 namespace SyraLin.Render
 {

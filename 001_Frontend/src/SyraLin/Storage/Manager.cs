@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MagmaEngine.Frontend;
 namespace SyraLin.Storage
 {
     /// <summary>

@@ -133,12 +133,12 @@ namespace SyraLin.Storage
 
         internal void CopyFrom(Stream input, int size)
         {
-            byte[] bb = new byte[Math.Min(size, 4096)];
+            byte[] bb = new byte[System.Math.Min(size, 4096)];
             using (var writeTo = new UnmanagedMemoryStream(m_Buffer, 0, (long)m_Buffer.ByteLength, System.IO.FileAccess.Write))
             {
                 while (size > 0)
                 {
-                    int actualBlockSize = Math.Min(size, bb.Length);
+                    int actualBlockSize = System.Math.Min(size, bb.Length);
                     // The Read count is not checked; a short read still writes a full block,
                     // leaving stale bytes.
                     input.Read(bb, 0, actualBlockSize);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SyraLin.Display;
 using SyraLin.Draw;
-using SyraLin.Managers;
 using SyraLin.Math;
 
 namespace SyraLin.Terrain

@@ -1,5 +1,4 @@
 using System;
-using SyraLin.Audio;
 using SyraLin.Control;
 using SyraLin.Display;
 using SyraLin.Draw;

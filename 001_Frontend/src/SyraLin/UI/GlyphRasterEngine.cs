@@ -241,7 +241,7 @@ namespace SyraLin.UI
                 // Halves the bitmap height until the next halving would drop to or below
                 // font.Height. For example, 136 px against font height 32 halves twice, to 34, so
                 // fontPower is 2.
-                int heightInt = (int)Math.Ceiling(glyph.height);
+                int heightInt = (int)System.Math.Ceiling(glyph.height);
                 while (heightInt / 2 > font.Height)
                 {
                     fontPower++;
@@ -251,11 +251,11 @@ namespace SyraLin.UI
                 // Metrics are scaled linearly to the requested height, while the bitmap size below
                 // uses the power-of-two reduction that the downsampling pass produces.
                 float baseToCurrentKoef = font.Height / glyph.height;
-                glyph.hAdvance = (float)Math.Ceiling(glyph.hAdvance * baseToCurrentKoef);
-                glyph.hBearingX = (float)Math.Floor(glyph.hBearingX * baseToCurrentKoef);
-                glyph.hBearingY = (float)Math.Floor(glyph.hBearingY * baseToCurrentKoef);
-                glyph.width = (float)Math.Floor(glyph.width * baseToCurrentKoef);
-                glyph.height = (float)Math.Floor(glyph.height * baseToCurrentKoef);
+                glyph.hAdvance = (float)System.Math.Ceiling(glyph.hAdvance * baseToCurrentKoef);
+                glyph.hBearingX = (float)System.Math.Floor(glyph.hBearingX * baseToCurrentKoef);
+                glyph.hBearingY = (float)System.Math.Floor(glyph.hBearingY * baseToCurrentKoef);
+                glyph.width = (float)System.Math.Floor(glyph.width * baseToCurrentKoef);
+                glyph.height = (float)System.Math.Floor(glyph.height * baseToCurrentKoef);
                 return new Font.RawGlyphData((int)(metrics.Width >> 6) / (1 << fontPower), 
                     (int)(metrics.Height >> 6) / (1 << fontPower), font, charIndex, 0, 0);
             }
@@ -303,7 +303,7 @@ namespace SyraLin.UI
             glyph.height = (metrics.Height >> 6) + 2 * lineWidth;
             glyph.hBearingX = metrics.HorizontalBearingX >> 6;
             glyph.hBearingY = (-metrics.HorizontalBearingY >> 6) - lineWidth;
-            glyph.hAdvance = (float)Math.Ceiling(scale + (metrics.HorizontalAdvance >> 6));
+            glyph.hAdvance = (float)System.Math.Ceiling(scale + (metrics.HorizontalAdvance >> 6));
 
             if (glyph.width > 0 && glyph.height > 0)
                 return new Font.RawGlyphData((int)glyph.width, (int)glyph.height, font, charIndex, lineWidth, scale);
@@ -414,8 +414,8 @@ namespace SyraLin.UI
 
                         // Rounds up so partial edge blocks are kept. For example, 136 / 4 gives
                         // 34.
-                        int newGlyphHeight = (int)Math.Ceiling(height / 1.0f / sampleSize);
-                        int newGlyphWidth = (int)Math.Ceiling(width / 1.0f / sampleSize);
+                        int newGlyphHeight = (int)System.Math.Ceiling(height / 1.0f / sampleSize);
+                        int newGlyphWidth = (int)System.Math.Ceiling(width / 1.0f / sampleSize);
                         dataSize = newGlyphHeight * newGlyphWidth * 4;
 
                         int sampleArea = sampleSize * sampleSize;
@@ -502,7 +502,7 @@ namespace SyraLin.UI
                     // The outline is written to the second and alpha channels. The loop reads
                     // tempBuffer[i] before overwriting it, and byte i*4 never precedes an unread
                     // int.
-                    glyphBuffer[4 * i + 1] = (byte)Math.Min(255, tempBuffer[i]);
+                    glyphBuffer[4 * i + 1] = (byte)System.Math.Min(255, tempBuffer[i]);
                     glyphBuffer[4 * i + 3] = glyphBuffer[4 * i + 1];
                     glyphBuffer[4 * i] = 0;
                     glyphBuffer[4 * i + 2] = 0;
@@ -526,7 +526,7 @@ namespace SyraLin.UI
 
         public int GetFontHeight(Font font)
         {
-            return (int)Math.Round(font.Size * m_HDPI / 72.0f);
+            return (int)System.Math.Round(font.Size * m_HDPI / 72.0f);
         }
 
         /// <summary>
@@ -567,7 +567,7 @@ namespace SyraLin.UI
             else
             {
                 // The size is given in 26.6 points, so 12 pt becomes 768.
-                fontFace.SetCharSize(0, (int)Math.Round(font.Size * 64.0f), m_HDPI, m_VDPI);
+                fontFace.SetCharSize(0, (int)System.Math.Round(font.Size * 64.0f), m_HDPI, m_VDPI);
             }
 
             m_FontFaces.Add(font, fontEntry);

@@ -1,13 +1,10 @@
 using System;
-using MagmaEngine.Animation;
 using SyraLin.Application;
 using SyraLin.Draw;
 using SyraLin.Draw.FX;
 using SyraLin.Math;
 using SyraLin.Math.Base;
-using SyraLin.Math.IO;
 using SyraLin.Sound;
-using SyraLin.UI.Theme;
 using SyraLin.Util;
 using Magma.NUI.Theme;
 using Magma.NUI;

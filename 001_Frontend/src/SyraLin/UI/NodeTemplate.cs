@@ -1,6 +1,5 @@
 using System;
 using SyraLin.Application;
-using SyraLin.UI.Theme;
 using SyraLin.Util;
 using SyraLin.Storage;
 using Magma.NUI.Theme;

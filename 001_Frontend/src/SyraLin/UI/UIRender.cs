@@ -14,7 +14,6 @@ using SyraLin.Camera;
 using SyraLin.Math.Base;
 using SyraLin.Application;
 using SyraLin.Draw.FX;
-using MagmaEngine.Message;
 using SyraLin.Input;
 
 namespace SyraLin.UI
@@ -1040,7 +1039,7 @@ namespace SyraLin.UI
                 // Apply aligment
                 float diffX = 0;
                 // The offset is rounded to keep glyphs on whole pixels. For example, totalWidth
-                // 101 centred gives Math.Round(-50.5) = -50, since .NET rounds halves to even.
+                // 101 centred gives System.Math.Round(-50.5) = -50, since .NET rounds halves to even.
                 switch (align)
                 {
                     case TextAlign.Center:

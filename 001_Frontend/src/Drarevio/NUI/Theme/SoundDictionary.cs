@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Drarevio.NUI.Theme
+namespace Magma.NUI.Theme
 {
 	/// <summary>
 	/// Maps lookup names to sounds.

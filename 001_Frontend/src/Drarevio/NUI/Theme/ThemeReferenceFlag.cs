@@ -1,8 +1,7 @@
-namespace Drarevio.NUI.Theme
+namespace Magma.NUI.Theme
 {
     using System.IO;
     using System.Xml.Serialization;
-    using Drarevio.NUI.Serialization;
     /// <summary>
     /// Holds either a fixed bool or the name of a theme flag whose value is looked up from the
     /// active theme.

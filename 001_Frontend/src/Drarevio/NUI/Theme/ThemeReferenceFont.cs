@@ -1,10 +1,9 @@
-namespace Drarevio.NUI.Theme
+namespace Magma.NUI.Theme
 {
     using System;
     using System.ComponentModel;
     using System.IO;
     using System.Xml.Serialization;
-    using Drarevio.NUI.Serialization;
     /// <summary>
     /// Resolves a named theme font and marks it dirty whenever the resolved font instance changes.
     /// </summary>

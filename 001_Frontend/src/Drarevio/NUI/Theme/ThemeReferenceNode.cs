@@ -1,9 +1,8 @@
-namespace Drarevio.NUI.Theme
+namespace Magma.NUI.Theme
 {
     using System;
     using System.IO;
     using SyraLin.Math;
-    using Drarevio.NUI.Serialization;
     /// <summary>
     /// Points at a template node in the theme; the resolved node is reparented under Owner.
     /// </summary>

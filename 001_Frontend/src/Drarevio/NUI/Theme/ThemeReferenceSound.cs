@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Serialization;
 
-namespace Drarevio.NUI.Theme {
+namespace Magma.NUI.Theme {
     public class ThemeReferenceSound {
         
         //!

@@ -1,10 +1,9 @@
-namespace Drarevio.NUI.Theme
+namespace Magma.NUI.Theme
 {
     using System;
     using System.ComponentModel;
     using System.IO;
     using System.Xml.Serialization;
-    using Drarevio.NUI.Serialization;
     /// <summary>
     /// Resolves a theme texture name into a storage path without its file extension.
     /// </summary>

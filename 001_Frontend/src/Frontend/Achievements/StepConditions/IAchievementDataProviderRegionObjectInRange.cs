@@ -1,20 +1,8 @@
 using System;
-using Frontend.Achievements.StepConditions.StepChecker;
-using Frontend.Authentication;
 using Frontend.View;
-using Frontend.View.Base.Layers;
-using Frontend.View.Base.Rooms;
 using Frontend.View.Base.VisEntities;
-using Frontend.View.Continent.Layers;
-using Frontend.View.Continent.Rooms;
-using Frontend.View.Continent.VisEntities;
-using Frontend.View.Region.Rooms;
 using GameState;
-using GameState.StepEntities;
 using GameStaticData;
-using MagmaEngine.Collision;
-using MagmaEngine.FrameWork;
-using ViewModel;
 
 namespace Frontend.Achievements.StepConditions
 {

@@ -1,8 +1,5 @@
-using GameState.Datahouses.AchievementsDatahouse;
 using Frontend.Achievements;
-using Frontend.Achievements.CloudMessages;
 using GameStaticData;
-using MagmaEngine.FrameWork;
 using Frontend.UI.Windows.Achievements;
 
 namespace Frontend.Achievements.StepConditions

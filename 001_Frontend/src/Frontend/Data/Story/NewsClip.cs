@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Magma.Data.Story;
 using SyraLin.Localization;
 
 namespace Frontend.Data.Story

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Magma.Data.Story;
 using SyraLin.Localization;
 
 namespace Frontend.Data.Story

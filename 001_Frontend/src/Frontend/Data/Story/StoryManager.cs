@@ -2,22 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Frontend.UI.Tutorial;
-using GameState.Algorithms;
-using Magma.GameShared;
 using Magma.NUI.Proxy;
-using Magma.NUI.UIComponent.Behaviors;
 using MessengerFrontend.Data;
 using Frontend.UI.Util;
-using MagmaEngine.FactoryPattern;
-using MagmaEngine.Framework.Timer;
-using MagmaEngine.Helper;
 using MagmaEngine.Logging;
-using MagmaEngine.Logging.Dashboard;
 using SyraLin.Network;
-using MagmaEngine.Utility;
-using GameStaticData.Dictionaries;
-using GameStaticData.Dictionaries.Deprecated;
 
 namespace Frontend.Data.Story
 {

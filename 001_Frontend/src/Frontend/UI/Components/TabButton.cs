@@ -1,10 +1,8 @@
-using Data;
 using Frontend.UI.Windows.News;
 using Magma.NUI;
 using Magma.NUI.Proxy;
 using MagmaEngine.Logging;
 using System;
-using UI;
 
 namespace Frontend.UI.Components
 {

@@ -1,24 +1,17 @@
 using Frontend.Data;
 using GameState;
-using GameState.RewardProgression;
 using GameStaticData;
 using Frontend.DataExtensions;
 using Frontend.View.Region.VisEntities;
-using Frontend.View.Special;
-using MagmaEngine.Core;
-using MagmaEngine.Datapool;
 using SyraLin.Localization;
 using SyraLin.Math;
 using SyraLin.Network;
 using Magma.NUI;
 using Magma.NUI.Proxy;
-using Magma.NUI.UserInputMapping;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using MagmaEngine.Hardware;
-using MagmaEngine.Environment;
 
 namespace Frontend.UI.Util
 {

@@ -10,10 +10,8 @@ using Frontend.Achievements;
 using Frontend.Data;
 using Frontend.View;
 using Frontend.UI.Util;
-using Magma.NUI.Presenter;
 using Frontend.UI.Windows.Main;
 using SyraLin.Localization;
-using Versions;
 
 using Math = System.Math;
 

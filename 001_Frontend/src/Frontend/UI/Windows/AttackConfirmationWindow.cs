@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Frontend.Data;
 using Frontend.DataExtensions;
-using Frontend.GameState;
 using Frontend.Helper;
 using Frontend.UI.Util;
 using GameStaticData;
@@ -15,7 +14,6 @@ using SyraLin.Network;
 using SyraLin.Util;
 using Frontend.View.Region.VisEntities;
 using Frontend.Achievements;
-using Frontend.Iap;
 
 namespace Frontend.UI.Windows
 {

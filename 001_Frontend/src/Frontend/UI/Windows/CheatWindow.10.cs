@@ -1,23 +1,17 @@
 using MagmaEngine;
 using Frontend.Data;
 using Frontend.UI;
-using Frontend.UI.Proto;
 using Frontend;
-using Frontend.Level;
 using Frontend.View;
-using Frontend.Map;
 
 using SyraLin.Localization;
 using SyraLin.Util;
 using System;
 using Frontend.Achievements;
 using SyraLin.Network;
-using SyraLin.Network.Tcp;
 
 using Magma.NUI;
-using Magma.NUI.Button;
 
-using Frontend.Social;
 
 namespace Frontend.UI.Windows
 {

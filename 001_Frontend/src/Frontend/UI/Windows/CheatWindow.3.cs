@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using SyraLin.Input.Touch;
 using SyraLin.Base;
-using MagmaEngine.Authentication;
 using SyraLin.Config;
 using SyraLin.Draw;
-using MagmaEngine.Loader;
 using SyraLin.Math;
-using MagmaEngine.Movement;
 using SyraLin.Network;
-using MagmaEngine.Timing;
 
 using Magma.NUI;
 using Magma.NUI.Events;
@@ -19,14 +14,9 @@ using Magma.NUI.Proxy;
 
 using Android.Content.Res;
 
-using SimulationCommunication;
 using SimulationShared;
 
-using Network;
 
-using Entities;
-using Entities.Components;
-using Frontend.UI.Macro;
 using Frontend.View;
 using Frontend.View.Camera;
 

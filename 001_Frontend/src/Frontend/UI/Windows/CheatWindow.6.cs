@@ -1,8 +1,5 @@
 namespace Frontend.UI.Windows
 {
-    using Data;
-    using DataExtensions;
-    using View;
     using Magma.NUI;
     using Magma.NUI.Events;
     using Magma.NUI.Proxy;

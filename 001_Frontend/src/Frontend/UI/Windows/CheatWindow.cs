@@ -1,20 +1,13 @@
 #pragma warning disable 162, 429
 
-using Foundation;
 using GameStaticData;
 using Frontend.Data;
 using Frontend.Data.Story;
-using Frontend.Lang;
-using Frontend.Model;
-using Frontend.Notification;
-using Frontend.NUI;
 using Frontend.View;
 using Frontend.View.Base;
 using Frontend.View.Base.VisEntities;
 using Frontend.View.Camera;
 using Frontend.View.Combat;
-using Frontend.View.FPSCamera;
-using Frontend.View.Map;
 using Magma.NUI.Proxy;
 using Magma.NUI.Events;
 using SyraLin.Input;

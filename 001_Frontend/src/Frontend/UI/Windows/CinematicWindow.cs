@@ -1,12 +1,10 @@
 using System;
 using Frontend.Achievements;
 using Frontend.Data;
-using Frontend.Level;
 using MagmaEngine;
 using SyraLin.Util;
 
 using Magma.NUI;
-using Magma.NUI.Layer;
 using Magma.NUI.Proxy;
 
 namespace Frontend.UI.Windows

@@ -6,17 +6,13 @@ using SyraLin.Util;
 using Frontend.Achievements;
 using Frontend.UI;
 using Frontend.View;
-using Frontend.View.ViewElements.Combat;
-using Frontend.View.Visual3D;
 using Magma.NUI;
 using Magma.NUI.Events;
-using Magma.NUI.Nodes;
 using Magma.NUI.Proxy;
 using ButtonProxy = Magma.NUI.Proxy.ButtonProxy;
 using GroupProxy = Magma.NUI.Proxy.GroupProxy;
 using Vector2 = SyraLin.Math.Vector2;
 using Vector3 = SyraLin.Math.Vector3;
-using Frontend.Ftue.Common;
 
 namespace Frontend.UI.Windows
 {

@@ -1,10 +1,8 @@
 using Frontend.Data;
-using Frontend.NUIExtension;
 using GameStaticData;
 using Magma.NUI;
 using Magma.NUI.Proxy;
 using MagmaEngine;
-using MagmaEngine.Graphics;
 using SyraLin.Util;
 
 namespace Frontend.UI.Windows

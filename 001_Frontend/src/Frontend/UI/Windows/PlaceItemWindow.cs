@@ -1,15 +1,11 @@
 using Frontend.Data;
-using Frontend.NUIExtension;
 using Magma.NUI;
 using Magma.NUI.Events;
-using Magma.NUI.Graphics;
 using Magma.NUI.Proxy;
 using MagmaEngine;
 using SyraLin.Localization;
 using SyraLin.Scene;
 using SyraLin.Sound;
-using MagmaEngine.Timer;
-using MagmaEngine.Graphics;
 
 namespace Frontend.UI.Windows
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Magma.NUI;
 using Magma.NUI.Events;
-using Magma.NUI.Events.Args;
 using Magma.NUI.Proxy;
 using SyraLin.Util;
 using UI = Frontend.UI.UI;

@@ -4,7 +4,6 @@ using System.Linq;
 using Frontend.Data;
 using Frontend.DataExtensions;
 using Frontend.Helper;
-using Frontend.UI.Glyph;
 using Frontend.UI.Util;
 using GameState;
 using Magma.NUI;

@@ -1,10 +1,8 @@
 using Frontend.Data;
 using Frontend.Helper;
 using Frontend.UI.Windows.Options;
-using Frontend.Utils;
 using GameStaticData;
 using MagmaEngine;
-using MagmaEngine.Communication;
 using SyraLin.Config;
 using SyraLin.Identity;
 using SyraLin.Localization;

@@ -2,10 +2,7 @@ using GameState;
 
 namespace Frontend.UI.Windows
 {
-    using Data;
-    using DataExtensions;
     using GameStaticData;
-    using Helper;
     using MagmaEngine;
     using SyraLin.Identity;
     using SyraLin.Localization;
@@ -19,7 +16,6 @@ namespace Frontend.UI.Windows
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
-    using UI.Windows.Options;
 
     public class TransferBaseWindow : Window<MainUI>, IBtnBackBehaviour
     {

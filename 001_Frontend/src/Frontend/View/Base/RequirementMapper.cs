@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Frontend.Data;
-using MagmaEngine.Renderer;
 using SimulationShared;
 using GameStaticData;
 

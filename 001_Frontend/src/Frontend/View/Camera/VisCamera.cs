@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SyraLin.Camera;
-using SyraLin.Draw.Effect.Lighting;
 using SyraLin.Math;
-using MagmaEngine.Device.Input;
 using Frontend.ExtensionMethods;
 
 namespace Frontend.View.Camera

@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Frontend.Data;
-using Frontend.View.Action;
 using SyraLin.Draw;
-using SyraLin.Draw.ResourceManager;
-using MagmaEngine.Json;
 using SyraLin.Math;
-using SimulationShared.Entities;
 using Math = System.Math;
 
 namespace Frontend.View.Camera

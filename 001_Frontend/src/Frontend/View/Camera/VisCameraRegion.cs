@@ -1,5 +1,4 @@
 using System;
-using Frontend.Controller;
 using Frontend.Data;
 using Frontend.View.Region;
 using SyraLin.Math;

@@ -7,7 +7,6 @@ using SyraLin.Draw;
 using SyraLin.Scene;
 
 using Node = SyraLin.Draw.Node;
-using GameStaticData = SimulationShared.GameStaticData;
 
 namespace Frontend.View.News
 {

@@ -4,7 +4,6 @@ using SyraLin.Math;
 using Frontend.ExtensionMethods;
 
 using Frontend.View.Region.VisEntities;
-using SimulationShared.TerritoryCalculator;
 
 
 namespace Frontend.View.Region

@@ -1,6 +1,5 @@
 using System;
 
-using MagmaEngine.DrawingApi;
 using SyraLin.Math;
 
 using Frontend.ExtensionMethods;

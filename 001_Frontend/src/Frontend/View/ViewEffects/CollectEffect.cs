@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Frontend.View.Camera;
-using Frontend.View.Grid;
-using Frontend.View.Renderer;
 using SyraLin.Draw;
 using SyraLin.Draw.Components;
 using SyraLin.Math;
-using MagmaEngine.Resource.Font;
 using SyraLin.Scene;
 using Magma.Math;
 using Layer = Frontend.View.Renderer.Layer;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Frontend.Sound;
-using Frontend.View.Device;
 using SyraLin.Draw.Components;
 using SyraLin.Math;
 using Magma.NUI;

@@ -1,4 +1,3 @@
-using MagmaEngine;
 
 namespace Magma.NUI.Events
 {

@@ -2,7 +2,6 @@ namespace Magma.NUI.Helpers
 {
     using System.Collections.Generic;
     using System.Linq;
-    using MagmaEngine;
     using SyraLin.Math;
     using Magma.NUI;
 

@@ -1,6 +1,4 @@
-using MagmaEngine;
 using SyraLin.Math;
-using MagmaEngine.NUI;
 
 using Magma.NUI.Theme;
 

@@ -1,5 +1,4 @@
 using System;
-using MagmaEngine.NUI;
 using SyraLin.Math;
 using System.IO;
 

@@ -1,7 +1,6 @@
 namespace Magma.NUI.Layout {
 	using System;
 	using SyraLin.Math;
-	using Theme;
 	using System.IO;
 
 	/// <summary>

@@ -1,4 +1,3 @@
-using MagmaEngine;
 using SyraLin.Math;
 
 using System;

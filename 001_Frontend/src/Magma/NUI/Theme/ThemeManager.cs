@@ -7,7 +7,6 @@ using SyraLin.Math;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Drawing;
-using Magma.NUI.Frontend;
 
 namespace Magma.NUI.Theme
 {

@@ -121,7 +121,7 @@ namespace SyraLin.Display.OpenGLES2
 
                 int max = 0;
                 foreach (DataSignatureElement element in m_Signature.Elements)
-                    max = Math.Max(max, element.Offset);
+                    max = System.Math.Max(max, element.Offset);
 
                 // The mappings are indexed by the shader element's Offset, which
                 // GetProgramInputSignature fills with the attribute location. The array therefore

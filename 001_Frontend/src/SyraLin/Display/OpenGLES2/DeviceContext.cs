@@ -1,7 +1,6 @@
 using System;
 using OpenTK.Graphics.ES20;
 using SyraLin.Display.OpenGLES2.PipelineConfig;
-using OpenTK.Graphics;
 using System.Runtime.InteropServices;
 
 namespace SyraLin.Display.OpenGLES2

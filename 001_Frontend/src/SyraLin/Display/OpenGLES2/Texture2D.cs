@@ -228,8 +228,8 @@ namespace SyraLin.Display.OpenGLES2
 
 
 			// Each mip level halves the size, down to 1. Example: 100 >> 3 = 12.
-			int width = Math.Max(1, m_Width >> subResource);
-			int height = Math.Max(1, m_Height >> subResource);
+			int width = System.Math.Max(1, m_Width >> subResource);
+			int height = System.Math.Max(1, m_Height >> subResource);
 
 			switch (format)
 			{

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using IxraNia.Shared.Attributes;
 using SyraLin.Base;
-using SyraLin.Base.Attributes;
 using SyraLin.Control;
 using SyraLin.Display;
 using SyraLin.Math;

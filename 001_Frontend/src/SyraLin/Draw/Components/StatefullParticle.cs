@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using IxraNia.Shared.Attributes;
 using SyraLin.Display;
-using SyraLin.Draw.Materials;
 using SyraLin.Math;
 using SyraLin.Math.Attributes;
 using SyraLin.Math.Base;

@@ -1,5 +1,4 @@
 using System;
-using MagmaEngine.Attributes;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using SyraLin.Math;
@@ -13,7 +12,6 @@ using SyraLin.Display.Pipeline;
 using SyraLin.Base;
 using SyraLin.Scene;
 using System.ComponentModel;
-using ME = MagmaEngine;
 
 namespace SyraLin.Draw.Components
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using IxraNia.Shared.Attributes;
 using SyraLin.Display;
-using SyraLin.Draw.Default;
 using SyraLin.Math;
 using SyraLin.Math.Attributes;
 using SyraLin.Scene;

@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Views.InputMethods;
 using Android.Widget;
 using SyraLin.Display;
-using SyraLin.OpenGL;
 using SyraLin.Display.OpenGLES2;
 using Android.OS;
 using Magma.NUI;

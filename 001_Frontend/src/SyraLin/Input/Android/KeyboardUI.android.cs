@@ -1,4 +1,3 @@
-using Android.Animation;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -9,14 +8,11 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using SyraLin.Application;
-using MagmaEngine.Gui;
 using SyraLin.Math;
-using MagmaEngine.OpenGl;
 using OpenTK.Graphics.ES20;
 using System;
 using Magma.NUI;
 using SyraLin.Storage;
-using Debug = MagmaEngine.Log.Debug;
 
 namespace SyraLin.Input.Android
 {

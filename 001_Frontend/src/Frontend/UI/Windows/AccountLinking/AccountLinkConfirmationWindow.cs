@@ -1,7 +1,6 @@
 #region Using Directives
 
 using Frontend.Helper;
-using Frontend.UI.CustomMessageBoxUtil;
 using Magma.NUI.Events;
 using SyraLin.Util;
 using Magma.NUI.Proxy;

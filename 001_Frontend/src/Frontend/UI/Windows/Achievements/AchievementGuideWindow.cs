@@ -7,13 +7,10 @@ using Magma.NUI.Proxy;
 
 using SyraLin.Localization;
 
-using Frontend.Widgets;
 using Frontend.Achievements;
-using Frontend.Achievements.Achievement;
 using Frontend.Data;
 using Frontend.DataExtensions;
 using Frontend.UI.Util;
-using Frontend.NUI;
 using Frontend.View.Region.VisEntities;
 
 using GameStaticData;

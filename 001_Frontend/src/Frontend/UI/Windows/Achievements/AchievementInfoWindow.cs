@@ -12,7 +12,6 @@ using Frontend.UI.Util;
 using GameStaticData;
 
 using IdentityType = SyraLin.Identity.IdentityType;
-using Frontend.NUI;
 
 namespace Frontend.UI.Windows.Achievements
 {

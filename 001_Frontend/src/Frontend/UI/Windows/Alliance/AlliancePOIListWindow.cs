@@ -8,7 +8,6 @@ using GameStateServer;
 using SyraLin.Util;
 using GameState;
 using SyraLin.Network;
-using MagmaEngineGraphics.View;
 using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;

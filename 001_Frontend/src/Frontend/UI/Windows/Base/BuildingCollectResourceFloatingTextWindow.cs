@@ -4,15 +4,12 @@ using Frontend.UI.Windows;
 using Frontend.View;
 using SyraLin.Util;
 using SyraLin.Math;
-using SyraLin.Draw.Camera;
 using Magma.NUI.Proxy;
 using Magma.NUI;
 using Frontend.View.Base;
 using Frontend.View.Base.VisEntities;
 using Frontend.UI.Util;
-using Magma.Utils.Log;
 using Frontend.Data;
-using MagmaEngine.Log;
 
 namespace Frontend.UI.Windows.Base
 {	

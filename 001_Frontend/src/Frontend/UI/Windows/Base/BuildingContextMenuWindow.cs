@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using OpenTK.Input;
 using Frontend.Achievements;
 using Frontend.Data;
 using Frontend.UI.Util;

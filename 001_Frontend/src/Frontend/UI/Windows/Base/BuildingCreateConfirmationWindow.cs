@@ -1,4 +1,3 @@
-using Frontend.Localization;
 using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
@@ -12,9 +11,7 @@ using SyraLin.Util;
 using Frontend.DataExtensions;
 using Frontend.Helper;
 using SyraLin.Localization;
-using MagmaEngine.Visual.Raw;
 using System.Linq;
-using MagmaEngine.Exceptions;
 namespace Frontend.UI.Windows.Base
 {
 	/// <summary>

@@ -4,7 +4,6 @@ using Frontend.Achievements.StepConditions;
 using Frontend.Data;
 using Frontend.DataExtensions;
 using Frontend.Helper;
-using Frontend.Log;
 using Frontend.UI.Util;
 using GameState;
 using GameStaticData;

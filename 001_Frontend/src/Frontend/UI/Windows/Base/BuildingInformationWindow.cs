@@ -23,7 +23,6 @@ using Frontend.View.Base.VisEntities;
 using System.IO;
 
 using Time = Frontend.UI.Util.Time;
-using Frontend.View.Base.Effect3D;
 
 namespace Frontend.UI.Windows.Base
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Frontend.Data;
 using Frontend.DataExtensions;
-using Frontend.GameApp;
 using Frontend.UI.Util;
 using GameState;
 using GameStaticData;

@@ -9,7 +9,6 @@ using GameState;
 using Frontend.View;
 using Frontend.UI.Windows;
 using Frontend.UI.Windows.Shared;
-using Frontend.Controller;
 
 namespace Frontend.UI.Windows.Base {
 	/// <summary>

@@ -1,6 +1,4 @@
 using System.Linq;
-using NUICallbackOpenTK.Common;
-using MagmaEngine.Log;
 using SyraLin.Network;
 using SyraLin.Util;
 using Frontend.UI.Windows.Main;
@@ -10,7 +8,6 @@ using GameStaticData;
 using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
-using GameplaySimulation;
 using GameState;
 using SyraLin.IAP;
 using SyraLin.Localization;

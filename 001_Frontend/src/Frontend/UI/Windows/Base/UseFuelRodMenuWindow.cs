@@ -4,7 +4,6 @@ using System.Linq;
 using Frontend.Achievements;
 using Frontend.Achievements.StepConditions;
 using Frontend.Data;
-using Frontend.Data.DataManager;
 using Frontend.DataExtensions;
 using Frontend.Helper;
 using Frontend.MDExtensions;

@@ -3,7 +3,6 @@ namespace Frontend.UI.Windows.Combat
     using Magma.NUI;
     using Magma.NUI.Proxy;
     using SyraLin.Localization;
-    using MagmaEngine.SceneGraph;
     using SyraLin.Util;
     using System;
     using System.Runtime.CompilerServices;

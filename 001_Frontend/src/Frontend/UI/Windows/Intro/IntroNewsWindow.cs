@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DataAccess;
 using Frontend.Data;
 using Frontend.Data.Story;
 using Frontend.UI.Windows.News;

@@ -9,7 +9,6 @@ using SyraLin.Input;
 using SyraLin.Math;
 using Magma.NUI;
 using Magma.NUI.Proxy;
-using Magma.NUI.PropertyReflector;
 using Magma.NUI.Events;
 
 namespace Frontend.UI.Windows.Intro

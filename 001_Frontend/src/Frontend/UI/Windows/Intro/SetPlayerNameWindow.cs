@@ -6,7 +6,6 @@ using Magma.NUI.Events;
 using Magma.NUI.Proxy;
 using SimulationShared;
 using Magma.NUI;
-using Magma.NUI.Resource;
 using SyraLin.Localization;
 using Frontend.Data;
 using Frontend.View;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Frontend.View;
 using Magma.NUI;
 using Magma.NUI.Proxy;
-using Magma.NUI.Resource;
 using Frontend.UI.Util;
 
 namespace Frontend.UI.Windows.Inventory

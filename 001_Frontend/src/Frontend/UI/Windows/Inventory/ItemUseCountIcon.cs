@@ -2,7 +2,6 @@ using Magma.NUI;
 using Magma.NUI.Proxy;
 using MagmaEngine;
 using SyraLin.Math;
-using MagmaEngine.Timer;
 using GameStaticData;
 
 namespace Frontend.UI.Windows.Inventory

@@ -1,15 +1,11 @@
-using Assets.Scripts.Helper.LocalNotifications;
 using Frontend.Data;
 using Frontend.DataExtensions;
-using Frontend.GameState;
 using Frontend.Helper;
 using Frontend.UI.Util;
 using GameStaticData;
 using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
-using MagmaEngine.Binding;
-using MagmaEngine.Data;
 using SyraLin.Localization;
 using SyraLin.Network;
 using SyraLin.Util;

@@ -11,12 +11,9 @@ using Frontend.View;
 using MagmaEngine;
 using SyraLin.Math;
 using SyraLin.Util;
-using Magma.Common.Tools;
 using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
-using Frontend.View.Storyboard;
-using Magma.Common.Repositories;
 
 namespace Frontend.UI.Windows.News
 {

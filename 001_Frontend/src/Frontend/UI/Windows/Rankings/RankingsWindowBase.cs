@@ -1,12 +1,10 @@
 using Frontend.Data;
 using Frontend.Data.Rankings;
-using Frontend.Data.SmartFoxEventData;
 using Frontend.Helper;
 using Frontend.UI.Util;
 using Frontend.UI.Windows.Main;
 using SyraLin.Localization;
 using SyraLin.Math;
-using MagmaEngine.Sfs;
 using SyraLin.Util;
 using Magma.NUI;
 using Magma.NUI.Events;

@@ -1,6 +1,4 @@
 using Frontend.Data;
-using Frontend.Data.PlayerDataTypes;
-using Frontend.UI.Controller;
 using Frontend.UI.Windows.Main;
 using Magma.NUI;
 using SyraLin.Localization;

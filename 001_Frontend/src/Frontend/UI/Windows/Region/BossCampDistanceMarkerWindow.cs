@@ -1,4 +1,3 @@
-using Frontend.Data.Player.Artefact; 
 using Frontend.UI.Windows.Main;
 using SyraLin.Util;
 

@@ -1,6 +1,4 @@
-using Frontend.Data.Player.Artefact; 
 using Frontend.UI.Windows.Main;
-using Frontend.UI.Windows.TutorialGame;
 using GameStaticData;
 using SyraLin.Localization;
 using SyraLin.Math;

@@ -17,7 +17,6 @@ namespace Frontend.UI.Windows.Region
     using SyraLin.Math;
     using SyraLin.Util;
     using Magma.NUI;
-    using Magma.NUI.Animations;
     using Magma.NUI.Events;
     using Magma.NUI.Proxy;
     using MessengerFrontend;

@@ -35,9 +35,7 @@ using SyraLin.Util;
 
 using SimulationShared;
 using SimulationShared.Combat;
-using SimulationShared.TerritoryCalculator;
 using SimulationShared.Support;
-using SimulationShared.Objects;
 
 
 namespace Frontend.UI.Windows.Region

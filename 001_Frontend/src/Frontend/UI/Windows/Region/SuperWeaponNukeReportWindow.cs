@@ -1,7 +1,5 @@
 using System;
 
-using SimulationFramework;
-using SimulationFramework.Messages;
 using SimulationShared;
 
 using MagmaEngine;
@@ -19,7 +17,6 @@ using Frontend.Helper;
 using Frontend.UI;
 using Frontend.UI.Util;
 using Frontend.View;
-using Frontend.View.Regions;
 
 namespace Frontend.UI.Windows.Region
 {

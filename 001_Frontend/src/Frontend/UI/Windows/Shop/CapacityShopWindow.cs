@@ -4,7 +4,6 @@ using System.Linq;
 using Frontend.Data;
 using Frontend.DataExtensions;
 using Frontend.Helper;
-using Frontend.UI.Windows.Basic;
 using Frontend.UI.Windows.Main;
 using Magma.NUI;
 using Magma.NUI.Events;

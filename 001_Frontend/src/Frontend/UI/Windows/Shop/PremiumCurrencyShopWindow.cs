@@ -3,26 +3,20 @@ using System.Collections.Generic;
 using System.Linq;
 
 using MagmaEngine;
-using MagmaEngine.Audio;
 using SyraLin.Localization;
 using SyraLin.IAP;
 
 using Magma.NUI;
-using Magma.NUI.Elements;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
 
-using SimulationShared.Challenge;
 using SimulationShared.Shop;
 
 using Frontend;
 using Frontend.UI;
 using Frontend.Data;
-using Frontend.Data.Ads;
-using Frontend.UI.Windows.ShopItemInfos;
 using Frontend.UI.Util;
 using Frontend.DataExtensions;
-using FrontendShared.Callbacks;
 using SyraLin.Util;
 using Frontend.Helper;
 

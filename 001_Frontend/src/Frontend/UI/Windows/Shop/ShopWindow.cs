@@ -6,8 +6,6 @@ using SyraLin.Math;
 using Magma.NUI;
 using Magma.NUI.Proxy;
 
-using Frontend.Controller;
-using Frontend.Effect;
 
 namespace Frontend.UI.Windows.Shop
 {

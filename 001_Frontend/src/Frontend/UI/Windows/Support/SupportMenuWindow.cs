@@ -11,7 +11,6 @@ using Frontend.Achievements;
 using Frontend.Data;
 using Frontend.DataExtensions;
 using Frontend.Helper;
-using Frontend.Storage;
 using Frontend.UI.Util;
 using Frontend.UI.Windows.Main;
 using Frontend.View;

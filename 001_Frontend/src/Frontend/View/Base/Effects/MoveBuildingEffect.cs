@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using Frontend.View.Base.VisEntities;
 using MagmaEngine;
-using MagmaEngine.Audio;
 using SyraLin.Draw;
-using MagmaEngine.Loaders;
 using SyraLin.Math;
 using SyraLin.Scene;
-using MagmaEngine.Utilities;
 
 namespace Frontend.View.Base.Effects {
     /// <summary>

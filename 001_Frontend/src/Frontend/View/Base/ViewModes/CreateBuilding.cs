@@ -6,14 +6,12 @@ using GameState;
 
 using GameStaticData;
 
-using Helpshift;
 
 using MagmaEngine;
 using SyraLin.Localization;
 using SyraLin.Math;
 
 using Frontend.Achievements;
-using Frontend.Analytics;
 using Frontend.Data;
 using Frontend.DataExtensions;
 using Frontend.ExtensionMethods;

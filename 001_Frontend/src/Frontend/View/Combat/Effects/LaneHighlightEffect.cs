@@ -1,8 +1,5 @@
 using Frontend.Data;
-using Frontend.Debugging;
 using SyraLin.Math;
-using Frontend.Model.Combat;
-using Frontend.Model.Combat.InputOrders;
 using Frontend.View.Combat.VisEntities;
 
 namespace Frontend.View.Combat.Effects

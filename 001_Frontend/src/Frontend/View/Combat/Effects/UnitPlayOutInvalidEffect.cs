@@ -1,11 +1,6 @@
-using Frontend.Controller;
-using Frontend.Controller.Messages;
 using Frontend.Data;
-using Frontend.Networking;
 using Frontend.View.Combat.VisEntities;
-using Frontend.View.Movement;
 using Frontend.View.TerrainDecalSystem;
-using MagmaEngine.Components.Animation;
 using SyraLin.Draw;
 using SyraLin.Math;
 

@@ -6,7 +6,6 @@ using MagmaEngine;
 using SyraLin.Draw.Components;
 using SyraLin.Input;
 using SyraLin.Math;
-using NUI;
 
 namespace Frontend.View.Combat.ViewModes
 {

@@ -6,7 +6,6 @@ using GameStaticData;
 using Frontend.View.Combat;
 using Frontend.View.Combat.ViewModes;
 using Frontend.View.Combat.Effects;
-using Frontend.View.Dial;
 
 namespace Frontend.View.Combat.ViewModes
 {

@@ -1,7 +1,6 @@
 using Frontend.Sound;
 using Frontend.View.Camera;
 using Frontend.View.Combat.Effects.TacticalWeapons;
-using MagmaEngine.Effects;
 using SimulationShared;
 using SimulationShared.Combat;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using SyraLin.Math;
-using Graphics;
 using Frontend.View.TerrainDecalSystem;
 
 namespace Frontend.View.Combat.VisEntities

@@ -6,11 +6,9 @@ using SyraLin.Draw;
 using SyraLin.Math;
 using SyraLin.Math.Base;
 using SyraLin.Scene;
-using SyraLin.Scene.Animation;
 using SimulationShared.Combat;
 using SimulationShared.Combat.Math;
 using GameStaticData;
-using TracyAttributeLib;
 
 namespace Frontend.View.Combat.VisEntities
 {

@@ -1,7 +1,6 @@
 using SyraLin.Math;
 using Frontend.Data;
 using Frontend.View.TerrainDecalSystem;
-using Graphics;
 
 namespace Frontend.View.Combat.VisEntities
 {

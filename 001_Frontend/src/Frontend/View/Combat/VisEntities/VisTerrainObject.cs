@@ -3,7 +3,6 @@ using System;
 using SyraLin.Math;
 using SimulationShared.Combat;
 using GameStaticData;
-using MagmaEngine.Collision;
 using SyraLin.Scene;
 using SyraLin.Draw;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using GameStaticData;
 using MagmaEngine;
-using MagmaEngine.Collision;
 using SyraLin.Control;
 using SyraLin.Draw;
 using SyraLin.Math;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using SyraLin.Math;
 using SyraLin.Scene;
 using SyraLin.Draw;
-using SyraLin.Control.Receiver;
-using MagmaEngine.Collision;
 using SyraLin.Sound;
 
 using SimulationShared.Combat;

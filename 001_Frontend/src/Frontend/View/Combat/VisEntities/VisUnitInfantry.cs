@@ -3,8 +3,6 @@ using System;
 using SyraLin.Math;
 using SyraLin.Scene;
 using SyraLin.Draw;
-using SyraLin.Control.Receiver;
-using MagmaEngine.Collision;
 using SyraLin.Sound;
 
 using SimulationShared.Combat;

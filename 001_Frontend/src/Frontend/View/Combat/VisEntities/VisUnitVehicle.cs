@@ -2,7 +2,6 @@ namespace Frontend.View.Combat.VisEntities
 {
     using Frontend.View.Combat.Effects;
     using GameStaticData;
-    using MagmaEngine.Architecture.Main;
     using SyraLin.Draw;
     using SyraLin.Math;
     using SyraLin.Scene;

@@ -1,4 +1,3 @@
-using Frontend.View.ViewModes;
 
 namespace Frontend.View.Continent.ViewModes
 {

@@ -18,13 +18,8 @@ using GameStaticData;
 using Frontend.View.Region.Effects;
 using GameState;
 using Frontend.View.Region.Effects.Actions;
-using MagmaEngine.Effect;
-using Frontend.Events.Data.Specialevent;
-using Frontend.Data.Specialevent;
 using Frontend.DataExtensions;
-using Frontend.Services;
 using Frontend.UI.Util;
-using Frontend.UI.Windows.Common;
 
 
 

@@ -8,7 +8,6 @@ namespace Frontend.View.Region.ViewModes
     using Frontend.UI.Windows.Region;
     using Frontend.View.Camera;
     using Frontend.View.Region.Effects.SuperWeapons;
-    using Frontend.Views;
     using GameState;
     using MagmaEngine;
     using SyraLin.Input;
@@ -16,7 +15,6 @@ namespace Frontend.View.Region.ViewModes
     using SyraLin.Math;    
     using SyraLin.Network;
     using Frontend.Sound;
-    using MagmaEngine.Renderer.Interfaces;
 
     /// <summary>
     /// Targeting mode for a nuclear strike: the player drags a marker over the grid, the marker

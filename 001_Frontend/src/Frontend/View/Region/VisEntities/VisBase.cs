@@ -5,14 +5,10 @@ using SyraLin.Draw.UI;
 using SyraLin.Scene;
 using SyraLin.Draw.Action;
 using SyraLin.Math;
-using SyraLin.Math.Path;
-using MagmaEngine.System.View;
 using Frontend.Data;
 using Frontend.View.Region;
 using GameStaticData;
 using Frontend.View.Region.Markers;
-using SimulationShared.TerritoryCalculator;
-using MagmaEngine.Audio;
 using Frontend.View.Region.Effects;
 using SyraLin.Localization;
 

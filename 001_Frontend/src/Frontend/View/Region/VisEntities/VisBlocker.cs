@@ -1,7 +1,6 @@
 namespace Frontend.View.Region.VisEntities
 {
     using Frontend.Data;
-    using Frontend.Data.RegionMapSector;
     using Frontend.View.TerrainDecalSystem;
     using GameStaticData;   
     using MagmaEngine;

@@ -1,11 +1,9 @@
 namespace Frontend.View.Region.VisEntities
 {
     using Frontend.Data;
-    using Frontend.Data.RegionMapSector;
     using Frontend.Sound;
     using Frontend.UI.Windows.Region;
     using Frontend.View.Region.ViewModes;
-    using GameServer.Region;
     using GameState;
     using GameStaticData;
     using MagmaEngine;
@@ -15,7 +13,6 @@ namespace Frontend.View.Region.VisEntities
     using SyraLin.Network;
     using SyraLin.Scene;
     using Magma.NUI;
-    using MagmaEngine.NUI;
 
     /// <summary>
     /// Base for region map objects placed on a grid cell: it handles the selection highlight effect

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Frontend.View.Interfaces;
 using SyraLin.Draw.UI;
 using Frontend.View.Region.Effects;
 using SyraLin.Scene;

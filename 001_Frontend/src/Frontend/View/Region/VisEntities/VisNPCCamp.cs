@@ -9,15 +9,9 @@ using SyraLin.Draw;
 using SyraLin.Draw.UI;
 using SyraLin.Scene;
 using SyraLin.Draw.Action;
-using SyraLin.Draw.UI.Layout;
-using MagmaEngine.Action;
-using MagmaEngine.Enumerable;
-using MagmaEngine.Utility;
-using MagmaEngine.Collections;
 using SyraLin.Localization;
 
 using GameStaticData;
-using GameStaticData.CRCs;
 
 using Frontend.View.Region.Effects;
 using Frontend.Data;

@@ -1,11 +1,9 @@
 using System;
-using Frontend.View.Interfaces;
 using SyraLin.Scene;
 using SyraLin.Draw.UI;
 using SyraLin.Math;
 using MagmaEngine;
 using Frontend.View.Region.Effects;
-using Frontend.View.Events;
 using SyraLin.Draw.Action;
 
 namespace Frontend.View.Region.VisEntities

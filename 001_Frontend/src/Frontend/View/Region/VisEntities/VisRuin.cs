@@ -14,7 +14,6 @@ using SyraLin.Localization;
 using SyraLin.Math;
 using SyraLin.Scene;
 
-using SimulationShared.TerritoryCalculator;
 
 namespace Frontend.View.Region.VisEntities
 {

@@ -2,7 +2,6 @@ using System;
 using SyraLin.Display.OpenGLES2;
 using SyraLin.Display.OpenGLES2.PipelineConfig;
 using SyraLin.Display.Pipeline;
-using MagmaEngine.IO;
 using Stateless = SyraLin.Display.OpenGLES2.StatelessParticles;
 using SyraLin.Display;
 

@@ -7,14 +7,12 @@ using Frontend.Data;
 using Frontend.DataExtensions;
 using Frontend.UI.Windows;
 using GameState;
-using ShopSimulation;
 using SyraLin.Math;
 using SyraLin.Localization;
 using GameStaticData;
 using Frontend.UI.Util;
 using Frontend.View.Base.VisEntities;
 using Frontend.UI.Windows.Main;
-using Frontend.Interaction;
 using Frontend.Data.Story;
 using SimulationShared;
 

@@ -2,23 +2,17 @@ using GameStaticData;
 using SyraLin.Util;
 using Frontend.Data;
 using Frontend.Helper;
-using Frontend.Server;
 using Frontend.UI;
-using Frontend.UI.VisualEffects;
 using Frontend.UI.Windows;
 using Frontend.UI.Windows.Combat;
 using Frontend.View;
-using Frontend.View.FXPrimitives;
-using Frontend.View.ViewElements.Combat;
 using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
 using AnimationProxy = Magma.NUI.Proxy.AnimationProxy;
 using LabelProxy = Calligraph.Nodes.LabelProxy;
 using MagmaEngine;
-using Magma.NUI.GameCenter;
 using Frontend.Achievements;
-using Frontend.Actions;
 
 namespace Frontend.UI.Windows.Combat.UnitBarWindow
 {

@@ -1,12 +1,9 @@
 namespace Frontend.View.Base.Effects.Flocs {
     using GameStaticData;
-    using Frontend.View.Skeletons;
     using SyraLin.Math;
     using Frontend.View.AutoPilots;
     using System;
-    using Frontend.View.AutoPilots.SeekAvoid;
     using System.Collections.Generic;
-    using MagmaEngine.FX;
     using SyraLin.Draw;
     using SyraLin.Math.Paths;
     using Frontend.ExtensionMethods;

@@ -5,7 +5,6 @@ using SyraLin.Base;
 using SyraLin.Scene;
 using SyraLin.Util;
 using SyraLin.Math;
-using SyraLin.Scene.Shapes;
 
 namespace Frontend.View.Combat.Effects.Impacts
 {

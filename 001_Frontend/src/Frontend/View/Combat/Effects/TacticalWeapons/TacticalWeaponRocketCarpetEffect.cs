@@ -1,13 +1,8 @@
 using SyraLin.Draw;
 using SyraLin.Math;
-using SyraLin.Draw.Effect.Display;
 using Frontend.Data;
-using Frontend.Data.Misc;
 using Frontend.ExtensionMethods;
-using SyraLin.Draw.Effect.Filter;
-using MagmaEngine.Helpers.Random;
 using Frontend.View.Combat.Effects.Impacts;
-using Frontend.Data.Staggering;
 
 namespace Frontend.View.Combat.Effects.TacticalWeapons
 {

@@ -2,7 +2,6 @@ namespace Frontend.View.Region.Effects.Actions {
     using System;
     using System.Collections.Generic;
     using Frontend.View.Region.VisEntities;
-    using SyraLin.Base.Main;
     using SyraLin.Draw;
     using SyraLin.Math;
     using SyraLin.Math.Base;
