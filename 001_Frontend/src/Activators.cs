@@ -1,3 +1,6 @@
+using SyraLin.Display.OpenGLES2;
+using SyraLin.Display.OpenGLES2.StatelessParticles;
+
 /// <summary>
 /// Registers the billboard pipeline factory with the device; deviceAPI is read but not used.
 /// </summary>

@@ -102,6 +102,40 @@ public partial class Base : IMaterial
 		}
 	}
 
+	/// <summary>
+	/// A texture given directly drops the stored path, so Clone shares it instead of reloading.
+	/// </summary>
+	public void SetTexture(int slot, ITexture texture)
+	{
+		switch (slot)
+		{
+		case 0: m_DiffuseMapPath = string.Empty; break;
+		case 1: m_DiffuseRampMapPath = string.Empty; break;
+		case 2: m_ParameterMapPath = string.Empty; break;
+		default: return;
+		}
+		TextureLoaded(texture, slot);
+	}
+
+	/// <summary>
+	/// All other pipeline values come from instance data in Apply, so only the textures are
+	/// carried over: reloaded by path, or shared when set directly.
+	/// </summary>
+	public IMaterial Clone(ResourceManager manager)
+	{
+		Base mtl = new Base(manager.Device);
+		string[] paths = { m_DiffuseMapPath, m_DiffuseRampMapPath, m_ParameterMapPath };
+		ITexture[] textures = { m_DiffuseMap, m_DiffuseRampMap, m_ParameterMap };
+		for (int slot = 0; slot < 3; ++slot)
+		{
+			if (!string.IsNullOrEmpty(paths[slot]))
+				mtl.SetTexture(slot, manager, paths[slot]);
+			else if (textures[slot] != null)
+				mtl.SetTexture(slot, textures[slot]);
+		}
+		return mtl;
+	}
+
 	public void SetByHashId(uint tag, Object value)
 	{
 

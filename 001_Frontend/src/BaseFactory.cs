@@ -64,7 +64,7 @@ public class BaseFactory : Factory
 		return -1;
 	}
 
-	public virtual int GetParameterSlot (string name)
+	public override int GetParameterSlot (string name)
 	{
 		switch (name)
 		{

@@ -355,7 +355,7 @@ void main()
         }
     }
 
-    public virtual int GetParameterSlot(string name)
+    public override int GetParameterSlot(string name)
     {
         switch (name)
         {

@@ -4,7 +4,7 @@ public static partial class MDLoader {
   /// reference index. Every field is read in the exact order and width the writer used. A single
   /// mismatch shifts all later reads, and nothing detects the misalignment.
   /// </summary>
-  private static GameStaticData.MDCombat ReadMDCombat(System.IO.BinaryReader reader, object[] references) {
+  private static GameStaticData.MDCombat LoadOldMDCombat(System.IO.BinaryReader reader, object[] references) {
 	// Tag byte meanings: 0 is null, 1 is a back-reference to an item already loaded, and any other
 	// value is followed by inline data. Values 2 through 255 all take the inline path.
 	switch (reader.ReadByte()) {
@@ -68,10 +68,10 @@ public static partial class MDLoader {
 	}
   }
   /// <summary>
-  /// Reads one MDGlobals record with the same tag scheme as ReadMDCombat. The large inline block
+  /// Reads one MDGlobals record with the same tag scheme as LoadOldMDCombat. The large inline block
   /// must match the writer field for field.
   /// </summary>
-  private static GameStaticData.MDGlobals ReadMDGlobals(System.IO.BinaryReader reader, object[] references) {
+  private static GameStaticData.MDGlobals LoadMDGlobals_FrontendCommon_V88(System.IO.BinaryReader reader, object[] references) {
 	switch (reader.ReadByte()) {
 		case 0: {
 			return null;
@@ -180,7 +180,7 @@ public static partial class MDLoader {
   /// back-reference inside one of them can only point at something already loaded, so the sequence
   /// below also sets which items may be referenced later.
   /// </summary>
-  private static GameStaticData.MDMain ReadMDMain(System.IO.BinaryReader reader, object[] references) {
+  private static GameStaticData.MDMain LoadMDMain_OldBinaryFormat(System.IO.BinaryReader reader, object[] references) {
 	switch (reader.ReadByte()) {
 		case 0: {
 			return null;
@@ -233,7 +233,7 @@ public static partial class MDLoader {
   /// <summary>
   /// Reads one MDPlayerTechLevel record with the same 0/1/inline tag scheme.
   /// </summary>
-  private static GameStaticData.MDPlayerTechLevel ReadMDPlayerTechLevel(System.IO.BinaryReader reader, object[] references) {
+  private static GameStaticData.MDPlayerTechLevel LoadMDPlayerTechLevelLegacy(System.IO.BinaryReader reader, object[] references) {
 	switch (reader.ReadByte()) {
 		case 0: {
 			return null;
@@ -268,7 +268,7 @@ public static partial class MDLoader {
   /// <summary>
   /// Reads one MDResourceExchange record with the same tag scheme.
   /// </summary>
-  private static GameStaticData.MDResourceExchange ReadMDResourceExchange(System.IO.BinaryReader reader, object[] references) {
+  private static GameStaticData.MDResourceExchange LoadMDResourceExchangeLegacy(System.IO.BinaryReader reader, object[] references) {
 	switch (reader.ReadByte()) {
 		case 0: {
 			return null;
@@ -292,7 +292,7 @@ public static partial class MDLoader {
   /// <summary>
   /// Reads one MDResourceType record with the same tag scheme.
   /// </summary>
-  private static GameStaticData.MDResourceType ReadMDResourceType(System.IO.BinaryReader reader, object[] references) {
+  private static GameStaticData.MDResourceType LoadMDResourceTypeLegacy(System.IO.BinaryReader reader, object[] references) {
 	switch (reader.ReadByte()) {
 		case 0: {
 			return null;
@@ -319,7 +319,7 @@ public static partial class MDLoader {
   /// Reads a polymorphic list of achievement conditions. Each element is stored as a type-name
   /// string followed by that type's tagged record.
   /// </summary>
-  private static System.Collections.Generic.List<GameStaticData.MDAchievementCondition> ReadList_1_MDAchievementCondition(System.IO.BinaryReader reader, object[] references) {
+  private static System.Collections.Generic.List<GameStaticData.MDAchievementCondition> LoadList_1_MDAchievementCondition_old(System.IO.BinaryReader reader, object[] references) {
 	switch (reader.ReadByte()) {
 		case 0: {
 			return null;
@@ -529,9 +529,9 @@ public static partial class MDLoader {
   }
   /// <summary>
   /// Reads a polymorphic list of guided-achievement step conditions. It uses the same count,
-  /// type-name, and record layout as ReadList_1_MDAchievementCondition.
+  /// type-name, and record layout as LoadList_1_MDAchievementCondition_old.
   /// </summary>
-  private static System.Collections.Generic.List<GameStaticData.MDGuidedAchievementStepCondition> ReadList_1_MDGuidedAchievementStepCondition(System.IO.BinaryReader reader, object[] references) {
+  private static System.Collections.Generic.List<GameStaticData.MDGuidedAchievementStepCondition> LoadList_1_MDGuidedAchievementStepCondition_Original(System.IO.BinaryReader reader, object[] references) {
 	switch (reader.ReadByte()) {
 		case 0: {
 			return null;

@@ -861,7 +861,7 @@ public static partial class MDLoader
 	/// Keyed collections use the same marker byte and type-name scheme as the lists; the key for
 	/// each entry is not read from the stream, so it must come from the element itself when added.
 	/// </summary>
-	static MDCollection<ERegionObjectType, MDRegionObject> LoadMDCollection_2_ERegionObjectType_MDRegionObject(BinaryReader reader, object[] references)
+	static MDCollection<ERegionObjectType, MDRegionObject> LoadOldMDCollection_2_ERegionObjectType_MDRegionObject(BinaryReader reader, object[] references)
 	{
 		switch (reader.ReadByte())
 		{
@@ -913,7 +913,7 @@ public static partial class MDLoader
 		return listOfOBJECTS;
 	}
 	
-	static MDCollection<ETacticalWeapon, MDTacticalWeapon> LoadMDCollection_2_ETacticalWeapon_MDTacticalWeapon(BinaryReader reader, object[] references)
+	static MDCollection<ETacticalWeapon, MDTacticalWeapon> LoadOldMDCollection_2_ETacticalWeapon_MDTacticalWeapon(BinaryReader reader, object[] references)
 	{
 		switch (reader.ReadByte())
 		{

@@ -688,7 +688,7 @@ public static partial class MDLoader
 		// The version flag is checked before any byte is consumed, because the old layout has its
 		// own leading marker and field order; reading the marker here first would shift every
 		// later read by one byte.
-		if (Game.Frontend.Version.UseOldVersion)
+		if (Frontend.Version.UseOldVersion)
 		{
 			return LoadMDMain_OldBinaryFormat(reader, references);
 		}

@@ -48,6 +48,14 @@ public static partial class MDLoader
 	}
 
 	/// <summary>
+	/// The old build's file has its own signature; its root loader reads the rest.
+	/// </summary>
+	private static GameStaticData.MDMain LoadOld(System.IO.BinaryReader reader)
+	{
+		return LoadMDFileStructureRootBaked(reader);
+	}
+
+	/// <summary>
 	/// Reads one shared table entry: an Int32 type code followed by that type's body. The code must
 	/// be 0 to 4, and any other value throws. Entries are loaded with a null reference array, so a
 	/// tag-1 reference nested inside a shared entry would index null and throw

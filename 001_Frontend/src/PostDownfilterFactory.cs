@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using SyraLin.Display;
 using SyraLin.Display.OpenGLES2;
+using PipelineConfig = SyraLin.Display.OpenGLES2.PipelineConfig;
 using SyraLin.Math;
 
 public class PostDownfilterFactory : PipelineConfig.Factory

@@ -1,6 +1,7 @@
 using System;
 using SyraLin.Display;
 using SyraLin.Display.OpenGLES2;
+using PipelineConfig = SyraLin.Display.OpenGLES2.PipelineConfig;
 using SyraLin.Math;
 
 public class PostDownfilterInstance : PipelineConfig.Instance

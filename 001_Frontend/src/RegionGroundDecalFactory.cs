@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Text;
 using SyraLin.Display.Pipeline;
 using SyraLin.Display.OpenGLES2;
+using PipelineConfig = SyraLin.Display.OpenGLES2.PipelineConfig;
 using SyraLin.Math;
 
 public class RegionGroundDecalFactory : PipelineConfig.Factory

@@ -1,5 +1,6 @@
 using SyraLin.Display;
 using SyraLin.Display.OpenGLES2;
+using PipelineConfig = SyraLin.Display.OpenGLES2.PipelineConfig;
 using SyraLin.Display.Pipeline;
 using SyraLin.Math;
 

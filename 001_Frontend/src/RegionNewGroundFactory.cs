@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Text;
 using SyraLin.Display;
 using SyraLin.Display.OpenGLES2;
+using PipelineConfig = SyraLin.Display.OpenGLES2.PipelineConfig;
 using SyraLin.Math;
 using OpenTK.Graphics.ES20;
 
@@ -622,7 +623,7 @@ public class RegionNewGroundFactory : PipelineConfig.Factory
 		}
 	}
 
-	public virtual int GetTextureSlot(string name)
+	public override int GetTextureSlot(string name)
 	{
 		switch (name)
 		{
@@ -665,7 +666,7 @@ public class RegionNewGroundFactory : PipelineConfig.Factory
 		}
 		return -1;
 	}
-	public virtual int GetParameterIndex(string name)
+	public override int GetParameterSlot(string name)
 	{
 		switch (name)
 		{

@@ -1,4 +1,5 @@
 using SyraLin.Display;
+using SyraLin.Display.OpenGLES2;
 
 
 /// <summary>

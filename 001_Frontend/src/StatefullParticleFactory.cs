@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using OpenTK.Graphics.ES20;
-using MagmaEngine;
 using SyraLin.Display;
 using SyraLin.Display.Pipeline;
 using SyraLin.Display.OpenGLES2;
@@ -93,7 +92,7 @@ public class StatefullParticleFactory : Factory
  
     public override string Name { get { return "StatefullParticle"; } }
 
-    public virtual int GetParameterIndex( string name )
+    public override int GetParameterSlot( string name )
     {
         switch( name )
         {

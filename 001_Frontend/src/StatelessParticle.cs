@@ -633,4 +633,11 @@ public class StatelessParticle : IMaterial
     }
   }
 
+
+	private ITexture m_Texture;
+	private string m_TexturePath;
+	private ITexture m_ParamTexture;
+	private string m_ParamTexturePath;
+
+	private IStatelessParticle m_COLORPipeline;
 }

@@ -437,7 +437,7 @@ void main()
 		}
 	}
 
-	public virtual int GetParameterIndex(string name)
+	public override int GetParameterSlot(string name)
 	{
 		switch (name)
 		{

@@ -1,5 +1,4 @@
 using ES2 = OpenTK.Graphics.ES20;
-using MagmaEngine;
 using SyraLin.Display;
 using SyraLin.Display.OpenGLES2;
 using SyraLin.Display.Pipeline;

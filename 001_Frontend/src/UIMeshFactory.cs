@@ -95,7 +95,7 @@ public class UIMeshFactory : global::SyraLin.Display.OpenGLES2.PipelineConfig.Fa
 		return -1;
 	}
 
-	public virtual int GetParameterSlot( string name )
+	public override int GetParameterSlot( string name )
 	{
 		switch ( name )
 		{

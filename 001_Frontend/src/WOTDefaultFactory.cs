@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Text;
 using OpenTK.Graphics.ES20;
 using SyraLin.Display.OpenGLES2;
+using PipelineConfig = SyraLin.Display.OpenGLES2.PipelineConfig;
 using SyraLin.Math;
 
 public class WOTDefaultFactory : PipelineConfig.Factory
@@ -652,7 +653,7 @@ void main()
 ";
         }
     }
-    public virtual int SamplerStageFromName(string name) {
+    public override int GetTextureSlot(string name) {
         switch(name) {
             case "DiffuseMap":
                 return (int)WOTDefaultInstance.SamplerStages.DiffuseMap;
@@ -671,7 +672,7 @@ void main()
         }
         return -1;
     }
-    public virtual int ParameterRegisterFromName(string name) {
+    public override int GetParameterSlot(string name) {
         switch(name) {
             case "ObjectToWorld":
                 return 0;

@@ -143,7 +143,7 @@ namespace AndroidApp
 			if( !string.IsNullOrEmpty( Frontend.Global.c_AdjustAppToken ) )
 			{
 				AdjustConfig config = new AdjustConfig( this, Frontend.Global.c_AdjustAppToken, "production" );
-				Adjust.OnCreate( config );
+				Com.Adjust.Sdk.Adjust.OnCreate( config );
 			}
 #endregion
 
@@ -228,7 +228,7 @@ namespace AndroidApp
 				if( !string.IsNullOrEmpty( Frontend.Global.c_AdjustAppToken ) )
 				{
 					AdjustEvent adjEvent = new AdjustEvent( Frontend.Global.c_AdjustAppToken_Install );
-					Adjust.TrackEvent( adjEvent );		
+					Com.Adjust.Sdk.Adjust.TrackEvent( adjEvent );		
 				}
 			}
 #endregion	
@@ -301,7 +301,7 @@ namespace AndroidApp
 			{
 				try
 				{
-					var bitmap = global::Android.Graphics.BitmapFactory.DecodeResource( Resources, Resource.Drawable.Splash, decodeOptions );			
+					var bitmap = global::Android.Graphics.BitmapFactory.DecodeResource( Resources, Resource.Drawable.splash, decodeOptions );			
 					m_Splash.SetImageBitmap( bitmap );
 				}
 				catch(OutOfMemoryError)
@@ -366,7 +366,7 @@ namespace AndroidApp
 #region Adjust Pause Behaviour
 			if( !string.IsNullOrEmpty( Frontend.Global.c_AdjustAppToken ) )
 			{
-				Adjust.OnPause();		
+				Com.Adjust.Sdk.Adjust.OnPause();		
 			}
 #endregion
 
@@ -473,7 +473,7 @@ namespace AndroidApp
 #region Adjust Resume Behaviour
 			if( !string.IsNullOrEmpty( Frontend.Global.c_AdjustAppToken ) )
 			{
-				Adjust.OnResume();
+				Com.Adjust.Sdk.Adjust.OnResume();
 			}
 #endregion
 			
@@ -485,7 +485,7 @@ namespace AndroidApp
 			// ADjust needs tracking.OnResume even if isAnalyticsDisabled,
 			// so we need to do this TWICE!!!
 #region Adjust Resume Behaviour
-			Adjust.OnResume();
+			Com.Adjust.Sdk.Adjust.OnResume();
 #endregion
 
 #region Chartboost OnResume Behaviour

@@ -653,6 +653,7 @@ namespace AndroidApp {
 			public const int powered_by_google_dark = 2130837699;
 			public const int powered_by_google_light = 2130837700;
 			public const int splash = 2130837701;
+			public const int error = 2130837702;
 			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MagmaEngine;
 using SyraLin.Config;
 using SyraLin.Base;
 using SyraLin.Storage;
@@ -566,6 +565,22 @@ namespace Frontend
 		#region Init Methodes
 
 		#region Device Init
+		/// <summary>
+		/// The engine's init entry (GL thread, after InitAudio): sets up the device side.
+		/// </summary>
+		public override void BeginInit(IDevice _device)
+		{
+			InitDevice(_device);
+		}
+
+		/// <summary>
+		/// The engine's per-frame entry after EndInit.
+		/// </summary>
+		public override void NextFrame(ISwapChain _swapChain, IDeviceContext _context)
+		{
+			RenderFrame(_swapChain, _context);
+		}
+
 		/// <summary>
 		/// Must run after the constructor and before BeforeFirstFrame. It creates the resource
 		/// manager, the UI renderer and the NUI bindings that later steps use directly.

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using SyraLin.Identity;
-using MagmaEngine;
 using Android.OS;
 using Android.Support.V4.App;
 using SyraLin.Config;

@@ -20,6 +20,14 @@ namespace Frontend
         public static int ResetCounter;
 
         /// <summary>
+        /// The builds SwitchToVersion accepts, oldest first, so the newest is the last entry.
+        /// </summary>
+        public static int[] GetSupportedVersions()
+        {
+            return new int[] { 65798, 68470 };
+        }
+
+        /// <summary>
         /// Returns true and applies the build only for 68470 or 65798. Any other value returns
         /// false and leaves the Version fields untouched. A later call with the current build still
         /// runs the full reset and restart.

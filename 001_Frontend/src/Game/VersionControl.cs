@@ -91,6 +91,29 @@ namespace Game
             }
         }
 
+        /// <summary>
+        /// Binds the engine to the activity before anything runs: the engine's main activity, the
+        /// config containers (Frontend.Application reads them in its constructor), the system
+        /// information, billing and downloads, and the HD lists. Starts the splash clock.
+        /// </summary>
+        public VersionControl(Android.App.Activity _activity, IVersionHost _host)
+        {
+            m_Activity = _activity;
+            m_Host = _host;
+            m_StartTime = Environment.TickCount;
+
+            SyraLin.Application.Application.SetMainActivity(m_Activity);
+            Frontend.Application.InitConfig();
+            SyraLin.Config.SystemConfiguration.SetAndroidContext(m_Activity);
+            SyraLin.IAP.IAPManager.Init(m_Activity);
+            SyraLin.Network.DownloadManager2.SetActivity(m_Activity);
+
+            // Large screens start halved; a device or GPU on the HD lists gets full resolution
+            // once the GL device is known (SwapChainOnReady).
+            LoadHDWhiteList();
+            m_CheckUpscale = true;
+        }
+
         public void OnCreate()
         {
             m_DisplayMetrics = new Android.Util.DisplayMetrics();

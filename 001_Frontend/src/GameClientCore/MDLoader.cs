@@ -6,8 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace GameClientCore
-{
     public static partial class MDLoader
     {
         #region Support legacy serialization
@@ -15,7 +13,7 @@ namespace GameClientCore
         /// Reads a list written with a one-byte tag: 0 means null, 1 means a back-reference into
         /// the shared references table, and any other value means the list follows inline.
         /// </summary>
-        private static List<MDItemEffectBase> LoadListOfMDItemEffectBase(BinaryReader reader, Object[] references)
+        private static List<MDItemEffectBase> LoadList_1_MDItemEffectBase_Original(BinaryReader reader, Object[] references)
         {
             switch (reader.ReadByte())
             {
@@ -81,7 +79,7 @@ namespace GameClientCore
         /// Uses the same tag scheme as the effect list: 0 is null, 1 is a back-reference, and
         /// anything else means the list follows inline.
         /// </summary>
-        private static List<MDStoryModifier> LoadListOfMDStoryModifier(BinaryReader reader, Object[] references)
+        private static List<MDStoryModifier> LoadList_1_MDStoryModifier_Original(BinaryReader reader, Object[] references)
         {
             switch (reader.ReadByte())
             {
@@ -116,4 +114,3 @@ namespace GameClientCore
         }
         #endregion
     }
-}

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MagmaEngine;
 using SyraLin.Network;
 using System.IO;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MagmaEngine;
 using SyraLin.Network;
 using System.IO;
 

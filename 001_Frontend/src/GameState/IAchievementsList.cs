@@ -19,4 +19,11 @@ namespace GameState
         event Change OnChange;
 
     }
+
+    /// <summary>
+    /// Client-side view of the IAchievementsList server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IAchievementsListChangeable : IAchievementsList, SyraLin.Network.ISync
+    {
+    }
 }

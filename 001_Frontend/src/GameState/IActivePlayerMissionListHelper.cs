@@ -49,4 +49,18 @@ namespace GameState
         /// </summary>
         event Change OnChange;
     }
+
+    /// <summary>
+    /// Client-side view of the IPlayerMission server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IPlayerMissionChangeable : IPlayerMission, SyraLin.Network.ISync
+    {
+    }
+
+    /// <summary>
+    /// Client-side view of the IPlayerMissionListHelper server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IPlayerMissionListHelperChangeable : IPlayerMissionListHelper, SyraLin.Network.ISync
+    {
+    }
 }

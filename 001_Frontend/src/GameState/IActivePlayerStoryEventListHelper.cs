@@ -25,4 +25,18 @@ namespace GameState
 
         event Change OnChange;
     }
+
+    /// <summary>
+    /// Client-side view of the IPlayerStoryEvent server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IPlayerStoryEventChangeable : IPlayerStoryEvent, SyraLin.Network.ISync
+    {
+    }
+
+    /// <summary>
+    /// Client-side view of the IPlayerStoryEventListHelper server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IPlayerStoryEventListHelperChangeable : IPlayerStoryEventListHelper, SyraLin.Network.ISync
+    {
+    }
 }

@@ -3,7 +3,7 @@ namespace GameState
     /// <summary>
     /// Interface for the manipulation of the alliance data by the UI.
     /// </summary>
-    public interface IAllianceChangeable : IAlliance
+    public interface IAllianceChangeable : IAlliance, SyraLin.Network.ISync
     {
         /// <summary>
         /// Sets the alliance name.

@@ -24,4 +24,11 @@ namespace GameState
         event Change OnChange;
 
     }
+
+    /// <summary>
+    /// Client-side view of the IAllianceRelation server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IAllianceRelationChangeable : IAllianceRelation, SyraLin.Network.ISync
+    {
+    }
 }

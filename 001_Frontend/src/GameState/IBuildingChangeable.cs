@@ -4,7 +4,7 @@ namespace GameState
     /// Adds manipulation access to the IBuilding interface. It is introduced to handle the conception
     /// of client and server states.
     /// </summary>
-    public interface IBuildingChangeable : IBuilding
+    public interface IBuildingChangeable : IBuilding, SyraLin.Network.ISync
     {
         /// <summary>
         /// Setters the client uses to apply local building changes before the next server update.

@@ -23,4 +23,11 @@ namespace GameState
         event Change OnChange;
 
     }
+
+    /// <summary>
+    /// Client-side view of the IItem server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IItemChangeable : IItem, SyraLin.Network.ISync
+    {
+    }
 }

@@ -182,4 +182,11 @@ namespace GameState
         /// </summary>
         event Change OnChange;
     }
+
+    /// <summary>
+    /// Client-side view of the INPCBase server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface INPCBaseChangeable : INPCBase, SyraLin.Network.ISync
+    {
+    }
 }

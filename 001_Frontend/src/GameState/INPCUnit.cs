@@ -39,4 +39,11 @@ namespace GameState
         /// </summary>
         event Change OnChange;
     }
+
+    /// <summary>
+    /// Client-side view of the INPCUnit server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface INPCUnitChangeable : INPCUnit, SyraLin.Network.ISync
+    {
+    }
 }

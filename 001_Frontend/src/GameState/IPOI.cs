@@ -27,4 +27,11 @@ namespace GameState
         /// </summary>
         long AllianceId { get; }
     }
+
+    /// <summary>
+    /// Client-side view of the IPOI server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IPOIChangeable : IPOI, SyraLin.Network.ISync
+    {
+    }
 }

@@ -24,6 +24,13 @@ namespace GameState
 
         event Change OnChange;
     }
+
+    /// <summary>
+    /// Client-side view of the IPlayerFTUE server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IPlayerFTUEChangeable : IPlayerFTUE, SyraLin.Network.ISync
+    {
+    }
 }
 namespace GameStaticData
 {

@@ -27,4 +27,11 @@ namespace GameState
 
         event Change OnChange;
     }
+
+    /// <summary>
+    /// Client-side view of the IServerInfo server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IServerInfoChangeable : IServerInfo, SyraLin.Network.ISync
+    {
+    }
 }

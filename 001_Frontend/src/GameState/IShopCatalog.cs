@@ -11,4 +11,11 @@ namespace GameState
 
         event Change OnChange;
     }
+
+    /// <summary>
+    /// Client-side view of the IShopCatalog server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IShopCatalogChangeable : IShopCatalog, SyraLin.Network.ISync
+    {
+    }
 }

@@ -27,4 +27,11 @@ namespace GameState
 
         event Change OnChange;
     }
+
+    /// <summary>
+    /// Client-side view of the ISpecialCamp server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface ISpecialCampChangeable : ISpecialCamp, SyraLin.Network.ISync
+    {
+    }
 }

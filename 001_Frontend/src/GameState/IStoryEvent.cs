@@ -29,4 +29,11 @@ namespace GameState
 
         event Change OnChange;
     }
+
+    /// <summary>
+    /// Client-side view of the IStoryEvent server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IStoryEventChangeable : IStoryEvent, SyraLin.Network.ISync
+    {
+    }
 }

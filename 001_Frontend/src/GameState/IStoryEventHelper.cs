@@ -12,4 +12,11 @@ namespace GameState
 
         event Change OnChange;
     }
+
+    /// <summary>
+    /// Client-side view of the IStoryEventHelper server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IStoryEventHelperChangeable : IStoryEventHelper, SyraLin.Network.ISync
+    {
+    }
 }

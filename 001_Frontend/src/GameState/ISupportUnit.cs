@@ -27,4 +27,18 @@ namespace GameState
 
         event Change OnChange;
     }
+
+    /// <summary>
+    /// Client-side view of the ISupportReward server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface ISupportRewardChangeable : ISupportReward, SyraLin.Network.ISync
+    {
+    }
+
+    /// <summary>
+    /// Client-side view of the ISupportUnit server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface ISupportUnitChangeable : ISupportUnit, SyraLin.Network.ISync
+    {
+    }
 }

@@ -41,4 +41,18 @@ namespace GameState
         GameState.INPCBase GetNPCBases(long index);
         GameState.IAlliance GetAlliances(long index);
     }
+
+    /// <summary>
+    /// Client-side view of the ITime server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface ITimeChangeable : ITime, SyraLin.Network.ISync
+    {
+    }
+
+    /// <summary>
+    /// Client-side view of the IWorld server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IWorldChangeable : IWorld, SyraLin.Network.ISync
+    {
+    }
 }

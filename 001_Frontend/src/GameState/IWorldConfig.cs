@@ -36,4 +36,11 @@ namespace GameState
 
         byte StoryEventPriorityFilter { get; }
     }
+
+    /// <summary>
+    /// Client-side view of the IWorldConfig server entity; the client object syncs it from its shadow.
+    /// </summary>
+    public interface IWorldConfigChangeable : IWorldConfig, SyraLin.Network.ISync
+    {
+    }
 }

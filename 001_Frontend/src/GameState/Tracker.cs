@@ -46,6 +46,26 @@ namespace GameState
             Frontend.VersionManager.ResetCounter++;
         }
 
+        /// <summary>
+        /// Called by Frontend.VersionManager on a build switch: empty tracker lists, as the field
+        /// initializers set them up.
+        /// </summary>
+        public static void VersionChangeReset()
+        {
+            InitializeCaches();
+            IncrementResetCounter();
+        }
+
+        public static void VersionChangeRestart()
+        {
+            InitializeCaches();
+        }
+
+        public static void VersionChangeInit()
+        {
+            InitializeCaches();
+        }
+
         protected Tracker(byte[] key, TrackerMethod callback)
         {
             m_Key = key;

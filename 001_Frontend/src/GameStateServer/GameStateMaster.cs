@@ -3,7 +3,6 @@ using System.Linq;
 
 using Simulation;
 using Simulation.Communication;
-using MagmaEngine;
 using SyraLin.Network;
 
 namespace GameStateServer

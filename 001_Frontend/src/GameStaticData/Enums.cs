@@ -782,6 +782,7 @@ namespace GameStaticData
         MarthaLedbetter,
         KirkRLennardt,
         GinaWilcox,
+        EReserved,
     }
 
     public enum ENewsroom
@@ -795,6 +796,7 @@ namespace GameStaticData
         FANOpEd,
         TRA,
         FATOE,
+        EReserved,
     }
 
     public enum ENumericComparisonType
@@ -1018,6 +1020,16 @@ namespace GameStaticData
         CommandPoints,
         SupportPoints,
         XP
+    }
+
+    public enum EBaseState
+    {
+        RevengeAttack
+    }
+
+    public enum EWorldMapSelectionType
+    {
+        None
     }
 
     public enum EResourcesCheck

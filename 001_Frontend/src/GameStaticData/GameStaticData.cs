@@ -14,8 +14,8 @@ namespace GameStaticData
 	public abstract class MDAssetReferenceBase
 	{
 		/// <summary>
-		/// Suffix appended to a file name per asset side; Central maps to an empty suffix so the
-		/// plain name is used.
+		/// Suffix appended to a file name per asset side; None (the central asset) maps to an empty
+		/// suffix so the plain name is used.
 		/// </summary>
 		protected static Dictionary<EAssetType, string> m_AssetTypeNames;
 
@@ -59,7 +59,7 @@ namespace GameStaticData
 			MDAssetReferenceBase.m_AssetTypeNames = new Dictionary<EAssetType, string>
 			{
 				{
-					EAssetType.Central,
+					EAssetType.None,
 					""
 				},
 				{
@@ -71,27 +71,27 @@ namespace GameStaticData
 					"_p2"
 				},
 				{
-					EAssetType.Attack1,
+					EAssetType.Alliance1,
 					"_a1"
 				},
 				{
-					EAssetType.Attack2,
+					EAssetType.Alliance2,
 					"_a2"
 				},
 				{
-					EAssetType.NonPlayer,
+					EAssetType.NPC,
 					"_npc"
 				},
 				{
-					EAssetType.NonAttackingPlayer,
+					EAssetType.NAP,
 					"_nap"
 				},
 				{
-					EAssetType.EnemyAttacking,
+					EAssetType.EnemyAlliance,
 					"_ea"
 				},
 				{
-					EAssetType.AllyAttacking,
+					EAssetType.AlliedAlliance,
 					"_aa"
 				}
 			};
@@ -123,7 +123,7 @@ namespace GameStaticData
 			MDAssetReferenceBase.m_AssetTypeNames = new Dictionary<EAssetType, string>
 			{
 				{
-					EAssetType.Central,
+					EAssetType.None,
 					""
 				},
 				{
@@ -135,27 +135,27 @@ namespace GameStaticData
 					"_p2"
 				},
 				{
-					EAssetType.Attack1,
+					EAssetType.Alliance1,
 					"_a1"
 				},
 				{
-					EAssetType.Attack2,
+					EAssetType.Alliance2,
 					"_a2"
 				},
 				{
-					EAssetType.NonPlayer,
+					EAssetType.NPC,
 					"_npc"
 				},
 				{
-					EAssetType.NonAttackingPlayer,
+					EAssetType.NAP,
 					"_nap"
 				},
 				{
-					EAssetType.EnemyAttacking,
+					EAssetType.EnemyAlliance,
 					"_ea"
 				},
 				{
-					EAssetType.AllyAttacking,
+					EAssetType.AlliedAlliance,
 					"_aa"
 				}
 			};
@@ -178,6 +178,21 @@ namespace GameStaticData
 			Frontend.VersionManager.ResetCounter++;
 		}
 
+		internal static void VersionChangeReset()
+		{
+			ClearNameTables();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			InitNameTables();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			InitNameTables();
+		}
+
 		/// <summary>
 		/// Registration happens during construction, before the serializer fills any fields, so the
 		/// load context receives the object while it is still empty.
@@ -191,6 +206,19 @@ namespace GameStaticData
 				LoadContext.Current.AddAssetReference(this);
 			}
 		}
+	}
+	/// <summary>
+	/// Shadow decal texture names for the four facing directions; any of them may be null.
+	/// </summary>
+	public class MDAssetShadowDecals
+	{
+		public string Up;
+
+		public string Down;
+
+		public string Left;
+
+		public string Right;
 	}
 	public class MDAssetReference : MDAssetReferenceBase
 	{
@@ -227,6 +255,14 @@ namespace GameStaticData
 	{
 		[global::System.Xml.Serialization.XmlAttribute]
 		public T Id;
+
+		/// <summary>
+		/// The Id as text, e.g. the enum name.
+		/// </summary>
+		public string IdString
+		{
+			get { return Id.ToString(); }
+		}
 	}
 	public class MDAssetTypeInfo : MDCollectionItem<EAssetType>
 	{

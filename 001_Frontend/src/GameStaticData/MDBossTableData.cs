@@ -45,5 +45,10 @@ public class MDBossTableData : MDIntCollectionItem
         s_BossSequenceComparison = null;
         s_lBossSequence = null;
     }
+
+    internal static void VersionChangeReset()
+    {
+        Reset();
+    }
 }
 }//namespace GameStaticData

@@ -79,6 +79,10 @@ namespace GameStaticData
     [XmlType("CounterAttack")]
     public class MDCounterAttack
     {
+        internal static void VersionChangeReset()
+        {
+        }
+
         public Double AttackBaseChance;
         public Double AttackChanceIncreasePerHour;
         public Double InitialAttackChance;

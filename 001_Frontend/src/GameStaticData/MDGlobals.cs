@@ -385,4 +385,13 @@ public class MDGlobals
         return clientLanguage;
     }
 }
+
+/// <summary>
+/// Asks for an app rating once the player has burned this many fuel rods.
+/// </summary>
+[global::System.Xml.Serialization.XmlTypeAttribute("RateMyAppFuelRodTrigger")]
+public class MDRateMyAppFuelRodTrigger : MDIntCollectionItem
+{
+    public int AmountBurnedFuelRods;
+}
 }//namespace GameStaticData

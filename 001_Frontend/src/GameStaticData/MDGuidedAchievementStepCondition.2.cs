@@ -139,4 +139,163 @@ namespace GameStaticData
         {
         }
     }
+
+    [XmlTypeAttribute("AchievementState")]
+    public class MDGuidedAchievementStepConditionAchievementState : MDGuidedAchievementStepCondition
+    {
+        public EAchievement Achievement;
+        public MDAchievementConditionAchievementState.EAchievementState State;
+
+        public MDGuidedAchievementStepConditionAchievementState() : base(EGuidedAchievementStepConditionType.AchievementState)
+        {
+        }
+    }
+
+    [XmlTypeAttribute("CollectReward")]
+    public class MDGuidedAchievementStepConditionCollectReward : MDGuidedAchievementStepCondition
+    {
+        [DefaultValue(false)]
+        public bool IsRewardCollected;
+
+        public MDGuidedAchievementStepConditionCollectReward() : base(EGuidedAchievementStepConditionType.CollectReward)
+        {
+        }
+    }
+
+    [XmlTypeAttribute("RegionMoveBase")]
+    public class MDGuidedAchievementStepConditionRegionMoveBase : MDGuidedAchievementStepCondition
+    {
+        [DefaultValue(false)]
+        public bool CheckFutureMove;
+        [DefaultValue(false)]
+        public bool CanMove;
+        [DefaultValue(ERegionObjectCheckDirection.Any)]
+        public ERegionObjectCheckDirection MoveBaseDirection;
+        [DefaultValue(0)]
+        public int RadiusMin;
+        [DefaultValue(0)]
+        public int RadiusMax;
+        [DefaultValue(false)]
+        public bool PlayerCanAffordMove;
+        [DefaultValue(EResourcesCheck.NoCheck)]
+        public EResourcesCheck ResourcesCheck;
+        [DefaultValue(0)]
+        public Double MoveDistance;
+        [DefaultValue(false)]
+        public bool BaseMoved;
+        [DefaultValue(false)]
+        public bool BaseAtDifferentCoordThanAtStart;
+        [DefaultValue(ENumericComparisonType.GreaterOrEqual)]
+        public ENumericComparisonType MoveDistanceComparisionMethod = ENumericComparisonType.GreaterOrEqual;
+
+        public MDGuidedAchievementStepConditionRegionMoveBase() : base(EGuidedAchievementStepConditionType.RegionMoveBase)
+        {
+        }
+    }
+
+    [XmlTypeAttribute("CombatResult")]
+    public class MDGuidedAchievementStepConditionCombatResult : MDGuidedAchievementStepCondition
+    {
+        /// <summary>
+        /// None to AttackerDefeated follow the simulation's result in order, so its value casts to
+        /// this one.
+        /// </summary>
+        public enum ECombatResult
+        {
+            None,
+            HQDestroyed,
+            AttackerRetreated,
+            AttackerDefeated,
+            Any,
+        }
+
+        [DefaultValue(ECombatResult.Any)]
+        public ECombatResult CombatResult = ECombatResult.Any;
+        [DefaultValue(EResourceType.None)]
+        public EResourceType ResourceType;
+        [DefaultValue(0)]
+        public int ResourceAmount;
+        [DefaultValue(ENumericComparisonType.GreaterOrEqual)]
+        public ENumericComparisonType ResourceAmountComparisonType = ENumericComparisonType.GreaterOrEqual;
+
+        public MDGuidedAchievementStepConditionCombatResult() : base(EGuidedAchievementStepConditionType.CombatResult)
+        {
+        }
+    }
+
+    [XmlTypeAttribute("CombatPlayedOut")]
+    public class MDGuidedAchievementStepConditionCombatPlayedOut : MDGuidedAchievementStepCondition
+    {
+        [DefaultValue(0)]
+        public int IMdId;
+        [DefaultValue(ECombatPlayOutAmountCheck.Amount)]
+        public ECombatPlayOutAmountCheck PlayOutAmountCheck;
+        [DefaultValue(0)]
+        public int Amount;
+        [DefaultValue(ECombatPlayOutType.Any)]
+        public ECombatPlayOutType CombatPlayOutType;
+
+        public MDGuidedAchievementStepConditionCombatPlayedOut() : base(EGuidedAchievementStepConditionType.CombatPlayedOut)
+        {
+        }
+    }
+
+    [XmlTypeAttribute("CombatCanPlayOut")]
+    public class MDGuidedAchievementStepConditionCombatCanPlayOut : MDGuidedAchievementStepCondition
+    {
+        [DefaultValue(0)]
+        public int IMdId;
+        [DefaultValue(ECombatPlayOutAmountCheck.Amount)]
+        public ECombatPlayOutAmountCheck PlayOutAmountCheck;
+        [DefaultValue(0)]
+        public int Amount;
+        [DefaultValue(ECombatPlayOutType.Any)]
+        public ECombatPlayOutType CombatPlayOutType;
+
+        public MDGuidedAchievementStepConditionCombatCanPlayOut() : base(EGuidedAchievementStepConditionType.CombatCanPlayOut)
+        {
+        }
+    }
+
+    [XmlTypeAttribute("CombatPlayOutSelection")]
+    public class MDGuidedAchievementStepConditionCombatPlayOutSelection : MDGuidedAchievementStepCondition
+    {
+        [DefaultValue(ECombatPlayOutType.Any)]
+        public ECombatPlayOutType CombatPlayOutType;
+        [DefaultValue(0)]
+        public int IMdId;
+        [DefaultValue(false)]
+        public bool IsSelected;
+
+        public MDGuidedAchievementStepConditionCombatPlayOutSelection() : base(EGuidedAchievementStepConditionType.CombatPlayOutSelection)
+        {
+        }
+    }
+
+    [XmlTypeAttribute("CombatTWState")]
+    public class MDGuidedAchievementStepConditionCombatTWState : MDGuidedAchievementStepCondition
+    {
+        [DefaultValue(false)]
+        public bool TacticalWeaponResourceColleceted;
+
+        public MDGuidedAchievementStepConditionCombatTWState() : base(EGuidedAchievementStepConditionType.CombatTWState)
+        {
+        }
+    }
+
+    [XmlTypeAttribute("LetGoHack")]
+    public class MDGuidedAchievementStepConditionLetGoHack : MDGuidedAchievementStepCondition
+    {
+        public enum ELetGoHackCheck
+        {
+            FortScouted,
+            AvmWindowOpened,
+        }
+
+        public ELetGoHackCheck LetGoHackCheck;
+
+        public MDGuidedAchievementStepConditionLetGoHack() : base(EGuidedAchievementStepConditionType.LetGoHack)
+        {
+        }
+    }
 }

@@ -22,4 +22,16 @@ public class MDNPCBaseLayout : MDCollectionItem<ENPCBaseLayout>
     {
     }
 }
+
+/// <summary>
+/// One unit slot of a parsed NPC base layout, at (column, row).
+/// </summary>
+public class NPCBaseLayoutData
+{
+    public SyraLin.Math.IntVector2 Coord;
+
+    public EUnitType eUnitType;
+
+    public bool IsMultiSelection;
+}
 }//namespace GameStaticData

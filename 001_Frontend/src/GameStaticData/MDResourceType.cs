@@ -85,4 +85,13 @@ public class MDResourceType : MDCollectionItem<EResourceType>
         return null;
     }
 }
+
+/// <summary>
+/// An amount of one resource type, used for costs and rewards.
+/// </summary>
+[global::System.Xml.Serialization.XmlTypeAttribute("ResourceAmount")]
+public class MDResourceAmount : MDCollectionItem<EResourceType>
+{
+    public double Amount;
+}
 }//namespace GameStaticData

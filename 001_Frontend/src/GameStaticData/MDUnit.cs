@@ -13,6 +13,10 @@ namespace GameStaticData
     [XmlType("Unit")]
     public class MDUnit : MDCollectionItem<EUnitType>, IXmlConvertable
     {
+        internal static void VersionChangeReset()
+        {
+        }
+
         [DefaultValue(0)]
         public int ArmyPoints;
         public ECombatSide Side;

@@ -334,6 +334,10 @@ namespace GameStaticData
     [XmlType("NewsRoom")]
     public class MDNewsRoom : MDCollectionItem<ENewsroom>, IXmlConvertable
     {
+        internal static void VersionChangeReset()
+        {
+        }
+
         public List<MDNewsRoomBackgroundEffect> BackgroundEffects;
 
         [ExternalFileReference]

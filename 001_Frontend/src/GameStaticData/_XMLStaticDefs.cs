@@ -1,7 +1,5 @@
 using Frontend;
 using GameStaticData;
-using MagmaEngine;
-using MagmaEngine.Logging;
 using SyraLin.Math;
 using Newtonsoft.Json;
 using System;
@@ -418,6 +416,21 @@ namespace GameStaticData
 			s_Instance = new MDMain();
 		}
 
+		internal static void VersionChangeReset()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			CreateInstance();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			CreateInstance();
+		}
+
 		/// <summary>
 		/// Kept out of inlining and optimisation so the counter increment stays its own call.
 		/// </summary>
@@ -484,6 +497,11 @@ namespace GameStaticData
 		public static void ResetCurrent()
 		{
 			s_Current = null;
+		}
+
+		internal static void VersionChangeReset()
+		{
+			ResetCurrent();
 		}
 	}
 
@@ -561,6 +579,10 @@ namespace GameStaticData
 	[XmlType("PlayerTechLevel")]
 	public class MDPlayerTechLevel : MDIntCollectionItem
 	{
+		internal static void VersionChangeReset()
+		{
+		}
+
 		[DefaultValue(1)]
 		public long TechPowerNeeded;
 		[DefaultValue(1d)]

@@ -13,7 +13,6 @@ using Frontend.UI.Windows;
 using SyraLin.Localization;
 using Messenger;
 using Frontend.Helper;
-using MagmaEngine;
 
 
 namespace MessengerFrontend

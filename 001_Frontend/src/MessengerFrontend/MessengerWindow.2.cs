@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Frontend;
 using Frontend.UI;
 using Frontend.UI.Windows;
-using MagmaEngine;
 using SyraLin.Math;
 using MessengerFrontend.Data;
 using Messenger.Shared;

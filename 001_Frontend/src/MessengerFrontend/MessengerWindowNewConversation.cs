@@ -2,7 +2,6 @@ namespace MessengerFrontend
 {
 	using System;
 	using System.Linq;
-	using MagmaEngine;
 	using SyraLin.Localization;
 	using Messenger;
 	using Messenger.Shared;

@@ -152,5 +152,26 @@ namespace SimulationShared
         {
             s_SortedOffsets = new List<CoordOffset>(1024);
         }
+
+        /// <summary>
+        /// Called by Frontend.VersionManager on a build switch: no comparison yet and an empty
+        /// offset table, as the static initializers leave them.
+        /// </summary>
+        public static void VersionChangeReset()
+        {
+            __AotBlock2_EnumeratorOverflow();
+            __AotBlock3_EnumeratorOverflow();
+            CctorBlocks();
+        }
+
+        public static void VersionChangeRestart()
+        {
+            __AotBlock3_EnumeratorOverflow();
+        }
+
+        public static void VersionChangeInit()
+        {
+            __AotBlock3_EnumeratorOverflow();
+        }
     }
 }

@@ -1,5 +1,4 @@
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Math;
 using SimulationShared.Combat;
 using SimulationShared.Combat.Math;

@@ -1,5 +1,4 @@
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Math;
 using SimulationShared.Combat;
 using System;
@@ -180,6 +179,23 @@ namespace SimulationShared {
         [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
         public static void DoUnload() {
             ++Frontend.VersionManager.ResetCounter;
+        }
+
+        /// <summary>
+        /// Called by Frontend.VersionManager on a build switch: empty word lists, as the field
+        /// initializers set them up; Load fills them again.
+        /// </summary>
+        public static void VersionChangeReset() {
+            Reset();
+            DoUnload();
+        }
+
+        public static void VersionChangeRestart() {
+            Reset();
+        }
+
+        public static void VersionChangeInit() {
+            Reset();
         }
     }
 }

@@ -37,6 +37,25 @@ namespace SimulationShared
             {
                 Frontend.VersionManager.ResetCounter++;
             }
+
+            /// <summary>
+            /// Called by Frontend.VersionManager on a build switch: None back to raw id 0.
+            /// </summary>
+            public static void VersionChangeReset()
+            {
+                AotBlockInit();
+                CctorBlocks();
+            }
+
+            public static void VersionChangeRestart()
+            {
+                AotBlockInit();
+            }
+
+            public static void VersionChangeInit()
+            {
+                AotBlockInit();
+            }
         }
     }
 }

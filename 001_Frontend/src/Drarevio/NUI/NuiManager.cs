@@ -250,11 +250,11 @@ namespace Magma.NUI
         /// </summary>
         public static float GetPointScaleFactor(float _fHorizontalDPI, float _fDeviceWidth, float _fDeviceHeight)
         {
-            double fDeviceDiagonalSize = Math.Sqrt(_fDeviceWidth * _fDeviceWidth + _fDeviceHeight * _fDeviceHeight);
+            double fDeviceDiagonalSize = System.Math.Sqrt(_fDeviceWidth * _fDeviceWidth + _fDeviceHeight * _fDeviceHeight);
             // If the DPI is zero, the division gives infinity (or NaN when the size is also zero),
             // and Math.Max does not clamp NaN.
             double fDeviceInches = fDeviceDiagonalSize / _fHorizontalDPI;
-            return (float)(Math.Max(0.1, fDeviceInches * 0.12f + 0.15f));
+            return (float)(System.Math.Max(0.1, fDeviceInches * 0.12f + 0.15f));
         }
         
         public float PointScaleFactor
@@ -1093,7 +1093,7 @@ namespace Magma.NUI
         /// This builds event properties from the source and an optional target node. The source
         /// must not be null.
         /// </summary>
-        internal bool FireEvent(Node source, EventType eventType, EventPropagation propagation, object data, Node target = null)
+        internal bool FireEvent(Node source, EventType eventType, EventPropagation propagation, object data = null, Node target = null)
         {
             var eventProperties = new EventProperties
             {
@@ -1636,7 +1636,7 @@ namespace Magma.NUI
                     while (m_InvalidatedMeasureNodes.Count > 0)
                     {
                         // copy to buffer
-                        int count = Math.Min(m_InvalidatedMeasureNodes.Count, m_TempNodes.Length);
+                        int count = System.Math.Min(m_InvalidatedMeasureNodes.Count, m_TempNodes.Length);
                         m_InvalidatedMeasureNodes.CopyTo(m_TempNodes, 0, count);
                         for (int i = 0; i < count; i++)
                         {
@@ -1655,7 +1655,7 @@ namespace Magma.NUI
                     while (m_InvalidatedLayoutNodes.Count > 0)
                     {
                         // copy to buffer
-                        int count = Math.Min(m_InvalidatedLayoutNodes.Count, m_TempNodes.Length);
+                        int count = System.Math.Min(m_InvalidatedLayoutNodes.Count, m_TempNodes.Length);
                         m_InvalidatedLayoutNodes.CopyTo(m_TempNodes, 0, count);
                         for (int i = 0; i < count; i++)
                         {
@@ -1681,7 +1681,7 @@ namespace Magma.NUI
                 while (m_InvalidatedBoundingBoxNodes.Count > 0)
                 {
                     // copy to buffer
-                    int count = Math.Min(m_InvalidatedBoundingBoxNodes.Count, m_TempNodes.Length);
+                    int count = System.Math.Min(m_InvalidatedBoundingBoxNodes.Count, m_TempNodes.Length);
                     m_InvalidatedBoundingBoxNodes.CopyTo(m_TempNodes, 0, count);
                     for (int i = 0; i < count; i++)
                     {
@@ -1783,6 +1783,27 @@ namespace Magma.NUI
             Magma.NUI.NuiManager.s_iVersion = 18;
             Magma.NUI.NuiManager.s_eMode = Magma.NUI.NuiManager.EMode.Game;
             Magma.NUI.NuiManager.s_bForceHitTest = false;
+        }
+
+        /// <summary>
+        /// Called by Frontend.VersionManager on a build switch: the static fields get their
+        /// initial values, so the next Instance read builds a new manager.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+            ResetStaticFields();
+        }
+
+        /// <summary>
+        /// Nothing to rebuild: there is no static constructor and the instance is created on the
+        /// first Instance read.
+        /// </summary>
+        internal static void VersionChangeRestart()
+        {
+        }
+
+        internal static void VersionChangeInit()
+        {
         }
 
         /// <summary>

@@ -120,7 +120,7 @@ namespace Magma.NUI
             get { return m_iLookAheadItemCount; }
             // The look-ahead is at least 1, so at least one hidden item is kept beyond each
             // visible end.
-            set { m_iLookAheadItemCount = Math.Max(value, 1); }
+            set { m_iLookAheadItemCount = System.Math.Max(value, 1); }
         }
 
         #endregion
@@ -200,7 +200,7 @@ namespace Magma.NUI
                 Layouter.ApplyMargins(ref measure, margins);
 
                 BoundingRect bounding = m_DynamicChildren[i].GetBoundingRectTransformed(measure, Vector2.Zero);
-                maxHeight = Math.Max(maxHeight, bounding.Height);
+                maxHeight = System.Math.Max(maxHeight, bounding.Height);
                 if(i == 0)
                 {
                     // Child 0 is the template. Its size is the standard size used for every item
@@ -213,7 +213,7 @@ namespace Magma.NUI
                 }
             }
             // Even with no real children, at least one item slot is measured.
-            maxWidth = Math.Max(maxWidth, m_fElementStandardSize);
+            maxWidth = System.Math.Max(maxWidth, m_fElementStandardSize);
 
             BoundingRect resultingRect = BoundingRect.Zero;
             // always grow full size in virtual growth direction
@@ -252,7 +252,7 @@ namespace Magma.NUI
                 Layouter.ApplyMargins(ref measure, margins);
 
                 BoundingRect bounding = m_DynamicChildren[i].GetBoundingRectTransformed(measure, Vector2.Zero);
-                maxWidth = Math.Max(maxWidth, bounding.Width);
+                maxWidth = System.Math.Max(maxWidth, bounding.Width);
                 if(i == 0)
                 {
                     // The template height is the standard item size for the vertical direction.
@@ -263,7 +263,7 @@ namespace Magma.NUI
                     maxHeight += bounding.Height;
                 }
             }
-            maxHeight = Math.Max(maxHeight, m_fElementStandardSize);
+            maxHeight = System.Math.Max(maxHeight, m_fElementStandardSize);
 
             BoundingRect resultingRect = BoundingRect.Zero;
             // always grow full size in virtual growth direction
@@ -299,7 +299,7 @@ namespace Magma.NUI
         public override void LayoutUpdate(BoundingRect _rect, Vector2 _translation, bool _bFullRun)
         {
             // early out if no full run necessary and no virtual items changed and no movement
-            if(!m_eNodeFlags.HasFlag(NodeFlags.VirtualChildrenChanged) && !_bFullRun
+            if(!m_eNodeFlags.HasFlag(ENodeFlags.LayoutDirty) && !_bFullRun
                && _rect.Equals(LayoutedRect) && _translation.Equals(Translation))
             {
                 return;
@@ -532,7 +532,7 @@ namespace Magma.NUI
         internal override Node HitTest(Vector2 _mousePoint, ref Matrix3x2 _screenToNodeMatrixParent)
         {
             Matrix3x2 parentToNodeMatrixLocal;
-            if(m_eNodeFlags.HasFlag(NodeFlags.LocalTransformFrame))
+            if(m_eNodeFlags.HasFlag(ENodeFlags.IdentityTransformation))
             {
                 parentToNodeMatrixLocal = _screenToNodeMatrixParent;
             }
@@ -550,7 +550,7 @@ namespace Magma.NUI
                 return null;
             }
             Node node = null;
-            int childrenCount = VisibleChildren.Length;
+            int childrenCount = VisibleChildren.Count;
 
             //NOTE: ignore first item because its the template
             for(int i = childrenCount - 1; i >= 1; i--)
@@ -980,7 +980,7 @@ namespace Magma.NUI
             {
                 iCenterItem = ItemCount - iCenterItem - 1;
             }
-            return Math.Max(Math.Min(iCenterItem, ItemCount - 1), 0);
+            return System.Math.Max(System.Math.Min(iCenterItem, ItemCount - 1), 0);
         }
 
         #endregion

@@ -89,7 +89,7 @@ namespace Magma.NUI
 
 			// With the transform override flag the node's own scale, rotation and translation are
 			// not applied, so the point stays in the parent's space.
-			Matrix3x2 screenToNode = ((m_eNodeFlags & NodeFlags.TransformFactorOverride) != 0) ?
+			Matrix3x2 screenToNode = ((m_eNodeFlags & ENodeFlags.IdentityTransformation) != 0) ?
 				_screenToNodeMatrixParent :
 				_screenToNodeMatrixParent * GetTransformMatrixInverse(ScaleAnimated, RotationAnimated, TranslationAnimated);
 

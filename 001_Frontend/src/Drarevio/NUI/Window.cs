@@ -324,7 +324,7 @@ namespace Magma.NUI
 
             // The three branches apply this window's transform in increasing cost: none,
             // translation only, or full scale, rotation and translation.
-            if ((m_eNodeFlags & ENodeFlags.UseChildTransformAnimationMask) != 0)
+            if ((m_eNodeFlags & ENodeFlags.IdentityTransformation) != 0)
             {
                 for (int i = 0; i < VisibleChildren.Count; ++i)
                 {
@@ -332,7 +332,7 @@ namespace Magma.NUI
                         _nodeToClipMatrixParent, _clipMatrix, _clipRect, _context);
                 }
             }
-            else if ((m_eNodeFlags & ENodeFlags.HasTranslationAnimation) != 0)
+            else if ((m_eNodeFlags & ENodeFlags.TranslationOnlyTransformation) != 0)
             {
                 Vector2 trans = TranslationAnimated;
 
@@ -499,7 +499,7 @@ namespace Magma.NUI
         internal override bool HandleEvent(EventProperties eventProperties)
         {
             // ignores input events if the window isn't opened or opening
-            if (eventProperties.EventType.IsInputEvent() && WindowState != WindowStates.Opened && WindowState != WindowStates.Opening)
+            if (EventTypeHelper.IsInputEvent(eventProperties.EventType) && WindowState != WindowStates.Opened && WindowState != WindowStates.Opening)
             {
                 return false;
             }

@@ -6,13 +6,6 @@ using GameStaticData;
 
 namespace Frontend.Achievements
 {
-    public enum EOverflowState : byte
-    {
-        None, 
-        RecoverAll,
-        RecoverPackage
-    }
-
     public class ResourceOverflowController
     {
         Dictionary<EResourceType, double> m_dResourceOverflows;

@@ -10,6 +10,7 @@ using GameState;
 using SimulationShared;
 using SyraLin.IAP;
 using SyraLin.Localization;
+using ShopCatalog = SimulationShared.Shop.ShopCatalog;
 
 namespace Frontend.Data
 {

@@ -6,7 +6,6 @@ using System.Threading;
 using System.IO;
 using GameStaticData;
 using Frontend.DataExtensions;
-using MagmaEngine;
 using SyraLin.Network;
 using SyraLin.Storage;
 using SyraLin.Identity;
@@ -23,6 +22,7 @@ using GameStateServer;
 using SimulationShared.Shop;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using ShopCatalog = SimulationShared.Shop.ShopCatalog;
 
 namespace Frontend.Data
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Values = Game.Logic.Values;
 using SyraLin.Network;
 using Frontend.DataExtensions;
 

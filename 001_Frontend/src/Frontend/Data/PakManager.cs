@@ -8,7 +8,6 @@ using SyraLin.Network;
 using SyraLin.Base;
 using SyraLin.Storage;
 using System.Runtime.CompilerServices;
-using MagmaEngine;
 
 
 namespace Frontend.Data

@@ -6,7 +6,6 @@ using System.Linq;
 using GameState;
 using GameStaticData;
 using SimulationShared;
-using MagmaEngine;
 using SyraLin.Math;
 using Frontend.Data;
 using GameStateServer;

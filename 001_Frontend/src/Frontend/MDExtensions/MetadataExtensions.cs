@@ -1,7 +1,6 @@
 using System.Linq;
 using Frontend.View.Base;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Localization;
 using SimulationShared;
 using System.Collections.Generic;

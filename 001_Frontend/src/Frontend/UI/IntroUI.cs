@@ -6,11 +6,9 @@ using Frontend.UI.Windows.AccountLinking;
 using Frontend.UI.Windows.Intro;
 using Frontend.UI.Windows.News;
 using Frontend.View;
-using MagmaEngine;
 using SyraLin.Application;
 using SyraLin.Config;
 using SyraLin.Localization;
-using MagmaEngine.Logging;
 using SyraLin.Math;
 using SyraLin.UI;
 using SyraLin.Util;
@@ -237,7 +235,7 @@ namespace Frontend.UI
 			this.m_AccountLinkConfirmationWindow.Close();
 		}
 
-		public void OpenAccountLinkFailWindow(EError _eError, string _sErrorMsg = null, Action _callback = null)
+		public void OpenAccountLinkFailWindow(Frontend.Data.AccountLinking.EError _eError, string _sErrorMsg = null, Action _callback = null)
 		{
 			this.m_ConnectDevicesFailWindow.Open(_eError, _sErrorMsg, _callback);
 		}

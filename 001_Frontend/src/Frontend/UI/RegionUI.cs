@@ -7,7 +7,6 @@ using Frontend.View;
 using Frontend.View.Region.VisEntities;
 using GameState;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Math;
 using SyraLin.Network;
 using Frontend.UI.Windows;

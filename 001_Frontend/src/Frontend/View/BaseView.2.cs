@@ -21,13 +21,7 @@ using SimulationShared;
 using SimulationShared.Combat;
 
 using IBuilding = GameState.IBuilding;
-using UpgradeData = Frontend.View.Base.VisEntities.VisBuilding.UpgradeData;
-using IBuildingLight = SimulationShared.Entities.IBuilding;
-using IUnitLight = SimulationShared.Entities.IUnit;
-using IUpgradeableLight = SimulationShared.Entities.IUpgradeable;
 using IBase = GameState.IBase;
-using Unit = GameState.Unit;
-using GridUtils = Frontend.View.Base.VisEntities.GridUtils;
 using BaseExtensions = Frontend.DataExtensions.BaseExtensions;
 
 namespace Frontend.View

@@ -13,7 +13,6 @@ using Frontend.View.Base.VisEntities;
 using GameStateServer;
 using GameStaticData;
 using SyraLin.Input;
-using MagmaEngine.Logging;
 using SyraLin.Localization;
 using SyraLin.Math;
 using SyraLin.Network;
@@ -110,7 +109,7 @@ namespace Frontend.View
                                     {
                                         if ( result.CommandResult != (int)GameStateServer.ECommandResult.CommandResult_Ok )
                                         {
-                                            MagmaEngine.Logging.Log.Error ( Log.ELogType.Gameplay, "QueryRegiontarget cancelled, retrying..." );
+                                            Data.LogManager.Log ( "QueryRegiontarget cancelled, retrying..." );
                                             return;
                                         }
 

@@ -10,7 +10,6 @@ using Frontend.View.Base.VisEntities;
 using GameState;
 using GameStateServer;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Input;
 using SyraLin.Math;
 using SyraLin.Network;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MagmaEngine;
 using SyraLin.Math;
 using Frontend.Achievements;
 using Frontend.Achievements.StepConditions;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Frontend.UI;
 using GameState;
-using MagmaEngine;
 using SyraLin.Localization;
 using SyraLin.Math;
 using SyraLin.Network;

@@ -10,7 +10,6 @@ namespace Frontend.View
     using GameState;
     using GameStateServer;
     using GameStaticData;
-    using MagmaEngine;
     using SyraLin.Localization;
     using SyraLin.Math;
     using SyraLin.Network;

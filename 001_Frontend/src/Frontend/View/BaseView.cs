@@ -12,7 +12,6 @@ using Frontend.View.Camera;
 using GameState;
 using GameStateServer;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Base;
 using SyraLin.Display;
 using SyraLin.Draw;

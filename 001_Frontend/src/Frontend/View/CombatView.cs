@@ -12,7 +12,6 @@ using Frontend.UI.Windows.Combat.UnitBarWindow;
 using GameStaticData;
 using GameState;
 using GameStateServer;
-using MagmaEngine;
 using SyraLin.Base;
 using SyraLin.Display;
 using SyraLin.Draw;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using MagmaEngine;
 using SyraLin.Base;
 using SyraLin.Display;
 using SyraLin.Draw;

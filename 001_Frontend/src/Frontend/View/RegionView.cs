@@ -154,7 +154,7 @@ namespace Frontend.View
         private VisibilityControl[] m_VisibilityControl;
         private IBase m_OwnBase = null;
 
-        private FlocController m_FlocController = null;
+        private Frontend.View.Region.FlocController m_FlocController = null;
         
         private static ResourceSet s_ResourceSet = null;
         
@@ -358,7 +358,7 @@ namespace Frontend.View
             this.UI = new Frontend.UI.RegionUI(this);
             m_MarkerManager = new MarkerManager(this);
             m_ActionManager = new ActionManager(this);
-            m_FlocController = new FlocController(this);
+            m_FlocController = new Frontend.View.Region.FlocController(this);
             this.OnCameraZoomFactorChanged();
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MagmaEngine;
 using SyraLin.Draw;
 using SyraLin.Draw.FX;
 using SyraLin.Scene;

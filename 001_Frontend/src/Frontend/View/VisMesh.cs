@@ -6,6 +6,7 @@ using GameStaticData;
 using SyraLin.Scene;
 using SyraLin.Base;
 using SyraLin.Skeletalanimation;
+using Node = SyraLin.Draw.Node;
 
 namespace Frontend.View
 {
@@ -24,7 +25,7 @@ namespace Frontend.View
         protected AnimateSystemAction m_SkeletonAnimationAction;
         protected SubTimer m_AnimationTimer;
         private Dictionary<uint, JointPostProcessing> m_LocatorPostProcessing = new Dictionary<uint, JointPostProcessing>();
-        protected FX.EffectSetAction m_EffectSetAction;
+        protected SyraLin.Draw.FX.EffectSetAction m_EffectSetAction;
         private INodeLink m_GridNodeParentLink;
         private INodeLink m_MeshNodeParentLink;
         protected string m_SkeletonFileName;
@@ -232,7 +233,7 @@ namespace Frontend.View
                     if (!string.IsNullOrEmpty(MDMeshInfo.EffectSet))
                     {
                         m_EffectSetFileName = MDMeshInfo.EffectSet;
-                        m_EffectSetAction = new FX.EffectSetAction("DATA:" + m_EffectSetFileName
+                        m_EffectSetAction = new SyraLin.Draw.FX.EffectSetAction("DATA:" + m_EffectSetFileName
                            , Application.Instance.ResManager, View.SoundScene, _baseSortOrder);
 
                         MeshNode.AddAction(m_EffectSetAction);
@@ -276,7 +277,7 @@ namespace Frontend.View
                         if (!string.IsNullOrEmpty(MDMeshInfo.EffectSet))
                         {
                             m_EffectSetFileName = MDMeshInfo.EffectSet;
-                            m_EffectSetAction = new FX.EffectSetAction("DATA:" + m_EffectSetFileName
+                            m_EffectSetAction = new SyraLin.Draw.FX.EffectSetAction("DATA:" + m_EffectSetFileName
                               , Application.Instance.ResManager, View.SoundScene, _baseSortOrder);
                         }
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
-using MagmaEngine;
 using GameState;
 using SyraLin.Network;
 

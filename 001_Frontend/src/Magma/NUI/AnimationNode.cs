@@ -93,19 +93,19 @@ namespace Magma.NUI
 			Animation.AnimationState fromState = m_eCurrentState;
 
 			// 1. update current state
-			if ((AnimationProxy.E_TrackType)_animationState.NextTrack == AnimationProxy.E_TrackType.None)
+			if ((EAnimationTrack)_animationState.NextTrack == EAnimationTrack.None)
 				m_eCurrentState = Animation.AnimationState.CustomNone;
 			else
-				m_eCurrentState = Animation.AnimationState.CustomTrack0 + ((int)_animationState.NextTrack - 1);
+				m_eCurrentState = Animation.AnimationState.Custom0Begin + ((int)_animationState.NextTrack - 1);
 
 			// 2. check whether the fromState has been modified. If yes use it.
 			if (_animationState.StartTrack.HasValue)
 			{
 				// An explicit start track in the data overrides the remembered state.
-				if ((AnimationProxy.E_TrackType)_animationState.StartTrack.Value == AnimationProxy.E_TrackType.None)
+				if ((EAnimationTrack)_animationState.StartTrack.Value == EAnimationTrack.None)
 					fromState = Animation.AnimationState.CustomNone;
 				else
-					fromState = Animation.AnimationState.CustomTrack0 + ((int)_animationState.StartTrack.Value - 1);
+					fromState = Animation.AnimationState.Custom0Begin + ((int)_animationState.StartTrack.Value - 1);
 			}
 
 			// 3. play track

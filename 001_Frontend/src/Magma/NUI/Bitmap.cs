@@ -79,7 +79,7 @@ namespace Magma.NUI
         {
             base.InternalInitialize();
 
-            if (NuiManager.s_eMode == NuiManager.NuiMode.Player)
+            if (NuiManager.s_eMode == NuiManager.EMode.Game)
             {
                 if (OffsetXAnimation != null && OffsetXAnimation.Tracks.Count == 0)
                 {
@@ -380,7 +380,7 @@ namespace Magma.NUI
             // When only one dimension is given, the other follows the region's aspect. For
             // example, a 128x64 region with DesiredWidth 200 gives height 100. If both or neither
             // are given, nothing is adjusted.
-            if (MaintainAspectRatio != EAspectRatioMode.Discard)
+            if (MaintainAspectRatio != EAspectRatioMode.None)
             {
                 if (IsReady && m_Brush != null)
                 {
@@ -434,7 +434,7 @@ namespace Magma.NUI
 
             IBrush brush;
 
-            if (MaintainAspectRatio == EAspectRatioMode.Discard)
+            if (MaintainAspectRatio == EAspectRatioMode.None)
             {
                 // Discard stretches the region over the whole layouted rect and ignores aspect.
                 brush = NuiManager.Instance.DrawContext.CreateSubImageBrush(m_Brush, offsetX, offsetY, width, height);

@@ -175,7 +175,7 @@ namespace Magma.NUI
 		public override void LayoutUpdate(BoundingRect rect, Vector2 translation, bool _bFullRun)
 		{
 			// abort if a layout update is not required
-			if ((m_eNodeFlags & ENodeFlags.ForceLayouting) == 0
+			if ((m_eNodeFlags & ENodeFlags.LayoutDirty) == 0
 				&& !_bFullRun && rect.Equals(LayoutedRect) && translation.Equals(Translation))
 				return;
 
@@ -183,9 +183,9 @@ namespace Magma.NUI
 			// run, or the rect or translation changed.
 			base.LayoutUpdate(rect, translation, _bFullRun);
 
-			// Despite its name, the AnimatedTransformations flag is set only when the node has no
+			// The IdentityTransformation flag is set only when the node has no
 			// scale, rotation or translation, static or animated.
-			// AnimatedTransformationsScaleRotation is set when only translation may be present.
+			// TranslationOnlyTransformation is set when only translation may be present.
 			// DrawGroup and HitTest choose their paths from these two flags.
 			bool animatedTransformationsScaleRotation = Scale.X == 1f && Scale.Y == 1f && Rotation == 0f &&
 			        (ScaleAnimation == null || ScaleAnimation.Tracks.Count == 0) &&
@@ -195,14 +195,14 @@ namespace Magma.NUI
 				(TranslationYAnimation == null || TranslationYAnimation.Tracks.Count == 0);
 
 			if (animatedTransformationsTranslation)
-				m_eNodeFlags |= ENodeFlags.AnimatedTransformations;
+				m_eNodeFlags |= ENodeFlags.IdentityTransformation;
 			else
-			    m_eNodeFlags &= ~ENodeFlags.AnimatedTransformations;
+			    m_eNodeFlags &= ~ENodeFlags.IdentityTransformation;
 
 			if (animatedTransformationsScaleRotation)
-				m_eNodeFlags |= ENodeFlags.AnimatedTransformationsScaleRotation;
+				m_eNodeFlags |= ENodeFlags.TranslationOnlyTransformation;
 			else
-				m_eNodeFlags &= ~ENodeFlags.AnimatedTransformationsScaleRotation;
+				m_eNodeFlags &= ~ENodeFlags.TranslationOnlyTransformation;
 
 
 			// With no layouter, each child keeps its preferred rect and its own converted
@@ -264,7 +264,7 @@ namespace Magma.NUI
 			Matrix3x2 matrix = _screenToNodeMatrixParent;
 			// The inverse transform is applied only when the node actually has a transform (the
 			// flag is clear).
-			if ((m_eNodeFlags & ENodeFlags.AnimatedTransformations) == 0)
+			if ((m_eNodeFlags & ENodeFlags.IdentityTransformation) == 0)
 				matrix = matrix * GetTransformMatrixInverse(ScaleAnimated, RotationAnimated, TranslationAnimated);
 
 			Vector2 lMousePoint = Matrix3x2.TransformPoint(matrix, _mousePoint);
@@ -567,7 +567,7 @@ namespace Magma.NUI
 				#region children test and draw
 
 				// With no own transform, the parent matrices are passed to the children unchanged.
-				if ((m_eNodeFlags & ENodeFlags.AnimatedTransformations) != 0)
+				if ((m_eNodeFlags & ENodeFlags.IdentityTransformation) != 0)
 				{
 					#region draw children normally without any transformations
 
@@ -581,7 +581,7 @@ namespace Magma.NUI
 
 					#endregion
 				}
-				else if ((m_eNodeFlags & ENodeFlags.AnimatedTransformationsScaleRotation) != 0)
+				else if ((m_eNodeFlags & ENodeFlags.TranslationOnlyTransformation) != 0)
 				{
 					// fast-path for node that only have additional animated translation
 					Vector2 translation = TranslationAnimated;
@@ -685,6 +685,24 @@ namespace Magma.NUI
 		public static void ResetStatics()
 		{
 			Group.s_lChildrenEmpty = new Node[0];
+		}
+
+		/// <summary>
+		/// Called by Frontend.VersionManager on a build switch: back to the initial empty array.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			ResetStatics();
 		}
 
 		/// <summary>

@@ -258,8 +258,8 @@ namespace Magma.NUI
             {
                 m_Font.OnUpdated += Font_OnUpdated;
             }
-            TextColor = new ThemeReferenceColor { Value = Color.FromArgb(255, 255, 255, 255) };
-            OutlineColor = new ThemeReferenceColor { Value = Color.FromArgb(255, 0, 0, 0) };
+            TextColor = new ThemeReferenceColor { Value = System.Drawing.Color.FromArgb(255, 255, 255, 255) };
+            OutlineColor = new ThemeReferenceColor { Value = System.Drawing.Color.FromArgb(255, 0, 0, 0) };
             m_sText = string.Empty;
             m_sLocaTag = string.Empty;
         }
@@ -290,7 +290,7 @@ namespace Magma.NUI
                 if (GrowHorizontal && DesiredHeight == null && DesiredWidth != null)
                 {
                     width = Layouter.ConvertHorizontal(DesiredWidth.Value);
-                    m_fMeasuredWidth = Math.Max(width, LayoutedRect.Width);
+                    m_fMeasuredWidth = System.Math.Max(width, LayoutedRect.Width);
                     TryCreateLayoutedText(m_fMeasuredWidth);
                 }
                 else
@@ -374,12 +374,12 @@ namespace Magma.NUI
 
         private bool needRetryMeasure(BoundingRect rect)
         {
-            return (GrowHorizontal && DesiredHeight == null && DesiredWidth != null && m_LayoutedText != null && Math.Abs(m_fMeasuredWidth - rect.Width) > .01f);
+            return (GrowHorizontal && DesiredHeight == null && DesiredWidth != null && m_LayoutedText != null && System.Math.Abs(m_fMeasuredWidth - rect.Width) > .01f);
         }
 
         private bool tryFullRunLocally(ref BoundingRect rect, ref Vector2 translation)
         {
-            return (m_eNodeFlags & ENodeFlag.WasLayoutUpdated) != 0 || !rect.Equals(LayoutedRect) || !translation.Equals(Translation);
+            return (m_eNodeFlags & ENodeFlags.LayoutDirty) != 0 || !rect.Equals(LayoutedRect) || !translation.Equals(Translation);
         }
 
         private void CreateTextLayouter()
@@ -440,8 +440,8 @@ namespace Magma.NUI
                 Matrix3x2 nodeToScreenMatrix = nodeTransform * _nodeToScreenMatrixParent;
                 // The screen translation is rounded to whole pixels so glyphs land on pixel
                 // boundaries and do not blur.
-                nodeToScreenMatrix.M31 = (float)Math.Round(nodeToScreenMatrix.M31);
-                nodeToScreenMatrix.M32 = (float)Math.Round(nodeToScreenMatrix.M32);
+                nodeToScreenMatrix.M31 = (float)System.Math.Round(nodeToScreenMatrix.M31);
+                nodeToScreenMatrix.M32 = (float)System.Math.Round(nodeToScreenMatrix.M32);
 
                 _context.DrawText(m_LayoutedText, (Matrix)nodeToScreenMatrix, color, colorAdd, 0.0f, 0.0f);
                 return true;
@@ -536,7 +536,7 @@ namespace Magma.NUI
         }
 
         // deserialize method for node as NodeData
-        public override void DeserializeNodeData(NodeData nodeData)
+        public override void SetData(NodeData nodeData)
         {
             base.SetData(nodeData);
 

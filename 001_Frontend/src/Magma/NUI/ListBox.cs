@@ -227,8 +227,8 @@ namespace Magma.NUI
             // The offset puts the point in the middle of the window and is clamped to [OffsetMin,
             // OffsetMax]. For example, width 400 and point 900 give 900 - 200 = 700, and with
             // OffsetMax 600 the result is 600.
-            float	newOffset			= Math.Max(	scrollGroup.OffsetMin, 
-                                                    Math.Min(	scrollGroup.OffsetMax, 
+            float	newOffset			= System.Math.Max(	scrollGroup.OffsetMin, 
+                                                    System.Math.Min(	scrollGroup.OffsetMax, 
                                                                 pointPosition - halfWindowSize / 2));
             scrollGroup.ScrollToOffset(newOffset);
         }

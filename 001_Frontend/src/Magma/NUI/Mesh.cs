@@ -44,10 +44,10 @@ namespace Magma.NUI
 			m_CameraUp = new Vector3(0, 1, 0);
 			m_MeshRotation = Quaternion.Identity;
 			m_MeshScale = Vector3.One;
-			m_fCameraFov = (float)(Math.PI / 4.0);
+			m_fCameraFov = (float)(System.Math.PI / 4.0);
 			m_bClipToBounds = false;
-			m_AmbientLightColor = new ThemeReferenceColor { Value = Color.White, };
-			m_DiffuseLightColor = new ThemeReferenceColor { Value = Color.Black, };
+			m_AmbientLightColor = new ThemeReferenceColor { Value = System.Drawing.Color.White, };
+			m_DiffuseLightColor = new ThemeReferenceColor { Value = System.Drawing.Color.Black, };
 			m_DiffuseLightDirection = Vector3.One.Normalized;
 		}
 		/// <summary>

@@ -14,7 +14,7 @@ using System.Runtime.CompilerServices;
 namespace Magma.NUI
 {
     /// <summary>
-    /// Nodes are built from binary data by Load, from key-value data by ApplyNodeData, or copied
+    /// Nodes are built from binary data by Load, from key-value data by SetData, or copied
     /// from another node with ReferenceClone or DeepCopy.
     /// </summary>
     [Serializable]
@@ -26,7 +26,7 @@ namespace Magma.NUI
         /// instance. LayoutValidateMeasure gives a node its own copy the first time it is measured,
         /// so results are never written into the shared one before that.
         /// </summary>
-        protected class LayoutData
+        protected internal class LayoutData
         {
             public BoundingRect m_PreferedRect;
             public BoundingRect m_LayoutedRect;
@@ -62,6 +62,24 @@ namespace Magma.NUI
                 s_Default = new LayoutData();
             }
 
+            /// <summary>
+            /// Called by Frontend.VersionManager on a build switch: a fresh shared default.
+            /// </summary>
+            internal static void VersionChangeReset()
+            {
+                CreateDefault();
+            }
+
+            internal static void VersionChangeRestart()
+            {
+                CreateDefault();
+            }
+
+            internal static void VersionChangeInit()
+            {
+                CreateDefault();
+            }
+
             [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
             public static void IncrementResetCounter()
             {
@@ -74,7 +92,7 @@ namespace Magma.NUI
         /// share that single instance and set ENodeFlags.DefaultProperties. Any write must go
         /// through UniqueProperites so the shared instance is never changed.
         /// </summary>
-        protected class SecondaryProperties
+        protected internal class SecondaryProperties
         {
             /// <summary>
             /// These counters only record how many nodes were initialized, how many could share the
@@ -310,6 +328,26 @@ namespace Magma.NUI
                 s_Default.m_ColorAdditive.Value = System.Drawing.Color.FromArgb(0);
                 s_Default.m_GrowthPivot = new Vector2(0.5F, 0.5F);
                 s_Default.m_Scale = new Vector2(1, 1);
+            }
+
+            /// <summary>
+            /// Called by Frontend.VersionManager on a build switch: counters back to zero and the
+            /// default rebuilt as the static constructor builds it.
+            /// </summary>
+            internal static void VersionChangeReset()
+            {
+                ResetStatics();
+                CreateDefault();
+            }
+
+            internal static void VersionChangeRestart()
+            {
+                CreateDefault();
+            }
+
+            internal static void VersionChangeInit()
+            {
+                CreateDefault();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
@@ -1573,7 +1611,7 @@ namespace Magma.NUI
         /// </summary>
         public static float ConvertToRadians(float angle)
         {
-            return (float)((Math.PI / 180) * angle);
+            return (float)((System.Math.PI / 180) * angle);
         }
 
         /// <summary>
@@ -1847,7 +1885,7 @@ namespace Magma.NUI
             IEnumerable<IAnimation> animations = GetAnimations();
             foreach (IAnimation animation in animations)
             {
-                lastKeyframe = Math.Max(lastKeyframe, Node.GetLastAnimationKeyframe(animation, from, to));
+                lastKeyframe = System.Math.Max(lastKeyframe, Node.GetLastAnimationKeyframe(animation, from, to));
             }
 
             return lastKeyframe;
@@ -1859,12 +1897,12 @@ namespace Magma.NUI
         public static int GetLastDrawAnimationKeyframe(Node node, AnimationState from, AnimationState to)
         {
             int lastKeyframe = 0;
-            lastKeyframe = Math.Max(lastKeyframe, node.GetLastDrawAnimationKeyframe(from, to));
+            lastKeyframe = System.Math.Max(lastKeyframe, node.GetLastDrawAnimationKeyframe(from, to));
             if (node is Group)
             {
                 foreach (Node child in (node as Group).Children)
                 {
-                    lastKeyframe = Math.Max(lastKeyframe, GetLastDrawAnimationKeyframe(child, from, to));
+                    lastKeyframe = System.Math.Max(lastKeyframe, GetLastDrawAnimationKeyframe(child, from, to));
                 }
             }
 
@@ -1881,7 +1919,7 @@ namespace Magma.NUI
                 {
                     if (track.State == from && track.NextState == to)
                     {
-                        lastKeyframe = Math.Max(lastKeyframe, track.GetLastAnimationKeyFrame());
+                        lastKeyframe = System.Math.Max(lastKeyframe, track.GetLastAnimationKeyFrame());
                     }
                 }
             }
@@ -2165,7 +2203,7 @@ namespace Magma.NUI
         /// Unknown keys are skipped. Colour and anchor entries replace the theme reference with a
         /// new one. Colours take a lookup name and the anchor takes a direct value.
         /// </summary>
-        public virtual void ApplyNodeData(NodeData nodeData)
+        public virtual void SetData(NodeData nodeData)
         {
             foreach (KeyValuePair<string, KeyValuePair<Type, object>> Property in nodeData.Data)
             {

@@ -138,6 +138,25 @@ namespace Magma.NUI
         }
 
         /// <summary>
+        /// Called by Frontend.VersionManager on a build switch: the type table as the static
+        /// constructor builds it.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+            ResetDataType();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetDataType();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            ResetDataType();
+        }
+
+        /// <summary>
         /// Kept as a real call that the JIT neither inlines nor optimizes.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(

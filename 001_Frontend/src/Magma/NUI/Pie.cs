@@ -213,7 +213,7 @@ namespace Magma.NUI
 
             // In static mode an animation with no tracks can never change, so it is detached and
             // dropped to avoid evaluating it every frame.
-            if (NuiManager.s_eMode == EMode.EM_NUI_STATIC)
+            if (NuiManager.s_eMode == NuiManager.EMode.Game)
             {
                 if (this.StartAngleAnimation != null && this.StartAngleAnimation.Tracks.Count == 0)
                 {

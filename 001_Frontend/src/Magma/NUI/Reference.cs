@@ -377,7 +377,7 @@ namespace Magma.NUI
             // The copied content goes into the copy's containers, not the original's.
             copy.UpdateContentContainers();
 
-		    if (NuiManager.s_eMode == EMode.EM_NUI_STATIC)
+		    if (NuiManager.s_eMode == NuiManager.EMode.Game)
 		    {
 		        // Static mode never runs the theme manager's update, so the copy resolves its
 		        // theme node right away.

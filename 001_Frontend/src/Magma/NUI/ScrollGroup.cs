@@ -299,7 +299,7 @@ namespace Magma.NUI
                     knobSize -= Offset - OffsetMax;
                 }
 
-                peerScrollBar.KnobSize = knobSize / Math.Max(m_fOffsetEnd - m_fOffsetStart, extendSize);
+                peerScrollBar.KnobSize = knobSize / System.Math.Max(m_fOffsetEnd - m_fOffsetStart, extendSize);
             }
             else
             {
@@ -369,7 +369,7 @@ namespace Magma.NUI
 		internal override Node HitTest(Vector2 _mousePoint, ref Matrix3x2 _screenToNodeMatrixParent)
 		{
             Matrix3x2 screenToNodeMatrix;
-            if ((m_eNodeFlags & NodeFlags.BypassGroupTransform) != 0)
+            if ((m_eNodeFlags & ENodeFlags.IdentityTransformation) != 0)
             {
                 // With BypassGroupTransform, this node's own scale, rotation and translation are
                 // not applied to hit points.
@@ -541,7 +541,7 @@ namespace Magma.NUI
 		{
             // The layout pass is skipped unless the node is flagged, a full run is requested, or
             // the rect or translation changed.
-            if (((m_eNodeFlags & NodeFlags.NeedsUpdate) == 0) && !_bFullRun)
+            if (((m_eNodeFlags & ENodeFlags.LayoutDirty) == 0) && !_bFullRun)
             {
                 if (rect.Equals(LayoutedRect))
                 {
@@ -915,7 +915,7 @@ namespace Magma.NUI
 				{
                     offsetEnd -= LayoutedRect.Height;
 				}
-                return Math.Max(m_fOffsetStart, offsetEnd);
+                return System.Math.Max(m_fOffsetStart, offsetEnd);
 			}
 		}
 
@@ -931,5 +931,13 @@ namespace Magma.NUI
         }
       
         #endregion
+
+        /// <summary>
+        /// Called by Frontend.VersionManager on a build switch. ScrollGroup keeps no static
+        /// state, so there is nothing to reset.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -55,7 +55,7 @@ namespace Magma.NUI
             {
                 // The stored value is not clamped; reads clamp it into Minimum..Maximum, so
                 // setting 150 with Maximum 100 reads back 100 until Maximum grows.
-                return Math.Max(Minimum, Math.Min(Maximum, m_iValue));
+                return System.Math.Max(Minimum, System.Math.Min(Maximum, m_iValue));
             }
             set
             {
@@ -82,7 +82,7 @@ namespace Magma.NUI
             {
                 // Capped at 1 so the pre-knob and post-knob fractions, (1 - KnobSize), never go
                 // negative.
-                return Math.Min(1.0f, m_fKnobSize);
+                return System.Math.Min(1.0f, m_fKnobSize);
             }
             set
             {
@@ -283,7 +283,7 @@ namespace Magma.NUI
                 float change = ((Maximum - Minimum) * timeDiff);
                 // Ceiling makes every tick move by at least one step while held, even when the
                 // frame time is tiny. With range 100 and 0.016 elapsed, 0.8 rounds up to 1.
-                Value += (int)Math.Ceiling(change);
+                Value += (int)System.Math.Ceiling(change);
                 // Moves the reference to now so the next tick adds only that frame's share.
                 m_IncrementActivationTime = timer;
             }
@@ -292,7 +292,7 @@ namespace Magma.NUI
                 float timeDiff = timer - m_DecrementActivationTime.Value;
                 timeDiff = timeDiff / 2;
                 float change = ((Maximum - Minimum) * timeDiff);
-                Value -= (int)Math.Ceiling(change);
+                Value -= (int)System.Math.Ceiling(change);
                 m_DecrementActivationTime = timer;
             }
         }

@@ -261,7 +261,7 @@ namespace Magma.NUI
         {
             // Skips the update when nothing is dirty and neither the rect nor the translation
             // changed.
-            if (0 == (m_eNodeFlags & NodeFlags.DirtySubTreeLayout) && !_bFullRun && rect.Equals(LayoutedRect) && translation.Equals(Translation))
+            if (0 == (m_eNodeFlags & ENodeFlags.LayoutDirty) && !_bFullRun && rect.Equals(LayoutedRect) && translation.Equals(Translation))
             {
                 return;
             }

@@ -1,9 +1,6 @@
 using System;
 using System.IO;
-
-namespace MoonDreamsDataConverter.Explodes
-{
-    using EConstructionShape = GameStaticData.EBuildingShape;
+using EConstructionShape = GameStaticData.EBuildingShape;
 
     public static partial class MDLoader
     {
@@ -857,4 +854,3 @@ namespace MoonDreamsDataConverter.Explodes
             }
         }
     }
-}

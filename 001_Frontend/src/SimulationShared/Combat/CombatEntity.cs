@@ -323,7 +323,7 @@ namespace SimulationShared.Combat
 
 			// Buildings that are not active start in construction; ones actually under
 			// construction keep half of both current and max HP.
-			if(_defender.State == CombatDefender.EBuildingState.Active) {
+			if(_defender.State == CombatDefender.EBuildingState.Complete) {
 				State = EUnitState.Active;
 			} else {
 				State = EUnitState.InConstruction;
@@ -1800,6 +1800,23 @@ namespace SimulationShared.Combat
 
 		private static HashSet<GameStaticData.ECombatSide> s_UnitFilterOffense = new HashSet<GameStaticData.ECombatSide>() { GameStaticData.ECombatSide.Offense };
 		private static HashSet<GameStaticData.ECombatSide> s_UnitFilterDefense = new HashSet<GameStaticData.ECombatSide>() { GameStaticData.ECombatSide.Defense, GameStaticData.ECombatSide.Neutral };
+
+		/// <summary>
+		/// Called by Frontend.VersionManager on a build switch: the side filters are built again as
+		/// the static initializers build them.
+		/// </summary>
+		public static void VersionChangeReset() {
+			VersionChangeInit();
+		}
+
+		public static void VersionChangeRestart() {
+			VersionChangeInit();
+		}
+
+		public static void VersionChangeInit() {
+			s_UnitFilterOffense = new HashSet<GameStaticData.ECombatSide>() { GameStaticData.ECombatSide.Offense };
+			s_UnitFilterDefense = new HashSet<GameStaticData.ECombatSide>() { GameStaticData.ECombatSide.Defense, GameStaticData.ECombatSide.Neutral };
+		}
 		
 		private FixedPointVector2 StartPosition { get; set; }
 		private EUnitState PreviousState { get; set; }

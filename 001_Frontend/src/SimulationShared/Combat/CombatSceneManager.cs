@@ -604,7 +604,7 @@ namespace SimulationShared.Combat
 			return entitiesInRange;
 		}
 
-		internal HashSet<CombatEntity> GetUnitsInRadiusOptimized(FixedPointVector2 _center, long _radiusMin, long _radiusMax, ECombatSide _side, HashSet<EUnitCategory> _unitCategories, bool _useCollRectangle)
+		internal HashSet<CombatEntity> GetUnitsInRadiusOptimized(FixedPointVector2 _center, long _radiusMin, long _radiusMax, ECombatSide _side, HashSet<EUnitCategory> _unitCategories = null, bool _useCollRectangle = true)
 		{
 			HashSet<CombatEntity> entitiesInRange = new HashSet<CombatEntity> ();
 

@@ -24,6 +24,13 @@ namespace SimulationShared.Combat {
         private Dictionary<EPlacementLayer, List<BlockedArea>[]> BlockedLaneAreasByLayer { get; set; }
         private bool IsRecalcNeeded { get; set; }
 
+        /// <summary>
+        /// Called by Frontend.VersionManager on a build switch. CombatUtil keeps no static fields,
+        /// so there is nothing to reset.
+        /// </summary>
+        public static void VersionChangeReset() {
+        }
+
         public CombatUtil(CombatSimulation _simulation) {
             Simulation = _simulation;
             BaseArea = Simulation.Setup.GetBaseArea();

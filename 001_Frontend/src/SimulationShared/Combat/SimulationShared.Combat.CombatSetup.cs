@@ -126,7 +126,7 @@ namespace SimulationShared.Combat
 			set;
 		}
 
-		public SimulationShared.Combat.ECheatFlag CheatFlags
+		public SimulationShared.ECheatFlag CheatFlags
 		{
 			get;
 			set;

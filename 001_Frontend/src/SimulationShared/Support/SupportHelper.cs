@@ -1,5 +1,4 @@
 using GameStaticData;
-using MagmaEngine;
 using SimulationShared.Combat.Math;
 using System;
 using System.Collections.Generic;
@@ -179,6 +178,14 @@ namespace SimulationShared.Support {
         }
 
         public static void Unload() {
+        }
+
+        /// <summary>
+        /// Called by Frontend.VersionManager on a build switch. SupportHelper keeps no static
+        /// fields, so Unload has nothing to clear.
+        /// </summary>
+        public static void VersionChangeReset() {
+            Unload();
         }
     }
 }

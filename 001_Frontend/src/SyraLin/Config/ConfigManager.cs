@@ -10,6 +10,23 @@ namespace SyraLin.Config
     /// </summary>
     public static class ConfigManager
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            Clear();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetContainer();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            ResetContainer();
+        }
+
         private static Dictionary<string, IConfigStorage> m_Container = new Dictionary<string, IConfigStorage>();
         private static List<IConfigStorage> m_ContainerOrder = new List<IConfigStorage>();
 

@@ -12,6 +12,23 @@ namespace SyraLin.Config
     /// </summary>
     public static class SystemConfiguration
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            Clear();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            Reinitialize();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            Reinitialize();
+        }
+
 
         private static Android.Content.Context m_Context;
 		private static long m_MemorySize;

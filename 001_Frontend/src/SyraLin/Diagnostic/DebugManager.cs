@@ -3,6 +3,7 @@ using Android.Content;
 using System.Collections;
 using System.Collections.Generic;
 using Android.Runtime;
+using SyraLin.Base;
 
 namespace SyraLin.Diagnostic
 {

@@ -7,6 +7,23 @@ namespace SyraLin.Display
 {
 	public static class Main
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			Reset();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			CookieResetPreDocument();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+			CookieResetPreDocument();
+		}
+
 		#region VARIABLES
 
 		/// <summary>

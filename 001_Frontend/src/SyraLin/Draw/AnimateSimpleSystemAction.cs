@@ -13,6 +13,23 @@ namespace SyraLin.Draw
     /// </summary>
     public class AnimateSimpleSystemAction : INodeAction, IAnimationAction
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            ResetBonesTag();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            InitializeBonesTag();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            InitializeBonesTag();
+        }
+
         public event EventHandler OnAnimationLoaded;
         private EventHandler OnExecuted;
 

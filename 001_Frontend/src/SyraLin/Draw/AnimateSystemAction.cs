@@ -14,6 +14,23 @@ namespace SyraLin.Draw
 	/// </summary>
 	public class AnimateSystemAction : INodeAction, IAnimationAction
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			ResetBonesTag();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			InitBonesTag();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			AkStubFunc();
+			InitBonesTag();
+		}
+
 		public event EventHandler OnAnimationLoaded;
 
 		private EventHandler OnExecuted;

@@ -118,6 +118,23 @@ namespace SyraLin.Draw
             return 0;
         }
 
+        /// <summary>
+        /// Same configuration, own pipelines; the textures are shared.
+        /// </summary>
+        public IMaterial Clone(ResourceManager manager)
+        {
+            GenericMaterial clone = new GenericMaterial(manager.Device, m_Config);
+            if (m_Textures != null)
+            {
+                for (int i = 0; i < m_Textures.Length; ++i)
+                {
+                    clone.m_Textures[i] = m_Textures[i];
+                    clone.m_TexturePaths[i] = m_TexturePaths[i];
+                }
+            }
+            return clone;
+        }
+
         #endregion
     }
 }

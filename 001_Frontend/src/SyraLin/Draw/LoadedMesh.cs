@@ -228,6 +228,31 @@ namespace SyraLin.Draw
         }
 
 
+        #region IMeshModify Members
+
+        public IMesh CreateModifyableCopy(ResourceManager manager)
+        {
+            LoadedMesh copy = (LoadedMesh)MemberwiseClone();
+            copy.m_SubMeshes = (SyraLin.Draw.Mesh.BaseMesh.SubMesh[])m_SubMeshes.Clone();
+            for (int i = 0; i < copy.m_SubMeshes.Length; ++i)
+            {
+                copy.m_SubMeshes[i].m_Material = m_SubMeshes[i].m_Material.Clone(manager);
+            }
+            return copy;
+        }
+
+        /// <summary>
+        /// Out-of-range submeshes are ignored.
+        /// </summary>
+        public void SetMeshParameter(int subMesh, uint tag, object value)
+        {
+            if (m_SubMeshes != null && subMesh >= 0 && subMesh < m_SubMeshes.Length && m_SubMeshes[subMesh].m_Material != null)
+            {
+                m_SubMeshes[subMesh].m_Material.SetByHashId(tag, value);
+            }
+        }
+        #endregion
+
         #region IDrawableStatistic Members
 
         public void AddToStatistic(DrawStatistic statistic)

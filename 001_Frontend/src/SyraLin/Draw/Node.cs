@@ -13,6 +13,23 @@ namespace SyraLin.Draw
     /// </summary>
     public class Node : SyraLin.Scene.Node, IInstanceData
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            ResetNodeType();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            InitializeNodeType();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            InitializeNodeType();
+        }
+
         protected int m_RenderPasses;
 
         protected int m_SortOrder;

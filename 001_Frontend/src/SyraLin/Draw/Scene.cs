@@ -17,6 +17,23 @@ namespace SyraLin.Draw
     /// </summary>
     public class Scene : SyraLin.Scene.Scene
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            ResetDrawStatics();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            InitDrawStatics();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementDrawResetCounter();
+            InitDrawStatics();
+        }
+
         [MagmaExport]
         public Scene(IDevice device, BoundingBox box, int levels = 6, ResourceManager resourceManager = null) : base(box, levels)
         {
@@ -296,7 +313,7 @@ namespace SyraLin.Draw
             m_AlwaysVisibleNodes.Remove(node);
         }
 
-        internal void AddSceneEvent(Action action)
+        internal void AddSceneEvent(System.Action action)
         {
             m_SceneEvents.Add(action);
         }
@@ -348,7 +365,7 @@ namespace SyraLin.Draw
         protected IDevice m_Device;
         protected ResourceManager m_ResourceManager;
         protected List<SyraLin.Scene.Node> m_UpdateNodeList = new List<SyraLin.Scene.Node>();
-        protected List<Action> m_SceneEvents = new List<Action>();
+        protected List<System.Action> m_SceneEvents = new List<System.Action>();
 
         protected static int m_DrawNodeSlot;
         protected static Dictionary<Type, InstanceDataLayout> m_NodeDataLayouts = new Dictionary<Type, InstanceDataLayout>();

@@ -440,6 +440,19 @@ namespace SyraLin.Draw
             }
         }
 
+        /// <summary>
+        /// Frees the device texture; users still holding it must not draw with it any more.
+        /// </summary>
+        public void Dispose()
+        {
+            m_State = DataState.Purged;
+            if (m_Texture != null)
+            {
+                m_Texture.Dispose();
+                m_Texture = null;
+            }
+        }
+
         #endregion
 
         protected ResourceManager m_Manager;

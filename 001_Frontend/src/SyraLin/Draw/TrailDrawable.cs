@@ -18,6 +18,23 @@ namespace SyraLin.Draw
     /// </summary>
     public class TrailDrawable : IDrawable
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            ResetStatics();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetFields();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            set_EBlendModeset_value_full();
+            ResetFields();
+        }
+
         /// <summary>
         /// Vertex and index signatures, the sampler and the pipeline registration are shared by all
         /// instances. They are created by the first constructor call and cleared again by

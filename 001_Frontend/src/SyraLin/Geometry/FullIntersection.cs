@@ -5,6 +5,21 @@ namespace SyraLin.Geometry
 {
     public static partial class FullIntersection
     {
+        internal static void VersionChangeReset()
+        {
+            // No static state to put back.
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            // No static state to put back.
+        }
+
+        internal static void VersionChangeInit()
+        {
+            // No static state to put back.
+        }
+
         private static readonly int[,] sOctantSelect = new int[,]
         {
             { 0, 1, 2, 3, 4, 5 },

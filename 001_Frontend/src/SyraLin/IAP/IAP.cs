@@ -72,6 +72,23 @@ namespace SyraLin.IAP
 	/// </summary>
 	public static class IAPManager
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			ClearStaticState();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			InitStaticState();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+			InitStaticState();
+		}
+
 		static Activity m_Activity;
 		static string m_PackageName;
 		static InAppBillingServiceConnection m_Connection;

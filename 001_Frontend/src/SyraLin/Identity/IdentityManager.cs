@@ -14,6 +14,23 @@ namespace SyraLin.Identity
 	/// </summary>
 	public static class IdentityManager
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			ResetState();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			InitializeDefaults();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+			InitializeDefaults();
+		}
+
 		public delegate void AccountResult(Account[] accounts, Exception error);
 
 		static Anonymous m_Anonymous = null;

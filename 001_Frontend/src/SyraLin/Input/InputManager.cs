@@ -13,6 +13,23 @@ namespace SyraLin.Input
  	/// </summary>
  	public static class InputManager
     {
+ 		[SyraLin.Base.MergerCustomReset]
+ 		internal static void VersionChangeReset()
+ 		{
+ 			ResetStatics();
+ 		}
+
+ 		internal static void VersionChangeRestart()
+ 		{
+ 			InitStatics();
+ 		}
+
+ 		internal static void VersionChangeInit()
+ 		{
+ 			IncrementResetCounter();
+ 			InitStatics();
+ 		}
+
         private static EventHandler OnNUEvent;
         private static Queue<Event> m_Events = new Queue<Event>();
         private static List<ISource> m_Sources = new List<ISource>();

@@ -13,6 +13,23 @@ namespace SyraLin.Job
 	/// </summary>
 	public static class Manager
     {
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			InitStatics();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+			InitStatics();
+		}
+
         /// <summary>
         /// ThreadStatic, so each worker has its own value; it is cleared before every job.
         /// </summary>

@@ -14,6 +14,23 @@ namespace SyraLin.Localization
     /// </summary>
     public class Localization
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            ResetStatics();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            InitStatics();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            InitStatics();
+        }
+
         private static Dictionary<string, string>    m_TagTable;
         private static MemoryBlockLoaded             m_OnDataLoaded = null;
         private static bool                          m_Ready = false;

@@ -63,7 +63,25 @@ namespace SyraLin.Math
         [System.Runtime.CompilerServices.MethodImplAttribute((System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.NoOptimization))]
         public static void IncrementResetCounter()
         {
-            global::Magma.Frontend.VersionManager.ResetCounter++;
+            global::Frontend.VersionManager.ResetCounter++;
+        }
+
+        /// <summary>
+        /// Version change: puts the static fields back to their initial values.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+            ResetStaticState();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetStaticState();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            ResetStaticState();
         }
     }
 }

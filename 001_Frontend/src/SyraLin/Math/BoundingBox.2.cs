@@ -15,6 +15,6 @@ namespace SyraLin.Math {
   /// Gives which side of a plane a point lies on; INSIDE means on the plane itself.
   /// </summary>
   public enum PointPlanePosition {
-    FRONT, INSIDE, BACK
+    FRONT, INSIDE, BACK, INTERSECTS
   }
 }

@@ -83,7 +83,7 @@ namespace SyraLin.Math
 			PointPlanePosition pointPlanePosition = Plane.Position(plane,
 				new Vector3(plane.Normal.X < 0 ? Min.X : Max.X, plane.Normal.Y < 0 ? Min.Y : Max.Y,
 					plane.Normal.Z < 0 ? Min.Z : Max.Z));
-			return pointPlanePosition == PointPlanePosition.INTERSECTS ||
+			return pointPlanePosition == PointPlanePosition.FRONT || pointPlanePosition == PointPlanePosition.INTERSECTS ||
 				   pointPlanePosition == PointPlanePosition.INSIDE;
 		}
 
@@ -327,6 +327,24 @@ namespace SyraLin.Math
 		public static void IncrementResetCounter()
 		{
 			Frontend.VersionManager.ResetCounter++;
+		}
+
+		/// <summary>
+		/// Version change: puts the static fields back to their initial values.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			ResetStatics();
 		}
 	}
 }

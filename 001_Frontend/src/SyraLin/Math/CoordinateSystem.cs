@@ -65,5 +65,23 @@ namespace SyraLin.Math
 		{
 			Frontend.VersionManager.ResetCounter++;
 		}
+
+		/// <summary>
+		/// Version change: puts the static fields back to their initial values.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			ResetStatics();
+		}
 	}
 }

@@ -28,6 +28,15 @@ namespace SyraLin.Math
             Cubic
         }
 
+        /// <summary>
+        /// Type-less access to an interpolator; the values are boxed values of its type.
+        /// </summary>
+        public interface IInterpolator
+        {
+            object Linear(object p0, object p1, float t);
+            object Cubic(object p0, object p1, object p2, object p3, float t);
+        }
+
         public interface IInterpolator<T> : IInterpolator
         {
             T Linear(T p0, T p1, float t);
@@ -94,6 +103,24 @@ namespace SyraLin.Math
         public static void IncrementResetCounter()
         {
             Frontend.VersionManager.ResetCounter++;
+        }
+
+        /// <summary>
+        /// Version change: starts an empty interpolator cache, as the static initialiser does.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+            ResetStatics();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetStatics();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            ResetStatics();
         }
 
         private abstract class InterpolatorBase<T> : IInterpolator<T>

@@ -25,6 +25,8 @@ namespace SyraLin.Math {
         private static Vector3 mUnitZ = new Vector3(0, 0, 1);
         private static Vector3 mMaxValue = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
         private static Vector3 mMinValue = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+        private static Vector3 mForward = new Vector3(0, 0, 1);
+        private static Vector3 mUp = new Vector3(0, 1, 0);
 
         /// <summary>
         /// Vector3 Constructor 
@@ -184,6 +186,22 @@ namespace SyraLin.Math {
         public static Vector3 MinValue
         {
             get { return mMinValue; }
+        }
+
+        /// <summary>
+        /// Forward direction (+Z, left-handed)
+        /// </summary>
+        public static Vector3 Forward
+        {
+            get { return mForward; }
+        }
+
+        /// <summary>
+        /// Up direction (+Y)
+        /// </summary>
+        public static Vector3 Up
+        {
+            get { return mUp; }
         }
 
         /// <summary>
@@ -1438,6 +1456,26 @@ namespace SyraLin.Math {
             mUnitZ = new Vector3(0, 0, 1);
             mMaxValue = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
             mMinValue = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+            mForward = new Vector3(0, 0, 1);
+            mUp = new Vector3(0, 1, 0);
+        }
+
+        /// <summary>
+        /// Version change: puts the static vectors back to their initial values
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+            ResetStatics();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetStatics();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            ResetStatics();
         }
 
         /// <summary>

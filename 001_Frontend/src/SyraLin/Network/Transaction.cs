@@ -5,6 +5,12 @@ namespace SyraLin.Network
 {
 	public class Transaction : IDisposable
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			s_Current = null;
+		}
+
 		static Transaction s_Current;
 
 		HashSet<ISync> m_Objects = new HashSet<ISync>();

@@ -543,9 +543,11 @@ namespace SyraLin.Network
 		{
 			lock (this)
 			{
+				// WebSocket4Net 0.15 has no NoDataTime: the idle time is taken from LastActiveTime,
+				// which it sets (local time) whenever data arrives.
 				// No data for more than 10s closes the socket, which then reconnects through
 				// Socket_Closed; the 1-byte frames keep it from going idle.
-				if (m_ActiveSocket != null && m_ActiveSocket.State == WebSocketState.Open && m_ActiveSocket.NoDataTime > m_Timeout)
+				if (m_ActiveSocket != null && m_ActiveSocket.State == WebSocketState.Open && (DateTime.Now - m_ActiveSocket.LastActiveTime).TotalMilliseconds > m_Timeout)
 				{
 					m_ActiveSocket.Close("Timeout check");
 					if (m_CheckTimer != null)

@@ -8,6 +8,23 @@ namespace SyraLin.Scene
 {
 	public class Scene
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			InitStatics();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+			InitStatics();
+		}
+
 		public Scene(BoundingBox box, int levels = 6)
 		{
 			// Two spatial trees are created, and every one of them covers the same bounds and

@@ -17,6 +17,23 @@ namespace SyraLin.Skeletalanimation
     /// </summary>
     internal class AnimationBlendTreeSimple
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            ClearRandom();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetRandom();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            ResetRandom();
+        }
+
         protected static Random s_Random = new Random();
 
         public static void ClearRandom()
@@ -279,6 +296,23 @@ namespace SyraLin.Skeletalanimation
 
     public class TimedAnimationBlendTreeNode : AnimationBlendTreeNode
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            ClearRandom();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetRandom();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            ResetRandom();
+        }
+
         protected ITimer m_Timer;
         protected float m_StartTime;
         protected bool m_RandomizeStartTime;
@@ -338,6 +372,23 @@ namespace SyraLin.Skeletalanimation
 
     public class ComplexAnimationBlendTreeNode : AnimationBlendTreeNode
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            ClearRandom();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetRandom();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            ResetRandom();
+        }
+
         protected ITimer m_Timer;
         protected float m_StartTime;
         protected bool m_RandomizeStartTime;

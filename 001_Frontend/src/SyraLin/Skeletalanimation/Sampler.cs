@@ -10,6 +10,23 @@ namespace SyraLin.Skeletalanimation
 	/// </summary>
 	public class Sampler
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			Cleanup();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			Reset();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			Unload();
+			Reset();
+		}
+
 		/// <summary>
 		/// Per-track cache: the value is ((A·k + B)·k + C)·k + D with k = (time − T0)·InvDT, in the
 		/// range [0,1) within the cached interval.

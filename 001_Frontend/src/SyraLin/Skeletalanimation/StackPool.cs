@@ -8,6 +8,22 @@ namespace SyraLin.Skeletalanimation
     /// </summary>
     public static class StackPool
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            m_UnusedStacks = null;
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            m_UnusedStacks = new Stack<MixingStack>();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            m_UnusedStacks = new Stack<MixingStack>();
+        }
+
         static Stack<MixingStack> m_UnusedStacks = new Stack<MixingStack>();
 
         public static MixingStack Pop()

@@ -11,11 +11,42 @@ namespace SyraLin.Sound
     /// </summary>
     public class EventProvider
     {
+        internal static void VersionChangeReset()
+        {
+            // No static state to put back.
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            // No static state to put back.
+        }
+
+        internal static void VersionChangeInit()
+        {
+            // No static state to put back.
+        }
+
         public delegate void CreatedAndLoaded(EventInstance _instance);
         public delegate void Loaded(bool _success);
 
         public struct Handle
         {
+            [SyraLin.Base.MergerCustomReset]
+            internal static void VersionChangeReset()
+            {
+                s_Id = 0;
+            }
+
+            internal static void VersionChangeRestart()
+            {
+                // No static state to put back.
+            }
+
+            internal static void VersionChangeInit()
+            {
+                // No static state to put back.
+            }
+
             /// <summary>
             /// Shared by every handle. Invalid is initialised after this field, so it takes Id 0
             /// and the counter then starts at 1.

@@ -5,6 +5,21 @@ namespace SyraLin.Sound
 {
     public struct Identifier
     {
+        internal static void VersionChangeReset()
+        {
+            // No static state to put back.
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            // No static state to put back.
+        }
+
+        internal static void VersionChangeInit()
+        {
+            // No static state to put back.
+        }
+
         private string m_Name;
 
         public static readonly Identifier Invalid = new Identifier("Default/Invalid", "00000000-0000-0000-0000-000000000000");

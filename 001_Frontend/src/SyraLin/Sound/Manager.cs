@@ -17,6 +17,23 @@ namespace SyraLin.Sound
     /// </summary>
     public class Manager
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            ResetStaticState();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            RecreateLocks();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            RecreateLocks();
+        }
+
         // ----------------------------------------------------
         // Nested types
         // ----------------------------------------------------

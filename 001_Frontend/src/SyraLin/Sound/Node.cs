@@ -16,6 +16,23 @@ namespace SyraLin.Sound
 
     public class Node : SyraLin.Scene.Node, INodeAction
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            ResetStatics();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            InitializeStatics();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            InitializeStatics();
+        }
+
         #region Types
 
         public enum ELoadBehavior

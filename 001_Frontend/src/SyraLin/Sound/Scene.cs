@@ -8,6 +8,23 @@ namespace SyraLin.Sound
 {
 	public class Scene : SyraLin.Scene.Scene, IDisposable
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			InitStatics();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+			InitStatics();
+		}
+
 		private static int m_NodeSlot;
 
 		private bool m_bForce2d;

@@ -8,6 +8,10 @@ namespace SyraLin.StatefullParticle
 		Box,
 		SolidSphere,
 		HollowSphere,
-		Ring
+		Ring,
+		// Emitter's names: a point emits from a random offset in the unit cube, a sphere from its
+		// surface.
+		Point = Box,
+		Sphere = HollowSphere
 	}
 }

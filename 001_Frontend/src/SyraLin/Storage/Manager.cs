@@ -6,6 +6,23 @@ namespace SyraLin.Storage
     /// </summary>
     public static class Manager
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            ReleaseProviders();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetProviders();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            ResetProviders();
+        }
+
         static Dictionary<string, IDataProvider> m_DataProvider = new Dictionary<string, IDataProvider>();
 
         public static void AddProvider(string driveName, IDataProvider provider)

@@ -546,6 +546,8 @@ namespace SyraLin.Storage
 			public unsafe PakFileMemoryMapped(MemoryMappedFile file, long offset, long size)
 			{
 				m_File = file;
+				m_Offset = offset;
+				m_Size = size;
 				m_Accessor = file.CreateViewAccessor(offset, size, MemoryMappedFileAccess.Read);
 				m_Accessor.SafeMemoryMappedViewHandle.AcquirePointer(ref m_MemPointer);
 			}

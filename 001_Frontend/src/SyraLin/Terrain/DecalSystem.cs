@@ -8,7 +8,13 @@ namespace SyraLin.Terrain
 {
 	public partial class DecalSystem : Node, IDrawable
 	{
+		internal static void VersionChangeReset()
+		{
+			// No static state to put back.
+		}
+
 		private List<StaticDecal> m_ActiveStaticDecals;
+		private List<DynamicDecal> m_ActiveDynamicDecals;
 		private IDataSignature m_VertexSignature;
 		private DecalInstanceDataElement[] m_CustomElements;
 		private int m_VertexStride;
@@ -29,7 +35,7 @@ namespace SyraLin.Terrain
 			}
 		}
 		
-		public DecalSystem(Scene scene, ITerrainSystem terrain, DecalInstanceDataElement[] customElements = null, bool finalConstructor = true) : base(scene, null, false)
+		public DecalSystem(SyraLin.Draw.Scene scene, ITerrainSystem terrain, DecalInstanceDataElement[] customElements = null, bool finalConstructor = true) : base(scene, null, false)
 		{
 			m_ActiveStaticDecals = new List<StaticDecal>();
 			m_ActiveDynamicDecals = new List<DynamicDecal>();

@@ -11,8 +11,25 @@ namespace SyraLin.Terrain
 	/// Ground decal that does not draw itself. Draw hands it to the DecalSystem, and its geometry
 	/// is cached until size, texture range, colour or position changes.
 	/// </summary>
-	public class StaticDecal : Node, IDrawable
+	public class StaticDecal : SyraLin.Draw.Node, IDrawable
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			ClearStaticData();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			InitStaticData();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+			InitStaticData();
+		}
+
 		static ControlSetterFactory s_StaticDecalSetterFactory = new ControlSetterFactory(typeof(StaticDecal));
 
 		DecalSystem m_DecalSystem;

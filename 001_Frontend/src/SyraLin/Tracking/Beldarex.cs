@@ -100,6 +100,23 @@ namespace SyraLin.Tracking
 	/// </summary>
 	public static class Beldarex
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			ClearHandlers();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			NoOp();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			BumpResetCounter();
+			NoOp();
+		}
+
 		public static event PurchaseRequest OnPurchaseRequest;
 		public static event RewardRequest OnRewardRequest;
 

@@ -527,8 +527,25 @@ namespace SyraLin.UI
 
         private Queue<GlyphJob> m_GlyphJobs = new Queue<GlyphJob>();
 
-        class GlyphJob
+        internal class GlyphJob
         {
+            [SyraLin.Base.MergerCustomReset]
+            internal static void VersionChangeReset()
+            {
+                ReleaseScratchPad();
+            }
+
+            internal static void VersionChangeRestart()
+            {
+                ResetScratchPad();
+            }
+
+            internal static void VersionChangeInit()
+            {
+                IncrementResetCounter();
+                ResetScratchPad();
+            }
+
             public GlyphJob(Font.GlyphInfo glyph, Font.RawGlyphData raw)
             {
                 this.m_Glyph = glyph;

@@ -50,7 +50,7 @@ namespace Magma.NUI.Theme
                     if (Owner != null)
                     {
                         Owner.InvalidateLayout(true, true);
-                        Owner.InvalidateLayoutParent();
+                        Owner.InvalidateLayoutParent(true, true);
                     }
                 }
             }

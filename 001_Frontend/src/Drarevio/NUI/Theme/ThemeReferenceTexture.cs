@@ -18,6 +18,7 @@ namespace Magma.NUI.Theme
 
         #endregion
 
+        private string m_LookupName;
 
         public string LookupName
         {

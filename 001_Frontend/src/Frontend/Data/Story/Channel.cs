@@ -102,17 +102,17 @@ namespace Frontend.Data.Story
         }
 
         #region events
-        public event Changed<IChannel> OldestLastSeenChanged;
+        public event MessengerFrontend.Data.Changed<IChannel> OldestLastSeenChanged;
 
-        public event Changed<IChannel> NumUnreadMessagesChanged;
+        public event MessengerFrontend.Data.Changed<IChannel> NumUnreadMessagesChanged;
 
-        public event Changed<IChannel, Message, Boolean> MessageAdded;
+        public event MessengerFrontend.Data.Changed<IChannel, Message, Boolean> MessageAdded;
 
 #pragma warning disable 67
-        public event Changed<IChannel> ParticipantAdded;
+        public event MessengerFrontend.Data.Changed<IChannel> ParticipantAdded;
 
-        public event Changed<IChannel> ParticipantRemoved;
-        public event Changed<IChannel> Changed;
+        public event MessengerFrontend.Data.Changed<IChannel> ParticipantRemoved;
+        public event MessengerFrontend.Data.Changed<IChannel> Changed;
 #pragma warning restore 67
 
         #endregion

@@ -5,7 +5,6 @@ using System.Linq;
 using Magma.NUI.Proxy;
 using MessengerFrontend.Data;
 using Frontend.UI.Util;
-using MagmaEngine.Logging;
 using SyraLin.Network;
 
 namespace Frontend.Data.Story

@@ -1,7 +1,6 @@
 using Frontend.UI.Windows.News;
 using Magma.NUI;
 using Magma.NUI.Proxy;
-using MagmaEngine.Logging;
 using System;
 
 namespace Frontend.UI.Components

@@ -64,7 +64,7 @@ namespace Frontend.UI.Windows
         /// confirms. The checks are exclusive in order: loot item, then alliance membership, then
         /// own shield. Nothing runs at all when OwnPlayer is null.
         /// </summary>
-        public void AttackOrOpenWindow(IAlliance _allianceOfViewingPlayer, long _iTargetAllianceId, EEntityType _targetType, string _sTargetPlayerName, int _iLootItemMDId, Action _attackFunction)
+        public void AttackOrOpenWindow(GameState.IAlliance _allianceOfViewingPlayer, long _iTargetAllianceId, EEntityType _targetType, string _sTargetPlayerName, int _iLootItemMDId, Action _attackFunction)
         {
             bool fOpenAttackImmediately = false;
             string sMessage1 = null;

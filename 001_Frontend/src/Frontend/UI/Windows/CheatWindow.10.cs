@@ -1,4 +1,3 @@
-using MagmaEngine;
 using Frontend.Data;
 using Frontend.UI;
 using Frontend;

@@ -22,7 +22,6 @@ using Frontend.View.Camera;
 
 using GameStaticData;
 
-using static GCore.GEM;
 
 namespace Frontend.UI.Windows
 {

@@ -6,7 +6,6 @@ using Frontend.Data;
 using Frontend.MDExtensions;
 using Frontend.View;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Config;
 using SyraLin.Identity;
 using SyraLin.Math;
@@ -575,37 +574,6 @@ namespace Frontend.UI.Windows
                 ButtonProxy btnRemove = _factory.Create<ButtonProxy>(Name + ".lstMovieQueue@" + itemName);
                 btnRemove.Tag = cameraMove.ToString();
             }
-        }
-
-        /// <summary>
-        /// Init and the tab refresh run before the window opens, so the first frame already shows
-        /// data.
-        /// </summary>
-        public void Open()
-        {
-            Init();
-            UpdateTab();
-            Open(false);
-
-            // The handler is removed before it is added so that reopening the window never
-            // subscribes it twice.
-            DataManager.OwnPlayer.OnChange -= OnPlayerChange;
-            DataManager.OwnPlayer.OnChange += OnPlayerChange;
-            // Handlers are assigned by key, not added, so repeated opens replace them instead of
-            // stacking them.
-            EventHandlers[EventType.ControlClicked] = OnButtonClicked;
-            EventHandlers[EventType.TextChanged] = OnTextClicked;
-            EventHandlers[EventType.ChoiceChanged] = OnChoiceChanged;
-            EventHandlers[EventType.VisibleItemsChanged] = OnVisibleItemsChanged;
-
-            UpdatePlayerProgressButtons();
-            UpdatePlayerItemButtons();
-            UpdateBossButtons();
-
-            // The boss and item camp cheat toggles start off on every open, after the buttons are
-            // built.
-            m_bCheatBossCamp = false;
-            m_bCheatItemCamp = false;
         }
     }
 }

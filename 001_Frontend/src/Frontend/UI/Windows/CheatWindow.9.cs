@@ -133,45 +133,6 @@ namespace Frontend.UI.Windows
             });
         }
 
-        private void UpdateItemPreview()
-        {
-            NuiManager.Instance.SendUpdate(_factory => {
-                var proxyLabelPrevButton = _factory.Create<LabelProxy>(Name + "@btnPrevItemPreview.lblText");
-                proxyLabelPrevButton.Text = "-";
-                var proxyLabelNextButton = _factory.Create<LabelProxy>(Name + "@btnNextItemPreview.lblText");
-                proxyLabelNextButton.Text = "+";
-                var proxyLabelTooltipButton = _factory.Create<LabelProxy>(Name + "@btnItemTooltipPreview.lblText");
-                proxyLabelTooltipButton.Text = "Tooltip";
-                var proxyLabelBossUnlockButton = _factory.Create<LabelProxy>(Name + "@btnItemBossUnlockWindow.lblText");
-                proxyLabelBossUnlockButton.Text = "Item unlocked window";
-
-
-                // The item is looked up by its position in the item list, not by its Id, so
-                // m_iItemPreviewId has to stay within the list's bounds.
-                MDItem mdItem = MDMain.Instance.Items.GetByIndex(m_iItemPreviewId);
-
-                var proxyImage = _factory.Create<BitmapProxy>(Name + "@bmpItemPreview");
-                proxyImage.Texture = mdItem.GetIconReference();
-
-                // xpValue only appears in the text when IsXP returns true; otherwise the row reads
-                // "no".
-                int xpValue = 0;
-                var proxyLabel = _factory.Create<LabelProxy>(Name + "@lblItemPreviewText");
-                // "[br]" separates the lines inside the label text.
-                proxyLabel.Text = string.Format("Id: {0}[br]IdString: {1}[br]IconTexture: {2}[br]DisplayName: {3}[br]UIOrder: {4}[br]Rarity: {5}[br]Category: {6}[br]Target: {7}[br]IsXP: {8}",
-                    mdItem.Id,
-                    mdItem.IdString,
-                    mdItem.GetIconReference(),
-                    mdItem.GetTranslatedDisplayName(),
-                    mdItem.UIOrder,
-                    mdItem.Rarity,
-                    mdItem.Category,
-                    mdItem.Target,
-                    mdItem.IsXP(out xpValue) ? string.Format("yes ({0})", xpValue) : "no"
-                );
-            });
-        }
-
         private static void OnEventCompleted(bool res)
         {
         }

@@ -1,7 +1,6 @@
 using System;
 using Frontend.Achievements;
 using Frontend.Data;
-using MagmaEngine;
 using SyraLin.Util;
 
 using Magma.NUI;

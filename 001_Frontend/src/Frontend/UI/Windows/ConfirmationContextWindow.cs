@@ -1,7 +1,6 @@
 using Frontend.Data;
 using Frontend.Helper;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Util;
 using Frontend.Achievements;
 using Frontend.UI;

@@ -2,7 +2,6 @@ using Frontend.Data;
 using GameStaticData;
 using Magma.NUI;
 using Magma.NUI.Proxy;
-using MagmaEngine;
 using SyraLin.Util;
 
 namespace Frontend.UI.Windows

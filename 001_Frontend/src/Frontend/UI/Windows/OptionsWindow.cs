@@ -10,7 +10,6 @@ using Frontend.UI;
 using Frontend.UI.Util;
 using Frontend.UI.Windows;
 using Frontend.UI.Windows.AccountLinking;
-using MagmaEngine;
 using SyraLin.Application;
 using SyraLin.Config;
 using SyraLin.CustomerSupport.Helpshift;
@@ -232,7 +231,7 @@ namespace Frontend.UI.Windows
 				return;
 			}
 
-			IClientConfig clientConfig = null;
+			GameState.IClientConfig clientConfig = null;
 			if (DataManager.OwnPlayer != null) {
 				clientConfig = DataManager.OwnPlayer.ClientConfig;
 			}
@@ -429,7 +428,7 @@ namespace Frontend.UI.Windows
 			}
 		}
 
-		private void UpdateNotificationsTab(ProxyFactory _factory, IClientConfig _clientConfig)
+		private void UpdateNotificationsTab(ProxyFactory _factory, GameState.IClientConfig _clientConfig)
 		{
 			if (_clientConfig != null) {
 				UpdateBackButton(_factory);
@@ -1362,7 +1361,7 @@ namespace Frontend.UI.Windows
 		// OLD VERSION ------------------------------------------------------
 		private void UpdateCurrentTabOldVersion(ProxyFactory _factory)
 		{
-			IClientConfig clientConfig = null;
+			GameState.IClientConfig clientConfig = null;
 			if (DataManager.OwnPlayer != null) {
 				clientConfig = DataManager.OwnPlayer.ClientConfig;
 			}

@@ -2,7 +2,6 @@ using Frontend.Data;
 using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
-using MagmaEngine;
 using SyraLin.Localization;
 using SyraLin.Scene;
 using SyraLin.Sound;

@@ -2,7 +2,6 @@ using Frontend.Data;
 using Frontend.Helper;
 using Frontend.UI.Windows.Options;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Config;
 using SyraLin.Identity;
 using SyraLin.Localization;

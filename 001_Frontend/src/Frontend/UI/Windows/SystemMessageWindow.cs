@@ -1,7 +1,6 @@
 using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
-using MagmaEngine;
 using SyraLin.UI;
 using System;
 

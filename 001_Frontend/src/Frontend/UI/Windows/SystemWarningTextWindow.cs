@@ -1,4 +1,3 @@
-using MagmaEngine;
 using SyraLin.UI;
 
 namespace Frontend.UI.Windows

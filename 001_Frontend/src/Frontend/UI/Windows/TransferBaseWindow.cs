@@ -1,9 +1,9 @@
 using GameState;
+using PlayerServer = Frontend.Data.PlayerServer;
 
 namespace Frontend.UI.Windows
 {
     using GameStaticData;
-    using MagmaEngine;
     using SyraLin.Identity;
     using SyraLin.Localization;
     using SyraLin.Network;

@@ -1,4 +1,3 @@
-using MagmaEngine;
 using SyraLin.Util;
 using SyraLin.UI;
 using System.Collections.Generic;

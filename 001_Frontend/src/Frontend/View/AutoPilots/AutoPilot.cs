@@ -1,5 +1,4 @@
 using System;
-using MagmaEngine;
 using SyraLin.Math;
 
 

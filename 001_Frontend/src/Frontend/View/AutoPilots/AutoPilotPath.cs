@@ -1,4 +1,3 @@
-using MagmaEngine;
 using SyraLin.Math;
 using SyraLin.Math.Paths;
 using System;

@@ -4,6 +4,7 @@ using SyraLin.Math;
 using Frontend.ExtensionMethods;
 
 using Frontend.View.Region.VisEntities;
+using EOwnerType = SimulationShared.TerritoryCalculator.EOwnerType;
 
 
 namespace Frontend.View.Region

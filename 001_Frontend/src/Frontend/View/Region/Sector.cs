@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Frontend.Data;
-using MagmaEngine;
 using SyraLin.Display;
 using SyraLin.Draw;
 using SyraLin.Draw.Components;

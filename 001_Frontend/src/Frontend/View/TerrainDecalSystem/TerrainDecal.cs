@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Frontend.View.TerrainDecalSystem.Effects;
-using MagmaEngine;
 using SyraLin.Draw;
 using SyraLin.Math;
 using SyraLin.Scene;

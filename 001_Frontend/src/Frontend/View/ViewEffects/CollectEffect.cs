@@ -6,7 +6,6 @@ using SyraLin.Draw.Components;
 using SyraLin.Math;
 using SyraLin.Scene;
 using Magma.Math;
-using Layer = Frontend.View.Renderer.Layer;
 
 namespace Frontend.View.ViewEffects
 {
@@ -253,7 +252,7 @@ namespace Frontend.View.ViewEffects
         {
             public float Duration;
             public Vector3 Middle;
-            public Node Node;
+            public SyraLin.Draw.Node Node;
             public Billboard Billboard;
         }
 

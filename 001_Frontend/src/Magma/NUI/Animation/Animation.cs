@@ -76,7 +76,7 @@ namespace Magma.NUI.Animation
 
 			// stop animations
 			if (fromState == AnimationState.None && toState == AnimationState.CustomNone && CurrentTrack != null &&
-				CurrentTrack.State >= AnimationState.CustomTrack0 && CurrentTrack.State <= AnimationState.CustomTrack7)
+				CurrentTrack.State >= AnimationState.Custom0Begin && CurrentTrack.State <= AnimationState.Custom3End)
 			{
 				// This stops a custom track so the default value (or a new track) takes over.
 				CurrentTrack = null;

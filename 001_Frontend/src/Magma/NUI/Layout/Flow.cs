@@ -133,7 +133,7 @@ namespace Magma.NUI.Layout
                         {
                             // The wrap width is never smaller than the width the owner was last
                             // laid out with, and it is stored so that Update can detect a resize.
-                            m_fMeasuredWidth = Math.Max(fMaxWidth, Owner.LayoutedRect.Width);
+                            m_fMeasuredWidth = System.Math.Max(fMaxWidth, Owner.LayoutedRect.Width);
                             fMaxWidth = m_fMeasuredWidth;
                         }
                     }
@@ -179,7 +179,7 @@ namespace Magma.NUI.Layout
                 }
 
 
-                fNodeHeight = Math.Max(fNodeHeight, rectTransformed.Height);
+                fNodeHeight = System.Math.Max(fNodeHeight, rectTransformed.Height);
                 fCurrentLineWidth += rectTransformed.Width;
 
                 bFirst = false;
@@ -213,7 +213,7 @@ namespace Magma.NUI.Layout
                         if (Owner.DesiredWidth != null)
                         {
                             //If the layout came up with an other size than m_fMeasuredWidth, we need to cause a new layout run.
-                            if (Math.Abs(m_fMeasuredWidth - rect.Width) > 0.01f)
+                            if (System.Math.Abs(m_fMeasuredWidth - rect.Width) > 0.01f)
                             {
                                 Owner.InvalidateLayout(true, false);
                             }
@@ -294,7 +294,7 @@ namespace Magma.NUI.Layout
 
                 lChildrenLine.Add(new LayoutEntry(child, rectPrefered, rectTransformed, margins));
 
-                fNodeHeight = Math.Max(fNodeHeight, fHeight);
+                fNodeHeight = System.Math.Max(fNodeHeight, fHeight);
                 fRemainingLegth -= fWidth;
 
                 if (!bFirst)

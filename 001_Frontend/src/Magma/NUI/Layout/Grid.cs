@@ -22,8 +22,8 @@ namespace Magma.NUI.Layout
 
             // The grid is close to square. For example, 10 children give ceil(sqrt(10)) = 4 per
             // row and ceil(10 / 4) = 3 rows; the last row holds only 2.
-            int iHSlots = (int)Math.Ceiling(Math.Sqrt(group.VisibleChildren.Count));
-            int iVSlots = (int)Math.Ceiling((float)group.VisibleChildren.Count / (float)iHSlots);
+            int iHSlots = (int)System.Math.Ceiling(System.Math.Sqrt(group.VisibleChildren.Count));
+            int iVSlots = (int)System.Math.Ceiling((float)group.VisibleChildren.Count / (float)iHSlots);
             float[] aRowHeights = new float[iVSlots];
             float[] aRowWidths = new float[iVSlots];
 
@@ -40,7 +40,7 @@ namespace Magma.NUI.Layout
 
                 // Indexed by the row counter, which stays below the number of rows because it
                 // increases once every iHSlots children.
-                aRowHeights[iColumn] = Math.Max(aRowHeights[iColumn], rectTransformed.Height);
+                aRowHeights[iColumn] = System.Math.Max(aRowHeights[iColumn], rectTransformed.Height);
                 aRowWidths[iColumn] += rectTransformed.Width;
 
                 iRowCount++;
@@ -64,7 +64,7 @@ namespace Magma.NUI.Layout
 
             foreach (float rowWidth in aRowWidths)
             {
-                fMaxWidth = Math.Max(rowWidth, fMaxWidth);
+                fMaxWidth = System.Math.Max(rowWidth, fMaxWidth);
             }
 
             GrowRectAroundPivot(ref rectOut, group.GrowthPivotAnimated, fMaxWidth, fMaxHeight);
@@ -81,8 +81,8 @@ namespace Magma.NUI.Layout
             if (group.VisibleChildren.Count == 0)
                 return;
 
-            int iHSlots = (int)Math.Ceiling(Math.Sqrt(group.VisibleChildren.Count));
-            int iVSlots = (int)Math.Ceiling((float)group.VisibleChildren.Count / (float)iHSlots);
+            int iHSlots = (int)System.Math.Ceiling(System.Math.Sqrt(group.VisibleChildren.Count));
+            int iVSlots = (int)System.Math.Ceiling((float)group.VisibleChildren.Count / (float)iHSlots);
 
             float fHSlotSize = rect.Width;
             // Every row gets the same height, whatever its children measured. For example, a rect
@@ -105,7 +105,7 @@ namespace Magma.NUI.Layout
                 
                 // A slot is at least an equal share of the rect width but widens to fit a wider
                 // child, so a row can run past the right edge of the rect.
-                fWidth = Math.Max(fWidth, fHSlotSize / iHSlots);
+                fWidth = System.Math.Max(fWidth, fHSlotSize / iHSlots);
 
                 if (child.GrowHorizontal || child.GrowVertical)
                 {

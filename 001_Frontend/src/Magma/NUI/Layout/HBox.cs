@@ -83,7 +83,7 @@ namespace Magma.NUI.Layout
                 ApplyMargins(ref rect, margins);
                 BoundingRect rectTransformed = child.GetBoundingRectTransformed(rect, Vector2.Zero);
 
-                fHeight = Math.Max(fHeight, rectTransformed.Height);
+                fHeight = System.Math.Max(fHeight, rectTransformed.Height);
                 fWidth += rectTransformed.Width;
             }
 
@@ -147,7 +147,7 @@ namespace Magma.NUI.Layout
                     // example, 120 free with weights 1 and 2 gives 40 and then 80. A child whose
                     // preferred width exceeds its share takes more, leaving less for the ones
                     // after it.
-                    fWidth = Math.Max(fWidth, fRemainingLegth * fGridWeight / fNumGrowing);
+                    fWidth = System.Math.Max(fWidth, fRemainingLegth * fGridWeight / fNumGrowing);
                     fRemainingLegth -= fWidth;
                     fNumGrowing -= fGridWeight;
                 }

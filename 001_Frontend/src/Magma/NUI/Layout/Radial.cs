@@ -32,8 +32,8 @@ namespace Magma.NUI.Layout {
 			var maxHeight = 0f;
 
 			foreach (var child in group.VisibleChildren) {
-				maxWidth = Math.Max(maxWidth, child.PreferedRect.Width);
-				maxHeight = Math.Max(maxHeight, child.PreferedRect.Height);
+				maxWidth = System.Math.Max(maxWidth, child.PreferedRect.Width);
+				maxHeight = System.Math.Max(maxHeight, child.PreferedRect.Height);
 			}
 
 			var centerRadimus = ConvertHorizontal(CenterRadius);
@@ -47,7 +47,7 @@ namespace Magma.NUI.Layout {
 			var centerRadimus = ConvertHorizontal(CenterRadius);
 			// Safe from division by zero here only if Update is never called with no visible
 			// children; with none, the step is infinite but the loop body never runs.
-			var step = (2 * (float)Math.PI) / group.VisibleChildren.Count;
+			var step = (2 * (float)System.Math.PI) / group.VisibleChildren.Count;
 			var current = 0f;
 			var centerWidth = rect.Width/2 - centerRadimus;
 			var centerHeight = rect.Height/2 - centerRadimus;
@@ -60,7 +60,7 @@ namespace Magma.NUI.Layout {
 				var r = new BoundingRect(child.PreferedRect);
 				// Angle 0 maps to (0, -offsetY), so the first child sits at the top and later
 				// children follow clockwise.
-				var position = new Vector2((float)Math.Sin(current) * offsetX, -(float)Math.Cos(current) * offsetY);
+				var position = new Vector2((float)System.Math.Sin(current) * offsetX, -(float)System.Math.Cos(current) * offsetY);
 				child.LayoutUpdate(r, position, _bFullRun);
 				current += step;
 			}

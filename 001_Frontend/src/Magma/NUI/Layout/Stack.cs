@@ -25,6 +25,21 @@ namespace Magma.NUI.Layout {
 		}
 
 		/// <summary>
+		/// Called by Frontend.VersionManager on a build switch: a fresh shared default layouter.
+		/// </summary>
+		internal static void VersionChangeReset() {
+			InitStatics();
+		}
+
+		internal static void VersionChangeRestart() {
+			InitStatics();
+		}
+
+		internal static void VersionChangeInit() {
+			InitStatics();
+		}
+
+		/// <summary>
 		/// Kept out of inlining and optimisation so the counter increment stays a real call.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
@@ -43,8 +58,8 @@ namespace Magma.NUI.Layout {
 				var rect = child.PreferedRect;
 				ApplyMargins(ref rect, margins);
 				var scaledRect = child.GetBoundingRectTransformed(rect, Vector2.Zero);
-				width = Math.Max(width, scaledRect.Width);
-				height = Math.Max(height, scaledRect.Height);
+				width = System.Math.Max(width, scaledRect.Width);
+				height = System.Math.Max(height, scaledRect.Height);
 			}
 			var rect2 = BoundingRect.Zero;
 			GrowRectAroundPivot(ref rect2, group.GrowthPivotAnimated, width, height);

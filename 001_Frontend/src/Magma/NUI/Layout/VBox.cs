@@ -11,10 +11,10 @@ namespace Magma.NUI.Layout {
 		private Measure m_Spacing;
 
 		public VBox() {
-			ReverseOrder = new ThemeReferenceFlag();
+			ReverseOrder = new Theme.ThemeReferenceFlag();
 		}
 
-		public ThemeReferenceFlag ReverseOrder {
+		public Theme.ThemeReferenceFlag ReverseOrder {
 			get; set;
 		}
 
@@ -45,7 +45,7 @@ namespace Magma.NUI.Layout {
 				var rect = child.PreferedRect;
 				ApplyMargins(ref rect, margins);
 				var rect2 = child.GetBoundingRectTransformed(rect, Vector2.Zero);
-				width = Math.Max(width, rect2.Width);
+				width = System.Math.Max(width, rect2.Width);
 				height += rect2.Height;
 			}
 
@@ -94,7 +94,7 @@ namespace Magma.NUI.Layout {
 					// its own height. Space and total weight shrink after each one, so later
 					// shares come from what is left: space 100, weights 1 and 1 gives 50 each, but
 					// if the first needs 70, the second gets 30.
-					scaleedMarginedheigth = Math.Max(scaleedMarginedheigth, space * gridWeight / totalGridWeight);
+					scaleedMarginedheigth = System.Math.Max(scaleedMarginedheigth, space * gridWeight / totalGridWeight);
 					space -= scaleedMarginedheigth;
 					totalGridWeight -= gridWeight;
 				}

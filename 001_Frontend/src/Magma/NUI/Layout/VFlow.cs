@@ -108,7 +108,7 @@ namespace Magma.NUI.Layout
                             // desired height of 200 and a laid-out height of 260 give a limit of
                             // 260. Update compares against this stored value to detect a size
                             // change.
-                            m_fMeasuredHeight = Math.Max(fMaxHeight, Owner.LayoutedRect.Height);
+                            m_fMeasuredHeight = System.Math.Max(fMaxHeight, Owner.LayoutedRect.Height);
                             fMaxHeight = m_fMeasuredHeight;
                         }
                     }
@@ -158,7 +158,7 @@ namespace Magma.NUI.Layout
                 }
 
 
-                fNodeWidth = Math.Max(fNodeWidth, rectTransformed.Width);
+                fNodeWidth = System.Math.Max(fNodeWidth, rectTransformed.Width);
                 fCurrentLineHeight += rectTransformed.Height;
 
                 bFirst = false;
@@ -194,7 +194,7 @@ namespace Magma.NUI.Layout
                         if (Owner.DesiredWidth == null)
                         {//this will cause wrapping on parent axis - the node will be arranged so that the parent height has the given fMaxHeight
                             //If the layout came up with an other size than m_fMeasuredHeight, we need to cause a new layout run.
-                            if (Math.Abs(m_fMeasuredHeight - rect.Height) > 0.01f)
+                            if (System.Math.Abs(m_fMeasuredHeight - rect.Height) > 0.01f)
                             {
                                 Owner.InvalidateLayout(true, false);
                             }
@@ -275,7 +275,7 @@ namespace Magma.NUI.Layout
 
                 lChildrenLine.Add(new LayoutEntry(child, rectPrefered, rectTransformed, margins));
 
-                fNodeWidth = Math.Max(fNodeWidth, fWidth);
+                fNodeWidth = System.Math.Max(fNodeWidth, fWidth);
                 fRemainingLegth -= fHeight;
 
                 if (!bFirst)

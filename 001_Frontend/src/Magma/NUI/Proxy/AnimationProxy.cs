@@ -14,7 +14,7 @@ namespace Magma.NUI.Proxy
         /// </summary>
         /// <param name="_proxyFactory">The ProxyFactory the returned instancec will reside.</param>
         /// <param name="nodePath">The HOT location of the proxy node.</param>
-        internal AnimationProxy(ProxyFactory _proxyFactory, string nodePath) : base(_proxyFactory, nodePath, NodeType.Animation)
+        internal AnimationProxy(ProxyFactory _proxyFactory, string nodePath) : base(_proxyFactory, nodePath, NodeType.AnimationNode)
         {
         }
 

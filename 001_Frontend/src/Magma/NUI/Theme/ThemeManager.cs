@@ -320,7 +320,7 @@ namespace Magma.NUI.Theme
                 {
                     // Normal mode returns a ReferenceClone of the template, other modes a
                     // DeepCopy; either is initialized before being returned.
-                    if (NuiManager.s_eMode == NuiManager.EMode.Normal)
+                    if (NuiManager.s_eMode == NuiManager.EMode.Game)
                     {
                         // create reference copy
                         result = result.ReferenceClone();
@@ -371,13 +371,34 @@ namespace Magma.NUI.Theme
         }
 
         /// <summary>
+        /// Called by Frontend.VersionManager on a build switch: the static fields get their
+        /// initial values.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+            ResetStatics();
+        }
+
+        /// <summary>
+        /// Nothing to rebuild: there is no static constructor and the instance is created on the
+        /// first Instance read.
+        /// </summary>
+        internal static void VersionChangeRestart()
+        {
+        }
+
+        internal static void VersionChangeInit()
+        {
+        }
+
+        /// <summary>
         /// The attribute stops the JIT from inlining or optimizing this method, so the increment
         /// stays a separate call.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.NoOptimization)]
         public static void IncrementResetCounter()
         {
-            VersionManager.ResetCounter++;
+            Frontend.VersionManager.ResetCounter++;
         }
     }
 }

@@ -4,5 +4,10 @@ namespace SimulationShared.Combat.DebugTrace {
     /// Returns the trace data collected so far as bytes.
     /// </summary>
     byte[] GetTrace();
+
+    /// <summary>
+    /// Appends the state checksum the simulation computed for one combat step.
+    /// </summary>
+    void TraceStep(long _iStep, ulong _iChecksum);
   }
 }

@@ -34,5 +34,15 @@ namespace SimulationShared.Combat.DebugTrace
         {
             return this.m_MemStream.ToArray();
         }
+
+        /// <summary>
+        /// Writes the step as Int64 followed by the checksum as UInt64.
+        /// </summary>
+        public void TraceStep(long _iStep, ulong _iChecksum)
+        {
+            this.m_Writer.Write(_iStep);
+            this.m_Writer.Write(_iChecksum);
+            this.m_Writer.Flush();
+        }
     }
 }

@@ -22,5 +22,13 @@ namespace SimulationShared.Combat.DebugTrace
         {
             this.TraceHandler = _handler;
         }
+
+        /// <summary>
+        /// Records the checksum of one simulated step with the trace handler.
+        /// </summary>
+        public void TraceStep(long _iStep, ulong _iChecksum)
+        {
+            this.TraceHandler.TraceStep(_iStep, _iChecksum);
+        }
     }
 }

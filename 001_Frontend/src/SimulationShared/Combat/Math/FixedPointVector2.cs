@@ -161,5 +161,25 @@ namespace SimulationShared.Combat.Math
     {
       Frontend.VersionManager.ResetCounter++;
     }
+
+    /// <summary>
+    /// Called by Frontend.VersionManager on a build switch: Zero is built again as the static
+    /// initializer builds it.
+    /// </summary>
+    public static void VersionChangeReset()
+    {
+      InitStatics();
+      CountReset();
+    }
+
+    public static void VersionChangeRestart()
+    {
+      InitStatics();
+    }
+
+    public static void VersionChangeInit()
+    {
+      InitStatics();
+    }
   }
 }

@@ -7,6 +7,23 @@ namespace SyraLin.Control.Math
     /// </summary>
     public class ConstantSingle
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            ResetContainer();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            UpdateResetContainer();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            UpdateResetContainer();
+        }
+
 		#region Fields
         protected float m_X;
         protected static RequestSingle ZeroConstant = new RequestSingle(new ConstantSingle(0.0f).GetX);

@@ -356,7 +356,7 @@ namespace SyraLin.Display.OpenGLES2
 		/// Returns -1 for an unknown name. These numbers are the cases handled by
 		/// BaseStaticObjectsInstance.SetParameter.
 		/// </summary>
-		public virtual int GetParameterSlot(string name)
+		public override int GetParameterSlot(string name)
 		{
 			switch (name)
 			{

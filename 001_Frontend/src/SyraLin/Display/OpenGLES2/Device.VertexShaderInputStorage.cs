@@ -12,6 +12,23 @@ namespace SyraLin.Display.OpenGLES2
         /// </summary>
         public class VertexShaderInputStorage
         {
+            [SyraLin.Base.MergerCustomReset]
+            internal static void VersionChangeReset()
+            {
+                ReinitializeStaticFields();
+            }
+
+            internal static void VersionChangeRestart()
+            {
+                InitializeStaticFields();
+            }
+
+            internal static void VersionChangeInit()
+            {
+                ResetStaticFields();
+                InitializeStaticFields();
+            }
+
             /// <summary>Stores a compare slot array for the CalculateInputLayout method.</summary>
             private static int[] s_CompareSlots = new int[16];
             /// <summary>Stores a compare slot for the CalculateInputLayout method.</summary>

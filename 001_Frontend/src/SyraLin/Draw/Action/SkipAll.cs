@@ -19,11 +19,11 @@ namespace SyraLin.Draw.Action
 
 		#region INodeAction メンバ
 
-		public void AddToNode(Node node)
+		public void AddToNode(SyraLin.Scene.Node node)
 		{
 		}
 
-		public void RemoveFromNode(Node node)
+		public void RemoveFromNode(SyraLin.Scene.Node node)
 		{
 		}
 
@@ -31,21 +31,21 @@ namespace SyraLin.Draw.Action
 		/// When the flag is set, this node and all of its children are skipped for this pass. With
 		/// the flag cleared, nothing happens.
 		/// </summary>
-		public ActionResult Execute(Node node)
+		public ActionResult Execute(SyraLin.Scene.Node node)
 		{
 			if (m_Flag)
 			{
-				node.SkipNodeRender();
-				node.SkipChildRender();
+				((Node)node).SkipNodeRender();
+				((Node)node).SkipChildRender();
 			}
 			return ActionResult.None;
 		}
 
-		public void NodeExcluded(Node node)
+		public void NodeExcluded(SyraLin.Scene.Node node)
 		{
 		}
 
-		public void NodeIncluded(Node node)
+		public void NodeIncluded(SyraLin.Scene.Node node)
 		{
 		}
 

@@ -13,6 +13,23 @@ namespace SyraLin.Draw.Components
 {
 	public class Billboard : Node, IDrawable
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			InitializeStatics();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+			InitializeStatics();
+		}
+
 		public enum AlignMode
 		{
 			Camera = 0,
@@ -248,7 +265,7 @@ namespace SyraLin.Draw.Components
 			if (!s_PipelineIsRegistered)
 			{
 				s_PipelineIsRegistered = true;
-				SyraLin.Draw.Components.BillboardPipelineActivator.Activte(device);
+				BillboardPipelineActivator.Activte(device);
 
 				s_BillboardVertexSignature = device.CreateDataSignature(new DataSignatureElement[]
 				{
@@ -444,6 +461,59 @@ namespace SyraLin.Draw.Components
 				return;
 
 			list.AddDrawable(this, this, contextId, m_SortOrder);
+		}
+
+		/// <summary>
+		/// Fills the vertex data: one quad from -0.5 to 0.5, or, when the texture tiles or scrolls,
+		/// one quad per texture tile, cut where the texture coordinate
+		/// (x + m_TextureOffset - 0.5) * UVSize crosses a whole number. Vertices are float2
+		/// position and float2 texcoord, in the order (0,0) (1,0) (1,1) (0,1) of each quad.
+		/// </summary>
+		private void UpdateBillboardVertices()
+		{
+			Single[] xCuts = m_bTessellateBillboard ? GetTileCuts(m_TextureOffset.X, UVSize.X) : new Single[] { 0.0f, 1.0f };
+			Single[] yCuts = m_bTessellateBillboard ? GetTileCuts(m_TextureOffset.Y, UVSize.Y) : new Single[] { 0.0f, 1.0f };
+			Single xStart = m_bTessellateBillboard ? (m_TextureOffset.X - 0.5f) * UVSize.X : 0.0f;
+			Single yStart = m_bTessellateBillboard ? (m_TextureOffset.Y - 0.5f) * UVSize.Y : 0.0f;
+			Single xSize = m_bTessellateBillboard ? UVSize.X : 1.0f;
+			Single ySize = m_bTessellateBillboard ? UVSize.Y : 1.0f;
+
+			m_iQuadCount = (xCuts.Length - 1) * (yCuts.Length - 1);
+			ResizeBufferIfNecessary(m_iQuadCount * 4);
+			Single[] vertices = new Single[m_iQuadCount * 16];
+			Int32 v = 0;
+			for (Int32 j = 0; j < yCuts.Length - 1; ++j)
+			{
+				// The tile is the one holding the cell's middle, so both cell edges map into [0, 1].
+				Single yTile = (Single)System.Math.Floor(yStart + (yCuts[j] + yCuts[j + 1]) * 0.5f * ySize);
+				for (Int32 i = 0; i < xCuts.Length - 1; ++i)
+				{
+					Single xTile = (Single)System.Math.Floor(xStart + (xCuts[i] + xCuts[i + 1]) * 0.5f * xSize);
+					for (Int32 corner = 0; corner < 4; ++corner)
+					{
+						Single x = (corner == 1 || corner == 2) ? xCuts[i + 1] : xCuts[i];
+						Single y = (corner >= 2) ? yCuts[j + 1] : yCuts[j];
+						vertices[v++] = x - 0.5f;
+						vertices[v++] = y - 0.5f;
+						vertices[v++] = xStart + x * xSize - xTile;
+						vertices[v++] = 1.0f - (yStart + y * ySize - yTile);
+					}
+				}
+			}
+			Buffer.BlockCopy(vertices, 0, m_BillboardVertexData, 0, vertices.Length * 4);
+		}
+
+		private static Single[] GetTileCuts(Single _offset, Single _size)
+		{
+			System.Collections.Generic.List<Single> cuts = new System.Collections.Generic.List<Single>();
+			cuts.Add(0.0f);
+			Single start = (_offset - 0.5f) * _size;
+			for (Single k = (Single)System.Math.Floor(start) + 1.0f; k < start + _size; k += 1.0f)
+			{
+				cuts.Add((k - start) / _size);
+			}
+			cuts.Add(1.0f);
+			return cuts.ToArray();
 		}
 
 		private void UpdateUV(Single _time)

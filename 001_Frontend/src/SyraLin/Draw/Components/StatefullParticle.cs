@@ -13,6 +13,23 @@ namespace SyraLin.Draw.Components
 {
   public class StatefullParticle : Node, IDrawable
   {
+      [SyraLin.Base.MergerCustomReset]
+      internal static void VersionChangeReset()
+      {
+          ResetStaticState();
+      }
+
+      internal static void VersionChangeRestart()
+      {
+          InitializeStaticState();
+      }
+
+      internal static void VersionChangeInit()
+      {
+          IncrementResetCounter();
+          InitializeStaticState();
+      }
+
     public enum ParticleAlignMode
     {
       Camera,
@@ -22,25 +39,25 @@ namespace SyraLin.Draw.Components
 
     private class UpdateAction : INodeAction
     {
-      void INodeAction.AddToNode(Node node)
+      void INodeAction.AddToNode(SyraLin.Scene.Node node)
       {
       }
 
-      void INodeAction.RemoveFromNode(Node node)
+      void INodeAction.RemoveFromNode(SyraLin.Scene.Node node)
       {
       }
 
-      ActionResult INodeAction.Execute(Node node)
+      ActionResult INodeAction.Execute(SyraLin.Scene.Node node)
       {
         ((global::SyraLin.Draw.Components.StatefullParticle) node).UpdateSystem();
         return ActionResult.None;
       }
 
-      void INodeAction.NodeIncluded(Node node)
+      void INodeAction.NodeIncluded(SyraLin.Scene.Node node)
       {
       }
 
-      void INodeAction.NodeExcluded(Node node)
+      void INodeAction.NodeExcluded(SyraLin.Scene.Node node)
       {
       }
     }
@@ -281,7 +298,7 @@ namespace SyraLin.Draw.Components
     [DisplayName("Sync FPS to particle lifetime")]
     public bool SyncFpsToParticleLifetime { internal get; set; }
 
-    public void SetTexture(string _path, bool _compressed = true, SyraLin.Resources.ResourceManager _resourceManager = null)
+    public void SetTexture(string _path, bool _compressed = true, ResourceManager _resourceManager = null)
     {
       if(_resourceManager == null)
         _resourceManager = base.m_Scene.ResourceManager;

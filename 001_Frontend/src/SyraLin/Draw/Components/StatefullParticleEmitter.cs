@@ -11,14 +11,31 @@ namespace SyraLin.Draw.Components
 {
     public class StatefullParticleEmitter : INodeAttachment, IDisposable, INodePropertyAccess
     {
-        Scene.Scene m_Scene;
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            s_SetterFactory = null;
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            s_SetterFactory = new ControlSetterFactory(typeof(StatefullParticleEmitter));
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+            s_SetterFactory = new ControlSetterFactory(typeof(StatefullParticleEmitter));
+        }
+
+        Scene m_Scene;
         INodeLink m_Link;
         Emitter m_Emitter;
         CoordinateSystem m_LocalCoordinates = new CoordinateSystem(Matrix.Identity);
         StatefullParticle m_ParticleSystem;
         Random m_Random;
 
-        public StatefullParticleEmitter(Scene.Scene scene, INodeLink link = null)
+        public StatefullParticleEmitter(Scene scene, INodeLink link = null)
         {
             m_Scene = scene;
             m_Emitter = new Emitter();
@@ -346,7 +363,7 @@ namespace SyraLin.Draw.Components
 
         [DisplayName("Unit")]
         [Category("Emitter properties")]
-        [DefaultValue(EEmissionUnit.Meter)]
+        [DefaultValue(EEmissionUnit.Meters)]
         [CanAnimate]
         public EEmissionUnit EmissionUnit
         {
@@ -363,7 +380,7 @@ namespace SyraLin.Draw.Components
 
         [DisplayName("Type")]
         [Category("Emitter properties")]
-        [DefaultValue(EEmitterType.Volume)]
+        [DefaultValue(EEmitterType.BaseEmitter)]
         [CanAnimate]
         public EEmitterType EmitterType
         {

@@ -21,6 +21,23 @@ namespace SyraLin.Draw.Components
 	/// </summary>
 	public class StatelessParticle : Node, IDrawable
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			ResetStaticState();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			RestoreStaticState();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+			RestoreStaticState();
+		}
+
 		public enum EDistribution
 		{
 			Random = 0,
@@ -107,6 +124,7 @@ namespace SyraLin.Draw.Components
 		private StatelessParticle.EShape m_eShape;
 		private StatelessParticle.EEmitterSpreadMode m_eEmitterSpreadMode;
 		private Node m_ReferenceNode;
+		private Vector3 m_vEmitterScale = Vector3.One;
 
 		public StatelessParticle(Scene _scene, INodeLink _nodeLink, ITimer _phaseTimer, bool _bFinalConstructor = true) : base(_scene, _nodeLink, false)
 		{
@@ -309,6 +327,15 @@ namespace SyraLin.Draw.Components
 				UpdatePositionAndVolume();
 		}
 
+		/// <summary>
+		/// The emit area around the node, in local space.
+		/// </summary>
+		[Browsable(false)]
+		public BoundingBox BoundingBox
+		{
+			get { return new BoundingBox(m_vEmitterScale * -0.5f, m_vEmitterScale * 0.5f); }
+		}
+
 		protected override void CollectNodeDrawables(NodeList list, int contextId)
 		{
 			list.AddDrawable(this, this, contextId, m_SortOrder);
@@ -329,7 +356,7 @@ namespace SyraLin.Draw.Components
 
 			// Additive blending adds the source colour unscaled. Otherwise the destination is
 			// weighted by the inverse source alpha.
-			m_Material.DestinationBlend = AdditiveBlend ? BlendSource.One : BlendSource.InverseSourceAlpha;
+			m_Material.DestinationBlend = AdditiveBlend ? BlendSource.One : BlendSource.OneMinusSourceAlpha;
 			m_Material.IsBlendTargetEnabled = m_ReferenceNode != null;
 
 			if (m_ReferenceNode != null)
@@ -519,7 +546,7 @@ namespace SyraLin.Draw.Components
 		[CanAnimate]
 		[CanInterpolate]
 		[StepHint(0.1f)]
-		public Vector3 EmitterScale { set { m_Material.EmitterScale = value; } }
+		public Vector3 EmitterScale { set { m_vEmitterScale = value; m_Material.EmitterScale = value; } }
 
 		[Description("The animation mode of the sprite sheet")]
 		[CanAnimate]

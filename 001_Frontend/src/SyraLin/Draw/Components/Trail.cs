@@ -10,6 +10,22 @@ namespace SyraLin.Draw.Components
 {
 	public class Trail : Node, INodeAttachment
 	{
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			CompilerReflectionInit();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			CompilerInit();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			CompilerInit();
+		}
+
 		public Trail(Scene _scene, INodeLink _link = null, bool _bFinalConstructor = true)
 			: base(_scene, _link, true)
 		{

@@ -389,6 +389,12 @@ namespace SyraLin.Draw.FX
 
 		internal partial class DrawNodeFactory : IObjectFactory
 		{
+			[SyraLin.Base.MergerCustomReset]
+			internal static void VersionChangeReset()
+			{
+				auto_ResetHandlerCaller();
+			}
+
 			/// <summary>
 			/// These values are stored in the asset, so existing numbers must not change.
 			/// </summary>
@@ -1747,6 +1753,23 @@ namespace SyraLin.Draw.FX
 
 			internal partial class StatelessParticleSystemParameter
 			{
+				[SyraLin.Base.MergerCustomReset]
+				internal static void VersionChangeReset()
+				{
+					auto_ResetParamTexterCaller24();
+				}
+
+				internal static void VersionChangeRestart()
+				{
+					auto_ResetStaticFields24();
+				}
+
+				internal static void VersionChangeInit()
+				{
+					auto_ResetCounterMethod();
+					auto_ResetStaticFields24();
+				}
+
 				public string m_Texture;
 				public ITexture2D m_ParamTexture;
 				public float[] m_ScaleSamples;
@@ -1872,6 +1895,23 @@ namespace SyraLin.Draw.FX
 
 			internal class TrailParameter
 			{
+				[SyraLin.Base.MergerCustomReset]
+				internal static void VersionChangeReset()
+				{
+					auto_ResetParamTexterCaller25();
+				}
+
+				internal static void VersionChangeRestart()
+				{
+					auto_ResetStaticFields25();
+				}
+
+				internal static void VersionChangeInit()
+				{
+					auto_ResetCounterMethod();
+					auto_ResetStaticFields25();
+				}
+
 				public string m_Texture;
 				public string m_NormalTexture;
 				public ITexture2D m_ParamTexture;

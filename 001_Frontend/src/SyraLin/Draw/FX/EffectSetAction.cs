@@ -20,6 +20,23 @@ namespace SyraLin.Draw.FX
         /// </summary>
         public abstract class EffectPlayer : IDisposable
         {
+            [SyraLin.Base.MergerCustomReset]
+            internal static void VersionChangeReset()
+            {
+                VersionTest__EffectSetAction__static();
+            }
+
+            internal static void VersionChangeRestart()
+            {
+                VersionTest__EffectSetAction__staticReset();
+            }
+
+            internal static void VersionChangeInit()
+            {
+                VersionTest__EffectSetAction();
+                VersionTest__EffectSetAction__staticReset();
+            }
+
             /// <summary>
             /// Flag to indicate whether the effect has been scheduled.
             /// </summary>
@@ -387,6 +404,11 @@ namespace SyraLin.Draw.FX
         /// </summary>
         public abstract class MultiLocatorEffectPlayer : IntervalEffectPlayer
         {
+            internal static void VersionChangeReset()
+            {
+                // No static state to put back.
+            }
+
             protected List<uint> m_lLocatorHashes = new List<uint>();
 
             /// <summary>

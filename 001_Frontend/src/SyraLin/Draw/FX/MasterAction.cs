@@ -678,6 +678,23 @@ namespace SyraLin.Draw.FX
         /// </summary>
         internal class EmptyDriver : IDriver
         {
+            [SyraLin.Base.MergerCustomReset]
+            internal static void VersionChangeReset()
+            {
+                Del();
+            }
+
+            internal static void VersionChangeRestart()
+            {
+                Create();
+            }
+
+            internal static void VersionChangeInit()
+            {
+                IncrementResetCounter();
+                Create();
+            }
+
             private static EmptyDriver sDriver = new EmptyDriver();
             public static EmptyDriver Driver
             {
@@ -1235,17 +1252,17 @@ namespace SyraLin.Draw.FX
             m_Id = id;
         }
 
-        public void AddToNode(Node node)
+        public void AddToNode(SyraLin.Scene.Node node)
         {
 
         }
 
-        public void RemoveFromNode(Node node)
+        public void RemoveFromNode(SyraLin.Scene.Node node)
         {
 
         }
 
-        public ActionResult Execute(Node node)
+        public ActionResult Execute(SyraLin.Scene.Node node)
         {
             if (m_MasterAction == null)
             {
@@ -1255,12 +1272,12 @@ namespace SyraLin.Draw.FX
             return ActionResult.None;
         }
 
-        public void NodeExcluded(Node node)
+        public void NodeExcluded(SyraLin.Scene.Node node)
         {
 
         }
 
-        public void NodeIncluded(Node node)
+        public void NodeIncluded(SyraLin.Scene.Node node)
         {
 
         }

@@ -11,6 +11,23 @@ namespace SyraLin.Draw.FX
     /// </summary>
     public class MasterActionContext
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            VersionTest__MasterActionContext__static();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            VersionTest__MasterActionContext__staticReset();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            VersionTest__MasterActionContext();
+            VersionTest__MasterActionContext__staticReset();
+        }
+
         /// <summary>
         /// Gets or sets the progress of the current animation.
         /// </summary>

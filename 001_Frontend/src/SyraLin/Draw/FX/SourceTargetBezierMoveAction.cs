@@ -7,6 +7,8 @@ using SyraLin.Math.Attributes;
 
 namespace SyraLin.Draw.FX
 {
+    using Node = SyraLin.Scene.Node;
+
     /// <summary>
     /// Moves the host node along a cubic Bezier curve from the source node's base to the target
     /// node's base, optionally turning one axis to face the direction of travel.
@@ -19,7 +21,7 @@ namespace SyraLin.Draw.FX
         /// Helper node whose volume spans both endpoints, so culling keeps the path visible while
         /// source or target is on screen.
         /// </summary>
-        internal class RangeNode : Node
+        internal class RangeNode : SyraLin.Draw.Node
         {
             #region Variables
 
@@ -28,8 +30,8 @@ namespace SyraLin.Draw.FX
 
             #region Constructor
 
-            public RangeNode(SourceTargetBezierMoveAction action, Scene.Scene scene, INodeLink link)
-                : base(scene, link, false)
+            public RangeNode(SourceTargetBezierMoveAction action, SyraLin.Scene.Scene scene, INodeLink link)
+                : base((Scene)scene, link, false)
             {
                 m_Action = action;
                 UpdatePositionAndVolume();

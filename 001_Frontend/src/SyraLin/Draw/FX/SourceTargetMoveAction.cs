@@ -7,6 +7,8 @@ using SyraLin.Math.Attributes;
 
 namespace SyraLin.Draw.FX
 {
+    using Node = SyraLin.Scene.Node;
+
     /// <summary>
     /// Moves the host node in a straight line from the source node's base to the target node's
     /// base, optionally turning one axis to face the direction of travel.
@@ -15,7 +17,7 @@ namespace SyraLin.Draw.FX
     {
         #region Nested classes
 
-        internal class RangeNode : Node
+        internal class RangeNode : SyraLin.Draw.Node
         {
             #region Variables
 
@@ -24,8 +26,8 @@ namespace SyraLin.Draw.FX
 
             #region Constructor
 
-            public RangeNode(SourceTargetMoveAction action, Scene.Scene scene, INodeLink link)
-                : base(scene, link, false)
+            public RangeNode(SourceTargetMoveAction action, SyraLin.Scene.Scene scene, INodeLink link)
+                : base((Scene)scene, link, false)
             {
                 m_Action = action;
                 UpdatePositionAndVolume();

@@ -14,7 +14,7 @@ namespace SyraLin.Draw.UI
     /// </summary>
     public class TextNode : UINode, IDrawable
     {
-        public TextNode(Scene.Scene scene, UISystem system, INodeLink link = null, bool finalConstructor = true)
+        public TextNode(Scene scene, UISystem system, INodeLink link = null, bool finalConstructor = true)
             : base(scene, system, link, false)
         {
             if (finalConstructor) UpdatePositionAndVolume();
@@ -334,7 +334,23 @@ namespace SyraLin.Draw.UI
     /// </summary>
     public class TextNodeUnbatched : TextNode, IDrawable
     {
-        public TextNodeUnbatched(Scene.Scene scene, UISystem system, INodeLink link = null, bool finalConstructor = true)
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            s_TextNodeUnbatchedSetterFactory = null;
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            s_TextNodeUnbatchedSetterFactory = new ControlSetterFactory(typeof(TextNodeUnbatched));
+        }
+
+        internal static void VersionChangeInit()
+        {
+            s_TextNodeUnbatchedSetterFactory = new ControlSetterFactory(typeof(TextNodeUnbatched));
+        }
+
+        public TextNodeUnbatched(Scene scene, UISystem system, INodeLink link = null, bool finalConstructor = true)
             : base(scene, system, link)
         {
             if (finalConstructor) UpdatePositionAndVolume();

@@ -14,7 +14,7 @@ namespace SyraLin.Draw.UI
         /// SubSortOrder order. Pass finalConstructor false from a derived constructor so
         /// UpdatePositionAndVolume runs once, after the most-derived setup.
         /// </summary>
-        public UINode(Scene.Scene scene, UISystem system, INodeLink link = null, bool finalConstructor = true)
+        public UINode(Scene scene, UISystem system, INodeLink link = null, bool finalConstructor = true)
             : base(scene, link)
         {
             m_System = system;

@@ -15,7 +15,22 @@ namespace SyraLin.Draw.UI
     /// </summary>
     public class UISystem : Node, IDrawable
     {
-        public UISystem(Scene.Scene scene, UIRender uiRenderer, bool finalConstructor = true)
+        internal static void VersionChangeReset()
+        {
+            // No static state to put back.
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            // No static state to put back.
+        }
+
+        internal static void VersionChangeInit()
+        {
+            // No static state to put back.
+        }
+
+        public UISystem(Scene scene, UIRender uiRenderer, bool finalConstructor = true)
             : base(scene)
         {
             m_uiRenderer = uiRenderer;
@@ -40,9 +55,9 @@ namespace SyraLin.Draw.UI
             return font;
         }
 
-        public Scene.Scene DrawScene
+        public Scene DrawScene
         {
-            get { return (Scene.Scene)this.Scene; }
+            get { return (Scene)this.Scene; }
         }
 
         /// <summary>

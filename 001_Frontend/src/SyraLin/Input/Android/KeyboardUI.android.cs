@@ -34,12 +34,60 @@ namespace SyraLin.Input.Android
 		static int s_LastHeight = 0;
 		static int s_LastSizeChange = 0;
 		static EditText s_EditView = null;
-		static Button s_EditDoneButton = null;
+		static global::Android.Widget.Button s_EditDoneButton = null;
 		static TextView s_EditTextLength = null;
 		static bool s_EditModeActive = false;
 		static IInputResult s_LastEditResultCallback = null;
 		static bool s_InplaceKeyboard = false;
 		static int s_InputLineheight = 0;
+
+		/// <summary>
+		/// Values of the dialog, put back to their initial state on a version change.
+		/// </summary>
+		internal static class StaticState
+		{
+			[SyraLin.Base.MergerCustomReset]
+			internal static void VersionChangeReset()
+			{
+				m_ScaleX = 0;
+				m_ScaleY = 0;
+				s_VisRect = default(BoundingRect);
+				s_MaxTextLength = 0;
+				s_LastWidth = 0;
+				s_LastHeight = 0;
+				s_LastSizeChange = 0;
+				s_EditModeActive = false;
+				s_InplaceKeyboard = false;
+				s_InputLineheight = 0;
+			}
+		}
+
+		/// <summary>
+		/// Drops the views and the container; the next Keyboard runs Init again.
+		/// </summary>
+		[SyraLin.Base.MergerCustomReset]
+		internal static void VersionChangeReset()
+		{
+			if (s_Container != null)
+				s_Container.LayoutChange -= Container_LayoutChange;
+			s_Container = null;
+			s_Context = null;
+			s_MainUIHandler = null;
+			s_EditView = null;
+			s_EditDoneButton = null;
+			s_EditTextLength = null;
+			s_LastEditResultCallback = null;
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			// No static constructor: Init sets the state up when the next Keyboard is made.
+		}
+
+		internal static void VersionChangeInit()
+		{
+			// No static constructor: Init sets the state up when the next Keyboard is made.
+		}
 
 		public static void Init(ViewGroup container, Context context, float scaleX, float scaleY)
 		{
@@ -147,7 +195,7 @@ namespace SyraLin.Input.Android
 
 					if (buttonText != null)
 					{
-						s_EditDoneButton = new Button(s_Context);
+						s_EditDoneButton = new global::Android.Widget.Button(s_Context);
 						s_EditDoneButton.SetText(buttonText, TextView.BufferType.Normal);
 						s_EditDoneButton.Measure(0, 0);
 						s_EditDoneButton.Click += delegate

@@ -10,6 +10,22 @@ namespace SyraLin.Sound.Loading
     /// </summary>
     public class BankLoader
     {
+        [SyraLin.Base.MergerCustomReset]
+        internal static void VersionChangeReset()
+        {
+            s_Loaders = null;
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            s_Loaders = new Dictionary<Identifier, BankLoader>();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            s_Loaders = new Dictionary<Identifier, BankLoader>();
+        }
+
         static Dictionary<Identifier, BankLoader> s_Loaders = new Dictionary<Identifier, BankLoader>();
         
         public delegate void OnLoaded(bool _success);

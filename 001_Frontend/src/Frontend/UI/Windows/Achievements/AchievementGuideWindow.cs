@@ -22,7 +22,7 @@ namespace Frontend.UI.Windows.Achievements
     /// last text, can grant the achievement reward. While open it registers itself as a data
     /// provider so that "UI window open" step conditions can see it.
     /// </summary>
-    public class AchievementGuideWindow : Window<MainUI> , StepConditions.IAchievementDataProviderUIWindowOpen
+    public class AchievementGuideWindow : Window<MainUI> , Frontend.Achievements.StepConditions.IAchievementDataProviderUIWindowOpen
     {
         #region fields & properties
 
@@ -586,7 +586,7 @@ namespace Frontend.UI.Windows.Achievements
         }
 
         #endregion // EventHandlers
-        GameStaticData.MDGuidedAchievementStepConditionUIWindowOpen StepConditions.IAchievementDataProviderUIWindowOpen.GetUIWindowOpen()
+        GameStaticData.MDGuidedAchievementStepConditionUIWindowOpen Frontend.Achievements.StepConditions.IAchievementDataProviderUIWindowOpen.GetUIWindowOpen()
         {
             return new GameStaticData.MDGuidedAchievementStepConditionUIWindowOpen
             {

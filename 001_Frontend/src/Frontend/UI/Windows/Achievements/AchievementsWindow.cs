@@ -6,7 +6,6 @@ using Magma.NUI;
 using Magma.NUI.Proxy;
 using Magma.NUI.Events;
 using GameState;
-using MagmaEngine;
 using SyraLin.Identity;
 using SyraLin.Localization;
 using Frontend;
@@ -2108,10 +2107,10 @@ namespace Frontend.UI.Windows.Achievements
 		{
 			// if the current avm is not collectable but we have collectable avms, switch to the next collectable avm tab
 			EAchievementTab eCurrentActiveTab = m_eAchievementTabType;
-			if (AchievementController.Instance.FirstCollectableTab != EAchievementTab.None 
+			if ((EAchievementTab)AchievementController.Instance.FirstCollectableTab != EAchievementTab.None 
 				&& !AchievementController.Instance.CollectableAchievementsInTab(m_eAchievementTabType))
 			{
-				eCurrentActiveTab = AchievementController.Instance.FirstCollectableTab;
+				eCurrentActiveTab = (EAchievementTab)AchievementController.Instance.FirstCollectableTab;
 			}
 			else if (m_eAchievementTabType == EAchievementTab.None)
 			{

@@ -11,7 +11,7 @@ using SimulationShared.Support;
 
 namespace Frontend.UI.Windows.Base
 {
-    public class AllianceMemberRosterWindow : Window<MainUI>, Frontend.Helper.IBtnBackBehaviour
+    public class AllianceMemberRosterWindow : Window<MainUI>, Frontend.UI.Windows.IBtnBackBehaviour
     {
         private IAlliance m_Alliance;
         private int m_iMemberCount;
@@ -200,7 +200,7 @@ namespace Frontend.UI.Windows.Base
             nameSortSwitch.CurrentIndex = m_CurrentSortBy == ESortBy.LastAlive ? 1 : 0;
         }
 
-        void Frontend.Helper.IBtnBackBehaviour.OnBtnBackPressed ()
+        void Frontend.UI.Windows.IBtnBackBehaviour.OnBtnBackPressed ()
         {
             // This follows the same order as btnBack: close, then run the optional caller
             // callback.

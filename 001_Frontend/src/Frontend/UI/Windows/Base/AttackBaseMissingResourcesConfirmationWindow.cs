@@ -9,7 +9,7 @@ using Frontend.Helper;
 using Frontend.UI.Util;
 using Frontend.UI.Windows;
 using SyraLin.Localization;
-using Version = Magma.Version;
+using Version = Frontend.Version;
 using SyraLin.Util;
 
 namespace Frontend.UI.Windows.Base

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Magma.NUI;
 using Magma.NUI.Proxy;
-using MagmaEngine;
 using SyraLin.Draw;
 using SyraLin.Localization;
 using SyraLin.Util;
@@ -73,7 +72,7 @@ namespace Frontend.UI.Windows.Base
             }
         }
 
-        private void OnMeshLoaded(IMesh Material, object context)
+        private void OnMeshLoaded(SyraLin.Draw.IMesh Material, object context)
         {
             m_LoadingCount--;            
         }

@@ -13,6 +13,7 @@ using GameState;
 using Frontend.DataExtensions;
 using SyraLin.Util;
 using Frontend.Helper;
+using Node = SyraLin.Sound.Node;
 
 namespace Frontend.UI.Windows.Base
 {

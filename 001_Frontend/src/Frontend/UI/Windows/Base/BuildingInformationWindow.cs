@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Math;
 using SyraLin.Localization;
 using Magma.NUI;

@@ -14,7 +14,7 @@ using SyraLin.Util;
 
 namespace Frontend.UI.Windows.Base
 {
-	public class BuildingLevelUpConfirmationWindow : Window<BaseUI>, Helper.IBtnBackBehaviour
+	public class BuildingLevelUpConfirmationWindow : Window<BaseUI>, Frontend.UI.Windows.IBtnBackBehaviour
 	{
 		private MDCollection<EResourceType, MDResourceAmount> m_MissingResources = null;
 
@@ -204,7 +204,7 @@ namespace Frontend.UI.Windows.Base
 		/// <summary>
 		/// Back press mirrors btnClose: it declines with zero limits and closes with true.
 		/// </summary>
-		void Helper.IBtnBackBehaviour.OnBtnBackPressed()
+		void Frontend.UI.Windows.IBtnBackBehaviour.OnBtnBackPressed()
 		{
 			Helper.BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
 

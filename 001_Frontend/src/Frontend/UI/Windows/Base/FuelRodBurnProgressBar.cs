@@ -10,6 +10,7 @@ using SyraLin.Sound;
 using SyraLin.Util;
 using GameState;
 using GameStaticData;
+using Node = SyraLin.Sound.Node;
 
 namespace Frontend.UI.Windows.Base
 {

@@ -7,13 +7,12 @@ using Frontend.Helper;
 using Frontend.UI.Util;
 using Frontend.UI.Windows;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Localization;
 using SyraLin.Util;
 using Magma.NUI;
 using Magma.NUI.Proxy;
 using SimulationShared.Shop;
-using EWindowLayer = Frontend.EWindowLayer;
+using EWindowLayer = Frontend.UI.Windows.EWindowLayer;
 
 
 namespace Frontend.UI.Windows.Base

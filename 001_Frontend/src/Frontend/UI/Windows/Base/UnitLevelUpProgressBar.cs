@@ -9,6 +9,7 @@ using SyraLin.Math;
 using SyraLin.UI;
 using GameState;
 using Frontend.Sound;
+using Node = SyraLin.Sound.Node;
 
 namespace Frontend.UI.Windows.Base
 {

@@ -15,7 +15,6 @@ using GameStaticData;
 using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
-using MagmaEngine;
 using SyraLin.Config;
 using SyraLin.Localization;
 using SyraLin.Math;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using GameState;
 using SyraLin.Math;
-using MagmaEngine;
 using Frontend.UI.Util;
 using Frontend.MDExtensions;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Frontend;
 using Frontend.UI;
 using Frontend.Data;
-using MagmaEngine;
 using SyraLin.Input;
 using SyraLin.Math;
 using Magma.NUI;

@@ -3,7 +3,6 @@ using GameStaticData;
 using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
-using MagmaEngine;
 using SyraLin.Localization;
 using SyraLin.Math;
 using SyraLin.Util;

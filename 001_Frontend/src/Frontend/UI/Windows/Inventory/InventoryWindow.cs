@@ -8,7 +8,6 @@ using Frontend.View;
 using GameStaticData;
 using Magma.NUI;
 using Magma.NUI.Proxy;
-using MagmaEngine;
 using SyraLin.Localization;
 using SyraLin.Math;
 using SyraLin.Scene;

@@ -1,6 +1,5 @@
 using Magma.NUI;
 using Magma.NUI.Proxy;
-using MagmaEngine;
 using SyraLin.Math;
 using GameStaticData;
 

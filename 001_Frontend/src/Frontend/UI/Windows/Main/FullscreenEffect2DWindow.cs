@@ -1,7 +1,6 @@
 using System;
 using Magma.NUI;
 using Magma.NUI.Events;
-using MagmaEngine;
 using SyraLin.Util;
 using Frontend.View.ViewEffects;
 

@@ -1,7 +1,6 @@
 using Magma.NUI;
 using Magma.NUI.Proxy;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Util;
 using Frontend.Data;
 using Frontend.UI.Util;

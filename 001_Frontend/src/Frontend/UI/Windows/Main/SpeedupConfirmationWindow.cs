@@ -9,7 +9,6 @@ using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Input;
 using SyraLin.Util;
 

@@ -3,7 +3,6 @@ using Frontend.View;
 using Frontend.Sound;
 using Magma.NUI;
 using Magma.NUI.Proxy;
-using MagmaEngine;
 using SyraLin.Draw;
 using SyraLin.Input;
 using SyraLin.Util;

@@ -8,7 +8,6 @@ using Frontend.Data;
 using Frontend.Data.Story;
 using Frontend.UI.Windows;
 using Frontend.View;
-using MagmaEngine;
 using SyraLin.Math;
 using SyraLin.Util;
 using Magma.NUI;

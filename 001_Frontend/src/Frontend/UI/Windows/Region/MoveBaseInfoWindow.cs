@@ -243,7 +243,7 @@ namespace Frontend.UI.Windows.Region
 			return outList;
 		}
 
-		public event SyraLin.Util.Changed UIScreenRestrictionAreasChanged;
+		public event Frontend.Changed UIScreenRestrictionAreasChanged;
 		#endregion
 
 		private List<string> m_UIScreenRestrictionAreaNames = new List<string>();

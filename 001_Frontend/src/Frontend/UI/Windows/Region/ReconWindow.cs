@@ -129,7 +129,7 @@ namespace Frontend.UI.Windows.Region
         /// <summary>
         /// LoadedGroup widget of the buttons to control their visibility (ShowLoadedGroup will hide the buttons and show that widget)
         /// </summary>
-        private UI.Util.LoadedGroupController m_lgBuyButtons;
+        private Frontend.UI.Util.LoadedGroupController m_lgBuyButtons;
 
         public ReconWindow(RegionUI _ui) : base(_ui, "GUI/Region/ActivateReconWindow.raw.nui", EWindowLayer.Popup1, "", true) 
         {
@@ -177,7 +177,7 @@ namespace Frontend.UI.Windows.Region
 
             NuiManager.Instance.SendUpdate((factory) =>
             {
-                m_lgBuyButtons = new UI.Util.LoadedGroupController(LoadedGroupController.ELoadedGroupControllerType.Custom, factory,
+                m_lgBuyButtons = new Frontend.UI.Util.LoadedGroupController(LoadedGroupController.ELoadedGroupControllerType.Custom, factory,
                     Name + "@lgLoading", null);
             });
 

@@ -36,6 +36,8 @@ using SyraLin.Util;
 using SimulationShared;
 using SimulationShared.Combat;
 using SimulationShared.Support;
+using EOwnerType = SimulationShared.TerritoryCalculator.EOwnerType;
+using ETargetType = SimulationShared.Combat.CombatSetup.ETargetType;
 
 
 namespace Frontend.UI.Windows.Region

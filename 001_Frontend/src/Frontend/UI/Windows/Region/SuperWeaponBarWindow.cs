@@ -19,7 +19,6 @@ using Data = Frontend.Data;
 using View = Frontend.View;
 using Frontend.Helper;
 using SyraLin.Network;
-using ProjectionMain = Frontend.View.Projection.ProjectionMain;
 
 namespace Frontend.UI.Windows.Region
 {

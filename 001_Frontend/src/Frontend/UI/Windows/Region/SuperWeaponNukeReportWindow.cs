@@ -2,7 +2,6 @@ using System;
 
 using SimulationShared;
 
-using MagmaEngine;
 using SyraLin.Localization;
 using SyraLin.Math;
 using SyraLin.Util;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using MagmaEngine;
 using SyraLin.Localization;
 using SyraLin.IAP;
 

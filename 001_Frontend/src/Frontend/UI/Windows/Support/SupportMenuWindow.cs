@@ -28,7 +28,7 @@ namespace Frontend.UI.Windows.Support
 	/// scrapping units this player has already deployed there. It opens either from a map entity
 	/// (region view) or from a base id and target type (base view).
 	/// </summary>
-	public class SupportMenuWindow : Window<UI>, Achievements.StepConditions.IAchievementDataProviderUIWindowOpen, IBtnBackBehaviour
+	public class SupportMenuWindow : Window<UI>, Frontend.Achievements.StepConditions.IAchievementDataProviderUIWindowOpen, IBtnBackBehaviour
 	{
 		/// <summary>
 		/// Reasons that block sending support. Each value is a separate bit, so several can hold at
@@ -1907,7 +1907,7 @@ namespace Frontend.UI.Windows.Support
 			UpdateWindow();
 		}
 
-		GameStaticData.MDGuidedAchievementStepConditionUIWindowOpen Achievements.StepConditions.IAchievementDataProviderUIWindowOpen.GetUIWindowOpen()
+		GameStaticData.MDGuidedAchievementStepConditionUIWindowOpen Frontend.Achievements.StepConditions.IAchievementDataProviderUIWindowOpen.GetUIWindowOpen()
 		{
 			return new GameStaticData.MDGuidedAchievementStepConditionUIWindowOpen
 			{

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using MagmaEngine;
 using Magma.NUI;
 using Magma.NUI.Proxy;
 using GameStaticData;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Frontend.View.Base.VisEntities;
-using MagmaEngine;
 using SyraLin.Draw;
 using SyraLin.Math;
 using SyraLin.Scene;

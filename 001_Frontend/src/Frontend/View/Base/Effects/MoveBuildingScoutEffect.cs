@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Frontend.View.Base.VisEntities;
-using MagmaEngine;
 using SyraLin.Math;
 using SyraLin.Scene;
 

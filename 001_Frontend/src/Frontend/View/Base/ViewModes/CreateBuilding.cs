@@ -7,7 +7,6 @@ using GameState;
 using GameStaticData;
 
 
-using MagmaEngine;
 using SyraLin.Localization;
 using SyraLin.Math;
 
@@ -249,7 +248,7 @@ namespace Frontend.View.Base.ViewModes
         /// Input to the other UI is re-enabled on every release, because Down turns it off for the
         /// length of a press.
         /// </summary>
-        public  override bool    Up           ( Input.Event _e   )
+        public  override bool    Up           ( SyraLin.Input.Event _e   )
         {
             Application.Instance.NUIInputEventsEnabled = true;
 
@@ -284,7 +283,7 @@ namespace Frontend.View.Base.ViewModes
             return true;
         }
 
-        public  override bool    Down         ( Input.Event _e   )
+        public  override bool    Down         ( SyraLin.Input.Event _e   )
         {
             // Other UI input is disabled for the whole press, so a drag over UI elements does not
             // also trigger them.
@@ -327,7 +326,7 @@ namespace Frontend.View.Base.ViewModes
             return true;
         }
 
-        public override bool     Move ( Input.Event _e   )
+        public override bool     Move ( SyraLin.Input.Event _e   )
         {
             // Reports the move as unhandled when no drag is active, so other handlers can use it.
             if (IsDown == false)
@@ -346,7 +345,7 @@ namespace Frontend.View.Base.ViewModes
             return true;
         }
 
-        private void           CheckAutoScroll(Input.Event _e)
+        private void           CheckAutoScroll(SyraLin.Input.Event _e)
         {
             float _windowWidth  = Application.Instance.ViewportWidth;
             float _windowHeight = Application.Instance.ViewportHeight;

@@ -8,7 +8,6 @@ using Frontend.View.Base.Effects;
 using Frontend.View.Base.VisEntities;
 using Frontend.View.Camera;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Camera;
 using SyraLin.Input;
 using SyraLin.Math;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Frontend.Data;
 using Frontend.View.Camera;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Draw.Components;
 using SyraLin.Input;
 using SyraLin.Math;

@@ -5,7 +5,6 @@ using GameStaticData;
 using Frontend.View.Combat;
 using Frontend.View.Combat.ViewModes;
 using Frontend.View.Combat.Effects;
-using MagmaEngine;
 
 namespace Frontend.View.Combat.ViewModes
 {

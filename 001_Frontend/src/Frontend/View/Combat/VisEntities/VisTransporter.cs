@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using GameStaticData;
-using MagmaEngine;
 using SyraLin.Control;
 using SyraLin.Draw;
 using SyraLin.Math;

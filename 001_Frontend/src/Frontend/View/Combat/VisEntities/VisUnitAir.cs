@@ -10,6 +10,7 @@ using SimulationShared.Combat;
 
 using GameStaticData;
 using SyraLin.Control;
+using Node = SyraLin.Sound.Node;
 
 
 namespace Frontend.View.Combat.VisEntities

@@ -8,6 +8,7 @@ using SyraLin.Sound;
 using SimulationShared.Combat;
 
 using GameStaticData;
+using Node = SyraLin.Sound.Node;
 
 
 namespace Frontend.View.Combat.VisEntities

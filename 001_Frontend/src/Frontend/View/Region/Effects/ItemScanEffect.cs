@@ -4,7 +4,6 @@ namespace Frontend.View.Region.Effects
   using Frontend.View.TerrainDecalSystem.Effects;
   using Frontend.Sound;
   using GameStaticData;
-  using MagmaEngine;
   using SyraLin.Math;
   using SyraLin.Scene;
   using SyraLin.Terrain;

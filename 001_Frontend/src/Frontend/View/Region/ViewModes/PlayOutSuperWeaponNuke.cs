@@ -9,7 +9,6 @@ namespace Frontend.View.Region.ViewModes
     using Frontend.View.Camera;
     using Frontend.View.Region.Effects.SuperWeapons;
     using GameState;
-    using MagmaEngine;
     using SyraLin.Input;
     using SyraLin.Localization;
     using SyraLin.Math;    

@@ -11,6 +11,7 @@ using GameStaticData;
 using Frontend.View.Region.Markers;
 using Frontend.View.Region.Effects;
 using SyraLin.Localization;
+using EOwnerType = SimulationShared.TerritoryCalculator.EOwnerType;
 
 namespace Frontend.View.Region.VisEntities
 {

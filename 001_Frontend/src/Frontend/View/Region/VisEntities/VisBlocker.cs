@@ -3,7 +3,6 @@ namespace Frontend.View.Region.VisEntities
     using Frontend.Data;
     using Frontend.View.TerrainDecalSystem;
     using GameStaticData;   
-    using MagmaEngine;
     using SyraLin.Localization;
     using SyraLin.Math;
     using SyraLin.Network;
@@ -21,7 +20,7 @@ namespace Frontend.View.Region.VisEntities
 
         private TerrainDecal            m_Decal;
         
-        public VisBlocker(RegionView _view, Cell _cell, long _id, long _secondId, string _name, uint _data, ExtendedData _extendedData, bool _bIsSectorCreation, long _changeStep)
+        public VisBlocker(RegionView _view, Cell _cell, long _id, long _secondId, string _name, uint _data, Frontend.Data.RegionMapSector.ExtendedData _extendedData, bool _bIsSectorCreation, long _changeStep)
             : base(EEntityType.Blocker, _view, _cell)
         {            
             // State must be applied before the second id, because the personal flag decides which

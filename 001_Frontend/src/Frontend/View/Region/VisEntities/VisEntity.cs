@@ -6,7 +6,6 @@ namespace Frontend.View.Region.VisEntities
     using Frontend.View.Region.ViewModes;
     using GameState;
     using GameStaticData;
-    using MagmaEngine;
     using SyraLin.Draw.Action;
     using SyraLin.Localization;
     using SyraLin.Math;
@@ -103,7 +102,7 @@ namespace Frontend.View.Region.VisEntities
         }
 
         public virtual void UpdateSecondId(long _id) { }
-        public virtual void UpdateExtendedData(ExtendedData _extendedData) { }
+        public virtual void UpdateExtendedData(Frontend.Data.RegionMapSector.ExtendedData _extendedData) { }
         
         public void SyncCellPosition()
         {

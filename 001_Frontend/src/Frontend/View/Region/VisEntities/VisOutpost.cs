@@ -2,7 +2,6 @@ using System;
 using SyraLin.Scene;
 using SyraLin.Draw.UI;
 using SyraLin.Math;
-using MagmaEngine;
 using Frontend.View.Region.Effects;
 using SyraLin.Draw.Action;
 

@@ -7,12 +7,12 @@ using Frontend.View.Region.VisEntities;
 
 using GameStaticData;
 using Magma.NUI;
-using MagmaEngine;
 using SyraLin.Draw.Action;
 using SyraLin.Draw.UI;
 using SyraLin.Localization;
 using SyraLin.Math;
 using SyraLin.Scene;
+using EOwnerType = SimulationShared.TerritoryCalculator.EOwnerType;
 
 
 namespace Frontend.View.Region.VisEntities

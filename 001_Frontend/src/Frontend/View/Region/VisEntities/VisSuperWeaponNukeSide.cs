@@ -8,7 +8,6 @@ using Frontend.View.TerrainDecalSystem;
 
 using GameStaticData;
 
-using MagmaEngine;
 using SyraLin.Localization;
 using SyraLin.Math;
 using SyraLin.Scene;

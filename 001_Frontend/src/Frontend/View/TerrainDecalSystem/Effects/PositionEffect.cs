@@ -1,5 +1,4 @@
 using System;
-using MagmaEngine;
 using SyraLin.Math;
 
 namespace Frontend.View.TerrainDecalSystem.Effects

@@ -2,7 +2,6 @@ using System;
 
 using GameStaticData;
 
-using MagmaEngine;
 using SyraLin.Math;
 
 namespace Frontend.View.TerrainDecalSystem.Effects

@@ -13,9 +13,6 @@ using SyraLin.Application;
 
 namespace SyraLin.Display.OpenGLES2.Android
 {
-    delegate void MotionEventHandler(MotionEvent e);
-    delegate void KeyEventHandler(Keycode keyCode, KeyEvent e);
-
     internal class GLView : GLSurfaceView, GLSurfaceView.IRenderer, GLSurfaceView.IEGLConfigChooser
     {
         public MotionEventHandler OnTouch;

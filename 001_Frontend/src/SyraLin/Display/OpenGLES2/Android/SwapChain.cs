@@ -353,7 +353,7 @@ namespace SyraLin.Display.OpenGLES2.Android
 
             if (m_UpdateInterval > 1)
             {
-                int currentTick = Environment.TickCount;
+                int currentTick = System.Environment.TickCount;
 
                 // Target 60hz, divide it by whatever interval it is wanted
                 int targetInterval = 1000 / (60 / m_UpdateInterval);

@@ -63,6 +63,29 @@ namespace SyraLin.Display.OpenGLES2.PipelineConfig
             SetMat4Shadow(location, matrix, ref shadow);
         }
 
+        private float[] m_MatrixData = new float[16];
+
+        /// <summary>
+        /// Uploads the row-major matrix as it is; GLSL reads it as the transpose, so shaders write
+        /// matrix * vector for the engine's vector * matrix.
+        /// </summary>
+        protected void SetMat4(int location, SyraLin.Math.Matrix matrix)
+        {
+            float[] m = m_MatrixData;
+            m[0] = matrix.M11; m[1] = matrix.M12; m[2] = matrix.M13; m[3] = matrix.M14;
+            m[4] = matrix.M21; m[5] = matrix.M22; m[6] = matrix.M23; m[7] = matrix.M24;
+            m[8] = matrix.M31; m[9] = matrix.M32; m[10] = matrix.M33; m[11] = matrix.M34;
+            m[12] = matrix.M41; m[13] = matrix.M42; m[14] = matrix.M43; m[15] = matrix.M44;
+            GL.UniformMatrix4(location, 1, false, m);
+        }
+
+        protected void SetMat4Shadow(int location, SyraLin.Math.Matrix matrix, ref SyraLin.Math.Matrix shadow)
+        {
+            if (shadow == matrix) return;
+            shadow = matrix;
+            SetMat4(location, matrix);
+        }
+
         protected void SetInt(int location, int value)
         {
             GL.Uniform1(location, value);

@@ -10,7 +10,7 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
 	/// <summary>
 	/// Class for the Unit Bar Combat View Window. 
 	/// </summary>
-	public class UnitBarCombatWindow : global::Frontend.UI.Windows.UnitBarWindow
+	public class UnitBarCombatWindow : global::Frontend.UI.Windows.Combat.UnitBarWindow.UnitBarWindow
 	{		
 		#region Private Members
 

@@ -5,7 +5,6 @@ using Magma;
 using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
-using MagmaEngine;
 using SyraLin.Math;
 using SyraLin.Util;
 using System;
@@ -21,12 +20,6 @@ using SimulationShared;
 
 namespace Frontend.UI.Windows.Combat.UnitBarWindow
 {
-
-    public enum EShowSecondBarButtonState
-    {
-        Hide = 1,
-        Show = 2
-    }
 
     public abstract class UnitBarWindow : Window<UI>
     {

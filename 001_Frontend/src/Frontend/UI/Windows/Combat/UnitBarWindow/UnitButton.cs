@@ -10,8 +10,6 @@ using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
 using AnimationProxy = Magma.NUI.Proxy.AnimationProxy;
-using LabelProxy = Calligraph.Nodes.LabelProxy;
-using MagmaEngine;
 using Frontend.Achievements;
 
 namespace Frontend.UI.Windows.Combat.UnitBarWindow

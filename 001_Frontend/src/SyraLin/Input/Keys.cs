@@ -1,0 +1,13 @@
+namespace SyraLin.Input
+{
+    /// <summary>
+    /// Key codes carried in the Data of keyboard events. Letters and space use their ASCII codes;
+    /// modifier flags are ORed above them (Shift 65536, Alt 262144, see Android.Keyboard.GetKeys).
+    /// </summary>
+    public enum Keys
+    {
+        Space = 32,
+        A = 65, B, C, D, E, F, G, H, I, J, K, L, M,
+        N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+    }
+}
