@@ -152,7 +152,7 @@ public class BaseFactory : Factory
 						
 			DataSignatureElement[] inputSignature = m_Device.GetProgramInputSignature(program.m_Program);
 						
-			program.m_InputSignature = (DataSignature) m_Device.CreateDataSignature(inputSignature);
+			program.m_InputSignature = (DataSignature) m_Device.CreateDataSignature(inputSignature, 0);
 			
 			m_Programs.Add(key, program);
 			createProgram = true;

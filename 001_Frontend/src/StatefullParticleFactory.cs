@@ -92,6 +92,17 @@ public class StatefullParticleFactory : Factory
  
     public override string Name { get { return "StatefullParticle"; } }
 
+    /// <summary>
+    /// Parameter slots, in the order GetParameterSlot hands them out.
+    /// </summary>
+    internal enum ParameterMapping
+    {
+        WORLD_2_VIEW_Z, WORLD_2_CLIP, SCALE, COLOR, LOD_BIAS, BILLBOARD_OBJECT_X_AXIS, BILLBOARD_OBJECT_Y_AXIS,
+        SOFT_BILLBOARD_PARAMS, DISTORTION_BILLBOARD_PARAMS, ADDITIONAL_TRANSFORM, PIVOT, OBJECT_TO_CAMERA,
+        OFFSET_TO_CAMERA, TEXTURE_OFFSET_ZOOM, TEXTURE_SCALE_TILING, ALPHA_MASK, ORIENTATION_MODE,
+        CAMERA_OFFSET_MODE, ALPHA_TEST_REF, BLEND_MODE, HIGHLIGHT_FACTOR, DEPTH_WRITE
+    }
+
     public override int GetParameterSlot( string name )
     {
         switch( name )

@@ -5,6 +5,20 @@ using OpenTK.Graphics.ES20;
 
 public class WOTDefaultInstance : Instance, IWOTDefault
 {
+	/// <summary>
+	/// Texture units of the WOTDefault samplers (see WOTDefaultFactory.Update).
+	/// </summary>
+	internal enum SamplerStages
+	{
+		DiffuseMap,
+		NormalMap,
+		FogMap,
+		ParameterMap,
+		LightMap,
+		CloudMap,
+		ShadowMap,
+	}
+
 	public WOTDefaultInstance(WOTDefaultFactory factory) : base(factory)
 	{
 	}

@@ -146,6 +146,7 @@ namespace OpenTK.Graphics.ES20
 		public static void Uniform3(int location, float x, float y, float z) { glUniform3f(location, x, y, z); }
 		public static void Uniform4(int location, float x, float y, float z, float w) { glUniform4f(location, x, y, z, w); }
 		public static void Uniform4(int location, int count, float[] value) { fixed (float* v = value) glUniform4fv(location, count, v); }
+		public static void UniformMatrix4(int location, int count, bool transpose, float[] value) { fixed (float* v = value) glUniformMatrix4fv(location, count, B(transpose), v); }
 		public static void UseProgram(int program) { glUseProgram(program); }
 		public static void VertexAttribPointer(int index, int size, All type, bool normalized, int stride, IntPtr ptr) { glVertexAttribPointer(index, size, (int)type, B(normalized), stride, ptr); }
 		public static void Viewport(int x, int y, int width, int height) { glViewport(x, y, width, height); }
@@ -247,6 +248,7 @@ namespace OpenTK.Graphics.ES20
 		[DllImport(Lib)] static extern void glUniform3f(int location, float v0, float v1, float v2);
 		[DllImport(Lib)] static extern void glUniform4f(int location, float v0, float v1, float v2, float v3);
 		[DllImport(Lib)] static extern void glUniform4fv(int location, int count, float* value);
+		[DllImport(Lib)] static extern void glUniformMatrix4fv(int location, int count, byte transpose, float* value);
 		[DllImport(Lib)] static extern void glUseProgram(int program);
 		[DllImport(Lib)] static extern void glVertexAttribPointer(int index, int size, int type, byte normalized, int stride, IntPtr pointer);
 		[DllImport(Lib)] static extern void glViewport(int x, int y, int width, int height);

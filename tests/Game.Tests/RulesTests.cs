@@ -23,7 +23,7 @@ namespace Game.Tests
 			main.Base.Areas.Add(new MDBaseArea { Id = 1, X1 = 0, Y1 = 0, Width = 10 });
 			main.TacticalWeapons = new MDCollection<ETacticalWeapon, MDTacticalWeapon>();
 			main.Units = new MDCollection<EUnitType, MDUnit>();
-			main.Units.Add(new MDUnit { Id = EUnitType.BLDHeadquarters, Side = ECombatSide.Defense, UnitCategory = EUnitCategory.Structure,
+			main.Units.Add(new MDUnit { Id = EUnitType.BLDHeadquarters, Side = ECombatSide.Defense, PlacementLayer = EPlacementLayer.Ground, UnitCategory = EUnitCategory.Structure,
 				IntShapeWidth = 2 * Grid, IntShapeHeight = 2 * Grid });
 			var damage = new MDUnitCategoryDamage { Id = EUnitCategory.Structure, DamageAmountByLevel = new long[41] };
 			for (int i = 0; i < 41; i++)

@@ -81,6 +81,21 @@ namespace Frontend
 			{
 				VersionManager.ResetCounter++;
 			}
+
+			internal static void VersionChangeReset()
+			{
+				ClearValues();
+			}
+
+			internal static void VersionChangeRestart()
+			{
+				RestoreValues();
+			}
+
+			internal static void VersionChangeInit()
+			{
+				IncrementResetCounter();
+			}
 		}
 		#endregion
 
@@ -1180,7 +1195,7 @@ namespace Frontend
 				throw new Exception("No DataManager.GameStateChannel");
 			}
 
-			Sim.ESimulationErrorCode errorCode = DataManager.GameStateChannel.EndIAPTransaction(_result);
+			Sim.ESimulationErrorCode errorCode = (Sim.ESimulationErrorCode)DataManager.GameStateChannel.EndIAPTransaction(_result);
 
 			IInventoryItem activeItem;
 			if (m_ActiveIAPItems.TryGetValue(_id, out activeItem))
@@ -1236,7 +1251,7 @@ namespace Frontend
 				throw new Exception("No DataManager.GameStateChannel");
 			}
 
-			Sim.ESimulationErrorCode errorCode = DataManager.GameStateChannel.EndIAPTransaction(_result);
+			Sim.ESimulationErrorCode errorCode = (Sim.ESimulationErrorCode)DataManager.GameStateChannel.EndIAPTransaction(_result);
 
 			IInventoryItem activeItem;
 			if (m_ActiveIAPItems.TryGetValue(_id, out activeItem))
@@ -4232,5 +4247,20 @@ namespace Frontend
 			}
 		}
 		#endregion
+
+		internal static void VersionChangeReset()
+		{
+			ResetStaticFields();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			ReinitializeStaticFields();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+		}
 	}
 }

@@ -34,6 +34,23 @@ namespace Frontend
 			{
 				VersionManager.ResetCounter++;
 			}
+
+			/// <summary>
+			/// The bank identifiers are read-only: nothing to clear on a version change.
+			/// </summary>
+			internal static void VersionChangeReset ()
+			{
+			}
+
+			internal static void VersionChangeRestart ()
+			{
+				Initialize();
+			}
+
+			internal static void VersionChangeInit ()
+			{
+				Reset();
+			}
 		}
 	}
 }

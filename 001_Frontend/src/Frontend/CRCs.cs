@@ -84,6 +84,29 @@ namespace Frontend
 		}
 
 		/// <summary>
+		/// Scene data slots: the position of each entry in the scene data layout the views set
+		/// (Scene.SetDataLayout), in that order.
+		/// </summary>
+		public static class Scene
+		{
+			public const int AmbientLightColor = 0;
+			public const int DiffuseLightColor = 1;
+			public const int DiffuseLightDirection = 2;
+			public const int FogParameter = 3;
+			public const int FogColor = 4;
+			public const int AmbientLightGrid = 5;
+			public const int LightGridScaleAndOffset = 6;
+			public const int CloudMap = 7;
+			public const int CloudScaleAndOffset = 8;
+			public const int Free1 = 9;
+			public const int Free2 = 10;
+			public const int ShadowMap = 11;
+			public const int ShadowParameter = 12;
+			public const int FogMap = 13;
+			public const int CloudParameter = 14;
+		}
+
+		/// <summary>
 		/// Each field is the CRC32 of a clip name with a "_v00" suffix; the hashes must match the
 		/// clip names in the animation data or lookups miss.
 		/// </summary>
@@ -224,6 +247,21 @@ namespace Frontend
 				this.NormalTextruePath = Crc32.FromString("NormalTexturePath");
 				this.Color = Crc32.FromString("Color");
 			}
+		}
+
+		internal static void VersionChangeReset()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			InitializeStatics();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
 		}
 	}
 }

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using SyraLin.Identity;
+
 namespace Frontend
 {
     /// <summary>
@@ -21,5 +24,28 @@ namespace Frontend
         public const string c_HelpshiftAppKey = "helpshift-key";
         public const string c_HelpshiftDomainName = "helpshift.local";
         public const string c_HelpshiftAppId = "helpshift-app-id";
+
+        /// <summary>
+        /// The score leaderboard of each identity provider that has one.
+        /// </summary>
+        public static readonly Dictionary<IdentityType, string> m_LeaderboardId = new Dictionary<IdentityType, string>()
+        {
+            { IdentityType.GooglePlayGames, "leaderboard-score" }
+        };
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
+
+        internal static void VersionChangeRestart()
+        {
+        }
+
+        internal static void VersionChangeInit()
+        {
+        }
     }
 }

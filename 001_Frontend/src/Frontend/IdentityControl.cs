@@ -112,5 +112,20 @@ namespace Frontend
 		{
 			VersionManager.ResetCounter++;
 		}
+
+		internal static void VersionChangeReset()
+		{
+			ClearState();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			ResetState();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+		}
 	}
 }

@@ -185,5 +185,20 @@ namespace Frontend
 		{
 			VersionManager.ResetCounter++;
 		}
+
+		internal static void VersionChangeReset()
+		{
+			ClearMappings();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			ResetMappings();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+		}
 	}
 }

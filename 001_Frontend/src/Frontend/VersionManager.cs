@@ -17,7 +17,7 @@ namespace Frontend
         /// rejected before then leave it false.
         /// </summary>
         private static bool NeedReset;
-        public static int ResetCounter;
+        public static uint ResetCounter;
 
         /// <summary>
         /// The builds SwitchToVersion accepts, oldest first, so the newest is the last entry.

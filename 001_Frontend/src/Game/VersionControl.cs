@@ -208,7 +208,7 @@ namespace Game
             // such as the splash.
             var layoutParams = new Android.Widget.FrameLayout.LayoutParams(m_DisplayMetrics.WidthPixels, m_DisplayMetrics.HeightPixels);
             layoutParams.Gravity = Android.Views.GravityFlags.Top | Android.Views.GravityFlags.Left;
-            m_Host.RootGroup.AddView(m_SwapChain.DisplayControl, 0, layoutParams);
+            m_Host.RootGroup.AddView((Android.Views.View)m_SwapChain.DisplayControl, 0, layoutParams);
 
             m_Touch = new SyraLin.Input.Android.Touch(m_SwapChain.DisplayControl, m_Activity.ApplicationContext, m_InputScaleX, m_InputScaleY);
             m_Keyboard = new SyraLin.Input.Android.Keyboard(m_SwapChain.DisplayControl, m_Activity.ApplicationContext, m_Host.RootGroup, m_InputScaleX, m_InputScaleY);
@@ -271,7 +271,7 @@ namespace Game
 
             // The view is removed before the application and swap chain are disposed.
             if (m_SwapChain != null)
-                m_Host.RootGroup.RemoveView(m_SwapChain.DisplayControl);
+                m_Host.RootGroup.RemoveView((Android.Views.View)m_SwapChain.DisplayControl);
                 
             if (m_Application != null)
             {
@@ -438,7 +438,7 @@ namespace Game
 
                     // The layout change is posted to the UI thread because this method can be
                     // called from the render thread through SwapChainOnReady.
-                    m_Activity.RunOnUiThread(() => { m_SwapChain.DisplayControl.LayoutParameters = layoutParams; } );
+                    m_Activity.RunOnUiThread(() => { ((Android.Views.View)m_SwapChain.DisplayControl).LayoutParameters = layoutParams; } );
                 }
             }
         }

@@ -1498,290 +1498,291 @@ namespace GameState
 			// This becomes true if any scalar, the FTUE reference, or a flagged collection differs
 			// from the shadow. Callers use the result to decide whether anything changed.
 			var changed = false;
+			IPlayer shadow = m_ShadowObject;
 			// Each field is compared before it is assigned. This way an unchanged value does not
 			// set changed, and a sync that brings nothing new reports false.
-			if (m_AccountId != m_ShadowObject.AccountId)
+			if (m_AccountId != shadow.AccountId)
 			{
-				m_AccountId = m_ShadowObject.AccountId;
+				m_AccountId = shadow.AccountId;
 				changed = true;
 			}
-			if (m_PlayerId != m_ShadowObject.PlayerId)
+			if (m_PlayerId != shadow.PlayerId)
 			{
-				m_PlayerId = m_ShadowObject.PlayerId;
+				m_PlayerId = shadow.PlayerId;
 				changed = true;
 			}
-			if (m_CreationDate != m_ShadowObject.CreationDate)
+			if (m_CreationDate != shadow.CreationDate)
 			{
-				m_CreationDate = m_ShadowObject.CreationDate;
+				m_CreationDate = shadow.CreationDate;
 				changed = true;
 			}
-			if (m_AllianceId != m_ShadowObject.AllianceId)
+			if (m_AllianceId != shadow.AllianceId)
 			{
-				m_AllianceId = m_ShadowObject.AllianceId;
+				m_AllianceId = shadow.AllianceId;
 				changed = true;
 			}
 			// The string comparison uses ==, so it compares contents. Null and empty are treated
 			// as different values.
-			if (m_Name != m_ShadowObject.Name)
+			if (m_Name != shadow.Name)
 			{
-				m_Name = m_ShadowObject.Name;
+				m_Name = shadow.Name;
 				changed = true;
 			}
-			if (m_Anonymous != m_ShadowObject.Anonymous)
+			if (m_Anonymous != shadow.Anonymous)
 			{
-				m_Anonymous = m_ShadowObject.Anonymous;
+				m_Anonymous = shadow.Anonymous;
 				changed = true;
 			}
-			if (m_AllianceName != m_ShadowObject.AllianceName)
+			if (m_AllianceName != shadow.AllianceName)
 			{
-				m_AllianceName = m_ShadowObject.AllianceName;
+				m_AllianceName = shadow.AllianceName;
 				changed = true;
 			}
-			if (m_Rank != m_ShadowObject.Rank)
+			if (m_Rank != shadow.Rank)
 			{
-				m_Rank = m_ShadowObject.Rank;
+				m_Rank = shadow.Rank;
 				changed = true;
 			}
-			if (m_AllianceRank != m_ShadowObject.AllianceRank)
+			if (m_AllianceRank != shadow.AllianceRank)
 			{
-				m_AllianceRank = m_ShadowObject.AllianceRank;
+				m_AllianceRank = shadow.AllianceRank;
 				changed = true;
 			}
-			if (m_MainBase != m_ShadowObject.MainBase)
+			if (m_MainBase != shadow.MainBase)
 			{
-				m_MainBase = m_ShadowObject.MainBase;
+				m_MainBase = shadow.MainBase;
 				changed = true;
 			}
-			if (m_FTUEProgress != m_ShadowObject.FTUEProgress)
+			if (m_FTUEProgress != shadow.FTUEProgress)
 			{
-				m_FTUEProgress = m_ShadowObject.FTUEProgress;
+				m_FTUEProgress = shadow.FTUEProgress;
 				changed = true;
 			}
-			if (m_IsConcealed != m_ShadowObject.IsConcealed)
+			if (m_IsConcealed != shadow.IsConcealed)
 			{
-				m_IsConcealed = m_ShadowObject.IsConcealed;
+				m_IsConcealed = shadow.IsConcealed;
 				changed = true;
 			}
-			if (m_TechPower != m_ShadowObject.TechPower)
+			if (m_TechPower != shadow.TechPower)
 			{
-				m_TechPower = m_ShadowObject.TechPower;
+				m_TechPower = shadow.TechPower;
 				changed = true;
 			}
-			if (m_IsNewCreatedNotification != m_ShadowObject.IsNewCreatedNotification)
+			if (m_IsNewCreatedNotification != shadow.IsNewCreatedNotification)
 			{
-				m_IsNewCreatedNotification = m_ShadowObject.IsNewCreatedNotification;
+				m_IsNewCreatedNotification = shadow.IsNewCreatedNotification;
 				changed = true;
 			}
 			// These are plain double equality checks. A NaN on either side always compares
 			// unequal, so it is always recopied and always reports a change.
-			if (m_CoolantResourceAmount != m_ShadowObject.CoolantResourceAmount)
+			if (m_CoolantResourceAmount != shadow.CoolantResourceAmount)
 			{
-				m_CoolantResourceAmount = m_ShadowObject.CoolantResourceAmount;
+				m_CoolantResourceAmount = shadow.CoolantResourceAmount;
 				changed = true;
 			}
-			if (m_CoolantResourceStep != m_ShadowObject.CoolantResourceStep)
+			if (m_CoolantResourceStep != shadow.CoolantResourceStep)
 			{
-				m_CoolantResourceStep = m_ShadowObject.CoolantResourceStep;
+				m_CoolantResourceStep = shadow.CoolantResourceStep;
 				changed = true;
 			}
-			if (m_CoolantResourceStorage != m_ShadowObject.CoolantResourceStorage)
+			if (m_CoolantResourceStorage != shadow.CoolantResourceStorage)
 			{
-				m_CoolantResourceStorage = m_ShadowObject.CoolantResourceStorage;
+				m_CoolantResourceStorage = shadow.CoolantResourceStorage;
 				changed = true;
 			}
-			if (m_CoolantResourceDelta != m_ShadowObject.CoolantResourceDelta)
+			if (m_CoolantResourceDelta != shadow.CoolantResourceDelta)
 			{
-				m_CoolantResourceDelta = m_ShadowObject.CoolantResourceDelta;
+				m_CoolantResourceDelta = shadow.CoolantResourceDelta;
 				changed = true;
 			}
-			if (m_GrindResourceAmount != m_ShadowObject.GrindResourceAmount)
+			if (m_GrindResourceAmount != shadow.GrindResourceAmount)
 			{
-				m_GrindResourceAmount = m_ShadowObject.GrindResourceAmount;
+				m_GrindResourceAmount = shadow.GrindResourceAmount;
 				changed = true;
 			}
-			if (m_GrindResourceStep != m_ShadowObject.GrindResourceStep)
+			if (m_GrindResourceStep != shadow.GrindResourceStep)
 			{
-				m_GrindResourceStep = m_ShadowObject.GrindResourceStep;
+				m_GrindResourceStep = shadow.GrindResourceStep;
 				changed = true;
 			}
-			if (m_GrindResourceStorage != m_ShadowObject.GrindResourceStorage)
+			if (m_GrindResourceStorage != shadow.GrindResourceStorage)
 			{
-				m_GrindResourceStorage = m_ShadowObject.GrindResourceStorage;
+				m_GrindResourceStorage = shadow.GrindResourceStorage;
 				changed = true;
 			}
-			if (m_GrindResourceDelta != m_ShadowObject.GrindResourceDelta)
+			if (m_GrindResourceDelta != shadow.GrindResourceDelta)
 			{
-				m_GrindResourceDelta = m_ShadowObject.GrindResourceDelta;
+				m_GrindResourceDelta = shadow.GrindResourceDelta;
 				changed = true;
 			}
-			if (m_ProgressResourceAmount != m_ShadowObject.ProgressResourceAmount)
+			if (m_ProgressResourceAmount != shadow.ProgressResourceAmount)
 			{
-				m_ProgressResourceAmount = m_ShadowObject.ProgressResourceAmount;
+				m_ProgressResourceAmount = shadow.ProgressResourceAmount;
 				changed = true;
 			}
-			if (m_ProgressResourceStep != m_ShadowObject.ProgressResourceStep)
+			if (m_ProgressResourceStep != shadow.ProgressResourceStep)
 			{
-				m_ProgressResourceStep = m_ShadowObject.ProgressResourceStep;
+				m_ProgressResourceStep = shadow.ProgressResourceStep;
 				changed = true;
 			}
-			if (m_ProgressResourceStorage != m_ShadowObject.ProgressResourceStorage)
+			if (m_ProgressResourceStorage != shadow.ProgressResourceStorage)
 			{
-				m_ProgressResourceStorage = m_ShadowObject.ProgressResourceStorage;
+				m_ProgressResourceStorage = shadow.ProgressResourceStorage;
 				changed = true;
 			}
-			if (m_ProgressResourceDelta != m_ShadowObject.ProgressResourceDelta)
+			if (m_ProgressResourceDelta != shadow.ProgressResourceDelta)
 			{
-				m_ProgressResourceDelta = m_ShadowObject.ProgressResourceDelta;
+				m_ProgressResourceDelta = shadow.ProgressResourceDelta;
 				changed = true;
 			}
-			if (m_SpeedupResourceAmount != m_ShadowObject.SpeedupResourceAmount)
+			if (m_SpeedupResourceAmount != shadow.SpeedupResourceAmount)
 			{
-				m_SpeedupResourceAmount = m_ShadowObject.SpeedupResourceAmount;
+				m_SpeedupResourceAmount = shadow.SpeedupResourceAmount;
 				changed = true;
 			}
-			if (m_SpeedupResourceStep != m_ShadowObject.SpeedupResourceStep)
+			if (m_SpeedupResourceStep != shadow.SpeedupResourceStep)
 			{
-				m_SpeedupResourceStep = m_ShadowObject.SpeedupResourceStep;
+				m_SpeedupResourceStep = shadow.SpeedupResourceStep;
 				changed = true;
 			}
-			if (m_SpeedupResourceStorage != m_ShadowObject.SpeedupResourceStorage)
+			if (m_SpeedupResourceStorage != shadow.SpeedupResourceStorage)
 			{
-				m_SpeedupResourceStorage = m_ShadowObject.SpeedupResourceStorage;
+				m_SpeedupResourceStorage = shadow.SpeedupResourceStorage;
 				changed = true;
 			}
-			if (m_SpeedupResourceDelta != m_ShadowObject.SpeedupResourceDelta)
+			if (m_SpeedupResourceDelta != shadow.SpeedupResourceDelta)
 			{
-				m_SpeedupResourceDelta = m_ShadowObject.SpeedupResourceDelta;
+				m_SpeedupResourceDelta = shadow.SpeedupResourceDelta;
 				changed = true;
 			}
-			if (m_CommandPointResourceAmount != m_ShadowObject.CommandPointResourceAmount)
+			if (m_CommandPointResourceAmount != shadow.CommandPointResourceAmount)
 			{
-				m_CommandPointResourceAmount = m_ShadowObject.CommandPointResourceAmount;
+				m_CommandPointResourceAmount = shadow.CommandPointResourceAmount;
 				changed = true;
 			}
-			if (m_CommandPointResourceStep != m_ShadowObject.CommandPointResourceStep)
+			if (m_CommandPointResourceStep != shadow.CommandPointResourceStep)
 			{
-				m_CommandPointResourceStep = m_ShadowObject.CommandPointResourceStep;
+				m_CommandPointResourceStep = shadow.CommandPointResourceStep;
 				changed = true;
 			}
-			if (m_CommandPointResourceStorage != m_ShadowObject.CommandPointResourceStorage)
+			if (m_CommandPointResourceStorage != shadow.CommandPointResourceStorage)
 			{
-				m_CommandPointResourceStorage = m_ShadowObject.CommandPointResourceStorage;
+				m_CommandPointResourceStorage = shadow.CommandPointResourceStorage;
 				changed = true;
 			}
-			if (m_CommandPointResourceDelta != m_ShadowObject.CommandPointResourceDelta)
+			if (m_CommandPointResourceDelta != shadow.CommandPointResourceDelta)
 			{
-				m_CommandPointResourceDelta = m_ShadowObject.CommandPointResourceDelta;
+				m_CommandPointResourceDelta = shadow.CommandPointResourceDelta;
 				changed = true;
 			}
-			if (m_CommandPointResourceMaxStorage != m_ShadowObject.CommandPointResourceMaxStorage)
+			if (m_CommandPointResourceMaxStorage != shadow.CommandPointResourceMaxStorage)
 			{
-				m_CommandPointResourceMaxStorage = m_ShadowObject.CommandPointResourceMaxStorage;
+				m_CommandPointResourceMaxStorage = shadow.CommandPointResourceMaxStorage;
 				changed = true;
 			}
-			if (m_SupportPointResourceAmount != m_ShadowObject.SupportPointResourceAmount)
+			if (m_SupportPointResourceAmount != shadow.SupportPointResourceAmount)
 			{
-				m_SupportPointResourceAmount = m_ShadowObject.SupportPointResourceAmount;
+				m_SupportPointResourceAmount = shadow.SupportPointResourceAmount;
 				changed = true;
 			}
-			if (m_SupportPointResourceStep != m_ShadowObject.SupportPointResourceStep)
+			if (m_SupportPointResourceStep != shadow.SupportPointResourceStep)
 			{
-				m_SupportPointResourceStep = m_ShadowObject.SupportPointResourceStep;
+				m_SupportPointResourceStep = shadow.SupportPointResourceStep;
 				changed = true;
 			}
-			if (m_SupportPointResourceStorage != m_ShadowObject.SupportPointResourceStorage)
+			if (m_SupportPointResourceStorage != shadow.SupportPointResourceStorage)
 			{
-				m_SupportPointResourceStorage = m_ShadowObject.SupportPointResourceStorage;
+				m_SupportPointResourceStorage = shadow.SupportPointResourceStorage;
 				changed = true;
 			}
-			if (m_SupportPointResourceDelta != m_ShadowObject.SupportPointResourceDelta)
+			if (m_SupportPointResourceDelta != shadow.SupportPointResourceDelta)
 			{
-				m_SupportPointResourceDelta = m_ShadowObject.SupportPointResourceDelta;
+				m_SupportPointResourceDelta = shadow.SupportPointResourceDelta;
 				changed = true;
 			}
-			if (m_SupportPointResourceMaxStorage != m_ShadowObject.SupportPointResourceMaxStorage)
+			if (m_SupportPointResourceMaxStorage != shadow.SupportPointResourceMaxStorage)
 			{
-				m_SupportPointResourceMaxStorage = m_ShadowObject.SupportPointResourceMaxStorage;
+				m_SupportPointResourceMaxStorage = shadow.SupportPointResourceMaxStorage;
 				changed = true;
 			}
-			if (m_PremiumCurrencyAmountEarned != m_ShadowObject.PremiumCurrencyAmountEarned)
+			if (m_PremiumCurrencyAmountEarned != shadow.PremiumCurrencyAmountEarned)
 			{
-				m_PremiumCurrencyAmountEarned = m_ShadowObject.PremiumCurrencyAmountEarned;
+				m_PremiumCurrencyAmountEarned = shadow.PremiumCurrencyAmountEarned;
 				changed = true;
 			}
-			if (m_PremiumCurrencyAmountPaidSpent != m_ShadowObject.PremiumCurrencyAmountPaidSpent)
+			if (m_PremiumCurrencyAmountPaidSpent != shadow.PremiumCurrencyAmountPaidSpent)
 			{
-				m_PremiumCurrencyAmountPaidSpent = m_ShadowObject.PremiumCurrencyAmountPaidSpent;
+				m_PremiumCurrencyAmountPaidSpent = shadow.PremiumCurrencyAmountPaidSpent;
 				changed = true;
 			}
-			if (m_ResourceBuildingCapacityUnlock != m_ShadowObject.ResourceBuildingCapacityUnlock)
+			if (m_ResourceBuildingCapacityUnlock != shadow.ResourceBuildingCapacityUnlock)
 			{
-				m_ResourceBuildingCapacityUnlock = m_ShadowObject.ResourceBuildingCapacityUnlock;
+				m_ResourceBuildingCapacityUnlock = shadow.ResourceBuildingCapacityUnlock;
 				changed = true;
 			}
-			if (m_ItemAdditionalBuilderUnlock != m_ShadowObject.ItemAdditionalBuilderUnlock)
+			if (m_ItemAdditionalBuilderUnlock != shadow.ItemAdditionalBuilderUnlock)
 			{
-				m_ItemAdditionalBuilderUnlock = m_ShadowObject.ItemAdditionalBuilderUnlock;
+				m_ItemAdditionalBuilderUnlock = shadow.ItemAdditionalBuilderUnlock;
 				changed = true;
 			}
-			if (m_ParallelBuildCountMax != m_ShadowObject.ParallelBuildCountMax)
+			if (m_ParallelBuildCountMax != shadow.ParallelBuildCountMax)
 			{
-				m_ParallelBuildCountMax = m_ShadowObject.ParallelBuildCountMax;
+				m_ParallelBuildCountMax = shadow.ParallelBuildCountMax;
 				changed = true;
 			}
-			if (m_ScanItemCampsAdvancedUseStep != m_ShadowObject.ScanItemCampsAdvancedUseStep)
+			if (m_ScanItemCampsAdvancedUseStep != shadow.ScanItemCampsAdvancedUseStep)
 			{
-				m_ScanItemCampsAdvancedUseStep = m_ShadowObject.ScanItemCampsAdvancedUseStep;
+				m_ScanItemCampsAdvancedUseStep = shadow.ScanItemCampsAdvancedUseStep;
 				changed = true;
 			}
-			if (m_ScanItemCampsExpertUseStep != m_ShadowObject.ScanItemCampsExpertUseStep)
+			if (m_ScanItemCampsExpertUseStep != shadow.ScanItemCampsExpertUseStep)
 			{
-				m_ScanItemCampsExpertUseStep = m_ShadowObject.ScanItemCampsExpertUseStep;
+				m_ScanItemCampsExpertUseStep = shadow.ScanItemCampsExpertUseStep;
 				changed = true;
 			}
-			if (m_ScanItemCampsNormalAmountLeft != m_ShadowObject.ScanItemCampsNormalAmountLeft)
+			if (m_ScanItemCampsNormalAmountLeft != shadow.ScanItemCampsNormalAmountLeft)
 			{
-				m_ScanItemCampsNormalAmountLeft = m_ShadowObject.ScanItemCampsNormalAmountLeft;
+				m_ScanItemCampsNormalAmountLeft = shadow.ScanItemCampsNormalAmountLeft;
 				changed = true;
 			}
-			if (m_ScanItemCampsNormalUseStep != m_ShadowObject.ScanItemCampsNormalUseStep)
+			if (m_ScanItemCampsNormalUseStep != shadow.ScanItemCampsNormalUseStep)
 			{
-				m_ScanItemCampsNormalUseStep = m_ShadowObject.ScanItemCampsNormalUseStep;
+				m_ScanItemCampsNormalUseStep = shadow.ScanItemCampsNormalUseStep;
 				changed = true;
 			}
-			if (m_HasStarterPackBought != m_ShadowObject.HasStarterPackBought)
+			if (m_HasStarterPackBought != shadow.HasStarterPackBought)
 			{
-				m_HasStarterPackBought = m_ShadowObject.HasStarterPackBought;
+				m_HasStarterPackBought = shadow.HasStarterPackBought;
 				changed = true;
 			}
-			if (m_CheatFlags != m_ShadowObject.CheatFlags)
+			if (m_CheatFlags != shadow.CheatFlags)
 			{
-				m_CheatFlags = m_ShadowObject.CheatFlags;
+				m_CheatFlags = shadow.CheatFlags;
 				changed = true;
 			}
-			if (m_BurnedFuelRods != m_ShadowObject.BurnedFuelRods)
+			if (m_BurnedFuelRods != shadow.BurnedFuelRods)
 			{
-				m_BurnedFuelRods = m_ShadowObject.BurnedFuelRods;
+				m_BurnedFuelRods = shadow.BurnedFuelRods;
 				changed = true;
 			}
-			if (m_ResourceOverflowCoolant != m_ShadowObject.ResourceOverflowCoolant)
+			if (m_ResourceOverflowCoolant != shadow.ResourceOverflowCoolant)
 			{
-				m_ResourceOverflowCoolant = m_ShadowObject.ResourceOverflowCoolant;
+				m_ResourceOverflowCoolant = shadow.ResourceOverflowCoolant;
 				changed = true;
 			}
-			if (m_ResourceOverflowGrind != m_ShadowObject.ResourceOverflowGrind)
+			if (m_ResourceOverflowGrind != shadow.ResourceOverflowGrind)
 			{
-				m_ResourceOverflowGrind = m_ShadowObject.ResourceOverflowGrind;
+				m_ResourceOverflowGrind = shadow.ResourceOverflowGrind;
 				changed = true;
 			}
-			if (m_ResourceOverflowProgress != m_ShadowObject.ResourceOverflowProgress)
+			if (m_ResourceOverflowProgress != shadow.ResourceOverflowProgress)
 			{
-				m_ResourceOverflowProgress = m_ShadowObject.ResourceOverflowProgress;
+				m_ResourceOverflowProgress = shadow.ResourceOverflowProgress;
 				changed = true;
 			}
-			if (m_ResourceOverflowSpeedup != m_ShadowObject.ResourceOverflowSpeedup)
+			if (m_ResourceOverflowSpeedup != shadow.ResourceOverflowSpeedup)
 			{
-				m_ResourceOverflowSpeedup = m_ShadowObject.ResourceOverflowSpeedup;
+				m_ResourceOverflowSpeedup = shadow.ResourceOverflowSpeedup;
 				changed = true;
 			}
 			// GetFTUENode is called twice: once for the null test and once to read ClientObject. A
@@ -1855,264 +1856,265 @@ namespace GameState
 			--m_SyncCounter;
 			if (m_SyncCounter != 0) return false;
 			var changed = false;
-			if (m_AccountId != m_ShadowObject.AccountId)
+			IPlayer shadow = m_ShadowObject;
+			if (m_AccountId != shadow.AccountId)
 			{
-				m_AccountId = m_ShadowObject.AccountId;
+				m_AccountId = shadow.AccountId;
 				changed = true;
 			}
-			if (m_PlayerId != m_ShadowObject.PlayerId)
+			if (m_PlayerId != shadow.PlayerId)
 			{
-				m_PlayerId = m_ShadowObject.PlayerId;
+				m_PlayerId = shadow.PlayerId;
 				changed = true;
 			}
-			if (m_CreationDate != m_ShadowObject.CreationDate)
+			if (m_CreationDate != shadow.CreationDate)
 			{
-				m_CreationDate = m_ShadowObject.CreationDate;
+				m_CreationDate = shadow.CreationDate;
 				changed = true;
 			}
-			if (m_AllianceId != m_ShadowObject.AllianceId)
+			if (m_AllianceId != shadow.AllianceId)
 			{
-				m_AllianceId = m_ShadowObject.AllianceId;
+				m_AllianceId = shadow.AllianceId;
 				changed = true;
 			}
-			if (m_Name != m_ShadowObject.Name)
+			if (m_Name != shadow.Name)
 			{
-				m_Name = m_ShadowObject.Name;
+				m_Name = shadow.Name;
 				changed = true;
 			}
-			if (m_Anonymous != m_ShadowObject.Anonymous)
+			if (m_Anonymous != shadow.Anonymous)
 			{
-				m_Anonymous = m_ShadowObject.Anonymous;
+				m_Anonymous = shadow.Anonymous;
 				changed = true;
 			}
-			if (m_AllianceName != m_ShadowObject.AllianceName)
+			if (m_AllianceName != shadow.AllianceName)
 			{
-				m_AllianceName = m_ShadowObject.AllianceName;
+				m_AllianceName = shadow.AllianceName;
 				changed = true;
 			}
-			if (m_Rank != m_ShadowObject.Rank)
+			if (m_Rank != shadow.Rank)
 			{
-				m_Rank = m_ShadowObject.Rank;
+				m_Rank = shadow.Rank;
 				changed = true;
 			}
-			if (m_AllianceRank != m_ShadowObject.AllianceRank)
+			if (m_AllianceRank != shadow.AllianceRank)
 			{
-				m_AllianceRank = m_ShadowObject.AllianceRank;
+				m_AllianceRank = shadow.AllianceRank;
 				changed = true;
 			}
-			if (m_MainBase != m_ShadowObject.MainBase)
+			if (m_MainBase != shadow.MainBase)
 			{
-				m_MainBase = m_ShadowObject.MainBase;
+				m_MainBase = shadow.MainBase;
 				changed = true;
 			}
-			if (m_FTUEProgress != m_ShadowObject.FTUEProgress)
+			if (m_FTUEProgress != shadow.FTUEProgress)
 			{
-				m_FTUEProgress = m_ShadowObject.FTUEProgress;
+				m_FTUEProgress = shadow.FTUEProgress;
 				changed = true;
 			}
-			if (m_IsConcealed != m_ShadowObject.IsConcealed)
+			if (m_IsConcealed != shadow.IsConcealed)
 			{
-				m_IsConcealed = m_ShadowObject.IsConcealed;
+				m_IsConcealed = shadow.IsConcealed;
 				changed = true;
 			}
-			if (m_TechPower != m_ShadowObject.TechPower)
+			if (m_TechPower != shadow.TechPower)
 			{
-				m_TechPower = m_ShadowObject.TechPower;
+				m_TechPower = shadow.TechPower;
 				changed = true;
 			}
-			if (m_IsNewCreatedNotification != m_ShadowObject.IsNewCreatedNotification)
+			if (m_IsNewCreatedNotification != shadow.IsNewCreatedNotification)
 			{
-				m_IsNewCreatedNotification = m_ShadowObject.IsNewCreatedNotification;
+				m_IsNewCreatedNotification = shadow.IsNewCreatedNotification;
 				changed = true;
 			}
-			if (m_CoolantResourceAmount != m_ShadowObject.CoolantResourceAmount)
+			if (m_CoolantResourceAmount != shadow.CoolantResourceAmount)
 			{
-				m_CoolantResourceAmount = m_ShadowObject.CoolantResourceAmount;
+				m_CoolantResourceAmount = shadow.CoolantResourceAmount;
 				changed = true;
 			}
-			if (m_CoolantResourceStep != m_ShadowObject.CoolantResourceStep)
+			if (m_CoolantResourceStep != shadow.CoolantResourceStep)
 			{
-				m_CoolantResourceStep = m_ShadowObject.CoolantResourceStep;
+				m_CoolantResourceStep = shadow.CoolantResourceStep;
 				changed = true;
 			}
-			if (m_CoolantResourceStorage != m_ShadowObject.CoolantResourceStorage)
+			if (m_CoolantResourceStorage != shadow.CoolantResourceStorage)
 			{
-				m_CoolantResourceStorage = m_ShadowObject.CoolantResourceStorage;
+				m_CoolantResourceStorage = shadow.CoolantResourceStorage;
 				changed = true;
 			}
-			if (m_CoolantResourceDelta != m_ShadowObject.CoolantResourceDelta)
+			if (m_CoolantResourceDelta != shadow.CoolantResourceDelta)
 			{
-				m_CoolantResourceDelta = m_ShadowObject.CoolantResourceDelta;
+				m_CoolantResourceDelta = shadow.CoolantResourceDelta;
 				changed = true;
 			}
-			if (m_GrindResourceAmount != m_ShadowObject.GrindResourceAmount)
+			if (m_GrindResourceAmount != shadow.GrindResourceAmount)
 			{
-				m_GrindResourceAmount = m_ShadowObject.GrindResourceAmount;
+				m_GrindResourceAmount = shadow.GrindResourceAmount;
 				changed = true;
 			}
-			if (m_GrindResourceStep != m_ShadowObject.GrindResourceStep)
+			if (m_GrindResourceStep != shadow.GrindResourceStep)
 			{
-				m_GrindResourceStep = m_ShadowObject.GrindResourceStep;
+				m_GrindResourceStep = shadow.GrindResourceStep;
 				changed = true;
 			}
-			if (m_GrindResourceStorage != m_ShadowObject.GrindResourceStorage)
+			if (m_GrindResourceStorage != shadow.GrindResourceStorage)
 			{
-				m_GrindResourceStorage = m_ShadowObject.GrindResourceStorage;
+				m_GrindResourceStorage = shadow.GrindResourceStorage;
 				changed = true;
 			}
-			if (m_GrindResourceDelta != m_ShadowObject.GrindResourceDelta)
+			if (m_GrindResourceDelta != shadow.GrindResourceDelta)
 			{
-				m_GrindResourceDelta = m_ShadowObject.GrindResourceDelta;
+				m_GrindResourceDelta = shadow.GrindResourceDelta;
 				changed = true;
 			}
-			if (m_ProgressResourceAmount != m_ShadowObject.ProgressResourceAmount)
+			if (m_ProgressResourceAmount != shadow.ProgressResourceAmount)
 			{
-				m_ProgressResourceAmount = m_ShadowObject.ProgressResourceAmount;
+				m_ProgressResourceAmount = shadow.ProgressResourceAmount;
 				changed = true;
 			}
-			if (m_ProgressResourceStep != m_ShadowObject.ProgressResourceStep)
+			if (m_ProgressResourceStep != shadow.ProgressResourceStep)
 			{
-				m_ProgressResourceStep = m_ShadowObject.ProgressResourceStep;
+				m_ProgressResourceStep = shadow.ProgressResourceStep;
 				changed = true;
 			}
-			if (m_ProgressResourceStorage != m_ShadowObject.ProgressResourceStorage)
+			if (m_ProgressResourceStorage != shadow.ProgressResourceStorage)
 			{
-				m_ProgressResourceStorage = m_ShadowObject.ProgressResourceStorage;
+				m_ProgressResourceStorage = shadow.ProgressResourceStorage;
 				changed = true;
 			}
-			if (m_ProgressResourceDelta != m_ShadowObject.ProgressResourceDelta)
+			if (m_ProgressResourceDelta != shadow.ProgressResourceDelta)
 			{
-				m_ProgressResourceDelta = m_ShadowObject.ProgressResourceDelta;
+				m_ProgressResourceDelta = shadow.ProgressResourceDelta;
 				changed = true;
 			}
-			if (m_SpeedupResourceAmount != m_ShadowObject.SpeedupResourceAmount)
+			if (m_SpeedupResourceAmount != shadow.SpeedupResourceAmount)
 			{
-				m_SpeedupResourceAmount = m_ShadowObject.SpeedupResourceAmount;
+				m_SpeedupResourceAmount = shadow.SpeedupResourceAmount;
 				changed = true;
 			}
-			if (m_SpeedupResourceStep != m_ShadowObject.SpeedupResourceStep)
+			if (m_SpeedupResourceStep != shadow.SpeedupResourceStep)
 			{
-				m_SpeedupResourceStep = m_ShadowObject.SpeedupResourceStep;
+				m_SpeedupResourceStep = shadow.SpeedupResourceStep;
 				changed = true;
 			}
-			if (m_SpeedupResourceStorage != m_ShadowObject.SpeedupResourceStorage)
+			if (m_SpeedupResourceStorage != shadow.SpeedupResourceStorage)
 			{
-				m_SpeedupResourceStorage = m_ShadowObject.SpeedupResourceStorage;
+				m_SpeedupResourceStorage = shadow.SpeedupResourceStorage;
 				changed = true;
 			}
-			if (m_SpeedupResourceDelta != m_ShadowObject.SpeedupResourceDelta)
+			if (m_SpeedupResourceDelta != shadow.SpeedupResourceDelta)
 			{
-				m_SpeedupResourceDelta = m_ShadowObject.SpeedupResourceDelta;
+				m_SpeedupResourceDelta = shadow.SpeedupResourceDelta;
 				changed = true;
 			}
-			if (m_CommandPointResourceAmount != m_ShadowObject.CommandPointResourceAmount)
+			if (m_CommandPointResourceAmount != shadow.CommandPointResourceAmount)
 			{
-				m_CommandPointResourceAmount = m_ShadowObject.CommandPointResourceAmount;
+				m_CommandPointResourceAmount = shadow.CommandPointResourceAmount;
 				changed = true;
 			}
-			if (m_CommandPointResourceStep != m_ShadowObject.CommandPointResourceStep)
+			if (m_CommandPointResourceStep != shadow.CommandPointResourceStep)
 			{
-				m_CommandPointResourceStep = m_ShadowObject.CommandPointResourceStep;
+				m_CommandPointResourceStep = shadow.CommandPointResourceStep;
 				changed = true;
 			}
-			if (m_CommandPointResourceStorage != m_ShadowObject.CommandPointResourceStorage)
+			if (m_CommandPointResourceStorage != shadow.CommandPointResourceStorage)
 			{
-				m_CommandPointResourceStorage = m_ShadowObject.CommandPointResourceStorage;
+				m_CommandPointResourceStorage = shadow.CommandPointResourceStorage;
 				changed = true;
 			}
-			if (m_CommandPointResourceDelta != m_ShadowObject.CommandPointResourceDelta)
+			if (m_CommandPointResourceDelta != shadow.CommandPointResourceDelta)
 			{
-				m_CommandPointResourceDelta = m_ShadowObject.CommandPointResourceDelta;
+				m_CommandPointResourceDelta = shadow.CommandPointResourceDelta;
 				changed = true;
 			}
-			if (m_CommandPointResourceMaxStorage != m_ShadowObject.CommandPointResourceMaxStorage)
+			if (m_CommandPointResourceMaxStorage != shadow.CommandPointResourceMaxStorage)
 			{
-				m_CommandPointResourceMaxStorage = m_ShadowObject.CommandPointResourceMaxStorage;
+				m_CommandPointResourceMaxStorage = shadow.CommandPointResourceMaxStorage;
 				changed = true;
 			}
-			if (m_SupportPointResourceAmount != m_ShadowObject.SupportPointResourceAmount)
+			if (m_SupportPointResourceAmount != shadow.SupportPointResourceAmount)
 			{
-				m_SupportPointResourceAmount = m_ShadowObject.SupportPointResourceAmount;
+				m_SupportPointResourceAmount = shadow.SupportPointResourceAmount;
 				changed = true;
 			}
-			if (m_SupportPointResourceStep != m_ShadowObject.SupportPointResourceStep)
+			if (m_SupportPointResourceStep != shadow.SupportPointResourceStep)
 			{
-				m_SupportPointResourceStep = m_ShadowObject.SupportPointResourceStep;
+				m_SupportPointResourceStep = shadow.SupportPointResourceStep;
 				changed = true;
 			}
-			if (m_SupportPointResourceStorage != m_ShadowObject.SupportPointResourceStorage)
+			if (m_SupportPointResourceStorage != shadow.SupportPointResourceStorage)
 			{
-				m_SupportPointResourceStorage = m_ShadowObject.SupportPointResourceStorage;
+				m_SupportPointResourceStorage = shadow.SupportPointResourceStorage;
 				changed = true;
 			}
-			if (m_SupportPointResourceDelta != m_ShadowObject.SupportPointResourceDelta)
+			if (m_SupportPointResourceDelta != shadow.SupportPointResourceDelta)
 			{
-				m_SupportPointResourceDelta = m_ShadowObject.SupportPointResourceDelta;
+				m_SupportPointResourceDelta = shadow.SupportPointResourceDelta;
 				changed = true;
 			}
-			if (m_SupportPointResourceMaxStorage != m_ShadowObject.SupportPointResourceMaxStorage)
+			if (m_SupportPointResourceMaxStorage != shadow.SupportPointResourceMaxStorage)
 			{
-				m_SupportPointResourceMaxStorage = m_ShadowObject.SupportPointResourceMaxStorage;
+				m_SupportPointResourceMaxStorage = shadow.SupportPointResourceMaxStorage;
 				changed = true;
 			}
-			if (m_PremiumCurrencyAmountEarned != m_ShadowObject.PremiumCurrencyAmountEarned)
+			if (m_PremiumCurrencyAmountEarned != shadow.PremiumCurrencyAmountEarned)
 			{
-				m_PremiumCurrencyAmountEarned = m_ShadowObject.PremiumCurrencyAmountEarned;
+				m_PremiumCurrencyAmountEarned = shadow.PremiumCurrencyAmountEarned;
 				changed = true;
 			}
-			if (m_PremiumCurrencyAmountPaidSpent != m_ShadowObject.PremiumCurrencyAmountPaidSpent)
+			if (m_PremiumCurrencyAmountPaidSpent != shadow.PremiumCurrencyAmountPaidSpent)
 			{
-				m_PremiumCurrencyAmountPaidSpent = m_ShadowObject.PremiumCurrencyAmountPaidSpent;
+				m_PremiumCurrencyAmountPaidSpent = shadow.PremiumCurrencyAmountPaidSpent;
 				changed = true;
 			}
-			if (m_ResourceBuildingCapacityUnlock != m_ShadowObject.ResourceBuildingCapacityUnlock)
+			if (m_ResourceBuildingCapacityUnlock != shadow.ResourceBuildingCapacityUnlock)
 			{
-				m_ResourceBuildingCapacityUnlock = m_ShadowObject.ResourceBuildingCapacityUnlock;
+				m_ResourceBuildingCapacityUnlock = shadow.ResourceBuildingCapacityUnlock;
 				changed = true;
 			}
-			if (m_ItemAdditionalBuilderUnlock != m_ShadowObject.ItemAdditionalBuilderUnlock)
+			if (m_ItemAdditionalBuilderUnlock != shadow.ItemAdditionalBuilderUnlock)
 			{
-				m_ItemAdditionalBuilderUnlock = m_ShadowObject.ItemAdditionalBuilderUnlock;
+				m_ItemAdditionalBuilderUnlock = shadow.ItemAdditionalBuilderUnlock;
 				changed = true;
 			}
-			if (m_ParallelBuildCountMax != m_ShadowObject.ParallelBuildCountMax)
+			if (m_ParallelBuildCountMax != shadow.ParallelBuildCountMax)
 			{
-				m_ParallelBuildCountMax = m_ShadowObject.ParallelBuildCountMax;
+				m_ParallelBuildCountMax = shadow.ParallelBuildCountMax;
 				changed = true;
 			}
-			if (m_ScanItemCampsAdvancedUseStep != m_ShadowObject.ScanItemCampsAdvancedUseStep)
+			if (m_ScanItemCampsAdvancedUseStep != shadow.ScanItemCampsAdvancedUseStep)
 			{
-				m_ScanItemCampsAdvancedUseStep = m_ShadowObject.ScanItemCampsAdvancedUseStep;
+				m_ScanItemCampsAdvancedUseStep = shadow.ScanItemCampsAdvancedUseStep;
 				changed = true;
 			}
-			if (m_ScanItemCampsExpertUseStep != m_ShadowObject.ScanItemCampsExpertUseStep)
+			if (m_ScanItemCampsExpertUseStep != shadow.ScanItemCampsExpertUseStep)
 			{
-				m_ScanItemCampsExpertUseStep = m_ShadowObject.ScanItemCampsExpertUseStep;
+				m_ScanItemCampsExpertUseStep = shadow.ScanItemCampsExpertUseStep;
 				changed = true;
 			}
-			if (m_ScanItemCampsNormalAmountLeft != m_ShadowObject.ScanItemCampsNormalAmountLeft)
+			if (m_ScanItemCampsNormalAmountLeft != shadow.ScanItemCampsNormalAmountLeft)
 			{
-				m_ScanItemCampsNormalAmountLeft = m_ShadowObject.ScanItemCampsNormalAmountLeft;
+				m_ScanItemCampsNormalAmountLeft = shadow.ScanItemCampsNormalAmountLeft;
 				changed = true;
 			}
-			if (m_ScanItemCampsNormalUseStep != m_ShadowObject.ScanItemCampsNormalUseStep)
+			if (m_ScanItemCampsNormalUseStep != shadow.ScanItemCampsNormalUseStep)
 			{
-				m_ScanItemCampsNormalUseStep = m_ShadowObject.ScanItemCampsNormalUseStep;
+				m_ScanItemCampsNormalUseStep = shadow.ScanItemCampsNormalUseStep;
 				changed = true;
 			}
-			if (m_HasStarterPackBought != m_ShadowObject.HasStarterPackBought)
+			if (m_HasStarterPackBought != shadow.HasStarterPackBought)
 			{
-				m_HasStarterPackBought = m_ShadowObject.HasStarterPackBought;
+				m_HasStarterPackBought = shadow.HasStarterPackBought;
 				changed = true;
 			}
-			if (m_CheatFlags != m_ShadowObject.CheatFlags)
+			if (m_CheatFlags != shadow.CheatFlags)
 			{
-				m_CheatFlags = m_ShadowObject.CheatFlags;
+				m_CheatFlags = shadow.CheatFlags;
 				changed = true;
 			}
-			if (m_BurnedFuelRods != m_ShadowObject.BurnedFuelRods)
+			if (m_BurnedFuelRods != shadow.BurnedFuelRods)
 			{
-				m_BurnedFuelRods = m_ShadowObject.BurnedFuelRods;
+				m_BurnedFuelRods = shadow.BurnedFuelRods;
 				changed = true;
 			}
 			// The FTUE reference is swapped only when the shadow's node is a different object. A

@@ -128,7 +128,7 @@ namespace MessengerFrontend
                 {
                     // Update info of visible player list items
                     var vlbRecent = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpNewConversation.vlbRecent@");
-                    NewConversationSetPlayerInfoRecent(vlbRecent, eventData.First, eventData.Count);
+                    NewConversationSetPlayerInfoRecent(vlbRecent, eventData.StartIndex, eventData.StartIndex + eventData.Count);
                 });
             }
         }
@@ -268,7 +268,7 @@ namespace MessengerFrontend
         /// side. The anchor is clamped to stay 1.1 half-sizes inside the viewport, then converted
         /// to coordinates relative to the viewport centre.
         /// </summary>
-        private void UpdateContextPosition()
+        private void UpdateContextPosition_600_4_000()
         {
             float fComputedX, fComputedY;
 
@@ -453,7 +453,7 @@ namespace MessengerFrontend
         /// Same offset scheme as the context menu, but the tooltip is not clamped to the viewport
         /// and may extend past its edges.
         /// </summary>
-        private void UpdateTooltipPosition()
+        private void UpdateTooltipPosition_600_4_000()
         {
             float fComputedX, fComputedY;
 
@@ -838,38 +838,14 @@ namespace MessengerFrontend
             // other types tied at 10.
             m_dChannelSortPriority = new Dictionary<EChannelType, int>
             {
-                {
-                    EChannelType.SystemMessage,
-                    1
-                },
-                {
-                    EChannelType.Story,
-                    2
-                },
-                {
-                    EChannelType.AllianceInvitationChannel,
-                    4
-                },
-                {
-                    EChannelType.AllianceChannel,
-                    10
-                },
-                {
-                    EChannelType.CustomChannel,
-                    10
-                },
-                {
-                    EChannelType.CombatReportChannel,
-                    10
-                },
-                {
-                    EChannelType.MessageChannel,
-                    10
-                },
-                {
-                    EChannelType.Unknown,
-                    10
-                }
+                { (EChannelType)3, 1 },
+                { (EChannelType)5, 2 },
+                { (EChannelType)4, 10 },
+                { (EChannelType)6, 4 },
+                { (EChannelType)1, 10 },
+                { (EChannelType)2, 10 },
+                { (EChannelType)0, 10 },
+                { (EChannelType)200, 10 }
             };
             s_bTooltipInitialized = false;
         }

@@ -11,7 +11,7 @@ namespace MessengerFrontend
         /// Values are implicit ordinals starting at zero, so inserting or reordering members shifts
         /// the numbers of every later member.
         /// </summary>
-        internal enum EChannelType
+        internal enum EChannelUIType
         {
             ConversationChannel,
             GroupChannel,

@@ -313,7 +313,7 @@ namespace MessengerFrontend
                     var msgContent                              = CurrentChannel.Messages[i].Content;
                     // Only text messages in writable channels are filtered. Read-only channel
                     // content is shown as is.
-                    if (msgType == EMessageType.TextMessage && MessengerProfanityFilter.MessageFilterActive 
+                    if (msgType == EMessageType.Text && MessengerProfanityFilter.MessageFilterActive 
                         && !CurrentChannel.IsReadOnly)
                     {
                         msgContent                              = MessengerProfanityFilter.FilterString(msgContent);
@@ -334,7 +334,7 @@ namespace MessengerFrontend
                 swtKind.CurrentIndex                            = (int)msgViewType;
 
                 // messages as well as reports are displayed by the same event
-                if (msgViewType == EMessageViewType.Message)
+                if (msgViewType == EMessageViewType.Me)
                 {
                     // for received messages we need to update the readstatus here since we dont actively request this update
                     // from elsewhere 
@@ -508,7 +508,7 @@ namespace MessengerFrontend
                     // content.
                     if (m_MultiUserChannels.Contains(channel.ChannelType))
                     {
-                        if (lastMessage.MessageType == EMessageType.TextMessage)
+                        if (lastMessage.MessageType == EMessageType.Text)
                         {
                             if (lastMessage.SenderId == OwnPlayerId)
                             {
@@ -526,7 +526,7 @@ namespace MessengerFrontend
                     }
                     else if (channel.ChannelType == SharedChannelType.ConversationChannel && lastMessage.SenderId == OwnPlayerId)
                     {
-                        if (lastMessage.MessageType == EMessageType.TextMessage)
+                        if (lastMessage.MessageType == EMessageType.Text)
                         {
                             msg = Localization.TranslateFormat("Messenger_SentByMe", lastMessage.Content);
                         }
@@ -608,36 +608,36 @@ namespace MessengerFrontend
             // channel comes first.
             return m_Channels
                 .OrderBy(_channel => m_dChannelSortPriority[_channel.ChannelType])
-                .ThenByDescending(_channel => _channel.LastMessageDate)
+                .ThenByDescending(_channel => LastMessageDate(_channel))
                 .ToList();
         }
 
-        private EChannelType ChannelListGetChannelUIType(IChannel _channelData)
+        private EChannelUIType ChannelListGetChannelUIType(IChannel _channelData)
         {
             switch(_channelData.ChannelType)
             {
                 case SharedChannelType.ConversationChannel:
-                    return EChannelType.ConversationChannel;
+                    return EChannelUIType.ConversationChannel;
 
                 case SharedChannelType.GroupChannel:
-                    return EChannelType.GroupChannel;
+                    return EChannelUIType.GroupChannel;
 
                 case SharedChannelType.AllianceOfficerChannel :
-                    return EChannelType.Officers;
+                    return EChannelUIType.Officers;
 
                 case SharedChannelType.Global:
-                    return EChannelType.Global;
+                    return EChannelUIType.Global;
 
                 case SharedChannelType.CombatReportChannel :
-                    return EChannelType.CombatReportChannel;
+                    return EChannelUIType.CombatReportChannel;
 
                 case SharedChannelType.AllianceChannel:
                 case SharedChannelType.AllianceInvitationChannel:
-                    return EChannelType.AllianceChannel;
+                    return EChannelUIType.AllianceChannel;
 				
 			    default:
                     // Unlisted types other than Story fall back to the Global look.
-                    return _channelData.ChannelType == SharedChannelType.Story ? EChannelType.NewsChannel : EChannelType.Global;
+                    return _channelData.ChannelType == SharedChannelType.Story ? EChannelUIType.NewsChannel : EChannelUIType.Global;
             }
         }
 
@@ -720,12 +720,13 @@ namespace MessengerFrontend
                 // containing the right items at the right places
                 // im not quite sure of what might happen if we do the above
                 // mentioned operations in separate calls
+                ListBoxVisibleItemsEventData items = (ListBoxVisibleItemsEventData)_eventProperties.Data;
                 NuiManager.Instance.SendUpdate((factory) =>
                 {
-                    VirtualListBoxProxy listBox = ((VirtualListBoxProxy)_eventProperties.Source);
+                    VirtualListBoxProxy listBox = factory.Create<VirtualListBoxProxy>("MessengerWindow.grpChannelList@vlbChannelListBox");
                     // ToIndex is exclusive, so the count is ToIndex - FromIndex. For example, 4 to
                     // 9 redraws 5 rows.
-                    ChannelListUpdateChannels(listBox, _eventProperties.FromIndex, _eventProperties.ToIndex - _eventProperties.FromIndex);
+                    ChannelListUpdateChannels(listBox, items.StartIndex, System.Math.Min(items.Count, m_ChannelListSortedChannels.Count - items.StartIndex));
                 });
             }
         }
@@ -838,15 +839,16 @@ namespace MessengerFrontend
                 // containing the right items at the right places
                 // im not quite sure of what might happen if we do the above
                 // mentioned operations in separate calls
+                ListBoxVisibleItemsEventData items = (ListBoxVisibleItemsEventData)_eventProperties.Data;
                 NuiManager.Instance.SendUpdate((factory) =>
                 {
                     DateTime now = DateTime.UtcNow;
 
-                    VirtualListBoxProxy listBox = ((VirtualListBoxProxy)_eventProperties.Source);
+                    VirtualListBoxProxy listBox = factory.Create<VirtualListBoxProxy>("MessengerChannelSelectionWindow@vlbChannelListBox");
                     // This repeats the row filling of ChannelListUpdateChannels but reads from
                     // m_ChannelSelectionSortedChannels. Any change to one should be mirrored in
                     // the other.
-                    for (int i = _eventProperties.FromIndex; i < _eventProperties.ToIndex; ++i)
+                    for (int i = items.StartIndex; i < System.Math.Min(items.StartIndex + items.Count, m_ChannelSelectionSortedChannels.Count); ++i)
                     {
                         var channel = m_ChannelSelectionSortedChannels[i];
 
@@ -867,7 +869,7 @@ namespace MessengerFrontend
 
                             if (m_MultiUserChannels.Contains(channel.ChannelType))
                             {
-                                if (lastMessage.MessageType == EMessageType.TextMessage)
+                                if (lastMessage.MessageType == EMessageType.Text)
                                 {
                                     if (lastMessage.SenderId == OwnPlayerId)
                                     {
@@ -885,7 +887,7 @@ namespace MessengerFrontend
                             }
                             else if (channel.ChannelType == SharedChannelType.ConversationChannel && lastMessage.SenderId == OwnPlayerId)
                             {
-                                if (lastMessage.MessageType == EMessageType.TextMessage)
+                                if (lastMessage.MessageType == EMessageType.Text)
                                 {
                                     msg = Localization.TranslateFormat("Messenger_SentByMe", lastMessage.Content);
                                 }

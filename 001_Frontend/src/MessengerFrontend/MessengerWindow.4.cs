@@ -443,7 +443,7 @@ namespace MessengerFrontend
                 NuiManager.Instance.SendUpdate(factory =>
                 {
                     var vlbProxy = factory.Create<VirtualListBoxProxy>("MessengerWindow.grpContacts.vlbRecent@");
-                    ContactsViewSetPlayerInfoRecent(vlbProxy, eventData.StartIndex, eventData.EndIndex);
+                    ContactsViewSetPlayerInfoRecent(vlbProxy, eventData.StartIndex, eventData.StartIndex + eventData.Count);
                 });
             }
             else if(_eventProperties.SourceName == "vlbAlliance")
@@ -451,7 +451,7 @@ namespace MessengerFrontend
                 NuiManager.Instance.SendUpdate(factory =>
                 {
                     var vlbProxy = factory.Create<VirtualListBoxProxy>("MessengerWindow.grpContacts.vlbAlliance@");
-                    ContactsViewSetPlayerInfoAlliance(vlbProxy, eventData.StartIndex, eventData.EndIndex);
+                    ContactsViewSetPlayerInfoAlliance(vlbProxy, eventData.StartIndex, eventData.StartIndex + eventData.Count);
                 });
             }
             else if(_eventProperties.SourceName == "vlbFriends")
@@ -459,7 +459,7 @@ namespace MessengerFrontend
                 NuiManager.Instance.SendUpdate(factory =>
                 {
                     var vlbProxy = factory.Create<VirtualListBoxProxy>("MessengerWindow.grpContacts.vlbFriends@");
-                    ContactsViewSetPlayerInfoFriends(vlbProxy, eventData.StartIndex, eventData.EndIndex);
+                    ContactsViewSetPlayerInfoFriends(vlbProxy, eventData.StartIndex, eventData.StartIndex + eventData.Count);
                 });
             }
             else if(_eventProperties.SourceName == "vlbIgnored")
@@ -467,7 +467,7 @@ namespace MessengerFrontend
                 NuiManager.Instance.SendUpdate(factory =>
                 {
                     var vlbProxy = factory.Create<VirtualListBoxProxy>("MessengerWindow.grpContacts.vlbIgnored@");
-                    ContactsViewSetPlayerInfoIgnored(vlbProxy, eventData.StartIndex, eventData.EndIndex);
+                    ContactsViewSetPlayerInfoIgnored(vlbProxy, eventData.StartIndex, eventData.StartIndex + eventData.Count);
                 });
             }
         }

@@ -45,7 +45,7 @@ namespace MessengerFrontend
 			m_MessengerManager.GetRecentInteractions((interactionData) =>
             {
                 m_NewConversationRecentInteractionData = interactionData ?? new InteractionData[0];
-                m_NewConversationRecentInteractionData = m_NewConversationRecentInteractionData.OrderByDescending(data => data.Time).ToArray();
+                m_NewConversationRecentInteractionData = m_NewConversationRecentInteractionData.OrderByDescending(data => data.InteractionTime).ToArray();
                 NuiManager.Instance.SendUpdate((_factory) =>
                 {
                     //Recent tab
@@ -710,7 +710,7 @@ namespace MessengerFrontend
                 NuiManager.Instance.SendUpdate((_factory) =>
                 {
                     var _vlbParticipants = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpOptions.vlbRecipients@");
-                    OptionsViewSetRecipientInfo(_vlbParticipants, eventData.StartVisibleIndex, eventData.EndVisibleIndex);
+                    OptionsViewSetRecipientInfo(_vlbParticipants, eventData.StartIndex, eventData.StartIndex + eventData.Count);
                 });
             }
         }

@@ -23,7 +23,7 @@ namespace MessengerFrontend
             // unknown relation type gives an empty list.
             if (m_MessengerManager.PlayerRelations.TryGetValue(_eType, out List<PlayerRelationData> entry))
             {
-                return entry.OrderBy(_r => _r.Name).ToList();
+                return entry.OrderBy(_r => _r.OtherPlayerName).ToList();
             }
             return new List<PlayerRelationData>();
         }
@@ -34,12 +34,12 @@ namespace MessengerFrontend
             // result is an empty list.
             IChannel currentChannel = m_Channels.FirstOrDefault(_c => _c?.Id == CurrentChannelId);
             // Only current members are listed, in name order.
-            return currentChannel != null ? currentChannel.Participants.Where(_t => _t.State == EChannelParticipationState.Member).OrderBy(_t => _t.Name).ToList() : new List<Participant>();
+            return currentChannel != null ? currentChannel.Participants.Where(_t => _t.State == EChannelParticipationState.Member).OrderBy(_t => _t.PlayerName).ToList() : new List<Participant>();
         }
 
         private bool HasAtLeastOneChannelCombatAlert()
         {
-            return m_Channels.Any(_c => _c.HasCombatAlert);
+            return m_Channels.Any(_c => _c.ChannelType == EChannelType.CombatReportChannel && _c.NumUnreadMessages > 0);
         }
 
         private void SwitchViewInternal()
@@ -143,7 +143,7 @@ namespace MessengerFrontend
                     // The footer is moved by the distance between the focused text field's bottom
                     // and the footer's bottom, keeping the input row above the keyboard. Example:
                     // field bottom 600 and footer bottom 900 gives -300.
-                    int translation = chatMessageRect.BottomLeft.Y - m_ChannelViewFooterRect.BottomLeft.Y;
+                    int translation = (int)(chatMessageRect.BottomLeft.Y - m_ChannelViewFooterRect.BottomLeft.Y);
                     NuiManager.Instance.SendUpdate(_factory => _factory.Create<AnchorTranslation2DProxy>("MessengerWindow.anchFooter@").SetRelativeTranslation(0, translation));
                     ChannelViewOnKeyboardSlideIn();
                     m_bKeyboardOpen = true;
@@ -330,7 +330,7 @@ namespace MessengerFrontend
                     NuiManager.Instance.SendUpdate(_factory =>
                         {
                             ScrollGroupProxy at = _factory.Create<ScrollGroupProxy>("MessengerWindow.grpChannel.scrMessages@");
-                            ChannelViewOnScrollStateChanged(at, data.TotalItemCount);
+                            ChannelViewOnScrollStateChanged(at, CurrentChannel.Messages.Count);
 
                             // When the visible end is within tolerance of the last message, the
                             // view is at the bottom. The scroll position is reset and the stored
@@ -479,14 +479,14 @@ namespace MessengerFrontend
                 });
         }
 
-        private List<IChannel> SortChannels()
+        private List<IChannel> SortChannels_old()
         {
             // The alliance channel's priority is recomputed on every sort because membership can
             // change. Lower values sort first, so outside an alliance (1) it ranks ahead of
             // channels it follows when in one (10). Within equal priority, the newest last message
             // comes first.
             m_dChannelSortPriority[EChannelType.AllianceChannel] = IsInAlliance() ? 10 : 1;
-            return m_Channels.OrderBy(channel => m_dChannelSortPriority[channel.ChannelType]).ThenByDescending(channel => channel.LastMessageTime).ToList();
+            return m_Channels.OrderBy(channel => m_dChannelSortPriority[channel.ChannelType]).ThenByDescending(channel => LastMessageDate(channel)).ToList();
         }
 
         private void ChannelListOnScroll(EventProperties _eventProperties)
@@ -497,7 +497,7 @@ namespace MessengerFrontend
                     {
                         ListBoxVisibleItemsEventData data = (ListBoxVisibleItemsEventData)_eventProperties.Data;
                         ScrollGroupProxy at = _factory.Create<ScrollGroupProxy>("MessengerWindow.grpChannelList.scrMessages@");
-                        ChannelViewOnScrollStateChanged(at, data.TotalItemCount);
+                        ChannelViewOnScrollStateChanged(at, m_ChannelListSortedChannels.Count);
                     });
             }
         }

@@ -56,34 +56,34 @@ namespace MessengerFrontend
 				{
 					// Only the visible rows are filled: from the first visible index up to that
 					// index plus the visible item count.
-					ContactsViewSetPlayerInfoRecent(_factory.Create<VirtualListBoxProxy>(kVlbRecent), eventData.Index, eventData.Index + eventData.VisibleItem);
+					ContactsViewSetPlayerInfoRecent(_factory.Create<VirtualListBoxProxy>(kVlbRecent), eventData.StartIndex, eventData.StartIndex + eventData.Count);
 				});
 			}
 			else if(_eventProperties.SourceName == "vlbAlliance")
 			{
 				NuiManager.Instance.SendUpdate(_factory =>
 				{
-					ContactsViewSetPlayerInfoAlliance(_factory.Create<VirtualListBoxProxy>(kVlbAlliance), eventData.Index, eventData.Index + eventData.VisibleItem);
+					ContactsViewSetPlayerInfoAlliance(_factory.Create<VirtualListBoxProxy>(kVlbAlliance), eventData.StartIndex, eventData.StartIndex + eventData.Count);
 				});
 			}
 			else if(_eventProperties.SourceName == "vlbFriends")
 			{
 				NuiManager.Instance.SendUpdate(_factory =>
 				{
-					ContactsViewSetPlayerInfoFriends(_factory.Create<VirtualListBoxProxy>(kVlbFriends), eventData.Index, eventData.Index + eventData.VisibleItem);
+					ContactsViewSetPlayerInfoFriends(_factory.Create<VirtualListBoxProxy>(kVlbFriends), eventData.StartIndex, eventData.StartIndex + eventData.Count);
 				});
 			}
 			else if(_eventProperties.SourceName == "vlbIgnored")
 			{
 				NuiManager.Instance.SendUpdate(_factory =>
 				{
-					ContactsViewSetPlayerInfoIgnored(_factory.Create<VirtualListBoxProxy>(kVlbIgnored), eventData.Index, eventData.Index + eventData.VisibleItem);
+					ContactsViewSetPlayerInfoIgnored(_factory.Create<VirtualListBoxProxy>(kVlbIgnored), eventData.StartIndex, eventData.StartIndex + eventData.Count);
 				});
 			}
 		}
 
 		/// update contacts window data
-		private void ContactsViewUpdate()
+		private void ContactsViewUpdateOld()
 		{
 			m_MessengerManager.GetRecentInteractions((interactionData)=>
 			{
@@ -92,7 +92,7 @@ namespace MessengerFrontend
 				m_ContactsViewRecentInteractionData = interactionData ?? new InteractionData[0];
 				// Newest interactions come first. The row indices used by the list refer to this
 				// sorted order.
-				m_ContactsViewRecentInteractionData = (m_ContactsViewRecentInteractionData).OrderByDescending(item => item.LastInteractionTime).ToArray();
+				m_ContactsViewRecentInteractionData = (m_ContactsViewRecentInteractionData).OrderByDescending(item => item.InteractionTime).ToArray();
 
 				NuiManager.Instance.SendUpdate(_factory =>
 				{
@@ -120,7 +120,7 @@ namespace MessengerFrontend
 			NuiManager.Instance.SendUpdate(_factory =>
 			{
 				VirtualListBoxProxy vlbAlliance = _factory.Create<VirtualListBoxProxy>(kVlbAlliance);
-				vlbAlliance.ItemCount = m_ContactsViewAllianceInteractionData.Length;
+				vlbAlliance.ItemCount = m_ContactsViewAllianceInteractionData.Count;
 				
 				LabelProxy lblPlayerName = vlbAlliance.GetDefaultItem<LabelProxy>(kLblPlayerName);
 				lblPlayerName.Text = ""; // placeholder (for proper spacing)
@@ -190,7 +190,7 @@ namespace MessengerFrontend
 	public partial class MessengerWindow : IBtnBackBehaviour
 	{
 		/// switch states for gui options based on loaded settings
-		private void GeneralOptionsViewUpdate()
+		private void GeneralOptionsViewUpdateOld()
 		{
 			NuiManager.Instance.SendUpdate(factory => {
 				SwitchProxy swtBlockStrangers = factory.Create<SwitchProxy>("MessengerWindow.grpGeneralOptions@tbBlockStrangers.swtStates");
@@ -248,7 +248,7 @@ namespace MessengerFrontend
 
 				// Alliance channel options are shown only when such a channel exists. The early
 				// return leaves those proxies untouched.
-				IChannel allianceChannel = m_Channels.FirstOrDefault(c => c.Type == EChannelType.Alliance);
+				IChannel allianceChannel = m_Channels.FirstOrDefault(c => c.ChannelType == EChannelType.AllianceChannel);
 				SwitchProxy swtGroupNameVisible = factory.Create<SwitchProxy>("MessengerWindow.grpGeneralOptions@swtAllianceChannelButtonVisible");
 				
 				if(allianceChannel == null)
@@ -293,7 +293,7 @@ namespace MessengerFrontend
 			{
 				// The value is written straight to the channel object. Without an alliance channel
 				// the tap does nothing except trigger the redraw below.
-				IChannel allianceChannel = m_Channels.FirstOrDefault(c => c.Type == EChannelType.Alliance);
+				IChannel allianceChannel = m_Channels.FirstOrDefault(c => c.ChannelType == EChannelType.AllianceChannel);
 				if(allianceChannel != null)
 				{
 					allianceChannel.PushNotificationsEnabled = enabled;

@@ -59,7 +59,7 @@ namespace MessengerFrontend
         NuiManager.Instance.SendUpdate(_factory =>
         {
           VirtualListBoxProxy vlb = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpNewConversation.vlbRecent@");
-          NewConversationSetPlayerInfoRecent(vlb, eventData.StartIndex, eventData.EndIndex);
+          NewConversationSetPlayerInfoRecent(vlb, eventData.StartIndex, eventData.StartIndex + eventData.Count);
         });
         return;
       }
@@ -69,7 +69,7 @@ namespace MessengerFrontend
         NuiManager.Instance.SendUpdate(_factory =>
         {
           VirtualListBoxProxy vlb = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpNewConversation.vlbAlliance@");
-          NewConversationSetPlayerInfoAlliance(vlb, eventData.StartIndex, eventData.EndIndex);
+          NewConversationSetPlayerInfoAlliance(vlb, eventData.StartIndex, eventData.StartIndex + eventData.Count);
         });
         return;
       }
@@ -79,7 +79,7 @@ namespace MessengerFrontend
         NuiManager.Instance.SendUpdate(_factory =>
         {
           VirtualListBoxProxy vlb = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpNewConversation.vlbFriends@");
-          NewConversationSetPlayerInfoFriends(vlb, eventData.StartIndex, eventData.EndIndex);
+          NewConversationSetPlayerInfoFriends(vlb, eventData.StartIndex, eventData.StartIndex + eventData.Count);
         });
         return;
       }
@@ -89,12 +89,12 @@ namespace MessengerFrontend
         NuiManager.Instance.SendUpdate(_factory =>
         {
           VirtualListBoxProxy vlb = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpNewConversation.vlbParticipants@");
-          NewConversationSetParticipants(vlb, eventData.StartIndex, eventData.EndIndex);
+          NewConversationSetParticipants(vlb, eventData.StartIndex, eventData.StartIndex + eventData.Count);
         });
       }
     }
 
-    private void UpdateSelection()
+    private void OldUpdateSelection()
     {
       NuiManager.Instance.SendUpdate(_factory =>
       {
@@ -245,7 +245,7 @@ namespace MessengerFrontend
       });
     }
 
-    private void NewConversationSetPlayerInfoFriends(VirtualListBoxProxy _vlb, int _iStartIndex, int _iEndIndex)
+    private void NewConversationSetPlayerInfoFriendsOld(VirtualListBoxProxy _vlb, int _iStartIndex, int _iEndIndex)
     {
       // The end index is exclusive; the list box passes its visible range, and a full refresh
       // passes 0 and Count.
@@ -271,7 +271,7 @@ namespace MessengerFrontend
       }
     }
 
-    private void NewConversationSetPlayerInfoAlliance(VirtualListBoxProxy _vlb, int _iStartIndex, int _iEndIndex)
+    private void NewConversationSetPlayerInfoAllianceOld(VirtualListBoxProxy _vlb, int _iStartIndex, int _iEndIndex)
     {
       for (int i = _iStartIndex; i < _iEndIndex; i++)
       {
@@ -293,7 +293,7 @@ namespace MessengerFrontend
       }
     }
 
-    private void NewConversationSetPlayerInfoRecent(VirtualListBoxProxy _vlb, int _iStartIndex, int _iEndIndex)
+    private void NewConversationSetPlayerInfoRecentOld(VirtualListBoxProxy _vlb, int _iStartIndex, int _iEndIndex)
     {
       for (int i = _iStartIndex; i < _iEndIndex; i++)
       {
@@ -323,7 +323,7 @@ namespace MessengerFrontend
       OptionsViewUpdate();
     }
 
-    private void OptionsViewUpdate()
+    private void OptionsViewUpdateOld()
     {
       OptionsViewChannelName = CurrentChannel.Name;
       // Names longer than ChannelMaxNameLength are cut for the editable text box; with a limit of

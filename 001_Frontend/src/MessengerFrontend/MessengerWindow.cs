@@ -46,7 +46,7 @@ namespace MessengerFrontend
             if (CurrentChannel != null)
                 m_MessengerManager.StartViewingChannel(CurrentChannel);
 
-            NuiManager.Instance.ShowWindow(m_NUIWindowMessenger);
+            NuiManager.Instance.ShowWindow(m_NUIWindowMessenger, false);
         }
 
         public void Open(EView _eViewType)
@@ -109,7 +109,7 @@ namespace MessengerFrontend
             if (m_bContextMenuOpen == false)
             {
                 NuiManager.Instance.BringToFrontWindow("MessengerDropdown");
-                NuiManager.Instance.ShowWindowDeferred(m_NUIWindowContext);
+                NuiManager.Instance.ShowWindowDeferred(m_NUIWindowContext, false);
 
                 MessengerContextMenuOpen(_sTitle, _iPlayerId, _fX, _fY, _ePosition, _entries, _callback);
             }
@@ -118,7 +118,7 @@ namespace MessengerFrontend
         public void MessengerTooltipOpen(float _fX, float _fY, string _sTitle, string _content, ETooltipPosition _ePosition)
         {
             NuiManager.Instance.BringToFrontWindow("MessengerDropdown");
-            NuiManager.Instance.ShowWindow(m_NUIWindowTooltip);
+            NuiManager.Instance.ShowWindow(m_NUIWindowTooltip, false);
 
             TooltipOpen(_fX, _fY, _sTitle, _content, _ePosition);
         }
@@ -147,7 +147,7 @@ namespace MessengerFrontend
         public void MessengerSliderOpen()
         {
             NuiManager.Instance.BringToFrontWindow("MessengerSlideButtonWindow");
-            NuiManager.Instance.ShowWindow(m_NUIWindowSlider);
+            NuiManager.Instance.ShowWindow(m_NUIWindowSlider, false);
         }
 
         public void ShowCloseButtonX(bool _bShowXButton)
@@ -450,7 +450,7 @@ namespace MessengerFrontend
                 lblText.TextColor = _sColor;
             });
 
-            NuiManager.Instance.ShowWindow(m_NUIWindowFadingError);
+            NuiManager.Instance.ShowWindow(m_NUIWindowFadingError, false);
             NuiManager.Instance.BringToFrontWindow("MessengerFadingErrorTextWindow");
             NuiManager.Instance.HideWindowDeferred(m_NUIWindowFadingError);
         }
@@ -458,7 +458,7 @@ namespace MessengerFrontend
         private void OpenConfirmationWindow(string _title, string _message, string _buttonText, Action<bool> _callback)
         {
             BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this);
-            NuiManager.Instance.ShowWindow(m_NUIWindowConfirmation);
+            NuiManager.Instance.ShowWindow(m_NUIWindowConfirmation, true);
             NuiManager.Instance.BringToFrontWindow("MessengerConfirmationWindow@");
 
             NuiManager.Instance.SendUpdate((_factory) =>
@@ -704,7 +704,7 @@ namespace MessengerFrontend
 
         private List<PlayerRelationData> GetPlayersWithRelation(EPlayerRelationType _eType)
         {
-            if (Version.UseOldVersion)
+            if (Frontend.Version.UseOldVersion)
             {
                 return gor(_eType);
             }

@@ -5,6 +5,7 @@ namespace MessengerFrontend
 	using SyraLin.Localization;
 	using Messenger;
 	using Messenger.Shared;
+	using MessengerFrontend.Data;
 	using Magma.NUI;
 	using Frontend;
 	using Magma.NUI.Events;
@@ -578,7 +579,7 @@ namespace MessengerFrontend
 				                               	// refreshed, and End is not included. The same index
 				                               	// rule as UpdateSelection is used so rows that
 				                               	// scroll into view show the current state.
-				                               	for (int i = eventData.Start; i < eventData.End; i++)
+				                               	for (int i = eventData.StartIndex; i < eventData.StartIndex + eventData.Count; i++)
 				                               	{
 				                               		SwitchProxy item = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpNewConversation.vlbRecent@").GetItem<SwitchProxy>(i, "swtSelection");
 				                               		
@@ -597,7 +598,7 @@ namespace MessengerFrontend
 			{
 				NuiManager.Instance.SendUpdate(_factory =>
 				                               {
-				                               	for (int i = eventData.Start; i < eventData.End; i++)
+				                               	for (int i = eventData.StartIndex; i < eventData.StartIndex + eventData.Count; i++)
 				                               	{
 				                               		SwitchProxy item = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpNewConversation.vlbAlliance@").GetItem<SwitchProxy>(i, "swtSelection");
 				                               		
@@ -616,7 +617,7 @@ namespace MessengerFrontend
 			{
 				NuiManager.Instance.SendUpdate(_factory =>
 				                               {
-				                               	for (int i = eventData.Start; i < eventData.End; i++)
+				                               	for (int i = eventData.StartIndex; i < eventData.StartIndex + eventData.Count; i++)
 				                               	{
 				                               		SwitchProxy item = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpNewConversation.vlbFriends@").GetItem<SwitchProxy>(i, "swtSelection");
 				                               		
@@ -635,7 +636,7 @@ namespace MessengerFrontend
 			{
 				NuiManager.Instance.SendUpdate(_factory =>
 				                               {
-				                               	for (int i = eventData.Start; i < eventData.End; i++)
+				                               	for (int i = eventData.StartIndex; i < eventData.StartIndex + eventData.Count; i++)
 				                               	{
 				                               		
 				                               	}

@@ -192,7 +192,25 @@ namespace MessengerFrontend
         [System.Runtime.CompilerServices.MethodImplAttribute((System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.NoOptimization))]
         public static void IncrementResetCounter()
         {
-            global::Magma.Frontend.VersionManager.ResetCounter++;
+            global::Frontend.VersionManager.ResetCounter++;
+        }
+
+        /// <summary>
+        /// Version change: culture and separator back to their initial values.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+            ResetStaticState();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetStaticState();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            ResetStaticState();
         }
     }
 }

@@ -60,8 +60,6 @@ namespace Android.App
 		internal bool m_Finishing, m_Resumed, m_Started, m_Destroyed;
 		internal Activity m_ResultTo;
 		internal int m_RequestCode = -1;
-		Result m_ResultCode = Result.Canceled;
-		Intent m_ResultData;
 
 		public Activity() { }
 
@@ -69,7 +67,6 @@ namespace Android.App
 		public Application Application { get { return Application.Current; } }
 		public Window Window { get { return m_Window ?? (m_Window = new Window(this)); } }
 		public IWindowManager WindowManager { get { return (IWindowManager)GetSystemService(WindowService); } }
-		public bool IsFinishing { get { return m_Finishing; } }
 
 		protected virtual void OnCreate(Bundle savedInstanceState) { }
 		protected virtual void OnStart() { }
@@ -96,8 +93,6 @@ namespace Android.App
 		internal void PerformNewIntent(Intent intent) { OnNewIntent(intent); }
 		internal void PerformResult(int requestCode, Result resultCode, Intent data) { OnActivityResult(requestCode, resultCode, data); }
 		internal void PerformLowMemory() { OnLowMemory(); }
-		internal Result ResultCode { get { return m_ResultCode; } }
-		internal Intent ResultData { get { return m_ResultData; } }
 		#endregion
 
 		public void SetContentView(View view) { Window.SetContentView(view); }
@@ -109,9 +104,6 @@ namespace Android.App
 			else
 				new Handler(Looper.MainLooper).Post(action);
 		}
-
-		public void SetResult(Result resultCode) { m_ResultCode = resultCode; }
-		public void SetResult(Result resultCode, Intent data) { m_ResultCode = resultCode; m_ResultData = data; }
 
 		public void Finish() { ActivityThread.Finish(this); }
 		public bool MoveTaskToBack(bool nonRoot) { ActivityThread.Background(); return true; }
@@ -188,7 +180,7 @@ namespace Android.App
 		{
 			ContextImpl.PackageName = packageName;
 			var ctor = type.GetConstructor(new[] { typeof(IntPtr), typeof(JniHandleOwnership) });
-			var app = ctor != null ? (Application)ctor.Invoke(new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer }) : (Application)Activator.CreateInstance(type);
+			var app = ctor != null ? (Application)ctor.Invoke(new object[] { JNIEnv.AllocPeer(type), JniHandleOwnership.TransferLocalRef }) : (Application)Activator.CreateInstance(type);
 			app.OnCreate();
 			return app;
 		}
@@ -215,7 +207,7 @@ namespace Android.App
 				mode = attr != null ? attr.LaunchMode : LaunchMode.Multiple;
 			var single = mode != LaunchMode.Multiple || (intent.Flags & (ActivityFlags.SingleTop | ActivityFlags.BroughtToFront)) != 0;
 			var existing = single ? s_Stack.LastOrDefault(a => a.GetType() == type && !a.m_Finishing) : null;
-			var prev = Top;
+			var prev = s_Stack.LastOrDefault();
 			if (existing != null && existing == prev) {
 				existing.PerformPause();
 				existing.PerformNewIntent(intent);
@@ -265,10 +257,10 @@ namespace Android.App
 						next.PerformStart();
 					}
 					if (a.m_ResultTo == next)
-						next.PerformResult(a.m_RequestCode, a.ResultCode, a.ResultData);
+						next.PerformResult(a.m_RequestCode, Result.Canceled, null);
 					next.PerformResume();
 				} else if (a.m_ResultTo != null)
-					a.m_ResultTo.PerformResult(a.m_RequestCode, a.ResultCode, a.ResultData);
+					a.m_ResultTo.PerformResult(a.m_RequestCode, Result.Canceled, null);
 				if (a.m_Started)
 					a.PerformStop();
 				a.PerformDestroy();

@@ -17,26 +17,33 @@ namespace Android.App
 	#region dialogs
 	public class Dialog : Java.Lang.Object
 	{
-		internal static readonly List<Dialog> Showing = new List<Dialog>();
 		internal string m_Title, m_Message, m_Neutral;
 		internal EventHandler<DialogClickEventArgs> m_NeutralHandler;
+		bool m_Showing;
+		static Dialog s_Top;
 
 		public void Show()
 		{
-			lock (Showing) Showing.Add(this);
+			m_Showing = true;
+			s_Top = this;
 			Console.WriteLine("I/Dialog: [{0}] {1}{2}", m_Title, m_Message, m_Neutral == null ? "" : " [" + m_Neutral + "]");
 		}
 
-		public void Dismiss() { lock (Showing) Showing.Remove(this); }
-
-		/// <summary>Presses the neutral button of the newest dialog shown (host input).</summary>
-		public static bool ClickTopButton()
+		public void Dismiss()
 		{
-			Dialog d;
-			lock (Showing) d = Showing.LastOrDefault(x => x.m_NeutralHandler != null);
-			if (d == null)
+			if (m_Showing)
+				Console.WriteLine("I/Dialog: [{0}] dismissed", m_Title);
+			m_Showing = false;
+			if (s_Top == this)
+				s_Top = null;
+		}
+
+		/// <summary>The dialog on top has the key focus on its button: Enter presses it.</summary>
+		internal static bool PressButton()
+		{
+			var d = s_Top;
+			if (d == null || d.m_NeutralHandler == null)
 				return false;
-			d.Dismiss();
 			d.m_NeutralHandler(d, new DialogClickEventArgs(-3));
 			return true;
 		}
@@ -124,8 +131,6 @@ namespace Android.App
 		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) { return Get(KindActivity, context, requestCode, intent, flags); }
 		public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) { return Get(KindService, context, requestCode, intent, flags); }
 
-		public void Cancel() { lock (s_Live) s_Live.Remove(this); }
-
 		public void Send()
 		{
 			if (Kind == KindActivity)
@@ -182,7 +187,6 @@ namespace Android.App
 			Console.WriteLine("I/Notification: #{0} {1}: {2}", id, notification.Title, notification.Text);
 		}
 
-		public void Cancel(int id) { lock (m_Shown) m_Shown.Remove(id); }
 		public void CancelAll() { lock (m_Shown) m_Shown.Clear(); }
 	}
 

@@ -79,6 +79,5 @@ namespace Android.Content.Res
 			return new AssetFileDescriptor(path);
 		}
 
-		public Stream Open(string fileName) { return File.OpenRead(Path.Combine(Folder, fileName)); }
 	}
 }

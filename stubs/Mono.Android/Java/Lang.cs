@@ -10,12 +10,15 @@ namespace Java.Lang
 {
 	public class Object : IJavaObject, IDisposable
 	{
+		static readonly object s_PeerLock = new object();
 		IntPtr m_Handle;
+		bool m_PeerPending;
 
-		/// <summary>A managed-made object: its Java side (callable wrapper) is created with it.</summary>
+		/// <summary>A managed-made object: its Java side (callable wrapper) is made when its handle is
+		/// first asked for, i.e. when it is handed to Java; until then it lives in the registry not at all.</summary>
 		public Object()
 		{
-			SetHandle(JNIEnv.AllocPeer(GetType()), JniHandleOwnership.TransferLocalRef);
+			m_PeerPending = true;
 		}
 
 		public Object(IntPtr handle, JniHandleOwnership transfer)
@@ -23,7 +26,16 @@ namespace Java.Lang
 			SetHandle(handle, transfer);
 		}
 
-		public IntPtr Handle { get { return m_Handle; } }
+		public IntPtr Handle
+		{
+			get {
+				if (m_PeerPending)
+					lock (s_PeerLock)
+						if (m_PeerPending)
+							SetHandle(JNIEnv.AllocPeer(GetType()), JniHandleOwnership.TransferLocalRef);
+				return m_Handle;
+			}
+		}
 
 		protected virtual IntPtr ThresholdClass { get { return IntPtr.Zero; } }
 		protected virtual Type ThresholdType { get { return typeof(Object); } }
@@ -31,6 +43,7 @@ namespace Java.Lang
 		/// <summary>Takes over (Transfer*) or copies (DoNotTransfer) a reference and binds this peer to its Java object.</summary>
 		protected void SetHandle(IntPtr value, JniHandleOwnership transfer)
 		{
+			m_PeerPending = false;
 			if (value == IntPtr.Zero) {
 				m_Handle = IntPtr.Zero;
 				return;
@@ -47,6 +60,7 @@ namespace Java.Lang
 
 		protected virtual void Dispose(bool disposing)
 		{
+			m_PeerPending = false;
 			if (m_Handle != IntPtr.Zero)
 				JNIEnv.DeleteGlobalRef(m_Handle);
 			m_Handle = IntPtr.Zero;
@@ -87,14 +101,13 @@ namespace Java.Lang
 			return ctor.Invoke(new object[] { handle, transfer });
 		}
 
-		public override string ToString() { return GetType().FullName + "@" + m_Handle.ToString("x"); }
+		public override string ToString() { return GetType().FullName + "@" + GetHashCode().ToString("x"); }
 	}
 
 	public sealed class Class : Object
 	{
 		Class(Type type) { Type = type; }
 		internal Type Type { get; private set; }
-		public string Name { get { return Type.FullName; } }
 		public static Class FromType(Type type) { return new Class(type); }
 	}
 
@@ -114,7 +127,6 @@ namespace Java.Lang
 	public abstract class Number : Object
 	{
 		public abstract int IntValue();
-		public abstract long LongValue();
 	}
 
 	public sealed class Integer : Number
@@ -122,16 +134,6 @@ namespace Java.Lang
 		readonly int m_Value;
 		public Integer(int value) { m_Value = value; }
 		public override int IntValue() { return m_Value; }
-		public override long LongValue() { return m_Value; }
-		public override string ToString() { return m_Value.ToString(); }
-	}
-
-	public sealed class Long : Number
-	{
-		readonly long m_Value;
-		public Long(long value) { m_Value = value; }
-		public override int IntValue() { return (int)m_Value; }
-		public override long LongValue() { return m_Value; }
 		public override string ToString() { return m_Value.ToString(); }
 	}
 
@@ -187,7 +189,6 @@ namespace Java.Lang
 		readonly System.Diagnostics.Process m_Process;
 		internal Process(System.Diagnostics.Process process) { m_Process = process; }
 		public System.IO.Stream InputStream { get { return m_Process.StandardOutput.BaseStream; } }
-		public int WaitFor() { m_Process.WaitForExit(); return m_Process.ExitCode; }
 	}
 
 	public class ProcessBuilder : Object
@@ -235,11 +236,8 @@ namespace Java.IO
 	{
 		readonly string m_Path;
 		public File(string path) { m_Path = path; }
-		public File(File parent, string child) { m_Path = System.IO.Path.Combine(parent.Path, child); }
 		public string Path { get { return m_Path; } }
 		public string AbsolutePath { get { return System.IO.Path.GetFullPath(m_Path); } }
-		public bool Exists() { return System.IO.File.Exists(m_Path) || System.IO.Directory.Exists(m_Path); }
-		public bool Mkdirs() { System.IO.Directory.CreateDirectory(m_Path); return true; }
 		public override string ToString() { return m_Path; }
 	}
 }

@@ -52,11 +52,7 @@ namespace Android.Util
 		public int HeightPixels { get; set; }
 		public float Xdpi { get; set; }
 		public float Ydpi { get; set; }
-		public float Density { get; set; }
-		public int DensityDpi { get; set; }
 	}
-
-	public enum LogPriority { Verbose = 2, Debug = 3, Info = 4, Warn = 5, Error = 6, Assert = 7 }
 
 	/// <summary>Writes log lines to standard output as "P/tag: message".</summary>
 	public static class Log

@@ -86,6 +86,7 @@ namespace Android.OS
 				try {
 					run();
 				} catch (Exception e) {
+					Console.WriteLine("E/AndroidRuntime: exception on {0}: {1}", me.Thread.Name ?? "main", e);
 					if (!AndroidEnvironment.RaiseThrowable(e))
 						throw;
 				}
@@ -113,8 +114,6 @@ namespace Android.OS
 				throw new InvalidOperationException("Can't create handler inside thread that has not called Looper.prepare()");
 			m_Looper = looper;
 		}
-
-		public Looper Looper { get { return m_Looper; } }
 
 		public bool Post(Action action) { return PostDelayed(action, 0); }
 

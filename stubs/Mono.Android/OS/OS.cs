@@ -45,7 +45,6 @@ namespace Android.OS
 			if (!m_Values.TryGetValue(key, out v) || v == null)
 				return null;
 			if (v is int) return new Java.Lang.Integer((int)v);
-			if (v is long) return new Java.Lang.Long((long)v);
 			if (v is bool) return new Java.Lang.Boolean((bool)v);
 			if (v is string) return new Java.Lang.String((string)v);
 			return v as Java.Lang.Object;
@@ -59,7 +58,6 @@ namespace Android.OS
 		public void PutInt(string key, int value) { m_Values[key] = value; }
 		public void PutBoolean(string key, bool value) { m_Values[key] = value; }
 		public void PutString(string key, string value) { m_Values[key] = value; }
-		public void PutParcelable(string key, Java.Lang.Object value) { m_Values[key] = value; }
 		public void PutStringArrayList(string key, IList<string> value) { m_Values[key] = value == null ? null : new List<string>(value); }
 		public ICollection<string> KeySet() { return m_Values.Keys; }
 	}

@@ -59,6 +59,11 @@ namespace Android.Opengl
 			if (m_Thread != null)
 				throw new Java.Lang.IllegalStateException("setRenderer has already been called for this instance.");
 			m_Renderer = renderer;
+			StartThread();
+		}
+
+		void StartThread()
+		{
 			m_Thread = new Thread(RenderLoop) { Name = "GLThread", IsBackground = true };
 			m_Thread.Start();
 		}
@@ -76,8 +81,24 @@ namespace Android.Opengl
 		public void QueueEvent(Action r) { Signal(() => m_Events.Enqueue(r)); }
 		public void RequestRender() { Signal(() => m_RenderRequested = true); }
 
-		protected override void OnAttachedToWindow() { Signal(() => { m_Attached = true; m_Exit = false; }); }
-		protected override void OnDetachedFromWindow() { Signal(() => m_Attached = false); }
+		/// <summary>A view attached again after a detach gets a new render thread, as on Android.</summary>
+		protected override void OnAttachedToWindow()
+		{
+			Thread old = null;
+			Signal(() => {
+				m_Attached = true;
+				if (m_Exit)
+					old = m_Thread;
+			});
+			if (old != null) {
+				old.Join();
+				m_Exit = false;
+				StartThread();
+			}
+		}
+
+		/// <summary>Detaching ends the render thread and releases its EGL context.</summary>
+		protected override void OnDetachedFromWindow() { Signal(() => { m_Attached = false; m_Exit = m_Thread != null; }); }
 
 		internal override void OnSurfaceSize()
 		{
@@ -119,6 +140,11 @@ namespace Android.Opengl
 					int w, h;
 					lock (m_Lock) {
 						while (!(Ready && (m_SizeChanged || m_Events.Count > 0 || RenderMode == Rendermode.Continuously || m_RenderRequested || m_Context == IntPtr.Zero))) {
+							if (m_Exit) {
+								if (m_Context != IntPtr.Zero)
+									ReleaseEgl();
+								return;
+							}
 							if (m_Context != IntPtr.Zero && (!m_Attached || m_Paused && !PreserveEGLContextOnPause))
 								ReleaseEgl();
 							Monitor.Wait(m_Lock);
@@ -154,10 +180,9 @@ namespace Android.Opengl
 					NativeEgl.eglSwapBuffers(NativeEgl.Display, m_Surface);
 				}
 			} catch (Exception e) {
-				if (!AndroidEnvironment.RaiseThrowable(e)) {
-					Console.WriteLine("E/GLThread: " + e);
+				Console.WriteLine("E/GLThread: " + e);
+				if (!AndroidEnvironment.RaiseThrowable(e))
 					throw;
-				}
 			}
 		}
 

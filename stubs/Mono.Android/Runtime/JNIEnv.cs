@@ -12,7 +12,7 @@ namespace Android.Runtime
 {
 	/// <summary>Names the Java class that a managed stand-in class implements (e.g. "com/beldarex/TJPlacement").</summary>
 	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class JavaClassAttribute : Attribute
+	internal sealed class JavaClassAttribute : Attribute
 	{
 		public JavaClassAttribute(string name) { Name = name; }
 		public string Name { get; private set; }
@@ -27,7 +27,7 @@ namespace Android.Runtime
 	public static unsafe class JNIEnv
 	{
 		internal sealed class JClass { public string Name; public Type Impl; }
-		internal sealed class JMember { public JClass Class; public string Name; public string Sig; public bool Static; }
+		internal sealed class JMember { public JClass Class; public string Name; public string Sig; public bool Static; public IntPtr Id; }
 		internal sealed class JInstance { public JClass Class; public object Impl; public Java.Lang.Object Peer; }
 
 		static readonly object s_Lock = new object();
@@ -187,12 +187,15 @@ namespace Android.Runtime
 			var key = cls.Name + "|" + name + "|" + sig + "|" + isStatic;
 			JMember m;
 			lock (s_Lock) {
-				if (!s_Members.TryGetValue(key, out m))
+				if (!s_Members.TryGetValue(key, out m)) {
 					s_Members[key] = m = new JMember { Class = cls, Name = name, Sig = sig, Static = isStatic };
+					m.Id = NewRef(m);
+				}
 			}
-			return NewRef(m);
+			return m.Id;
 		}
 
+		/// <summary>Member ids are not references: one id per class, name and signature, never deleted.</summary>
 		public static IntPtr GetMethodID(IntPtr kls, string name, string signature) { return Member(kls, name, signature, false); }
 		public static IntPtr GetStaticMethodID(IntPtr kls, string name, string signature) { return Member(kls, name, signature, true); }
 		public static IntPtr GetFieldID(IntPtr kls, string name, string signature) { return Member(kls, name, signature, false); }

@@ -91,14 +91,12 @@ namespace Android.Runtime.Sdk
 		{
 			new Handler(Looper.MainLooper).Post(() => {
 				if (!BeldarexSdk.Connected) {
-					var cls = JNIEnv.FindClass("com/beldarex/TJError");
 					var err = JNIEnv.StartCreateInstance("com/beldarex/TJError", "(ILjava/lang/String;)V");
 					var msg = JNIEnv.NewString("SDK not connected");
 					JNIEnv.FinishCreateInstance(err, "(ILjava/lang/String;)V", new JValue(-1), new JValue(msg));
 					Callback("onRequestFailure", "(Lcom/beldarex/TJPlacement;Lcom/beldarex/TJError;)V", err);
 					JNIEnv.DeleteLocalRef(msg);
 					JNIEnv.DeleteLocalRef(err);
-					JNIEnv.DeleteLocalRef(cls);
 					return;
 				}
 				m_Requested = true;

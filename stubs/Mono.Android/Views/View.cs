@@ -430,8 +430,6 @@ namespace Android.Views
 			outMetrics.WidthPixels = Width;
 			outMetrics.HeightPixels = Height;
 			outMetrics.Xdpi = outMetrics.Ydpi = 160f;
-			outMetrics.Density = 1f;
-			outMetrics.DensityDpi = 160;
 		}
 
 		public void GetRealMetrics(DisplayMetrics outMetrics) { GetMetrics(outMetrics); }
@@ -512,6 +510,8 @@ namespace Android.Views
 		/// <summary>Delivers a key to the focused view, else to the top-most focusable view.</summary>
 		public bool DispatchKeyEvent(KeyEvent e)
 		{
+			if (e.KeyCode == Keycode.Enter && e.Action == KeyEventActions.Down && Android.App.Dialog.PressButton())
+				return true;
 			var target = m_Focused ?? m_Decor.FindKeyTarget();
 			if (target == null)
 				return false;

@@ -40,6 +40,7 @@ namespace Frontend.Achievements
 		private Dictionary<long, Mission> m_Missions = new Dictionary<long, Mission>();
 		private List<IPlayerMission> m_ActiveDailyMissions = new List<IPlayerMission>();
 		private Dictionary<EMissionTab, int> m_NewCounts = new Dictionary<EMissionTab, int>();
+		private HashSet<int> m_ExemptFromDoneTab = new HashSet<int>();
 		private IPlayer m_Player;
 
 		private GuidedAchievement m_CurrentAchievement;
@@ -241,15 +242,16 @@ namespace Frontend.Achievements
 		}
 
 		/// <summary>
-		/// The tab an achievement shows in: collected ones under Completed, the others under the
-		/// tab of their type; hidden ones under none.
+		/// The tab an achievement shows in: collected ones under Completed (unless just collected in
+		/// the open window, see ExemptAchievementFromDoneTab), the others under the tab of their
+		/// type; hidden ones under none.
 		/// </summary>
-		private static EMissionTab GetTab(IPlayerAchievement _avm)
+		private EMissionTab GetTab(IPlayerAchievement _avm)
 		{
 			MDAchievement md = MDMain.Instance.Achievements.GetByKey((EAchievement)_avm.AchievementId);
 			if (md == null || md.IsHidden || _avm.State == (int)SimulationShared.EAchievementState.Hidden)
 				return EMissionTab.None;
-			if (_avm.State == (int)SimulationShared.EAchievementState.Collected)
+			if (_avm.State == (int)SimulationShared.EAchievementState.Collected && !m_ExemptFromDoneTab.Contains(_avm.AchievementId))
 				return EMissionTab.Completed;
 			switch (md.AchievementType)
 			{
@@ -260,7 +262,7 @@ namespace Frontend.Achievements
 			}
 		}
 
-		private static bool InTab(IPlayerAchievement _avm, EMissionTab _eTab)
+		private bool InTab(IPlayerAchievement _avm, EMissionTab _eTab)
 		{
 			EMissionTab tab = GetTab(_avm);
 			if (tab == EMissionTab.None)
@@ -459,6 +461,18 @@ namespace Frontend.Achievements
 		}
 
 		/// <summary>
+		/// Starts the guide of the given achievement (chosen by the player), replacing the current.
+		/// </summary>
+		public void StartAchievement(EAchievement _eAchievement)
+		{
+			MDGuidedAchievement md = MDMain.Instance.GuidedAchievements.GetByKey(_eAchievement);
+			if (md == null || IsGuidedAchievementRunning(_eAchievement))
+				return;
+			StopCurrentAchievement();
+			StartGuide(CreateGuide(md));
+		}
+
+		/// <summary>
 		/// Runs a guide swap that waited for the combat to end.
 		/// </summary>
 		public void CheckQeuedGuideSwap()
@@ -498,10 +512,10 @@ namespace Frontend.Achievements
 		}
 
 		/// <summary>
-		/// Checks the current guide's step conditions; a step change (or _bForceUpdate) refreshes
+		/// Checks the current guide's step conditions; a step change (or bForceUpdate) refreshes
 		/// the guide UI and tells the listeners.
 		/// </summary>
-		public void UpdateCurrentAchievement(bool _bForceUpdate = false)
+		public void UpdateCurrentAchievement(bool bForceUpdate = false)
 		{
 			if (m_bIgnoreUIUpdates)
 			{
@@ -511,8 +525,8 @@ namespace Frontend.Achievements
 			if (m_CurrentAchievement == null || !m_bAchievementsEnabled)
 				return;
 			int stepIndex = m_CurrentAchievement.CurrentStepIndex;
-			bool bUpdated = m_CurrentAchievement.CheckCurrentStepConditions(_bForceUpdate);
-			if ((bUpdated || _bForceUpdate || stepIndex != m_CurrentAchievement.CurrentStepIndex) && CurrentAchievementChanged != null)
+			bool bUpdated = m_CurrentAchievement.CheckCurrentStepConditions(bForceUpdate);
+			if ((bUpdated || bForceUpdate || stepIndex != m_CurrentAchievement.CurrentStepIndex) && CurrentAchievementChanged != null)
 				CurrentAchievementChanged();
 		}
 
@@ -543,7 +557,21 @@ namespace Frontend.Achievements
 		/// Collects the reward; the callback gets whether the server accepted. A collected guide
 		/// ends.
 		/// </summary>
-		public void CollectAchievementReward(EAchievement _eAchievement, Action<bool> _callback)
+		/// <summary>
+		/// Keeps an achievement collected in the open window in its tab until the window closes.
+		/// </summary>
+		public void ExemptAchievementFromDoneTab(EAchievement _eAchievement)
+		{
+			m_ExemptFromDoneTab.Add((int)_eAchievement);
+		}
+
+		public void ClearExemptFromDoneTabList()
+		{
+			m_ExemptFromDoneTab.Clear();
+			UpdateNewAchievementCount();
+		}
+
+		public void CollectAchievementReward(EAchievement _eAchievement, Action<bool> _callback = null)
 		{
 			DataManager.OwnPlayer.CollectReward(_eAchievement, (ESimulationErrorCode _error) =>
 			{

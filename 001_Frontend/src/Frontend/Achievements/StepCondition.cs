@@ -1598,5 +1598,21 @@ namespace Frontend.Achievements
 			
 			return false;			
 		}
+
+		/// <summary>
+		/// A version change puts the static fields back to their initial values.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+			AsyncResultRegionObjectInRange = default;
+		}
+
+		internal static void VersionChangeRestart()
+		{
+		}
+
+		internal static void VersionChangeInit()
+		{
+		}
 	}
 }

@@ -1016,5 +1016,33 @@ namespace Frontend.Data
 		public static void IncrementResetCounter () {
 			VersionManager.ResetCounter++;
 		}
+
+		/// <summary>
+		/// Holder of AccountLinking's cached delegates for VersionManager; nothing is kept in source form.
+		/// </summary>
+		internal static class StaticState
+		{
+			/// <summary>
+			/// No static state: nothing to clear on a version change.
+			/// </summary>
+			internal static void VersionChangeReset()
+			{
+			}
+		}
+
+		internal static void VersionChangeReset()
+		{
+			ClearStaticState();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			ResetLinkConfirmationState();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+		}
 	}
 }

@@ -423,5 +423,21 @@ namespace Frontend.Data
 			}
 		}
 		#endregion
+
+		/// <summary>
+		/// A version change puts the static fields back to their initial values.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+			m_dBases = new Dictionary<long, Base>();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+		}
+
+		internal static void VersionChangeInit()
+		{
+		}
 	}
 }

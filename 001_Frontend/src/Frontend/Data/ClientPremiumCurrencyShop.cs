@@ -25,7 +25,7 @@ namespace Frontend.Data
         };
 
         #region SessionPurchaseHistory
-        private class SessionPurchaseHistoryEntry
+        internal class SessionPurchaseHistoryEntry
         {
             public SessionPurchaseHistoryEntry(string _sNativeShopId)
             {
@@ -104,7 +104,7 @@ namespace Frontend.Data
 
         }
 
-        private class SessionPurchaseHistory
+        internal class SessionPurchaseHistory
         {
             public SessionPurchaseHistory()
             {
@@ -210,6 +210,12 @@ namespace Frontend.Data
             private List<SessionPurchaseHistoryEntry> m_PendingTransactions;
             private int m_iFinishedTransactionCount;
 
+            /// <summary>
+            /// No static state: nothing to clear on a version change.
+            /// </summary>
+            internal static void VersionChangeReset()
+            {
+            }
         }
         #endregion
 
@@ -680,6 +686,13 @@ namespace Frontend.Data
         private Action m_OnProductStatusChanged;
         private Action m_OnIapShopCatalogChanged;
         private Dictionary<string, EShopItemStatus> m_LookupShopItemStatus;
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 
 }

@@ -87,5 +87,20 @@ namespace Frontend.Data
 			// loading ended, not that it succeeded.
 			s_eInitialized = EInitState.InitDone;
 		}
+
+		internal static void VersionChangeReset()
+		{
+			ResetMemory();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			ResetListeners();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+		}
 	}
 }

@@ -120,5 +120,11 @@ namespace Frontend.Data
             Reset();
         }
 
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -287,5 +287,12 @@ namespace Frontend.Data
                 m_Sectors[sectorIndexX, sectorIndexY].DecodeDeltaBlock(reader);
             }
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -755,7 +755,7 @@ namespace Frontend.Data
                             {
                                 // Adjust selected provider
                                 if (LastPlayedGame != null && LastPlayedGame.IdentityType != SyraLin.Identity.IdentityType.Anonymous &&
-                                    LastPlayedGame.IdentityType != IdentityType.Unkown)
+                                    LastPlayedGame.IdentityType != IdentityType.Unknown)
                                 {
                                     IIdentityProvider provider = IdentityManager.GetProvider(LastPlayedGame.IdentityType);
                                     if (provider != null && provider.Status == Status.LoggedIn && provider.ID == LastPlayedGame.ProviderId)
@@ -1263,6 +1263,9 @@ namespace Frontend.Data
         {
             return World.Time.ZeroStepTime.AddMilliseconds(_step * World.Time.Interval);
         }
+
+        public const int SECONDS_PER_HOUR = 60 * 60;
+        public const int SECONDS_PER_DAY = 24 * SECONDS_PER_HOUR;
 
         public static long GetStepsForSeconds(long _iSeconds)
         {
@@ -2384,5 +2387,18 @@ namespace Frontend.Data
         public delegate void GameConnectedDelegate(long playerId);
         public delegate void OnChangeMethod();
         public delegate void ProtocolChanged(int version);
+
+        internal static void VersionChangeReset()
+        {
+            Shutdown();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+        }
+
+        internal static void VersionChangeInit()
+        {
+        }
     }
 }

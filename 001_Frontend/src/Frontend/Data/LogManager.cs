@@ -93,5 +93,20 @@ namespace Frontend.Data
         {
             VersionManager.ResetCounter++;
         }
+
+        internal static void VersionChangeReset()
+        {
+            Release();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            Reset();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+        }
     }
 }

@@ -369,5 +369,12 @@ namespace Frontend.Data
             }
         }
         #endregion
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -222,5 +222,20 @@ namespace Frontend.Data
         {
             VersionManager.ResetCounter++;
         }
+
+        internal static void VersionChangeReset()
+        {
+            ReleaseStatics();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            InitStatics();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            ResetStaticPools();
+        }
     }
 }

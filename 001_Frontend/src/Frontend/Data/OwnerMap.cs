@@ -719,5 +719,12 @@ namespace Frontend.Data
 		{
 			get { return m_NoNewbieFOW; }
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

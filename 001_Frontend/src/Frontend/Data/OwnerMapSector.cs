@@ -288,6 +288,21 @@ namespace Frontend.Data
             recalcBorder[i] = true;
         }
 
+        /// <summary>
+        /// Owner type in bits 60 and up of an owner id; the numbers are those of
+        /// TerritoryCalculator.EOwnerType (4 = outside the play area for combat, 5 = the newbie
+        /// area nomads). Only 0 to 3 fit the 2 wire bits; 4 and 5 come from reserved player ids.
+        /// </summary>
+        private enum OwnerType
+        {
+            None,
+            Player,
+            Alliance,
+            NPC,
+            Combat,
+            NPCNomad
+        }
+
         private static long GetOwnerId(Magma.Math.Base.BitReader reader)
         {
             // Encoding: 2 bits for the owner type, 16 low id bits, then any number of 8-bit

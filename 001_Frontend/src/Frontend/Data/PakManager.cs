@@ -1511,5 +1511,20 @@ namespace Frontend.Data
         {
             VersionManager.ResetCounter++;
         }
+
+        internal static void VersionChangeReset()
+        {
+            RestoreField();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ModifyField();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            Merger();
+        }
     }
 }

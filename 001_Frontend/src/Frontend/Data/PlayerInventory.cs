@@ -253,6 +253,13 @@ namespace Frontend.Data
                 UpdateInventory();
             }
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
     
     /// <summary>
@@ -663,6 +670,13 @@ namespace Frontend.Data
                 bitCount += 4;
             }
             return step;
+        }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
         }
     }
     

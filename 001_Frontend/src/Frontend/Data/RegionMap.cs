@@ -771,5 +771,12 @@ namespace Frontend.Data
                 m_IdToPosition.Remove(id);
             }
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

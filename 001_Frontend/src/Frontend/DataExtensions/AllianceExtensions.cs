@@ -350,5 +350,10 @@ namespace Frontend.DataExtensions
 		{
 			AllianceExtensions.cachedLeaveCommand = null;
 		}
+
+		internal static void VersionChangeReset()
+		{
+			ClearCachedCommands();
+		}
 	}
 }

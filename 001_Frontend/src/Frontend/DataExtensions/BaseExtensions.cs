@@ -1798,5 +1798,30 @@ namespace Frontend.DataExtensions
 	    }
 
 		#endregion player efficiency
+
+		/// <summary>
+		/// A version change puts the static fields back to their initial values.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+			m_iCollectingBaseId = 0;
+			m_lCollectingBuildings = new List<long>();
+			m_lLastBuildingCollectStep = 0;
+			m_dBaseAspectResults = new Dictionary<EAspectType, double>();
+			s_fBuildingStorageHours = -1;
+			BuildingCollected = default;
+			BuildingUpgradeStarted = default;
+			BuildingUpgradeTechLevelUp = default;
+			LevelUpgradeTechLevelUp = default;
+			SupportInfoChanged = default;
+		}
+
+		internal static void VersionChangeRestart()
+		{
+		}
+
+		internal static void VersionChangeInit()
+		{
+		}
 	}
 }

@@ -3544,6 +3544,21 @@ namespace Frontend.DataExtensions
         {
             VersionManager.ResetCounter++;
         }
+
+        internal static void VersionChangeReset()
+        {
+            ClearStaticState();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetStaticState();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+        }
     }
 
 };

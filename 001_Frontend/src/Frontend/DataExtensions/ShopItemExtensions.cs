@@ -192,5 +192,12 @@ namespace Frontend.DataExtensions
 
 			return visible;
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

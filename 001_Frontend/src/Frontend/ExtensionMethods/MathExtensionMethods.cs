@@ -5,15 +5,32 @@ using SyraLin.Math;
 namespace Frontend.ExtensionMethods
 {
     /// <summary>
-    /// Grid helpers on IntVector2 cells.
+    /// Grid helpers on IntVector2 cells and Vector2 positions.
     /// </summary>
     public static class MathExtensionMethods
     {
         /// <summary>
-        /// The grid cell as a world vector on the X/Z plane (Y = 0), each axis multiplied by the
-        /// matching scale component (grid Y goes to Z).
+        /// The grid cell as a world vector on the X/Z plane (Y = 0): grid Y goes to Z.
         /// </summary>
-        public static Vector3 ToVector3X0Y(IntVector2 _v, Vector3 _scale)
+        public static Vector3 ToVector3X0Y(this IntVector2 _v)
+        {
+            return new Vector3(_v.X, 0f, _v.Y);
+        }
+
+        /// <summary>
+        /// As ToVector3X0Y, each axis multiplied by the matching scale component.
+        /// </summary>
+        public static Vector3 ToVector3X0Y(this IntVector2 _v, Vector3 _scale)
+        {
+            return new Vector3(_v.X * _scale.X, 0f, _v.Y * _scale.Z);
+        }
+
+        public static Vector3 ToVector3X0Y(this Vector2 _v)
+        {
+            return new Vector3(_v.X, 0f, _v.Y);
+        }
+
+        public static Vector3 ToVector3X0Y(this Vector2 _v, Vector3 _scale)
         {
             return new Vector3(_v.X * _scale.X, 0f, _v.Y * _scale.Z);
         }

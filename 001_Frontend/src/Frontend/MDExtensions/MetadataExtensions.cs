@@ -209,6 +209,13 @@ namespace Frontend.MDExtensions
 
 			return RequirementMapper.GetUnlockBuildingMDIdForSlotAspect(key);
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 
 	public static class MDItemExtensions

@@ -636,5 +636,20 @@ namespace Frontend.Sound
 			// can lose counts.
 			VersionManager.ResetCounter++;
 		}
+
+        internal static void VersionChangeReset()
+        {
+            DummyMethod();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            DummyMethod2();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            DummyMethod3();
+        }
     }
 }

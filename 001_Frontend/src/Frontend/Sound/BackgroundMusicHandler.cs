@@ -543,5 +543,12 @@ namespace Frontend.Sound
 			}
 			_action(_node);
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

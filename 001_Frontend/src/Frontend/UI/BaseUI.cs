@@ -1254,5 +1254,12 @@ namespace Frontend.UI {
                 }
             }
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -596,5 +596,12 @@ namespace Frontend.UI
             Times2,
             Times4,
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

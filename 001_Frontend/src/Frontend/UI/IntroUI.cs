@@ -365,5 +365,12 @@ namespace Frontend.UI
 			// Also resets m_Blocking so the next activation does not start blocked.
 			this.CloseSystemMessage();
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

@@ -28,6 +28,7 @@ using Frontend.MDExtensions;
 using GameStaticData;
 using SimulationShared;
 using SimulationShared.Combat;
+using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI
 {
@@ -391,7 +392,7 @@ namespace Frontend.UI
             }
         }
 
-        public void OpenAllianceInformationWindow(long _allianceId, Action<bool> _backBtnCallback)
+        public void OpenAllianceInformationWindow(long _allianceId, Action<bool> _backBtnCallback = null)
         {
             m_AllianceInformationWindow.Open(_allianceId, _backBtnCallback);
         }

@@ -850,5 +850,10 @@ namespace Frontend.UI
         {
             _ruinCatchupCommand = null;
         }
+
+		internal static void VersionChangeReset()
+		{
+			ResetRuinMarkerCommand();
+		}
 	}
 }

@@ -532,6 +532,11 @@ namespace Frontend.View
             CenterViewOnGridPosition(avgX, -avgY);
         }
 
+        /// <summary>
+        /// Raised when the base view has been deactivated.
+        /// </summary>
+        public event Changed Deactivated;
+
         public override void Deactivate()
         {
             s_ResourceSet.Active = false;

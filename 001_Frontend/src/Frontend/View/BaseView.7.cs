@@ -45,6 +45,11 @@ namespace Frontend.View
             return 500 + this.GetSortOrderBase(_x, _y) + (int)_effectSortOrder;
         }
 
+        private Changed fay;
+        private SelectionChanged<VisEntity> faz;
+        private Changed fba;
+        private Changed<GameStateServer.SupportInfoResult> fbb;
+
         /// <summary>
         /// The ViewLoaded event will be raised as soon as all Views were setup.
         /// All Views should be available at this point.
@@ -594,9 +599,9 @@ namespace Frontend.View
 
             // Listeners are notified last, after buildings, resources and support info have been
             // brought up to date. Early returns above skip this.
-            if(fax != null)
+            if(BaseChanged != null)
             {
-                fax();
+                BaseChanged();
             }
         }
         #endregion

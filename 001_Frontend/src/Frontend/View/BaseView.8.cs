@@ -425,7 +425,7 @@ namespace Frontend.View
                 }
 
                 m_BaseViewMode = value;
-                if (CurrentViewModeChanged != null) CurrentViewModeChanged();
+                if (fba != null) fba();
             }
         }
 
@@ -753,8 +753,8 @@ namespace Frontend.View
                     var old = m_SelectedEntity;
                     m_SelectedEntity = value;
 
-                    if (SelectedEntityChanged != null)
-                        SelectedEntityChanged(old, m_SelectedEntity);
+                    if (faz != null)
+                        faz(old, m_SelectedEntity);
                 }
             }
         }

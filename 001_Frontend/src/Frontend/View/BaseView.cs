@@ -348,5 +348,20 @@ namespace Frontend.View
                 }
             }
         }
+
+        internal static void VersionChangeReset()
+        {
+            ReleaseStaticData();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetStaticData();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+        }
     }
 }

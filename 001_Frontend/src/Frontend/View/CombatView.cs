@@ -3984,5 +3984,22 @@ namespace Frontend.View
 			Running = 3,
 			Finished = 4,
 		}
+
+		/// <summary>
+		/// A version change puts the static fields back to their initial values.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+			s_CombatStartDelay = -1.0f;
+			s_ResourceSet = default;
+		}
+
+		internal static void VersionChangeRestart()
+		{
+		}
+
+		internal static void VersionChangeInit()
+		{
+		}
 	}
 }

@@ -580,5 +580,20 @@ namespace Frontend.View
 		{
 			DataManager.ResetAutoRestart();
 		}
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
+
+        internal static void VersionChangeRestart()
+        {
+        }
+
+        internal static void VersionChangeInit()
+        {
+        }
     }
 }

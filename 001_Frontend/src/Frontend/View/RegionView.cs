@@ -4017,5 +4017,21 @@ namespace Frontend.View
             get { return m_bMoveGuideMoveConfirmed; }
             set { m_bMoveGuideMoveConfirmed = value; }
         }
+
+        /// <summary>
+        /// A version change puts the static fields back to their initial values.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+            s_ResourceSet = null;
+        }
+
+        internal static void VersionChangeRestart()
+        {
+        }
+
+        internal static void VersionChangeInit()
+        {
+        }
     }
 }

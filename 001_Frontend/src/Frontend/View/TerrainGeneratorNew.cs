@@ -463,7 +463,7 @@ namespace Frontend.View
             public float RoadsT;
         }
 
-        partial class Instance
+        internal partial class Instance
         {
             SyraLin.Math.Base.RandomMarsagliaMWC s_RandomGenerator = new SyraLin.Math.Base.RandomMarsagliaMWC();
 
@@ -484,6 +484,14 @@ namespace Frontend.View
             float m_ZOffset;
 
 			static Instance()
+			{
+				InitStaticData();
+			}
+
+			/// <summary>
+			/// Fills the road tables (the static constructor and a version change run it).
+			/// </summary>
+			public static void InitStaticData()
 			{
 				if (Version.UseOldVersion)
 				{
@@ -1635,6 +1643,21 @@ namespace Frontend.View
 
 			[MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
 			public static void IncrementResetCounter() { VersionManager.ResetCounter++; }
+
+            internal static void VersionChangeReset()
+            {
+                ReleaseStaticData();
+            }
+
+            internal static void VersionChangeRestart()
+            {
+                InitStaticData();
+            }
+
+            internal static void VersionChangeInit()
+            {
+                IncrementResetCounter();
+            }
         }
 
 		public float HeightStep
@@ -1696,5 +1719,20 @@ namespace Frontend.View
 		}
 		[MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
 		public static void IncrementResetCounter() { VersionManager.ResetCounter++; }
+
+        internal static void VersionChangeReset()
+        {
+            ReleaseStaticData();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetStaticData();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+        }
     }
 }

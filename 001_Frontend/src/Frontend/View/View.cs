@@ -438,5 +438,10 @@ namespace Frontend.View
             sLoadMeshCallback = null;
             sLoadTextureCallback = null;
         }
+
+        internal static void VersionChangeReset()
+        {
+            ClearHandlers();
+        }
     }
 }

@@ -71,5 +71,24 @@ namespace Messenger.Shared
 		{
 			Frontend.VersionManager.ResetCounter++;
 		}
+
+
+		/// <summary>
+		/// Version change: the limits back to the values the static constructor sets.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+			AotBlockInit();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			AotBlockInit();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			AotBlockInit();
+		}
 	}
 }

@@ -61,6 +61,33 @@ namespace MessengerFrontend.Data
         {
             Frontend.VersionManager.ResetCounter++;
         }
+
+        /// <summary>
+        /// Version change: filter active, no delegate (the initial values).
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+            ResetToDefaults();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetToDefaults();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            ResetToDefaults();
+        }
+    }
+
+    /// <summary>
+    /// Whether a participant still takes part in the channel.
+    /// </summary>
+    public enum EChannelParticipationState
+    {
+        Member,
+        Left
     }
 
     public class Participant
@@ -69,6 +96,7 @@ namespace MessengerFrontend.Data
         public long PlayerId;
         public string PlayerName;
         public DateTime LastSeen;
+        public EChannelParticipationState State = EChannelParticipationState.Member;
 
         /// <summary>
         /// Copies each field once; later changes to the source data are not reflected here.

@@ -681,7 +681,7 @@ namespace MessengerFrontend.Data
                 channel = m_Channels.Values.FirstOrDefault(c => c.Id == -otherPlayer.PlayerId);
                 if (channel == null || channel.Id < 0)
                 {
-                    channel = new Channel(_data);
+                    channel = Channel.Create(_data);
 
                     AddChannel(channel.Id, channel);
                 }
@@ -690,7 +690,7 @@ namespace MessengerFrontend.Data
             }
             else
             {
-                channel = new Channel(_data);
+                channel = Channel.Create(_data);
 
                 AddChannel(channel.Id, channel);
             }
@@ -729,7 +729,7 @@ namespace MessengerFrontend.Data
             {
                 if (!m_Channels.TryGetValue(data.Id, out channel))
                 {
-                    AddChannel(data.Id, new Channel(data));
+                    AddChannel(data.Id, Channel.Create(data));
                 }
                 else
                 {
@@ -856,5 +856,31 @@ namespace MessengerFrontend.Data
         public bool IsConnected { get { return m_bIsConnected; } }
 
         public Dictionary<EPlayerRelationType, List<PlayerRelationData>> PlayerRelations { get { return m_PlayerRelations; } }
+
+        /// <summary>
+        /// Version change: puts the own player id back to its initial value.
+        /// </summary>
+        public static void VersionChangeReset()
+        {
+            m_OwnPlayerId = 0;
+        }
+
+        /// <summary>
+        /// The two static holders VersionManager clears; MessengerManager keeps no static state in
+        /// them, so there is nothing to reset.
+        /// </summary>
+        public static class StaticStateA
+        {
+            public static void VersionChangeReset()
+            {
+            }
+        }
+
+        public static class StaticStateB
+        {
+            public static void VersionChangeReset()
+            {
+            }
+        }
     }
 }

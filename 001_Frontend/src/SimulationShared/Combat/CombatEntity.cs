@@ -479,7 +479,7 @@ namespace SimulationShared.Combat
 			// Snaps the Y down to the grid so the target cell stays stable while the bomber moves.
 			int iAdjustedRectTopY = (int)iTargetRectTopY / GameStaticData.MDMain.Instance.Combat.GridResolution * GameStaticData.MDMain.Instance.Combat.GridResolution; //here we actually use grid coordinates
 			Rectangle tgtRect = new Rectangle(Position.X, iAdjustedRectTopY, GameStaticData.MDMain.Instance.Combat.GridResolution, GameStaticData.MDMain.Instance.Combat.GridResolution);
-			var possibleTargets = Simulation.SceneManager.GetUnitsInRect(tgtRect, s_UnitFilterOffense, GameStaticData.EPlacementLayer.Air, ValidTargetCategories);
+			var possibleTargets = Simulation.SceneManager.GetUnitsInRect(tgtRect, s_UnitFilterOffense, default(GameStaticData.EPlacementLayer?), ValidTargetCategories);
 			
 			// A change of cell counts as a target change for the structure damage bonus.
 			if(CurrentTargetGrid != tgtRect.Position) {
@@ -1101,7 +1101,7 @@ namespace SimulationShared.Combat
 			//if there are no entities of the same side in the area into which we move the movement length is limited
 			List<CombatEntity> closestSteamrolledUnits = new List<CombatEntity>();
 			long steamrollStepLimit = GameStaticData.MDMain.Instance.Combat.GridResolution;
-			GameStaticData.EUnitFlag steamrollFlag = (GameStaticData.EUnitFlag)(MDUnit.Side == GameStaticData.ECombatSide.Offense ? GameStaticData.EUnitFlag.Attacker : GameStaticData.EUnitFlag.Defender);
+			GameStaticData.EUnitFlag steamrollFlag = (GameStaticData.EUnitFlag)(MDUnit.Side == GameStaticData.ECombatSide.Offense ? GameStaticData.EUnitFlag.PassableByOffense : GameStaticData.EUnitFlag.PassableByDefense);
 
 			long stopDistance = GetStoppingDistance(MDUnit.IntMovementSpeed);
 			long decelerationStopDistance = GetStoppingDistance(Speed);

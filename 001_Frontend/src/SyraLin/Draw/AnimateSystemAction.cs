@@ -215,7 +215,7 @@ namespace SyraLin.Draw
 				// reflects this frame's blend.
 				m_Controller.MixDown();
 				m_Controller.Transpose();
-				node.SetInstanceData(s_BonesTag, m_Controller.ShaderSkinningPalette);
+				((Node)node).SetInstanceData(s_BonesTag, m_Controller.ShaderSkinningPalette);
 				if (m_UseLocators)
 					((AnimatedMeshNode)node).UpdateLocatorLinkedChilds();
 				if (OnExecuted != null)

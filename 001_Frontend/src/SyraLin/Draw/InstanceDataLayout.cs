@@ -59,7 +59,7 @@ namespace SyraLin.Draw
                 ValueType = valueType;
             }
         }
-        public InstanceDataLayout(Entry[] entries)
+        public InstanceDataLayout(params Entry[] entries)
         {
             m_Entries = entries;
 

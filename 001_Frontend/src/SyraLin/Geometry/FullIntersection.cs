@@ -52,5 +52,22 @@ namespace SyraLin.Geometry
             }
             return result;
         }
+
+        /// <summary>
+        /// Planes face inwards. The octant row gives the box corner least far along the normal
+        /// (first three indices into min.xyz, max.xyz) and the one farthest along it (last three):
+        /// Out when even the farthest is behind the plane, On when only the nearest is.
+        /// </summary>
+        public static IntersectionType CheckIntersection(Plane plane, int octant, BoundingBox box)
+        {
+            float[] corners = { box.Min.X, box.Min.Y, box.Min.Z, box.Max.X, box.Max.Y, box.Max.Z };
+            Vector3 near = new Vector3(corners[sOctantSelect[octant, 0]], corners[sOctantSelect[octant, 1]], corners[sOctantSelect[octant, 2]]);
+            Vector3 far = new Vector3(corners[sOctantSelect[octant, 3]], corners[sOctantSelect[octant, 4]], corners[sOctantSelect[octant, 5]]);
+            if (Vector3.Dot(plane.Normal, far) + plane.D < 0)
+                return IntersectionType.Out;
+            if (Vector3.Dot(plane.Normal, near) + plane.D < 0)
+                return IntersectionType.On;
+            return IntersectionType.In;
+        }
     }
 }

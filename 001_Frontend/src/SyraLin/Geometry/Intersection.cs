@@ -25,5 +25,13 @@ namespace SyraLin.Geometry
 			}
 			return null;
 		}
+
+		/// <summary>
+		/// True when the box is inside the frustum or crosses it.
+		/// </summary>
+		public static bool CheckCollided(BoundingFrustum frustum, BoundingBox box)
+		{
+			return FullIntersection.CheckIntersection(frustum, box) != IntersectionType.Out;
+		}
 	}
 }

@@ -130,6 +130,14 @@ namespace SyraLin.Math {
         {
             return new IntVector2(left.X - right.X, left.Y - right.Y);
         }
+
+        /// <summary>
+        /// Component wise multiplication, e.g. by (1, -1) to flip an axis
+        /// </summary>
+        public static IntVector2 operator *(IntVector2 left, IntVector2 right)
+        {
+            return new IntVector2(left.X * right.X, left.Y * right.Y);
+        }
         #endregion
 
         #region Static State Reset

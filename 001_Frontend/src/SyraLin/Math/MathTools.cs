@@ -54,9 +54,9 @@ namespace SyraLin.Math {
         }
 
         /// <summary>
-        /// True if the two values differ by less than 1e-6
+        /// True if the two values differ by less than 1e-6 (also called as value.FloatEqual(other))
         /// </summary>
-        public static bool FloatEqual(double a, double b)
+        public static bool FloatEqual(this double a, double b)
         {
             return System.Math.Abs(a - b) < Epsilon;
         }

@@ -417,9 +417,9 @@ namespace SyraLin.Math {
         }
 
         /// <summary>
-        /// Lifts a 2D affine transform into the XY plane
+        /// Lifts a 2D affine transform into the XY plane (lossless, so implicit)
         /// </summary>
-        public static explicit operator Matrix(Matrix3x2 m)
+        public static implicit operator Matrix(Matrix3x2 m)
         {
             return new Matrix(
                 m.M11, m.M12, 0, 0,

@@ -160,14 +160,13 @@ namespace SyraLin.Math {
         }
 
         /// <summary>
-        /// Normalized linear interpolation along the shorter arc
+        /// Component wise linear interpolation, not normalized (callers step with it and
+        /// normalize the result themselves); the amount is not clamped
         /// </summary>
         public static Quaternion Lerp(Quaternion q1, Quaternion q2, float amount)
         {
-            float sign = (q1.X * q2.X + q1.Y * q2.Y + q1.Z * q2.Z + q1.W * q2.W) < 0 ? -1 : 1;
-            float a = 1 - amount;
-            float b = amount * sign;
-            return new Quaternion(q1.X * a + q2.X * b, q1.Y * a + q2.Y * b, q1.Z * a + q2.Z * b, q1.W * a + q2.W * b).Normalized;
+            return new Quaternion(q1.X + amount * (q2.X - q1.X), q1.Y + amount * (q2.Y - q1.Y),
+                q1.Z + amount * (q2.Z - q1.Z), q1.W + amount * (q2.W - q1.W));
         }
         #endregion
 
@@ -205,6 +204,14 @@ namespace SyraLin.Math {
         public static Quaternion operator +(Quaternion left, Quaternion right)
         {
             return new Quaternion(left.X + right.X, left.Y + right.Y, left.Z + right.Z, left.W + right.W);
+        }
+
+        /// <summary>
+        /// Component wise difference (used when blending)
+        /// </summary>
+        public static Quaternion operator -(Quaternion left, Quaternion right)
+        {
+            return new Quaternion(left.X - right.X, left.Y - right.Y, left.Z - right.Z, left.W - right.W);
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using System;
-using System.ComponentModel;
 using System.Reflection;
-using SyraLin.Math.Attributes;
 
 namespace SyraLin.Math {
 
@@ -57,28 +55,6 @@ namespace SyraLin.Math {
         /// Y component
         /// </summary>
         public float Y;
-
-        /// <summary>
-        /// X component, exposed for interpolation and animation
-        /// </summary>
-        [DisplayName("X")]
-        [CanInterpolate]
-        [CanAnimate]
-        public float _X
-        {
-            get { return X; }
-        }
-
-        /// <summary>
-        /// Y component, exposed for interpolation and animation
-        /// </summary>
-        [DisplayName("Y")]
-        [CanInterpolate]
-        [CanAnimate]
-        public float _Y
-        {
-            get { return Y; }
-        }
 
         #region Properties
 
@@ -146,14 +122,6 @@ namespace SyraLin.Math {
         public float Length()
         {
             return (float)System.Math.Sqrt(X * X + Y * Y);
-        }
-
-        /// <summary>
-        /// Returns the length squared
-        /// </summary>
-        public float LengthSquared()
-        {
-            return X * X + Y * Y;
         }
         #endregion
 
@@ -252,11 +220,6 @@ namespace SyraLin.Math {
             return !left.Equals(right);
         }
 
-        public static Vector2 operator -(Vector2 value)
-        {
-            return new Vector2(-value.X, -value.Y);
-        }
-
         public static Vector2 operator +(Vector2 left, Vector2 right)
         {
             return new Vector2(left.X + right.X, left.Y + right.Y);
@@ -285,6 +248,9 @@ namespace SyraLin.Math {
             return new Vector2(right.X * left, right.Y * left);
         }
 
+        /// <summary>
+        /// Component wise division
+        /// </summary>
         public static Vector2 operator /(Vector2 left, Vector2 right)
         {
             return new Vector2(left.X / right.X, left.Y / right.Y);

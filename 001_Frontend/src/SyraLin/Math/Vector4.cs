@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Reflection;
-using SyraLin.Math.Attributes;
 
 namespace SyraLin.Math {
 
@@ -26,6 +25,28 @@ namespace SyraLin.Math {
         {
             this.X = x;
             this.Y = y;
+            this.Z = z;
+            this.W = w;
+        }
+
+        /// <summary>
+        /// Vector4 Constructor from a Vector3 and a W component
+        /// </summary>
+        public Vector4(Vector3 vector, float w)
+        {
+            this.X = vector.X;
+            this.Y = vector.Y;
+            this.Z = vector.Z;
+            this.W = w;
+        }
+
+        /// <summary>
+        /// Vector4 Constructor from a Vector2 and the Z and W components
+        /// </summary>
+        public Vector4(Vector2 vector, float z, float w)
+        {
+            this.X = vector.X;
+            this.Y = vector.Y;
             this.Z = z;
             this.W = w;
         }
@@ -60,38 +81,6 @@ namespace SyraLin.Math {
         /// </summary>
         public float W;
 
-        [DisplayName("X")]
-        [CanInterpolate]
-        [CanAnimate]
-        public float _X
-        {
-            get { return X; }
-        }
-
-        [DisplayName("Y")]
-        [CanInterpolate]
-        [CanAnimate]
-        public float _Y
-        {
-            get { return Y; }
-        }
-
-        [DisplayName("Z")]
-        [CanInterpolate]
-        [CanAnimate]
-        public float _Z
-        {
-            get { return Z; }
-        }
-
-        [DisplayName("W")]
-        [CanInterpolate]
-        [CanAnimate]
-        public float _W
-        {
-            get { return W; }
-        }
-
         #region Properties
         /// <summary>
         /// Vector4 with all components 0
@@ -107,6 +96,23 @@ namespace SyraLin.Math {
         public static Vector4 One
         {
             get { return mOne; }
+        }
+
+        /// <summary>
+        /// Returns a normalized vector from the original vector (all four components)
+        /// </summary>
+        public Vector4 Normalized
+        {
+            get
+            {
+                float length = (float)System.Math.Sqrt(LengthSquared());
+                // As in Vector3, a zero-length vector cannot be normalized.
+                if (length == 0)
+                {
+                    throw new InvalidOperationException("Error: can not normalize vector, the vector length is zero.");
+                }
+                return this / length;
+            }
         }
         #endregion
 
@@ -176,11 +182,6 @@ namespace SyraLin.Math {
             return !left.Equals(right);
         }
 
-        public static Vector4 operator -(Vector4 value)
-        {
-            return new Vector4(-value.X, -value.Y, -value.Z, -value.W);
-        }
-
         public static Vector4 operator +(Vector4 left, Vector4 right)
         {
             return new Vector4(left.X + right.X, left.Y + right.Y, left.Z + right.Z, left.W + right.W);
@@ -202,11 +203,6 @@ namespace SyraLin.Math {
         public static Vector4 operator *(Vector4 left, float right)
         {
             return new Vector4(left.X * right, left.Y * right, left.Z * right, left.W * right);
-        }
-
-        public static Vector4 operator *(float left, Vector4 right)
-        {
-            return right * left;
         }
 
         public static Vector4 operator /(Vector4 left, float right)

@@ -384,6 +384,49 @@ namespace SyraLin.Notification
             }
         }
 
+        /// <summary>
+        /// The older build's push: plain text only (no styles or groups), sound and vibration
+        /// without throttling, one notification per message text.
+        /// </summary>
+        private static void ShowHnlPushNotification(Context context, string msg, string sound, bool vibrate, string target, int badgeCounter, string group, string style)
+        {
+            var builder = new Android.Support.V4.App.NotificationCompat.Builder(context);
+            builder.SetContentTitle(s_ContentTitle).SetSmallIcon(s_IconId).SetContentText(msg).SetAutoCancel(true);
+
+            if (sound == "default")
+                builder.SetSound(Android.Provider.Settings.System.DefaultNotificationUri);
+            else if (!string.IsNullOrEmpty(sound))
+                builder.SetSound(Android.Net.Uri.Parse("android.resource://" + context.PackageName + sound));
+
+            if (vibrate)
+                builder.SetVibrate(new long[] { 0, 200, 200, 200 });
+
+            if (s_ActivityType != null)
+            {
+                Intent ni = new Intent(context, s_ActivityType);
+                ni.SetAction(Intent.ActionMain);
+                ni.AddCategory(Intent.CategoryLauncher);
+                ni.AddFlags(ActivityFlags.SingleTop | ActivityFlags.BroughtToFront);
+                if (!string.IsNullOrEmpty(target))
+                    ni.PutExtra("Target", target);
+                builder.SetContentIntent(Android.App.PendingIntent.GetActivity(context, (int)Crc32.FromString(msg), ni, Android.App.PendingIntentFlags.UpdateCurrent));
+            }
+
+            var notificationManager = (Android.App.NotificationManager)context.GetSystemService(Context.NotificationService);
+            notificationManager.Notify((int)Crc32.FromString(msg), builder.Build());
+
+            if (badgeCounter >= 0)
+            {
+                try
+                {
+                    ShortcutBadger.SetBadge(s_Context, badgeCounter);
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
         internal static void DispatchPushCommand(string command)
         {
             switch (command)

@@ -44,5 +44,21 @@ namespace SyraLin.Render
             // Three vertices: one triangle drawn with the geometry made by CreateGeometry.
             context.Draw(m_Signature, 3, m_Data);
         }
+
+        /// <summary>
+        /// One triangle covering the screen: clip-space positions (-1,-1) (3,-1) (-1,3) with
+        /// texcoords (pos + 1) / 2, so the visible part maps 0..1 on both axes.
+        /// </summary>
+        private void CreateGeometry()
+        {
+            float[] vertices =
+            {
+                -1.0f, -1.0f, 0.0f, 1.0f,   0.0f, 0.0f,
+                 3.0f, -1.0f, 0.0f, 1.0f,   2.0f, 0.0f,
+                -1.0f,  3.0f, 0.0f, 1.0f,   0.0f, 2.0f,
+            };
+            m_Data = new byte[vertices.Length * 4];
+            System.Buffer.BlockCopy(vertices, 0, m_Data, 0, m_Data.Length);
+        }
     }
 }

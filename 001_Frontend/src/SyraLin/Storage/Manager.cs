@@ -186,7 +186,7 @@ namespace SyraLin.Storage
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining | System.Runtime.CompilerServices.MethodImplOptions.NoOptimization)]
         public static void IncrementResetCounter()
         {
-            VersionManager.ResetCounter++;
+            Frontend.VersionManager.ResetCounter++;
         }
     }
 }

@@ -66,7 +66,7 @@ namespace SyraLin.Terrain
 		
 		protected void CreateVertexLayout()
 		{
-			IDevice device = m_Scene.Device;
+			IDevice device = ((SyraLin.Draw.Scene)m_Scene).Device;
 			
 			// x,y,z / u,v / u1,v1,u2,v2 / color.
 			DataSignatureElement[] vertexElements = new DataSignatureElement[4 + (m_CustomElements != null ? m_CustomElements.Length : 0)];
@@ -200,6 +200,37 @@ namespace SyraLin.Terrain
 		
 		public BoundingBox BoundingBox { get { return m_Terrain.GetBoundingBox(); } }
 		
+		private static readonly uint s_DecalMapTag = SyraLin.Math.Base.Crc32.FromString("DecalMap");
+
+		/// <summary>
+		/// Draws the static decals [start, end), which share one texture, as one dynamic draw:
+		/// their vertices are copied one after the other and their indices shifted to match.
+		/// </summary>
+		private unsafe void DrawDecals(uint renderPassKey, IDeviceContext deviceContext, IInstanceData[] instanceData, int start, int end, int vertexCount, int indexCount)
+		{
+			if (m_Material == null || indexCount == 0)
+				return;
+
+			int slot = m_Material.GetTextureSlotByHash(s_DecalMapTag);
+			if (slot != -1)
+				m_Material.SetTexture(slot, m_ActiveStaticDecals[start].DecalTexture);
+			if (!m_Material.Apply(renderPassKey, deviceContext, instanceData, CoordinateSystem.Origin))
+				return;
+
+			IntPtr vertexData, indexData;
+			deviceContext.BeginDrawDynamic(m_VertexSignature, vertexCount, Format.R16_UInt, indexCount, out vertexData, out indexData);
+			ushort* indices = (ushort*)indexData;
+			int vertexOffset = 0;
+			for (int i = start; i < end; ++i)
+			{
+				StaticDecal decal = m_ActiveStaticDecals[i];
+				decal.CopyGeometry(vertexData + vertexOffset * m_VertexStride, indices, (ushort)vertexOffset);
+				indices += decal.IndexCount;
+				vertexOffset += decal.VertexCount;
+			}
+			deviceContext.EndDrawDynamic();
+		}
+
 		internal void AddDynamicDecal(DynamicDecal decal)
 		{
 			m_ActiveDynamicDecals.Add(decal);

@@ -6,6 +6,16 @@ namespace SyraLin.Terrain
 {
 	public partial class DynamicDecal : Node, IDrawable
 	{
+		DecalSystem m_DecalSystem;
+
+		public DynamicDecal(SyraLin.Draw.Scene scene, DecalSystem decalSystem, SyraLin.Scene.INodeLink link = null, bool finalConstructor = true)
+			: base(scene, link, false)
+		{
+			m_DecalSystem = decalSystem;
+			if (finalConstructor)
+				UpdatePositionAndVolume();
+		}
+
 		protected override void CollectNodeDrawables(NodeList list, int contextId)
 		{
 			list.AddDrawable(this, this, contextId, m_SortOrder);

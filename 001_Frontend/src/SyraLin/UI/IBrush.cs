@@ -6,7 +6,7 @@ namespace SyraLin.UI {
     Unknown, Color, Image, SubImage
   }
 
-  public interface IBrush {
+  public interface IBrush : Magma.NUI.IBrush {
     /// <summary>
     /// Reports false until the brush's resources are ready to draw.
     /// </summary>

@@ -119,7 +119,7 @@ namespace SyraLin.UI
 			Window cloned = null;
 			if (m_Node is Window)
 			{
-				if (NuiManager.s_eMode == NuiManager.CloneMode.Referenced)
+				if (NuiManager.s_eMode == NuiManager.EMode.Game)
 				{
 					cloned = m_Node.ReferenceClone() as Window;
 				}
@@ -130,7 +130,7 @@ namespace SyraLin.UI
 			}
 			else if (m_Node is Reference)
 			{
-				if (NuiManager.s_eMode == NuiManager.CloneMode.Referenced)
+				if (NuiManager.s_eMode == NuiManager.EMode.Game)
 				{
 					cloned = ((Reference) m_Node).Children[0].ReferenceClone() as Window;
                 }

@@ -85,7 +85,7 @@ namespace SyraLin.UI
 						}).Last<string>();
 						this.m_Theme.TextureTemplates[key] = current2.Value;
 					}
-					foreach (Font current3 in this.m_Theme.Fonts.Values)
+					foreach (Magma.NUI.Font current3 in this.m_Theme.Fonts.Values)
 					{
 						current3.Load();
 					}
@@ -132,7 +132,7 @@ namespace SyraLin.UI
 			}
 			float num2 = 1f;
 			int num3 = 0;
-			foreach (Font current3 in this.m_Theme.Fonts.Values)
+			foreach (Magma.NUI.Font current3 in this.m_Theme.Fonts.Values)
 			{
 				if (current3.IsReady)
 				{
@@ -174,7 +174,7 @@ namespace SyraLin.UI
 		}
 		public void LoadSounds()
 		{
-			foreach (Sound current in this.m_Theme.Sounds.Values)
+			foreach (Magma.NUI.Sound current in this.m_Theme.Sounds.Values)
 			{
 				current.Load(null);
 			}

@@ -333,6 +333,25 @@ namespace SyraLin.UI
             m_WhitePixel = whitePixel;
         }
 
+        /// <summary>
+        /// The older build's white pixel: the same 1x1 texture, filled with one packed RGBA word.
+        /// </summary>
+        private void Create_Old(IDevice device)
+        {
+            var desc = new Texture2DDescription();
+            desc.BindFlags = Bind.ShaderResource;
+            desc.Height = 1;
+            desc.Width = 1;
+            desc.ArraySize = 1;
+            desc.MipLevels = 1;
+            desc.Usage = Usage.Default;
+            desc.Format = Format.R8G8B8A8_UNorm;
+            var whitePixel = device.CreateTexture2D(desc);
+            device.DirectContext.UpdateResource(whitePixel, 0, 1, new uint[] { 0xFFFFFFFF });
+
+            m_WhitePixel = whitePixel;
+        }
+
         #endregion
 
         #region Getters and setters
@@ -420,7 +439,7 @@ namespace SyraLin.UI
         public void LoadBrushSheet(string path, Action<bool> complete, String _sDrive = "DATA:")
         {
             String rootPath = Path.GetDirectoryName(path);
-            Manager.Load(path, (source, data) =>
+            Storage.Manager.Load(path, (source, data) =>
             {
                 Application.Application.Current.ExecuteOnAppThread(() => 
                 {
@@ -441,7 +460,7 @@ namespace SyraLin.UI
         /// </summary>
         public IBrush CreateImageBrush(string imagePath)
         {
-            imagePath = Manager.Normalize(imagePath);
+            imagePath = Storage.Manager.Normalize(imagePath);
 
             IBrush brush;
             if (!m_BrushCache.TryGetValue(imagePath, out brush))

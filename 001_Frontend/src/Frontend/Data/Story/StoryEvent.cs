@@ -296,5 +296,12 @@ namespace Frontend.Data.Story
 		{
 			get { return m_aMDStoryModifiers; }
 		}
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

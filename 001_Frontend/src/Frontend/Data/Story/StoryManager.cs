@@ -1255,5 +1255,12 @@ namespace Frontend.Data.Story
                 return buffedWeapons;
             }
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -167,5 +167,12 @@ namespace Frontend.UI.Components
                 tabButton.UpdateLayout();
             }
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -224,5 +224,12 @@ namespace Frontend.UI.Components
 				switchProxy.CurrentIndex = currentIndex;
 			});
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

@@ -458,5 +458,12 @@ namespace Frontend.UI.Util
         return m_Name;
       }
     }
+
+    /// <summary>
+    /// No static state: nothing to clear on a version change.
+    /// </summary>
+    internal static void VersionChangeReset()
+    {
+    }
   }
 }

@@ -157,5 +157,15 @@ namespace Frontend.UI.Util
         return _bShort ? Localization.Translate("km") : Localization.Translate("kilometer");
       }
     }
+
+    /// <summary>
+    /// A version change puts the static fields back to their initial values.
+    /// </summary>
+    internal static void VersionChangeReset()
+    {
+      s_NumberFormatInfo = default;
+      s_sThousandAbbreviation = default;
+      s_sMillionAbbreviation = default;
+    }
   }
 }

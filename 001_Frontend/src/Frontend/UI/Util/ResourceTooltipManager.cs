@@ -391,5 +391,20 @@ namespace Frontend.UI.Util
 		{
 			VersionManager.ResetCounter++;
 		}
+
+		internal static void VersionChangeReset()
+		{
+			ClearStatics();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+		}
 	}
 }

@@ -192,5 +192,10 @@ namespace Frontend.UI.Util
 			s_sHourPostfix = null;
 			s_sDayPostfix = null;
 		}
+
+		internal static void VersionChangeReset()
+		{
+			ClearStatics();
+		}
 	}
 }

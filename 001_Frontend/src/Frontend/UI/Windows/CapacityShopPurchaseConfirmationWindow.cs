@@ -160,5 +160,18 @@ namespace Frontend.UI.Windows
 			}));
 			bitmapProxy.Texture = _sIcon;
 		}
+
+		/// <summary>
+		/// Holder of CapacityShopPurchaseConfirmationWindow's cached delegates for VersionManager; nothing is kept in source form.
+		/// </summary>
+		internal static class StaticState
+		{
+			/// <summary>
+			/// No static state: nothing to clear on a version change.
+			/// </summary>
+			internal static void VersionChangeReset()
+			{
+			}
+		}
 	}
 }

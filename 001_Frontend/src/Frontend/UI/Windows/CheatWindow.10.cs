@@ -32,5 +32,44 @@ namespace Frontend.UI.Windows
 			Movie,
 			Flags,
 		}
+
+		/// <summary>
+		/// Holder of CheatWindow's cached delegates for VersionManager; nothing is kept in source form.
+		/// </summary>
+		internal static class StaticStateC
+		{
+			/// <summary>
+			/// No static state: nothing to clear on a version change.
+			/// </summary>
+			internal static void VersionChangeReset()
+			{
+			}
+		}
+
+		/// <summary>
+		/// Holder of CheatWindow's cached delegates for VersionManager; nothing is kept in source form.
+		/// </summary>
+		internal static class StaticStateB
+		{
+			/// <summary>
+			/// No static state: nothing to clear on a version change.
+			/// </summary>
+			internal static void VersionChangeReset()
+			{
+			}
+		}
+
+		/// <summary>
+		/// Holder of CheatWindow's cached delegates for VersionManager; nothing is kept in source form.
+		/// </summary>
+		internal static class StaticStateA
+		{
+			/// <summary>
+			/// No static state: nothing to clear on a version change.
+			/// </summary>
+			internal static void VersionChangeReset()
+			{
+			}
+		}
 	}
 }

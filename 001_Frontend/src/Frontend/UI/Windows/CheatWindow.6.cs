@@ -1,3 +1,4 @@
+using EViewType = Frontend.View.EViewType;
 namespace Frontend.UI.Windows
 {
     using Magma.NUI;

@@ -18,6 +18,7 @@ using SimulationShared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using NuiManager = Magma.NUI.NuiManager;
 
 namespace Frontend.UI.Windows
 {
@@ -868,5 +869,12 @@ namespace Frontend.UI.Windows
             SendCheatCommand(string.Format("Cheat settechpower {0}", iAmount));
         }
         #endregion
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -23,6 +23,8 @@ using Magma.NUI;
 using Magma.NUI.Events;
 using Magma.NUI.Proxy;
 using GameStaticData;
+using EClientConfigKey = SimulationShared.EClientConfigKey;
+using EWorldMode = SimulationShared.EWorldMode;
 
 namespace Frontend.UI.Windows
 {
@@ -1643,6 +1645,13 @@ namespace Frontend.UI.Windows
 					swtShowConnectButton.CurrentIndex = 1;
 				}
 			}
+		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
 		}
 	}
 }

@@ -182,5 +182,25 @@ namespace Frontend.UI.Windows
             BitmapProxy imgIcon = _factory.Create<BitmapProxy>(_listBoxName + "." + _name + "@imgIcon");
             imgIcon.Texture = _icon;
         }
+
+        /// <summary>
+        /// Holder of ResourcesConfirmationWindow's cached delegates for VersionManager; nothing is kept in source form.
+        /// </summary>
+        internal static class StaticState
+        {
+            /// <summary>
+            /// No static state: nothing to clear on a version change.
+            /// </summary>
+            internal static void VersionChangeReset()
+            {
+            }
+        }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -211,6 +211,13 @@ namespace Frontend.UI.Windows
             if (ConfigManager.SetValue("clientConfig", "Options", "loca", _sNewLocale.Replace("-", "_")))
                 Application.Instance.SwitchVersion(Version.Build);
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
     
 }

@@ -1,5 +1,7 @@
 using GameState;
 using PlayerServer = Frontend.Data.PlayerServer;
+using BtnBackController = Frontend.Helper.BtnBackController;
+using DataManager = Frontend.Data.DataManager;
 
 namespace Frontend.UI.Windows
 {
@@ -669,6 +671,13 @@ namespace Frontend.UI.Windows
         {
             this.m_sRegionFilter = _sRegionName;
             this.UpdateServerList();
+        }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
         }
     }
 }

@@ -54,6 +54,21 @@ namespace Frontend.UI.Windows
 		{
 			VersionManager.ResetCounter++;
 		}
+
+		internal static void VersionChangeReset()
+		{
+			ReleaseStatics();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			ResetStatics();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncrementResetCounter();
+		}
 	}
 
     /// <summary>
@@ -85,6 +100,21 @@ namespace Frontend.UI.Windows
         public static void IncrementResetCounter()
         {
             VersionManager.ResetCounter++;
+        }
+
+        internal static void VersionChangeReset()
+        {
+            ReleaseStatics();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetStatics();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
         }
     }
 }

@@ -664,5 +664,20 @@ namespace Frontend.View.Base
         {
             VersionManager.ResetCounter++;
         }
+
+        internal static void VersionChangeReset()
+        {
+            ResetStatics();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            InitStatics();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+        }
     }
 }

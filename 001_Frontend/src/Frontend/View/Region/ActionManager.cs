@@ -318,5 +318,12 @@ namespace Frontend.View.Region
 
             CheckMaxVisibleItems();
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

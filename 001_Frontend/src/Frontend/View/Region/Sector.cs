@@ -13,6 +13,14 @@ namespace Frontend.View.Region
 {
 	public class Sector
 	{
+		/// <summary>
+		/// Cells per sector edge (see RegionView.RegionSectorSize).
+		/// </summary>
+		public static int Size
+		{
+			get { return RegionView.RegionSectorSize; }
+		}
+
 		public event Changed<Cell,bool> CellAdded;
 		public event Changed<Cell> CellOwnerChanged;
 		public event Changed<Cell> CellRemoved;

@@ -376,5 +376,20 @@ namespace Frontend.View.TerrainDecalSystem
             }
         }
         #endregion //private functions
+
+        internal static void VersionChangeReset()
+        {
+            ReleaseStaticData();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            InitStaticData();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+        }
     }
 }

@@ -79,7 +79,7 @@ namespace SyraLin.Display.OpenGLES2
 			uint pixelVariant = (instance.AlphaMask ? 1u : 0u)
 				| ((instance.AlphaTestRef > 0.0f ? 1u : 0u) << 1)
 				| (((uint)instance.BlendMode & 7u) << 2)
-				| ((HasSeperatedAlpha(instance.Texture) ? 1u : 0u) << 5);
+				| (instance.TEXTUREALPHA << 5);
 			uint programId = (vertexVariant << 16) | pixelVariant;
 
 			if (m_Revision != instance.m_Revision)
@@ -341,6 +341,7 @@ void main()
 		internal BillboardFactory.ProgramInformation m_CurrentProgram;
 		internal uint m_CurrentProgrammVariant = uint.MaxValue;
 		internal int m_Revision;
+		internal uint TEXTUREALPHA { get { return HasSeperatedAlpha(Texture) ? 1u : 0u; } }
 
 		public BillboardInstance(BillboardFactory factory) : base(factory)
 		{

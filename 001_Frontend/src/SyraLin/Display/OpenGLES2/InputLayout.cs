@@ -66,7 +66,7 @@ namespace SyraLin.Display.OpenGLES2
 				}
 				else
 				{
-					bufferId = buffer.Id;
+					bufferId = ((Buffer)buffer).Id;
 					if (bufferId <= 0)
 						return false;
 				}

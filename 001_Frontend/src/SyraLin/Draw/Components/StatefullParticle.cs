@@ -109,7 +109,7 @@ namespace SyraLin.Draw.Components
     private ParticleAlignMode m_AlignMode;
     private Random m_Random;
 
-    public StatefullParticle(global::SyraLin.Scene.Scene scene, bool finalConstructor = true) : base(scene, null, true)
+    public StatefullParticle(Scene scene, bool finalConstructor = true) : base(scene, null, true)
     {
       // Must equal the size of ParticleVertex and the stride given to CreateDataSignature.
       m_ParticleByteSize = 48;
@@ -301,7 +301,7 @@ namespace SyraLin.Draw.Components
     public void SetTexture(string _path, bool _compressed = true, ResourceManager _resourceManager = null)
     {
       if(_resourceManager == null)
-        _resourceManager = base.m_Scene.ResourceManager;
+        _resourceManager = ((Scene)base.m_Scene).ResourceManager;
       m_Material.SetTexture(_resourceManager, _path);
     }
 

@@ -138,7 +138,7 @@ namespace SyraLin.Draw.Components
 		public void SetTexture(string path, ResourceManager resManager = null)
 		{
 			if(resManager == null)
-				resManager = m_Scene.ResourceManager;
+				resManager = ((Scene)m_Scene).ResourceManager;
 
 			m_TrailDrawable.SetTexture(path, resManager);
 		}
@@ -146,7 +146,7 @@ namespace SyraLin.Draw.Components
 		public void SetNormalTexture(string path, ResourceManager resManager = null)
 		{
 			if(resManager == null)
-				resManager = m_Scene.ResourceManager;
+				resManager = ((Scene)m_Scene).ResourceManager;
 
 			m_TrailDrawable.SetNormalTexture(path, resManager);
 		}

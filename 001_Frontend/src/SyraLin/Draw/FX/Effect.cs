@@ -113,7 +113,7 @@ namespace SyraLin.Draw.FX
 			{
 				// Each source is a loaded control that CreatePhases later casts to the Request
 				// delegate type its assignment names.
-				m_Sources[sourceIndex] = SyraLin.Control.Control.Load( reader, MasterActionContext.ProgressGetter );
+				m_Sources[sourceIndex] = SyraLin.Control.Control.Load( reader, new object[] { MasterActionContext.ProgressGetter } );
 			}
 
 			int phaseCount = reader.ReadInt32();
@@ -1813,6 +1813,84 @@ namespace SyraLin.Draw.FX
 				public float? m_fTimeBias;
 				public float? m_fClampMaxTime;
 				public bool? m_bAdditiveBlend;
+
+				/// <summary>
+				/// Reads the settings the asset stores, each as the CRC32 of the StatelessParticle
+				/// property name followed by its value, like TrailParameter. Colour and glow
+				/// samples start as the shared defaults, so Create can tell own samples by
+				/// reference.
+				/// </summary>
+				public StatelessParticleSystemParameter(BinaryReader reader, string _sBasePath)
+				{
+					m_ColorSamples = s_DefaultColorSamples;
+					m_EmissiveGlowSamples = s_DefaultEmissiveGlowSamples;
+					int length = reader.ReadInt32();
+					for (int index = 0; index < length; ++index)
+					{
+						uint propertyTag = reader.ReadUInt32();
+						if (propertyTag == Crc32.FromString("Texture"))
+						{
+							string texture = reader.ReadString();
+							if (!string.IsNullOrEmpty(texture)) m_Texture = _sBasePath + texture;
+						}
+						else if (propertyTag == Crc32.FromString("ColorSamples")) m_ColorSamples = ReadUInt32Array(reader);
+						else if (propertyTag == Crc32.FromString("EmissiveGlowSamples")) m_EmissiveGlowSamples = ReadUInt32Array(reader);
+						else if (propertyTag == Crc32.FromString("ScaleSamples"))
+						{
+							m_ScaleSamples = new float[reader.ReadInt32()];
+							for (int i = 0; i < m_ScaleSamples.Length; i++) m_ScaleSamples[i] = reader.ReadSingle();
+						}
+						else if (propertyTag == Crc32.FromString("Size")) m_Size = new Vector2(reader.ReadSingle(), reader.ReadSingle());
+						else if (propertyTag == Crc32.FromString("DepthWrite")) m_bDepthWrite = reader.ReadBoolean();
+						else if (propertyTag == Crc32.FromString("ParticleCount")) m_iParticleCount = reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("LifeTime")) m_fLifeTime = reader.ReadSingle();
+						else if (propertyTag == Crc32.FromString("DeltaPosition")) m_DeltaPosition = new Vector4(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+						else if (propertyTag == Crc32.FromString("DeltaAngle")) m_DeltaAngle = new Vector4(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+						else if (propertyTag == Crc32.FromString("AlphaTest")) m_fAlphaTest = reader.ReadSingle();
+						else if (propertyTag == Crc32.FromString("SortOrder")) m_iSortOrder = reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("SortOrderRelative")) m_SortOrderRelative = reader.ReadBoolean();
+						else if (propertyTag == Crc32.FromString("Seed")) m_iSeed = reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("TwoSided")) m_bTwoSided = reader.ReadBoolean();
+						else if (propertyTag == Crc32.FromString("Shape")) m_eShape = (Draw.Components.StatelessParticle.EShape)reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("PathMode")) m_ePathMode = (Draw.Components.StatelessParticle.EPathMode)reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("Gravity")) m_fGravity = reader.ReadSingle();
+						else if (propertyTag == Crc32.FromString("StopOnZeroVelocity")) m_bStopOnZeroVelocity = reader.ReadBoolean();
+						else if (propertyTag == Crc32.FromString("Thickness")) m_fThickness = reader.ReadSingle();
+						else if (propertyTag == Crc32.FromString("FramesPerSecond")) m_iFramesPerSecond = reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("SpriteColumns")) m_iSpriteColumns = reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("SpriteRows")) m_iSpriteRows = reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("InitialFrame")) m_iInitialFrame = reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("AnimationMode")) m_eAnimationMode = (Draw.Components.StatelessParticle.EAnimationMode)reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("AlignMode")) m_eAlignMode = (Draw.Components.StatelessParticle.EAlignMode)reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("RanodmizeHorizontalFlip")) m_bRanodmizeHorizontalFlip = reader.ReadBoolean();
+						else if (propertyTag == Crc32.FromString("RanodmizeVerticalFlip")) m_bRanodmizeVerticalFlip = reader.ReadBoolean();
+						else if (propertyTag == Crc32.FromString("EmitterScale")) m_EmitterScale = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+						else if (propertyTag == Crc32.FromString("Spread")) m_fSpread = reader.ReadSingle();
+						else if (propertyTag == Crc32.FromString("Distribution")) m_eDistribution = (Draw.Components.StatelessParticle.EDistribution)reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("Burst")) m_fBurst = reader.ReadSingle();
+						else if (propertyTag == Crc32.FromString("LifeTimeRandomness")) m_fLifeTimeRandomness = reader.ReadSingle();
+						else if (propertyTag == Crc32.FromString("SizeRandomness")) m_SizeRandomness = new Vector2(reader.ReadSingle(), reader.ReadSingle());
+						else if (propertyTag == Crc32.FromString("Color")) m_Color = new Vector4(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+						else if (propertyTag == Crc32.FromString("UsePhaseTime")) m_bUsePhaseTime = reader.ReadBoolean();
+						else if (propertyTag == Crc32.FromString("EmitterSpreadMode")) m_eEmitterSpreadMode = (Draw.Components.StatelessParticle.EEmitterSpreadMode)reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("SizeRandomnessKeepAspect")) m_bSizeRandomnessKeepAspect = reader.ReadBoolean();
+						else if (propertyTag == Crc32.FromString("ReferenceNode")) m_iReferenceNodeId = reader.ReadInt32();
+						else if (propertyTag == Crc32.FromString("TimeBias")) m_fTimeBias = reader.ReadSingle();
+						else if (propertyTag == Crc32.FromString("ClampMaxTime")) m_fClampMaxTime = reader.ReadSingle();
+						else if (propertyTag == Crc32.FromString("AdditiveBlend")) m_bAdditiveBlend = reader.ReadBoolean();
+						else
+						{
+							throw new ArgumentException("Unsupported property!");
+						}
+					}
+				}
+
+				private static uint[] ReadUInt32Array(BinaryReader reader)
+				{
+					uint[] samples = new uint[reader.ReadInt32()];
+					for (int i = 0; i < samples.Length; i++) samples[i] = reader.ReadUInt32();
+					return samples;
+				}
 
 				public static uint[] s_DefaultColorSamples;
 				public static uint[] s_DefaultEmissiveGlowSamples;

@@ -10,6 +10,8 @@ using SyraLin.Sound;
 
 namespace SyraLin.Draw.FX
 {
+    using Node = SyraLin.Scene.Node;
+
     /// <summary>
     /// Drives one loaded effect on a master node: creates its objects, plays a queue of phases,
     /// forwards property values and tears everything down. Calls made before the effect loads are

@@ -136,7 +136,7 @@ namespace SyraLin.Input.Android
             public override void OnLongPress(MotionEvent e)
             {
                 m_LongPressed = true;
-                InputManager.AddEvent(new EventTouch((int)TouchEvent.LongPress, e.GetX() * m_Parent.m_ScaleX, e.GetY() * m_Parent.m_ScaleY, e.Pressure, 0, e.EventTime));
+                InputManager.AddEvent(new EventTouch((int)TouchEvent.LongPressed, e.GetX() * m_Parent.m_ScaleX, e.GetY() * m_Parent.m_ScaleY, e.Pressure, 0, e.EventTime));
             }
 
             public override bool OnDown(MotionEvent e)
@@ -160,17 +160,17 @@ namespace SyraLin.Input.Android
             public override bool OnScaleBegin(ScaleGestureDetector detector)
             {
                 // Z carries ScaleFactor instead of pressure.
-                InputManager.AddEvent(new EventTouch((int)TouchEvent.PinchBegin, detector.FocusX * m_Parent.m_ScaleX, detector.FocusY * m_Parent.m_ScaleY, detector.ScaleFactor, 0, detector.EventTime));
+                InputManager.AddEvent(new EventTouch((int)TouchEvent.StartScale, detector.FocusX * m_Parent.m_ScaleX, detector.FocusY * m_Parent.m_ScaleY, detector.ScaleFactor, 0, detector.EventTime));
                 return true;
             }
             public override bool OnScale(ScaleGestureDetector detector)
             {
-                InputManager.AddEvent(new EventTouch((int)TouchEvent.PinchUpdate, detector.FocusX * m_Parent.m_ScaleX, detector.FocusY * m_Parent.m_ScaleY, detector.ScaleFactor, 0, detector.EventTime));
+                InputManager.AddEvent(new EventTouch((int)TouchEvent.Scale, detector.FocusX * m_Parent.m_ScaleX, detector.FocusY * m_Parent.m_ScaleY, detector.ScaleFactor, 0, detector.EventTime));
                 return true;
             }
             public override void OnScaleEnd(ScaleGestureDetector detector)
             {
-                InputManager.AddEvent(new EventTouch((int)TouchEvent.PinchEnd, detector.FocusX * m_Parent.m_ScaleX, detector.FocusY * m_Parent.m_ScaleY, detector.ScaleFactor, 0, detector.EventTime));
+                InputManager.AddEvent(new EventTouch((int)TouchEvent.EndScale, detector.FocusX * m_Parent.m_ScaleX, detector.FocusY * m_Parent.m_ScaleY, detector.ScaleFactor, 0, detector.EventTime));
             }
         }
 	}

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using FMOD.Studio;
+using RESULT = FMOD.RESULT;
 
 using SyraLin.Storage;
 
@@ -115,7 +116,7 @@ namespace SyraLin.Sound.Loading
             MemoryViewOpened memoryViewOpened = null;
             DataLoaded dataLoaded = null;
 
-            if (Manager.Instance.EngineMode == EMode.ASYNC_DATA)
+            if (Manager.Instance.EngineMode == Manager.EEngineMode.Game)
             {
                 string sourcePath = "DATA:" + _path;
 

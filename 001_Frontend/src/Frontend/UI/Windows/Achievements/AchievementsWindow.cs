@@ -2881,5 +2881,20 @@ namespace Frontend.UI.Windows.Achievements
 		private EAchievementTab m_eAchievementTabType = EAchievementTab.Base;
 		#endregion
 		#endregion
+
+		internal static void VersionChangeReset()
+		{
+			ResetStaticData();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			ResetGuideKeys();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			IncreaseResetCounter();
+		}
 	}
 }

@@ -1426,5 +1426,12 @@ namespace Frontend.UI.Windows.Alliance
 			labelProxy.Text = Numbers.Format(18 - this.m_sUserInputName.Length);
 			textBoxProxy.StartEdit();
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

@@ -482,5 +482,12 @@ namespace Frontend.UI.Windows.Alliance
     private bool m_bIsInAlliance = false;
 
     private List< POI > m_aCurrentPOIs;
+
+    /// <summary>
+    /// No static state: nothing to clear on a version change.
+    /// </summary>
+    internal static void VersionChangeReset()
+    {
+    }
   }
 }

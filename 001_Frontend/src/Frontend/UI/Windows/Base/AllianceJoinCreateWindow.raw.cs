@@ -363,6 +363,13 @@ namespace Frontend.UI.Windows.Base
 				}
 			}
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 
 }

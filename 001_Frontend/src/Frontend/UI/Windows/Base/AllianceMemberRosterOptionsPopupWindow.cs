@@ -504,5 +504,12 @@ namespace Frontend.UI.Windows.Base
             // When list items are recycled, their enabled state and text must be sent again.
             UpdateButtons();
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

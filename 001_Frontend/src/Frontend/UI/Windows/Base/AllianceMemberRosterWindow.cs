@@ -564,5 +564,12 @@ namespace Frontend.UI.Windows.Base
         }
         
         #endregion // private
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -366,5 +366,17 @@ namespace Frontend.UI.Windows.Base
             }
         }
 
+        /// <summary>
+        /// Holder of AttackBaseMissingResourcesConfirmationWindow's cached delegates for VersionManager; nothing is kept in source form.
+        /// </summary>
+        internal static class StaticState
+        {
+            /// <summary>
+            /// No static state: nothing to clear on a version change.
+            /// </summary>
+            internal static void VersionChangeReset()
+            {
+            }
+        }
     }
 }

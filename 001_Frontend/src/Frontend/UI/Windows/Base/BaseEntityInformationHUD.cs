@@ -16,6 +16,8 @@ using Magma.NUI.Proxy;
 using GameState;
 using SyraLin.Math;
 using SystemMath = System.Math;
+using Time = Frontend.UI.Util.Time;
+using Localization = SyraLin.Localization;
 
 
 #endregion
@@ -788,5 +790,12 @@ namespace Frontend.UI.Windows.Base
 		}
 
 		#endregion
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

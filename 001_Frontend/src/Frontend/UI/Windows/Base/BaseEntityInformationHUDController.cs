@@ -376,5 +376,20 @@ namespace Frontend.UI.Windows.Base
 		public static void functionBeingObfuscated() {
 		    VersionManager.ResetCounter++;
 		}
+
+		internal static void VersionChangeReset()
+		{
+			ResetUniqueCounter();
+		}
+
+		internal static void VersionChangeRestart()
+		{
+			UndoResetUniqueCounter();
+		}
+
+		internal static void VersionChangeInit()
+		{
+			functionBeingObfuscated();
+		}
 	}
 }

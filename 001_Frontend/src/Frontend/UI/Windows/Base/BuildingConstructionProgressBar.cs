@@ -14,6 +14,7 @@ using Frontend.DataExtensions;
 using SyraLin.Util;
 using Frontend.Helper;
 using Node = SyraLin.Sound.Node;
+using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {

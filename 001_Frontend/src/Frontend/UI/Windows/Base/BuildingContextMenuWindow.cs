@@ -23,6 +23,7 @@ using SimulationShared;
 using SyraLin.Sound;
 using Frontend.Sound;
 using Frontend.UI.Windows.Support;
+using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {
@@ -2069,5 +2070,12 @@ namespace Frontend.UI.Windows.Base
 		#endregion
 
 		#endregion
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

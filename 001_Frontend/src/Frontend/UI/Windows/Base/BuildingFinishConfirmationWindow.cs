@@ -12,6 +12,7 @@ using Magma.NUI.Events;
 using Magma.NUI.Proxy;
 using SyraLin.Localization;
 using SyraLin.Util;
+using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {

@@ -1911,5 +1911,18 @@ namespace Frontend.UI.Windows.Base
 			return result;
 		}
 		//END - Guided Achievement Interface Implementation
+
+		/// <summary>
+		/// Holder of BuildingInformationWindow's cached delegates for VersionManager; nothing is kept in source form.
+		/// </summary>
+		internal static class StaticState
+		{
+			/// <summary>
+			/// No static state: nothing to clear on a version change.
+			/// </summary>
+			internal static void VersionChangeReset()
+			{
+			}
+		}
 	}
 }

@@ -352,5 +352,18 @@ namespace Frontend.UI.Windows.Base
 					break;
 			}
 		}
+
+		/// <summary>
+		/// Holder of BuildingLevelUpConfirmationWindow's cached delegates for VersionManager; nothing is kept in source form.
+		/// </summary>
+		internal static class StaticState
+		{
+			/// <summary>
+			/// No static state: nothing to clear on a version change.
+			/// </summary>
+			internal static void VersionChangeReset()
+			{
+			}
+		}
 	}
 }

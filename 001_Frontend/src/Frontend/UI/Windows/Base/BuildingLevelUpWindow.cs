@@ -214,7 +214,7 @@ namespace Frontend.UI.Windows.Base
             // that reopened window just set up, including any handler it added.
             if (OnCloseWindow != null)
                 OnCloseWindow(true);
-            Achievements.AchievementController.Instance.SetCurrentAchievementDeferredConditionTrue(MDGuidedAchievement.EDeferredCondition.BuildingLevelUpWindowClosed);
+            Frontend.Achievements.AchievementController.Instance.SetCurrentAchievementDeferredConditionTrue(MDGuidedAchievement.EDeferredCondition.BuildingLevelUpWindowClosed);
 
             Clear();
         }
@@ -573,5 +573,18 @@ namespace Frontend.UI.Windows.Base
             get { return String.Format("{0}.{1}", Name, "lstUnlocks"); }
         }
         #endregion
+
+        /// <summary>
+        /// Holder of BuildingLevelUpWindow's cached delegates for VersionManager; nothing is kept in source form.
+        /// </summary>
+        internal static class StaticState
+        {
+            /// <summary>
+            /// No static state: nothing to clear on a version change.
+            /// </summary>
+            internal static void VersionChangeReset()
+            {
+            }
+        }
     }
 }

@@ -12,6 +12,7 @@ using Magma.NUI.Events;
 using Magma.NUI.Proxy;
 using SyraLin.Localization;
 using SyraLin.Util;
+using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {
@@ -437,6 +438,19 @@ namespace Frontend.UI.Windows.Base
             }
         }
         #endregion
+
+        /// <summary>
+        /// Holder of FuelRodBurnFinishConfirmationWindow's cached delegates for VersionManager; nothing is kept in source form.
+        /// </summary>
+        internal static class StaticState
+        {
+            /// <summary>
+            /// No static state: nothing to clear on a version change.
+            /// </summary>
+            internal static void VersionChangeReset()
+            {
+            }
+        }
     }
 
 

@@ -11,6 +11,7 @@ using SyraLin.Util;
 using GameState;
 using GameStaticData;
 using Node = SyraLin.Sound.Node;
+using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {

@@ -57,5 +57,18 @@ namespace Frontend.UI.Windows.Base
 		{
 			set{ m_ViewType = value;}
 		}
+
+		/// <summary>
+		/// Holder of OrderOffenseUnitConfirmationWindow's cached delegates for VersionManager; nothing is kept in source form.
+		/// </summary>
+		internal static class StaticState
+		{
+			/// <summary>
+			/// No static state: nothing to clear on a version change.
+			/// </summary>
+			internal static void VersionChangeReset()
+			{
+			}
+		}
 	}
 }

@@ -1308,5 +1308,12 @@ namespace Frontend.UI.Windows.Base
             return returnValue;
         }
         #endregion
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -2009,5 +2009,11 @@ namespace Frontend.UI.Windows.Base
 
         #endregion
 
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

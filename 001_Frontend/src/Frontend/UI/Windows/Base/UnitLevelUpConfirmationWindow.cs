@@ -12,6 +12,7 @@ using Magma.NUI.Proxy;
 using SyraLin.Localization;
 using SyraLin.Util;
 using SimulationShared;
+using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base {
     /// <summary>
@@ -749,6 +750,13 @@ namespace Frontend.UI.Windows.Base {
                     break;
                 }
             }
+        }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
         }
     }
 }

@@ -21,6 +21,7 @@ using SyraLin.Math;
 using SyraLin.Network;
 using SyraLin.Util;
 using SimulationShared;
+using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {
@@ -1025,6 +1026,13 @@ namespace Frontend.UI.Windows.Base
 				LabelProxy labelProxy3 = factory.Create<LabelProxy>($"{Name}@lblFuelRodNumber{i}");
 				labelProxy3.Text = (i + 1).ToString();
 			}
+		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
 		}
 	}
 }

@@ -24,6 +24,7 @@ using Magma.NUI.Proxy;
 using MessengerFrontend;
 using SimulationShared;
 using SimulationShared.Combat;
+using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Combat
 {
@@ -1431,6 +1432,13 @@ namespace Frontend.UI.Windows.Combat
 		MDGuidedAchievementStepConditionUIWindowOpen IAchievementDataProviderUIWindowOpen.GetUIWindowOpen()
 		{
 			return new MDGuidedAchievementStepConditionUIWindowOpen { UIWindow = MDGuidedAchievementStepConditionUIWindowOpen.EUIWindow.CombatResultWindow };
+		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
 		}
 	}
 }

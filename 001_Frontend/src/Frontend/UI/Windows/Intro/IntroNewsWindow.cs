@@ -264,5 +264,12 @@ namespace Frontend.UI.Windows.Intro
           _factory.Create<SwitchProxy>(Name + "@swtLoadingBar").CurrentIndex = 2;
         });
     }
+
+    /// <summary>
+    /// No static state: nothing to clear on a version change.
+    /// </summary>
+    internal static void VersionChangeReset()
+    {
+    }
   }
 }

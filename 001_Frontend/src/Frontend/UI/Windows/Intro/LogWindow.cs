@@ -915,5 +915,12 @@ namespace Frontend.UI.Windows.Intro
 				InputButtonVisible = !string.IsNullOrEmpty(m_sInputField);
 			}
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

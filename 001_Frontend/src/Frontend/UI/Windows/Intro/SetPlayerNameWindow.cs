@@ -24,6 +24,14 @@ namespace Frontend.UI.Windows.Intro
 			AddTemplate(_tracker, "GUI/SetPlayerNameWindow.raw.nui");
 		}
 
+		public SetPlayerNameWindow(IntroUI _introUI)
+			: base(_introUI, "GUI/SetPlayerNameWindow.raw.nui", EWindowLayer.Popup1, "", true)
+		{
+			EventHandlers[EventType.ControlClicked] = OnButtonClicked;
+			EventHandlers[EventType.TextChanged] = OnTextChanged;
+			EventHandlers[EventType.TextEditInProgress] = OnTextEditInProgress;
+		}
+
 		#region Opening and closing
 
 		public void Open()
@@ -565,5 +573,12 @@ namespace Frontend.UI.Windows.Intro
 		private bool m_bCloseable;
 
 		#endregion
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

@@ -442,5 +442,12 @@ namespace Frontend.UI.Windows.Inventory
 			}
 		}
 		#endregion
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

@@ -527,5 +527,33 @@ namespace Frontend.UI.Windows.Main
 
             return mdStepData;
         }
+
+        /// <summary>
+        /// Holder of BasicToolTip's cached delegates for VersionManager; nothing is kept in source form.
+        /// </summary>
+        internal static class StaticState
+        {
+            /// <summary>
+            /// No static state: nothing to clear on a version change.
+            /// </summary>
+            internal static void VersionChangeReset()
+            {
+            }
+        }
+
+        internal static void VersionChangeReset()
+        {
+            _ResetStaticFields();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            ResetInitialized();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+        }
     }
 }

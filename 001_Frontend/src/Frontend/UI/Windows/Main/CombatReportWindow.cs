@@ -21,6 +21,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Main
 {
@@ -966,5 +967,10 @@ namespace Frontend.UI.Windows.Main
         }
 
         #endregion
+
+        internal static void VersionChangeReset()
+        {
+            ClearSupportWindowsData();
+        }
     }
 }

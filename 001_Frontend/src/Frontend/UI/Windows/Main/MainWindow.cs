@@ -3821,5 +3821,12 @@ namespace Frontend.UI.Windows.Main
                     MainBase.ProtectionEndStep, (short)currentPlayer.GetMainBase().PlayerHqLevel);
             }
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -306,5 +306,20 @@ namespace Frontend.UI.Windows.News
                 });
             }
         }
+
+        internal static void VersionChangeReset()
+        {
+            ClearStaticFields();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            InitStaticFields();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            InitializeVersionStaticFieldsAt();
+        }
     }
 }

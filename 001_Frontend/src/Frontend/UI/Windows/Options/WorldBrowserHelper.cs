@@ -61,5 +61,12 @@ namespace Frontend.UI.Windows.Options
 			}
 			return aPlayerServer;
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

@@ -21,6 +21,7 @@ using Frontend.Helper;
 using Frontend.UI.Util;
 using Frontend.View;
 using Frontend.DataExtensions;
+using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Region
 {
@@ -1274,6 +1275,13 @@ namespace Frontend.UI.Windows.Region
 
 			SwitchProxy swtSendMessageBtn = factory.Create<SwitchProxy>(string.Format("{0}@swtBtnSendMessageVisible", Name));
 			swtSendMessageBtn.CurrentIndex = 0;
+		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
 		}
 	}
 }

@@ -324,5 +324,12 @@ namespace Frontend.UI.Windows.Region
                 m_CollectedRewards = null;
             }   
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -1453,5 +1453,12 @@ namespace Frontend.UI.Windows.Region
                 m_RectConsumableRewardItem = Matrix3x2.TransformRect(sizeEventData.NodeToScreenMatrix, sizeEventData.BoundingRectLocal);
             }
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -1,3 +1,4 @@
+using Time = Frontend.UI.Util.Time;
 namespace Frontend.UI.Windows.Region
 {
     using Frontend;
@@ -730,5 +731,10 @@ namespace Frontend.UI.Windows.Region
             s_fcSetSharedChannelEnd = null;
         }
         #endregion Methods
+
+        internal static void VersionChangeReset()
+        {
+            ResetSharedChannelEndCallback();
+        }
     }
 }

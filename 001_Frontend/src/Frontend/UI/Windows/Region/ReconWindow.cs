@@ -23,7 +23,7 @@ namespace Frontend.UI.Windows.Region
         /// <summary>
         /// Display and cost data for one scan setting, built once per SetItemData call.
         /// </summary>
-        private class ScanItem
+        internal class ScanItem
         {
             public string LocalizedTitle;
             public string LocalizedSaleText;
@@ -113,6 +113,13 @@ namespace Frontend.UI.Windows.Region
                     throw new Exception("Resource checks support only one cost per item");
                 }
             }
+
+            /// <summary>
+            /// No static state: nothing to clear on a version change.
+            /// </summary>
+            internal static void VersionChangeReset()
+            {
+            }
         };
 
         /// <summary>
@@ -192,7 +199,7 @@ namespace Frontend.UI.Windows.Region
 
             // make sure the achievements know that this window is opened
             AchievementController.Instance.RegisterDataProvider(this);
-            AchievementController.Instance.UpdateCurrentAchievement(isInitialLoading: false);
+            AchievementController.Instance.UpdateCurrentAchievement(false);
 
             // force click?
             TrySetForceClickMode();
@@ -243,7 +250,7 @@ namespace Frontend.UI.Windows.Region
                 BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
 
                 AchievementController.Instance.DeregisterDataProvider(this);
-                AchievementController.Instance.UpdateCurrentAchievement(isInitialLoading: false);
+                AchievementController.Instance.UpdateCurrentAchievement(false);
 
                 if (DataManager.OwnPlayer != null)
                 {
@@ -574,7 +581,7 @@ namespace Frontend.UI.Windows.Region
         void IBtnBackBehaviour.OnBtnBackPressed()
         {
             Close();
-            AchievementController.Instance.UpdateCurrentAchievement(isInitialLoading: false);
+            AchievementController.Instance.UpdateCurrentAchievement(false);
         }
 
         /// <summary>
@@ -602,7 +609,7 @@ namespace Frontend.UI.Windows.Region
             if (_eventProperties.SourcePath.Contains("btnClose"))
             {
                 Close();
-                AchievementController.Instance.UpdateCurrentAchievement(isInitialLoading: false);
+                AchievementController.Instance.UpdateCurrentAchievement(false);
             }
             else if (_eventProperties.SourcePath.Contains("btnView"))
             {
@@ -612,7 +619,7 @@ namespace Frontend.UI.Windows.Region
                     m_dItemStates[index] = state;
 
                     SetItemState(index, state);
-                    AchievementController.Instance.UpdateCurrentAchievement(isInitialLoading: false);
+                    AchievementController.Instance.UpdateCurrentAchievement(false);
                 }
             }
             else if (_eventProperties.SourcePath.Contains("btnBack"))
@@ -623,7 +630,7 @@ namespace Frontend.UI.Windows.Region
                     m_dItemStates[index] = state;
 
                     SetItemState(index, state);
-                    AchievementController.Instance.UpdateCurrentAchievement(isInitialLoading: false);
+                    AchievementController.Instance.UpdateCurrentAchievement(false);
                 }
             }
             else if (_eventProperties.SourcePath.Contains("btnBuy"))
@@ -808,7 +815,7 @@ namespace Frontend.UI.Windows.Region
             }
             if (result.CommandResult == (byte)ESimulationErrorCode.Success)
             {
-                AchievementController.Instance.UpdateCurrentAchievement(isInitialLoading: false);
+                AchievementController.Instance.UpdateCurrentAchievement(false);
 
                 Close();
                 UI.View.PlayItemScanEffect();
@@ -931,7 +938,7 @@ namespace Frontend.UI.Windows.Region
             }
 
             // update achievements
-            AchievementController.Instance.UpdateCurrentAchievement(isInitialLoading: false);
+            AchievementController.Instance.UpdateCurrentAchievement(false);
             TrySetAchievementForceClickEnabledState(false);
         }
 
@@ -952,7 +959,7 @@ namespace Frontend.UI.Windows.Region
             if (_eventProperties.SourcePath.Contains("btnClose"))
             {
                 Close();
-                AchievementController.Instance.UpdateCurrentAchievement(isInitialLoading: false);
+                AchievementController.Instance.UpdateCurrentAchievement(false);
             }
             else if (_eventProperties.SourcePath.Contains("btnView"))
             {
@@ -962,7 +969,7 @@ namespace Frontend.UI.Windows.Region
                     m_dItemStates[index] = state;
 
                     SetItemState(index, state);
-                    AchievementController.Instance.UpdateCurrentAchievement(isInitialLoading: false);
+                    AchievementController.Instance.UpdateCurrentAchievement(false);
                 }
             }
             else if (_eventProperties.SourcePath.Contains("btnBack"))
@@ -973,7 +980,7 @@ namespace Frontend.UI.Windows.Region
                     m_dItemStates[index] = state;
 
                     SetItemState(index, state);
-                    AchievementController.Instance.UpdateCurrentAchievement(isInitialLoading: false);
+                    AchievementController.Instance.UpdateCurrentAchievement(false);
                 }
             }
             else if (_eventProperties.SourcePath.Contains("btnBuy"))

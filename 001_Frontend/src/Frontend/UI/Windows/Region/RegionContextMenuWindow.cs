@@ -38,6 +38,7 @@ using SimulationShared.Combat;
 using SimulationShared.Support;
 using EOwnerType = SimulationShared.TerritoryCalculator.EOwnerType;
 using ETargetType = SimulationShared.Combat.CombatSetup.ETargetType;
+using Time = Frontend.UI.Util.Time;
 
 
 namespace Frontend.UI.Windows.Region
@@ -2655,12 +2656,12 @@ namespace Frontend.UI.Windows.Region
 
             // Achievement UI updates are paused until the reply arrives. If the reply never comes,
             // they stay paused.
-            Achievements.AchievementController.Instance.IgnoreUIUpdates = true;
+            Frontend.Achievements.AchievementController.Instance.IgnoreUIUpdates = true;
             m_RegionTargetInfoCommand = null;
             DataManager.GameStateCommand(_async => { m_RegionTargetInfoCommand = DataManager.GameStateChannel.BeginGetRegionTargetInfo(_baseId, (byte)_targetType, _async, null); }, //Begin
                                          _async =>
                                          {
-                                             Achievements.AchievementController.Instance.IgnoreUIUpdates = false;
+                                             Frontend.Achievements.AchievementController.Instance.IgnoreUIUpdates = false;
                                              GameStateServer.RegiontargetInfoResult res = DataManager.GameStateChannel.EndGetRegionTargetInfo(_async);
 
                                              // Replies for a target that has since changed, or for
@@ -3502,12 +3503,12 @@ namespace Frontend.UI.Windows.Region
         /// </summary>
         private void UpdateTargetInfo_V0(long _baseId, ETargetType _targetType)
         {
-            Achievements.AchievementController.Instance.IgnoreUIUpdates = true;
+            Frontend.Achievements.AchievementController.Instance.IgnoreUIUpdates = true;
             m_RegionTargetInfoCommand = null;
             DataManager.GameStateCommand(_async => { m_RegionTargetInfoCommand = DataManager.GameStateChannel.BeginGetRegionTargetInfo(_baseId, (byte)_targetType, _async, null); }, //Begin
                                             _async =>
                                             {
-                                                Achievements.AchievementController.Instance.IgnoreUIUpdates = false;
+                                                Frontend.Achievements.AchievementController.Instance.IgnoreUIUpdates = false;
                                                 GameStateServer.RegiontargetInfoResult res = DataManager.GameStateChannel.EndGetRegionTargetInfo(_async);
 
                                                 if (IsOpen && m_iTargetBaseId == _baseId)

@@ -11,6 +11,7 @@ using SyraLin.Util;
 using Frontend.DataExtensions;
 using Frontend.UI.Util;
 using Frontend.Data;
+using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Region
 {

@@ -641,5 +641,12 @@ namespace Frontend.UI.Windows.Region
                 lbl.Text = Localization.TranslateFormat("x{0}", _impactedPoiForts);
             }
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

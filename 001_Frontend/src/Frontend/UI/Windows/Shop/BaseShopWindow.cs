@@ -1254,5 +1254,25 @@ namespace Frontend.UI.Windows.Shop
 			m_TabBar.Init();
 			m_TabBar.ActiveTabChanged += OnActiveTabChanged;
 		}
+
+		/// <summary>
+		/// Holder of BaseShopWindow's cached delegates for VersionManager; nothing is kept in source form.
+		/// </summary>
+		internal static class StaticState
+		{
+			/// <summary>
+			/// No static state: nothing to clear on a version change.
+			/// </summary>
+			internal static void VersionChangeReset()
+			{
+			}
+		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

@@ -580,5 +580,25 @@ namespace Frontend.UI.Windows.Shop
         /// -1 marks no selection; UpdateLayout then finds no item and shows zero cost and hours.
         /// </summary>
         private int m_iCurrentSelectedStorageItemId = -1;
+
+        /// <summary>
+        /// Holder of CapacityShopWindow's cached delegates for VersionManager; nothing is kept in source form.
+        /// </summary>
+        internal static class StaticState
+        {
+            /// <summary>
+            /// No static state: nothing to clear on a version change.
+            /// </summary>
+            internal static void VersionChangeReset()
+            {
+            }
+        }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

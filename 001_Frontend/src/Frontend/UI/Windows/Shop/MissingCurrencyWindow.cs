@@ -307,5 +307,12 @@ namespace Frontend.UI.Windows.Shop
 				break;
 			}
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

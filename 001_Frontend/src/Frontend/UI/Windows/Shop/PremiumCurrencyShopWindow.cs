@@ -501,5 +501,12 @@ namespace Frontend.UI.Windows.Shop
             }
         }
         #endregion
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

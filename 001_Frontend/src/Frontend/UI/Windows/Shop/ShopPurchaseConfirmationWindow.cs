@@ -459,5 +459,12 @@ namespace Frontend.UI.Windows.Shop
                 }
             });
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -1939,5 +1939,12 @@ namespace Frontend.UI.Windows.Support
 		{
 			Close(false);
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

@@ -444,5 +444,12 @@ namespace Frontend.UI.Windows.Support
             Unknown,
             OtherAlliance
         }
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

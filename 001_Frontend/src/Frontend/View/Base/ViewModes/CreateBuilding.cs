@@ -643,5 +643,12 @@ namespace Frontend.View.Base.ViewModes
             set { m_PremiumSpendingLimit = value; }
         }
         #endregion
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -1511,5 +1511,20 @@ namespace Frontend.View.Base.VisEntities
     {
       VersionManager.ResetCounter++;
     }
+
+    internal static void VersionChangeReset()
+    {
+      ClearBuildingCells();
+    }
+
+    internal static void VersionChangeRestart()
+    {
+      InitBuildingCells();
+    }
+
+    internal static void VersionChangeInit()
+    {
+      IncrementResetCounter();
+    }
   }
 }

@@ -235,5 +235,12 @@ namespace Frontend.View.Base.VisEntities
 			return null;
 		}
 		
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

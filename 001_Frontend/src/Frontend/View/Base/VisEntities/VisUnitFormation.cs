@@ -170,5 +170,12 @@ namespace Frontend.View.Base.VisEntities
 			}
 		}
 		#endregion
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

@@ -242,5 +242,12 @@ namespace Frontend.View.Combat.Effects
 			
 			return false;
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

@@ -344,5 +344,20 @@ namespace Frontend.View.Combat.Effects
             VersionManager.ResetCounter++;
         }
         #endregion
+
+        internal static void VersionChangeReset()
+        {
+            fpb();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            fpc();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            fpd();
+        }
     }
 }

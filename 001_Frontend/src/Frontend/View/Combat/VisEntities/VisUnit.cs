@@ -1436,7 +1436,7 @@ namespace Frontend.View.Combat.VisEntities
 		/// Holds the unit's projectile bursts, hands out the next loaded one and reloads spent ones
 		/// when their time comes.
 		/// </summary>
-		private class ProjectileBurstManager
+		internal class ProjectileBurstManager
 		{
 			private int m_CurrentIndex;
 			private List<ProjectileBurst> m_Burst = new List<ProjectileBurst>();
@@ -1520,6 +1520,13 @@ namespace Frontend.View.Combat.VisEntities
 				int index = _rnd.Next(bursts.Length);
 				return bursts[index].GetAllProjectiles();
 			}
+
+			/// <summary>
+			/// No static state: nothing to clear on a version change.
+			/// </summary>
+			internal static void VersionChangeReset()
+			{
+			}
 		}
 
 		/// <summary>
@@ -1588,6 +1595,13 @@ namespace Frontend.View.Combat.VisEntities
 				
 				return lstProjectile;
 			}
+		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
 		}
 	}
 }

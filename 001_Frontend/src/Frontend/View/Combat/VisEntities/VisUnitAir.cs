@@ -214,5 +214,11 @@ namespace Frontend.View.Combat.VisEntities
 			Rotation = m_InitialRotation * Quaternion.FromRotationX( MathTools.DegreesToRadians( moveFactor * -15.0f ) );
 		}
 
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

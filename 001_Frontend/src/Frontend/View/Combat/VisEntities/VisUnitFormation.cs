@@ -596,5 +596,12 @@ namespace Frontend.View.Combat.VisEntities
 				current.VisUnit.PlayHitAnimationOnce();
 			}
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

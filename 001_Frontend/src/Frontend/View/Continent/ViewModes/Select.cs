@@ -71,5 +71,12 @@ namespace Frontend.View.Continent.ViewModes
 		#endregion
 
 		public static void frf() { }
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

@@ -141,5 +141,12 @@ namespace Frontend.View.Region.Effects
 				RePosition(_effect, _sourceNode);
 			});
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

@@ -138,5 +138,12 @@ namespace Frontend.View.Region.Markers {
         }
       }
     }
+
+    /// <summary>
+    /// No static state: nothing to clear on a version change.
+    /// </summary>
+    internal static void VersionChangeReset()
+    {
+    }
   }
 }

@@ -24,6 +24,8 @@ using Frontend.UI.Util;
 
 
 using SyraLin.Network;
+using Time = Frontend.UI.Util.Time;
+using Localization = SyraLin.Localization;
 
 namespace Frontend.View.Region.ViewModes
 {

@@ -162,5 +162,13 @@ namespace Frontend.View.Region.ViewModes
         {
 
         }
+
+        /// <summary>
+        /// A version change puts the static fields back to their initial values.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+            s_Size = default;
+        }
     }
 }

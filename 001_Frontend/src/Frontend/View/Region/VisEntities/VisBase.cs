@@ -585,5 +585,20 @@ namespace Frontend.View.Region.VisEntities
         {
             VersionManager.ResetCounter++;
         }
+
+        internal static void VersionChangeReset()
+        {
+            ResetStatics();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+            InitializeStatics();
+        }
+
+        internal static void VersionChangeInit()
+        {
+            IncrementResetCounter();
+        }
     }
 }

@@ -307,5 +307,10 @@ namespace Frontend.View.Region.VisEntities
             SUPPORT_BACKDROP_SIZE_X = 0f;
             s_fFontSize = 0f;
         }
+
+        internal static void VersionChangeReset()
+        {
+            CleanupStatic();
+        }
     }
 }

@@ -281,7 +281,7 @@ namespace Frontend.View.Region.VisEntities
                     m_StateEffect = new VisEffect(View.Scene, View.SoundScene, effectPath, new List<Node>() { Node });
                     // Scheduling the prepare phase for int.MaxValue keeps the effect running until
                     // the state changes.
-                    m_StateEffect.SchedulePhase(Frontend.View.CRCs.Effect.PhasePrepare, int.MaxValue);
+                    m_StateEffect.SchedulePhase(Frontend.CRCs.Effect.PhasePrepare, int.MaxValue);
                 }
             }
         }

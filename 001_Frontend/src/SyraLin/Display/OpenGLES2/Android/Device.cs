@@ -29,6 +29,21 @@ namespace SyraLin.Display.OpenGLES2.Android
             protected IntPtr              m_Context;
 
             /// <summary>
+            /// A 1x1 pbuffer and an ES2 context sharing objects with the master context, so a
+            /// thread without a current context can create GL resources.
+            /// </summary>
+            public ResourceCreationContext(Device device)
+            {
+                m_Device = device;
+                int[] configAttributes = { 0x3033 /*SURFACE_TYPE*/, 0x0001 /*PBUFFER_BIT*/, 0x3040 /*RENDERABLE_TYPE*/, 0x0004 /*OPENGL_ES2_BIT*/, 0x3038 /*NONE*/ };
+                IntPtr[] configs = new IntPtr[1];
+                int count;
+                Device.eglChooseConfig(device.m_MasterDisplay, configAttributes, configs, 1, out count);
+                m_Surface = Device.eglCreatePbufferSurface(device.m_MasterDisplay, configs[0], new int[] { 0x3057 /*WIDTH*/, 1, 0x3056 /*HEIGHT*/, 1, 0x3038 });
+                m_Context = Device.eglCreateContext(device.m_MasterDisplay, configs[0], device.m_MasterContext, new int[] { 0x3098 /*CONTEXT_CLIENT_VERSION*/, 2, 0x3038 });
+            }
+
+            /// <summary>
             /// Binds this context with the same surface for draw and read on the display captured
             /// by InitEGL, so InitEGL must have run before any secondary context is activated.
             /// </summary>
@@ -149,8 +164,9 @@ namespace SyraLin.Display.OpenGLES2.Android
             eglCreateImageKHR  = (EGLCreateImageKHR)Marshal.GetDelegateForFunctionPointer(eglGetProcAddress("eglCreateImageKHR"), typeof(EGLCreateImageKHR));
             eglDestroyImageKHR = (EGLDestroyImageKHR)Marshal.GetDelegateForFunctionPointer(eglGetProcAddress("eglDestroyImageKHR"), typeof(EGLDestroyImageKHR));
 
-            var sync64_1       = (GetSystemTimeFrequencyNV)Marshal.GetDelegateForFunctionPointer(eglGetProcAddress("eglGetSystemTimeFrequencyNV"), typeof(GetSystemTimeFrequencyNV));
-            var sync64_2       = (GetSystemTimeNV)Marshal.GetDelegateForFunctionPointer(eglGetProcAddress("eglGetSystemTimeNV"), typeof(GetSystemTimeNV));
+            IntPtr sync64_1Ptr = eglGetProcAddress("eglGetSystemTimeFrequencyNV"), sync64_2Ptr = eglGetProcAddress("eglGetSystemTimeNV");
+            var sync64_1       = sync64_1Ptr == IntPtr.Zero ? null : (GetSystemTimeFrequencyNV)Marshal.GetDelegateForFunctionPointer(sync64_1Ptr, typeof(GetSystemTimeFrequencyNV));
+            var sync64_2       = sync64_2Ptr == IntPtr.Zero ? null : (GetSystemTimeNV)Marshal.GetDelegateForFunctionPointer(sync64_2Ptr, typeof(GetSystemTimeNV));
 
             // The NV timer extensions may be absent, so they are called only when both entry
             // points were resolved.

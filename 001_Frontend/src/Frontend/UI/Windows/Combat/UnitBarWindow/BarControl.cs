@@ -207,5 +207,18 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
                 return string.Format("{0}.{1}", m_wndParent.Name, NODE_PATHS_BARS[m_iBarId]);
             }
         }
+
+        /// <summary>
+        /// Holder of BarControl's cached delegates for VersionManager; nothing is kept in source form.
+        /// </summary>
+        internal static class StaticState
+        {
+            /// <summary>
+            /// No static state: nothing to clear on a version change.
+            /// </summary>
+            internal static void VersionChangeReset()
+            {
+            }
+        }
     }
 }

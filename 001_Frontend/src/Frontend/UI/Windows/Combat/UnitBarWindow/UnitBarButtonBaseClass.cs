@@ -453,5 +453,11 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
         #endregion
         #endregion
 
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
     }
 }

@@ -865,5 +865,25 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
 			}
 		}
 		#endregion
+
+		/// <summary>
+		/// Holder of UnitBarCombatWindow's cached delegates for VersionManager; nothing is kept in source form.
+		/// </summary>
+		internal static class StaticState
+		{
+			/// <summary>
+			/// No static state: nothing to clear on a version change.
+			/// </summary>
+			internal static void VersionChangeReset()
+			{
+			}
+		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

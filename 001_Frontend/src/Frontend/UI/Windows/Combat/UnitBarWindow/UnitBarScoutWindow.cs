@@ -15,6 +15,7 @@ using Frontend.View.Base.VisEntities;
 using Frontend.UI.Windows.Main;
 using Frontend.Data.Story;
 using SimulationShared;
+using NuiManager = Magma.NUI.NuiManager;
 
 namespace Frontend.UI.Windows.Combat.UnitBarWindow
 {
@@ -898,6 +899,13 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
 			Active,
 			Execute,
 			Done
+		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
 		}
 	}
 }

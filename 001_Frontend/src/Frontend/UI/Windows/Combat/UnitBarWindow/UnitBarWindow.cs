@@ -1462,6 +1462,11 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
         #endregion
 
        
+
+        internal static void VersionChangeReset()
+        {
+            ResetStaticBarSetup();
+        }
     }
 
 }

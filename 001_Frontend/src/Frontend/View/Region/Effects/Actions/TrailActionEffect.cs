@@ -271,5 +271,20 @@ namespace Frontend.View.Region.Effects.Actions {
         }
 
         #endregion
+
+        /// <summary>
+        /// No static state: nothing to clear on a version change.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+        }
+
+        internal static void VersionChangeRestart()
+        {
+        }
+
+        internal static void VersionChangeInit()
+        {
+        }
     }
 }

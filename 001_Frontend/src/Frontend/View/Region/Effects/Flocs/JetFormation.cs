@@ -1,3 +1,4 @@
+using Frontend.ExtensionMethods;
 namespace Frontend.View.Region.Effects.Flocs {
     /// <summary>
     /// A formation of jets that follows an auto-pilot path across the map and is removed once the

@@ -265,6 +265,13 @@ namespace Frontend.View.Region.Effects.SuperWeapons
             #region Variables
             List<float> m_Times = new List<float>();
             #endregion
+
+            /// <summary>
+            /// No static state: nothing to clear on a version change.
+            /// </summary>
+            internal static void VersionChangeReset()
+            {
+            }
         }
         #endregion
 
@@ -279,5 +286,21 @@ namespace Frontend.View.Region.Effects.SuperWeapons
         private Vector3 m_TargetPosition;
         private VisEffect m_ShockwaveEffect;
         #endregion
+
+        /// <summary>
+        /// A version change puts the static fields back to their initial values.
+        /// </summary>
+        internal static void VersionChangeReset()
+        {
+            m_AllExplosions = new Dictionary<int, Explosion>();
+        }
+
+        internal static void VersionChangeRestart()
+        {
+        }
+
+        internal static void VersionChangeInit()
+        {
+        }
     }
 }

@@ -431,5 +431,12 @@ namespace Frontend.View.Region.Effects.SuperWeapons
 		{
 			get { return m_WarningEffects.Values.Any(e => e.Type == TargetEffect.EType.OwnAlliance); }
 		}
+
+		/// <summary>
+		/// No static state: nothing to clear on a version change.
+		/// </summary>
+		internal static void VersionChangeReset()
+		{
+		}
 	}
 }

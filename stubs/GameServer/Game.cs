@@ -1,0 +1,957 @@
+// Stand-in for the game's servers: one world in memory (one player with a main base, its buildings,
+// resources, research, the shop catalog, server info and world config), the game RPCs and the chat.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GameServer
+{
+	public class Game
+	{
+		#region Ids and rules (master data ids must match Binary/MasterData.bin, GameStaticData)
+		public const long AccountId = 1, ServerId = 1, PlayerId = 1, BaseId = 1;
+		public const string AuthToken = "token-1";
+		public const int BinaryVersion = 68470;
+		public static readonly int AssetVersion = int.Parse(Environment.GetEnvironmentVariable("GAMESERVER_ASSET_VERSION") ?? "1");
+		const int c_ShopCatalogId = 2;
+		const short c_FTUEComplete = 10000;                // EFTUEProgress.FTUEComplete
+		const int c_StepMs = 1000;                         // Time.Interval
+		const int c_MDHeadquarters = 1;                    // MDBuilding ids
+		const int c_MDGrindCollector = 2, c_MDProgressCollector = 3, c_MDCoolantCollector = 4;
+
+		/// <summary>Per MDBuilding id: produced resource, production per step, storage, Grind cost and build seconds per level.</summary>
+		static readonly Dictionary<int, Rule> s_Rules = new Dictionary<int, Rule>
+		{
+			{ c_MDHeadquarters, new Rule(null, 0, 0, 500, 60) },
+			{ c_MDGrindCollector, new Rule("Grind", 1, 1000, 100, 10) },
+			{ c_MDProgressCollector, new Rule("Progress", 0.5, 500, 100, 10) },
+			{ c_MDCoolantCollector, new Rule("Coolant", 0.2, 200, 150, 20) },
+		};
+		static readonly Rule s_DefaultRule = new Rule(null, 0, 0, 100, 10);
+		const int c_ResearchCost = 100, c_ResearchSeconds = 30; // Progress cost and seconds per research level
+		static readonly string[] s_Resources = { "Coolant", "Grind", "Progress", "Speedup", "CommandPoint", "SupportPoint" };
+
+		// Premium packs of the shop catalog (ShopItem: id, native store product id, currency granted).
+		static readonly string[][] s_ShopItems = { new[] { "premium_small", "premium_small", "500" }, new[] { "premium_large", "premium_large", "3000" } };
+
+		static readonly bool s_Log = Environment.GetEnvironmentVariable("GAMESERVER_LOG") == "1";
+		const int c_Success = 0, c_Fail = 1, c_InvalidArguments = 2, c_NotEnoughResources = 29, c_ReceiptVerificationError = 32;
+		#endregion
+
+		#region RPC ids (GameStateMaster, MessengerMaster) and events
+		enum Rpc : uint
+		{
+			GetServerVersions = 3795326707, CheckStatus = 1413620658, SetAuthToken = 1916106014, FetchGameState = 3268974236,
+			BatchGameStateTracker = 2782975479, BatchOwnerMapTracker = 2460138264, BatchRegionMapTracker = 3295891324,
+			BatchRegionActionMapTracker = 1696475496, BatchContinentMapTracker = 3131600516,
+			CreatePlayer = 3385018645, PlayerNameSuggest = 1941171054, PlayerRemoveIsNewCreatedNotification = 346625051,
+			BuildingCreate = 3357415893, BuildingUpgrade = 982263417, BuildingFinish = 575413923, BuildingCancel = 3275728136,
+			BuildingMove = 1324254314, BuildingCollect = 2828519717, BuildingRemoveIsNewCreatedNotification = 1136857591,
+			BuildingRemoveSparklingNew = 4213661428, LevelUpgrade = 3406419121, LevelUpgradeCancel = 469727670,
+			LevelUpgradeFinish = 1535517399, UpgradeLevelRemoveSparklingNew = 2118728823, BaseMove = 156226338,
+			StartCombat = 3900207740, IAPTransaction = 2516057600,
+			ClientReady = 3826355533, SendMessage = 3898804822, GetAllChannelMessages = 4240407213,
+			CreateConversationChannel = 2186892281, CreateGroupChannel = 2133632759, AddParticipantToGroupChannel = 1219599057,
+			LeaveChannel = 2788356919, StartViewingChannel = 1802866115, ChangeChannelName = 3564801514,
+			AddPlayerRelation = 553670590, RemovePlayerRelation = 3392384092,
+		}
+
+		const uint c_GameConnected = 164313633, c_GameStateUpdate = 1114636087, c_UserUpdate = 2729178818;
+		const uint c_NewChannel = 2649932350, c_LeftChannel = 1123371853, c_ChannelDataChanged = 67698645, c_NewMessage = 1176100752,
+			c_NewParticipant = 2448075783, c_StartSession = 303319766, c_PlayerRelationAdded = 977916803, c_PlayerRelationRemoved = 2117302142;
+		const uint c_RemoveBuildings = 0x991E9BFE;
+
+		/// <summary>
+		/// Default replies of the other calls (rpc-table.tsv; result layouts of GameStateServer.Parse.cs
+		/// and ChatXml.cs): P presence, i int32, l int64, s int16, b byte/bool, d double, S string,
+		/// A empty array, N null, T DateTime, - nothing. Calls not listed return int 0 (Success).
+		/// </summary>
+		static readonly Dictionary<uint, string> s_Defaults = new Dictionary<uint, string>
+		{
+			{ 3728510841, "-" }, { 2247882697, "-" }, { 4152841850, "-" }, { 3482818380, "-" }, { 3826355533, "-" },
+			{ 3268974236, "N" }, { 376069850, "N" }, { 2198878778, "S" },
+			{ 3801523310, "PiiiA" }, { 1224972200, "PiiiA" }, { 3640077649, "Pdd" }, { 2417889176, "PiAA" },
+			{ 62115826, "PiPiAAllSSssssbbbSliibl" }, { 485688341, "PillSSbSb" }, { 271082195, "PiSbibbbbA" },
+			{ 4261420983, "PiSbibbbbA" }, { 89857051, "PiNSlSS" }, { 3967577002, "PiNSlSS" }, { 521205346, "PiA" },
+			{ 768609892, "PiA" }, { 2991358594, "Pibbill" }, { 2287963463, "PilsblSibllllbb" }, { 527957732, "Pi" },
+			{ 1647508149, "PiAAssssbb" }, { 1957835134, "PiAAssssbb" }, { 791536334, "PiAAssssbb" }, { 883986499, "PiA" },
+			{ 2917105184, "PiA" }, { 4060017839, "PiA" }, { 4529177, "PiA" }, { 554295965, "PA" }, { 3459790682, "PA" },
+			{ 1777846294, "A" }, { 4240407213, "A" }, { 2186892281, "Pil" }, { 2133632759, "Pil" }, { 1802866115, "PiT" },
+		};
+		#endregion
+
+		class Rule
+		{
+			public string Resource;
+			public double PerStep, Storage;
+			public int Cost, Seconds;
+
+			public Rule(string resource, double perStep, double storage, int cost, int seconds)
+			{
+				Resource = resource; PerStep = perStep; Storage = storage; Cost = cost; Seconds = seconds;
+			}
+		}
+
+		class Res
+		{
+			public double Amount, Storage, Delta;
+			public long Step;
+
+			public double Value(long step)
+			{
+				return Math.Min(Amount + (step - Step) * Delta, Math.Max(Storage, Amount));
+			}
+		}
+
+		class Building
+		{
+			public long Id, BuildStartStep = -1, ResourceStep;
+			public int Coord, MDBuildingId;
+			public short UpgradeLevel = 1;
+			public double ResourceAmount;
+			public bool IsConstructionRunning, SparklingNew, IsNewCreatedNotification;
+
+			public Rule Rule { get { return s_Rules.TryGetValue(MDBuildingId, out Rule r) ? r : s_DefaultRule; } }
+		}
+
+		class LevelUpgrade
+		{
+			public long Id, ResearchStartStep = -1;
+			public int UpgradeIdAndType;
+			public short UpgradeLevel;
+			public bool SparklingNew;
+		}
+
+		class Channel
+		{
+			public long Id, OwnerId;
+			public string Name;
+			public byte Type;
+			public DateTime Created = DateTime.UtcNow;
+			public List<long> Participants = new List<long>();
+			public List<Message> Messages = new List<Message>();
+		}
+
+		class Message
+		{
+			public long Id, ChannelId, SenderId;
+			public string Content;
+			public DateTime SendTime = DateTime.UtcNow;
+		}
+
+		readonly Server m_Server;
+		readonly object m_Lock = new object();
+		readonly DateTime m_ZeroStepTime = DateTime.UtcNow.AddDays(-1);
+		readonly Dictionary<string, Res> m_Resources = new Dictionary<string, Res>();
+		readonly Dictionary<int, Building> m_Buildings = new Dictionary<int, Building>();
+		readonly Dictionary<int, LevelUpgrade> m_UpgradeLevels = new Dictionary<int, LevelUpgrade>();
+		readonly Dictionary<long, Channel> m_Channels = new Dictionary<long, Channel>();
+		readonly Dictionary<long, byte> m_Relations = new Dictionary<long, byte>();
+		string m_Name = "Commander";
+		bool m_IsNewCreatedNotification = true;
+		uint m_Position = (100u << 16) | 100u;
+		long m_Premium = 500, m_NextId = 100;
+
+		public Game(Server server)
+		{
+			m_Server = server;
+			long step = Step;
+			foreach (string name in s_Resources)
+				m_Resources[name] = new Res { Amount = 1000, Storage = 5000, Step = step };
+			AddBuilding(c_MDHeadquarters, 10, 10);
+			AddBuilding(c_MDGrindCollector, 16, 10);
+			AddBuilding(c_MDProgressCollector, 10, 16);
+			AddBuilding(c_MDCoolantCollector, 16, 16);
+			m_Channels[1] = new Channel { Id = 1, Name = "Global", Type = 0, Participants = { PlayerId } };
+		}
+
+		long Step { get { return (long)(DateTime.UtcNow - m_ZeroStepTime).TotalMilliseconds / c_StepMs; } }
+
+		short HqLevel { get { return m_Buildings.Values.Where(b => b.MDBuildingId == c_MDHeadquarters).Select(b => b.UpgradeLevel).DefaultIfEmpty((short)1).Max(); } }
+
+		Building AddBuilding(int md, int x, int y)
+		{
+			var b = new Building { Id = m_NextId++, MDBuildingId = md, Coord = (x << 16) | (y & 0xFFFF), ResourceStep = Step };
+			m_Buildings[b.Coord] = b;
+			return b;
+		}
+
+		#region Requests
+		public void OnRequest(Session s, byte[] data)
+		{
+			byte flags = data[0];
+			if ((flags & 0x01) == 0)
+				return;
+			var r = new R(data, (flags & 0x02) != 0 ? 5 : 1);
+			uint requestId = r.UInt();
+			uint method = r.UInt();
+			if (s_Log)
+				Console.WriteLine("rpc " + (Rpc)method);
+			var w = new W();
+			lock (m_Lock)
+			{
+				try
+				{
+					if (!Handle(s, (Rpc)method, r, w))
+						WriteDefault(w, s_Defaults.TryGetValue(method, out string layout) ? layout : "i");
+				}
+				catch (Exception e)
+				{
+					Console.WriteLine("request {0}: {1}", method, e.Message);
+					w = new W();
+					string failed = s_Defaults.TryGetValue(method, out string layout) ? layout : "i";
+					int at = failed.IndexOf('i');
+					WriteDefault(w, at < 0 ? failed : failed.Remove(at, 1).Insert(at, "f"));
+				}
+				s.Reply(requestId, w.ToArray());
+				AfterReply(s, (Rpc)method);
+			}
+		}
+
+		static void WriteDefault(W w, string layout)
+		{
+			foreach (char c in layout)
+			{
+				switch (c)
+				{
+					case 'P': w.Write((byte)1); break;
+					case 'N': case 'b': w.Write((byte)0); break;
+					case 'i': w.Write(c_Success); break;
+					case 'f': w.Write(c_Fail); break;
+					case 'l': w.Write(0L); break;
+					case 's': w.Write((short)0); break;
+					case 'd': w.Write(0.0); break;
+					case 'S': w.Str(""); break;
+					case 'A': w.ArrayHead(0); break;
+					case 'T': w.Date(DateTime.UtcNow); break;
+				}
+			}
+		}
+
+		/// <summary>Writes the reply of the calls this server implements; false leaves the default reply.</summary>
+		bool Handle(Session s, Rpc method, R r, W w)
+		{
+			long step = Step;
+			switch (method)
+			{
+				case Rpc.GetServerVersions:
+					int build = r.Int();
+					w.Write((byte)1); w.Write(build == 0 ? BinaryVersion : build); w.Write(AssetVersion); w.Write(false);
+					return true;
+				case Rpc.CheckStatus:
+					w.Write((byte)1); w.Write(true); w.Date(DateTime.UtcNow);
+					return true;
+				case Rpc.SetAuthToken:
+					r.Long();
+					bool ok = !string.IsNullOrEmpty(r.Str());
+					w.Write((byte)1); w.Write(ok ? c_Success : c_Fail); w.Date(DateTime.UtcNow.AddDays(1));
+					s.LoggedIn = ok;
+					return true;
+				case Rpc.FetchGameState:
+					w.Bytes(Node(r.Bytes(), false));
+					return true;
+				case Rpc.BatchGameStateTracker:
+					w.Write((byte)1); w.Write(0);
+					BatchTracker(s, r.Bytes(), w);
+					return true;
+				case Rpc.BatchOwnerMapTracker: case Rpc.BatchRegionMapTracker: case Rpc.BatchRegionActionMapTracker: case Rpc.BatchContinentMapTracker:
+					int count = Math.Max(r.Int(), 0);
+					w.ArrayHead(count);
+					for (int i = 0; i < count; i++)
+						w.Write(true);
+					return true;
+				case Rpc.CreatePlayer:
+				{
+					string name = r.Str();
+					if (string.IsNullOrWhiteSpace(name))
+						return Result(w, 4); // InvalidName
+					m_Name = name;
+					PushPlayer(p => p.F("Name", m_Name));
+					return Result(w, c_Success);
+				}
+				case Rpc.PlayerNameSuggest:
+				{
+					string name = r.Str();
+					w.Write((byte)1); w.Write(c_Success); w.Str(string.IsNullOrWhiteSpace(name) ? m_Name : name);
+					return true;
+				}
+				case Rpc.PlayerRemoveIsNewCreatedNotification:
+					m_IsNewCreatedNotification = false;
+					PushPlayer(p => p.F("IsNewCreatedNotification", false));
+					return Result(w, c_Success);
+				case Rpc.BuildingCreate:
+				{
+					int md = r.Int(), x = r.Int(), y = r.Int();
+					int coord = (x << 16) | (y & 0xFFFF);
+					Rule rule = s_Rules.TryGetValue(md, out Rule found) ? found : s_DefaultRule;
+					if (m_Buildings.ContainsKey(coord))
+						return Result(w, c_InvalidArguments);
+					if (!Pay("Grind", rule.Cost * HqLevel))
+						return Result(w, c_NotEnoughResources);
+					Building b = AddBuilding(md, x, y);
+					b.UpgradeLevel = HqLevel;
+					b.BuildStartStep = step;
+					b.IsConstructionRunning = true;
+					Push(PlayerResources("Grind"), BaseRecord(bw => BuildingRecord(bw, b)));
+					return Result(w, c_Success);
+				}
+				case Rpc.BuildingUpgrade:
+				{
+					Building b = ById(r.Long());
+					bool instant = r.Bool();
+					if (b == null || b.BuildStartStep > 0)
+						return Result(w, c_InvalidArguments);
+					if (instant ? !PayPremium(Minutes(b.Rule.Seconds * (b.UpgradeLevel + 1))) : !Pay("Grind", b.Rule.Cost * (b.UpgradeLevel + 1)))
+						return Result(w, c_NotEnoughResources);
+					if (instant)
+						FinishBuilding(b);
+					else
+						b.BuildStartStep = step;
+					b.SparklingNew = instant;
+					Push(PlayerResources("Grind"), BaseRecord(bw => BuildingRecord(bw, b)));
+					PushUser();
+					return Result(w, c_Success);
+				}
+				case Rpc.BuildingFinish:
+				{
+					Building b = ById(r.Long());
+					if (b == null || b.BuildStartStep <= 0)
+						return Result(w, c_InvalidArguments);
+					if (!PayPremium(Minutes(BuildSeconds(b) - (int)(step - b.BuildStartStep) * c_StepMs / 1000)))
+						return Result(w, c_NotEnoughResources);
+					FinishBuilding(b);
+					Push(BaseRecord(bw => BuildingRecord(bw, b)));
+					PushUser();
+					return Result(w, c_Success);
+				}
+				case Rpc.BuildingCancel:
+				{
+					Building b = ById(r.Long());
+					if (b == null || b.BuildStartStep <= 0)
+						return Result(w, c_InvalidArguments);
+					Res grind = m_Resources["Grind"];
+					grind.Amount = grind.Value(step) + b.Rule.Cost * (b.IsConstructionRunning ? b.UpgradeLevel : b.UpgradeLevel + 1);
+					grind.Step = step;
+					if (b.IsConstructionRunning)
+					{
+						m_Buildings.Remove(b.Coord);
+						Push(PlayerResources("Grind"), BaseRecord(bw => { bw.Write(c_RemoveBuildings); bw.Write(b.Coord); }));
+					}
+					else
+					{
+						b.BuildStartStep = -1;
+						Push(PlayerResources("Grind"), BaseRecord(bw => BuildingRecord(bw, b)));
+					}
+					return Result(w, c_Success);
+				}
+				case Rpc.BuildingMove:
+				{
+					Building b = ById(r.Long());
+					int x = r.Int(), y = r.Int();
+					int coord = (x << 16) | (y & 0xFFFF);
+					if (b == null || m_Buildings.ContainsKey(coord))
+						return Result(w, c_InvalidArguments);
+					int old = b.Coord;
+					m_Buildings.Remove(old);
+					b.Coord = coord;
+					m_Buildings[coord] = b;
+					Push(BaseRecord(bw => { bw.Write(c_RemoveBuildings); bw.Write(old); BuildingRecord(bw, b); }));
+					return Result(w, c_Success);
+				}
+				case Rpc.BuildingCollect:
+				{
+					var changed = new List<Building>();
+					var resources = new HashSet<string>();
+					foreach (long id in r.Longs())
+					{
+						Building b = ById(id);
+						if (b == null || b.Rule.Resource == null || b.IsConstructionRunning)
+							continue;
+						Res res = m_Resources[b.Rule.Resource];
+						double stored = Math.Min(b.ResourceAmount + (step - b.ResourceStep) * b.Rule.PerStep, b.Rule.Storage);
+						double take = Math.Max(0, Math.Min(res.Storage - res.Value(step), stored));
+						res.Amount = res.Value(step) + take;
+						res.Step = step;
+						b.ResourceAmount = stored - take;
+						b.ResourceStep = step;
+						changed.Add(b);
+						resources.Add(b.Rule.Resource);
+					}
+					if (changed.Count == 0)
+						return Result(w, c_InvalidArguments);
+					Push(PlayerResources(resources.ToArray()), BaseRecord(bw => changed.ForEach(b => BuildingRecord(bw, b))));
+					return Result(w, c_Success);
+				}
+				case Rpc.BuildingRemoveIsNewCreatedNotification: case Rpc.BuildingRemoveSparklingNew:
+				{
+					Building b = ById(r.Long());
+					if (b == null)
+						return Result(w, c_InvalidArguments);
+					if (method == Rpc.BuildingRemoveSparklingNew)
+						b.SparklingNew = false;
+					else
+						b.IsNewCreatedNotification = false;
+					Push(BaseRecord(bw => BuildingRecord(bw, b)));
+					return Result(w, c_Success);
+				}
+				case Rpc.LevelUpgrade: case Rpc.LevelUpgradeCancel: case Rpc.LevelUpgradeFinish:
+				{
+					r.Long();
+					int raw = (r.Byte() << 16) | (r.Int() & 0xFFFF);
+					if (!m_UpgradeLevels.TryGetValue(raw, out LevelUpgrade u))
+						u = new LevelUpgrade { Id = m_NextId++, UpgradeIdAndType = raw };
+					int cost = c_ResearchCost * (u.UpgradeLevel + 1);
+					if (method == Rpc.LevelUpgrade)
+					{
+						if (u.ResearchStartStep > 0 || m_UpgradeLevels.Values.Any(o => o.ResearchStartStep > 0))
+							return Result(w, c_InvalidArguments);
+						if (!Pay("Progress", cost))
+							return Result(w, c_NotEnoughResources);
+						u.ResearchStartStep = step;
+						u.SparklingNew = false;
+					}
+					else if (u.ResearchStartStep <= 0)
+						return Result(w, c_InvalidArguments);
+					else if (method == Rpc.LevelUpgradeCancel)
+					{
+						Pay("Progress", -cost);
+						u.ResearchStartStep = -1;
+					}
+					else
+					{
+						if (!PayPremium(Minutes(c_ResearchSeconds * (u.UpgradeLevel + 1) - (int)(step - u.ResearchStartStep) * c_StepMs / 1000)))
+							return Result(w, c_NotEnoughResources);
+						FinishResearch(u);
+						PushUser();
+					}
+					m_UpgradeLevels[raw] = u;
+					Push(PlayerResources("Progress"), PlayerRecord(p => UpgradeRecord(p, u)));
+					return Result(w, c_Success);
+				}
+				case Rpc.UpgradeLevelRemoveSparklingNew:
+				{
+					int raw = (r.Byte() << 16) | (r.Int() & 0xFFFF);
+					if (!m_UpgradeLevels.TryGetValue(raw, out LevelUpgrade u))
+						return Result(w, c_InvalidArguments);
+					u.SparklingNew = false;
+					Push(PlayerRecord(p => UpgradeRecord(p, u)));
+					return Result(w, c_Success);
+				}
+				case Rpc.BaseMove:
+					m_Position = ((uint)r.Int() << 16) | ((uint)r.Int() & 0xFFFF);
+					Push(BaseRecord(bw => bw.F("Position", m_Position)));
+					return Result(w, c_Success);
+				case Rpc.StartCombat:
+					// No combat setup is made here: the attack cannot start.
+					w.Write((byte)1); w.Write(c_Fail); w.Bytes(null); w.Str(""); w.Str("");
+					return true;
+				case Rpc.IAPTransaction:
+					// Receipts cannot be verified here: no purchase is granted.
+					return Result(w, c_ReceiptVerificationError);
+				default:
+					return HandleChat(s, method, r, w);
+			}
+		}
+
+		/// <summary>What a call pushes after its reply: the world, the user and GameConnected after login.</summary>
+		void AfterReply(Session s, Rpc method)
+		{
+			if (method == Rpc.SetAuthToken && s.LoggedIn)
+			{
+				var w = new W();
+				w.F("Complete", true);
+				w.T("Time"); w.F("Interval", c_StepMs); w.F("ZeroStepTime", m_ZeroStepTime); w.End();
+				w.T("ServerInfo"); ServerInfoFields(w); w.End();
+				w.T("Players"); w.Write(PlayerId); PlayerFields(w); w.End();
+				w.End();
+				s.Event(c_GameStateUpdate, ByteArg(w.ToArray()));
+				s.Event(c_UserUpdate, ByteArg(UserRecord()));
+				s.Event(c_GameConnected, BitConverter.GetBytes(PlayerId));
+			}
+			else if (method == Rpc.CreatePlayer)
+				s.Event(c_GameConnected, BitConverter.GetBytes(PlayerId));
+			else if (method == Rpc.ClientReady)
+			{
+				var w = new W();
+				var channels = m_Channels.Values.Where(c => c.Participants.Contains(PlayerId)).ToList();
+				w.ArrayHead(channels.Count);
+				channels.ForEach(c => ChannelData(w, c));
+				w.ArrayHead(m_Relations.Count);
+				foreach (KeyValuePair<long, byte> pair in m_Relations)
+					RelationData(w, pair.Key, pair.Value);
+				s.Event(c_StartSession, w.ToArray());
+			}
+		}
+
+		static bool Result(W w, int code)
+		{
+			w.Write(code);
+			return true;
+		}
+
+		Building ById(long id)
+		{
+			return m_Buildings.Values.FirstOrDefault(b => b.Id == id);
+		}
+
+		int BuildSeconds(Building b)
+		{
+			return b.Rule.Seconds * (b.IsConstructionRunning ? b.UpgradeLevel : b.UpgradeLevel + 1);
+		}
+
+		static int Minutes(int seconds)
+		{
+			return Math.Max(0, (seconds + 59) / 60);
+		}
+
+		bool Pay(string resource, double amount)
+		{
+			Res res = m_Resources[resource];
+			long step = Step;
+			double value = res.Value(step);
+			if (value < amount)
+				return false;
+			res.Amount = value - amount;
+			res.Step = step;
+			return true;
+		}
+
+		bool PayPremium(long amount)
+		{
+			if (m_Premium < amount)
+				return false;
+			m_Premium -= amount;
+			return true;
+		}
+
+		void FinishBuilding(Building b)
+		{
+			if (b.IsConstructionRunning)
+				b.IsNewCreatedNotification = true;
+			else
+				b.UpgradeLevel++;
+			b.IsConstructionRunning = false;
+			b.BuildStartStep = -1;
+			b.SparklingNew = true;
+			b.ResourceStep = Step;
+		}
+
+		void FinishResearch(LevelUpgrade u)
+		{
+			u.UpgradeLevel++;
+			u.ResearchStartStep = -1;
+			u.SparklingNew = true;
+		}
+
+		/// <summary>Game clock: finishes constructions and research whose time is up.</summary>
+		public void Tick()
+		{
+			lock (m_Lock)
+			{
+				long step = Step;
+				var done = m_Buildings.Values.Where(b => b.BuildStartStep > 0 && (step - b.BuildStartStep) * c_StepMs >= BuildSeconds(b) * 1000L).ToList();
+				var researched = m_UpgradeLevels.Values.Where(u => u.ResearchStartStep > 0 && (step - u.ResearchStartStep) * c_StepMs >= c_ResearchSeconds * (u.UpgradeLevel + 1) * 1000L).ToList();
+				done.ForEach(FinishBuilding);
+				researched.ForEach(FinishResearch);
+				if (done.Count > 0)
+					Push(BaseRecord(bw => done.ForEach(b => BuildingRecord(bw, b))));
+				if (researched.Count > 0)
+					Push(PlayerRecord(p => researched.ForEach(u => UpgradeRecord(p, u))));
+			}
+		}
+		#endregion
+
+		#region State records (GameState.Shadow / GameStateUser.Shadow formats)
+		void Push(params Action<W>[] records)
+		{
+			var w = new W();
+			foreach (Action<W> record in records)
+			{
+				record(w);
+				w.End();
+			}
+			byte[] data = ByteArg(w.ToArray());
+			foreach (Session s in m_Server.Sessions)
+				if (s.LoggedIn)
+					s.Event(c_GameStateUpdate, data);
+		}
+
+		void PushUser()
+		{
+			byte[] data = ByteArg(UserRecord());
+			foreach (Session s in m_Server.Sessions)
+				if (s.LoggedIn)
+					s.Event(c_UserUpdate, data);
+		}
+
+		void PushPlayer(Action<W> fields)
+		{
+			Push(PlayerRecord(fields));
+		}
+
+		static byte[] ByteArg(byte[] data)
+		{
+			var w = new W();
+			w.Bytes(data);
+			return w.ToArray();
+		}
+
+		static Action<W> PlayerRecord(Action<W> fields)
+		{
+			return w => { w.T("Players"); w.Write(PlayerId); fields(w); w.End(); };
+		}
+
+		static Action<W> BaseRecord(Action<W> fields)
+		{
+			return w => { w.T("Bases"); w.Write(BaseId); fields(w); w.End(); };
+		}
+
+		Action<W> PlayerResources(params string[] names)
+		{
+			return PlayerRecord(w =>
+			{
+				foreach (string name in names)
+					ResourceFields(w, name);
+			});
+		}
+
+		void ResourceFields(W w, string name)
+		{
+			Res res = m_Resources[name];
+			w.F(name + "ResourceAmount", res.Amount);
+			w.F(name + "ResourceStep", res.Step);
+			w.F(name + "ResourceStorage", res.Storage);
+			w.F(name + "ResourceDelta", res.Delta);
+			if (name == "CommandPoint" || name == "SupportPoint")
+				w.F(name + "ResourceMaxStorage", res.Storage);
+		}
+
+		void PlayerFields(W w)
+		{
+			w.F("AccountId", AccountId);
+			w.F("PlayerId", PlayerId);
+			w.F("CreationDate", m_ZeroStepTime.ToBinary());
+			w.F("Name", m_Name);
+			w.F("Anonymous", true);
+			w.F("MainBase", BaseId);
+			w.F("FTUEProgress", c_FTUEComplete);
+			w.F("IsNewCreatedNotification", m_IsNewCreatedNotification);
+			w.F("ParallelBuildCountMax", (byte)2);
+			w.F("ScanItemCampsNormalAmountLeft", (byte)3);
+			foreach (string name in s_Resources)
+				ResourceFields(w, name);
+			foreach (LevelUpgrade u in m_UpgradeLevels.Values)
+				UpgradeRecord(w, u);
+		}
+
+		static void UpgradeRecord(W w, LevelUpgrade u)
+		{
+			w.T("UpgradeLevels"); w.Write(u.UpgradeIdAndType);
+			w.F("Id", u.Id);
+			w.F("UpgradeIdAndType", u.UpgradeIdAndType);
+			w.F("UpgradeLevel", u.UpgradeLevel);
+			w.F("ResearchStartStep", u.ResearchStartStep);
+			w.F("SparklingNew", u.SparklingNew);
+			w.End();
+		}
+
+		void BaseFields(W w)
+		{
+			w.F("Id", BaseId);
+			w.F("PlayerId", PlayerId);
+			w.F("PlayerHqLevel", (byte)HqLevel);
+			w.F("Position", m_Position);
+			w.F("Seed", 12345);
+			w.F("Health", 1f);
+			w.F("TerrainLevel", (byte)1);
+			w.F("ProtectionEndStep", -1L);
+			foreach (Building b in m_Buildings.Values)
+				BuildingRecord(w, b);
+		}
+
+		static void BuildingRecord(W w, Building b)
+		{
+			Rule rule = b.Rule;
+			w.T("Buildings"); w.Write(b.Coord);
+			w.F("Id", b.Id);
+			w.F("Coord", b.Coord);
+			w.F("UpgradeLevel", b.UpgradeLevel);
+			w.F("MDBuildingId", b.MDBuildingId);
+			w.F("HitpointRatio", 1.0);
+			w.F("BuildStartStep", b.BuildStartStep);
+			w.F("ResourceAmount", b.ResourceAmount);
+			w.F("ResourceStep", b.ResourceStep);
+			w.F("ResourceStorage", rule.Storage);
+			w.F("ResourceDelta", b.IsConstructionRunning ? 0 : rule.PerStep);
+			w.F("SparklingNew", b.SparklingNew);
+			w.F("IsConstructionRunning", b.IsConstructionRunning);
+			w.F("IsNewCreatedNotification", b.IsNewCreatedNotification);
+			w.End();
+		}
+
+		void ServerInfoFields(W w)
+		{
+			w.F("Name", "Local");
+			w.F("Id", ServerId);
+			w.F("Mode", (byte)0);
+			w.F("StartDate", m_ZeroStepTime);
+			w.F("StartStep", 0L);
+			w.F("MaintenanceStartDate", DateTime.MinValue);
+			w.F("IsPreprodWorld", false);
+		}
+
+		void WorldConfigFields(W w)
+		{
+			w.F("GlobalCheatsEnabled", false);
+			w.F("GlobalStarterPackABVariation", (byte)0);
+			w.F("PlayerAttackTerritoryCheckRange", 10);
+			w.F("PlayerBaseFuelRodUseSeconds", 3600);
+			w.F("PlayerBaseMoveCoolDownSecondsMax", 3600L);
+			w.F("PlayerBaseMoveCoolDownSecondsMin", 60L);
+			w.F("PlayerBaseMoveCoolDownMinLevel", (short)5);
+			w.F("PlayerBaseMoveCoolDownThresholdDistance", 10.0);
+			w.F("StoryEventModifier", 1.0);
+			w.F("StoryEventPriorityFilter", (byte)0);
+		}
+
+		/// <summary>SimulationShared.Shop.ShopCatalog: count, then per item its fields (UTF-8 7-bit strings).</summary>
+		static byte[] ShopData()
+		{
+			var w = new W();
+			w.Write(s_ShopItems.Length);
+			for (int i = 0; i < s_ShopItems.Length; i++)
+			{
+				w.Write(s_ShopItems[i][0]);
+				w.Write(i);
+				w.Write((byte)0); w.Write((byte)0); w.Write((byte)0); w.Write((byte)0); // no loca tags, icons
+				w.Write(s_ShopItems[i][1]);
+				w.Write(false);
+				w.Write(1);
+				w.Write("premium"); w.Write(int.Parse(s_ShopItems[i][2])); w.Write((byte)1); // EGameItemType.Currency
+				w.Write((byte)0); // no replace rule
+				w.Write(false);
+				w.Write((byte)1); // EVisibilityGroup.All
+			}
+			return w.ToArray();
+		}
+
+		byte[] UserRecord()
+		{
+			var w = new W();
+			w.T("Inventory"); w.F("State", 0); w.F("PremiumCurrency", m_Premium); w.End();
+			w.End();
+			return w.ToArray();
+		}
+
+		/// <summary>
+		/// The record of a node path ([nodeTag key]... 0): the node alone for FetchGameState, or as a
+		/// world update for a tracker. Null for nodes this world does not have.
+		/// </summary>
+		byte[] Node(byte[] path, bool asUpdate)
+		{
+			var r = new R(path, 0);
+			uint tag = r.UInt();
+			var w = new W();
+			if (asUpdate)
+				w.Write(tag);
+			if (tag == W.Crc("ServerInfo"))
+				ServerInfoFields(w);
+			else if (tag == W.Crc("WorldConfig"))
+				WorldConfigFields(w);
+			else if (tag == W.Crc("StoryEventHelper"))
+			{ }
+			else if (tag == W.Crc("ShopCatalogs") && r.Int() == c_ShopCatalogId)
+			{
+				if (asUpdate)
+					w.Write(c_ShopCatalogId);
+				byte[] shop = ShopData();
+				w.T("ShopData"); w.Write(shop.Length); w.Write(shop);
+			}
+			else if (tag == W.Crc("Players") && r.Long() == PlayerId)
+			{
+				if (asUpdate)
+					w.Write(PlayerId);
+				PlayerFields(w);
+			}
+			else if (tag == W.Crc("Bases") && r.Long() == BaseId)
+			{
+				if (asUpdate)
+					w.Write(BaseId);
+				BaseFields(w);
+			}
+			else
+				return null;
+			w.End();
+			if (asUpdate)
+				w.End();
+			return w.ToArray();
+		}
+
+		/// <summary>removeCount, addCount, keys (len path tag includeChilds): pushes each added node, then one bool per key.</summary>
+		void BatchTracker(Session s, byte[] data, W reply)
+		{
+			var r = new R(data, 0);
+			int removes = r.Int(), adds = r.Int();
+			var flags = new List<bool>();
+			var update = new W();
+			for (int i = 0; i < removes + adds; i++)
+			{
+				byte[] path = r.Bytes();
+				r.UInt();
+				r.Byte();
+				byte[] node = i < removes ? null : Node(path, true);
+				if (node != null)
+					update.Write(node);
+				flags.Add(i < removes || node != null);
+			}
+			byte[] records = update.ToArray();
+			if (records.Length > 0 && s.LoggedIn)
+				s.Event(c_GameStateUpdate, ByteArg(records));
+			reply.Write(flags.Count);
+			flags.ForEach(reply.Write);
+		}
+		#endregion
+
+		#region Chat (Messenger)
+		bool HandleChat(Session s, Rpc method, R r, W w)
+		{
+			switch (method)
+			{
+				case Rpc.SendMessage:
+				{
+					long id = r.Long();
+					string content = r.Str();
+					if (!m_Channels.TryGetValue(id, out Channel c) || string.IsNullOrEmpty(content) || content.Length > 140)
+						return Result(w, c_InvalidArguments);
+					AddMessage(c, PlayerId, content);
+					return Result(w, c_Success);
+				}
+				case Rpc.GetAllChannelMessages:
+				{
+					if (!m_Channels.TryGetValue(r.Long(), out Channel c))
+						return false;
+					w.ArrayHead(c.Messages.Count);
+					c.Messages.ForEach(m => MessageData(w, m));
+					return true;
+				}
+				case Rpc.CreateConversationChannel: case Rpc.CreateGroupChannel:
+				{
+					var c = new Channel { Id = m_NextId++, OwnerId = PlayerId, Participants = { PlayerId } };
+					string text = null;
+					if (method == Rpc.CreateConversationChannel)
+					{
+						c.Type = 1;
+						c.Participants.Add(r.Long());
+						text = r.Str();
+					}
+					else
+					{
+						c.Type = 2;
+						c.Participants.AddRange(r.Longs().Where(p => p != PlayerId));
+						c.Name = r.Str();
+					}
+					m_Channels[c.Id] = c;
+					Broadcast(c_NewChannel, x => ChannelData(x, c));
+					if (!string.IsNullOrEmpty(text))
+						AddMessage(c, PlayerId, text);
+					w.Write((byte)1); w.Write(c_Success); w.Write(c.Id);
+					return true;
+				}
+				case Rpc.AddParticipantToGroupChannel:
+				{
+					if (!m_Channels.TryGetValue(r.Long(), out Channel c) || c.Type != 2)
+						return Result(w, c_InvalidArguments);
+					var added = r.Longs().Where(p => !c.Participants.Contains(p)).ToList();
+					c.Participants.AddRange(added);
+					Broadcast(c_NewParticipant, x => { x.Write(c.Id); x.ArrayHead(added.Count); added.ForEach(p => ParticipantData(x, c, p)); });
+					return Result(w, c_Success);
+				}
+				case Rpc.LeaveChannel:
+				{
+					long id = r.Long();
+					if (!m_Channels.TryGetValue(id, out Channel c) || c.Type == 0)
+						return Result(w, c_InvalidArguments);
+					m_Channels.Remove(id);
+					Broadcast(c_LeftChannel, x => x.Write(id));
+					return Result(w, c_Success);
+				}
+				case Rpc.ChangeChannelName:
+				{
+					if (!m_Channels.TryGetValue(r.Long(), out Channel c))
+						return Result(w, c_InvalidArguments);
+					c.Name = r.Str();
+					Broadcast(c_ChannelDataChanged, x => ChannelData(x, c));
+					return Result(w, c_Success);
+				}
+				case Rpc.AddPlayerRelation: case Rpc.RemovePlayerRelation:
+				{
+					byte type = r.Byte();
+					long other = r.Long();
+					if (method == Rpc.AddPlayerRelation)
+						m_Relations[other] = type;
+					else
+						m_Relations.Remove(other);
+					Broadcast(method == Rpc.AddPlayerRelation ? c_PlayerRelationAdded : c_PlayerRelationRemoved, x => RelationData(x, other, type));
+					return Result(w, c_Success);
+				}
+				default:
+					return false;
+			}
+		}
+
+		void AddMessage(Channel c, long sender, string content)
+		{
+			var m = new Message { Id = m_NextId++, ChannelId = c.Id, SenderId = sender, Content = content };
+			c.Messages.Add(m);
+			Broadcast(c_NewMessage, x => MessageData(x, m));
+		}
+
+		void Broadcast(uint eventId, Action<W> payload)
+		{
+			var w = new W();
+			payload(w);
+			byte[] data = w.ToArray();
+			foreach (Session s in m_Server.Sessions)
+				if (s.LoggedIn)
+					s.Event(eventId, data);
+		}
+
+		string PlayerName(long id)
+		{
+			return id == PlayerId ? m_Name : "Player " + id;
+		}
+
+		void ChannelData(W w, Channel c)
+		{
+			Message last = c.Messages.LastOrDefault();
+			w.Write((byte)1);
+			w.Write(c.Id); w.Str(c.Name); w.Write(c.OwnerId); w.Str(PlayerName(c.OwnerId)); w.Write(c.Type);
+			w.ArrayHead(c.Participants.Count);
+			c.Participants.ForEach(p => ParticipantData(w, c, p));
+			MessageData(w, last);
+			MessageData(w, last);
+			w.Date(c.Created); w.Write(0); w.Write(true); w.Write(true); w.Write(false); w.Write(false); w.Date(c.Created);
+		}
+
+		void MessageData(W w, Message m)
+		{
+			w.Write((byte)(m == null ? 0 : 1));
+			if (m == null)
+				return;
+			w.Write(m.Id); w.Write(m.ChannelId); w.Str(PlayerName(m.SenderId)); w.Write(m.SenderId); w.Write((byte)0); w.Str(m.Content); w.Date(m.SendTime);
+		}
+
+		void ParticipantData(W w, Channel c, long player)
+		{
+			w.Write((byte)1);
+			w.Write(player); w.Write(c.Id); w.Str(PlayerName(player)); w.Date(DateTime.UtcNow);
+		}
+
+		void RelationData(W w, long other, byte type)
+		{
+			w.Write((byte)1);
+			w.Write(other); w.Str(PlayerName(other)); w.Write(type);
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using Frontend.Achievements;
+using Frontend.Achievements.StepConditions;
+using Frontend.Helper;
+using Frontend.UI.Windows;
+using GameStaticData;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class FrontendTests
+	{
+		private class BackWindow : IBtnBackBehaviour
+		{
+			public List<string> Log;
+			public string Name;
+
+			public void OnBtnBackPressed()
+			{
+				Log.Add(Name);
+				BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
+			}
+		}
+
+		// The back button goes to the window opened last; a window registered again moves to the top;
+		// with none left the button is not consumed.
+		[Fact]
+		public void BackButtonGoesToTheLastRegisteredWindow()
+		{
+			var log = new List<string>();
+			var a = new BackWindow { Log = log, Name = "a" };
+			var b = new BackWindow { Log = log, Name = "b" };
+			var ctrl = BtnBackController.Instance;
+			ctrl.RegisterBtnBackBehaviourWindow(a);
+			ctrl.RegisterBtnBackBehaviourWindow(b);
+			ctrl.RegisterBtnBackBehaviourWindow(a);
+
+			Assert.True(ctrl.HandleBtnBack(null));
+			Assert.True(ctrl.HandleBtnBack(null));
+			Assert.False(ctrl.HandleBtnBack(null));
+			Assert.Equal(new[] { "a", "b" }, log);
+		}
+
+		private class ViewTypeProvider : IAchievementDataProviderCurrentViewType
+		{
+			public MDGuidedAchievementStepConditionCurrentViewType.EViewType ViewType;
+
+			public MDGuidedAchievementStepConditionCurrentViewType GetCurrentViewType()
+			{
+				return new MDGuidedAchievementStepConditionCurrentViewType { ViewType = ViewType };
+			}
+		}
+
+		// A step whose completion condition is "current view is Region" completes once the registered
+		// data provider reports the region view.
+		[Fact]
+		public void AchievementStepCompletesFromItsDataProvider()
+		{
+			var group = new MDGuidedAchievementStepConditionGroup();
+			group.Steps.Add(new MDGuidedAchievementStepConditionCurrentViewType { ViewType = MDGuidedAchievementStepConditionCurrentViewType.EViewType.Region });
+			var mdStep = new MDGuidedAchievementStep();
+			mdStep.StepCompletionConditions.Add(group);
+			var step = new AchievementStep(mdStep, null);
+			var provider = new ViewTypeProvider { ViewType = MDGuidedAchievementStepConditionCurrentViewType.EViewType.Base };
+			AchievementController.Instance.RegisterDataProvider(provider);
+			try
+			{
+				bool bAsync;
+				Assert.False(step.CheckCompletedContitionsTrue(out bAsync));
+				provider.ViewType = MDGuidedAchievementStepConditionCurrentViewType.EViewType.Region;
+				Assert.True(step.CheckCompletedContitionsTrue(out bAsync));
+				Assert.False(bAsync);
+			}
+			finally
+			{
+				AchievementController.Instance.DeregisterDataProvider(provider);
+			}
+		}
+	}
+}
