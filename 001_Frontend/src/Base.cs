@@ -1,5 +1,6 @@
 using System;
 using SyraLin.Display;
+using SyraLin.Display.OpenGLES2.PipelineConfig;
 using SyraLin.Draw;
 using SyraLin.Math;
 

@@ -1,6 +1,9 @@
 using SyraLin.Math;
 using SyraLin.Display;
 
+// In a namespace of its own (not global) so that IBase in game code still means GameState.IBase.
+namespace SyraLin.Display.OpenGLES2.PipelineConfig;
+
 /// <summary>
 /// Write-only parameters, so this configuration cannot be copied through the interface.
 /// </summary>

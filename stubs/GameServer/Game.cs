@@ -29,13 +29,22 @@ namespace GameServer
 		};
 		static readonly Rule s_DefaultRule = new Rule(null, 0, 0, 100, 10);
 		const int c_ResearchCost = 100, c_ResearchSeconds = 30; // Progress cost and seconds per research level
+		const int c_FuelRodSeconds = 3600, c_ItemPrice = 100;   // WorldConfig.PlayerBaseFuelRodUseSeconds; premium price of capacity/builder items
 		static readonly string[] s_Resources = { "Coolant", "Grind", "Progress", "Speedup", "CommandPoint", "SupportPoint" };
 
 		// Premium packs of the shop catalog (ShopItem: id, native store product id, currency granted).
 		static readonly string[][] s_ShopItems = { new[] { "premium_small", "premium_small", "500" }, new[] { "premium_large", "premium_large", "3000" } };
 
 		static readonly bool s_Log = Environment.GetEnvironmentVariable("GAMESERVER_LOG") == "1";
-		const int c_Success = 0, c_Fail = 1, c_InvalidArguments = 2, c_NotEnoughResources = 29, c_ReceiptVerificationError = 32;
+		// SimulationShared.EClientConfigKey by value (1..26); the ClientConfig shadow tag is the CRC-32 of the name.
+		static readonly string[] s_ConfigKeys = { null, "PreferredLocale", "PushNotifications", "PNSound", "PNVibration", "PNMessengerNewConversation",
+			"PNMessengerConversationChannelDefault", "PNMessengerNewGroupChat", "PNMessengerGroupChatChannelDefault", null, "AchievementLastVisitedDate",
+			"MessengerBlockStrangers", "MessengerProfanityFilterEnabled", "PNMilitary", "PNEconomy", "PNArmyProductionFinished", "PNBaseDestroyed",
+			"PNSuperweaponReady", "PNBuildingFinished", "PNUnitOrTWFinished", "PNPowerProduction", "PNCoolantProduction", "MessengerPushNotifications",
+			"AttackUnitLayout", "PNSupportProductionFinished", "RecoverAchievementsConfirmation", "RecoverResourceConfirmation" };
+		const int c_Success = 0, c_Fail = 1, c_InvalidArguments = 2, c_InvalidName = 4, c_PlayerAlreadyInAlliance = 13, c_NotInAlliance = 28,
+			c_NotEnoughResources = 29, c_ReceiptVerificationError = 32;
+		const byte c_AllianceLeader = 3;                   // EAllianceRole.Leader
 		#endregion
 
 		#region RPC ids (GameStateMaster, MessengerMaster) and events
@@ -44,11 +53,15 @@ namespace GameServer
 			GetServerVersions = 3795326707, CheckStatus = 1413620658, SetAuthToken = 1916106014, FetchGameState = 3268974236,
 			BatchGameStateTracker = 2782975479, BatchOwnerMapTracker = 2460138264, BatchRegionMapTracker = 3295891324,
 			BatchRegionActionMapTracker = 1696475496, BatchContinentMapTracker = 3131600516,
-			CreatePlayer = 3385018645, PlayerNameSuggest = 1941171054, PlayerRemoveIsNewCreatedNotification = 346625051,
+			CreatePlayer = 3385018645, PlayerSetConfigValue = 1541037147, PlayerNameSuggest = 1941171054, PlayerRemoveIsNewCreatedNotification = 346625051,
 			BuildingCreate = 3357415893, BuildingUpgrade = 982263417, BuildingFinish = 575413923, BuildingCancel = 3275728136,
 			BuildingMove = 1324254314, BuildingCollect = 2828519717, BuildingRemoveIsNewCreatedNotification = 1136857591,
 			BuildingRemoveSparklingNew = 4213661428, LevelUpgrade = 3406419121, LevelUpgradeCancel = 469727670,
 			LevelUpgradeFinish = 1535517399, UpgradeLevelRemoveSparklingNew = 2118728823, BaseMove = 156226338,
+			UseFuelRod = 4078239301, UseFuelRodCancel = 912759172, UseFuelRodFinish = 1301230654,
+			BuyBuildingResourceCapacityItem = 511813662, BuyItemAdditionalBuilderUnlock = 4234556090,
+			AllianceCreate = 142007187, AllianceLeave = 423471352, AllianceSetName = 3589076069, AllianceSetDescription = 1828195250,
+			AllianceSetJoinMinLevel = 3151805997,
 			StartCombat = 3900207740, IAPTransaction = 2516057600,
 			ClientReady = 3826355533, SendMessage = 3898804822, GetAllChannelMessages = 4240407213,
 			CreateConversationChannel = 2186892281, CreateGroupChannel = 2133632759, AddParticipantToGroupChannel = 1219599057,
@@ -59,7 +72,7 @@ namespace GameServer
 		const uint c_GameConnected = 164313633, c_GameStateUpdate = 1114636087, c_UserUpdate = 2729178818;
 		const uint c_NewChannel = 2649932350, c_LeftChannel = 1123371853, c_ChannelDataChanged = 67698645, c_NewMessage = 1176100752,
 			c_NewParticipant = 2448075783, c_StartSession = 303319766, c_PlayerRelationAdded = 977916803, c_PlayerRelationRemoved = 2117302142;
-		const uint c_RemoveBuildings = 0x991E9BFE;
+		const uint c_RemoveBuildings = 0x991E9BFE, c_RemoveAlliances = 0x7B91B404;
 
 		/// <summary>
 		/// Default replies of the other calls (rpc-table.tsv; result layouts of GameStateServer.Parse.cs
@@ -147,9 +160,18 @@ namespace GameServer
 		readonly Dictionary<int, LevelUpgrade> m_UpgradeLevels = new Dictionary<int, LevelUpgrade>();
 		readonly Dictionary<long, Channel> m_Channels = new Dictionary<long, Channel>();
 		readonly Dictionary<long, byte> m_Relations = new Dictionary<long, byte>();
+		readonly Dictionary<string, string> m_Config = new Dictionary<string, string>();
 		string m_Name = "Commander";
 		bool m_IsNewCreatedNotification = true;
 		uint m_Position = (100u << 16) | 100u;
+		readonly int[] m_FuelRods = { 100, 200, 300, 400 };     // Progress each fuel rod slot yields
+		short m_FuelRodActiveSlot = -1;
+		long m_FuelRodStartStep = -1;
+		bool m_FuelRodDouble;
+		byte m_CapacityUnlock, m_BuilderUnlock;
+		long m_AllianceId, m_AllianceJoinStep;
+		string m_AllianceName, m_AllianceDescription;
+		short m_AllianceJoinMinLevel;
 		long m_Premium = 500, m_NextId = 100;
 
 		public Game(Server server)
@@ -279,6 +301,20 @@ namespace GameServer
 					m_IsNewCreatedNotification = false;
 					PushPlayer(p => p.F("IsNewCreatedNotification", false));
 					return Result(w, c_Success);
+				case Rpc.PlayerSetConfigValue:
+				{
+					int key = r.Int();
+					string value = r.Str();
+					string name = key > 0 && key < s_ConfigKeys.Length ? s_ConfigKeys[key] : null;
+					if (name == null)
+						return Result(w, c_InvalidArguments);
+					var check = new W();
+					if (!ConfigField(check, name, value))
+						return Result(w, c_InvalidArguments);
+					m_Config[name] = value;
+					PushPlayer(p => { p.T("ClientConfig"); ConfigField(p, name, value); p.End(); });
+					return Result(w, c_Success);
+				}
 				case Rpc.BuildingCreate:
 				{
 					int md = r.Int(), x = r.Int(), y = r.Int();
@@ -441,6 +477,92 @@ namespace GameServer
 					m_Position = ((uint)r.Int() << 16) | ((uint)r.Int() & 0xFFFF);
 					Push(BaseRecord(bw => bw.F("Position", m_Position)));
 					return Result(w, c_Success);
+				case Rpc.UseFuelRod:
+				{
+					short slot = r.Short();
+					if (slot < 0 || slot >= m_FuelRods.Length || m_FuelRodActiveSlot >= 0)
+						return Result(w, c_InvalidArguments);
+					m_FuelRodActiveSlot = slot;
+					m_FuelRodStartStep = step;
+					m_FuelRodDouble = r.Bool();
+					Push(BaseRecord(FuelRodFields));
+					return Result(w, c_Success);
+				}
+				case Rpc.UseFuelRodCancel: case Rpc.UseFuelRodFinish:
+					if (m_FuelRodActiveSlot < 0)
+						return Result(w, c_InvalidArguments);
+					if (method == Rpc.UseFuelRodFinish)
+					{
+						if (!PayPremium(Minutes(c_FuelRodSeconds - (int)(step - m_FuelRodStartStep) * c_StepMs / 1000)))
+							return Result(w, c_NotEnoughResources);
+						FinishFuelRod();
+						PushUser();
+					}
+					else
+						m_FuelRodActiveSlot = -1;
+					Push(PlayerResources("Progress"), BaseRecord(FuelRodFields));
+					return Result(w, c_Success);
+				case Rpc.BuyBuildingResourceCapacityItem: case Rpc.BuyItemAdditionalBuilderUnlock:
+				{
+					byte item = (byte)r.Int();
+					if (!PayPremium(c_ItemPrice))
+						return Result(w, c_NotEnoughResources);
+					if (method == Rpc.BuyBuildingResourceCapacityItem)
+						m_CapacityUnlock = item;
+					else
+						m_BuilderUnlock = item;
+					PushPlayer(UnlockFields);
+					PushUser();
+					return Result(w, c_Success);
+				}
+				case Rpc.AllianceCreate:
+				{
+					string name = r.Str(), description = r.Str();
+					if (m_AllianceId != 0)
+						return Result(w, c_PlayerAlreadyInAlliance);
+					if (string.IsNullOrWhiteSpace(name))
+						return Result(w, c_InvalidName);
+					m_AllianceId = m_NextId++;
+					m_AllianceName = name;
+					m_AllianceDescription = description;
+					m_AllianceJoinStep = step;
+					var c = new Channel { Id = m_NextId++, Name = name, OwnerId = PlayerId, Type = 3, Participants = { PlayerId } };
+					m_Channels[c.Id] = c;
+					Push(AllianceRecord(AllianceFields), PlayerRecord(PlayerAllianceFields));
+					Broadcast(c_NewChannel, x => ChannelData(x, c));
+					return Result(w, c_Success);
+				}
+				case Rpc.AllianceLeave:
+				{
+					if (m_AllianceId == 0)
+						return Result(w, c_NotInAlliance);
+					long id = m_AllianceId;
+					m_AllianceId = 0;
+					m_AllianceName = null;
+					Push(x => { x.Write(c_RemoveAlliances); x.Write(id); }, PlayerRecord(PlayerAllianceFields));
+					foreach (Channel c in m_Channels.Values.Where(c => c.Type == 3).ToList())
+					{
+						m_Channels.Remove(c.Id);
+						Broadcast(c_LeftChannel, x => x.Write(c.Id));
+					}
+					return Result(w, c_Success);
+				}
+				case Rpc.AllianceSetName: case Rpc.AllianceSetDescription: case Rpc.AllianceSetJoinMinLevel:
+					if (m_AllianceId == 0)
+						return Result(w, c_NotInAlliance);
+					if (method == Rpc.AllianceSetJoinMinLevel)
+						m_AllianceJoinMinLevel = r.Short();
+					else if (method == Rpc.AllianceSetDescription)
+						m_AllianceDescription = r.Str();
+					else
+					{
+						string name = r.Str();
+						if (string.IsNullOrWhiteSpace(name))
+							return Result(w, c_InvalidName);
+						m_AllianceName = name;
+					}
+					Push(AllianceRecord(AllianceFields), PlayerRecord(PlayerAllianceFields));
+					return Result(w, c_Success);
 				case Rpc.StartCombat:
 					// No combat setup is made here: the attack cannot start.
 					w.Write((byte)1); w.Write(c_Fail); w.Bytes(null); w.Str(""); w.Str("");
@@ -536,6 +658,15 @@ namespace GameServer
 			b.ResourceStep = Step;
 		}
 
+		void FinishFuelRod()
+		{
+			Res progress = m_Resources["Progress"];
+			long step = Step;
+			progress.Amount = progress.Value(step) + m_FuelRods[m_FuelRodActiveSlot] * (m_FuelRodDouble ? 2 : 1);
+			progress.Step = step;
+			m_FuelRodActiveSlot = -1;
+		}
+
 		void FinishResearch(LevelUpgrade u)
 		{
 			u.UpgradeLevel++;
@@ -557,6 +688,11 @@ namespace GameServer
 					Push(BaseRecord(bw => done.ForEach(b => BuildingRecord(bw, b))));
 				if (researched.Count > 0)
 					Push(PlayerRecord(p => researched.ForEach(u => UpgradeRecord(p, u))));
+				if (m_FuelRodActiveSlot >= 0 && (step - m_FuelRodStartStep) * c_StepMs >= c_FuelRodSeconds * 1000L)
+				{
+					FinishFuelRod();
+					Push(PlayerResources("Progress"), BaseRecord(FuelRodFields));
+				}
 			}
 		}
 		#endregion
@@ -601,6 +737,37 @@ namespace GameServer
 			return w => { w.T("Players"); w.Write(PlayerId); fields(w); w.End(); };
 		}
 
+		Action<W> AllianceRecord(Action<W> fields)
+		{
+			return w => { w.T("Alliances"); w.Write(m_AllianceId); fields(w); w.End(); };
+		}
+
+		void PlayerAllianceFields(W w)
+		{
+			w.F("AllianceId", m_AllianceId);
+			w.F("AllianceName", m_AllianceName);
+			w.F("AllianceRank", m_AllianceId == 0 ? 0 : 1);
+		}
+
+		void AllianceFields(W w)
+		{
+			w.F("Id", m_AllianceId);
+			w.F("Name", m_AllianceName);
+			w.F("Rank", 1);
+			w.F("Description", m_AllianceDescription);
+			w.F("JoinMinLevel", m_AllianceJoinMinLevel);
+			w.T("Members"); w.Write(PlayerId);
+			w.F("PlayerId", PlayerId);
+			w.F("PlayerLevel", HqLevel);
+			w.F("Role", c_AllianceLeader);
+			w.F("Rank", 1);
+			w.F("JoinStep", m_AllianceJoinStep);
+			w.F("Online", true);
+			w.F("LastSeen", DateTime.UtcNow);
+			w.F("PlayerName", m_Name);
+			w.End();
+		}
+
 		static Action<W> BaseRecord(Action<W> fields)
 		{
 			return w => { w.T("Bases"); w.Write(BaseId); fields(w); w.End(); };
@@ -638,10 +805,34 @@ namespace GameServer
 			w.F("IsNewCreatedNotification", m_IsNewCreatedNotification);
 			w.F("ParallelBuildCountMax", (byte)2);
 			w.F("ScanItemCampsNormalAmountLeft", (byte)3);
+			UnlockFields(w);
+			PlayerAllianceFields(w);
 			foreach (string name in s_Resources)
 				ResourceFields(w, name);
 			foreach (LevelUpgrade u in m_UpgradeLevels.Values)
 				UpgradeRecord(w, u);
+			w.T("ClientConfig");
+			foreach (KeyValuePair<string, string> pair in m_Config)
+				ConfigField(w, pair.Key, pair.Value);
+			w.End();
+		}
+
+		/// <summary>One ClientConfig field: the locale and unit layout are strings, the visit date a long, the rest bools.</summary>
+		static bool ConfigField(W w, string name, string value)
+		{
+			if (name == "PreferredLocale" || name == "AttackUnitLayout")
+				w.F(name, value);
+			else if (name == "AchievementLastVisitedDate")
+			{
+				if (!long.TryParse(value, out long date))
+					return false;
+				w.F(name, date);
+			}
+			else if (bool.TryParse(value, out bool flag))
+				w.F(name, flag);
+			else
+				return false;
+			return true;
 		}
 
 		static void UpgradeRecord(W w, LevelUpgrade u)
@@ -665,8 +856,24 @@ namespace GameServer
 			w.F("Health", 1f);
 			w.F("TerrainLevel", (byte)1);
 			w.F("ProtectionEndStep", -1L);
+			FuelRodFields(w);
 			foreach (Building b in m_Buildings.Values)
 				BuildingRecord(w, b);
+		}
+
+		void FuelRodFields(W w)
+		{
+			for (int i = 0; i < m_FuelRods.Length; i++)
+				w.F("FuelRodSlot" + i, m_FuelRods[i]);
+			w.F("FuelRodActiveSlot", m_FuelRodActiveSlot);
+			w.F("FuelRodUseDoubleCharge", m_FuelRodDouble);
+			w.F("FuelRodActiveSlotStartStep", m_FuelRodStartStep);
+		}
+
+		void UnlockFields(W w)
+		{
+			w.F("ResourceBuildingCapacityUnlock", m_CapacityUnlock);
+			w.F("ItemAdditionalBuilderUnlock", m_BuilderUnlock);
 		}
 
 		static void BuildingRecord(W w, Building b)
@@ -772,6 +979,12 @@ namespace GameServer
 				if (asUpdate)
 					w.Write(PlayerId);
 				PlayerFields(w);
+			}
+			else if (tag == W.Crc("Alliances") && m_AllianceId != 0 && r.Long() == m_AllianceId)
+			{
+				if (asUpdate)
+					w.Write(m_AllianceId);
+				AllianceFields(w);
 			}
 			else if (tag == W.Crc("Bases") && r.Long() == BaseId)
 			{

@@ -61,6 +61,20 @@ namespace GameServer
 			get { lock (m_Sessions) return new List<Session>(m_Sessions.Values); }
 		}
 
+		/// <summary>Drops a session; its client, resuming, gets NoSession and logs in anew.</summary>
+		public void Forget(Session session)
+		{
+			lock (m_Sessions)
+			{
+				foreach (KeyValuePair<string, Session> pair in m_Sessions)
+					if (pair.Value == session)
+					{
+						m_Sessions.Remove(pair.Key);
+						break;
+					}
+			}
+		}
+
 		void Tick()
 		{
 			foreach (Session s in Sessions)
@@ -126,7 +140,10 @@ namespace GameServer
 				{
 					WebSocketReceiveResult r = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
 					if (r.MessageType == WebSocketMessageType.Close)
+					{
+						await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
 						break;
+					}
 					message.Write(buffer, 0, r.Count);
 					if (!r.EndOfMessage)
 						continue;
@@ -151,6 +168,7 @@ namespace GameServer
 	public class Session
 	{
 		const int c_CompressFrom = 1024;
+		const int c_MaxUnacked = 1000;
 
 		readonly Server m_Server;
 		readonly object m_Lock = new object();
@@ -259,6 +277,12 @@ namespace GameServer
 				int id = m_NextOut++;
 				m_Unacked[id] = payload;
 				Write(id, payload);
+				// A client gone for good would keep its output here forever.
+				if (m_Socket == null && m_Unacked.Count > c_MaxUnacked)
+				{
+					LoggedIn = false;
+					m_Server.Forget(this);
+				}
 			}
 		}
 

@@ -38,6 +38,7 @@ using Frontend.DataExtensions;
 
 namespace Frontend
 {
+	using IBase = GameState.IBase;
 	public partial class Application : SyraLin.Application.Application, ACS.IAchievementDataProviderCurrentViewType, IUIScreenRestrictionProvider
 	{
 		#region SubClasses

@@ -18,6 +18,45 @@ namespace GameState
         public delegate void GetServerInfoResult(IServerInfo result);
 
         /// <summary>
+        /// A fetched node comes in the update record format: it is parsed into a new shadow, and
+        /// the shadow's client object is handed out.
+        /// </summary>
+        private static BinaryReader Reader(byte[] data)
+        {
+            return new BinaryReader(new MemoryStream(data));
+        }
+
+        private static IServerInfo Read(Shadow.ServerInfo shadow, byte[] data)
+        {
+            shadow.ParseUpdateData(Reader(data), null);
+            return shadow.ClientObject;
+        }
+
+        private static IPlayer Read(Shadow.Player shadow, byte[] data)
+        {
+            shadow.ParseUpdateData(Reader(data), null);
+            return shadow.ClientObject;
+        }
+
+        private static IBase Read(Shadow.Base shadow, byte[] data)
+        {
+            shadow.ParseUpdateData(Reader(data), null);
+            return shadow.ClientObject;
+        }
+
+        private static INPCBase Read(Shadow.NPCBase shadow, byte[] data)
+        {
+            shadow.ParseUpdateData(Reader(data), null);
+            return shadow.ClientObject;
+        }
+
+        private static IAlliance Read(Shadow.Alliance shadow, byte[] data)
+        {
+            shadow.ParseUpdateData(Reader(data), null);
+            return shadow.ClientObject;
+        }
+
+        /// <summary>
         /// Fetches one server info snapshot. The request bytes are a fixed uint header and then a
         /// trailing int 0, with no id, which makes 8 bytes in all.
         /// </summary>
@@ -32,7 +71,7 @@ namespace GameState
             return Frontend.Data.DataManager.BeginFetchGameState(output.ToArray(), includeChilds, delegate(IAsyncResult asyncResult)
             {
                 var responce = Frontend.Data.DataManager.EndFetchGameState(asyncResult);
-                result((responce != null) ? new ServerInfo(responce) : null);
+                result((responce != null) ? Read(new Shadow.ServerInfo(), responce) : null);
             }, null);
         }
 
@@ -52,7 +91,7 @@ namespace GameState
             return Frontend.Data.DataManager.BeginFetchGameState(output.ToArray(), includeChilds, delegate(IAsyncResult asyncResult)
             {
                 var responce = Frontend.Data.DataManager.EndFetchGameState(asyncResult);
-                result((responce != null) ? new Player(responce) : null);
+                result((responce != null) ? Read(new Shadow.Player(), responce) : null);
             }, null);
         }
 
@@ -79,7 +118,7 @@ namespace GameState
             return Frontend.Data.DataManager.BeginFetchGameState(output.ToArray(), includeChilds, delegate(IAsyncResult asyncResult)
             {
                 var responce = Frontend.Data.DataManager.EndFetchGameState(asyncResult);
-                result((responce != null) ? new Base(responce) : null);
+                result((responce != null) ? Read(new Shadow.Base(), responce) : null);
             }, null);
         }
 
@@ -101,7 +140,7 @@ namespace GameState
             return Frontend.Data.DataManager.BeginFetchGameState(output.ToArray(), includeChilds, delegate (IAsyncResult asyncResult) 
             {
                 var responce = Frontend.Data.DataManager.EndFetchGameState(asyncResult);
-                result((responce != null) ? new NPCBase(responce) : null);
+                result((responce != null) ? Read(new Shadow.NPCBase(), responce) : null);
             }, null);
         }
 
@@ -123,7 +162,7 @@ namespace GameState
             return Frontend.Data.DataManager.BeginFetchGameState(output.ToArray(), includeChilds, delegate (IAsyncResult asyncResult) 
             {
                 var responce = Frontend.Data.DataManager.EndFetchGameState(asyncResult);
-                result((responce != null) ? new Alliance(responce) : null);
+                result((responce != null) ? Read(new Shadow.Alliance(), responce) : null);
             }, null);
         }
 
@@ -141,7 +180,7 @@ namespace GameState
             return Frontend.Data.DataManager.BeginFetchGameState(output.ToArray(), includeChilds, delegate(IAsyncResult asyncResult)
             {
                 var responce = Frontend.Data.DataManager.EndFetchGameState(asyncResult);
-                result((responce != null) ? new Base(responce) : null);
+                result((responce != null) ? Read(new Shadow.Base(), responce) : null);
             }, null);
         }
 
@@ -158,7 +197,7 @@ namespace GameState
             return Frontend.Data.DataManager.BeginFetchGameState(output.ToArray(), includeChilds, delegate(IAsyncResult asyncResult)
             {
                 var responce = Frontend.Data.DataManager.EndFetchGameState(asyncResult);
-                result((responce != null) ? new NPCBase(responce) : null);
+                result((responce != null) ? Read(new Shadow.NPCBase(), responce) : null);
             }, null);
         }
 
@@ -175,7 +214,7 @@ namespace GameState
             return Frontend.Data.DataManager.BeginFetchGameState(output.ToArray(), includeChilds, delegate(IAsyncResult asyncResult)
             {
                 var responce = Frontend.Data.DataManager.EndFetchGameState(asyncResult);
-                result((responce != null) ? new Alliance(responce) : null);
+                result((responce != null) ? Read(new Shadow.Alliance(), responce) : null);
             }, null);
         }
     }

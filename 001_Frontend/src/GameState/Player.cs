@@ -115,6 +115,10 @@ namespace GameState
 		/// </summary>
 		private int m_SyncCounter;
 		private SyraLin.Network.Change m_OnChange;
+		public Player(GameState.Shadow.Player shadow)
+		{
+			m_ShadowObject = shadow;
+		}
 		public GameState.Shadow.Player Shadow
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]

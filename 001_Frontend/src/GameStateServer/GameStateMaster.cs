@@ -177,7 +177,7 @@ namespace GameStateServer
 		/// Version and status requests use GameThreadPaused while other commands use GameThread, so
 		/// these two exchanges are sent in a different dispatch mode from the gameplay commands.
 		/// </summary>
-		public ICancelableAssyncResult BeginGetServerVersions(int clientVersion, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginGetServerVersions(int clientVersion, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3795326707u);
@@ -194,7 +194,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_ServerVersion(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginCheckStatus(int clientWaitTime, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginCheckStatus(int clientWaitTime, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1413620658);
@@ -212,7 +212,7 @@ namespace GameStateServer
 		/// sent as a count of -1 with no elements, so the server can tell null from empty (count
 		/// 0).
 		/// </summary>
-		public ICancelableAssyncResult BeginReportEvent(string[] data, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginReportEvent(string[] data, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3728510841u);
@@ -236,7 +236,7 @@ namespace GameStateServer
 		public void EndReportEvent(IAsyncResult result)
 		{
 		}
-		public ICancelableAssyncResult BeginReportConnectionStats(int ping_min, int ping_max, int ping_avg, int client_wait_time_min, int client_wait_time_max, int client_wait_time_avg, int silent_reconnects, int disconnects, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginReportConnectionStats(int ping_min, int ping_max, int ping_avg, int client_wait_time_min, int client_wait_time_max, int client_wait_time_avg, int silent_reconnects, int disconnects, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2247882697u);
@@ -257,7 +257,7 @@ namespace GameStateServer
 		/// Byte arrays use the Append(byte[]) overload, which writes its own framing; only null is
 		/// handled here, by writing -1 in place of that framing.
 		/// </summary>
-		public ICancelableAssyncResult BeginFetchGameState(byte[] node, bool includeChilds, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginFetchGameState(byte[] node, bool includeChilds, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3268974236u);
@@ -280,7 +280,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseByteArray(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBatchGameStateTracker(byte[] data, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBatchGameStateTracker(byte[] data, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2782975479u);
@@ -305,7 +305,7 @@ namespace GameStateServer
 		/// uint. Each reply is a bool array decoded by ParseBooleanArray, so the caller can expect
 		/// a null result.
 		/// </summary>
-		public ICancelableAssyncResult BeginBatchOwnerMapTracker(uint[] data, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBatchOwnerMapTracker(uint[] data, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2460138264u);
@@ -329,7 +329,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseBooleanArray(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBatchRegionMapTracker(uint[] data, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBatchRegionMapTracker(uint[] data, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3295891324u);
@@ -353,7 +353,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseBooleanArray(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBatchRegionActionMapTracker(uint[] data, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBatchRegionActionMapTracker(uint[] data, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1696475496);
@@ -377,7 +377,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseBooleanArray(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBatchContinentMapTracker(uint[] data, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBatchContinentMapTracker(uint[] data, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3131600516u);
@@ -406,7 +406,7 @@ namespace GameStateServer
 		/// different command id from the shorter overload at the bottom of the class; the id
 		/// selects which argument list the server expects.
 		/// </summary>
-		public ICancelableAssyncResult BeginSetDeviceInfo(string name, int platform, string deviceId, string osString, int deviceResolutioX, int deviceResolutioY, float vDPI, float hDPI, int renderResolutioX, int renderResolutioY, long memory, int cpuCores, string cpuType, string gpuType, string gpuAPI, int advertiserIdType, string advertiserId, int clientBuildVersion, string clientLoca, int androidSDKLevel, string playServiceVersion, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginSetDeviceInfo(string name, int platform, string deviceId, string osString, int deviceResolutioX, int deviceResolutioY, float vDPI, float hDPI, int renderResolutioX, int renderResolutioY, long memory, int cpuCores, string cpuType, string gpuType, string gpuAPI, int advertiserIdType, string advertiserId, int clientBuildVersion, string clientLoca, int androidSDKLevel, string playServiceVersion, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(4152841850u);
@@ -438,7 +438,7 @@ namespace GameStateServer
 		public void EndSetDeviceInfo(IAsyncResult result)
 		{
 		}
-		public ICancelableAssyncResult BeginSetAuthToken(long selectedAccountId, string token, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginSetAuthToken(long selectedAccountId, string token, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1916106014);
@@ -452,7 +452,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_AuthTokenResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginCreatePlayer(string name, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginCreatePlayer(string name, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3385018645u);
@@ -465,7 +465,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginGetPlayerRankings(int _iRankingType, long _iPlayerId, int _iFirstIndex, int _iCount, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginGetPlayerRankings(int _iRankingType, long _iPlayerId, int _iFirstIndex, int _iCount, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3801523310u);
@@ -481,7 +481,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_PlayerRankingResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginGetAllianceRankings(int _iRankingType, long _iAllianceId, int _iFirstIndex, int _iCount, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginGetAllianceRankings(int _iRankingType, long _iAllianceId, int _iFirstIndex, int _iCount, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1224972200);
@@ -501,7 +501,7 @@ namespace GameStateServer
 		/// The Guid is sent as its ToByteArray form through the byte-array overload, so the server
 		/// receives it with byte-array framing, not as a fixed 16-byte field.
 		/// </summary>
-		public ICancelableAssyncResult BeginGetReport(Guid _sReportGuid, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginGetReport(Guid _sReportGuid, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(376069850);
@@ -514,7 +514,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseByteArray(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginSetPushToken(string type, string token, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginSetPushToken(string type, string token, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3572172810u);
@@ -532,7 +532,7 @@ namespace GameStateServer
 		/// premiumSpendingLimit is passed through unchanged for the server to check; nothing on
 		/// this side enforces it.
 		/// </summary>
-		public ICancelableAssyncResult BeginBuildingFinish(long buildingId, long premiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBuildingFinish(long buildingId, long premiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(575413923);
@@ -546,7 +546,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBuildingRemoveIsNewCreatedNotification(long _iBuildingId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBuildingRemoveIsNewCreatedNotification(long _iBuildingId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1136857591);
@@ -559,7 +559,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBuildingRemoveSparklingNew(long _iBuildingId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBuildingRemoveSparklingNew(long _iBuildingId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(4213661428u);
@@ -572,7 +572,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginUpgradeLevelRemoveSparklingNew(byte _UpgradeType, int _iMDId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginUpgradeLevelRemoveSparklingNew(byte _UpgradeType, int _iMDId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2118728823);
@@ -586,7 +586,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBaseMove(int _iTargetX, int _iTargetY, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBaseMove(int _iTargetX, int _iTargetY, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(156226338);
@@ -601,7 +601,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginSuperWeaponUse(byte _SuperWeaponType, int _iTargetX, int _iTargetY, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginSuperWeaponUse(byte _SuperWeaponType, int _iTargetX, int _iTargetY, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(422324422);
@@ -616,7 +616,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginUseFuelRod(short _iSlot, bool _bUseDoubleCharge, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginUseFuelRod(short _iSlot, bool _bUseDoubleCharge, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(4078239301u);
@@ -630,7 +630,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginUseFuelRodCancel(AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginUseFuelRodCancel(AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(912759172);
@@ -642,7 +642,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginUseFuelRodFinish(long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginUseFuelRodFinish(long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1301230654);
@@ -655,7 +655,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginCalcDefenseBoost(int _iTargetX, int _iTargetY, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginCalcDefenseBoost(int _iTargetX, int _iTargetY, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3640077649u);
@@ -669,7 +669,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_CommandResultWithDouble(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBaseRemoveIsRespawned(AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBaseRemoveIsRespawned(AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1266365085);
@@ -681,7 +681,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBuildingUpgrade(long _iBuildingId, bool _bInstant, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBuildingUpgrade(long _iBuildingId, bool _bInstant, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(982263417);
@@ -696,7 +696,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginLevelUpgrade(long _iBaseId, byte _UpgradeType, int _iMDId, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginLevelUpgrade(long _iBaseId, byte _UpgradeType, int _iMDId, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3406419121u);
@@ -712,7 +712,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginLevelUpgradeCancel(long _iBaseId, byte _UpgradeType, int _iMDId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginLevelUpgradeCancel(long _iBaseId, byte _UpgradeType, int _iMDId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(469727670);
@@ -727,7 +727,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginLevelUpgradeFinish(long _iBaseId, byte _UpgradeType, int _iMDId, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginLevelUpgradeFinish(long _iBaseId, byte _UpgradeType, int _iMDId, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1535517399);
@@ -743,7 +743,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBuildingCancel(long _iBuildingId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBuildingCancel(long _iBuildingId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3275728136u);
@@ -756,7 +756,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBuildingMove(long _iBuildingId, int _iX, int _iY, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBuildingMove(long _iBuildingId, int _iX, int _iY, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1324254314);
@@ -771,7 +771,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBuildingCollect(long[] _lbuildingIds, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBuildingCollect(long[] _lbuildingIds, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2828519717u);
@@ -795,7 +795,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginCalculateLootableResources(long _iBaseId, int _eTargetType, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginCalculateLootableResources(long _iBaseId, int _eTargetType, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2417889176u);
@@ -809,7 +809,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_ResourceResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginGetRegionTargetInfo(long _iBaseId, int _eTargetType, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginGetRegionTargetInfo(long _iBaseId, int _eTargetType, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(62115826);
@@ -823,7 +823,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_RegiontargetInfoResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginGetRuinTargetInfo(long _iNPCBaseId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginGetRuinTargetInfo(long _iNPCBaseId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(485688341);
@@ -836,7 +836,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_RuinTargetInfoResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginStartCombat(long _iAttackerBaseId, long _iDefenderBaseId, int _iTargetType, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginStartCombat(long _iAttackerBaseId, long _iDefenderBaseId, int _iTargetType, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			// Combat commands call BeginNewMessage(true) while most others pass false, so the
 			// start, update, retreat and finish messages of a combat are built with that flag set.
@@ -858,7 +858,7 @@ namespace GameStateServer
 		/// A null interaction buffer is sent as -1. The combat step comes after it, so the server
 		/// can only read the step once it knows whether a buffer was present.
 		/// </summary>
-		public ICancelableAssyncResult BeginUpdateCombat(long _combatIdDb, byte[] _userInteractions, long _combatStep, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginUpdateCombat(long _combatIdDb, byte[] _userInteractions, long _combatStep, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(true);
 			newMessage_.Append(203428936);
@@ -880,7 +880,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginRetreatFromCombat(long _combatIdDb, byte[] _traceData, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginRetreatFromCombat(long _combatIdDb, byte[] _traceData, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(true);
 			newMessage_.Append(271082195);
@@ -905,7 +905,7 @@ namespace GameStateServer
 		/// The end reason is the last field and follows the optional trace data, whose null case is
 		/// sent as -1.
 		/// </summary>
-		public ICancelableAssyncResult BeginFinishCombat(long _combatIdDb, byte[] _traceData, byte _endReason, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginFinishCombat(long _combatIdDb, byte[] _traceData, byte _endReason, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(true);
 			newMessage_.Append(4261420983u);
@@ -927,7 +927,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_CombatEndResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginSpectateCombat(long _combatIdDb, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginSpectateCombat(long _combatIdDb, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(89857051);
@@ -940,7 +940,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_SpectateCombatResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginStopSpectatingCombat(long _combatIdDb, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginStopSpectatingCombat(long _combatIdDb, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1688489855);
@@ -953,7 +953,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginGetCombatInformation(long _combatIdDb, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginGetCombatInformation(long _combatIdDb, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3967577002u);
@@ -970,7 +970,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_SpectateCombatResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBaseEnsureUnitData(long _iBaseId, int _iTargetType, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBaseEnsureUnitData(long _iBaseId, int _iTargetType, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(4210629486u);
@@ -984,7 +984,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginSupportRewardCollect(int _iCoord, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginSupportRewardCollect(int _iCoord, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3792787587u);
@@ -997,7 +997,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBuildingCreate(int _iMDBuildingId, int x, int y, long premiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBuildingCreate(int _iMDBuildingId, int x, int y, long premiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3357415893u);
@@ -1013,7 +1013,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBuyBuildingResourceCapacityItem(int _iMDItemId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBuyBuildingResourceCapacityItem(int _iMDItemId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(511813662);
@@ -1026,7 +1026,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginBuyItemAdditionalBuilderUnlock(int _iMDItemId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginBuyItemAdditionalBuilderUnlock(int _iMDItemId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(4234556090u);
@@ -1039,7 +1039,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAllianceCreate(string _sName, string _sDescription, bool _bAutoName, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAllianceCreate(string _sName, string _sDescription, bool _bAutoName, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(142007187);
@@ -1054,7 +1054,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAllianceJoin(long _iAllianceId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAllianceJoin(long _iAllianceId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2265216957u);
@@ -1067,7 +1067,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAllianceLeave(AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAllianceLeave(AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(423471352);
@@ -1079,7 +1079,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAllianceSetName(string _sName, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAllianceSetName(string _sName, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3589076069u);
@@ -1092,7 +1092,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAllianceSetDescription(string _sDescription, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAllianceSetDescription(string _sDescription, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1828195250);
@@ -1105,7 +1105,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAllianceSetJoinMinLevel(short _iJoinMinLevel, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAllianceSetJoinMinLevel(short _iJoinMinLevel, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3151805997u);
@@ -1118,7 +1118,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAllianceSetRelation(long _iOtherAllianceId, byte _iRelation, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAllianceSetRelation(long _iOtherAllianceId, byte _iRelation, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1607869781);
@@ -1132,7 +1132,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAlliancePromoteDemote(long _iModifiedPlayerId, bool _bIsPromotion, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAlliancePromoteDemote(long _iModifiedPlayerId, bool _bIsPromotion, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2260482869u);
@@ -1146,7 +1146,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAllianceKick(long _iKickedPlayerId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAllianceKick(long _iKickedPlayerId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(139883251);
@@ -1159,7 +1159,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAllianceInvite(long _iInvitedPlayerId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAllianceInvite(long _iInvitedPlayerId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(165232315);
@@ -1172,7 +1172,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAllianceSuggest(int _iNumOfEntries, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAllianceSuggest(int _iNumOfEntries, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(521205346);
@@ -1185,7 +1185,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_AllianceSuggestResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAllianceGetPOIOverview(long _iAllianceId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAllianceGetPOIOverview(long _iAllianceId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(768609892);
@@ -1198,7 +1198,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_AllianceGetPOIOverviewResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginAllianceGetSuperWeaponInfo(long _iAllianceId, byte _SuperWeaponType, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginAllianceGetSuperWeaponInfo(long _iAllianceId, byte _SuperWeaponType, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2991358594u);
@@ -1212,7 +1212,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_AllianceGetSuperWeaponInfoResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerGetPoiGainLossInfo(short _iPoiMdId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerGetPoiGainLossInfo(short _iPoiMdId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2287963463u);
@@ -1225,7 +1225,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_PlayerGetPoiGainLossInfoResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerNameSuggest(string _PlayerOriginalName, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerNameSuggest(string _PlayerOriginalName, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1941171054);
@@ -1238,7 +1238,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_PlayerNameSuggestResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerSetConfigValue(int _iConfigKey, string _sConfigValue, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerSetConfigValue(int _iConfigKey, string _sConfigValue, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1541037147);
@@ -1252,7 +1252,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginRuinMarkerOff(AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginRuinMarkerOff(AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(527957732);
@@ -1272,7 +1272,7 @@ namespace GameStateServer
 		/// Unit ids are sent as a count-prefixed Int32 list between the target type and the
 		/// spending limit, with -1 for null; reordering them changes what the server reads.
 		/// </summary>
-		public ICancelableAssyncResult BeginSupportSend(long _senderBaseId, long _receiverBaseId, int _targetType, int[] _iMDUnitIds, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginSupportSend(long _senderBaseId, long _receiverBaseId, int _targetType, int[] _iMDUnitIds, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1647508149);
@@ -1300,7 +1300,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_SupportInfoResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginSupportScrap(long _receiverBaseId, int _targetType, long _iUnitId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginSupportScrap(long _receiverBaseId, int _targetType, long _iUnitId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1957835134);
@@ -1315,7 +1315,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_SupportInfoResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginSupportGetInfo(long _receiverBaseId, int _targetType, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginSupportGetInfo(long _receiverBaseId, int _targetType, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(791536334);
@@ -1329,7 +1329,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_SupportInfoResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginSupportGetSupporters(long _receiverBaseId, int _targetType, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginSupportGetSupporters(long _receiverBaseId, int _targetType, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(883986499);
@@ -1343,7 +1343,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_SupportersResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerRemoveIsNewCreatedNotification(AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerRemoveIsNewCreatedNotification(AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(346625051);
@@ -1355,7 +1355,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerScanItemCamps(byte _iScanSetting, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerScanItemCamps(byte _iScanSetting, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2917105184u);
@@ -1369,7 +1369,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_ScanItemCampsResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerServerMove(long _iTargetWorldId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerServerMove(long _iTargetWorldId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3956200310u);
@@ -1382,7 +1382,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerSetStoryEventNewsClipRead(int _iMDStoryEventId, int _iMDStoryEventNewsClipId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerSetStoryEventNewsClipRead(int _iMDStoryEventId, int _iMDStoryEventNewsClipId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(837100464);
@@ -1396,7 +1396,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerUpdateAchievements(AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerUpdateAchievements(AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3163755575u);
@@ -1408,7 +1408,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerCollectAchievementReward(int _iAchievementId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerCollectAchievementReward(int _iAchievementId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(991826097);
@@ -1421,7 +1421,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerMissionRewardCollect(long _iMissionId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerMissionRewardCollect(long _iMissionId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1638456297);
@@ -1434,7 +1434,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerMissionRecover(long _iMissionId, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerMissionRecover(long _iMissionId, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(518961214);
@@ -1448,7 +1448,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerResourceRecover(byte _iResourceType, int _iAmount, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerResourceRecover(byte _iResourceType, int _iAmount, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3585265899u);
@@ -1463,7 +1463,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginStartResourceProduction(int _iResourceType, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginStartResourceProduction(int _iResourceType, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1671727701);
@@ -1477,7 +1477,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginFinishResourceProduction(int _iResourceType, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginFinishResourceProduction(int _iResourceType, long _iPremiumSpendingLimit, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3993263069u);
@@ -1491,7 +1491,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerSetAchievementSolved(int _iAchievementId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerSetAchievementSolved(int _iAchievementId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3942180565u);
@@ -1504,7 +1504,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerFindNpcOnRegion(int _iRange, int _iNumRequired, int _iCampType, int _iMinLevel, int _iMaxLevel, int _iMinResourceAvailable, byte _iMinResourceAvailableType, bool _bCanBeConquered, byte _iSearchDirection, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerFindNpcOnRegion(int _iRange, int _iNumRequired, int _iCampType, int _iMinLevel, int _iMaxLevel, int _iMinResourceAvailable, byte _iMinResourceAvailableType, bool _bCanBeConquered, byte _iSearchDirection, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(4060017839u);
@@ -1525,7 +1525,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_FindNpcOnRegionResult(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginPlayerFindSupportableObjectOnRegion(int _iRange, int _iNumRequired, byte _iOwnerFlags, byte _iObjectTypeFlags, int _iPlayerBaseMinLevel, byte _iSearchDirection, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginPlayerFindSupportableObjectOnRegion(int _iRange, int _iNumRequired, byte _iOwnerFlags, byte _iObjectTypeFlags, int _iPlayerBaseMinLevel, byte _iSearchDirection, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(4529177);
@@ -1551,7 +1551,7 @@ namespace GameStateServer
 		/// The story event ids go out as a count-prefixed Int32 list with -1 for null. The reply
 		/// comes back wrapped in CommandResultByteArray rather than as a bare byte array.
 		/// </summary>
-		public ICancelableAssyncResult BeginStoryEventLocaDescriptionTitleGet(int[] _aMDStoryEventId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginStoryEventLocaDescriptionTitleGet(int[] _aMDStoryEventId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(554295965);
@@ -1575,7 +1575,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_CommandResultByteArray(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginStoryEventLocaNewsClipTextGet(int _iMDStoryEventId, int _iMDStoryEventNewsClipId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginStoryEventLocaNewsClipTextGet(int _iMDStoryEventId, int _iMDStoryEventNewsClipId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3459790682u);
@@ -1589,7 +1589,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return ParseGameStateServer_CommandResultByteArray(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginServerCommand(string command, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginServerCommand(string command, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2198878778u);
@@ -1606,7 +1606,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseString(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginIAPTransaction(string itemId, string receipt, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginIAPTransaction(string itemId, string receipt, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2516057600u);
@@ -1620,7 +1620,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginSetPlayerScreenStatus(bool background, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginSetPlayerScreenStatus(bool background, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1701736880);
@@ -1637,7 +1637,7 @@ namespace GameStateServer
 		/// The parameter named as an achievement id is sent as the only Int32 argument of this
 		/// command.
 		/// </summary>
-		public ICancelableAssyncResult BeginTriggerGuidedCounterAttack(int _iAchievementId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginTriggerGuidedCounterAttack(int _iAchievementId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3436957058u);
@@ -1650,7 +1650,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginCreateLinkMessageAlliance(long _iChannelId, long _iAllianceId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginCreateLinkMessageAlliance(long _iChannelId, long _iAllianceId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2055388606);
@@ -1664,7 +1664,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginCreateLinkMessagePlayerBase(long _iChannelId, long _iBaseId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginCreateLinkMessagePlayerBase(long _iChannelId, long _iBaseId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2907562709u);
@@ -1678,7 +1678,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginCreateLinkMessageNpcBase(long _iChannelId, long _iBaseId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginCreateLinkMessageNpcBase(long _iChannelId, long _iBaseId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(649826283);
@@ -1692,7 +1692,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginCreateLinkMessagePoi(long _iChannelId, short _iPoiMdId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginCreateLinkMessagePoi(long _iChannelId, short _iPoiMdId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(91948862);
@@ -1706,7 +1706,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginCopyMessageToChannel(long _iSourceMessageId, long _iSourceChannelId, long _iTargetChannelId, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginCopyMessageToChannel(long _iSourceMessageId, long _iSourceChannelId, long _iTargetChannelId, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(1287504879);
@@ -1721,7 +1721,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginCreateLinkMessageReport(long _iChannelId, Guid _reportGuid, int _type, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginCreateLinkMessageReport(long _iChannelId, Guid _reportGuid, int _type, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(2233157104u);
@@ -1736,7 +1736,7 @@ namespace GameStateServer
 			int offset = data_.Offset;
 			return EdgeClient.ParseInt32(data_.Array, ref offset);
 		}
-		public ICancelableAssyncResult BeginCreateLinkMessageSuperWeaponReport(long _iChannelId, Guid _reportGuid, int _type, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginCreateLinkMessageSuperWeaponReport(long _iChannelId, Guid _reportGuid, int _type, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3461828050u);
@@ -2018,7 +2018,7 @@ namespace GameStateServer
 		/// This shorter overload stops after clientLoca and uses its own command id; it is sent on
 		/// GameThread like the longer one.
 		/// </summary>
-		public ICancelableAssyncResult BeginSetDeviceInfo(string name, int platform, string deviceId, string osString, int deviceResolutioX, int deviceResolutioY, float vDPI, float hDPI, int renderResolutioX, int renderResolutioY, long memory, int cpuCores, string cpuType, string gpuType, string gpuAPI, int advertiserIdType, string advertiserId, int clientBuildVersion, string clientLoca, AsyncCallback callback, object asyncState)
+		public ICancelableAssyncResult BeginSetDeviceInfo(string name, int platform, string deviceId, string osString, int deviceResolutioX, int deviceResolutioY, float vDPI, float hDPI, int renderResolutioX, int renderResolutioY, long memory, int cpuCores, string cpuType, string gpuType, string gpuAPI, int advertiserIdType, string advertiserId, int clientBuildVersion, string clientLoca, AsyncCallback callback, object asyncState = null)
 		{
 			EdgeClient.Message newMessage_ = m_Client.BeginNewMessage(false);
 			newMessage_.Append(3482818380u);

@@ -14,6 +14,7 @@ using ShopCatalog = SimulationShared.Shop.ShopCatalog;
 
 namespace Frontend.Data
 {
+    using IBase = GameState.IBase;
     class ClientPremiumCurrencyShop
     {
         public enum EShopItemStatus

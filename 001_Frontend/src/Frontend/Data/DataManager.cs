@@ -26,6 +26,7 @@ using ShopCatalog = SimulationShared.Shop.ShopCatalog;
 
 namespace Frontend.Data
 {
+    using IBase = GameState.IBase;
     public static class DataManager
     {
         private static int m_OnlineTime;

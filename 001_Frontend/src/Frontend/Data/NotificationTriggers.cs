@@ -11,6 +11,7 @@ using Frontend.Data.Story;
 
 namespace Frontend.Data
 {
+    using IBase = GameState.IBase;
     /// <summary>
     /// Contains static services for all push notification trigger
     /// </summary>

@@ -27,6 +27,7 @@ using Frontend.View.Region.VisEntities;
  */
 namespace Frontend.DataExtensions
 {
+    using IBase = GameState.IBase;
     public static class PlayerExtensions
     {
         // -----------------------------------------------------------------------
@@ -3183,10 +3184,10 @@ namespace Frontend.DataExtensions
                         {
                             if (rel.OtherAllianceId == _iTargetAllianceId)
                             {
-                                switch ((GameState.EAllianceRelation)rel.Relation)
+                                switch ((Frontend.DataExtensions.EAllianceRelation)rel.Relation)
                                 {
-                                    case GameState.EAllianceRelation.Allied:
-                                    case GameState.EAllianceRelation.NAP:
+                                    case Frontend.DataExtensions.EAllianceRelation.Allied:
+                                    case Frontend.DataExtensions.EAllianceRelation.NAP:
                                     {
                                         bFriendly = true;
                                     } break;

@@ -21,11 +21,11 @@ using SimulationShared;
 using SimulationShared.Combat;
 
 using IBuilding = GameState.IBuilding;
-using IBase = GameState.IBase;
 using BaseExtensions = Frontend.DataExtensions.BaseExtensions;
 
 namespace Frontend.View
 {
+    using IBase = GameState.IBase;
     public partial class BaseView : ViewEx<ViewMode<EModeType, BaseView>, EModeType, BaseView>, IAchievementDataProviderCurrentViewMode, IAchievementDataProviderBaseCurrentSelection, IAchievementDataProviderCombatPointsState, IAchievementDataProviderBaseResearchState, IAchievementDataProviderBaseFuelRodCount, IAchievementDataProviderBaseFuelRodUseCount, IAchievementDataProviderPlayerHasResources, IAchievementDataProviderPlayerHasItem
     {
         public void PreloadBuildingUIMesh(int id, int level = 0)

@@ -1,5 +1,6 @@
 namespace Frontend.View
 {
+    using IBase = GameState.IBase;
     using Frontend.Achievements;
     using Frontend.Achievements.StepConditions;
     using Frontend.Data;

@@ -30,6 +30,7 @@ using Frontend.Achievements.StepConditions;
 
 namespace Frontend.View
 {
+	using IBase = GameState.IBase;
 	public class CombatView : ViewEx<ViewMode<Combat.ViewModes.EModeType, CombatView>, Combat.ViewModes.EModeType, CombatView>,
 		IAchievementDataProviderCombatState,
 		IAchievementDataProviderCombatPlayedOut,
@@ -1039,7 +1040,7 @@ namespace Frontend.View
                     // session, and the UI is activated only on success.
                     CombatController.StartSpectatingCombat(m_iIncomingAttackId,(SimulationShared.ESimulationErrorCode returnCode) =>
                     		{
-                        	if (returnCode == SimulationShared.ESimulationErrorCode.NoError)
+                        	if (returnCode == SimulationShared.ESimulationErrorCode.Success)
                         	{
                             	CreateBaseObjects();
                             
@@ -1120,7 +1121,7 @@ namespace Frontend.View
                                 return;
                             }
 
-                            if (returnCode == SimulationShared.ESimulationErrorCode.NoError)
+                            if (returnCode == SimulationShared.ESimulationErrorCode.Success)
                             {
                                 m_CheckCombatFinishedTime = -1.0f;
 
@@ -1174,7 +1175,7 @@ namespace Frontend.View
 		{
 			Application.Instance.MainUI.OnCameraPositionChanged();
 			UI.OnCameraPositionChanged();
-			SyraLin.Sound.Manager.Instance.UpdateListener((SyraLin.Camera.Camera)Camera);
+			SyraLin.Sound.Manager.Instance.UpdateListener((SyraLin.Camera.BaseCamera)Camera);
 			m_VisEnvironment.OnCameraPositionChanged();
 
 
@@ -1817,7 +1818,7 @@ namespace Frontend.View
 		
 		private void OnTacticalWeaponResourceChanged(long _iNewValue)
 		{
-			if(CombatController.Simulation != null && CombatController.Simulation.State != SimulationShared.Combat.CombatSimulation.ESimulationState.NotStarted)
+			if(CombatController.Simulation != null && CombatController.Simulation.State != SimulationShared.Combat.CombatSimulation.ECombatSimulationState.NotStarted)
 			{
 				UI.OnTacticalWeaponResourceChanged(_iNewValue);
 				AchievementController.Instance.UpdateCurrentAchievement();
@@ -1826,7 +1827,7 @@ namespace Frontend.View
 
 		private void OnCommandPointsChanged(long _iNewValue)
 		{
-			if(CombatController.Simulation != null && CombatController.Simulation.State != SimulationShared.Combat.CombatSimulation.ESimulationState.NotStarted)
+			if(CombatController.Simulation != null && CombatController.Simulation.State != SimulationShared.Combat.CombatSimulation.ECombatSimulationState.NotStarted)
 			{
 				m_LootResources[EResourceType.CommandPoints].AmountCollected = 
 						-(m_LootResources[EResourceType.CommandPoints].Available - _iNewValue);
@@ -3046,7 +3047,7 @@ namespace Frontend.View
                     amount = 1;
             }
 
-			if(_eCombatPlayOutAmountCheck == ECombatPlayOutAmountCheck.Played)
+			if(_eCombatPlayOutAmountCheck == ECombatPlayOutAmountCheck.Amount)
 			{
 				condition.Amount = amount;
 			}
@@ -3928,7 +3929,7 @@ namespace Frontend.View
 
 		private void OnStartCombatResult_OLD(SimulationShared.ESimulationErrorCode returnCode)
 		{
-			if (returnCode == SimulationShared.ESimulationErrorCode.NoError)
+			if (returnCode == SimulationShared.ESimulationErrorCode.Success)
 			{
 				m_CheckCombatFinishedTime = -1.0f;
 

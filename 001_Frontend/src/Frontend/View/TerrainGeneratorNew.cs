@@ -349,16 +349,16 @@ namespace Frontend.View
 							float px = (float)Math.Floor(p.X - 0.5f);
 							float py = (float)Math.Floor(p.Y - 0.5f);
 							SyraLin.Math.Vector2 t = new SyraLin.Math.Vector2(Math.Abs(p.X - px), Math.Abs(p.Y - py));
-							SyraLin.Math.Vector2 t2 = t * t;
-							SyraLin.Math.Vector2 t3 = t2 * t;
+							SyraLin.Math.Vector2 tSq = t * t;
+							SyraLin.Math.Vector2 t3 = tSq * t;
 							// Catmull-Rom weights for the four samples around p. c3 is taken as
 							// the rest of 1 so the four always sum to 1 and a flat area stays
 							// flat. At t = 0 they are 0, 1, 0, 0, so the point lands exactly on
 							// sample ix + 1. At t = 1/3 they are about -0.074, 0.778, -0.037 and
 							// 0.333.
-							SyraLin.Math.Vector2 c0 = t2 - 0.5f * (t3 + t);
-							SyraLin.Math.Vector2 c1 = 1.5f * t3 - 2.5f * t2 + SyraLin.Math.Vector2.One;
-							SyraLin.Math.Vector2 c2 = 0.5f * (t3 - t2);
+							SyraLin.Math.Vector2 c0 = tSq - 0.5f * (t3 + t);
+							SyraLin.Math.Vector2 c1 = 1.5f * t3 - 2.5f * tSq + SyraLin.Math.Vector2.One;
+							SyraLin.Math.Vector2 c2 = 0.5f * (t3 - tSq);
 							SyraLin.Math.Vector2 c3 = SyraLin.Math.Vector2.One - c0 - c1 - c2;
 
 							int ix = (int)px + 1;

@@ -82,6 +82,14 @@ namespace GameState.Shadow
 		/// </summary>
 		private GameState.Player m_ClientObject;
 		public GameState.Player ClientObject { get { return m_ClientObject; } }
+
+		/// <summary>
+		/// The paired client object is created here and given this shadow.
+		/// </summary>
+		public Player()
+		{
+			m_ClientObject = new GameState.Player(this);
+		}
 		
 		/// <summary>
 		/// Reads a stream of actions, each a uint code followed by its payload, until code 0. The

@@ -603,7 +603,8 @@ namespace SimulationShared.Combat
 
 		/// <summary>
 		/// Checks an interaction against the current counters less what _pending interactions will
-		/// already spend.
+		/// already spend. Positions are tested one unit right, as CombatSceneManager.CanPlaceUnit
+		/// does, so the left lane (x on the area border) counts as inside.
 		/// </summary>
 		private bool CanExecute(CombatUserInteraction _interaction, List<CombatUserInteraction> _pending)
 		{
@@ -625,11 +626,11 @@ namespace SimulationShared.Combat
 					Spend(pending, ref iCommandPoints, ref iTacticalWeaponResource, ref iItemPointsCommon, ref iItemPointsEpic, twPlayouts, itemUses, ref bDoubleAttackChargeUsed);
 				}
 			}
-			if (_interaction.NeedsCoordinateValidation() && !Setup.GetBaseArea().Intersects(_interaction.PositionX, _interaction.PositionY))
+			if (!Spend(_interaction, ref iCommandPoints, ref iTacticalWeaponResource, ref iItemPointsCommon, ref iItemPointsEpic, twPlayouts, itemUses, ref bDoubleAttackChargeUsed))
 			{
 				return false;
 			}
-			return Spend(_interaction, ref iCommandPoints, ref iTacticalWeaponResource, ref iItemPointsCommon, ref iItemPointsEpic, twPlayouts, itemUses, ref bDoubleAttackChargeUsed);
+			return !_interaction.NeedsCoordinateValidation() || Setup.GetBaseArea().Intersects(_interaction.PositionX + 1, _interaction.PositionY);
 		}
 
 		/// <summary>

@@ -29,6 +29,8 @@ namespace SyraLin.Control
 			m_Setter = new Dictionary<uint, SetterInfo>();
 			foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
 			{
+				if (property.GetIndexParameters().Length != 0)
+					continue;
 				SetterInfo info;
 				info.Setter = property.GetSetMethod();
 				info.DelegateType = GetDelegateType(property.PropertyType);

@@ -33,6 +33,7 @@ namespace SyraLin.Network
 		bool m_Open;
 		Timer m_CheckTimer;
 		int m_Timeout = 10000; //10s
+		DateTime m_LastDataTime;
 
 		private bool m_FirstOpen = true;
 
@@ -276,6 +277,7 @@ namespace SyraLin.Network
 					return;
 
 				m_ActiveSocket = s;
+				m_LastDataTime = DateTime.Now;
 				m_ConnectingSocket = null;
 
 				m_CheckTimer = new Timer(CheckSocket, null, 0, 1000);
@@ -378,6 +380,7 @@ namespace SyraLin.Network
 			WebSocket s = (WebSocket)sender;
 			if (s != m_ActiveSocket)
 				return;
+			m_LastDataTime = DateTime.Now;
 
 			if (m_Closeing)
 			{
@@ -543,11 +546,10 @@ namespace SyraLin.Network
 		{
 			lock (this)
 			{
-				// WebSocket4Net 0.15 has no NoDataTime: the idle time is taken from LastActiveTime,
-				// which it sets (local time) whenever data arrives.
+				// WebSocket4Net 0.15 has no NoDataTime: the idle time is kept in m_LastDataTime.
 				// No data for more than 10s closes the socket, which then reconnects through
 				// Socket_Closed; the 1-byte frames keep it from going idle.
-				if (m_ActiveSocket != null && m_ActiveSocket.State == WebSocketState.Open && (DateTime.Now - m_ActiveSocket.LastActiveTime).TotalMilliseconds > m_Timeout)
+				if (m_ActiveSocket != null && m_ActiveSocket.State == WebSocketState.Open && (DateTime.Now - m_LastDataTime).TotalMilliseconds > m_Timeout)
 				{
 					m_ActiveSocket.Close("Timeout check");
 					if (m_CheckTimer != null)

@@ -318,7 +318,7 @@ namespace SyraLin.Skeletalanimation
         protected bool m_RandomizeStartTime;
         private static Random s_Random = new Random();
 
-        public TimedAnimationBlendTreeNode(AnimationData data, uint tag, ITimer timer, float startTime, bool randomizeStartTime)
+        public TimedAnimationBlendTreeNode(AnimationData data, uint tag, ITimer timer, float startTime, bool randomizeStartTime = false)
             : base(data, tag)
         {
             m_Timer = timer;

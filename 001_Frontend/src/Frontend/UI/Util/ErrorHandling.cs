@@ -138,7 +138,7 @@ namespace Frontend.UI.Util
 								{
 									msg = SyraLin.Localization.Localization.Translate("ErrorAllianceFull");
 								}
-								else if (ownMember != null && ownMember.Role != GameState.EAllianceRole.Leader && ownMember.Role != GameState.EAllianceRole.CoLeader)
+								else if (ownMember != null && ownMember.Role != GameStaticData.EAllianceRole.Leader && ownMember.Role != GameStaticData.EAllianceRole.CoLeader)
 								{
 									msg = SyraLin.Localization.Localization.Translate("ErrorInsufficientRights");
 								}

@@ -168,4 +168,60 @@ namespace Frontend.UI.Util
       s_sMillionAbbreviation = default;
     }
   }
+
+  /// <summary>
+  /// Extension forms of the localisation and number/time formatting helpers, so a tag or value
+  /// can be written first: "Tag".Translate(), fValue.Format(), iSeconds.FormatSeconds().
+  /// </summary>
+  public static class FormatExtensions
+  {
+    public static string Translate(this string _sTag)
+    {
+      return Localization.Translate(_sTag);
+    }
+
+    public static string TranslateFormat(this string _sTag, params object[] _aParams)
+    {
+      return Localization.TranslateFormat(_sTag, _aParams);
+    }
+
+    public static string DynamicTranslate(this string _sTag)
+    {
+      return Localization.DynamicTranslate(_sTag);
+    }
+
+    public static string Format(this int _iValue)
+    {
+      return Numbers.Format(_iValue);
+    }
+
+    public static string Format(this double _fValue, Numbers.ERoundingMode _eRoundingMode = Numbers.ERoundingMode.Floor)
+    {
+      return Numbers.Format(_fValue, _eRoundingMode);
+    }
+
+    public static string FormatAbbreviated(this int _iValue, long _iMaxUnformatedValue)
+    {
+      return Numbers.FormatAbbreviated(_iValue, _iMaxUnformatedValue);
+    }
+
+    public static string FormatAbbreviated(this long _iValue, long _iMaxUnformatedValue)
+    {
+      return Numbers.FormatAbbreviated(_iValue, _iMaxUnformatedValue);
+    }
+
+    /// <summary>
+    /// The distance with the short unit ("km"), the whole text upper-cased on request.
+    /// </summary>
+    public static string FormatDistance(this float _fDistanceInKm, bool _bUppercaseUnit = false)
+    {
+      string sText = Numbers.FormatDistance(_fDistanceInKm, true);
+      return _bUppercaseUnit ? sText.ToUpperInvariant() : sText;
+    }
+
+    public static string FormatSeconds(this int _iSeconds, bool _bLeadingSecondZeros = false, bool _bShowZeroSecondaryValue = false)
+    {
+      return Time.FormatSeconds(_iSeconds, _bLeadingSecondZeros, _bShowZeroSecondaryValue);
+    }
+  }
 }

@@ -17,6 +17,7 @@ using Math = System.Math;
 
 namespace Frontend.UI.Util
 {
+    using IBase = GameState.IBase;
     public class PointsContainer : ResourceContainer
     {
         /// <summary>

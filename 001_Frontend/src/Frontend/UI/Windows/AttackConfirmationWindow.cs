@@ -17,6 +17,7 @@ using Frontend.Achievements;
 
 namespace Frontend.UI.Windows
 {
+    using IBase = GameState.IBase;
     /// <summary>
     /// Confirmation popup shown before an attack; m_Callback receives true when the attack should
     /// go ahead and false when it was cancelled.
@@ -347,7 +348,7 @@ namespace Frontend.UI.Windows
             if (DataManager.OwnPlayer != null)
             {
                 long iCurrentBattleStep = DataManager.GetCurrentServerStep();
-                IPlayer player = DataManager.OwnPlayer;
+                GameState.IPlayer player = DataManager.OwnPlayer;
                 short iResearchLevel = player.GetMainBase().GetOffenseResearchLevel();
                 m_CommandPointInfo.GetValue(iCurrentBattleStep);
                 m_CommandPointInfo.PredictResourceAvailabilityStep(iCurrentBattleStep, m_CommandPointInfo.Storage);

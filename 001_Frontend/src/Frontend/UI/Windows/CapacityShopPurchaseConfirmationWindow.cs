@@ -11,11 +11,12 @@ using System.Linq;
 
 namespace Frontend.UI.Windows
 {
+	using IBase = GameState.IBase;
 	public class CapacityShopPurchaseConfirmationWindow : Window<MainUI>, IBtnBackBehaviour
 	{
 		private Action<bool> m_Callback;
 
-		public CapacityShopPurchaseConfirmationWindow(MainUI _ui) : base(_ui, "GUI/Shop/CapacityShopPurchaseConfirmationWindow.raw.nui", Magma.NUI.EWindowLayer.Popup2, "", true)
+		public CapacityShopPurchaseConfirmationWindow(MainUI _ui) : base(_ui, "GUI/Shop/CapacityShopPurchaseConfirmationWindow.raw.nui", Frontend.UI.Windows.EWindowLayer.Popup2, "", true)
 		{
 			this.EventHandlers[Magma.NUI.Events.EventType.ControlClicked] = new Magma.NUI.Events.NuiEventHandler(this.OnButtonClicked);
 		}

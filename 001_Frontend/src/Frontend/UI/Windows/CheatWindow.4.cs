@@ -536,7 +536,7 @@ namespace Frontend.UI.Windows
         /// </summary>
         private void UpdateBuildingResourceUI()
         {
-            Frontend.View.Application app = Frontend.View.Application.Instance;
+            Frontend.Application app = Frontend.Application.Instance;
 
             GameStaticData.EResourceType eSelectedResourceType = EResourceType.None;
 

@@ -105,6 +105,11 @@ namespace Frontend.UI.Windows
         private bool m_bAddResourceToOverflow;
 
 
+        public CheatWindow(MainUI _mainUI)
+            : base(_mainUI, "GUI/CheatWindow.raw.nui", EWindowLayer.TopMost, "")
+        {
+        }
+
         public static void PreloadElements(PreloadTracker _tracker)
         {
             AddTemplate(_tracker, "GUI/CheatWindow.raw.nui", false);

@@ -1261,7 +1261,7 @@ namespace Frontend.UI.Windows
 			Dictionary<string, string> dTags = new Dictionary<string, string>();
 			List<string> lTags = new List<string>();
 
-			IPlayer player = DataManager.OwnPlayer;
+			GameState.IPlayer player = DataManager.OwnPlayer;
 			IUser user = DataManager.User;
 
 			if (player != null) {

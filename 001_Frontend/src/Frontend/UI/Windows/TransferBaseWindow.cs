@@ -424,7 +424,7 @@ namespace Frontend.UI.Windows
                 // from a solo alliance.
                 foreach (IAllianceMember member in oldAlly.AllMembers)
                 {
-                  if (member.Role == SimulationShared.EAllianceRole.Leader)
+                  if (member.Role == GameStaticData.EAllianceRole.Leader)
                   {
                     iLeaderCount++;
 

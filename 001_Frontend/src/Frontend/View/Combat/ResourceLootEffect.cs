@@ -29,7 +29,7 @@ namespace Frontend.View.Combat
 			public Vector3 CameraDelta;
 			public bool IsWasted;
 			public Node Node;
-			public Billboard Billboard;
+			public SyraLin.Draw.Components.Billboard Billboard;
 		}
 		
 		public bool IsFinished { get; private set; }
@@ -117,8 +117,8 @@ namespace Frontend.View.Combat
 				item.Node = new SyraLin.Draw.Node( m_View.Scene );
 				item.Node.SetWorldCoordinates( new CoordinateSystem( Matrix.FromTranslation( item.StartPosition ) ) );
 				
-				item.Billboard = new Billboard( m_View.Scene, new DefaultNodeLink(item.Node));
-				item.Billboard.BillboardAlignMode = Billboard.AlignMode.Camera;
+				item.Billboard = new SyraLin.Draw.Components.Billboard( m_View.Scene, new DefaultNodeLink(item.Node));
+				item.Billboard.BillboardAlignMode = SyraLin.Draw.Components.Billboard.AlignMode.Camera;
 				// Alternates between two bands (99001.. on the first call, 99101.. afterwards) so
 				// later batches draw over the first.
 				item.Billboard.SortOrder = ( m_iZOrderDiff == 0 ) ? ( 99000 + i + 1) : (99100 + i + 1);
@@ -180,8 +180,8 @@ namespace Frontend.View.Combat
 				item.Node = new SyraLin.Draw.Node( m_View.Scene );
 				item.Node.SetWorldCoordinates( new CoordinateSystem( Matrix.FromTranslation( item.StartPosition ) ) );
 				
-				item.Billboard = new Billboard( m_View.Scene, new DefaultNodeLink(item.Node));
-				item.Billboard.BillboardAlignMode = Billboard.AlignMode.Camera;
+				item.Billboard = new SyraLin.Draw.Components.Billboard( m_View.Scene, new DefaultNodeLink(item.Node));
+				item.Billboard.BillboardAlignMode = SyraLin.Draw.Components.Billboard.AlignMode.Camera;
 				item.Billboard.SortOrder = 99000 + i + m_iZOrderDiff;
 				item.Billboard.Color = new Vector4( 1, 1, 1, 0 );
 				item.Billboard.Scale = new Vector2( 0.8f, 0.8f );

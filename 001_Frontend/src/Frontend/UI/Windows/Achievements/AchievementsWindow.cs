@@ -25,6 +25,7 @@ using Frontend.UI.Windows.Shop;
 
 namespace Frontend.UI.Windows.Achievements
 {
+	using IBase = GameState.IBase;
 	/// <summary>
 	/// Handling windows-specific events
 	/// </summary>
@@ -56,6 +57,40 @@ namespace Frontend.UI.Windows.Achievements
 		#endregion
 		
 		#region Static
+		public AchievementsWindow(MainUI _mainUI)
+			: base(_mainUI)
+		{
+			m_AvmController = AchievementController.Instance;
+			m_VirtualListBoxItemsNewShown = new List<int>();
+			m_dDailyMissionTexts = new Dictionary<long, List<string>>();
+			m_dCollectedPlayerMissions = new Dictionary<long, IPlayerMission>();
+			m_dRecoveredItems = new Dictionary<int, RecoverableItem>();
+			m_dRecoverableResourceSortOrder = CreateResourceSortOrder();
+			if (m_dResourceSortPrio == null)
+				m_dResourceSortPrio = CreateResourceSortOrder();
+
+			EventHandlers[EventType.ControlClicked] = OnControlClicked;
+			EventHandlers[EventType.VisibleItemsChanged] = OnVisibleItemsChanged;
+		}
+
+		/// <summary>
+		/// Reward resources in the order the achievement button prefers them (progress, premium,
+		/// speedup, grind), then every other resource type, so each type has a rank.
+		/// </summary>
+		private static Dictionary<EResourceType, int> CreateResourceSortOrder()
+		{
+			List<EResourceType> order = new List<EResourceType> { EResourceType.ProgressResource, EResourceType.Premium, EResourceType.SpeedupResource, EResourceType.GrindResource };
+			foreach (EResourceType type in Enum.GetValues(typeof(EResourceType)))
+			{
+				if (!order.Contains(type))
+					order.Add(type);
+			}
+			Dictionary<EResourceType, int> sortOrder = new Dictionary<EResourceType, int>();
+			for (int i = 0; i < order.Count; i++)
+				sortOrder[order[i]] = i;
+			return sortOrder;
+		}
+
 		public static void PreloadElements(PreloadTracker _tracker)
 		{
 			VirtualShopWindow<MainUI>.PreloadElements(_tracker);

@@ -21,6 +21,7 @@ using SimulationShared;
 
 namespace Frontend.UI.Windows.Alliance
 {
+	using IBase = GameState.IBase;
 	/// <summary>
 	/// Screen for one alliance. It holds at most one OnChange subscription to m_Alliance. Open and
 	/// Close must stay paired so the handler is never attached twice or left on a stale alliance.
@@ -89,6 +90,11 @@ namespace Frontend.UI.Windows.Alliance
 
 		private bool m_bKeyboardJustClosed;
 
+		public AllianceInformationWindow(MainUI _mainUI)
+			: base(_mainUI, "GUI/Alliance/AllianceInformationWindow.raw.nui", EWindowLayer.Popup1, "")
+		{
+		}
+
 		public static void PreloadElements(PreloadTracker _tracker)
 		{
 			Window<MainUI>.AddTemplate(_tracker, "GUI/Alliance/AllianceInformationWindow.raw.nui", false);
@@ -98,8 +104,8 @@ namespace Frontend.UI.Windows.Alliance
 
 		public void Open(long _allianceId, Action<bool> backBtnCallback)
 		{
-			this.m_JoinRequirementsPopup = new AllianceJoinRequirementsWindow(this, base.UI);
-			this.m_DiplomacyPopup = new AllianceDiplomacyWindow(this, base.UI);
+			this.m_JoinRequirementsPopup = new AllianceJoinRequirementsWindow(base.UI);
+			this.m_DiplomacyPopup = new AllianceDiplomacyWindow(base.UI);
 			BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this);
 			this.EventHandlers[EventType.ControlClicked] = new NuiEventHandler(this.OnButtonClicked);
 			this.EventHandlers[EventType.TextChanged] = new NuiEventHandler(this.OnTextChanged);

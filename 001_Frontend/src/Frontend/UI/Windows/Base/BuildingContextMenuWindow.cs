@@ -27,6 +27,7 @@ using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {
+	using IBase = GameState.IBase;
 	public class BuildingContextMenuWindow : Window<BaseUI>, IMovableGuideUIHighlight
 	{
 		#region Enums

@@ -16,6 +16,7 @@ using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {
+    using IBase = GameState.IBase;
     public class BuildingFinishConfirmationWindow : Window<BaseUI>, IAchievementDataProviderUIWindowOpen, IBtnBackBehaviour
     {
         private Action<bool, long> m_Callback;

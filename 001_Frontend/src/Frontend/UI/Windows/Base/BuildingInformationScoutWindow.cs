@@ -33,7 +33,7 @@ namespace Frontend.UI.Windows.Base
             // detach the handler; Close uses whatever entity was stored last, so opening on a new
             // entity without closing first leaves the earlier subscription attached.
             m_VisEntity = _visEntity;
-            m_VisEntity.PositionWorldChanged += new SyraLin.Util.Changed(this.OnPositionWorldChanged);
+            m_VisEntity.PositionWorldChanged += new Frontend.Changed(this.OnPositionWorldChanged);
 
             // Cleared first so a type without a periodic refresh does not keep calling the updater
             // of the previously shown entity.
@@ -110,7 +110,7 @@ namespace Frontend.UI.Windows.Base
 
             // Unsubscribing with a new delegate works because delegate removal compares target and
             // method, not instance.
-            m_VisEntity.PositionWorldChanged -= new SyraLin.Util.Changed(OnPositionWorldChanged);
+            m_VisEntity.PositionWorldChanged -= new Frontend.Changed(OnPositionWorldChanged);
 
             this.Close(false);
         }

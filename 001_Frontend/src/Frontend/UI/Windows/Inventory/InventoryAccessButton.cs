@@ -21,6 +21,16 @@ namespace Frontend.UI.Windows.Inventory
 			Rare
 		}
 
+		public InventoryAccessButton(string _sNodePath)
+		{
+			m_sNodePath = _sNodePath;
+			m_ItemUseCountIcons = new Dictionary<EUseCountIcon, ItemUseCountIcon>();
+			foreach (KeyValuePair<EUseCountIcon, string> path in ITEM_USE_COUNT_ICON_ELEMENT_PATHS)
+			{
+				m_ItemUseCountIcons.Add(path.Key, new ItemUseCountIcon(m_sNodePath + path.Value));
+			}
+		}
+
 		#region Public API
 		public void SetUseCountIconState(EUseCountIcon _eIcon, ItemUseCountIcon.EUseCountIconState _eState, bool _bAnimate = true)
 		{

@@ -16,6 +16,11 @@ namespace Frontend.UI.Windows.Inventory
 			Disabled,
 			EnabledGreen,
 			EnabledPurple,
+
+			// Names of the item point bar: a common point is green, an epic one purple.
+			Inactive = Disabled,
+			Active = EnabledGreen,
+			ActiveEpic = EnabledPurple,
 		}
 
 		private string m_sNodePath = null;

@@ -24,6 +24,11 @@ namespace Frontend.UI.Windows.Rankings
         private EDeviceContext m_eDeviceContext;
         private bool m_bAccountConnected;
 
+        public PlayerRankingsWindow(MainUI _mainUI) :
+                base(_mainUI, "GUI/Rankings/PlayerRankingsWindow.raw.nui")
+        {
+        }
+
         #region Preloading
 
         public static void PreloadElements(PreloadTracker _tracker)

@@ -14,6 +14,7 @@ using GameState;
 
 namespace Frontend.UI.Windows.Region
 {
+    using IBase = GameState.IBase;
     public class OverviewMapWindow : Window<RegionUI>, IBtnBackBehaviour
     {
         private IntVector2 m_ViewGridPosition;

@@ -6,7 +6,7 @@ namespace Frontend.UI.Windows.Region
 {
 	public class PlayerBaseDistanceMarkerWindow : DistanceMarkerWindow<RegionUI, Frontend.View.RegionView>
 	{
-		public PlayerBaseDistanceMarkerWindow(RegionUI _regionUI, string _postFix) : base(_regionUI, "GUI/Region/DistanceMarkerWindow.raw.nui", Magma.NUI.EWindowLayer.Marker2, _postFix)
+		public PlayerBaseDistanceMarkerWindow(RegionUI _regionUI, string _postFix) : base(_regionUI, "GUI/Region/DistanceMarkerWindow.raw.nui", Frontend.UI.Windows.EWindowLayer.Marker2, _postFix)
 		{
 		}
 

@@ -1,4 +1,3 @@
-using Time = Frontend.UI.Util.Time;
 namespace Frontend.UI.Windows.Region
 {
     using Frontend;
@@ -11,6 +10,7 @@ namespace Frontend.UI.Windows.Region
     using Frontend.UI.Windows.Main;
     using Frontend.View;
     using GameState;
+    using Time = Frontend.UI.Util.Time;
     using GameStateServer;
     using GameStaticData;
     using SyraLin.Input;

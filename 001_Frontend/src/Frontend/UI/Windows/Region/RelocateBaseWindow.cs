@@ -14,6 +14,7 @@ using Frontend.Data;
 
 namespace Frontend.UI.Windows.Region 
 {
+    using IBase = GameState.IBase;
     public class RelocateBaseWindow : Window<RegionUI>, IBtnBackBehaviour
     {
         private bool m_bRespawnCommandSent;

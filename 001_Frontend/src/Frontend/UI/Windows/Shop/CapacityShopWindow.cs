@@ -15,6 +15,7 @@ using SimulationShared;
 
 namespace Frontend.UI.Windows.Shop
 {
+    using IBase = GameState.IBase;
     /// <summary>
     /// Summary description for CapacityShopWindow.
     /// </summary>

@@ -25,6 +25,11 @@ namespace Frontend.UI.Windows.Shop
 {
 	public class PremiumCurrencyShopWindow : ShopWindow<MainUI>, IBtnBackBehaviour
 	{
+		public PremiumCurrencyShopWindow(MainUI _mainUI)
+			: base(_mainUI, EWindowLayer.ShopPremium)
+		{
+		}
+
 		public static void PreloadElements( PreloadTracker _tracker )
 		{
 			ShopWindow<MainUI>.PreloadElements( _tracker );
@@ -276,8 +281,8 @@ namespace Frontend.UI.Windows.Shop
             clientPremiumCurrencyShop.ProductStatusChanged += OnProductStatusChanged;
             clientPremiumCurrencyShop.IAPShopCatalogChanged += OnIAPManager_ShopCatalogChanged;
 
-            EventHandlers[ (int)EventType.ControlClicked ] = OnControlClicked;
-            EventHandlers[ (int)EventType.ControlDisabledClicked ] = OnControlDisabledClicked;
+            EventHandlers[ EventType.ControlClicked ] = OnControlClicked;
+            EventHandlers[ EventType.ControlDisabledClicked ] = OnControlDisabledClicked;
 
             UpdateLayout();
 
@@ -290,8 +295,8 @@ namespace Frontend.UI.Windows.Shop
             clientPremiumCurrencyShop.ProductStatusChanged -= OnProductStatusChanged;
             clientPremiumCurrencyShop.IAPShopCatalogChanged -= OnIAPManager_ShopCatalogChanged;
 
-            EventHandlers[ (int)EventType.ControlClicked ] = null;
-            EventHandlers[ (int)EventType.ControlDisabledClicked ] = null;
+            EventHandlers[ EventType.ControlClicked ] = null;
+            EventHandlers[ EventType.ControlDisabledClicked ] = null;
 
             BtnBackController.Instance.DeregisterBtnBackBehaviourWindow( this );
 

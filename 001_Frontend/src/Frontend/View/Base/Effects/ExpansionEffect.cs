@@ -208,7 +208,7 @@ namespace Frontend.View.Base.Effects
                 TerrainDecal decal = new TerrainDecal(View.MainDecalSystem, View, ((new Vector3(0, 0, -0.5f)) + new Vector3(m_NextArea.X1 + 0.5f, 0, -y)) * View.GridResolution, symbol, TerrainDecalSortOrder.Top, false);
                 decal.SetInstanceData(TerrainDecal.InstanceDataNoShadow);
                 // A quarter turn lines the symbol up with the vertical border.
-                decal.Rotation = -Mathf.Pi / 2;
+                decal.Rotation = -MathTools.Pi / 2;
                 decal.Size = new Vector4(-1, -1, 1, 1) * (new Vector4(View.GridResolution.X, View.GridResolution.Z, View.GridResolution.X, View.GridResolution.Z) / 2f);
                 decal.AddEffect(new FadeEffect(new float[] { 0f, 0.3f }, 1f, currTime, 1));
                 decal.AddEffect(new FadeEffect(new float[] { 0.3f, 1f }, 1f, currTime, 8) { DestroyDecal = true });

@@ -15,6 +15,7 @@ using SyraLin.Scene;
 
 namespace Frontend.View.Base.VisEntities
 {
+  using IBase = GameState.IBase;
   public class VisBuilding : VisEntity
   {
     private int m_iCurrentUpgradeLevel;

@@ -45,10 +45,10 @@ namespace Frontend.View.Combat.VisEntities
 			Identifier _moveSoundIdentifier= Frontend.Sound.AudioEvents.GetIdentifier(CombatEntity.MDUnit.Visuals.MovementSound);
 			if(_moveSoundIdentifier!=Identifier.Invalid)
 			{
-				m_MoveSoundNode=new Node(View.SoundScene,new DefaultNodeLink(GridNode),Node.EStopMode.KeyOff,Node.EStoppedBehavior.Release);
+				m_MoveSoundNode=new SyraLin.Sound.Node(View.SoundScene,new DefaultNodeLink(GridNode),SyraLin.Sound.Node.EStopMode.KeyOff,SyraLin.Sound.Node.EStoppedBehavior.Release);
 				m_MoveSoundNode.Load(_moveSoundIdentifier, (_n)=>
 				{
-					_n.Start(Node.EStartMode.RestartIfStarted);
+					_n.Start(SyraLin.Sound.Node.EStartMode.RestartIfStarted);
 				});
 				GridNode.AddAction(m_MoveSoundNode);
 			}
@@ -83,7 +83,7 @@ namespace Frontend.View.Combat.VisEntities
 			if(m_MoveSoundNode!=null)
 			{
 				GridNode.RemoveAction(m_MoveSoundNode);
-				m_MoveSoundNode.Stop(Node.EStopMode.Immediate);
+				m_MoveSoundNode.Stop(SyraLin.Sound.Node.EStopMode.Immediate);
 				m_MoveSoundNode.Dispose(true);
 				m_MoveSoundNode=null;
 			}

@@ -33,12 +33,12 @@ namespace Frontend.View.Combat.VisEntities
 				Identifier _moveSoundIdentifier= Frontend.Sound.AudioEvents.GetIdentifier(CombatEntity.MDUnit.Visuals.MovementSound);
 				if(_moveSoundIdentifier!=Identifier.Invalid)
 				{
-					m_MoveSoundNode=new Node(View.SoundScene,new DefaultNodeLink(GridNode),Node.EStopMode.KeyOff,Node.EStoppedBehavior.Release);
+					m_MoveSoundNode=new SyraLin.Sound.Node(View.SoundScene,new DefaultNodeLink(GridNode),SyraLin.Sound.Node.EStopMode.KeyOff,SyraLin.Sound.Node.EStoppedBehavior.Release);
 					m_MoveSoundNode.Load(_moveSoundIdentifier, (_n)=>
 					{
 						//Always init any loop with 0 to avoid a sudden spike in the beginning (eg initial engine acceleration noise for vehicle)
 						_n.SetParameter(s_SpeedParameterName,0);
-						_n.Start(Node.EStartMode.RestartIfStarted);
+						_n.Start(SyraLin.Sound.Node.EStartMode.RestartIfStarted);
 					});
 					GridNode.AddAction(m_MoveSoundNode);
 					// The subscription happens only when a sound node exists; Dispose still
@@ -54,7 +54,7 @@ namespace Frontend.View.Combat.VisEntities
 			{
 				if(_entity.State==CombatEntity.EUnitState.WaitingForEvac|| _entity.State==CombatEntity.EUnitState.Destroyed)
 				{
-					m_MoveSoundNode.Stop(Node.EStopMode.KeyOff);
+					m_MoveSoundNode.Stop(SyraLin.Sound.Node.EStopMode.KeyOff);
 				}
 				else if(_entity.State==CombatEntity.EUnitState.TemporaryDisabled)
 				{
@@ -118,7 +118,7 @@ namespace Frontend.View.Combat.VisEntities
 				// Setting speed to zero before the immediate stop keeps the loop from sounding at
 				// its last speed as it ends.
 				m_MoveSoundNode.SetParameter(s_SpeedParameterName,0);
-				m_MoveSoundNode.Stop(Node.EStopMode.Immediate);
+				m_MoveSoundNode.Stop(SyraLin.Sound.Node.EStopMode.Immediate);
 				m_MoveSoundNode.Dispose(true);
 				m_MoveSoundNode=null;
 			}

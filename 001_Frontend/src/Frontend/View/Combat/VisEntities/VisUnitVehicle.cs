@@ -84,14 +84,14 @@ namespace Frontend.View.Combat.VisEntities
             // must guard against a null m_MoveSoundNode.
             if ( moveSoundIdentifier != Identifier.Invalid )
             {
-                m_MoveSoundNode = new Node ( View.SoundScene, new DefaultNodeLink ( GridNode ), Node.EStopMode.KeyOff, Node.EStoppedBehavior.Release );
+                m_MoveSoundNode = new Node ( View.SoundScene, new DefaultNodeLink ( GridNode ), SyraLin.Sound.Node.EStopMode.KeyOff, SyraLin.Sound.Node.EStoppedBehavior.Release );
                 m_MoveSoundNode.Load ( moveSoundIdentifier, n =>
                 {
                     // Speed starts at zero so the loop stays at idle until the first SpeedChanged
                     // event.
                     n.SetParameter ( s_SpeedParameterName, 0f );
-                    n.Start ( Node.EStartMode.RestartIfStarted );
-                }, Node.ELoadBehavior.Replace );
+                    n.Start ( SyraLin.Sound.Node.EStartMode.RestartIfStarted );
+                }, SyraLin.Sound.Node.ELoadBehavior.Replace );
                 // Attaching to GridNode makes the sound follow the unit; DisposeMoveSoundNode
                 // removes it again before disposing.
                 GridNode.AddAction ( m_MoveSoundNode );
@@ -117,7 +117,7 @@ namespace Frontend.View.Combat.VisEntities
                 // silences it by zeroing the speed, leaving the node running.
                 if ( CombatEntity.EUnitState.WaitingForEvac == _entity.State || CombatEntity.EUnitState.Destroyed == _entity.State )
                 {
-                    m_MoveSoundNode.Stop ( Node.EStopMode.KeyOff );
+                    m_MoveSoundNode.Stop ( SyraLin.Sound.Node.EStopMode.KeyOff );
                 }
                 else
                 {
@@ -174,7 +174,7 @@ namespace Frontend.View.Combat.VisEntities
                 // OnSpeedChanged can no longer reach a null node once the handler is removed.
                 GridNode.RemoveAction ( m_MoveSoundNode );
                 m_MoveSoundNode.SetParameter ( s_SpeedParameterName, 0f );
-                m_MoveSoundNode.Stop ( Node.EStopMode.Immediate );
+                m_MoveSoundNode.Stop ( SyraLin.Sound.Node.EStopMode.Immediate );
                 m_MoveSoundNode.Dispose ( true );
                 m_MoveSoundNode = null;
 

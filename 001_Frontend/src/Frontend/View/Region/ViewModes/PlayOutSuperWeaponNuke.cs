@@ -1,5 +1,6 @@
 namespace Frontend.View.Region.ViewModes
 {
+    using IBase = GameState.IBase;
     using System;
     using System.Linq;
     using Frontend.Data;

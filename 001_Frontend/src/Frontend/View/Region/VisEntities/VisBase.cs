@@ -176,7 +176,7 @@ namespace Frontend.View.Region.VisEntities
 
                 if (m_OwnBaseMarker == null)
                 {
-                    this.m_OwnBaseMarker = new Frontend.View.Region.Markers.VisEffect(this.View.Scene, this.View.SoundScene, GameStaticData.MDMain.Instance.Region.Effects.OwnBaseMarker, this.GridNode, 329000, false);
+                    this.m_OwnBaseMarker = new Frontend.View.VisEffect(this.View.Scene, this.View.SoundScene, GameStaticData.MDMain.Instance.Region.Effects.OwnBaseMarker, this.GridNode, 329000, false);
                     m_OwnBaseMarker.SchedulePhase(CRCs.Effect.PhasePrepare, 1, 0.0f, 0.0f, null);
                     // The marker runs its prepare phase for one unit and then performs for
                     // int.MaxValue, so it stays until disposed.

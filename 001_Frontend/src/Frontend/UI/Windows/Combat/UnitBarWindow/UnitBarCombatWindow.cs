@@ -44,7 +44,7 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
 		/// </summary>
 		/// <param name="_combatUI">The UI associated with the window.</param>
 		public UnitBarCombatWindow(CombatUI _combatUI)
-			: base (_combatUI, "GUI/Combat/UnitBarWindow.raw.nui", global::Frontend.UI.EWindowLayer.GameOverlay, "_Combat", 
+			: base (_combatUI, "GUI/Combat/UnitBarWindow.raw.nui", global::Frontend.UI.Windows.EWindowLayer.GameOverlay, "_Combat", 
 		       	global::Frontend.View.EViewType.Combat)
         {
 			AllowReorderFramesShown = false;

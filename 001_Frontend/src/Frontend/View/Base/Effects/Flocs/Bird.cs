@@ -82,7 +82,7 @@ namespace Frontend.View.Base.Effects.Flocs {
             m_AutoPilot = _autoPilot;
             // The mesh is turned a quarter turn about Y so that its nose points along the
             // autopilot's forward direction.
-            m_InitialRotation = Quaternion.FromRotationY(Mathf.Pi/2);
+            m_InitialRotation = Quaternion.FromRotationY(MathTools.Pi/2);
 
             m_Mesh = new VisMesh<BaseView>(_view, Vector3.Zero);
             m_Mesh.SetMesh(GameStaticData.MDMain.Instance.Base.FlocBird.Mesh);

@@ -1,0 +1,150 @@
+// Writes Magma.NUI binary node trees (.raw.nui) and themes (.raw.nuitheme) in the field order of
+// Node.Load/Deserialize, Group, Window, Visual, Label, ControlGroup, Button, ... and Theme.Deserialize.
+using System.Collections.Generic;
+using System.IO;
+
+static class Nui
+{
+	public class N
+	{
+		public string Kind, Name, Ref;
+		public List<N> Children = new List<N>();
+	}
+
+	static readonly Dictionary<string, int> s_Types = new Dictionary<string, int> {
+		{ "Bevel", 1 }, { "Bitmap", 2 }, { "Button", 3 }, { "ScrollGroup", 4 }, { "Group", 6 }, { "Label", 7 }, { "ListBox", 8 }, { "Reference", 9 },
+		{ "Window", 11 }, { "Slider", 12 }, { "Switch", 13 }, { "Choice", 14 }, { "Pie", 15 }, { "TextBox", 16 },
+		{ "ContentContainer", 18 }, { "AnimationNode", 20 }, { "VirtualListBox", 21 } };
+
+	static void Anim(BinaryWriter w) { w.Write(1); w.Write(0); }            // Animation: version, no tracks
+	static void Measure(BinaryWriter w, float v = 0) { w.Write(v); w.Write((byte)1); } // pixels
+	static void Ref(BinaryWriter w, string name) { w.Write(0); w.Write(name != null); if (name != null) w.Write(name); }
+	static void Color(BinaryWriter w, int argb) { w.Write(0); w.Write(false); w.Write(argb); }
+	static void Flag(BinaryWriter w) { w.Write(0); w.Write(false); w.Write(false); }
+
+	public static void Write(BinaryWriter w, N n)
+	{
+		w.Write(0);
+		w.Write(s_Types[n.Kind]);
+		// Node
+		w.Write(0);
+		Measure(w); Anim(w); Measure(w); Anim(w);
+		w.Write(1f); w.Write(1f); Anim(w);                 // scale
+		w.Write(0f); Anim(w);                              // rotation
+		Color(w, -1); Anim(w);                             // colour white
+		w.Write(0); w.Write(false); w.Write(0f); w.Write(0f); // alignment anchor
+		w.Write(n.Name);
+		w.Write(1f); Anim(w);                              // grid weight
+		w.Write(false); w.Write(false);                    // no desired width/height
+		Measure(w); Measure(w); Measure(w); Measure(w);    // margins
+		w.Write(0f); w.Write(0f); Anim(w); Anim(w);        // growth pivot, anchor animation
+		w.Write(false); w.Write(false); w.Write(false);
+		Color(w, 0); Anim(w);                              // additive colour none
+		w.Write(false); w.Write("");
+		switch (n.Kind)
+		{
+			case "Label":
+				Visual(w);
+				// loca tag, font (the preload theme's "Default"), text colour, line spacing, image height, max lines, outline colour
+				w.Write(0); w.Write(""); Ref(w, "Default"); Color(w, -1); w.Write(0f); w.Write(0f); w.Write(0); Color(w, 0);
+				w.Write(0); w.Write(false); w.Write((byte)0); w.Write(0f);
+				return;
+			case "Bitmap": case "Pie": case "Bevel":
+				Visual(w);
+				w.Write(13); Ref(w, n.Ref); w.Write((byte)0);  // BitmapBase: texture reference, aspect mode
+				if (n.Kind == "Bevel")
+				{
+					w.Write(0); w.Write(0); w.Write(0); w.Write(0); w.Write(0); w.Write(false); w.Write(false);
+					w.Write(false); w.Write(false); w.Write(false); w.Write(false);
+					return;
+				}
+				w.Write(13);
+				for (int i = 0; i < 4; i++) { w.Write(i < 2 ? 0f : 1f); w.Write((byte)0); }
+				Anim(w); Anim(w); Anim(w); Anim(w); w.Write(false); w.Write(false);
+				if (n.Kind == "Pie") { w.Write(0); w.Write(0f); Anim(w); w.Write(360f); Anim(w); }
+				return;
+		}
+		// Group.DeserializeWithoutChildren: version 18, no layouter, clip flag
+		w.Write(18); w.Write(false); w.Write(false);
+		switch (n.Kind)
+		{
+			case "ListBox":
+				w.Write(0);
+				Write(w, new N { Kind = "Reference", Name = n.Name + "Item", Ref = n.Ref });
+				w.Write("");
+				return;
+			case "Reference":                              // node reference, design data, clone name, no content
+				w.Write(0); Ref(w, n.Ref); w.Write(0); w.Write(0); w.Write(""); w.Write(0);
+				return;
+			case "VirtualListBox":
+				w.Write(0); Ref(w, n.Ref); w.Write(0); w.Write(0); w.Write(1); Flag(w); w.Write(""); Measure(w);
+				return;
+		}
+		// A text box shows its text in a child label (TextBox.LabelName).
+		N label = n.Kind == "TextBox" ? n.Children.Find(c => c.Kind == "Label") : null;
+		if (n.Kind == "TextBox" && label == null)
+			n.Children.Add(label = new N { Kind = "Label", Name = "lblInput" });
+		if (n.Kind == "Switch" && n.Children.Count == 0)
+			for (int i = 0; i < 4; i++) n.Children.Add(new N { Kind = "Group", Name = "state" + i });
+		w.Write(n.Children.Count);
+		foreach (N c in n.Children) Write(w, c);
+		switch (n.Kind)
+		{
+			case "Window": w.Write(0); w.Write(false); w.Write(0); w.Write(false); break;
+			case "AnimationNode": w.Write(0); w.Write(0); break;
+			case "Button": case "Choice": case "TextBox": case "Slider": case "ScrollGroup":
+				w.Write(0); w.Write(true);                 // ControlGroup: enabled
+				if (n.Kind == "Slider") { w.Write(0); w.Write(""); w.Write(""); w.Write(""); w.Write(0); w.Write(100); w.Write(0); w.Write(1); break; }
+				if (n.Kind == "ScrollGroup") { w.Write(18); w.Write(1); Flag(w); w.Write(0); w.Write(0); w.Write(""); break; }
+				w.Write(0);                                // Button
+				if (n.Kind == "Choice") { w.Write(0); w.Write(""); }
+				if (n.Kind == "TextBox") { w.Write(13); w.Write(label.Name); w.Write(""); w.Write(140); w.Write(0); w.Write(0); w.Write(""); }
+				break;
+		}
+	}
+
+	static void Visual(BinaryWriter w) { w.Write(0); w.Write(true); w.Write(true); }
+
+	/// <summary>Theme.Deserialize: length, colours, fonts, textures, UI templates, alignments, text alignments, flags, sounds.</summary>
+	public static void WriteTheme(BinaryWriter w, IList<string> templates, bool defaultFont)
+	{
+		w.Write(0);
+		w.Write(0);
+		w.Write(defaultFont ? 1 : 0);                     // font "Default": the game's Exo2 TTF, 16 pt, no outline, no fallbacks
+		if (defaultFont) { w.Write("Default"); w.Write(0); w.Write(false); w.Write("GUI/Fonts/Exo2-SemiBold.ttf"); w.Write(16f); w.Write(0f); w.Write(0); w.Write(0); }
+		w.Write(0);
+		w.Write(templates.Count);
+		foreach (string t in templates) w.Write(t);
+		w.Write(0); w.Write(0); w.Write(0); w.Write(0);
+	}
+
+	/// <summary>Reads templates.txt: a line "path.raw.nui" opens a template, indented "Kind name[=ref]" lines are its nodes.</summary>
+	public static Dictionary<string, N> ReadSpec(string file)
+	{
+		var result = new Dictionary<string, N>();
+		var stack = new List<N>();
+		foreach (string line in File.ReadAllLines(file))
+		{
+			if (line.Length == 0 || line[0] == '#')
+				continue;
+			int depth = 0;
+			while (line[depth * 2] == ' ') depth++;
+			string[] parts = line.Trim().Split(' ');
+			if (depth == 0)
+			{
+				string name = Path.GetFileName(parts[0]).Replace(".raw.nui", "");
+				var root = new N { Kind = parts.Length > 1 ? parts[1] : "Window", Name = name };
+				result[parts[0]] = root;
+				stack.Clear();
+				stack.Add(root);
+				continue;
+			}
+			string[] nameRef = parts[1].Split('=');
+			var n = new N { Kind = parts[0], Name = nameRef[0], Ref = nameRef.Length > 1 ? nameRef[1] : null };
+			stack.RemoveRange(depth, stack.Count - depth);
+			stack[depth - 1].Children.Add(n);
+			stack.Add(n);
+		}
+		return result;
+	}
+}

@@ -1,0 +1,86 @@
+// Writes the game's DATA: folder: dotnet run --project data-gen -- [dataDir] [configDir]
+// (from the repository root; dataDir defaults to "data"; with configDir it also writes the game's
+// config.json there, pointing Server/Data at the data folder).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+static class Program
+{
+	static void Main(string[] args)
+	{
+		if (args.Length > 1 && args[0] == "--schema")
+		{
+			MasterData.Init("001_Frontend/src");
+			if (args[1] == "all") Console.WriteLine(MasterData.ParseAll("LoadMDMain", new HashSet<string>()) + " loaders");
+			else MasterData.Print(args[1], args.Length > 2 ? int.Parse(args[2]) : 1);
+			return;
+		}
+		string data = Path.GetFullPath(args.Length > 0 ? args[0] : "data");
+		string gen = Path.Combine(data, "..", "data-gen");
+		string src = Path.Combine(data, "..", "001_Frontend", "src");
+
+		// Fonts: a free Debian font under the names the game asks for (system fonts and its Exo2 TTFs).
+		const string font = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
+		foreach (string f in new[] { "GUI/Fonts/Exo2-SemiBold.ttf", "system/fonts/DroidSans.ttf" })
+			Copy(font, Path.Combine(data, f));
+
+		// UI templates (GUI/**/*.raw.nui) and themes.
+		foreach (var t in Nui.ReadSpec(Path.Combine(gen, "templates.txt")))
+			Binary(Path.Combine(data, t.Key), w => Nui.Write(w, t.Value));
+		var themes = new Dictionary<string, string[]> {
+			{ "sound", new string[0] }, { "preload", new[] { "ListItem" } }, { "preload_android", new string[0] },
+			{ "generic", new string[0] }, { "MasterData", new string[0] }, { "android", new string[0] },
+			{ "messenger", new[] { "MessengerListItem" } } };
+		foreach (var t in themes)
+			Binary(Path.Combine(data, "GUI/Themes", t.Key + ".raw.nuitheme"), w => Nui.WriteTheme(w, t.Value, t.Key == "preload"));
+
+		// Loca: every tag the code asks for and the master data's texts, each mapped to itself
+		// (Localization.Load: string pairs; tags are unique ignoring case).
+		var tags = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+		var md = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(gen, "masterdata.json")));
+		var mdTexts = md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>()
+			.Where(p => p.Name.Contains("DisplayName") || p.Name.Contains("Description") || p.Name.Contains("LocaTag")).Select(p => (string)p.Value);
+		Binary(Path.Combine(data, "Binary/Loca/loca_en_US.bin"), w =>
+		{
+			foreach (string tag in File.ReadAllLines(Path.Combine(gen, "loca_tags.txt")).Concat(mdTexts))
+				if (tag.Length > 0 && tags.Add(tag)) { w.Write(tag); w.Write(tag); }
+		});
+
+		// A small world (StaticWorldMap: w, h, xscale, yscale, xoffset, yoffset, then cells):
+		// 128 x 128 cells of land, terrain layer 25, no water, all playfield.
+		const int size = 128;
+		foreach (string map in new[] { "USA150", "USAExt" })
+			Binary(Path.Combine(data, "Binary", map + ".bin"), w =>
+			{
+				w.Write(size); w.Write(size); w.Write(150f); w.Write(150f); w.Write(-8250f); w.Write(-17250f);
+				for (int i = 0; i < size * size; i++)
+					if (map == "USA150") w.Write((ushort)25); else w.Write((byte)0);
+			});
+
+		MasterData.Write(src, Path.Combine(gen, "masterdata.json"), Path.Combine(data, "Binary/MasterData.bin"));
+
+		if (args.Length > 1)
+		{
+			Directory.CreateDirectory(args[1]);
+			File.WriteAllText(Path.Combine(args[1], "config.json"),
+				File.ReadAllText(Path.Combine(data, "config.json")).Replace("file:data/", "file:" + data + "/"));
+		}
+		Console.WriteLine("DATA: written to " + data);
+	}
+
+	static void Copy(string from, string to)
+	{
+		Directory.CreateDirectory(Path.GetDirectoryName(to));
+		File.Copy(from, to, true);
+	}
+
+	static void Binary(string file, Action<BinaryWriter> write)
+	{
+		Directory.CreateDirectory(Path.GetDirectoryName(file));
+		using (var w = new BinaryWriter(File.Create(file), Encoding.UTF8))
+			write(w);
+	}
+}
