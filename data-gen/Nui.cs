@@ -35,7 +35,10 @@ static class Nui
 		w.Write(0); w.Write(false); w.Write(0f); w.Write(0f); // alignment anchor
 		w.Write(n.Name);
 		w.Write(1f); Anim(w);                              // grid weight
-		w.Write(false); w.Write(false);                    // no desired width/height
+		// Controls get a fixed size (160 x 48 px) so they can be hit; everything else sizes itself.
+		bool control = n.Kind == "Button" || n.Kind == "Choice" || n.Kind == "TextBox" || n.Kind == "Slider";
+		w.Write(control); if (control) Measure(w, 160);
+		w.Write(control); if (control) Measure(w, 48);
 		Measure(w); Measure(w); Measure(w); Measure(w);    // margins
 		w.Write(0f); w.Write(0f); Anim(w); Anim(w);        // growth pivot, anchor animation
 		w.Write(false); w.Write(false); w.Write(false);
@@ -64,8 +67,12 @@ static class Nui
 				if (n.Kind == "Pie") { w.Write(0); w.Write(0f); Anim(w); w.Write(360f); Anim(w); }
 				return;
 		}
-		// Group.DeserializeWithoutChildren: version 18, no layouter, clip flag
-		w.Write(18); w.Write(false); w.Write(false);
+		// Group.DeserializeWithoutChildren: version 18, layouter (a window flows its children in
+		// rows, left to right; other groups have none), clip flag
+		w.Write(18);
+		w.Write(n.Kind == "Window");
+		if (n.Kind == "Window") { w.Write(6); w.Write(0); Flag(w); w.Write(0); w.Write(false); w.Write((byte)0); Measure(w, 4); Measure(w, 4); }
+		w.Write(false);
 		switch (n.Kind)
 		{
 			case "ListBox":

@@ -437,7 +437,7 @@ namespace Frontend
 				System.Net.ServicePointManager.ServerCertificateValidationCallback += OnValidateCertificate;
 			}
 			
-			string deviceId = ConfigManager.GetValue<String>("System", "DeviceId");
+			string deviceId = ConfigManager.GetValue<String>("System", "DeviceId", null);
 			// The device id is created once and saved in the "permanent" container, so it survives
 			// later app starts.
 			if (String.IsNullOrEmpty(deviceId))
@@ -2218,7 +2218,7 @@ namespace Frontend
 
 				foreach (GameState.IPlayerAchievement playerAchievement in ownPlayer.AchievementsList.AllAchievements)
 				{
-					if (playerAchievement.AchievementId == 103 && playerAchievement.State == GameStaticData.EAchievementState.Completed)
+					if (playerAchievement.AchievementId == 103 && playerAchievement.State == (byte)SimulationShared.EAchievementState.Completed)
 					{
 						Data.DataManager.RequestPushToken();
 						break;
@@ -2418,7 +2418,7 @@ namespace Frontend
 
 				foreach (GameState.IPlayerAchievement playerAchievement in ownPlayer.AchievementsList.AllAchievements)
 				{
-					if (playerAchievement.AchievementId == 103 && playerAchievement.State == GameStaticData.EAchievementState.Completed)
+					if (playerAchievement.AchievementId == 103 && playerAchievement.State == (byte)SimulationShared.EAchievementState.Completed)
 					{
 						Data.DataManager.RequestPushToken();
 						break;
@@ -3772,7 +3772,7 @@ namespace Frontend
 		/// </summary>
 		public string GetLoca()
 		{
-			string locaSetting = ConfigManager.GetValue<string>("Options", "loca");
+			string locaSetting = ConfigManager.GetValue<string>("Options", "loca", null);
 			if (!String.IsNullOrEmpty(locaSetting) && Array.IndexOf(s_aAllLoca, locaSetting) != -1)
 			{
 				return locaSetting;

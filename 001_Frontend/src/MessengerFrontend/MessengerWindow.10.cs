@@ -163,23 +163,23 @@ namespace MessengerFrontend
             {
                 var contextWindow = _factory.Create<WindowProxy>("MessengerDropdown@");
 
-                var labelRef = contextWindow.GetDefaultItem<LabelProxy>("lblTitle");
+                var labelRef = _factory.Create<LabelProxy>("MessengerDropdown@lblTitle");
                 labelRef.Text = _sTitle;
                 
-                contextWindow.Visible = true;
-                var closeGroup = contextWindow.GetNamedItem<VerticalGroupProxy>("grpClose");
+                contextWindow.IsOpened = true;
+                var closeGroup = _factory.Create<GroupProxy>("MessengerDropdown@grpClose");
                 // The close group is shown only for the "mobsterrpg" game. Every other game hides
                 // it.
                 if(Debug.Game.Is("mobsterrpg"))
                 {
-                    closeGroup.Visible = true;
+                    closeGroup.Scale = new SyraLin.Math.Vector2(1, 1);
                 }
                 else
                 {
-                    closeGroup.Visible = false;
+                    closeGroup.Scale = new SyraLin.Math.Vector2(0, 0);
                 }
 
-                var buttonTickDisable = closeGroup.GetNamedItem<SwitchProxy>("swtTicks");
+                var buttonTickDisable = _factory.Create<SwitchProxy>("MessengerDropdown@grpClose.swtTicks");
                 // The tick switch index depends on the GUI asset variant: 1 for Royals, 0 for all
                 // others.
                 if (Settings.ProfileGUIAssetVariant.Equals("Royals"))
@@ -338,8 +338,8 @@ namespace MessengerFrontend
             NuiManager.Instance.SendUpdate(delegate (ProxyFactory factory)
             {
                 var menu = factory.Create<WindowProxy>("MessengerDropdown@");
-                menu.PositionPortraitX = fComputedX;
-                menu.PositionPortraitY = fComputedY;
+                menu.TranslationX = new Measure() { Unit = Unit.Pixel, Count = fComputedX };
+                menu.TranslationY = new Measure() { Unit = Unit.Pixel, Count = fComputedY };
             });
         }
         #region Tooltip
@@ -356,15 +356,15 @@ namespace MessengerFrontend
             NuiManager.Instance.SendUpdate((_factory) =>
             {
                 var tooltipWindow = _factory.Create<WindowProxy>("MessengerTooltip@");
-                var labelRef = tooltipWindow.GetDefaultItem<LabelProxy>("lblTitle");
+                var labelRef = _factory.Create<LabelProxy>("MessengerTooltip@lblTitle");
                 labelRef.Text = _sTitle;
 
-                var btnCode = tooltipWindow.GetDefaultItem<ButtonProxy>("btnCode");
-                var customDesc = tooltipWindow.GetDefaultItem<LabelProxy>("lblCustomDesc");
+                var btnCode = _factory.Create<ButtonProxy>("MessengerTooltip@btnCode");
+                var customDesc = _factory.Create<LabelProxy>("MessengerTooltip@lblCustomDesc");
 
                 // The code button and custom description are hidden on every call. Only the branch
                 // for the content type shown makes its own panel visible.
-                btnCode.Visible = false;
+                btnCode.Scale = new SyraLin.Math.Vector2(0, 0);
                 customDesc.Visible = false;
 
                 if (_content is string)
@@ -378,9 +378,9 @@ namespace MessengerFrontend
                     PlayerTooltipContent content = (PlayerTooltipContent)_content;
 
                     var contentPlayer = _factory.Create<WindowProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentPlayer@");
-                    var lblRank = contentPlayer.GetNamedItem<LabelProxy>("lblRank");
+                    var lblRank = _factory.Create<LabelProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentPlayer@lblRank");
                     lblRank.Text = content.Rank;
-                    contentPlayer.Visible = true;
+                    contentPlayer.IsOpened = true;
                 }
                 else if (_content is ChannelTooltipContent)
                 {
@@ -388,7 +388,7 @@ namespace MessengerFrontend
 
                     Debug.Log("MessengerWindow tooltip: channel" + content.LevelBeginner);
                     var contentChannel = _factory.Create<WindowProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentChannel@");
-                    var lblBeginner = contentChannel.GetNamedItem<LabelProxy>("lblBeginner");
+                    var lblBeginner = _factory.Create<LabelProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentChannel@lblBeginner");
                     // LevelBeginner is compared as a string. Only exactly "0" shows "No", and any
                     // other value, including empty, shows "Yes".
                     if (content.LevelBeginner == "0")
@@ -400,25 +400,23 @@ namespace MessengerFrontend
                         lblBeginner.Text = "Yes";
                     }
 
-                    var lblRank = contentChannel.GetNamedItem<LabelProxy>("lblRank");
+                    var lblRank = _factory.Create<LabelProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentChannel@lblRank");
                     lblRank.Text = content.ContentRank;
 
                     // The icon UV rect size depends on the asset variant. Other variants keep
                     // whatever rect the template defines.
                     if (Settings.ProfileGUIAssetVariant.Equals("KingdomsRising") || Settings.ProfileGUIAssetVariant.Equals("KingdomsRisingSuperGang"))
                     {
-                        var btnCode1 = contentChannel.GetNamedItem<ButtonProxy>("btnCode");
-                        var imgIcon1 = btnCode1.GetNamedItem<ImageItemProxy>("imgIcon");
+                        var imgIcon1 = _factory.Create<BitmapProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentChannel@btnCode.imgIcon");
                         imgIcon1.TextureUvRect = "0|0|70|70";
                     }
                     else if (Settings.ProfileGUIAssetVariant.Equals("Royals"))
                     {
-                        var btnCode1 = contentChannel.GetNamedItem<ButtonProxy>("btnCode");
-                        var imgIcon1 = btnCode1.GetNamedItem<ImageItemProxy>("imgIcon");
+                        var imgIcon1 = _factory.Create<BitmapProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentChannel@btnCode.imgIcon");
                         imgIcon1.TextureUvRect = "0|0|84|84";
                     }
 
-                    contentChannel.Visible = true;
+                    contentChannel.IsOpened = true;
                 }
                 else if (_content is SysmailContent)
                 {
@@ -426,9 +424,9 @@ namespace MessengerFrontend
 
                     var contentMessenger = _factory.Create<WindowProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentMessage@");
 
-                    contentMessenger.GetNamedItem<LabelProxy>("lblMessage").Text = content.Message;
-                    contentMessenger.GetNamedItem<LabelProxy>("lblTime").Text = content.MessageTime;
-                    contentMessenger.Visible = true;
+                    _factory.Create<LabelProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentMessage@lblMessage").Text = content.Message;
+                    _factory.Create<LabelProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentMessage@lblTime").Text = content.MessageTime;
+                    contentMessenger.IsOpened = true;
                 }
                 else if (_content is TimeContent)
                 {
@@ -436,14 +434,13 @@ namespace MessengerFrontend
                     
                     var content1Time = _factory.Create<WindowProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentTime@");
 
-                    content1Time.GetNamedItem<LabelProxy>("lblTime").Text = content.Date_local;
-                    content1Time.Visible = true;
+                    _factory.Create<LabelProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentTime@lblTime").Text = content.Date_local;
+                    content1Time.IsOpened = true;
                     
-                    var server = content1Time.GetNamedItem<HorizontalGroupProxy>("grpZoneTime");
-                    server.GetNamedItem<LabelProxy>("lblTime").Text = content.Date_server;
+                    _factory.Create<LabelProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentTime@grpZoneTime.lblTime").Text = content.Date_server;
                 }
 
-                tooltipWindow.Visible = true;
+                tooltipWindow.IsOpened = true;
             });
 
             UpdateTooltipPosition();
@@ -515,8 +512,8 @@ namespace MessengerFrontend
                 WindowProxy window = factory.Create<WindowProxy>("MessengerTooltip@pnlTooltip@");
                 // Floors to whole units so the tooltip lands on whole pixels. The result is
                 // rounded down, so -12.5 becomes -13.
-                window.PositionPortraitX = (float)Math.Floor((decimal)fComputedX);
-                window.PositionPortraitY = (float)Math.Floor((decimal)fComputedY);
+                window.TranslationX = new Measure() { Unit = Unit.Pixel, Count = (float)Math.Floor((decimal)fComputedX) };
+                window.TranslationY = new Measure() { Unit = Unit.Pixel, Count = (float)Math.Floor((decimal)fComputedY) };
             }
             );
         }

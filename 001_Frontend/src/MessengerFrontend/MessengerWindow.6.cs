@@ -689,11 +689,8 @@ namespace MessengerFrontend
             NuiManager.Instance.SendUpdate((factory) =>
             {
                 WindowProxy winContextPos = factory.Create<WindowProxy>("MessengerDropdown@winContextPos");
-                winContextPos.Padding = new RectMeasure(
-                    new Measure(Unit.Pixel, fAlignedX),
-                    new Measure(Unit.Pixel, fAlignedY),
-                    new Measure(Unit.Pixel, 0),
-                    new Measure(Unit.Pixel, 0));
+                winContextPos.TranslationX = new Measure() { Unit = Unit.Pixel, Count = fAlignedX };
+                winContextPos.TranslationY = new Measure() { Unit = Unit.Pixel, Count = fAlignedY };
             });
         }
 
@@ -746,17 +743,17 @@ namespace MessengerFrontend
             NuiManager.Instance.SendUpdate((factory) =>
             {
                 WindowProxy winToolTipPopup = factory.Create<WindowProxy>("MessengerToolTipPopup@");
-                winToolTipPopup.IsModal = false;
+                NuiManager.Instance.ShowWindow(m_NUIWindowTooltip, false);
                 // Requests a size event so that OnTooltipSizeChanged can measure the popup and
                 // recompute the position.
                 winToolTipPopup.SendSizeChangedEvent();
 
                 SwitchProxy swtContent = factory.Create<SwitchProxy>("MessengerToolTipPopup.swtContent@");
-                IType currentItem = swtContent.CurrentItem;
+                Node currentItem = ((Switch)NuiManager.Instance.GetNodes("MessengerToolTipPopup.swtContent@")[0]).CurrentNode;
 
                 // The title goes into the text switch's label unless the current content item is
                 // named "Text", in which case it goes into lblContent.
-                if (currentItem.ElementName != "Text")
+                if (currentItem.Name != "Text")
                 {
                     SwitchProxy swtText = factory.Create<SwitchProxy>("MessengerToolTipPopup.swtContent.swtText@");
                     swtText.CurrentIndex = 1;
@@ -842,11 +839,8 @@ namespace MessengerFrontend
             NuiManager.Instance.SendUpdate((factory) =>
             {
                 WindowProxy scrToolTipPopupPadding = factory.Create<WindowProxy>("MessengerToolTipPopup@scrToolTipPopupPadding");
-                scrToolTipPopupPadding.Padding = new RectMeasure(
-                    new Measure(Unit.Pixel, fAlignedX),
-                    new Measure(Unit.Pixel, fAlignedY),
-                    new Measure(Unit.Pixel, 0),
-                    new Measure(Unit.Pixel, 0));
+                scrToolTipPopupPadding.TranslationX = new Measure() { Unit = Unit.Pixel, Count = fAlignedX };
+                scrToolTipPopupPadding.TranslationY = new Measure() { Unit = Unit.Pixel, Count = fAlignedY };
             });
         }
 

@@ -110,7 +110,7 @@ namespace MessengerFrontend
             // back first. The flag is cleared afterwards so this runs once per opening.
             if (m_bKeyboardOpen)
             {
-                NuiManager.Instance.SendUpdate(_factory => _factory.Create<KeyboardProxy>("MessengerWindow@kbrMain").Close(true));
+                NuiManager.Instance.SendUpdate(TextboxStopEdit);
                 switch (m_eCurrentView)
                 {
                     case EView.Channel:
@@ -144,7 +144,7 @@ namespace MessengerFrontend
                     // and the footer's bottom, keeping the input row above the keyboard. Example:
                     // field bottom 600 and footer bottom 900 gives -300.
                     int translation = (int)(chatMessageRect.BottomLeft.Y - m_ChannelViewFooterRect.BottomLeft.Y);
-                    NuiManager.Instance.SendUpdate(_factory => _factory.Create<AnchorTranslation2DProxy>("MessengerWindow.anchFooter@").SetRelativeTranslation(0, translation));
+                    NuiManager.Instance.SendUpdate(_factory => _factory.Create<GroupProxy>("MessengerWindow.anchFooter@").TranslationY = new Measure() { Unit = Unit.Pixel, Count = translation });
                     ChannelViewOnKeyboardSlideIn();
                     m_bKeyboardOpen = true;
                 }
@@ -190,7 +190,7 @@ namespace MessengerFrontend
             // channel view has the keyboard open.
             if (m_bKeyboardOpen && m_eCurrentView == EView.Channel)
             {
-                NuiManager.Instance.SendUpdate(_factory => _factory.Create<KeyboardProxy>("MessengerWindow@kbrMain").Close(true));
+                NuiManager.Instance.SendUpdate(TextboxStopEdit);
                 ChannelViewOnKeyboardSlideOut();
                 m_bKeyboardOpen = false;
             }
@@ -337,9 +337,9 @@ namespace MessengerFrontend
                             // range is left as it was, so updates keep following the end.
                             // Otherwise the range is kept so later updates refresh just those
                             // rows.
-                            if (ScrollGroupProxy.EqualsScrollPositionInTolerance(CurrentChannel.Messages.Count, data.StartIndex + data.Count))
+                            if (System.Math.Abs(CurrentChannel.Messages.Count - (data.StartIndex + data.Count)) <= 1)
                             {
-                                at.ResetScrollPosition();
+                                at.ScrollToEnd();
                             }
                             else
                             {

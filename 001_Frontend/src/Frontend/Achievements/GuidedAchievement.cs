@@ -81,13 +81,13 @@ namespace Frontend.Achievements
             m_AchievementObject = Frontend.Data.DataManager.OwnPlayer.AchievementsList.AllAchievements.FirstOrDefault(a => a.AchievementId == (int)AchievementId);
 
             // activate next achievement after collect
-            if (!ctrl.AchievementsEnabled && m_AchievementObject != null && m_AchievementObject.State == (int)GameStaticData.EAchievementState.Collectable)
+            if (!ctrl.AchievementsEnabled && m_AchievementObject != null && m_AchievementObject.State == (int)SimulationShared.EAchievementState.Completed)
             {
                 ctrl.SetAchievementGuideEnabled(true);
                 ctrl.CheckStartNextAvailableGuidedAchievement(false);
             }
             // m_AchievementObject can be null here if the lookup above found nothing.
-            if (ctrl.CurrentActiveAchievement != null && m_AchievementObject.AchievementId == (int)ctrl.CurrentActiveAchievement.AchievementId && m_AchievementObject.State == (int)GameStaticData.EAchievementState.Collectable)
+            if (ctrl.CurrentActiveAchievement != null && m_AchievementObject.AchievementId == (int)ctrl.CurrentActiveAchievement.AchievementId && m_AchievementObject.State == (int)SimulationShared.EAchievementState.Completed)
             {
                 // activate last step
                 if (m_CurrentStep != null)
@@ -137,7 +137,7 @@ namespace Frontend.Achievements
                     if (bCanCollect)
                     {
                         // do not wait for deferred event
-                        if (m_MDGAvm.DeferredBehaviour == GameStaticData.MDGuidedAchievement.EDeferredBehaviour.DoNotWait)
+                        if (m_MDGAvm.DeferredBehaviour == GameStaticData.MDGuidedAchievement.EDeferredBehaviour.Normal)
                         {
                             Application.Instance.MainUI.OpenAchievementGuideWindow(_step, bCanCollect);
                         }
@@ -312,7 +312,7 @@ namespace Frontend.Achievements
                     else if (!m_CurrentStep.CheckStayConditionsTrue() && !bUISuppress)
                     {
                         // fallback step by step
-                        if (m_CurrentStep.MDStep.FallbackBehaviour == GameStaticData.MDGuidedAchievementStep.EFallbackBehaviour.StepByStep)
+                        if (m_CurrentStep.MDStep.FallbackBehaviour == GameStaticData.MDGuidedAchievementStep.EFallbackBehaviour.OneStepBack)
                         {
                             m_iCurrentStepIndex--;
                         }
@@ -410,7 +410,7 @@ namespace Frontend.Achievements
                 m_AchievementObject = Frontend.Data.DataManager.OwnPlayer.AchievementsList.AllAchievements.FirstOrDefault(a => a.AchievementId == (int)AchievementId);
                 if (m_AchievementObject != null)
                 {
-                    return m_AchievementObject.State == (int)GameStaticData.EAchievementState.Started;
+                    return m_AchievementObject.State == (int)SimulationShared.EAchievementState.Running;
                 }
             }
             
@@ -451,7 +451,7 @@ namespace Frontend.Achievements
                 m_AchievementObject = Frontend.Data.DataManager.OwnPlayer.AchievementsList.AllAchievements.FirstOrDefault(a => a.AchievementId == (int)AchievementId);
                 if (m_AchievementObject != null)
                 {
-                    return m_AchievementObject.State == (int)GameStaticData.EAchievementState.Collectable;
+                    return m_AchievementObject.State == (int)SimulationShared.EAchievementState.Completed;
                 }
             }
             return false;
@@ -464,7 +464,7 @@ namespace Frontend.Achievements
                 m_AchievementObject = Frontend.Data.DataManager.OwnPlayer.AchievementsList.AllAchievements.FirstOrDefault(a => a.AchievementId == (int)AchievementId);
                 if (m_AchievementObject != null)
                 {
-                    return m_AchievementObject.State == (int)GameStaticData.EAchievementState.Collected;
+                    return m_AchievementObject.State == (int)SimulationShared.EAchievementState.Collected;
                 }
             }
             return false;

@@ -603,7 +603,7 @@ namespace Frontend.Achievements
 				
 				bool bMaxLevelCheck = ( condition.Level <= 0 ) || ( CompareNumber(condition.ComparisonType, curResearchState.Level, condition.Level) );
 				
-				if ( condition.ResearchState == MDGuidedAchievementStepConditionBaseResearchState.EResearchState.Any )
+				if ( condition.ResearchState == MDGuidedAchievementStepConditionBaseResearchState.EBaseResearchState.Any )
 				{
 					return bMaxLevelCheck;
 				}
@@ -716,7 +716,7 @@ namespace Frontend.Achievements
 
 				bool bAmountCheck = true;
 				
-				if ( condition.PlayOutAmountCheck == MDGuidedAchievementStepConditionCombatPlayedOut.EPlayOutAmountCheck.ExactAmount )
+				if ( condition.PlayOutAmountCheck == ECombatPlayOutAmountCheck.Amount )
 				{
 					bAmountCheck = playedOut.Amount >= condition.Amount;		
 				}
@@ -1246,7 +1246,7 @@ namespace Frontend.Achievements
 				                                                                        condition.MinLevelOffset,
 				                                                                        condition.MaxLevelOffset,
 				                                                                        condition.MinLootValue, condition.ResourceType,
-				                                                                        condition.IsConquerableFort)
+				                                                                        condition.IsConquerableFort, GameStaticData.ERegionObjectCheckDirection.Any)
                 .Select(x => x.Item2).FirstOrDefault();
 			}
 			

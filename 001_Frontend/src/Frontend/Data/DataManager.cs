@@ -2162,7 +2162,7 @@ namespace Frontend.Data
                 return;
             }
 
-            long score = me.TechPower + me.ProgressResourceAmount;
+            long score = me.TechPower + (long)me.ProgressResourceAmount;
             // Scores are sent only when they go up, and never when cheats are on. Reset sets the
             // baseline back to -1 so the first score after login is always sent.
             if (score <= m_LastIdentityScore)

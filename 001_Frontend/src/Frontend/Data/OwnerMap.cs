@@ -102,7 +102,7 @@ namespace Frontend.Data
 				progress = (EFTUEProgress)owner.FTUEProgress;
 
 				// this tutorial data is meaningful for a player with ftue progress
-				if(progress < EFTUEProgress.Done)
+				if(progress < EFTUEProgress.FTUEComplete)
 				{
 					ftueData = owner.FTUE;
 

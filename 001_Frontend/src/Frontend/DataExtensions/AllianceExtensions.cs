@@ -58,7 +58,7 @@ namespace Frontend.DataExtensions
 				}
 				// A tracker is created only on success and only if the own player already shows an
 				// alliance id above zero.
-				if (eSimulationErrorCode == ESimulationErrorCode.SEC_Success && DataManager.OwnPlayer.AllianceId > 0L)
+				if (eSimulationErrorCode == ESimulationErrorCode.Success && DataManager.OwnPlayer.AllianceId > 0L)
 				{
 					DataManager.CreateAllianceTracker(DataManager.OwnPlayer.AllianceId, _trackerMethod);
 				}
@@ -74,7 +74,7 @@ namespace Frontend.DataExtensions
 			}, delegate(IAsyncResult a)
 			{
 				ESimulationErrorCode eSimulationErrorCode = (ESimulationErrorCode)DataManager.GameStateChannel.EndAllianceJoin(a);
-				if (eSimulationErrorCode == ESimulationErrorCode.SEC_Success && DataManager.OwnPlayer.AllianceId > 0L)
+				if (eSimulationErrorCode == ESimulationErrorCode.Success && DataManager.OwnPlayer.AllianceId > 0L)
 				{
 					DataManager.CreateAllianceTracker(DataManager.OwnPlayer.AllianceId, _trackerMethod);
 				}

@@ -1508,22 +1508,20 @@ namespace Frontend.DataExtensions
 
             // Keys are seeded with 0 so every storage aspect has an entry even when no building
             // provides it.
-            dAspects.Add(EAspectType.ResourceDeposit, 0);
-            dAspects.Add(EAspectType.ResourceGrindStorage, 0);
-            dAspects.Add(EAspectType.ResourceMetalStorage, 0);
-            dAspects.Add(EAspectType.ResourceOilStorage, 0);
-            dAspects.Add(EAspectType.ResourcePremiumInvestedStorage, 0);
-            dAspects.Add(EAspectType.ConvertBonusResourceGrindAmount, 0);
-            dAspects.Add(EAspectType.ResourceGrindStorageRaid, 0);
+            dAspects.Add(EAspectType.GrindStorage, 0);
+            dAspects.Add(EAspectType.ProgressStorage, 0);
+            dAspects.Add(EAspectType.SpeedupStorage, 0);
+            dAspects.Add(EAspectType.CoolantStorage, 0);
+            dAspects.Add(EAspectType.CommandPointStorage, 0);
+            dAspects.Add(EAspectType.SupportPointStorage, 0);
 
-            dAspects.Add(EAspectType.ResourcePlasmaStorage, 0);
-            dAspects.Add(EAspectType.ResourceProgressStorage, 0);
-            dAspects.Add(EAspectType.ResourcePremiumStorage, 0);
-            dAspects.Add(EAspectType.ResourceIonStorage, 0);
-
-            dAspects.Add(EAspectType.ResourceGrindStorageBonus, 0);
-            dAspects.Add(EAspectType.ResourceMetalStorageBonus, 0);
-            dAspects.Add(EAspectType.ResourceOilStorageBonus, 0);
+            dAspects.Add(EAspectType.GrindProductionPerHour, 0);
+            dAspects.Add(EAspectType.GrindProductionPerHourBuilding, 0);
+            dAspects.Add(EAspectType.ProgressProductionPerHour, 0);
+            dAspects.Add(EAspectType.ProgressProductionPerHourBuilding, 0);
+            dAspects.Add(EAspectType.SpeedupProductionPerHour, 0);
+            dAspects.Add(EAspectType.SpeedupProductionPerHourBuilding, 0);
+            dAspects.Add(EAspectType.CoolantProductionPerHour, 0);
     
 	        foreach (MDBuilding b in GameStaticData.MDMain.Instance.Buildings)
 	        {
@@ -1771,7 +1769,7 @@ namespace Frontend.DataExtensions
 	                        iWaitForFinishBuilding++;
 	                        _base.BuildingFinish(b, 0, callback = delegate(ESimulationErrorCode result)
 	                        {
-	                            if (result == ESimulationErrorCode.Ok)
+	                            if (result == ESimulationErrorCode.Success)
 	                            {
 	                                iWaitForFinishBuilding--;
 	                            }

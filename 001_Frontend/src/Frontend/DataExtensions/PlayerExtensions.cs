@@ -417,8 +417,8 @@ namespace Frontend.DataExtensions
                 // Premium exactly equal to the total missing cost still allows paying with
                 // premium.
                 result = iTotalMissingResourcePremiumCost <= _player.GetResourceCount(EResourceType.Premium)
-                    ? EResourceCheckResult.PayWithPremium
-                    : EResourceCheckResult.NoResources;
+                    ? EResourceCheckResult.NoResourcesHasDiamonds
+                    : EResourceCheckResult.NoResourcesNoDiamonds;
             }
             else
             {
@@ -644,6 +644,15 @@ namespace Frontend.DataExtensions
                 });
         }
 
+        /// <summary>
+        /// Runs _action on _obj and returns _obj, so a list can be adjusted inside an expression.
+        /// </summary>
+        private static T Do<T>(this T _obj, Action<T> _action)
+        {
+            _action(_obj);
+            return _obj;
+        }
+
         public static List<Tuple<long, int>> GetNextFTUECamps(this GameState.IPlayer _player, int _iRange, int _iNumRequired, GameStaticData.EAvmRegionObjectType _eCampType, int _iMinLevel, int _iMaxLevel, int _iMinResourceAvailable, GameStaticData.EResourceType _iMinResourceAvailableType, bool _bCanBeConquered, GameStaticData.ERegionObjectCheckDirection _eSearchDirection)
         {
             var results = new List<Tuple<long, int>>();
@@ -665,7 +674,7 @@ namespace Frontend.DataExtensions
             EFTUEProgress playerFTUEProgress = (EFTUEProgress) _player.FTUEProgress;
             // From SpecialCampsUnlocked on, the list starts at B, so the A variations are no
             // longer searched first.
-            if (playerFTUEProgress >= EFTUEProgress.SpecialCampsUnlocked)
+            if (playerFTUEProgress >= EFTUEProgress.S2_AfterDefeatAllSteelCampsAndBossCamp1)
             {
                 personalCampIds = "B,B1,B2,B3,B4,B5,C,C1,C2,C3,C4,C5,D,D1,D2,D3,D4,D5,E,E1,E2,E3,E4,E5,F,F1,F2,F3,F4,F5,G,G1,G2,G3,G4,G5,H,H1,H2,H3,H4,H5,I,I1,I2,I3,I4,I5,J,J1,J2,J3,J4,J5,K,K1,K2,K3,K4,K5,L,L1,L2,L3,L4,L5,M,M1,M2,M3,M4,M5,N,N1,N2,N3,N4,N5,";
                 personalCampIds += "O,O1,O2,O3,O4,O5,P,P1,P2,P3,P4,P5,Q,Q1,Q2,Q3,Q4,Q5,R,R1,R2,R3,R4,R5,S,S1,S2,S3,S4,S5,T,T1,T2,T3,T4,T5,U,U1,U2,U3,U4,U5,V,V1,V2,V3,V4,V5,W,W1,W2,W3,W4,W5,X,X1,X2,X3,X4,X5,Y,Y1,Y2,Y3,Y4,Y5,Z,Z1,Z2,Z3,Z4,Z5";   
@@ -829,7 +838,7 @@ namespace Frontend.DataExtensions
                     {
                         // Up to ChooseBossLoot, boss and item camps are looked up only among the
                         // player's special camps, never on the map.
-                        if (_player.FTUEProgress <= (short)EFTUEProgress.ChooseBossLoot)
+                        if (_player.FTUEProgress <= (short)EFTUEProgress.S4_AfterUseConsumableAndKillBossCamp4)
                         {
                             foreach (var specialCamp in _player.AllSpecialCamps)
                             {
@@ -1152,7 +1161,7 @@ namespace Frontend.DataExtensions
                     // result code produced locally.
                     if (_iNumRequired <= 0 || _iPlayerBaseMinLevel < 0)
                     {
-                        return new Tuple<int, int[]>((int)ESimulationErrorCode.INVALID_PARAM_IN_REQUEST, new int[0]);                        
+                        return new Tuple<int, int[]>((int)ESimulationErrorCode.InvalidArguments, new int[0]);                        
                     }
 
                     // Supportable objects are searched in a smaller radius than attack targets: at
@@ -1347,7 +1356,7 @@ namespace Frontend.DataExtensions
                         if (playerAchievement != null)
                         {
                             IPlayerAchievementChangeable _playerAchievementChangeable = playerAchievement.Changeable;
-                            _playerAchievementChangeable.State = (int)EAchievementStatus.COLLECTED;
+                            _playerAchievementChangeable.State = (int)SimulationShared.EAchievementState.Collected;
                         }
                     }
                     
@@ -2076,7 +2085,7 @@ namespace Frontend.DataExtensions
                 /*
                  * TERRITORY CHECK
                  */
-                EPlayerAttackValidation eTerritoryValidation = _player.AllianceId > 0 ? EPlayerAttackValidation.NotInAllianceTerritory : EPlayerAttackValidation.NotInOwnTerritory;
+                EPlayerAttackValidation eTerritoryValidation = _player.AllianceId > 0 ? EPlayerAttackValidation.OutOfAllianceRange : EPlayerAttackValidation.OutOfAttackRange;
                 // On the newbie field, a target within PlayerAttackRangeNewbieArea passes even
                 // without owned territory nearby. Beyond that range, owned territory within
                 // PlayerAttackTerritoryCheckRange is required. Off the newbie field, territory is
@@ -2924,7 +2933,7 @@ namespace Frontend.DataExtensions
                 if(playerAchievement != null)
                 {
                     IPlayerAchievementChangeable _playerAchievementChangeable = playerAchievement.Changeable;
-                    _playerAchievementChangeable.State = (int)EAchievementStatus.SOLVED;
+                    _playerAchievementChangeable.State = (int)SimulationShared.EAchievementState.Completed;
                     _playerAchievementChangeable.CompletedTime = DateTime.UtcNow;
                 }
                 
@@ -3246,7 +3255,7 @@ namespace Frontend.DataExtensions
             }
 
             // Only exactly TutorialFinished counts as completed.
-            return _player.FTUEProgress == (Int16) EFTUEProgress.TutorialFinished;
+            return _player.FTUEProgress == (Int16) EFTUEProgress.FTUEComplete;
         }
 
         /// <summary>
@@ -3260,7 +3269,7 @@ namespace Frontend.DataExtensions
                 return false;
             }
 
-            return _player.FTUEProgress >= (Int16) EFTUEProgress.ShowRegionCamps;
+            return _player.FTUEProgress >= (Int16) EFTUEProgress.S1_AfterIntroduceCP;
         }
 
         /// <summary>
@@ -3276,7 +3285,7 @@ namespace Frontend.DataExtensions
                 return false;
             }
 
-            return _player.FTUEProgress >= (Int16) EFTUEProgress.AllUnitAndBuildingInfoVisible;
+            return _player.FTUEProgress >= (Int16) EFTUEProgress.FTUEComplete;
         }
         
         /// <summary>
@@ -3358,7 +3367,7 @@ namespace Frontend.DataExtensions
          */
         public static bool NeedExtendedAssets(this GameState.IPlayer _player)
         {
-            return _player.FTUEProgress >= (short)GameStaticData.EFTUEProgress.TutorialOverview;
+            return _player.FTUEProgress >= (short)GameStaticData.EFTUEProgress.FTUEComplete;
         }
 
         /// <summary>
@@ -3368,7 +3377,7 @@ namespace Frontend.DataExtensions
         /// <returns></returns>
         public static bool HasExtendedAssets(this GameState.IPlayer _player)
         {
-            return _player.FTUEProgress >= (short)GameStaticData.EFTUEProgress.TutorialOverview;
+            return _player.FTUEProgress >= (short)GameStaticData.EFTUEProgress.FTUEComplete;
         }
 
         

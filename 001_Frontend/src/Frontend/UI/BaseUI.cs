@@ -72,6 +72,49 @@ namespace Frontend.UI {
         private DefBoostEntityMarkers m_DefBoostEntityMarkers;
         protected OrderOffenseUnitConfirmationWindow m_OrderOffenseUnitConfirmationWindow;
 
+        public BaseUI(BaseView _view)
+            : base(_view) {
+            m_BuildingContextMenuWindow = new BuildingContextMenuWindow(this);
+            m_BuildingInformationWindow = new BuildingInformationWindow(this);
+            m_UnitInformationWindow = new UnitInformationWindow(this);
+            m_BuildingInformationScoutWindow = new BuildingInformationScoutWindow(this);
+            m_BuildingCreateConfirmationWindow = new BuildingCreateConfirmationWindow(this);
+            m_BuildingFinishConfirmationWindow = new BuildingFinishConfirmationWindow(this);
+            m_BuildingLevelUpConfirmationWindow = new BuildingLevelUpConfirmationWindow(this);
+            m_RemoveFinishedOffenseUnitConfirmationWindow = new ResourcesConfirmationWindow(this);
+            m_BaseEntityInformationHUDController = new BaseEntityInformationHUDController(this);
+            m_OffenseUnitLevelUpProgressBar = new UnitLevelUpProgressBar(this, ELevelUpResearchType.Offense, "_Offense");
+            m_DefenseUnitLevelUpProgressBar = new UnitLevelUpProgressBar(this, ELevelUpResearchType.Defense, "_Defense");
+            m_BuildingConstructionCancelWindow = new ResourcesConfirmationWindow(this);
+            m_UnitLevelUpCancelWindow = new ResourcesConfirmationWindow(this);
+            m_UnitInstantSpeedUpConfirmationWindow = new ResourcesConfirmationWindow(this);
+            m_UnitBarWindow = new UnitBarScoutWindow(this);
+            m_ResearchUpgradeWindowOffense = new ResearchUpgradeWindow(this, ELevelUpResearchType.Offense, "_Offense");
+            m_ResearchUpgradeWindowDefense = new ResearchUpgradeWindow(this, ELevelUpResearchType.Defense, "_Defense");
+            m_UnitLevelUpConfirmationWindow = new UnitLevelUpConfirmationWindow(this);
+            m_AttackBaseMissingResourcesConfirmationWindow = new AttackBaseMissingResourcesConfirmationWindow(this);
+            m_UseFuelRodMenuWindow = new UseFuelRodMenuWindow(this);
+            m_BaseShopWindow = new BaseShopWindow(this);
+            m_MissingResourceConfirmationWindow = new MissingResourceConfirmationWindow(this);
+            m_MissingCurrencyWindow = new MissingCurrencyWindow(this);
+            m_lCollectResourceFloatingTextWindows = new List<BuildingCollectResourceFloatingTextWindow>();
+            m_LootOverviewWindow = new LootOverviewWindow<BaseUI>(this);
+            m_CombatInfoWindow = new CombatInfoWindow<BaseUI>(this);
+            m_BuildingLevelUpWindow = new BuildingLevelUpWindow(this);
+            m_FuelRodBurnProgressBar = new FuelRodBurnProgressBar(this, "");
+            m_FuelRodBurnFinishConfirmationWindow = new FuelRodBurnFinishConfirmationWindow(this);
+            m_BaseExpansionTransitionWindow = new BaseExpansionTransitionWindow(this);
+            m_SupportMenuWindow = new SupportMenuWindow(this);
+            m_SupporterListWindow = new SupporterListWindow(this);
+            m_ScrapSupportConfirmationWindow = new ScrapSupportConfirmationWindow(this);
+            m_GuideDistanceMarkerWindows = new Dictionary<Vector3, DistanceMarkerWindow<BaseUI, BaseView>>();
+            m_GuideUIDistanceMarkerWindows = new Dictionary<int, DistanceMarkerWindow<BaseUI, BaseView>>();
+            m_BuildingConstructionProgressBarPool = new BuildingConstructionProgressBarPool(this);
+            m_DefBoostEntityMarkers = new DefBoostEntityMarkers(this);
+            m_OrderOffenseUnitConfirmationWindow = new OrderOffenseUnitConfirmationWindow(this);
+            View.ModeChanged += OnViewModeChanged;
+        }
+
         /// <summary>
         /// Any change of view mode closes every base window and HUD.
         /// </summary>

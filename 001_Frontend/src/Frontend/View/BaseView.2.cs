@@ -90,6 +90,15 @@ namespace Frontend.View
             }
         }
 
+        // The UI preloads only warm the resource cache (as LoadUIMeshs does); the windows that
+        // show a mesh load it again by path, so the loaded data is not kept here.
+        private static void OnBuildingUIMeshLoaded(IMesh _mesh, object _context) { }
+        private static void OnBuildingUIAnimationLoaded(SyraLin.Skeletalanimation.AnimationData _data, object _context) { }
+        private static void OnBuildingUIEffectSetLoaded(SyraLin.Draw.FX.EffectSetData _data, object _context) { }
+        private static void OnUnitUIMeshLoaded(IMesh _mesh, object _context) { }
+        private static void OnUnitUIAnimationLoaded(SyraLin.Skeletalanimation.AnimationData _data, object _context) { }
+        private static void OnUnitUIEffectSetLoaded(SyraLin.Draw.FX.EffectSetData _data, object _context) { }
+
         public override RenderMode RenderMode
         {
             get
@@ -319,12 +328,6 @@ namespace Frontend.View
 
         private void ActivateOwnBaseFinished()
         {
-            if (Version.UseOldVersion)
-            {
-                ActivateOwnBaseFinishedOLD();
-                return;
-            }
-
             int fuelRodUseCountNextUpdate;
             // The current fuel rod use count is cached here; the next update step it returns is
             // not used.
@@ -425,7 +428,7 @@ namespace Frontend.View
                 (ss) =>
                 {
                     SimulationShared.ESimulationErrorCode eSubsystemEventCode = (SimulationShared.ESimulationErrorCode)DataManager.GameStateChannel.EndBaseEnsureUnitData(ss);
-                    if (eSubsystemEventCode == SimulationShared.ESimulationErrorCode.OK)
+                    if (eSubsystemEventCode == SimulationShared.ESimulationErrorCode.Success)
                     {
                         // The tracker calls back whenever the base becomes active, so
                         // OnBaseDataLoaded can run again on later updates, not only once.
@@ -469,12 +472,6 @@ namespace Frontend.View
 
         private void ActivateNPC(bool _bBaseChanged)
         {
-            if (Version.UseOldVersion)
-            {
-                ActivateNPCOLD(_bBaseChanged);
-                return;
-            }
-
             UI.CloseBuildingConstructionProgressBar(null);
             UI.CloseAllBuildingCollectResourceIcons();
             PushViewMode(new SelectScoutBase());
@@ -500,7 +497,7 @@ namespace Frontend.View
                 (ss) =>
                 {
                     SimulationShared.ESimulationErrorCode eSubsystemEventCode = (SimulationShared.ESimulationErrorCode)DataManager.GameStateChannel.EndBaseEnsureUnitData(ss);
-                    if (eSubsystemEventCode == SimulationShared.ESimulationErrorCode.OK)
+                    if (eSubsystemEventCode == SimulationShared.ESimulationErrorCode.Success)
                     {
                         m_BaseTracker = Tracker.CreateBasesTracker(CurrentBaseId, (bool active) =>
                         {
@@ -683,12 +680,6 @@ namespace Frontend.View
 
         private void ShowBuildingIndicators()
         {
-            if (Version.UseOldVersion)
-            {
-                ShowBuildingIndicatorsOld();
-                return;
-            }
-
             foreach (VisBuilding eachBuilding in PlacedBuildings)
             {
                 UI.ShowBuildingInformationHUD(eachBuilding);

@@ -37,12 +37,6 @@ namespace Frontend.View
 
         void OnBaseDataLoaded ()
         {
-            if (Version.UseOldVersion)
-            {
-                OnBaseDataLoaded_Old();
-                return;
-            }
-
             m_iShowUIDefBoostWarningValueOnBaseCreated = 0;
             double fBoostInfo = 0;
 
@@ -469,7 +463,7 @@ namespace Frontend.View
             float new_ortho_left_x = Math.Max( m_VisEnvironment.GroundSize.W, Math.Min( left_bottom_point.Z, right_bottom_point.Z ));
 
             m_ShadowCam.SetRange( new_ortho_near_z, new_ortho_far_z, new_ortho_right_x, new_ortho_left_x );
-            Scene.SetSceneData( SceneData.ShadowParameter, m_ShadowCam.GetShadowParameter() );
+            Scene.SetSceneData( CRCs.Scene.ShadowParameter, m_ShadowCam.GetShadowParameter() );
 
             UI.OnNextFrame( _deltaTime );
 
@@ -495,7 +489,7 @@ namespace Frontend.View
             SyraLin.Math.Vector2 cloud_screen_size = new SyraLin.Math.Vector2(10, 10) * GridResolution.XZ;
             // The offset wraps every 10 grid cells with a modulo. The last two components are the
             // reciprocals of the cloud tile size, for scaling.
-            Scene.SetSceneData( SceneData.CloudPosition, new SyraLin.Math.Vector4(
+            Scene.SetSceneData( CRCs.Scene.CloudScaleAndOffset, new SyraLin.Math.Vector4(
                 -x % cloud_screen_size.X, -y % cloud_screen_size.Y, 1.0f / cloud_screen_size.X, 1.0f / cloud_screen_size.Y ) );
         }
 

@@ -134,7 +134,7 @@ namespace Frontend.View {
 					{
 						// Markers are only touched in scout mode with a preferred target category
 						// shown.
-						if (Mode == EBaseViewMode.Scout && UI.CurrentShownPreferedTarget != EUnitCategory.Undefined)
+						if (Mode == EBaseViewMode.Scout && UI.CurrentShownPreferedTarget != EUnitCategory.None)
 						{
 							bool oldShouldBeShown = false;
 							bool shouldBeShown = false;

@@ -509,7 +509,7 @@ namespace Frontend.View
 
                     // The distance is truncated to an int. For example, 7.9 becomes 7.
                     condition.Range = (int)IntVector2.GetDistance(selectedBasePos, mainBasePos);
-                    condition.CheckIfInAttackRange = DataManager.OwnPlayer.IsInAttackRange(selectedBasePos) ? EAttackRangeCheck.InRange : EAttackRangeCheck.OutOfRange;
+                    condition.CheckIfInAttackRange = DataManager.OwnPlayer.IsInAttackRange(selectedBasePos) ? EAttackRangeCheck.True : EAttackRangeCheck.False;
                 }
                 else if (m_Base != null)
                 {
@@ -525,7 +525,7 @@ namespace Frontend.View
                     selectedBasePos = new IntVector2(m_Base.Position);
                     condition.Range = (int)IntVector2.GetDistance(selectedBasePos, mainBasePos);
 
-                    condition.CheckIfInAttackRange = DataManager.OwnPlayer.IsInAttackRange(selectedBasePos) ? EAttackRangeCheck.InRange : EAttackRangeCheck.OutOfRange;
+                    condition.CheckIfInAttackRange = DataManager.OwnPlayer.IsInAttackRange(selectedBasePos) ? EAttackRangeCheck.True : EAttackRangeCheck.False;
                 }
 
                 // has better fuel rod check
@@ -586,7 +586,7 @@ namespace Frontend.View
             condition.SelectionTargetType = MDGuidedAchievementStepConditionBaseCurrentSelection.EBaseSelectionTargetType.None;
             condition.IsSelected = false;
 
-            if (SelectedEntity != null && SelectedEntity.Type == VisEntity.EEntityType.Surface)
+            if (SelectedEntity != null && SelectedEntity.Type == EEntityType.Building)
             {
                 // Surface entities are assumed to be VisBuilding. The "as" cast yields null for
                 // any other surface type.
@@ -761,7 +761,7 @@ namespace Frontend.View
             IBase baseGameState = DataManager.World.GetBases(iBaseId);
             if (baseGameState != null)
             {
-                if (_fuelRodState == MDGuidedAchievementStepConditionBaseFuelRodCount.EFuelRodState.Unloaded)
+                if (_fuelRodState == MDGuidedAchievementStepConditionBaseFuelRodCount.EFuelRodState.Available)
                 {
                     // Unloaded returns the number of unloaded slots. Any other state reports 1 if
                     // a rod is currently active and 0 if not.

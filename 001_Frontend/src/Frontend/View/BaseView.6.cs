@@ -110,7 +110,7 @@ namespace Frontend.View
 
                         case MDGuidedAchievementStepConditionPlayerHasResources.EResourceCondition.CheckResearchCosts:
                             {
-                                if (_condition.ResearchType != MDGuidedAchievementStepConditionPlayerHasResources.EResearchType.Invalid)
+                                if (_condition.ResearchType != MDGuidedAchievementStepConditionPlayerHasResources.EResearchType.None)
                                 {
                                     // If the condition names a research id and a level, they are
                                     // used directly. The search below runs only when no id is
@@ -312,7 +312,7 @@ namespace Frontend.View
                         {
                             MDBuildingEffectPaths buildingEffectPath = MDMain.Instance.Base.BuildingEffects.GetByKey(EBuildingShape.Square_2x2);
                             // Only the first placed building with the headquarters id is marked.
-                            VisBuilding HQ = m_PlacedBuildings.FirstOrDefault(m => m.BuildingObject.MDBuildingId == (int)MDBuilding.EDefault.Headquarter);
+                            VisBuilding HQ = m_PlacedBuildings.FirstOrDefault(m => m.BuildingObject.IsHeadquarters());
                             if (HQ != null)
                             {
                                 dDesiredHighlightsPerWorldPosition.Add(HQ.PositionWorld, new CachedAvmHighlight()
@@ -340,7 +340,7 @@ namespace Frontend.View
 
                                     // With Ignore, both flags stay true. In that case only the
                                     // construction-state filter can exclude a building.
-                                    if (worldHighlight.Upgradeability != EBaseSelectionUpgradeability.Ignore)
+                                    if (worldHighlight.Upgradeability != EBaseSelectionUpgradeability.Any)
                                     {
                                         int buildTime;
                                         var costs = m_Base.GetBuildingConstructionCosts(visBuilding.BuildingObject, out buildTime);

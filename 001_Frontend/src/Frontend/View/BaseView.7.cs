@@ -165,12 +165,12 @@ namespace Frontend.View
         {
             // Colours are kept in the 0–255 range and converted to 0–1 for the scene. For example,
             // 128 becomes about 0.502.
-            Scene.SetSceneData( (int)ESceneData.AmbientLightColorOffset, AmbientLightColor / new Vector3( 255, 255, 255 ) );
-            Scene.SetSceneData( (int)ESceneData.DiffuseLightColorOffset, DiffuseLightColor / new Vector3( 255, 255, 255 ) );
+            Scene.SetSceneData( CRCs.Scene.AmbientLightColor, AmbientLightColor / new Vector3( 255, 255, 255 ) );
+            Scene.SetSceneData( CRCs.Scene.DiffuseLightColor, DiffuseLightColor / new Vector3( 255, 255, 255 ) );
             // The direction is normalized here, so the stored value may have any non-zero length.
-            Scene.SetSceneData( (int)ESceneData.DiffuseLightDirectionOffset, Vector3.Normalize( DiffuseLightDirection ) );
-            Scene.SetSceneData( (int)ESceneData.FogColorOffset, FogColor / new Vector3( 255, 255, 255 ) );
-            Scene.SetSceneData( (int)ESceneData.CloudParameterOffset, CloudParameter );
+            Scene.SetSceneData( CRCs.Scene.DiffuseLightDirection, Vector3.Normalize( DiffuseLightDirection ) );
+            Scene.SetSceneData( CRCs.Scene.FogColor, FogColor / new Vector3( 255, 255, 255 ) );
+            Scene.SetSceneData( CRCs.Scene.CloudParameter, CloudParameter );
             // Fog density follows the zoom: ZoomFactor 0 gives the min parameters and 1 gives the
             // max, with values in between interpolated linearly.
             var fogdensity = Vector2.Lerp( FogParameterMin, FogParameterMax, Camera.ZoomFactor );
@@ -187,7 +187,7 @@ namespace Frontend.View
         {
             // The fog parameters are scaled by the device ratio on every call, including direct
             // calls that bypass SetSceneData.
-            Scene.SetSceneData( (int)ESceneData.FogParameterOffset, _parameter*m_DeviceScaleRatio );
+            Scene.SetSceneData( CRCs.Scene.FogParameter, _parameter*m_DeviceScaleRatio );
         }
 
         public void SetSkyPlaneScaleAndOffset( Vector4 _scaleAndOffset )
@@ -236,11 +236,6 @@ namespace Frontend.View
 
         private void PlayEntitySelectionSound( VisEntity _selectedEntity )
         {
-            if( Version.UseOldVersion )
-            {
-                PlayEntitySelectionSoundold( _selectedEntity );
-                return;
-            }
             if( _selectedEntity == null )
             {
                 return;
@@ -523,7 +518,7 @@ namespace Frontend.View
                 if (m_NpcBase.IncomingAttackId > 0)
                 {
                     Application.Instance.SwitchToView(EViewType.Combat,
-                        new CombatViewParameter(ECombatMode.Spectate, m_NpcBase.Id, CombatSetup.ETargetType.NpcBase));
+                        new CombatViewParameter(ECombatMode.Spectate, m_NpcBase.Id, CombatSetup.ETargetType.NPCBase));
                     return;
                 }
                 //Trigger SuperWeapon warning only once

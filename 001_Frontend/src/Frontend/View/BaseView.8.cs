@@ -89,7 +89,7 @@ namespace Frontend.View
 
             // The back key arrives as a keyboard KeyDown with data 8; it is handled before the
             // pointer logic below, which still runs afterwards for the same event.
-            if (e.Source == InputType.Keyboard && e.EventType == SyraLin.Input.EventType.KeyDown && e.Data == 8)
+            if (e.Source == InputType.Keyboard && e.EventType == (int)KeyboardEvent.Down && e.Data == 8)
             {
                 if (Mode == EBaseViewMode.Scout)
                 {
@@ -145,11 +145,11 @@ namespace Frontend.View
                     // For touch input the event data is the pointer id, so the set of active
                     // pointers tracks how many fingers are down.
                     pointer = e.Data;
-                    if ((e.EventType == SyraLin.Input.EventType.Down
-                        || e.EventType == SyraLin.Input.EventType.PointerDown) && !m_ActiveInputPointers.Contains(pointer))
+                    if ((e.EventType == (int)TouchEvent.Down
+                        || e.EventType == (int)TouchEvent.PointerDown) && !m_ActiveInputPointers.Contains(pointer))
                         m_ActiveInputPointers.Add(pointer);
-                    if ((e.EventType == SyraLin.Input.EventType.Up
-                        || e.EventType == SyraLin.Input.EventType.PointerUp) && m_ActiveInputPointers.Contains(pointer))
+                    if ((e.EventType == (int)TouchEvent.Up
+                        || e.EventType == (int)TouchEvent.PointerUp) && m_ActiveInputPointers.Contains(pointer))
                         m_ActiveInputPointers.Remove(pointer);
 
                     // More than one pointer down turns the event into a pinch gesture, which skips

@@ -160,9 +160,9 @@ namespace Frontend.View
 			// Each grid cell spans 3 world units on every axis. The camera margins below are
 			// scaled by this value.
 			base.GridResolution = new Vector3(3f, 3f, 3f);
-			base.SceneBoundingBox = @base.SceneBoundingBox.ToBoundingBox();
-			base.Scene = new global::SyraLin.Draw.Scene(device, base.SceneBoundingBox, 6, resManager);
-			base.Scene.RegisterRenderPass(0, "COLOR", bClearRenderTarget: true);
+			SceneBoundingBox = @base.SceneBoundingBox.ToBoundingBox();
+			base.Scene = new global::SyraLin.Draw.Scene(device, SceneBoundingBox, 6, resManager);
+			base.Scene.RegisterRenderPass(0, "COLOR", defaultPass: true);
 			base.Scene.RegisterRenderPass(1, "SHADOW", false);
 			// Scene data slots are addressed by their position in this array, counted from 0. Slot
 			// 5 is AmbientLightGrid, 6 is LightGridScaleAndOffset, 11 is ShadowMap and 12 is
@@ -199,35 +199,35 @@ namespace Frontend.View
 			visibleRect.Right = (float)(int)@base.CameraSettings.MovementBorderOverSizeRight * base.GridResolution.X;
 			// Pitch limits are stored in degrees and converted to radians. Heights are truncated
 			// to whole units by the int casts.
-			base.Camera = new VisCamera(this, BoundingBox.Empty, visibleRect, MathTools.DegreesToRadians(@base.CameraSettings.CameraMinPitch), MathTools.DegreesToRadians(@base.CameraSettings.CameraMaxPitch), MathTools.DegreesToRadians(@base.CameraSettings.TopBorderMaxPitch), (int)@base.CameraSettings.CameraDefaultHeight, (int)@base.CameraSettings.CameraMinHeight, (int)@base.CameraSettings.CameraMaxHeight, (int)@base.CameraSettings.TopBorderHeight, false);
-			base.Camera.FOV = MathTools.DegreesToRadians(@base.CameraSettings.CameraFOV);
+			Camera = new VisCamera(this, BoundingBox.Empty, visibleRect, MathTools.DegreesToRadians(@base.CameraSettings.CameraMinPitch), MathTools.DegreesToRadians(@base.CameraSettings.CameraMaxPitch), MathTools.DegreesToRadians(@base.CameraSettings.TopBorderMaxPitch), (int)@base.CameraSettings.CameraDefaultHeight, (int)@base.CameraSettings.CameraMinHeight, (int)@base.CameraSettings.CameraMaxHeight, (int)@base.CameraSettings.TopBorderHeight, false);
+			Camera.FOV = MathTools.DegreesToRadians(@base.CameraSettings.CameraFOV);
 			// The near/far range of 10 to 150 bounds what the camera renders.
-			base.Camera.FarZ = 150f;
-			base.Camera.NearZ = 10f;
-			base.Camera.SetDefaultZoom();
+			Camera.FarZ = 150f;
+			Camera.NearZ = 10f;
+			Camera.SetDefaultZoom();
 			m_ViewModeCameraDrag = new CameraDrag();
 			m_ViewModeCameraScale = new CameraScale();
 			// Swap in a straight-down camera at VisibleCameraHeight to measure how much ground the
 			// screen width covers. The real position and direction are saved here and restored
 			// below, so the swap is never visible.
-			Vector3 position = base.Camera.Position;
-			Vector3 direction = base.Camera.Direction;
-			base.Camera.Direction = new Vector3(0f, -1f, 0f);
-			base.Camera.Position = new Vector3(0f, @base.CameraSettings.VisibleCameraHeight, 0f);
+			Vector3 position = Camera.Position;
+			Vector3 direction = Camera.Direction;
+			Camera.Direction = new Vector3(0f, -1f, 0f);
+			Camera.Position = new Vector3(0f, @base.CameraSettings.VisibleCameraHeight, 0f);
 			// Rays through the left and right screen edges at mid-height are intersected with the
 			// ground plane y = 0. The distance between the two hits is the world width this device
 			// actually shows.
-			Vector3 worldPositionFromRay = GetWorldPositionFromRay(GetScreenToWorldRay(new Vector2(0f, (float)Application.Instance.ViewportHeight / 2f), bPlaneCheck: false), 0f);
-			Vector3 worldPositionFromRay2 = GetWorldPositionFromRay(GetScreenToWorldRay(new Vector2((float)Application.Instance.ViewportWidth, (float)Application.Instance.ViewportHeight / 2f), bPlaneCheck: false), 0f);
+			Vector3 worldPositionFromRay = GetWorldPositionFromRay(GetScreenToWorldRay(new Vector2(0f, (float)Application.Instance.ViewportHeight / 2f), _bRaw: false), 0f);
+			Vector3 worldPositionFromRay2 = GetWorldPositionFromRay(GetScreenToWorldRay(new Vector2((float)Application.Instance.ViewportWidth, (float)Application.Instance.ViewportHeight / 2f), _bRaw: false), 0f);
 			// The ratio scales the camera so every device shows VisibleWidth world units across.
 			// For example, VisibleWidth 60 with a measured width of 40 gives a ratio of 1.5. A
 			// zero distance would make this divide by zero.
 			m_DeviceScaleRatio = @base.CameraSettings.VisibleWidth / Vector3.Distance(worldPositionFromRay, worldPositionFromRay2);
-			base.Camera.Direction = direction;
-			base.Camera.Position = position;
+			Camera.Direction = direction;
+			Camera.Position = position;
 			// Apply the ratio only after the real direction and position are back, so it works
 			// from the saved camera state.
-			base.Camera.SetScaleRatio(m_DeviceScaleRatio);
+			Camera.SetScaleRatio(m_DeviceScaleRatio);
 			// The layout must be set before any SetSceneData call, because the slot indices refer
 			// to it.
 			base.Scene.SetDataLayout(dataLayout);
@@ -236,9 +236,9 @@ namespace Frontend.View
 			// Slot 6 (LightGridScaleAndOffset) is zeroed after the defaults are applied, so this
 			// value wins over the layout default of (1, 1, 0, 0).
 			base.Scene.SetSceneData(6, new Vector4(0f, 0f, 0f, 0f));
-			m_VisEnvironment = new VisEnvironment(this, LightScale, base.SceneBoundingBox);
-			base.Camera.ZoomFactorChanged += OnCameraZoomFactorChanged;
-			base.Camera.PositionChanged += OnCameraPositionChanged;
+			m_VisEnvironment = new VisEnvironment(this, LightScale, SceneBoundingBox);
+			Camera.ZoomFactorChanged += OnCameraZoomFactorChanged;
+			Camera.PositionChanged += OnCameraPositionChanged;
 			// A plain white texture fills slot 5 (AmbientLightGrid) when it arrives. Until the
 			// callback runs, the slot keeps its null default. The texture goes into the shared
 			// s_ResourceSet, which PreloadResources creates.
@@ -246,7 +246,7 @@ namespace Frontend.View
 			{
 				base.Scene.SetSceneData(5, texture);
 			}, null, s_ResourceSet);
-			base.SoundScene = new global::SyraLin.Sound.Scene(base.SceneBoundingBox, 6);
+			base.SoundScene = new global::SyraLin.Sound.Scene(SceneBoundingBox, 6);
 			m_Timer = new Timer();
 			// The scene shares this view's timer. SyncTimer keeps the scene's time in step with
 			// it.
@@ -300,7 +300,7 @@ namespace Frontend.View
             PreloadAssets(resManager, s_ResourceSet, MDMain.Instance.GetPreload(EPreloadBlock.Base, EPreloadGroup.BaseUI));
             // The empty callback means the load only warms the cache inside s_ResourceSet. Nothing
             // uses the result here.
-            Application.Instance.ResManager.LoadEffect("DATA:fx/infowindow/info_window_asset_backdrop.effect", delegate(Effect effect, object context)
+            Application.Instance.ResManager.LoadEffect("DATA:fx/infowindow/info_window_asset_backdrop.effect", delegate(SyraLin.Draw.FX.Effect effect, object context)
             {
             }, null, s_ResourceSet);
         }
@@ -323,13 +323,13 @@ namespace Frontend.View
             foreach (global::GameState.IBuilding allBuilding in m_Base.AllBuildings)
             {
                 PreloadBuildingUIMesh(allBuilding.MDBuildingId, allBuilding.UpgradeLevel);
-                MDMeshInfo mesh = allBuilding.GetMesh(AssetType);
+                MDMeshInfo mesh = allBuilding.GetMesh(AssetType, EMeshState.Default, 0);
                 // A building with no mesh for this asset type is skipped.
                 if (mesh != null)
                 {
                     // The empty callbacks make these loads cache-only. They are not tied to
                     // s_ResourceSet.
-                    Application.Instance.ResManager.LoadMesh("DATA:" + mesh.FileName, delegate(Mesh mesh1, object context)
+                    Application.Instance.ResManager.LoadMesh("DATA:" + mesh.FileName, delegate(IMesh mesh1, object context)
                     {
                     });
                     // An empty or null skeleton name means the mesh has no animation to load.

@@ -152,7 +152,7 @@ namespace Frontend.View
 			
 			BoundingBox terrainSize = baseRecord.SceneBoundingBox.ToBoundingBox();
 
-			Scene = new Scene(device, terrainSize, 6, resManager);
+			Scene = new SyraLin.Draw.Scene(device, terrainSize, 6, resManager);
 			Scene.RegisterRenderPass(0, "COLOR", true);
 			Scene.RegisterRenderPass(1, "SHADOW", false);
 			
@@ -397,7 +397,7 @@ namespace Frontend.View
 		{
 			StopCombatReplay();
 
-			m_CombatController.Retreat();
+			m_CombatController.Retreat(null);
 
 			ClearViewModes();
 			
@@ -525,7 +525,7 @@ namespace Frontend.View
 			InputAction inputAction = InputMapper.FromInputEvent(EViewType.Combat, _e);
 			
 			// android back button
-			if (_e.Source == InputType.Keyboard && _e.EventType == KeyboardId.Up && _e.Data == KeyboardId.Back)
+			if (_e.Source == InputType.Keyboard && _e.EventType == (int)KeyboardEvent.Up && _e.Data == 0x08)
 			{
 				if (CombatMode == ECombatMode.Spectate || CombatMode == ECombatMode.Replay)
 				{
@@ -1356,7 +1356,7 @@ namespace Frontend.View
                 default:
                     if (CombatController.CombatReportGuid != Guid.Empty)
                     {
-                        Application.Instance.MainUI.ShowCombatReportWindow(CombatController.CombatReportGuid, SimulationShared.Combat.SimCombatResult.ECombatReportType.ATTACKER);
+                        Application.Instance.MainUI.ShowCombatReportWindow(CombatController.CombatReportGuid, SimulationShared.Combat.SimCombatResult.ECombatReportType.Offense);
                         canCloseCombat = true;
                     }
                     break;
@@ -1381,11 +1381,11 @@ namespace Frontend.View
 			// Hysteresis: spectating counts as delayed when more than two seconds of steps behind
 			// live, and catches up only when under half a second behind, so the flag does not
 			// flicker.
-			if (!IsSpectateDelayed && CombatController.LiveCombatStep - CombatController.CurrentCombatStep > GameConstants.SIMULATION_STEP_RATE * 2)
+			if (!IsSpectateDelayed && CombatController.LiveCombatStep - CombatController.CurrentCombatStep > GameStaticData.MDMain.Instance.Combat.StepsPerSecond * 2)
 			{
 				IsSpectateDelayed = true;
 			}
-			else if (IsSpectateDelayed && CombatController.LiveCombatStep - CombatController.CurrentCombatStep < GameConstants.SIMULATION_STEP_RATE / 2)
+			else if (IsSpectateDelayed && CombatController.LiveCombatStep - CombatController.CurrentCombatStep < GameStaticData.MDMain.Instance.Combat.StepsPerSecond / 2)
 			{
 				IsSpectateDelayed = false;
 			}
@@ -1648,23 +1648,23 @@ namespace Frontend.View
 					// simulation's current amount.
 					m_LootResources.Clear();
 					m_LootResources.Add(EResourceType.CommandPoints, new LootResouceData());
-					m_LootResources.Add(EResourceType.Money, new LootResouceData());
-					m_LootResources.Add(EResourceType.Speedup, new LootResouceData());
+					m_LootResources.Add(EResourceType.GrindResource, new LootResouceData());
+					m_LootResources.Add(EResourceType.SpeedupResource, new LootResouceData());
 
 					foreach (SimulationShared.Combat.CombatEntity staticDefender in CombatController.Simulation.SceneManager.StaticDefender)
 					{
 						if (staticDefender.AvailableLootGrind > 0)
-							m_LootResources[EResourceType.Money].Available += staticDefender.AvailableLootGrind;
+							m_LootResources[EResourceType.GrindResource].Available += staticDefender.AvailableLootGrind;
 
 						if (staticDefender.AvailableLootSpeedup > 0)
-							m_LootResources[EResourceType.Speedup].Available += staticDefender.AvailableLootSpeedup;
+							m_LootResources[EResourceType.SpeedupResource].Available += staticDefender.AvailableLootSpeedup;
 					}
 
 					m_LootResources[EResourceType.CommandPoints].Available = CombatController.Simulation.CommandPoints;
 					
 					Dictionary<EResourceType, long> tempresult = new Dictionary<EResourceType,long>();
-					tempresult.Add(EResourceType.Money, m_LootResources[EResourceType.Money].Available);
-					tempresult.Add(EResourceType.Speedup, m_LootResources[EResourceType.Speedup].Available);
+					tempresult.Add(EResourceType.GrindResource, m_LootResources[EResourceType.GrindResource].Available);
+					tempresult.Add(EResourceType.SpeedupResource, m_LootResources[EResourceType.SpeedupResource].Available);
 					tempresult.Add(EResourceType.ProgressResource, m_CurrentFuelRod);
 					
                     UI.LootOverviewWindow.UpdateLootDisplay(tempresult);
@@ -1917,7 +1917,7 @@ namespace Frontend.View
 					{
 						case EUnitCategory.Infantry:
 							{
-								if (_combatEntity.MDUnit.Visuals.Formation == EFormation.SingleEntity)
+								if (_combatEntity.MDUnit.Visuals.Formation == EUnitFormationType.None)
 								{
 									entity = new VisUnitInfantry(this, _combatEntity, Vector3.Zero, false);
 								}
@@ -3599,7 +3599,7 @@ namespace Frontend.View
 					switch (_combatEntity.MDUnit.UnitCategory)
 					{
 						case EUnitCategory.Infantry:
-							if (_combatEntity.MDUnit.Visuals.Formation == EFormation.SingleEntity)
+							if (_combatEntity.MDUnit.Visuals.Formation == EUnitFormationType.None)
 								entity = new VisUnitInfantry(this, _combatEntity, Vector3.Zero, false);
 							else
 								entity = new VisUnitFormation(this, _combatEntity);

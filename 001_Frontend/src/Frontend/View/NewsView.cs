@@ -209,7 +209,7 @@ namespace Frontend.View
 
         public override void DispatchInputEvent(SyraLin.Input.Event e)
         {
-            if (e.Source == SyraLin.Input.EventSource.Keyboard)
+            if (e.Source == SyraLin.Input.InputType.Keyboard)
             {
                 if (e.EventType == 2 && e.Data == 8) // BACK
                 {

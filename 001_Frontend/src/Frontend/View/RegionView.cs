@@ -649,7 +649,7 @@ namespace Frontend.View
                 // Early in the tutorial the camera zooms to the configured mesh level of grind
                 // camps. Later it uses the speedup-camp level if the default-zoom unlock is
                 // present, and 0 otherwise.
-                if (ftueProgress <= GameStaticData.EFTUEProgress.BaseLtuComplete)
+                if (ftueProgress <= GameStaticData.EFTUEProgress.S1_AfterIntroduceCP)
                 {
                     VisibilityControl info = GetVisibilityControl(GameStaticData.ERegionObjectType.RuinGrindCamp);
                     Camera.ZoomFactor = info.Mesh;
@@ -733,7 +733,7 @@ namespace Frontend.View
             // The Back key leaves the map. It goes to spectating the incoming attack on the own
             // base if there is one, and to the own base otherwise. The event is still passed on to
             // the switch below.
-            if (_e.Source == InputType.Key && _e.EventType == (int)Event.EInputDeviceEvent.Release && _e.Data == (int)KeyCode.Back)
+            if (_e.Source == InputType.Keyboard && _e.EventType == (int)KeyboardEvent.Up && _e.Data == 0x08)
             {
                 if (m_OwnBase != null && m_OwnBase.IncomingAttackId > 0)
                 {
@@ -748,7 +748,7 @@ namespace Frontend.View
             {
             case InputType.Mouse:
                 // Only the left mouse button maps to a pointer (0). Other mouse events keep -1.
-                if ((_e.Data & (int)MouseButton.Left) == (int)MouseButton.Left)
+                if ((_e.Data & 1) == 1)
                 {
                     pointer = 0;
                 }
@@ -1184,7 +1184,7 @@ namespace Frontend.View
             if (ftui.BlockCoord != null)
             {
                 GameStaticData.EFTUEProgress progress = (GameStaticData.EFTUEProgress) player.FTUEProgress;
-                if (progress < GameStaticData.EFTUEProgress.Complete)
+                if (progress < GameStaticData.EFTUEProgress.FTUEComplete)
                 {
                     GameStaticData.MDFTUEPhaseData dataPhases = GameStaticData.MDMain.Instance.FTUE.Phases.GetByKey(progress);
                     if (dataPhases != null)
@@ -1575,8 +1575,8 @@ namespace Frontend.View
                 
                 // Mapped only when the job is first created. A reused job keeps its earlier
                 // mapping.
-                job.m_MappedIndexBuffer  = Scene.Device.DirectContext.MapBuffer(job.m_IndexBuffer,  SyraLin.Display.MapMode.WriteDiscard, 0, ResourceFlags.None);
-                job.m_MappedVertexBuffer = Scene.Device.DirectContext.MapBuffer(job.m_VertexBuffer, SyraLin.Display.MapMode.WriteDiscard, 0, ResourceFlags.None);
+                job.m_MappedIndexBuffer  = Scene.Device.DirectContext.MapBuffer(job.m_IndexBuffer,  SyraLin.Display.MapMode.WriteDiscard, 0, 0);
+                job.m_MappedVertexBuffer = Scene.Device.DirectContext.MapBuffer(job.m_VertexBuffer, SyraLin.Display.MapMode.WriteDiscard, 0, 0);
             }
 
             System.Threading.Interlocked.Increment(ref m_RunningJobs);
@@ -1988,7 +1988,7 @@ namespace Frontend.View
             if (m_FlocController != null)
             {
                 // Flocks show only when zoomed to half or more and after the tutorial is complete.
-                m_FlocController.IsEnabled = (zoomFactor >= 0.5f && DataManager.OwnPlayer.FTUEProgress >= (int) GameStaticData.EFTUEProgress.Complete);
+                m_FlocController.IsEnabled = (zoomFactor >= 0.5f && DataManager.OwnPlayer.FTUEProgress >= (int) GameStaticData.EFTUEProgress.FTUEComplete);
             }
             
             GameStaticData.EFTUEProgress progress = (GameStaticData.EFTUEProgress) Data.DataManager.OwnPlayer.FTUEProgress;
@@ -2110,13 +2110,13 @@ namespace Frontend.View
                                     case (byte)EAllianceRelation.None:
                                         result = GameStaticData.MDMain.Instance.Colors.OtherAllianceColor;
                                         break;
-                                    case (byte)EAllianceRelation.Friend:
+                                    case (byte)EAllianceRelation.Allied:
                                         result = GameStaticData.MDMain.Instance.Colors.AlliedAllianceColor;
                                         break;
                                     case (byte)EAllianceRelation.Enemy:
                                         result = GameStaticData.MDMain.Instance.Colors.EnemyAllianceColor;
                                         break;
-                                    case (byte)EAllianceRelation.NonAggressionPact:
+                                    case (byte)EAllianceRelation.NAP:
                                         result = GameStaticData.MDMain.Instance.Colors.NAPAllianceColor;
                                         break;
                                     default:
@@ -2178,13 +2178,13 @@ namespace Frontend.View
                         case (byte)EAllianceRelation.None:
                             result = GameStaticData.MDMain.Instance.Colors.OtherAllianceTextColor;
                             break;
-                        case (byte)EAllianceRelation.Friend:
+                        case (byte)EAllianceRelation.Allied:
                             result = GameStaticData.MDMain.Instance.Colors.AlliedAllianceTextColor;
                             break;
                         case (byte)EAllianceRelation.Enemy:
                             result = GameStaticData.MDMain.Instance.Colors.EnemyAllianceTextColor;
                             break;
-                        case (byte)EAllianceRelation.NonAggressionPact:
+                        case (byte)EAllianceRelation.NAP:
                             result = GameStaticData.MDMain.Instance.Colors.NAPAllianceTextColor;
                             break;
                         default:
@@ -3818,9 +3818,9 @@ namespace Frontend.View
                 case ECheat.RegionHideCamps:
                 {
                     List<GameStaticData.ERegionObjectType> camps = new List<GameStaticData.ERegionObjectType>();
-                    camps.Add(GameStaticData.ERegionObjectType.CampGrind);
-                    camps.Add(GameStaticData.ERegionObjectType.CampProgress);
-                    camps.Add(GameStaticData.ERegionObjectType.CampSpeedup);
+                    camps.Add(GameStaticData.ERegionObjectType.GrindCamp);
+                    camps.Add(GameStaticData.ERegionObjectType.ProgressCamp);
+                    camps.Add(GameStaticData.ERegionObjectType.SpeedupCamp);
                     if (_bIsEnabled)
                     {
                         foreach (GameStaticData.ERegionObjectType type in camps)
@@ -3844,7 +3844,7 @@ namespace Frontend.View
                 {
                     List<GameStaticData.ERegionObjectType> bases = new List<GameStaticData.ERegionObjectType>();
                     bases.Add(GameStaticData.ERegionObjectType.OwnBase);
-                    bases.Add(GameStaticData.ERegionObjectType.OtherBase);
+                    bases.Add(GameStaticData.ERegionObjectType.PlayerBase);
                     if (_bIsEnabled)
                     {
                         foreach (GameStaticData.ERegionObjectType type in bases)
@@ -3867,10 +3867,10 @@ namespace Frontend.View
                 case ECheat.RegionHidePois:
                 {
                     List<GameStaticData.ERegionObjectType> pois = new List<GameStaticData.ERegionObjectType>();
-                    pois.Add(GameStaticData.ERegionObjectType.Placeholder);
-                    pois.Add(GameStaticData.ERegionObjectType.Nuke);
-                    pois.Add(GameStaticData.ERegionObjectType.Artefact);
-                    pois.Add(GameStaticData.ERegionObjectType.Antenna);
+                    pois.Add(GameStaticData.ERegionObjectType.POIDecorational);
+                    pois.Add(GameStaticData.ERegionObjectType.POINuke);
+                    pois.Add(GameStaticData.ERegionObjectType.POIAchievement);
+                    pois.Add(GameStaticData.ERegionObjectType.POIEndgame);
                     if (_bIsEnabled)
                     {
                         foreach (GameStaticData.ERegionObjectType type in pois)

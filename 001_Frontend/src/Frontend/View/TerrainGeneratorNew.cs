@@ -493,12 +493,6 @@ namespace Frontend.View
 			/// </summary>
 			public static void InitStaticData()
 			{
-				if (Version.UseOldVersion)
-				{
-					fuz();
-					return;
-				}
-
 				pointsPerGrid = 3;
 				Layerheight = 1.0f;
 				roadmask = new ushort[]

@@ -452,12 +452,12 @@ namespace Frontend.View
                 desc.AddressV = AddressMode.Wrap;
                 texture.Sampler = m_View.Scene.Device.CreateSampler(desc);
                 
-                m_View.Scene.SetSceneData(SceneData.ESlot.CloudTexture, texture);
+                m_View.Scene.SetSceneData(CRCs.Scene.CloudMap, texture);
             }, null, m_ActiveTerrainResourceSet, ResourceManager.ETextureFormat.Default);
 
             resMan.LoadTexture("DATA:" + groundVisual.FogTexture, delegate(ITexture texture, object context)
             {
-                m_View.Scene.SetSceneData(SceneData.ESlot.FogTexture, texture);
+                m_View.Scene.SetSceneData(CRCs.Scene.FogMap, texture);
             }, null, m_ActiveTerrainResourceSet, ResourceManager.ETextureFormat.Default);
 		}
 

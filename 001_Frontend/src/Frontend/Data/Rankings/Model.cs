@@ -307,7 +307,7 @@ namespace Frontend.Data.Rankings
                 GameStateServer.AllianceRankingResult result = DataManager.GameStateChannel.EndGetAllianceRankings(a);
 
                 SimulationShared.ESimulationErrorCode eErrorCode = (SimulationShared.ESimulationErrorCode)result.CommandResult;
-                if (eErrorCode == SimulationShared.ESimulationErrorCode.None)
+                if (eErrorCode == SimulationShared.ESimulationErrorCode.Success)
                 {
                     TotalRowCount = result.TotalCount;
 
@@ -372,7 +372,7 @@ namespace Frontend.Data.Rankings
                 GameStateServer.PlayerRankingResult result = DataManager.GameStateChannel.EndGetPlayerRankings(a);
 
                 SimulationShared.ESimulationErrorCode eErrorCode = (SimulationShared.ESimulationErrorCode)result.CommandResult;
-                if (eErrorCode == SimulationShared.ESimulationErrorCode.None)
+                if (eErrorCode == SimulationShared.ESimulationErrorCode.Success)
                 {
                     TotalRowCount = result.TotalCount;
 

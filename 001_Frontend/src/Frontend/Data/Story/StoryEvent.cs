@@ -72,7 +72,7 @@ namespace Frontend.Data.Story
 				m_iDurationSeconds = m_iEndStep - m_iStartStep;
                 m_mdStoryEvent = _mdStoryEvent;
 
-                long iMaxSteps = DataManager.GetStepsForDays(_mdStoryEvent.DurationDays);
+                long iMaxSteps = DataManager.GetStepsForSeconds((long)(_mdStoryEvent.DurationDays * 86400));
 
                 // The factor is only reduced when the real span is positive and shorter than the
                 // configured length; longer, equal or empty spans keep 1.0, so clips are never

@@ -138,7 +138,7 @@ namespace Frontend.UI.Util
 								{
 									msg = SyraLin.Localization.Localization.Translate("ErrorAllianceFull");
 								}
-								else if (ownMember != null && ownMember.Role != GameStaticData.EAllianceRole.Leader && ownMember.Role != GameStaticData.EAllianceRole.CoLeader)
+								else if (ownMember != null && (GameStaticData.EAllianceRole)ownMember.Role != GameStaticData.EAllianceRole.Leader && (GameStaticData.EAllianceRole)ownMember.Role != GameStaticData.EAllianceRole.Officer)
 								{
 									msg = SyraLin.Localization.Localization.Translate("ErrorInsufficientRights");
 								}

@@ -178,7 +178,7 @@ namespace Frontend.UI.Util
 			}
 			// The handler is added here and never removed in this class, so the player keeps a
 			// reference to this container.
-			DataManager.OwnPlayer.Changed += new Changed(this.OnOwnPlayerChanged);
+			DataManager.OwnPlayer.OnChange += (_reason) => this.OnOwnPlayerChanged();
 		}
 
 		public virtual void OnNextFrame(float _deltaTime)

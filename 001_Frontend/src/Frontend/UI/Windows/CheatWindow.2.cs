@@ -97,14 +97,11 @@ namespace Frontend.UI.Windows
             // none of the code below runs.
             if (Version.UseOldVersion)
             {
-                dfv(_eventProperties);
+                OnFunctionsClicked(_eventProperties);
                 return;
             }
 
-            oo closure = new oo();
-            closure.dhv = this;
-            closure.application = Application.Instance;
-            var application = closure.application;
+            var application = Application.Instance;
 
             switch (_eventProperties.SourceName)
             {
@@ -134,7 +131,7 @@ namespace Frontend.UI.Windows
                         // The suspended player is the owner in the current region target info, not
                         // an id read from the selected entity.
                         string command = string.Format("Cheat playersuspend {0}", application.RegionView.CurrentRegiontargetInfo.OwnerPlayerId);
-                        SendCheatCommand(command, closure.dhw);
+                        SendCheatCommand(command, ShowCheatResult);
                     }
                     else
                     {
@@ -316,28 +313,29 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                dfw(_sCommand);
+                OnCheatButtonClicked(_sCommand);
                 return;
             }
 
-            op closure = new op();
-            closure._sCommand = _sCommand;
-            closure.dhy = this;
             // Nothing is sent here. The command is sent only from the dialog's confirm callback.
-            UI.OpenMessageConfirmationWindow("Confirm?", "Do you want to send the command \"" + closure._sCommand + "\"? This command might put the server under massive load. Are you sure?", closure.dib);
+            UI.OpenMessageConfirmationWindow("Confirm?", "Do you want to send the command \"" + _sCommand + "\"? This command might put the server under massive load. Are you sure?", _proceed =>
+            {
+                if (_proceed)
+                {
+                    SendCheatCommand(_sCommand, null);
+                }
+            });
         }
 
         private void TabProgressOnButtonClicked(EventProperties _eventProperties)
         {
             if (Version.UseOldVersion)
             {
-                dfx(_eventProperties);
+                OnScenarioClicked(_eventProperties);
                 return;
             }
 
-            oq closure = new oq();
-            closure.dik = this;
-            closure.application = Application.Instance;
+            Application application = Application.Instance;
 
             switch (_eventProperties.SourceName)
             {
@@ -347,30 +345,32 @@ namespace Frontend.UI.Windows
 
                     if (_eventProperties.SourcePath.Contains("grpFTUE"))
                     {
-                        os progressClosure = new os();
-                        progressClosure.dit = closure;
-                        progressClosure.progress = EFTUEProgress.GameStart;
+                        EFTUEProgress progress = EFTUEProgress.GameStart;
                         // When TryParse fails it writes the default value into progress and no
                         // dialog opens. The GameStart set above only matters when parsing
                         // succeeds.
-                        if (Enum.TryParse(buttonData.Tag, out progressClosure.progress))
+                        if (Enum.TryParse(buttonData.Tag, out progress))
                         {
-                            UI.OpenMessageConfirmationWindow("Confirm?", "Set progress to  " + progressClosure.progress.ToString() + "?", progressClosure.div);
+                            UI.OpenMessageConfirmationWindow("Confirm?", "Set progress to  " + progress.ToString() + "?", _proceed =>
+                            {
+                                if (_proceed)
+                                {
+                                    SetFTUEProgress(progress);
+                                }
+                            });
                         }
                         return;
                     }
 
                     if (_eventProperties.SourcePath.Contains("grpItems"))
                     {
-                        ot itemClosure = new ot();
-                        itemClosure.dix = closure;
-                        itemClosure.iMdItemid = 0;
+                        int iMdItemid = 0;
                         // A tag that is not numeric, or an id with no matching item, is ignored
                         // without any message.
-                        if (!int.TryParse(buttonData.Tag, out itemClosure.iMdItemid))
+                        if (!int.TryParse(buttonData.Tag, out iMdItemid))
                             return;
 
-                        MDItem item = MDMain.Instance.Items.GetById(itemClosure.iMdItemid);
+                        MDItem item = MDMain.Instance.Items.GetById(iMdItemid);
                         if (item == null)
                             return;
 
@@ -380,7 +380,22 @@ namespace Frontend.UI.Windows
                         if (m_bCheatItemCamp)
                         {
                             m_bCheatItemCamp = false;
-                            UI.OpenMessageConfirmationWindow("Confirm?", "Do you want to cheat the Item camp level " + m_sSelectedLevel + " with item " + item.DisplayName + "?", itemClosure.djd);
+                            UI.OpenMessageConfirmationWindow("Confirm?", "Do you want to cheat the Item camp level " + m_sSelectedLevel +  with item " + item.DisplayName + "?", _proceed =>
+                            {
+                                if (_proceed)
+                                {
+                                    // The item command is sent only after the camp spawn returns
+                                    // a non-empty reply.
+                                    string additionalCommand = string.Format("spawninjectable {0} 1 {1} {2} 102", 8, m_sSelectedLevel, iMdItemid);
+                                    SendCheatCommand(string.Format("spawninjectable 103 1 {0} 101", m_sSelectedLevel), _result =>
+                                    {
+                                        if (!string.IsNullOrEmpty(_result))
+                                        {
+                                            SendCheatCommand(additionalCommand, null);
+                                        }
+                                    });
+                                }
+                            });
                             return;
                         }
 
@@ -390,41 +405,70 @@ namespace Frontend.UI.Windows
                         if (!int.TryParse(m_sSelectedAmount, out amount) || amount <= 0)
                             return;
 
-                        UI.OpenMessageConfirmationWindow("Confirm?", "Add " + m_sSelectedAmount + " " + (amount > 1 ? "items" : "item") + " of type \"" + item.DisplayName + "\"?", itemClosure.dje);
+                        UI.OpenMessageConfirmationWindow("Confirm?", "Add " + m_sSelectedAmount + " " + (amount > 1 ? "items" : "item") + " of type \"" + item.DisplayName + "\"?", _proceed =>
+                        {
+                            if (_proceed)
+                            {
+                                SendCheatCommand(string.Format("spawninjectable {0} {1} {2} {3}", 8, amount, m_sSelectedLevel, iMdItemid), null);
+                            }
+                        });
                         return;
                     }
 
                     if (!_eventProperties.SourcePath.Contains("grpBosses"))
                         return;
 
-                    ou bossClosure = new ou();
-                    bossClosure.djm = closure;
-                    bossClosure.iBossSequenceId = 0;
+                    int iBossSequenceId = 0;
                     // The boss tag is parsed as a sequence id. A bad tag or an unknown boss gives
                     // no dialog.
-                    if (!int.TryParse(buttonData.Tag, out bossClosure.iBossSequenceId))
+                    if (!int.TryParse(buttonData.Tag, out iBossSequenceId))
                         return;
 
-                    ov bossItemClosure = new ov();
-                    bossItemClosure.dju = bossClosure;
-                    bossItemClosure.djv = closure;
-                    bossItemClosure.boss = MDMain.Instance.BossData.FirstOrDefault(new Func<MDBossTableData, bool>(bossClosure.djo));
-                    if (bossItemClosure.boss == null)
+                    MDBossTableData boss = MDMain.Instance.BossData.FirstOrDefault(_boss => _boss.SequenceNumber == iBossSequenceId);
+                    if (boss == null)
                         return;
 
                     // The item name shown in the dialogs comes from the boss loot item reference.
-                    MDItem lootItem = MDMain.Instance.Items.GetById(bossItemClosure.boss.LootItem.ReferenceId);
+                    MDItem lootItem = MDMain.Instance.Items.GetById(boss.LootItem.ReferenceId);
 
                     // This works like the item camp flag: it is set by btnSpawnBoss and used up by
                     // the next boss tap.
                     if (m_bCheatBossCamp)
                     {
                         m_bCheatBossCamp = false;
-                        UI.OpenMessageConfirmationWindow("Confirm?", "Do you want to cheat the Boss camp level " + m_sSelectedLevel + " with item " + lootItem.DisplayName + "?", bossItemClosure.dka);
+                        UI.OpenMessageConfirmationWindow("Confirm?", "Do you want to cheat the Boss camp level " + m_sSelectedLevel +  with item " + lootItem.DisplayName + "?", _proceed =>
+                        {
+                            if (_proceed)
+                            {
+                                // Spawn the camp, then add the loot item, then solve the boss;
+                                // each step runs only after a non-empty reply to the one before.
+                                string additionalCommand = string.Format("spawninjectable {0} 1 {1} {2} 102", 0x1150f, m_sSelectedLevel, boss.LootItem.ReferenceId);
+                                string attackCommand = string.Format("solve_boss {0}", boss.Id);
+                                SendCheatCommand(string.Format("spawninjectable 105 1 {0} 101", m_sSelectedLevel), _result =>
+                                {
+                                    if (!string.IsNullOrEmpty(_result))
+                                    {
+                                        SendCheatCommand(additionalCommand, _response =>
+                                        {
+                                            if (!string.IsNullOrEmpty(_response))
+                                            {
+                                                SendCheatCommand(attackCommand, null);
+                                            }
+                                        });
+                                    }
+                                });
+                            }
+                        });
                         return;
                     }
 
-                    UI.OpenMessageConfirmationWindow("Confirm?", "Solve boss #" + bossItemClosure.boss.SequenceNumber.ToString() + " to perform \"" + lootItem.DisplayName + "\"?", bossClosure.djp);
+                    UI.OpenMessageConfirmationWindow("Confirm?", "Solve boss #" + boss.SequenceNumber.ToString() + " to perform \"" + lootItem.DisplayName + "\"?", _proceed =>
+                    {
+                        if (_proceed)
+                        {
+                            SendCheatCommand(string.Format("solve_boss {0}", boss.Id), null);
+                        }
+                    });
                     return;
                 }
 
@@ -454,24 +498,24 @@ namespace Frontend.UI.Windows
                     m_bCheatItemCamp = true;
                     // This dialog only tells the user to tap an item next; line 325 picks up the
                     // flag set above it.
-                    UI.OpenMessageConfirmationWindow("Set item?", "Please tap on an item from The \"Grant Item\" list", dew);
+                    UI.OpenMessageConfirmationWindow("Set item?", "Please tap on an item from The \"Grant Item\" list", IgnoreResult);
                     return;
 
                 case "btnSpawnBoss":
                     m_bCheatBossCamp = true;
-                    UI.OpenMessageConfirmationWindow("Set item?", "Please tap on an item from The \"Solve Boss\" list", dex);
+                    UI.OpenMessageConfirmationWindow("Set item?", "Please tap on an item from The \"Solve Boss\" list", IgnoreOtherResult);
                     return;
 
                 case "btnConquerFort":
                     // Any selected region entity works. Its grid position is sent along with the
                     // range and minutes offset.
-                    if (closure.application.CurrentViewType == EViewType.Region && closure.application.RegionView.SelectedEntity != null)
+                    if (application.CurrentViewType == EViewType.Region && application.RegionView.SelectedEntity != null)
                     {
-                        IntVector2 position = closure.application.RegionView.SelectedEntity.PositionGrid;
+                        IntVector2 position = application.RegionView.SelectedEntity.PositionGrid;
                         SendCheatCommand(string.Format("Cheat claimforts {0} {1} {2} {3}", m_iSelectedConquerFortRange, m_iSelectedConquerFortMinutesOffset, position.X, position.Y), null);
                         return;
                     }
-                    closure.application.MainUI.ShowFadingErrorText(SyraLin.Localization.Localization.Translate("Please select a target in the region view!"), "CodeRed");
+                    application.MainUI.ShowFadingErrorText(SyraLin.Localization.Localization.Translate("Please select a target in the region view!"), "CodeRed");
                     return;
 
                 case "btnTimeJump":
@@ -479,10 +523,21 @@ namespace Frontend.UI.Windows
                     // Zero or negative values only show an error.
                     if (m_fSelectedTimeJumpHours > 0f)
                     {
-                        UI.OpenMessageConfirmationWindow("Confirm!", string.Format("Are you sure you want to advance time by {0} hours?", m_fSelectedTimeJumpHours), closure.dil);
+                        UI.OpenMessageConfirmationWindow("Confirm!", string.Format("Are you sure you want to advance time by {0} hours?", m_fSelectedTimeJumpHours), _result =>
+                        {
+                            if (_result)
+                            {
+                                // Hours are sent as seconds; the panel closes after the reply.
+                                SendCheatCommand("Cheat timejump " + (m_fSelectedTimeJumpHours * 3600f), _response =>
+                                {
+                                    application.MainUI.ShowFadingErrorText(_response, "CodeGreen");
+                                    Close(false);
+                                });
+                            }
+                        });
                         return;
                     }
-                    closure.application.MainUI.ShowFadingErrorText("Advance time by 0 hours? You shouldn't work here, dufus...", "CodeRed");
+                    application.MainUI.ShowFadingErrorText("Advance time by 0 hours? You shouldn't work here, dufus...", "CodeRed");
                     return;
 
                 case "btnIncreaseFuelRodCount":
@@ -490,9 +545,9 @@ namespace Frontend.UI.Windows
                     return;
 
                 case "btnResetNPCDefBoost":
-                    if (closure.application.CurrentViewType == EViewType.Region && closure.application.RegionView.SelectedEntity != null)
+                    if (application.CurrentViewType == EViewType.Region && application.RegionView.SelectedEntity != null)
                     {
-                        EEntityType entityType = closure.application.RegionView.SelectedEntity.Type;
+                        EEntityType entityType = application.RegionView.SelectedEntity.Type;
                         // Only NPC camps, forts and outposts have an id sent here. Any other
                         // selection gets the error below.
                         if (entityType == EEntityType.NPCCamp || entityType == EEntityType.Fort || entityType == EEntityType.Outpost)
@@ -501,32 +556,32 @@ namespace Frontend.UI.Windows
                             switch (entityType)
                             {
                                 case EEntityType.NPCCamp:
-                                    entityId = (closure.application.RegionView.SelectedEntity as VisNPCCamp).Id;
+                                    entityId = (application.RegionView.SelectedEntity as VisNPCCamp).Id;
                                     break;
                                 case EEntityType.Fort:
-                                    entityId = (closure.application.RegionView.SelectedEntity as VisFort).Id;
+                                    entityId = (application.RegionView.SelectedEntity as VisFort).Id;
                                     break;
                                 case EEntityType.Outpost:
-                                    entityId = (closure.application.RegionView.SelectedEntity as VisOutpost).Id;
+                                    entityId = (application.RegionView.SelectedEntity as VisOutpost).Id;
                                     break;
                             }
                             // An id of zero, or an entity whose cast gives no id, sends nothing
                             // and shows no error.
                             if (entityId > 0L)
                             {
-                                SendCheatCommand(string.Format("Cheat NPCBaseSetDefenseBoostDeclineDone {0}", entityId), dey);
+                                SendCheatCommand(string.Format("Cheat NPCBaseSetDefenseBoostDeclineDone {0}", entityId), ShowCheatResultMessage);
                             }
                             return;
                         }
                     }
-                    closure.application.MainUI.ShowFadingErrorText(SyraLin.Localization.Localization.Translate("Please select any NPC entity in the region view!"), "CodeRed");
+                    application.MainUI.ShowFadingErrorText(SyraLin.Localization.Localization.Translate("Please select any NPC entity in the region view!"), "CodeRed");
                     return;
 
                 case "btnLootContingent":
                     // A value of -1 means no contingent is selected. Zero and above are sent.
                     if (m_iLootContingent > -1)
                     {
-                        SendCheatCommand(string.Format("Cheat setlootcontingent {0}", m_iLootContingent), dez);
+                        SendCheatCommand(string.Format("Cheat setlootcontingent {0}", m_iLootContingent), ShowCheatResultNotice);
                     }
                     return;
 
@@ -556,7 +611,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                dfy(_eventProperties);
+                OnBtnClick(_eventProperties);
                 return;
             }
 
@@ -631,7 +686,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                dfz(_eventProperties);
+                OnCheatBtnClick(_eventProperties);
                 return;
             }
 
@@ -673,7 +728,7 @@ namespace Frontend.UI.Windows
                 DataManager.GameStateCommand((AsyncCallback _callback) =>
                 {
                     DataManager.GameStateChannel.BeginStoryEventLocaDescriptionTitleGet(new int[] { m_iSelectedStoryID }, _callback, null);
-                }, dfb);
+                }, EndStoryEventLocaTitleGet);
                 return;
             }
 

@@ -82,7 +82,7 @@ namespace Frontend.UI.Windows
             // The old-version path handles the event completely and nothing below runs.
             if (Version.UseOldVersion)
             {
-                TabMovieOnButtonClicked_WorkAround(_eventProperties);
+                OnClick(_eventProperties);
                 return;
             }
             

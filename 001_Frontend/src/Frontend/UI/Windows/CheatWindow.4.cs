@@ -31,7 +31,7 @@ namespace Frontend.UI.Windows
             // the cases below run.
             if (Version.UseOldVersion)
             {
-                OnTextClicked_OG(_eventProperties);
+                OnTextInputEventChangedHandler(_eventProperties);
                 return;
             }
 
@@ -584,7 +584,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                UpdatePlayerProgressButtons_OG();
+                OnFTUEPhasesCB();
                 return;
             }
 
@@ -619,7 +619,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                UpdatePlayerItemButtons_OG();
+                OnItemDataCB();
                 return;
             }
 
@@ -650,7 +650,7 @@ namespace Frontend.UI.Windows
         {
             if(Version.UseOldVersion)
             {
-                UpdateBossButtons_OG();
+                OnBossDataCB();
                 return;
             }
 
@@ -684,7 +684,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                ShowUpgradeTypeChoice_OG();
+                OnUpgradesCB();
                 return;
             }
 
@@ -725,7 +725,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                SetUpgradeType_OG(_sUpgradeType);
+                OnUpgradeClickCB(_sUpgradeType);
                 return;
             }
 
@@ -752,7 +752,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                SetUpgrade_OG(_sUpgrade);
+                OnUpgradeSelectionCB(_sUpgrade);
                 return;
             }
 
@@ -805,7 +805,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                SetAchievement_OG(_sAchievement);
+                OnAchievementListCB(_sAchievement);
                 return;
             }
 

@@ -23,7 +23,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                LegacyShowUpgradeChoice();
+                OnSelectUpgradeCB();
             }
             else
             {
@@ -107,7 +107,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                LegacyShowAchievementChoice();
+                OnAchievementsCB();
             }
             else
             {
@@ -145,7 +145,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                LegacyHideChoice();
+                OnEnemiesCB();
             }
             else
             {
@@ -165,7 +165,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                LegacySendCheatCommand(_command, _callback);
+                SendServerCommand(_command, _callback);
             }
             else
             {
@@ -185,11 +185,19 @@ namespace Frontend.UI.Windows
             }
         }
 
+        /// <summary>
+        /// Sets the own player's tutorial progress through the server cheat, sent as the number.
+        /// </summary>
+        private void SetFTUEProgress(EFTUEProgress _progress)
+        {
+            SendCheatCommand(string.Format("Cheat setftueprogress {0}", (short)_progress), null);
+        }
+
         private void SetData()
         {
             if (Version.UseOldVersion)
             {
-                LegacySetData();
+                UpdateDebugValues();
             }
             else
             {
@@ -368,6 +376,19 @@ namespace Frontend.UI.Windows
                         mdItem.UIOrder, mdItem.Rarity, mdItem.Category, mdItem.Target, mdItem.IsXP(out iExp) ? string.Format("yes ({0})", iExp) : "no");
                 });
             }
+        }
+
+        /// <summary>
+        /// The old layout has only the icon and one text label for the previewed item.
+        /// </summary>
+        private void LegacyUpdateItemPreview()
+        {
+            MDItem mdItem = MDMain.Instance.Items.GetByIndex(m_iItemPreviewId);
+            NuiManager.Instance.SendUpdate(delegate(ProxyFactory _factory)
+            {
+                _factory.Create<BitmapProxy>(Name + "@bmpItemPreview").Texture = mdItem.GetIconReference();
+                _factory.Create<LabelProxy>(Name + "@lblItemPreviewText").Text = string.Format("Id: {0}[br]DisplayName: {1}", mdItem.Id, mdItem.GetTranslatedDisplayName());
+            });
         }
 
         private void UpdatePlayerProgressProxies(ProxyFactory _factory)

@@ -1,6 +1,7 @@
 using EViewType = Frontend.View.EViewType;
 namespace Frontend.UI.Windows
 {
+    using Frontend.DataExtensions;
     using Magma.NUI;
     using Magma.NUI.Events;
     using Magma.NUI.Proxy;
@@ -63,14 +64,8 @@ namespace Frontend.UI.Windows
             if ((nullable != null) && (m_CurrentTab != nullable.Value))
             {
                 m_CurrentTab = nullable.Value;
-                NuiManager.Instance.SendUpdate(delegate (ProxyFactory _factory) {
-                    Type[] types = new Type[] { typeof(Node), typeof(SwitchProxy) };
-                    object[] parameters = new object[] { NuiManager.Instance.GetProxy(Name + ".grpContent.swtTabContent"), _tabName };
-                    // The page switch goes through the UI proxy after a 0.01 second delay rather
-                    // than immediately. UpdateTab below runs straight away, before that delayed
-                    // call.
-                    _factory.CallMethodDelayed("SetPage", 0.01f, types, parameters);
-                });
+                // SwitchTab shows the page named after the tab and disables its tab button.
+                SwitchTab(m_CurrentTab.ToString());
                 UpdateTab();
             }
         }
@@ -79,7 +74,7 @@ namespace Frontend.UI.Windows
         {
             if (_eventProperties.SourceName == "btnDeletePlayer")
             {
-                this.UI.OpenMessageConfirmationWindow("Delete player?", "Are you sure you want to delete player " + Data.DataManager.OwnPlayer.Name + "?", new Action<bool>(OnDeletePlayerConfirmed));
+                this.UI.OpenMessageConfirmationWindow("Delete player?", "Are you sure you want to delete player " + Data.DataManager.OwnPlayer.Name + "?", new Action<bool>(DeleteAnonymousTokenIfConfirmed));
             }
             else if (_eventProperties.SourceName == "btnRepairBase")
             {
@@ -264,7 +259,7 @@ namespace Frontend.UI.Windows
                     // read from the selected entity. The server's reply text is shown as a
                     // notification.
                     this.SendCheatCommand(string.Format("Cheat playersuspend {0}", application.RegionView.CurrentRegiontargetInfo.OwnerPlayerId), delegate (string _result) {
-                        application.MainUI.ShowFadingNotificationText(_result, "CodeGreen");
+                        application.MainUI.ShowFadingErrorText(_result, "CodeGreen");
                     });
                 }
                 else
@@ -320,7 +315,7 @@ namespace Frontend.UI.Windows
                             }
                             // The replay view opens only when Parse returns a report. On null, the
                             // panel stays open and nothing is reported.
-                            CombatReport report = CombatReport.Parse(buffer);
+                            Frontend.Data.CombatReport report = Frontend.Data.CombatReport.Parse(buffer);
                             if (report != null)
                             {
                                 application.SwitchToView(EViewType.Combat, new Frontend.View.CombatViewParameter(Frontend.View.ECombatMode.Replay, report), null, null);
@@ -533,7 +528,7 @@ namespace Frontend.UI.Windows
                                     if (_proceed)
                                     {
                                         string requestId = string.Format("spawninjectable 105 1 {0} 101", this.m_sSelectedLevel);
-                                        string additionalCommand = string.Format("spawninjectable {0} 1 {1} {2} 102", 0x1150f, this.m_sSelectedLevel, data.LootItem.Id);
+                                        string additionalCommand = string.Format("spawninjectable {0} 1 {1} {2} 102", 0x1150f, this.m_sSelectedLevel, data.LootItem.ReferenceId);
                                         // There are three steps in strict order: spawn the camp,
                                         // then add the loot item, then solve the boss. Each step
                                         // runs only if the previous one returned a non-empty
@@ -541,7 +536,7 @@ namespace Frontend.UI.Windows
                                         this.SendCheatCommand(requestId, delegate (string _result) {
                                             if ((_result != null) && (_result.Length > 0))
                                             {
-                                                string attackCommand = string.Format("solve_boss {0} {1}", this.Data.DomainID, data.Id);
+                                                string attackCommand = string.Format("solve_boss {0}", data.Id);
                                                 this.SendCheatCommand(additionalCommand, delegate (string _response) {
                                                     if ((_response != null) && (_response.Length > 0))
                                                     {
@@ -558,7 +553,7 @@ namespace Frontend.UI.Windows
                                 this.UI.OpenMessageConfirmationWindow("Confirm?", "Solve boss #" + data.SequenceNumber.ToString() + " to perform \"" + item.DisplayName + "\"?", delegate (bool _proceed) {
                                     if (_proceed)
                                     {
-                                        this.SendCheatCommand(string.Format("solve_boss {0}", this.Data.Id), null);
+                                        this.SendCheatCommand(string.Format("solve_boss {0}", data.Id), null);
                                     }
                                 });
                             }
@@ -593,12 +588,12 @@ namespace Frontend.UI.Windows
                 // This arms the next tap in the item list to build a camp instead of granting the
                 // item directly.
                 this.m_bCheatItemCamp = true;
-                this.UI.OpenMessageConfirmationWindow("Set item?", "Please tap on an item from The \"Grant Item\" list", new Action<bool>(OnItemCampHintClosed));
+                this.UI.OpenMessageConfirmationWindow("Set item?", "Please tap on an item from The \"Grant Item\" list", new Action<bool>(OnEventCompleted));
             }
             else if (_eventProperties.SourceName == "btnSpawnBoss")
             {
                 this.m_bCheatBossCamp = true;
-                this.UI.OpenMessageConfirmationWindow("Set item?", "Please tap on an item from The \"Solve Boss\" list", new Action<bool>(OnBossCampHintClosed));
+                this.UI.OpenMessageConfirmationWindow("Set item?", "Please tap on an item from The \"Solve Boss\" list", new Action<bool>(OnEventEnded));
             }
             else if (_eventProperties.SourceName == "btnConquerFort")
             {
@@ -630,7 +625,7 @@ namespace Frontend.UI.Windows
                             // Hours are converted to seconds, so 1.5 hours sends 5400. The panel
                             // closes only after the server replies.
                             this.SendCheatCommand("Cheat timejump " + (this.m_fSelectedTimeJumpHours * 3600f), delegate (string _response) {
-                                application.MainUI.ShowFadingNotificationText(_response, "CodeGreen");
+                                application.MainUI.ShowFadingErrorText(_response, "CodeGreen");
                                 this.Close(false);
                             });
                         }
@@ -669,7 +664,7 @@ namespace Frontend.UI.Windows
                         }
                         if (num > 0L)
                         {
-                            this.SendCheatCommand(string.Format("Cheat NPCBaseSetDefenseBoostDeclineDone {0}", num), new Action<string>(OnDefenseBoostResetResult));
+                            this.SendCheatCommand(string.Format("Cheat NPCBaseSetDefenseBoostDeclineDone {0}", num), new Action<string>(ShowResultForUserToast));
                         }
                         return;
                     }
@@ -683,7 +678,7 @@ namespace Frontend.UI.Windows
                 // A value of -1 or lower means no loot contingent has been chosen.
                 if (this.m_iLootContingent > -1)
                 {
-                    this.SendCheatCommand(string.Format("Cheat setlootcontingent {0}", this.m_iLootContingent), new Action<string>(OnLootContingentResult));
+                    this.SendCheatCommand(string.Format("Cheat setlootcontingent {0}", this.m_iLootContingent), new Action<string>(ShowResultForUserToast2));
                 }
             }
             else if (_eventProperties.SourceName == "btnTriggerCounterAttack")

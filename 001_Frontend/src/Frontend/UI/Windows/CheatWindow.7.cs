@@ -133,7 +133,7 @@ namespace Frontend.UI.Windows
 						DataManager.GameStateChannel.BeginStoryEventLocaDescriptionTitleGet(new int[]{ m_iSelectedStoryID }, _callback, null);
 					};
 					
-					DataManager.GameStateCommand(beg, OnStoryEventTitleReceived);
+					DataManager.GameStateCommand(beg, EndStoryEventLocaTitleGet);
 					break;
 				case "btnStoryReadReset":
 					SendCheatCommand(string.Format("Cheat StoryeventReadReset {0}", m_iSelectedReadResetId));

@@ -3,6 +3,7 @@
 using GameStaticData;
 using Frontend.Data;
 using Frontend.Data.Story;
+using Frontend.DataExtensions;
 using Frontend.View;
 using Frontend.View.Base;
 using Frontend.View.Base.VisEntities;
@@ -52,7 +53,7 @@ namespace Frontend.UI.Windows
         protected string m_sSelectedLevel = "0";
 
         // Progress
-        protected string m_sSelectedAmount = Constants.TextInvalidValue;
+        protected string m_sSelectedAmount = string.Empty;
         protected int m_iSelectedStoryID = -1;
         protected int m_iSelectedStoryDelay = -1;
         protected int m_iSelectedStoryDuration = -1;
@@ -65,9 +66,9 @@ namespace Frontend.UI.Windows
         protected string m_sReportDump = string.Empty;
 
         private float m_fScalePointFactor = 1.0f;
-        private GameStaticData.EUpgradeType m_eSelectedUpgradeType = GameStaticData.EUpgradeType.Undefined;
+        private GameStaticData.EUpgradeType m_eSelectedUpgradeType = GameStaticData.EUpgradeType.None;
         private int m_iSelectedUpgrade = -1;
-        private EAchievement m_eSelectedAchievement = EAchievement.Undefined;
+        private EAchievement m_eSelectedAchievement = EAchievement.None;
         private int m_iSelectedPOIId = -1;
         private List<string> m_CheatButtons = new List<string>();
         private int m_iItemPreviewId = -1;
@@ -76,7 +77,7 @@ namespace Frontend.UI.Windows
         /// <summary>
         /// The loot contingent starts from the static data default for bosses.
         /// </summary>
-        private int m_iLootContingent = (int)MDStaticData.BossLootContingent;
+        private int m_iLootContingent = -1;
 
         private SyraLin.Math.Vector3 m_CameraMovePositionSource;
         private SyraLin.Math.Vector3 m_CameraMovePositionTarget;
@@ -152,6 +153,32 @@ namespace Frontend.UI.Windows
             m_bCheatItemCamp = false;
 
             UpdateBuildingResourceUI();
+        }
+
+        /// <summary>
+        /// The old layout has no skin switch. It reads the scene values first, then fills the
+        /// current tab; the handlers are the same, and each one hands over to its old variant.
+        /// </summary>
+        private void Open_old()
+        {
+            UpdateDebugValues();
+            UpdateTab();
+            Open(false);
+
+            DataManager.OwnPlayer.OnChange -= OnPlayerChange;
+            DataManager.OwnPlayer.OnChange += OnPlayerChange;
+
+            EventHandlers[EventType.ControlClicked] = OnButtonClicked;
+            EventHandlers[EventType.TextChanged] = OnTextClicked;
+            EventHandlers[EventType.ChoiceChanged] = OnChoiceChanged;
+            EventHandlers[EventType.VisibleItemsChanged] = OnVisibleItemsChanged;
+
+            UpdatePlayerProgressButtons();
+            UpdatePlayerItemButtons();
+            UpdateBossButtons();
+
+            m_bCheatBossCamp = false;
+            m_bCheatItemCamp = false;
         }
 
 
@@ -293,7 +320,7 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                SwitchToTab_old(_tabName);
+                OnTabClicked(_tabName);
                 return;
             }
 
@@ -437,7 +464,7 @@ namespace Frontend.UI.Windows
                             // skips the new text boxes.
                             if (Version.UseOldVersion)
                             {
-                                UpdateTab_old(_factory);
+                                UpdatePlayerProgressProxies(_factory);
                                 return;
                             }
 
@@ -570,14 +597,14 @@ namespace Frontend.UI.Windows
         {
             if (Version.UseOldVersion)
             {
-                TabResourcesOnButtonClicked_old(_eventProperties);
+                OnControlClicked(_eventProperties);
                 return;
             }
 
             if (_eventProperties.SourceName == "btnDeletePlayer")
             {
                 // Deletion only happens through the confirmation callback with the user's answer.
-                UI.OpenMessageConfirmationWindow("Delete player?", "Are you sure you want to delete player " + DataManager.OwnPlayer.Name + "?", b => OnDeletePlayer(b));
+                UI.OpenMessageConfirmationWindow("Delete player?", "Are you sure you want to delete player " + DataManager.OwnPlayer.Name + "?", b => DeleteAnonymousTokenIfConfirmed(b));
             }
             else if (_eventProperties.SourceName == "btnRepairBase")
             {

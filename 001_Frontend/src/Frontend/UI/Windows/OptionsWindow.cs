@@ -899,7 +899,7 @@ namespace Frontend.UI.Windows
 					identity = IdentityManager.GetProvider(IdentityType.GooglePlayGames);
 					break;
 			}
-			if (identity != null && identity.Status == Status.Offline) {
+			if (identity != null && identity.Status == Status.LoggedOut) {
 				m_bAwaitingProviderDisconnect = false;
 				if (m_CurrentTab == ETab.General) {
 					NuiManager.Instance.SendUpdate(factory => UpdateCurrentTab(factory));
@@ -1262,7 +1262,7 @@ namespace Frontend.UI.Windows
 			List<string> lTags = new List<string>();
 
 			GameState.IPlayer player = DataManager.OwnPlayer;
-			IUser user = DataManager.User;
+			GameStateUser.IUser user = DataManager.User;
 
 			if (player != null) {
 				dTags.Add("user_name", player.Name);
@@ -1283,7 +1283,7 @@ namespace Frontend.UI.Windows
 				}
 			}
 
-			IWorld world = DataManager.World;
+			GameState.IWorld world = DataManager.World;
 			if (world != null && world.ServerInfo != null) {
 				dTags.Add("world_name", world.ServerInfo.Name);
 			}

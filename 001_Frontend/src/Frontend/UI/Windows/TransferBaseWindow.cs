@@ -5,6 +5,7 @@ using DataManager = Frontend.Data.DataManager;
 
 namespace Frontend.UI.Windows
 {
+    using Frontend.DataExtensions;
     using GameStaticData;
     using SyraLin.Identity;
     using SyraLin.Localization;

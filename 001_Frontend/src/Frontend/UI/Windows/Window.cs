@@ -108,7 +108,7 @@ namespace Frontend.UI.Windows
         /// Does nothing if the window is already open, so a second call cannot re-show it in
         /// another mode.
         /// </summary>
-        protected void Open(bool _deferred)
+        protected void Open(bool _deferred = false)
         {
             if (IsOpen || m_NUIWindow == null)
                 return;
@@ -127,7 +127,7 @@ namespace Frontend.UI.Windows
         /// <summary>
         /// Marks the window open without showing it; a later Show makes it visible.
         /// </summary>
-        protected void OpenHidden(bool _deferred)
+        protected void OpenHidden(bool _deferred = false)
         {
             if (IsOpen || m_NUIWindow == null)
                 return;
@@ -141,7 +141,7 @@ namespace Frontend.UI.Windows
             IsHidden = true;
         }
 
-        protected void OpenModal(bool _deferred)
+        protected void OpenModal(bool _deferred = false)
         {
             if (IsOpen || m_NUIWindow == null)
                 return;
@@ -159,7 +159,7 @@ namespace Frontend.UI.Windows
         /// Hide runs before IsOpen is cleared because Hide returns early when the window is not
         /// open.
         /// </summary>
-        protected void Close(bool _deferred)
+        protected void Close(bool _deferred = false)
         {
             if (!IsOpen || m_NUIWindow == null)
                 return;
@@ -173,7 +173,7 @@ namespace Frontend.UI.Windows
         /// Returns early unless the window is open and currently hidden, so a repeated call does
         /// not show it twice.
         /// </summary>
-        protected void Show(bool _modal, bool _deferred)
+        protected void Show(bool _modal = false, bool _deferred = false)
         {
             if (!IsOpen || !IsHidden || m_NUIWindow == null)
                 return;
@@ -190,7 +190,7 @@ namespace Frontend.UI.Windows
             IsHidden = false;
         }
 
-        protected void Hide(bool _deferred)
+        protected void Hide(bool _deferred = false)
         {
             if (!IsOpen || IsHidden || m_NUIWindow == null)
                 return;

@@ -96,6 +96,16 @@ namespace Frontend.View.Camera
 		private VisCameraDriverMoveToMovementBorder	m_DriverMoveToMovementBorder;
 
 		// ------------------------------------------------------------------------
+		public VisCamera(View _view, BoundingBox _movementBorder, RectMargin _maxOverSizeDistance, float _minPitch, float _maxPitch, float _topBorderPitch, float _defaultHeight, float _minHeigth, float _maxHeight, float _topBorderHeight, bool _bClampXTopScreen = false)
+		{
+			m_View					= _view;
+			m_CameraDriver			= new List<VisCameraDriver>();
+			m_CameraDriverDelayed	= new List<KeyValuePair<float, VisCameraDriver>>();
+			m_RotationMatrix		= Matrix.Identity;
+			Init(_movementBorder, _maxOverSizeDistance, _minPitch, _maxPitch, _topBorderPitch, _defaultHeight, _minHeigth, _maxHeight, _topBorderHeight, _bClampXTopScreen);
+		}
+
+		// ------------------------------------------------------------------------
 		public void Init(BoundingBox _movementBorder, RectMargin _maxOverSizeDistance, float _minPitch, float _maxPitch, float _topBorderPitch, float _defaultHeight, float _minHeigth, float _maxHeight, float _topBorderHeight, bool _bClampXTopScreen = false)
 		{
 			m_Scale						= 1.0f;

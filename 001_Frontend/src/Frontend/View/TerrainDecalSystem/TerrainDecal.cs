@@ -121,8 +121,8 @@ namespace Frontend.View.TerrainDecalSystem
             if (_isShadow)
             {
                 // Enable only shadow rendering
-                m_Decal.DisableRenderPass((int)RenderSequence.Passes.eVis_Forward);
-                m_Decal.EnableRenderPass((int)RenderSequence.Passes.eVis_Shadow_Cascade_0);
+                m_Decal.DisableRenderPass(0);
+                m_Decal.EnableRenderPass(1);
             }
             else
             {

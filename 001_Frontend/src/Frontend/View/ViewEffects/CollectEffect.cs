@@ -183,77 +183,84 @@ namespace Frontend.View.ViewEffects
 
 			string sTexture = "";
 
+			// The sprite sheets are the ones the 2D collect effect shows.
 			switch (m_Type)
 			{
 				case ECollectEffectType.GrindResource:
 				{
-					sTexture = Application.Instance.MDMasterDataProvider.MDMainData.GUI.GrindingResourceCollectEffectSpriteSheet;
+					sTexture = GameStaticData.MDMain.Instance.Base.Icons.CollectGrindingResourceSheet;
 					break;
 				}
 				case ECollectEffectType.ProgressResource:
 				{
-					sTexture = Application.Instance.MDMasterDataProvider.MDMainData.GUI.ProgressionResourceCollectEffectSpriteSheet;
+					sTexture = GameStaticData.MDMain.Instance.Base.Icons.CollectProgressionResourceSheet;
 					break;
 				}
 				case ECollectEffectType.XP:
 				{
-					sTexture = Application.Instance.MDMasterDataProvider.MDMainData.GUI.XPCollectEffectSpriteSheet;
+					sTexture = GameStaticData.MDMain.Instance.Base.Icons.CollectXPResourceSheet;
 					break;
 				}
 				case ECollectEffectType.SpeedupResource:
 				{
-					sTexture = Application.Instance.MDMasterDataProvider.MDMainData.GUI.SpeedupResourceCollectEffectSpriteSheet;
+					sTexture = GameStaticData.MDMain.Instance.Base.Icons.CollectSpeedupResourcesSheet;
 					break;
 				}
 				case ECollectEffectType.Premium:
 				{
-					sTexture = Application.Instance.MDMasterDataProvider.MDMainData.GUI.PremiumCurrencyCollectEffectSpriteSheet;
+					sTexture = GameStaticData.MDMain.Instance.Base.Icons.CollectPremiumCurrencySheet;
 					break;
 				}
 				case ECollectEffectType.TWResource:
 				{
-					sTexture = Application.Instance.MDMasterDataProvider.MDMainData.GUI.TacticalWeaponResourceCollectEffectSpriteSheet;
+					sTexture = GameStaticData.MDMain.Instance.Base.Icons.CollectTacticalWeaponSheet;
 					break;
 				}
 			}
-				
-            Material material = View.MaterialManager.GetMaterial ("base/resource_collect");
-            Texture2D texture = View.Scene.ResourceManager.GetResource<Texture2D> (sTexture);
+
+            (View.Camera as VisCamera).PositionChanged += OnCameraPositionChanged;
+
             // The item count is capped at 10, whatever the amount.
             _amount = System.Math.Min (_amount, 10);
 
-            // The index starts at 1 so that every item gets at least one extra duration step. Item
-            // i is created on a later frame tick, and the lambda captures i from the loop.
+            // The index starts at 1 so that every item gets at least one extra duration step, and
+            // later items land one after another.
             for (int i = 1; i <= _amount; i++) {
-                SingleBehaviour behaviour = new SingleBehaviour (View.TimerManager, ECooperativeSchedule.FrameTick);
-                behaviour.Add (delegate(SingleBehaviour _behaviour) {
-                    Item item = new Item ();
-                    item.Node = View.Scene.CreateNode (View.Node);
-					item.Node.SetCoordinateSystem (Matrix.FromScaling(new Vector3(50f, 50f, 50f)), ECoordSpaceRef.Local);
-                    item.Duration = View.MDCamera.COLLECT_EFFECT_DURATION + (View.MDCamera.COLLECT_EFFECT_DURATION_ART_RANGE * i);
-                    // The curve's middle point is pushed right by 15–30% of a grid field width,
-                    // chosen at random, so the paths spread out.
-                    item.Middle = _startPosition + new Vector3 (Application.Instance.MDMasterDataProvider.MDMainData.GameConstants.GridFieldWidthInMeter * (0.15f + (float)Global.Random.NextDouble() * 0.15f), 0f, 0f);
+                Item item = new Item ();
+                item.Node = new SyraLin.Draw.Node (View.Scene);
+                item.Node.SetWorldCoordinates (new CoordinateSystem (Matrix.FromTranslation (_startPosition)));
+                item.Duration = COLLECT_EFFECT_DURATION + (COLLECT_EFFECT_DURATION_PER_ITEM * i);
+                // The curve's middle point is pushed right by 15–30% of a grid field width,
+                // chosen at random, so the paths spread out.
+                item.Middle = _startPosition + new Vector3 (View.GridResolution.X * (0.15f + (float)s_Random.NextDouble() * 0.15f), 0f, 0f);
 
-                    item.Billboard = new Billboard (item.Node, Vector3.Forward, Vector3.Up, 1000f, 1000f);
-                    item.Billboard.Is3D = false;
-                    item.Billboard.CreateMaterial (material);
-                    
-                    item.Billboard.Texture = texture;
-                    // Only the top-left 96×96 region of the sheet is shown.
-                    item.Billboard.SetRegion (0, 0, 96, 96);
+                item.Billboard = new SyraLin.Draw.Components.Billboard (View.Scene, new DefaultNodeLink (item.Node));
+                item.Billboard.BillboardAlignMode = SyraLin.Draw.Components.Billboard.AlignMode.Camera;
+                // Starts fully transparent; OnNextFrame fades it in.
+                item.Billboard.Color = new Vector4 (1f, 1f, 1f, 0f);
+                item.Billboard.PlayAnimation = true;
+                item.Billboard.AnimationFramesPerSecond = 30;
+                item.Billboard.SpriteColumns = 8;
+                item.Billboard.SpriteRows = 8;
+                item.Billboard.SetTexture ("DATA:" + sTexture);
 
-                    m_Items.Add (item);
-                });
+                m_Items.Add (item);
             }
         }
+
+        /// <summary>
+        /// Flight time in seconds of the first item; each further item takes one step longer.
+        /// </summary>
+        private const float COLLECT_EFFECT_DURATION = 0.6f;
+        private const float COLLECT_EFFECT_DURATION_PER_ITEM = 0.08f;
+        private static readonly Random s_Random = new Random ();
 
         public class Item
         {
             public float Duration;
             public Vector3 Middle;
             public SyraLin.Draw.Node Node;
-            public Billboard Billboard;
+            public SyraLin.Draw.Components.Billboard Billboard;
         }
 
         private ECollectEffectType m_Type;

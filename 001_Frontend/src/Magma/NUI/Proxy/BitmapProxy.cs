@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace Magma.NUI.Proxy
@@ -49,6 +50,23 @@ namespace Magma.NUI.Proxy
                 // Like every proxy setter, this only records the value. Nothing reaches the node
                 // until the factory sends its pending proxies.
                 this.SetProperty("TextureWidth", value);
+            }
+        }
+
+        /// <summary>
+        /// Sets the shown part of the texture as "x|y|width|height" in texture pixels.
+        /// </summary>
+        /// <value>The rect, for example "0|0|70|70".</value>
+        public string TextureUvRect
+        {
+            set
+            {
+                // Queued as the bitmap's own offset and size keys, each in pixel units.
+                float[] rect = value.Split('|').Select(_s => float.Parse(_s, CultureInfo.InvariantCulture)).ToArray();
+                this.SetProperty("OffsetX", new TextureMeasure { Unit = TextureUnit.Pixel, Count = rect[0] });
+                this.SetProperty("OffsetY", new TextureMeasure { Unit = TextureUnit.Pixel, Count = rect[1] });
+                this.SetProperty("TextureWidth", new TextureMeasure { Unit = TextureUnit.Pixel, Count = rect[2] });
+                this.SetProperty("TextureHeight", new TextureMeasure { Unit = TextureUnit.Pixel, Count = rect[3] });
             }
         }
     }

@@ -115,9 +115,9 @@ namespace Frontend.UI.Windows.AccountLinking
 		//------------------------------------------------------------------------------------
 		private void OnControlClicked(EventProperties _eventProperties)
 		{
-            // When Version.UseOldVersion is set, clicks are handled by OnControlClickedOldVersion
+            // When Frontend.Version.UseOldVersion is set, clicks are handled by OnControlClickedOldVersion
             // instead of the switch below.
-            if (Version.UseOldVersion)
+            if (Frontend.Version.UseOldVersion)
             {
                 OnControlClickedOldVersion(_eventProperties);
                 return;

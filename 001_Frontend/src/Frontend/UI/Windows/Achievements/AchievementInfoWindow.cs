@@ -281,7 +281,7 @@ namespace Frontend.UI.Windows.Achievements
                         // Guests get no link. A provider that is not logged in causes the popup to
                         // close and the external login to start. A provider that is logged in but
                         // has no achievements support does nothing.
-                        if (IdentityControl.PrimaryIdentityType != IdentityType.Guest)
+                        if (IdentityControl.PrimaryIdentityType != IdentityType.Anonymous)
                         {
                             IIdentityProvider socialProvider = IdentityManager.GetProvider(IdentityControl.PrimaryIdentityType);
                             if (socialProvider != null && socialProvider.Status == Status.LoggedIn)
@@ -295,7 +295,7 @@ namespace Frontend.UI.Windows.Achievements
                             else
                             {
                                 Close();
-                                AccountLinking.LaunchExternalProviderLoginApplication(IdentityControl.PrimaryIdentityType);
+                                Frontend.Data.AccountLinking.LaunchExternalProviderLoginApplication(IdentityControl.PrimaryIdentityType);
                             }
                         }
                         break;

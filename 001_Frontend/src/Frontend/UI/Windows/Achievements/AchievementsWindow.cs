@@ -1446,7 +1446,7 @@ namespace Frontend.UI.Windows.Achievements
 				case "btnGooglePlay":
 				case "btniosGameCenter":
 
-					if (IdentityControl.PrimaryIdentityType == IdentityType.None)
+					if (IdentityControl.PrimaryIdentityType == IdentityType.Unknown)
 					{
 						break;
 					}
@@ -1465,7 +1465,7 @@ namespace Frontend.UI.Windows.Achievements
 					else
 					{
 						Close();
-						AccountLinking.LaunchExternalProviderLoginApplication(IdentityControl.PrimaryIdentityType);
+						Frontend.Data.AccountLinking.LaunchExternalProviderLoginApplication(IdentityControl.PrimaryIdentityType);
 					}
 
 					break;
@@ -1554,7 +1554,7 @@ namespace Frontend.UI.Windows.Achievements
 
 									mission.CollectReward((collectResult) => 
 									{
-										if (collectResult == SimulationShared.ESimulationErrorCode.NONE)
+										if (collectResult == SimulationShared.ESimulationErrorCode.Success)
 										{
 											// Update new daily tab
 											UpdateMissionsAchievements();
@@ -1783,7 +1783,7 @@ namespace Frontend.UI.Windows.Achievements
 		/// </summary>
 		private void OnRecover(SimulationShared.ESimulationErrorCode _recoverResult, bool bIsMission)
 		{
-			if (_recoverResult == SimulationShared.ESimulationErrorCode.NONE)
+			if (_recoverResult == SimulationShared.ESimulationErrorCode.Success)
 			{
 				if (bIsMission)
 				{

@@ -928,7 +928,7 @@ namespace Frontend.UI.Windows.Alliance
 
 		private void OnLeaveAlliance(ESimulationErrorCode _simResult, string _sAllianceName)
 		{
-			if (_simResult == ESimulationErrorCode.OK)
+			if (_simResult == ESimulationErrorCode.Success)
 			{
 				Application.Instance.PlaySoundOnce(AudioEvents.ui_jingle_alliance_left, null, null, null);
 				Application.Instance.MainUI.ShowFadingErrorText(Localization.TranslateFormat("LeftAllianceConfirmation", new object[]
@@ -939,7 +939,7 @@ namespace Frontend.UI.Windows.Alliance
 				// After leaving, the window navigates to the player's own base, because this
 				// window's alliance data no longer applies to them.
 				Application.Instance.RegionView.UI.OpenBaseInformationFromPlayer(DataManager.OwnPlayer.PlayerId, null);
-				ErrorHandling.OnLeaveAllianceResult(ESimulationErrorCode.OK);
+				ErrorHandling.OnLeaveAllianceResult(ESimulationErrorCode.Success);
 			}
 			else
 			{
@@ -1052,7 +1052,7 @@ namespace Frontend.UI.Windows.Alliance
 
 		private void OnJoinAllianceResult(ESimulationErrorCode _simResult)
 		{
-			if (_simResult == ESimulationErrorCode.OK)
+			if (_simResult == ESimulationErrorCode.Success)
 			{
 				Application.Instance.MainUI.ShowFadingErrorText(Localization.TranslateFormat("JoinedAllianceConfirmation", new object[]
 				{
@@ -1104,7 +1104,7 @@ namespace Frontend.UI.Windows.Alliance
 			ErrorHandling.OnSetAllianceNameResult(_simResult);
 			// On success the loading state is left on. The next OnAllianceChange redraw replaces
 			// it with the new name.
-			if (_simResult != ESimulationErrorCode.OK)
+			if (_simResult != ESimulationErrorCode.Success)
 			{
 				NuiManager.Instance.SendUpdate(delegate(ProxyFactory factory)
 				{
@@ -1116,7 +1116,7 @@ namespace Frontend.UI.Windows.Alliance
 		private void OnSetDescriptionResult(ESimulationErrorCode _simResult)
 		{
 			ErrorHandling.OnSetDescriptionResult(_simResult);
-			if (_simResult != ESimulationErrorCode.OK)
+			if (_simResult != ESimulationErrorCode.Success)
 			{
 				NuiManager.Instance.SendUpdate(delegate(ProxyFactory factory)
 				{

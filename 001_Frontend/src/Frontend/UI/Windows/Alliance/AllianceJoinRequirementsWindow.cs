@@ -167,7 +167,7 @@ namespace Frontend.UI.Windows.Alliance
 
             // On failure the information window is refreshed so it shows the server's value again
             // rather than the rejected one.
-            if (_simResult != ESimulationErrorCode.OK)
+            if (_simResult != ESimulationErrorCode.Success)
             {
                 UI.RefreshAllianceInformationWindow();
             }

@@ -319,7 +319,7 @@ namespace Frontend.UI.Windows.Alliance
           }
           else
           {
-            lblProductionBonus.Text = Localization.TranslateFormat( "POIBonusXhours", poi.Bonus / DateTimeExtensions.SecondsInMinutes );
+            lblProductionBonus.Text = Localization.TranslateFormat( "POIBonusXhours", poi.Bonus / 60 );
           }
         }
 

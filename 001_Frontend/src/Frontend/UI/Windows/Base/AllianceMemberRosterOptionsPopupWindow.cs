@@ -163,7 +163,7 @@ namespace Frontend.UI.Windows.Base
             {
                 // Roles are compared as numbers, with higher values meaning higher rank. Members
                 // and below only get the info button.
-                if (ownMember.Role <= (int) GameStaticData.EAllianceRole.MEMBER)
+                if (ownMember.Role <= (int) GameStaticData.EAllianceRole.Member)
                 {
                     m_dButtonAction.Add(0,
                         new ButtonNameAction
@@ -175,18 +175,18 @@ namespace Frontend.UI.Windows.Base
                 }
                 else
                 {
-                    bool bTargetIsLeader = m_TargetMember.Role == (int) GameStaticData.EAllianceRole.LEADER;
+                    bool bTargetIsLeader = m_TargetMember.Role == (int) GameStaticData.EAllianceRole.Leader;
                     // ReSharper disable once ConvertClosureToMethodGroup
-                    int numberOfLeaders = m_Alliance.AllMembers.Count(m => m.Role == (int) GameStaticData.EAllianceRole.LEADER);
+                    int numberOfLeaders = m_Alliance.AllMembers.Count(m => m.Role == (int) GameStaticData.EAllianceRole.Leader);
 
                     //Check if promote and demote buttons are enabled.
-                    bool bPromotePressEnabled = ownMember.Role > m_TargetMember.Role && m_TargetMember.Role != (int) GameStaticData.EAllianceRole.LEADER && m_TargetMember.PlayerId != ownMember.PlayerId;
+                    bool bPromotePressEnabled = ownMember.Role > m_TargetMember.Role && m_TargetMember.Role != (int) GameStaticData.EAllianceRole.Leader && m_TargetMember.PlayerId != ownMember.PlayerId;
                     // A leader may be demoted only while another leader remains. The role must be
                     // no higher than the viewer's and above GUEST.
-                    bool bDemotePressEnabled = m_TargetMember.Role != (int) GameStaticData.EAllianceRole.GUEST && m_TargetMember.Role <= ownMember.Role && (!bTargetIsLeader || (bTargetIsLeader && numberOfLeaders > 1));
+                    bool bDemotePressEnabled = m_TargetMember.Role != (int) GameStaticData.EAllianceRole.Recruit && m_TargetMember.Role <= ownMember.Role && (!bTargetIsLeader || (bTargetIsLeader && numberOfLeaders > 1));
                     // Only moderators and above can kick, and only targets of the same rank or
                     // lower. A leader can be kicked only when another leader remains.
-                    bool bKickPressEnabled = m_TargetMember.Role <= ownMember.Role && ownMember.Role >= (int) GameStaticData.EAllianceRole.MODERATOR && (bTargetIsLeader && numberOfLeaders > 1 || m_TargetMember.Role <= (int) GameStaticData.EAllianceRole.MODERATOR);
+                    bool bKickPressEnabled = m_TargetMember.Role <= ownMember.Role && ownMember.Role >= (int) GameStaticData.EAllianceRole.Officer && (bTargetIsLeader && numberOfLeaders > 1 || m_TargetMember.Role <= (int) GameStaticData.EAllianceRole.Officer);
 
                     m_dButtonAction.Add(0,
                         new ButtonNameAction
@@ -283,7 +283,7 @@ namespace Frontend.UI.Windows.Base
 
         private void OnPromotePlayerClicked()
         {
-            if (m_TargetMember.Role == (int) GameStaticData.EAllianceRole.LEADER)
+            if (m_TargetMember.Role == (int) GameStaticData.EAllianceRole.Leader)
             {
                 UI.ShowFadingErrorText(Localization.Translate("AllianceCantPromoteFurther"), "CodeRed");
 
@@ -305,7 +305,7 @@ namespace Frontend.UI.Windows.Base
             {
                 ErrorHandling.OnPromoteDemotePlayerResult(result);
 
-                if (result == ESimulationErrorCode.OK)
+                if (result == ESimulationErrorCode.Success)
                 {
                     Update();
 
@@ -321,7 +321,7 @@ namespace Frontend.UI.Windows.Base
 
         private void OnDemotePlayerClicked()
         {
-            if (m_TargetMember.Role == (int) GameStaticData.EAllianceRole.GUEST)
+            if (m_TargetMember.Role == (int) GameStaticData.EAllianceRole.Recruit)
             {
                 UI.ShowFadingErrorText(Localization.Translate("AllianceCantDemoteFurther"), "CodeRed");
 
@@ -336,9 +336,9 @@ namespace Frontend.UI.Windows.Base
             }
 
             // ReSharper disable once ConvertClosureToMethodGroup
-            int numberOfLeaders = m_Alliance.AllMembers.Count(m => m.Role == (int) GameStaticData.EAllianceRole.LEADER);
+            int numberOfLeaders = m_Alliance.AllMembers.Count(m => m.Role == (int) GameStaticData.EAllianceRole.Leader);
 
-            if (numberOfLeaders == 1 && m_TargetMember.Role == (int) GameStaticData.EAllianceRole.LEADER)
+            if (numberOfLeaders == 1 && m_TargetMember.Role == (int) GameStaticData.EAllianceRole.Leader)
             {
                 UI.ShowFadingErrorText(Localization.Translate("AllianceCantDemoteLastLeader"), "CodeRed");
 
@@ -355,7 +355,7 @@ namespace Frontend.UI.Windows.Base
                 string sTitle = Localization.Translate("DemoteOwnPlayeerConfirmationWindowTitle");
                 string sMessage = Localization.Translate("DemoteOwnPlayeerConfirmationWindowMessage");
                 // Expected role after the demotion, at least GUEST. Example: role 3 gives 2.
-                var targetRole = (GameStaticData.EAllianceRole) (byte) Math.Max(m_TargetMember.Role - 1, (int) GameStaticData.EAllianceRole.GUEST );
+                var targetRole = (GameStaticData.EAllianceRole) (byte) Math.Max(m_TargetMember.Role - 1, (int) GameStaticData.EAllianceRole.Recruit );
 
                 UI.OpenMessageConfirmationWindow(sTitle, sMessage,
                     delegate(bool doDemote)
@@ -363,14 +363,14 @@ namespace Frontend.UI.Windows.Base
                         // Proceed only if the role is still the one seen before the confirmation.
                         // If it changed in the meantime, the computed target no longer matches and
                         // the window just closes.
-                        if (doDemote && (byte) targetRole == (byte)Math.Max(m_TargetMember.Role - 1, (int)GameStaticData.EAllianceRole.GUEST)) // Player rank changed
+                        if (doDemote && (byte) targetRole == (byte)Math.Max(m_TargetMember.Role - 1, (int)GameStaticData.EAllianceRole.Recruit)) // Player rank changed
                         {
                             SetLoadingState(true);
                             m_Alliance.PromoteDemotePLayer(m_TargetMember.PlayerId, false, delegate(ESimulationErrorCode result)
                             {
                                 ErrorHandling.OnPromoteDemotePlayerResult(result);
 
-                                if (result == ESimulationErrorCode.OK)
+                                if (result == ESimulationErrorCode.Success)
                                 {
                                     Update();
 
@@ -404,7 +404,7 @@ namespace Frontend.UI.Windows.Base
             {
                 ErrorHandling.OnPromoteDemotePlayerResult(result);
 
-                if (result == ESimulationErrorCode.OK)
+                if (result == ESimulationErrorCode.Success)
                 {
                     Update();
 
@@ -437,7 +437,7 @@ namespace Frontend.UI.Windows.Base
                         {
                             ErrorHandling.OnKickPlayerResult(rc);
 
-                            if (rc == ESimulationErrorCode.OK)
+                            if (rc == ESimulationErrorCode.Success)
                             {
                                 Update();
 

@@ -6,6 +6,7 @@ using Magma.NUI.Events;
 using Magma.NUI.Proxy;
 using Frontend.Data;
 using Frontend.Helper;
+using Frontend.DataExtensions;
 using Frontend.UI.Util;
 using Frontend.UI.Windows;
 using SyraLin.Localization;

@@ -92,15 +92,15 @@ namespace Frontend.UI.Windows.Base
 			{
 				OnButtonClicked(_eventProperties, false);
 			};
-			EventHandlers[EventType.ButtonDown] = (EventProperties _eventProperties) =>
+			EventHandlers[EventType.ButtonPressed] = (EventProperties _eventProperties) =>
 			{
 				OnButtonClicked(_eventProperties, false);
 			};
-			EventHandlers[EventType.ButtonDisabledDown] = (EventProperties _eventProperties) =>
+			EventHandlers[EventType.ButtonDisabledPressed] = (EventProperties _eventProperties) =>
 			{
 				OnButtonClicked(_eventProperties, false);
 			};
-			EventHandlers[EventType.WindowSizeChanged] = (EventProperties _eventProperties) =>
+			EventHandlers[EventType.SizeChanged] = (EventProperties _eventProperties) =>
 			{
 				OnSizeChanged(_eventProperties);
 			};
@@ -1652,7 +1652,7 @@ namespace Frontend.UI.Windows.Base
 
 		private void OnBuildingOrUnitResearchFinish(ESimulationErrorCode _eErrorCode)
 		{
-			if (_eErrorCode == ESimulationErrorCode.None)
+			if (_eErrorCode == ESimulationErrorCode.Success)
 			{
 				Application.Instance.MainUI.UpdateTechLevel();
 				if (m_VisEntity is VisBuilding)
@@ -1722,7 +1722,7 @@ namespace Frontend.UI.Windows.Base
 				{
 					UseFuelRodFinishConfirmed((ESimulationErrorCode result) =>
 					{
-						if (result == ESimulationErrorCode.None)
+						if (result == ESimulationErrorCode.Success)
 						{
 							UpdateLayout();
 							UI.View.CheckFuelRodUseAvailableButton();
@@ -1925,7 +1925,7 @@ namespace Frontend.UI.Windows.Base
 					{
 						UseFuelRodCancelConfirmed((ESimulationErrorCode result) =>
 						{
-							if (result == ESimulationErrorCode.None)
+							if (result == ESimulationErrorCode.Success)
 							{
 								Application.Instance.PlaySoundOnce(AudioEvents.ui_cancel);
 								UpdateLayout();

@@ -137,7 +137,7 @@ namespace Frontend.UI.Windows.Base
                 {
                     // Both branches fill the same fields; they differ only in when the level row
                     // is shown.
-                    if (Version.UseOldVersion == true)
+                    if (Frontend.Version.UseOldVersion == true)
                     {
                         SwitchProxy swtBigNameOrSmallName = factory.Create<SwitchProxy>(this.Name + "@swtBigNameOrSmallName");
                         // Index 0 is the layout with a level row, the same index the spawner uses

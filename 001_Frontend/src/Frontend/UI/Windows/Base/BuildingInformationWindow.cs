@@ -1906,7 +1906,7 @@ namespace Frontend.UI.Windows.Base
 			if (SelectedBuildingObject != null)
 			{
 				result.MDBuildingId = SelectedBuildingObject.MDBuildingId;
-				result.UIWindow = m_bShowUpgrade ? MDGuidedAchievementStepConditionUIWindowOpen.EUIWindow.BuildingUpgrade : MDGuidedAchievementStepConditionUIWindowOpen.EUIWindow.BuildingInformation;
+				result.UIWindow = m_bShowUpgrade ? MDGuidedAchievementStepConditionUIWindowOpen.EUIWindow.BuildingInformationWindowUpgrade : MDGuidedAchievementStepConditionUIWindowOpen.EUIWindow.BuildingInformationWindow;
 			}
 
 			return result;

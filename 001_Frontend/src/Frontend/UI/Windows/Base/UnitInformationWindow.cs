@@ -389,7 +389,7 @@ namespace Frontend.UI.Windows.Base
         {
       // The older layout differs in its secondary-icon choices and element paths, so the two must
       // not be merged carelessly.
-      if (Version.UseOldVersion)
+      if (Frontend.Version.UseOldVersion)
       {
         UpdateUnitLayoutOld();
         return;
@@ -939,7 +939,7 @@ namespace Frontend.UI.Windows.Base
         /// </summary>
         private void UpdateTacticalWeaponLayout()
         {
-            if (Version.UseOldVersion)
+            if (Frontend.Version.UseOldVersion)
             {
                 UpdateTacticalWeaponLayoutOld();
                 return;

@@ -372,7 +372,7 @@ namespace Frontend.UI.Windows.Base
 			{
 				// The window closes only on success. Failures are logged and the popup stays open.
 				ESimulationErrorCode eSimulationErrorCode = (ESimulationErrorCode)DataManager.GameStateChannel.EndUseFuelRod(a);
-				if (eSimulationErrorCode == ESimulationErrorCode.ESE_NoError)
+				if (eSimulationErrorCode == ESimulationErrorCode.Success)
 				{
 					AchievementController.Instance.UpdateCurrentAchievement();
 					if (DataManager.OwnPlayer.CheckRateMyAppTrigger())
@@ -807,7 +807,7 @@ namespace Frontend.UI.Windows.Base
 						{
 							UseFuelRodFinishConfirmed(delegate(ESimulationErrorCode result)
 							{
-								if (result == ESimulationErrorCode.ESE_NoError)
+								if (result == ESimulationErrorCode.Success)
 								{
 									Update();
 									UpdateUI();
@@ -829,7 +829,7 @@ namespace Frontend.UI.Windows.Base
 
 		private void OnBuildingUpgradeFinish(ESimulationErrorCode _eErrorCode)
 		{
-			if (_eErrorCode == ESimulationErrorCode.ESE_NoError)
+			if (_eErrorCode == ESimulationErrorCode.Success)
 			{
 				Application.Instance.MainUI.UpdateTechLevel();
 				Update();

@@ -130,7 +130,7 @@ namespace Frontend.UI.Windows.Main{
                             // switch to spectate mode completes; otherwise it closes at once.
                             Application.Instance.SwitchToView(EViewType.Combat,
                                 new CombatViewParameter(ECombatMode.Spectate, DataManager.OwnPlayer.MainBase,
-                                    CombatSetup.ETargetType.SpecifiedBases),
+                                    CombatSetup.ETargetType.PlayerBase),
                                 null,
                                 () => {
                                     Close();

@@ -477,7 +477,7 @@ namespace Frontend.UI.Windows.Region
 							}
 						}
 						
-						if (allViewPlayerMember != null && allViewPlayerMember.Role != EAllianceRole.CoLeader && allViewPlayerMember.Role != EAllianceRole.Founder)
+						if (allViewPlayerMember != null && (EAllianceRole)allViewPlayerMember.Role != EAllianceRole.Officer && (EAllianceRole)allViewPlayerMember.Role != EAllianceRole.Leader)
 						{
 							swtAllianceButton.CurrentIndex = 3;
 						}

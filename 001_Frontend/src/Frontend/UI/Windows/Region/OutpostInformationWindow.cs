@@ -63,7 +63,7 @@ namespace Frontend.UI.Windows.Region
 
         private void Init()
         {
-            if (global::Version.UseOldVersion)
+            if (Frontend.Version.UseOldVersion)
             {
                 OldInit();
                 return;
@@ -151,7 +151,7 @@ namespace Frontend.UI.Windows.Region
 
         public void Open(Frontend.View.Region.VisEntities.VisEntity _visEntity)
         {
-            if (global::Version.UseOldVersion)
+            if (Frontend.Version.UseOldVersion)
             {
                 OldOpen(_visEntity);
                 return;
@@ -319,7 +319,7 @@ namespace Frontend.UI.Windows.Region
 
         void OnDataUpdated(Frontend.View.Region.VisEntities.VisEntity _visEntity)
         {
-            if (global::Version.UseOldVersion)
+            if (Frontend.Version.UseOldVersion)
             {
                 OldOnDataUpdated(_visEntity);
                 return;
@@ -508,7 +508,7 @@ namespace Frontend.UI.Windows.Region
 
         void OnGetNPCBasesState(GameState.INPCBase _baseData)
         {
-            if (global::Version.UseOldVersion)
+            if (Frontend.Version.UseOldVersion)
             {
                 OldOnGetNPCBasesState(_baseData);
                 return;

@@ -454,7 +454,7 @@ namespace Frontend.UI.Windows.Region
                                     // 1800 = 5400 s. A result of zero or less means capturing the
                                     // point would finish production, so another text is shown.
                                     speedUpByOtherAllianceInSeconds = Data.DataManager.GetSecondsForSteps(_gainLossInfo.CurrentProductionEndStepViewer - Data.DataManager.GetCurrentServerStep());
-                                    speedUpByOtherAllianceInSeconds -= (_gainLossInfo.ProductionSpeedupByPoiViewer * Constants.Time.SECONDS_IN_MINUTE);
+                                    speedUpByOtherAllianceInSeconds -= (_gainLossInfo.ProductionSpeedupByPoiViewer * 60);
 
                                     if (speedUpByOtherAllianceInSeconds > 0)
                                     {
@@ -489,7 +489,7 @@ namespace Frontend.UI.Windows.Region
                             // would lose. For example, 7200 s left with a 30 minute bonus gives
                             // 7200 + 1800 = 9000 s.
                             long slowdownByOtherAllianceInSeconds = Data.DataManager.GetSecondsForSteps(_gainLossInfo.CurrentProductionEndStepOwner - Data.DataManager.GetCurrentServerStep());
-                            slowdownByOtherAllianceInSeconds += (_gainLossInfo.ProductionSpeedupByPoiOwner * Constants.Time.SECONDS_IN_MINUTE);
+                            slowdownByOtherAllianceInSeconds += (_gainLossInfo.ProductionSpeedupByPoiOwner * 60);
                             lblLossDescription.Text = Localization.TranslateFormat("POI:Slow down to {0}", Time.FormatSeconds(slowdownByOtherAllianceInSeconds), sLocalizedSuperWeaponName);
                         }
                     }
@@ -536,7 +536,7 @@ namespace Frontend.UI.Windows.Region
         {
             // A global version flag switches to the older handler, which handles the same buttons
             // in the same way.
-            if (Version.UseOldVersion)
+            if (Frontend.Version.UseOldVersion)
             {
                 OnButtonClicked_ORG(_eventProperties);
                 return;
@@ -596,14 +596,14 @@ namespace Frontend.UI.Windows.Region
                     {
                         // This needs m_PoiInfo, which is set only after the server has answered.
                         MDPointOfInterestTypeData cSelectedPoiMDInformation = MDMain.Instance.PointOfInterestTypes.GetByKey((EPointOfInterestType)m_PoiInfo.PoiType);
-                        mainUI.OpenBasicToolTip(EBasicToolTipType.Information, (int)m_Rect.Center.X, (int)m_Rect.Center.Y, string.Empty, Localization.TranslateFormat("POI:No bonus description", Localization.DynamicTranslate(cSelectedPoiMDInformation.Visuals.Name)), EBasicToolTipPosition.Center);
+                        mainUI.OpenBasicToolTip(EBasicToolTipType.Description, (int)m_Rect.Center.X, (int)m_Rect.Center.Y, string.Empty, Localization.TranslateFormat("POI:No bonus description", Localization.DynamicTranslate(cSelectedPoiMDInformation.Visuals.Name)), EBasicToolTipPosition.Center);
 
                     } break;
 
                 case "btnOtherAllianceLossInfo":
                     {
                         MDPointOfInterestTypeData selectedPoiMDInformation = MDMain.Instance.PointOfInterestTypes.GetByKey((EPointOfInterestType)m_PoiInfo.PoiType);
-                        mainUI.OpenBasicToolTip(EBasicToolTipType.Information, (int)m_Rect.Center.X, (int)m_Rect.Center.Y, string.Empty, Localization.TranslateFormat("POI:No loss description", Localization.DynamicTranslate(selectedPoiMDInformation.Visuals.Name)), EBasicToolTipPosition.Center);
+                        mainUI.OpenBasicToolTip(EBasicToolTipType.Description, (int)m_Rect.Center.X, (int)m_Rect.Center.Y, string.Empty, Localization.TranslateFormat("POI:No loss description", Localization.DynamicTranslate(selectedPoiMDInformation.Visuals.Name)), EBasicToolTipPosition.Center);
                     }
                     break;
             }
@@ -650,12 +650,12 @@ namespace Frontend.UI.Windows.Region
             else if (_eventProperties.SourceName == "btnOwnAllianceConquerInfo")
             {
                 MDPointOfInterestTypeData cSelectedPoiMDInformation = MDMain.Instance.PointOfInterestTypes.GetByKey((EPointOfInterestType)m_PoiInfo.PoiType);
-                Application.Instance.MainUI.OpenBasicToolTip(EBasicToolTipType.Information, (int)m_Rect.Center.X, (int)m_Rect.Center.Y, string.Empty, Localization.TranslateFormat("POI:No bonus description", Localization.DynamicTranslate(cSelectedPoiMDInformation.Visuals.Name)), EBasicToolTipPosition.Center);
+                Application.Instance.MainUI.OpenBasicToolTip(EBasicToolTipType.Description, (int)m_Rect.Center.X, (int)m_Rect.Center.Y, string.Empty, Localization.TranslateFormat("POI:No bonus description", Localization.DynamicTranslate(cSelectedPoiMDInformation.Visuals.Name)), EBasicToolTipPosition.Center);
             }
             else if (_eventProperties.SourceName == "btnOtherAllianceLossInfo")
             {
                 MDPointOfInterestTypeData selectedPoiMDInformation = MDMain.Instance.PointOfInterestTypes.GetByKey((EPointOfInterestType)m_PoiInfo.PoiType);
-                Application.Instance.MainUI.OpenBasicToolTip(EBasicToolTipType.Information, (int)m_Rect.Center.X, (int)m_Rect.Center.Y, string.Empty, Localization.TranslateFormat("POI:No loss description", Localization.DynamicTranslate(selectedPoiMDInformation.Visuals.Name)), EBasicToolTipPosition.Center);
+                Application.Instance.MainUI.OpenBasicToolTip(EBasicToolTipType.Description, (int)m_Rect.Center.X, (int)m_Rect.Center.Y, string.Empty, Localization.TranslateFormat("POI:No loss description", Localization.DynamicTranslate(selectedPoiMDInformation.Visuals.Name)), EBasicToolTipPosition.Center);
             }
         }
 

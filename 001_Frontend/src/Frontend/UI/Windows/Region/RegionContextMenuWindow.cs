@@ -148,7 +148,7 @@ namespace Frontend.UI.Windows.Region
             m_sNPCFactionName = Localization.Translate("npcFaction");
             // Placement is recomputed when the layout reports its size, because the menu's width
             // and height are only known after layout.
-            EventHandlers[Magma.NUI.Events.EventType.WindowSizeChanged] = (_eventProperties) =>
+            EventHandlers[Magma.NUI.Events.EventType.SizeChanged] = (_eventProperties) =>
             {
                 this.OnSizeChanged(_eventProperties);
             };

@@ -80,7 +80,7 @@ namespace Frontend.UI.Windows.Region
 
                 OwnPlayer.BaseRemoveIsRespawned((SimulationShared.ESimulationErrorCode simresult) => {
 
-                    if(simresult == SimulationShared.ESimulationErrorCode.SUCCESS)
+                    if(simresult == SimulationShared.ESimulationErrorCode.Success)
                     {
                         //response received
                         m_bRespawnCommandSent = false;

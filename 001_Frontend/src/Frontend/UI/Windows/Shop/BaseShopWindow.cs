@@ -1002,7 +1002,7 @@ namespace Frontend.UI.Windows.Shop
 			// NeedsUnlock buildings are blocked until the player owns the building's upgrade
 			// level. The reason text is only filled when a boss loot entry unlocks the building.
 			// Otherwise it stays empty and the card shows no bottom text.
-			if( _mdBuilding.NeedsUnlock && !DataManager.OwnPlayer.HasUpgradeLevel( new LevelUpgradeId( (EUpgradeType)User.EUpgradeType.Building, _mdBuilding.Id ) ) )
+			if( _mdBuilding.NeedsUnlock && !DataManager.OwnPlayer.HasUpgradeLevel( new LevelUpgradeId( EUpgradeType.Building, _mdBuilding.Id ) ) )
 			{
 				_eBlockBuildingReason = EBlockBuildingReason.ShopItemCardUnlockByConsumable;
 

@@ -26,7 +26,7 @@ namespace Frontend.UI.Windows.Shop
         /// Initializes a new instance of the <see cref="CapacityShopWindow"/> class.
         /// </summary>
         public CapacityShopWindow(MainUI _ui)
-          : base(_ui, "GUI/Shop/CapacityShopWindow.raw.nui", Window.EWindowLayer.Popup1)
+          : base(_ui, "GUI/Shop/CapacityShopWindow.raw.nui", EWindowLayer.Popup1)
         {
             EventHandlers[Magma.NUI.Events.EventType.SizeChanged] = OnSizeChanged;
         }
@@ -457,7 +457,7 @@ namespace Frontend.UI.Windows.Shop
                               {
                                   // Unhandled is treated like success, so the effects and message
                                   // also appear for that result.
-                                  if (result == ESimulationErrorCode.NoError ||
+                                  if (result == ESimulationErrorCode.Success ||
                                   result == ESimulationErrorCode.Unhandled)
                                   {
                                       // Effects only play while the base view is active;
@@ -516,7 +516,7 @@ namespace Frontend.UI.Windows.Shop
                     {
                         player.BuyBuildingResourceCapacityItem(Convert.ToByte(m_iCurrentSelectedStorageItemId), iCostInPremiumCurrency, (ESimulationErrorCode result) =>
                         {
-                            if (result == ESimulationErrorCode.NoError ||
+                            if (result == ESimulationErrorCode.Success ||
                             result == ESimulationErrorCode.Unhandled)
                             {
                                 application.BaseView.PlayCapacityUnlockedEffects();

@@ -177,7 +177,7 @@ namespace Frontend.UI.Windows.Shop
 						                                      // Unhandled is treated the same as BUY_SUCCESS, so
 						                                      // the window closes and reports the purchase as
 						                                      // complete.
-						                                      if (result == SimulationShared.ESimulationErrorCode.BUY_SUCCESS ||
+						                                      if (result == SimulationShared.ESimulationErrorCode.Success ||
 						                                          result == SimulationShared.ESimulationErrorCode.Unhandled
 						                                          )
 						                                      {
@@ -262,7 +262,7 @@ namespace Frontend.UI.Windows.Shop
 					                                      (result) =>
 					                                      {
 						                                      m_bPendingServerCallback = false;
-						                                      if (result == SimulationShared.ESimulationErrorCode.BUY_SUCCESS ||
+						                                      if (result == SimulationShared.ESimulationErrorCode.Success ||
 						                                          result == SimulationShared.ESimulationErrorCode.Unhandled)
 						                                      {
 							                                      application.MainUI.ShowFadingErrorText(Localization.Translate("Purchase complete."), "CodeWhite");

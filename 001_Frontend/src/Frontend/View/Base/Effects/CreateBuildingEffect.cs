@@ -287,7 +287,7 @@ namespace Frontend.View.Base.Effects
 				{
 					// create building effect
 					if ( m_BuildingEffect == null )
-						m_BuildingEffect = new VisEffect( View.Scene, View.SoundScene, m_BuildingEffectPaths.OnFingerCreate, new System.Collections.Generic.List<Node> { m_Mesh.GridNode, m_ModifyableMesh.Node, m_Mesh.MeshNode }, 5000 );
+						m_BuildingEffect = new VisEffect( View.Scene, View.SoundScene, m_BuildingEffectPaths.OnFingerCreate, new System.Collections.Generic.List<SyraLin.Scene.Node> { m_Mesh.GridNode, m_ModifyableMesh.Node, m_Mesh.MeshNode }, 5000 );
 					m_BuildingEffect.Attach();
 					m_BuildingEffect.PlayPhase( CRCs.Effect.PhasePrepare, 0f );
 					m_BuildingEffect.SchedulePhase( CRCs.Effect.PhasePerform, int.MaxValue );
@@ -472,7 +472,7 @@ namespace Frontend.View.Base.Effects
             }
 
 		    var headquartersLvl = this.View.GameBase.GetHeadquartersLevel();
-		    return currentBuilding.GetMesh(headquartersLvl, this.View.AssetType);
+		    return currentBuilding.GetMesh(headquartersLvl, this.View.AssetType, EMeshState.Default, 0);
 		}
 
 		/// <summary>

@@ -323,7 +323,7 @@ namespace Frontend.View.Base.VisEntities
 
     public virtual void OnBuildingChanged(SyraLin.Network.ChangeReason reason)
     {
-      View.ComputeAspects(force: true);
+      View.ComputeAspects();
 
       // These change flags are computed before any cached fields are updated. The cached values
       // are what tells this object which parts of the server state actually changed.
@@ -647,7 +647,7 @@ namespace Frontend.View.Base.VisEntities
         if (m_BuildingCrane != null)
         {
           // The crane animation is cloned, so each crane runs its own copy.
-          m_BuildingCrane.PlayAnimationLoop(CRCs.Animation.Idle[0], 0.0f, float.MinValue, bClone: true);
+          m_BuildingCrane.PlayAnimationLoop(CRCs.Animation.Idle[0], 0.0f, float.MinValue);
           m_BuildingCrane.Attach();
         }
 
@@ -844,7 +844,7 @@ namespace Frontend.View.Base.VisEntities
             var buildingStatic = MDMain.Instance.Buildings.GetById(BuildingObject.MDBuildingId);
             // For the headquarters, a non-empty aspect difference between the previous level and
             // the current level means new buildings were unlocked.
-            var aspectDiff = buildingStatic.GetAspectDiff(BuildingObject.UpgradeLevel - 1, BuildingObject.UpgradeLevel);
+            var aspectDiff = buildingStatic.GetAspectDiff(BuildingObject.UpgradeLevel - 1, BuildingObject.UpgradeLevel, true, true);
             if (aspectDiff.Count > 0)
             {
               Application.Instance.MainUI.PlayNewBuildingsAvailablAnimation();
@@ -889,7 +889,7 @@ namespace Frontend.View.Base.VisEntities
         m_MoveArrowsEffect.ResetPhase();
         // The arrows play their impact phase and are detached only when it finishes. They are not
         // disposed, so they can be attached again on the next selection.
-        m_MoveArrowsEffect.PlayPhase(CRCs.Effect.PhaseImpact, callback: delegate(bool _bIsRollback)
+        m_MoveArrowsEffect.PlayPhase(CRCs.Effect.PhaseImpact, _onDestroyed: delegate(bool _bIsRollback)
         {
           m_MoveArrowsEffect.Detach();
         });
@@ -924,7 +924,7 @@ namespace Frontend.View.Base.VisEntities
                 // Example: range 5 with a grid cell of 2 gives bounds from -10 to 10 on each axis.
                 Vector4 targetSize = new Vector4(-1, -1, 1, 1) * (float) unit.Weapon.AttackRangeMax * new Vector4(View.GridResolution.X, View.GridResolution.Z, View.GridResolution.X, View.GridResolution.Z);
                 m_RangeDecal.AddEffect(new ScaleEffect(Vector4.Zero, targetSize, 0.2f));
-                m_RangeDecal.AddEffect(new FadeEffect(0, 1, 0.15f, repeatCount: 1));
+                m_RangeDecal.AddEffect(new FadeEffect(0, 1, 0.15f, _loopCount: 1));
               }
             }
           }
@@ -945,7 +945,7 @@ namespace Frontend.View.Base.VisEntities
 
                 Vector4 targetSize = new Vector4(-1, -1, 1, 1) * (float) unit.Weapon.AttackRangeMax * new Vector4(View.GridResolution.X, View.GridResolution.Z, View.GridResolution.X, View.GridResolution.Z);
                 m_RangeDecal.AddEffect(new ScaleEffect(Vector4.Zero, targetSize, 0.2f));
-                m_RangeDecal.AddEffect(new FadeEffect(0, 1, 0.15f, repeatCount: 1));
+                m_RangeDecal.AddEffect(new FadeEffect(0, 1, 0.15f, _loopCount: 1));
               }
             }
           }
@@ -956,7 +956,7 @@ namespace Frontend.View.Base.VisEntities
         if (m_RangeDecal != null)
         {
           m_RangeDecal.AddEffect(new ScaleEffect(m_RangeDecal.Size, Vector4.Zero, 0.2f));
-          m_RangeDecal.AddEffect(new FadeEffect(1, 0, 0.15f, repeatCount: 1) { DestroyDecal = true });
+          m_RangeDecal.AddEffect(new FadeEffect(1, 0, 0.15f, _loopCount: 1) { DestroyDecal = true });
           // The field is cleared at once. The fade-out destroys the decal on its own, so a new
           // selection can create a fresh decal while the old one is still fading.
           m_RangeDecal = null;
@@ -981,6 +981,22 @@ namespace Frontend.View.Base.VisEntities
     }
 
     #region Movement
+
+    /// <summary>
+    /// True from StartMove until CancelMove or StopMove.
+    /// </summary>
+    public bool IsBeingMoved
+    {
+      get { return m_MoveEffect != null; }
+    }
+
+    /// <summary>
+    /// The cell stored in the base state (building or NPC unit), not a position being dragged.
+    /// </summary>
+    public IntVector2 BaseBuildingPosition
+    {
+      get { return BuildingObject != null ? new IntVector2(BuildingObject.Coord) : new IntVector2(UnitObject.Position); }
+    }
 
     public MoveBuildingEffect StartMove()
     {
@@ -1094,7 +1110,7 @@ namespace Frontend.View.Base.VisEntities
             // The progression resource also plays an XP effect. It shares the power level callback
             // with the amount that was adjusted above.
             VisEffect xpCollectEffect = new VisEffect(View.Scene, View.SoundScene, MDMain.Instance.Base.Effects.CollectXPResource, PositionWorld, 0, false, false, false);
-            xpCollectEffect.SchedulePhase(CRCs.Effect.PhasePrepare, 1, callback: delegate (bool _bIsRollback)
+            xpCollectEffect.SchedulePhase(CRCs.Effect.PhasePrepare, 1, _onDestroyed: delegate (bool _bIsRollback)
             {
               xpCollectEffect.Dispose();
             });
@@ -1120,7 +1136,7 @@ namespace Frontend.View.Base.VisEntities
         }
 
         VisEffect collectEffect = new VisEffect(View.Scene, View.SoundScene, effectPath, PositionWorld, 0, false, false, false);
-        collectEffect.SchedulePhase(CRCs.Effect.PhasePrepare, 1, callback: delegate (bool _bIsRollback)
+        collectEffect.SchedulePhase(CRCs.Effect.PhasePrepare, 1, _onDestroyed: delegate (bool _bIsRollback)
         {
           collectEffect.Dispose();
         });
@@ -1296,11 +1312,11 @@ namespace Frontend.View.Base.VisEntities
 
         m_ConstructionStarted = new VisEffect(View.Scene, View.SoundScene,
                                               m_BuildingEffectPaths.ConstructionStarted,
-                                              new List<Node> { GridNode }, bPersistent: false);
+                                              new List<Node> { GridNode });
 
         // These one-shot effects dispose themselves when their prepare phase ends. While one is
         // running, a second call is ignored.
-        m_ConstructionStarted.PlayPhase(CRCs.Effect.PhasePrepare, callback: delegate (bool _bIsRollback)
+        m_ConstructionStarted.PlayPhase(CRCs.Effect.PhasePrepare, _onDestroyed: delegate (bool _bIsRollback)
         {
           m_ConstructionStarted.Dispose();
           m_ConstructionStarted = null;
@@ -1320,13 +1336,12 @@ namespace Frontend.View.Base.VisEntities
             {
               m_CapacityUnlockedEffect = new VisEffect(View.Scene, View.SoundScene,
                                                        m_BuildingEffectPaths.CapacityUnlockedEffect,
-                                                       new List<Node> { GridNode, MeshNode },
-                                                       bPersistent: false);
+                                                       new List<Node> { GridNode, MeshNode });
             }
 
             m_CapacityUnlockedEffect.PlayPhase(CRCs.Effect.PhasePrepare);
             m_CapacityUnlockedEffect.SchedulePhase(CRCs.Effect.PhasePerform, 1);
-            m_CapacityUnlockedEffect.SchedulePhase(CRCs.Effect.PhaseImpact, 1, callback: delegate (bool _bIsRollback)
+            m_CapacityUnlockedEffect.SchedulePhase(CRCs.Effect.PhaseImpact, 1, _onDestroyed: delegate (bool _bIsRollback)
             {
               m_CapacityUnlockedEffect.Dispose();
               m_CapacityUnlockedEffect = null;
@@ -1342,9 +1357,9 @@ namespace Frontend.View.Base.VisEntities
       {
         m_UpgradeStartedEffect = new VisEffect(View.Scene, View.SoundScene,
                                                m_BuildingEffectPaths.UpgradeStarted,
-                                               new List<Node> { GridNode }, bPersistent: false);
+                                               new List<Node> { GridNode });
 
-        m_UpgradeStartedEffect.PlayPhase(CRCs.Effect.PhasePrepare, callback: delegate (bool _bIsRollback)
+        m_UpgradeStartedEffect.PlayPhase(CRCs.Effect.PhasePrepare, _onDestroyed: delegate (bool _bIsRollback)
         {
           m_UpgradeStartedEffect.Dispose();
           m_UpgradeStartedEffect = null;
@@ -1358,9 +1373,9 @@ namespace Frontend.View.Base.VisEntities
       {
         m_UpgradeFinishedEffect = new VisEffect(View.Scene, View.SoundScene,
                                                 m_BuildingEffectPaths.UpgradeFinished,
-                                                new List<Node> { GridNode }, bPersistent: false);
+                                                new List<Node> { GridNode });
 
-        m_UpgradeFinishedEffect.PlayPhase(CRCs.Effect.PhasePrepare, callback: delegate (bool _bIsRollback)
+        m_UpgradeFinishedEffect.PlayPhase(CRCs.Effect.PhasePrepare, _onDestroyed: delegate (bool _bIsRollback)
         {
           m_UpgradeFinishedEffect.Dispose();
           m_UpgradeFinishedEffect = null;
@@ -1380,9 +1395,9 @@ namespace Frontend.View.Base.VisEntities
       {
         m_LevelUpgradeStartedEffect = new VisEffect(View.Scene, View.SoundScene,
                                                m_BuildingEffectPaths.LevelUpgradeStarted,
-                                               new List<Node> { GridNode }, bPersistent: false);
+                                               new List<Node> { GridNode });
 
-        m_LevelUpgradeStartedEffect.PlayPhase(CRCs.Effect.PhasePrepare, callback: delegate (bool _bIsRollback)
+        m_LevelUpgradeStartedEffect.PlayPhase(CRCs.Effect.PhasePrepare, _onDestroyed: delegate (bool _bIsRollback)
         {
           m_LevelUpgradeStartedEffect.Dispose();
           m_LevelUpgradeStartedEffect = null;
@@ -1396,9 +1411,9 @@ namespace Frontend.View.Base.VisEntities
       {
         m_LevelUpgradeFinishedEffect = new VisEffect(View.Scene, View.SoundScene,
                                                 m_BuildingEffectPaths.LevelUpgradeFinished,
-                                                new List<Node> { GridNode }, bPersistent: false);
+                                                new List<Node> { GridNode });
 
-        m_LevelUpgradeFinishedEffect.PlayPhase(CRCs.Effect.PhasePrepare, callback: delegate (bool _bIsRollback)
+        m_LevelUpgradeFinishedEffect.PlayPhase(CRCs.Effect.PhasePrepare, _onDestroyed: delegate (bool _bIsRollback)
         {
           m_LevelUpgradeFinishedEffect.Dispose();
           m_LevelUpgradeFinishedEffect = null;

@@ -139,7 +139,7 @@ namespace Frontend.View.Base.VisEntities
 			{
 				// The sort order grows with grid Y so shadows of rows further down draw over those
 				// above.
-				m_ShadowDecal = new Frontend.View.TerrainDecalSystem.TerrainDecal(View.MainShadowDecalSystem, View, GridNode, decal, TerrainDecalSortOrder.Active + PositionGrid.Y, true);
+				m_ShadowDecal = new Frontend.View.TerrainDecalSystem.TerrainDecal(View.MainShadowDecalSystem, View, GridNode, decal, TerrainDecalSortOrder.Shadow + PositionGrid.Y, true);
 				m_ShadowDecal.Size = new Vector4(-halfXSize * ShapeWidth, -halfYSize * ShapeHeight,
 			                                 halfXSize * ShapeWidth, halfYSize * ShapeHeight);
 				m_ShadowDecal.Color = new Vector4(1.0f,0.0f,0.0f,1.0f);

@@ -24,6 +24,19 @@ namespace Frontend.View.Base.VisEntities
 
 		#region Public methods
 
+		/// <summary>
+		/// One marker effect per entity, on its grid node; it stays detached until
+		/// ShowUpgradeMarker sets its texture and phases.
+		/// </summary>
+		public VisEntityIndicator(BaseView _view, VisEntity _visEntity, GameStaticData.EBuildingShape _shape)
+		{
+			m_VisEntity = _visEntity;
+			Shape = _shape;
+			m_BuildingEffectPaths = MDMain.Instance.Base.BuildingEffects.GetByKey(_shape);
+			m_IndicatorEffect = new VisEffect(_view.Scene, _view.SoundScene, m_BuildingEffectPaths.LevelUpgradeIndicatorPower, _visEntity.GridNode);
+			m_IndicatorEffect.Detach();
+		}
+
 		public GameStaticData.EBuildingShape Shape
 		{
 			get { return m_eShape; }

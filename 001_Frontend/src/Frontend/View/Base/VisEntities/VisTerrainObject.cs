@@ -12,6 +12,28 @@ namespace Frontend.View.Base.VisEntities {
   /// decal.
   /// </summary>
   public class VisTerrainObject : VisEntity {
+    private ETerrainObjectType m_TerrainObjectType;
+    private VisEffect m_ResourceEffect;
+    private TerrainDecal m_Decal;
+
+    /// <summary>
+    /// A terrain object of the given kind on a base grid cell; its entity type follows the kind.
+    /// </summary>
+    public VisTerrainObject(BaseView _view, ETerrainObjectType _terrainObjectType, IntVector2 _positionGrid)
+      : base(GetEntityType(_terrainObjectType), _view, _positionGrid) {
+      m_TerrainObjectType = _terrainObjectType;
+    }
+
+    private static EEntityType GetEntityType(ETerrainObjectType _terrainObjectType) {
+      switch(_terrainObjectType) {
+        case ETerrainObjectType.Boulder: return EEntityType.Boulder;
+        case ETerrainObjectType.Rock: return EEntityType.Rock;
+        case ETerrainObjectType.Mud: return EEntityType.Mud;
+        case ETerrainObjectType.ThornHedge: return EEntityType.ThornHedge;
+        default: return EEntityType.EnvironmentObject;
+      }
+    }
+
     /// <summary>
     /// The base setup runs first, so that Node, View and the shape exist before anything here hangs
     /// on them.

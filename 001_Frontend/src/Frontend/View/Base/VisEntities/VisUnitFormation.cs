@@ -36,7 +36,7 @@ namespace Frontend.View.Base.VisEntities
 				m_Units = new List<VisUnit>();
 
 				m_MDUnit = GameStaticData.MDMain.Instance.Units.GetByKey((GameStaticData.EUnitType)_iMDUnitId);
-				var list = m_MDUnit.Visuals.GetFormationOffsets(m_MDUnit.ShapeWidth, m_MDUnit.ShapeHeight);
+				var list = m_MDUnit.Visuals.GetFormationOffsets((float)m_MDUnit.ShapeWidth, (float)m_MDUnit.ShapeHeight);
 				for (var i = 0; i < list.Count; i++)
 				{
 					VisUnit unit = new VisUnit(_view, Vector3.Zero, list[i] * _view.GridResolution, _iMDUnitId);

@@ -37,6 +37,28 @@ namespace Frontend.View.Combat.Effects
         private EUnitType m_eEUnitType;
 
         /// <summary>
+        /// The play-out area is the view's base area; EUnitType.None takes the selected play-out
+        /// item instead of a unit type. The arrows sit one column left and right of the pointer.
+        /// </summary>
+        public UnitDropEffect(CombatView _view, EUnitType _unitType)
+        {
+            m_View = _view;
+            m_eEUnitType = _unitType;
+            m_BaseOffset = _view.BaseOffset;
+            m_BaseSize = _view.TerrainSize;
+            m_lstTop = new List<TerrainDecal>();
+
+            m_NodeArrows = new SyraLin.Draw.Node(_view.Scene);
+            m_NodeArrowLeft = new SyraLin.Draw.Node(_view.Scene, new SyraLin.Scene.DefaultNodeLink(m_NodeArrows));
+            m_NodeArrowLeft.SetLocalCoordinates(new CoordinateSystem(Matrix.FromTranslation(new Vector3(-_view.GridResolution.X, 0, 0))));
+            m_NodeArrowRight = new SyraLin.Draw.Node(_view.Scene, new SyraLin.Scene.DefaultNodeLink(m_NodeArrows));
+            m_NodeArrowRight.SetLocalCoordinates(new CoordinateSystem(Matrix.FromTranslation(new Vector3(_view.GridResolution.X, 0, 0))));
+            m_ArrowLeft = new TerrainDecal(_view.MainDecalSystem, _view, m_NodeArrowLeft, MDMain.Instance.Combat.Icons.UnitValidArrow, TerrainDecalSortOrder.Top);
+            m_ArrowLeft.Rotation = MathTools.Pi;
+            m_ArrowRight = new TerrainDecal(_view.MainDecalSystem, _view, m_NodeArrowRight, MDMain.Instance.Combat.Icons.UnitValidArrow, TerrainDecalSortOrder.Top);
+        }
+
+        /// <summary>
         /// m_lstTop is used without a null check and is cleared but kept, so the pooled list stays
         /// usable.
         /// </summary>
@@ -101,7 +123,7 @@ namespace Frontend.View.Combat.Effects
             var m_CurrentCollisionAreas = new SimulationShared.Combat.BlockedArea[0];
             var startBlock = -1f;
 
-            if (m_eEUnitType != EUnitType.Default)
+            if (m_eEUnitType != EUnitType.None)
             {
                 m_View.CombatController.CanPlaceUnit(m_eEUnitType, (int)m_GridPosition.X, -m_GridPosition.Z, out startBlock, out m_CurrentCollisionAreas);
             }
@@ -161,7 +183,7 @@ namespace Frontend.View.Combat.Effects
             // Rechecks each frame only while the selected item is still one of the attacker slots.
             if (m_View.CombatController.Simulation.AttackerSlots.ContainsKey(m_View.SelectedPlayOutItemId))
             {
-                if (m_eEUnitType != EUnitType.Default)
+                if (m_eEUnitType != EUnitType.None)
                 {
                     m_View.CombatController.CanPlaceUnit(m_eEUnitType, (int)m_GridPosition.X, -m_GridPosition.Z, out startBlock, out _blockedArea);
                 }
@@ -306,7 +328,7 @@ namespace Frontend.View.Combat.Effects
             var m_CurrentCollisionAreas = new SimulationShared.Combat.BlockedArea[0];
             var startBlock = -1f;
 
-            if (m_eEUnitType != EUnitType.Default)
+            if (m_eEUnitType != EUnitType.None)
             {
                 m_View.CombatController.CanPlaceUnit(m_eEUnitType, (int)m_GridPosition.X, -m_GridPosition.Z, out startBlock, out m_CurrentCollisionAreas);
             }

@@ -129,7 +129,7 @@ namespace Frontend.View.Combat.ViewModes
 		
 		public virtual void PlaceTacticalWeapon( Vector2 _inputPos )
 		{
-			PlayerData player = DataManager.OwnPlayer;
+			GameState.IPlayer player = DataManager.OwnPlayer;
 			if( player == null ) return;
 			
 			m_bDown = false;

@@ -68,7 +68,7 @@ namespace Frontend.View.Combat.VisEntities
 
             // Duration in seconds is the playout length in simulation steps times seconds per
             // step, for example 10 steps at 0.1 seconds each gives 1 second.
-            m_Duration = GameStaticData.MDMain.Instance.Combat.PlayoutDurationTacticalWeapon * GameStaticData.MDMain.Instance.Combat.SecondsPerStep;
+            m_Duration = (float)(GameStaticData.MDMain.Instance.Combat.PlayoutDurationTacticalWeapon * GameStaticData.MDMain.Instance.Combat.SecondsPerStep);
             // Start time is taken after the effect has started playing, so progress counts from
             // the moment the launch is shown.
             m_StartTime = View.Scene.Timer.Time;

@@ -22,8 +22,8 @@ namespace Frontend.View.Combat.VisEntities
 		private CombatEntity m_CombatEntity;
 		public VisResource(CombatView _view, CombatEntity _combatEntity)  : base(EEntityType.Resource, _view)
 		{
-			ShapeWidth = _combatEntity.MDUnit.ShapeWidth;
-			ShapeHeight = _combatEntity.MDUnit.ShapeHeight;
+			ShapeWidth = (float)_combatEntity.MDUnit.ShapeWidth;
+			ShapeHeight = (float)_combatEntity.MDUnit.ShapeHeight;
 			
 			m_CombatEntity = _combatEntity;
 			SetPosition(View.ConvertSimulationPositionToWorldPosition(m_CombatEntity.Position));

@@ -787,7 +787,7 @@ namespace Frontend.View.Combat.VisEntities
 					corner1.Y = 0.01f;
 					corner2.Y = 0.01f;
 
-					m_AttackTriangleMesh = Application.Instance.GetTriangle(color, target, corner1, corner2);
+					m_AttackTriangleMesh = Application.Instance.GetTriangle(color, new Vector3[] { target, corner1, corner2 });
 					m_AttackTriangle = new DrawableNode(View.Scene, m_AttackTriangleMesh);
 				}
 				else if (m_CombatEntity != null && m_CombatEntity.CurrentTarget == null && m_AttackTriangle != null)
@@ -1272,7 +1272,7 @@ namespace Frontend.View.Combat.VisEntities
 
 		protected virtual float GetShowAction()
 		{
-			if(View.CombatController.State == CombatController.EState.Staging)
+			if(View.CombatController.State == Frontend.Data.CombatController.EControllerState.Pending)
 				return 0;
 
 			if (CombatEntity.MDUnit.Side == ECombatSide.Offense)

@@ -191,10 +191,10 @@ namespace Frontend.View.Combat.VisEntities
 			SkeletonAnimationAction.OnAnimationLoaded-=OnDieAnimationloaded;
 			int dieAnimationID=m_RNDInt.Next(CRCs.Animation.Die.Count);
 			PrepareDie();
-			PlayOnceAnimationBlendTreeNode _play=new PlayOnceAnimationBlendTreeNode(SkeletonAnimationAction.AnimationData,CRCs.Animation.Die[dieAnimationID],m_AnimationTimer,m_AnimationTimer.GetTime());
+			SyraLin.Skeletalanimation.PlayOnceAnimationBlendTreeNode _play=new SyraLin.Skeletalanimation.PlayOnceAnimationBlendTreeNode(SkeletonAnimationAction.AnimationData,CRCs.Animation.Die[dieAnimationID],m_AnimationTimer,m_AnimationTimer.GetTime());
 			// The event fires once the clip reaches 1 and disposes the unit after the die
 			// animation.
-			AnimationEventBlendTreeNode _event=new AnimationEventBlendTreeNode(_play,1, (MeshNode as AnimatedMeshNode).CreateAnimationSceneEvent(()=>
+			SyraLin.Skeletalanimation.AnimationEventBlendTreeNode _event=new SyraLin.Skeletalanimation.AnimationEventBlendTreeNode(_play,1, (MeshNode as AnimatedMeshNode).CreateAnimationSceneEvent(()=>
 		    {
                 if(!IsDisposed)
                 {

@@ -189,8 +189,8 @@ namespace Frontend.View.Combat.VisEntities
 			SkeletonAnimationAction.OnAnimationLoaded-=OnDieAnimationloaded;
 			int dieAnimationID=m_RNDInt.Next(CRCs.Animation.Die.Count);
 			PrepareDie();
-			PlayOnceAnimationBlendTreeNode _play=new PlayOnceAnimationBlendTreeNode(SkeletonAnimationAction.AnimationData,CRCs.Animation.Die[dieAnimationID],m_AnimationTimer,m_AnimationTimer.GetTime());
-			AnimationEventBlendTreeNode _event=new AnimationEventBlendTreeNode(_play,1, (MeshNode as AnimatedMeshNode).CreateAnimationSceneEvent(()=>
+			SyraLin.Skeletalanimation.PlayOnceAnimationBlendTreeNode _play=new SyraLin.Skeletalanimation.PlayOnceAnimationBlendTreeNode(SkeletonAnimationAction.AnimationData,CRCs.Animation.Die[dieAnimationID],m_AnimationTimer,m_AnimationTimer.GetTime());
+			SyraLin.Skeletalanimation.AnimationEventBlendTreeNode _event=new SyraLin.Skeletalanimation.AnimationEventBlendTreeNode(_play,1, (MeshNode as AnimatedMeshNode).CreateAnimationSceneEvent(()=>
 		    {
                  // At the end of the animation the unit is handed to a view effect instead of
                  // being disposed here.

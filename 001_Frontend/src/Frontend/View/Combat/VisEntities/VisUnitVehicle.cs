@@ -247,7 +247,7 @@ namespace Frontend.View.Combat.VisEntities
             {
                 // One dust trail per dust locator on the mesh; a mesh with no dust locators simply
                 // gets no trails.
-                VisEffect tVisEffect = new VisEffect ( View.Scene, View.SoundScene, MDMain.Instance.Combat.Effects.Dust, new SyraLin.Draw.Node ( View.Scene, new LocatorNodeLink ( MeshNode, entry ), visible: true ), 500 );
+                VisEffect tVisEffect = new VisEffect ( View.Scene, View.SoundScene, MDMain.Instance.Combat.Effects.Dust, new SyraLin.Draw.Node ( View.Scene, new LocatorNodeLink ( MeshNode, entry ), finalConstructor: true ), 500 );
 
                 m_TrailEffects.Add ( tVisEffect );
             }
@@ -318,7 +318,7 @@ namespace Frontend.View.Combat.VisEntities
                 {
                     if ( locators.Count > 0 )
                     {
-                        m_SteamrollDamageEffect = new VisEffect ( View.Scene, View.SoundScene, MDMain.Instance.Combat.Effects.SteamrollDamage, new SyraLin.Draw.Node ( View.Scene, new LocatorNodeLink ( MeshNode, locators[ 0 ] ), visible: true ), 0, attachHere: true );
+                        m_SteamrollDamageEffect = new VisEffect ( View.Scene, View.SoundScene, MDMain.Instance.Combat.Effects.SteamrollDamage, new SyraLin.Draw.Node ( View.Scene, new LocatorNodeLink ( MeshNode, locators[ 0 ] ), finalConstructor: true ), 0 );
                         m_SteamrollDamageEffect.SchedulePhase ( CRCs.Effect.PhasePrepare, int.MaxValue, 0f, 0f, null );
                     }
                 } );

@@ -6,6 +6,18 @@ namespace Frontend.View.Continent.ViewModes
 {
 	public partial class Select : ViewMode<EModeType, RegionView>
 	{
+		/// <summary>
+		/// Pick box around the touch: 15 points each way in screen units, as in the region view.
+		/// </summary>
+		private static Vector2 s_Size;
+
+		public Select()
+			: base(EModeType.Select)
+		{
+			s_Size = new Vector2(Magma.NUI.Layout.Layouter.ConvertHorizontal(new Magma.NUI.Measure() { Unit = Magma.NUI.Unit.Point, Count = 15 }),
+								 Magma.NUI.Layout.Layouter.ConvertVertical(new Magma.NUI.Measure() { Unit = Magma.NUI.Unit.Point, Count = 15 }));
+		}
+
 		#region Events
 		//------------------------------------------------------------
 		public override void Update(float _deltaTime) { }
@@ -73,10 +85,11 @@ namespace Frontend.View.Continent.ViewModes
 		public static void frf() { }
 
 		/// <summary>
-		/// No static state: nothing to clear on a version change.
+		/// The pick box is set again by the next constructor.
 		/// </summary>
 		internal static void VersionChangeReset()
 		{
+			s_Size = Vector2.Zero;
 		}
 	}
 }

@@ -92,7 +92,7 @@ namespace Frontend.View.Region.ViewModes
             View.AddCellListener(m_StartPositionGrid, this);
 
             m_MoveBasePlaceHolder = new VisModifyableMesh<RegionView>(View, m_StartPositionWorld);
-            m_MoveBasePlaceHolder.SetMesh(m_MeshInfo.FileName);
+            m_MoveBasePlaceHolder.SetMesh(m_MeshInfo.FileName, m_MeshInfo.SkeletonFileName);
             m_MoveBasePlaceHolder.SetMeshParameter(CRCs.EnableColorTransfer, true);
             m_MoveBasePlaceHolder.SetMeshParameter(CRCs.ColorTransferRed, new Vector4(0.235294117647059f, 0, 0, 0));
             m_MoveBasePlaceHolder.SetMeshParameter(CRCs.ColorTransferGreen, new Vector4(0, 0.235294117647059f,0,0));
@@ -840,7 +840,7 @@ namespace Frontend.View.Region.ViewModes
             }
             else
             {
-                return (m_eCurrentMoveErrorCode == Region.EMoveErrorCode.Valid);
+                return (m_eCurrentMoveErrorCode == EMoveErrorCode.Valid);
             }
         }
 
@@ -893,7 +893,7 @@ namespace Frontend.View.Region.ViewModes
             // The error code is reset first and then set by the first failing check. UI text and
             // CheckOkAction read it afterwards, so the order of the checks decides which message
             // the player sees.
-            m_eCurrentMoveErrorCode = Region.EMoveErrorCode.Valid;
+            m_eCurrentMoveErrorCode = EMoveErrorCode.Valid;
 
             if (!m_bEnableFrontendChecks)
                 return true;
@@ -991,7 +991,7 @@ namespace Frontend.View.Region.ViewModes
                 return false;
             }
 
-            return (m_eCurrentMoveErrorCode == Region.EMoveErrorCode.Valid);
+            return (m_eCurrentMoveErrorCode == EMoveErrorCode.Valid);
         }
 
         /// <summary>
@@ -1432,7 +1432,7 @@ namespace Frontend.View.Region.ViewModes
 
         public bool OldEvaluateMoveTarget(IntVector2 _pos)
         {
-            m_eCurrentMoveErrorCode = Region.EMoveErrorCode.Valid;
+            m_eCurrentMoveErrorCode = EMoveErrorCode.Valid;
 
             if (!m_bEnableFrontendChecks)
                 return true;
@@ -1517,7 +1517,7 @@ namespace Frontend.View.Region.ViewModes
                 return false;
             }
 
-            return (m_eCurrentMoveErrorCode == Region.EMoveErrorCode.Valid);
+            return (m_eCurrentMoveErrorCode == EMoveErrorCode.Valid);
         }
 
         private void OldCreateTrail(IntVector2 _targetGridPosition)

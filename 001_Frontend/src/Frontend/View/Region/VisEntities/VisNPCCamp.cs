@@ -72,6 +72,26 @@ namespace Frontend.View.Region.VisEntities
 		private int m_iUISubSortOrderOffset = -1;
 		private short m_ItemID;
 
+		/// <summary>
+		/// The second id is the camp's spawn step. The spawn effect plays only for camps that
+		/// appeared within the last two seconds and not while a whole sector is built.
+		/// </summary>
+		public VisNPCCamp( RegionView _view, Cell _cell, long _id, long _secondId, uint _data, bool _bIsSectorCreation, long _changeStep )
+			: base( EEntityType.NPCCamp, _view, _cell )
+		{
+			Id = _id;
+			UpdateState( _data );
+			UpdateSpawnStep( _secondId );
+			CreatePickingBox( _view.GridResolution );
+
+			InitVisuals();
+
+			if( !_bIsSectorCreation && DataManager.GetCurrentServerStep() - _changeStep < DataManager.GetStepsForSeconds( 2 ) )
+			{
+				PlaySpawnEffect();
+			}
+		}
+
 		public override void DisposeVisuals()
 		{
 			base.DisposeVisuals();
@@ -261,7 +281,7 @@ namespace Frontend.View.Region.VisEntities
 				}
 				
 				if( !string.IsNullOrEmpty( effectPath ) ) {
-					m_StateEffect = new VisEffect( View.Scene, View.SoundScene, effectPath, new List<Node>(){ Node }, 0, false );
+					m_StateEffect = new VisEffect( View.Scene, View.SoundScene, effectPath, new List<SyraLin.Scene.Node>(){ Node }, 0, false );
 					// int.MaxValue keeps the prepare phase scheduled with no practical end, so the
 					// effect stays until the state changes or visuals are disposed.
 					m_StateEffect.SchedulePhase( CRCs.Effect.PhasePrepare, int.MaxValue, 0, 0, null );

@@ -238,7 +238,7 @@ namespace Frontend.View.Region.VisEntities
       if (MDRegionObject != null)
       {
         // we can use the default asset, as we have no other animations but the default one
-        MDAssetReference asset = MDRegionObject.GetAssetForLevel((uint)0);
+        MDAssetReference asset = MDRegionObject.GetAssetForLevel(0);
         if (asset != null)
         {
           MDMeshInfo meshInfo;

@@ -129,7 +129,7 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
 				switch (_buttonData.eType)
 				{
 					case EUnitBarButtonItemType.Unit:
-						displayLevel = localPlayer.GetUpgradeLevel(new LevelUpgradeId(EUpgradeType.Unit, _buttonData.iMDId));
+						displayLevel = localPlayer.GetUpgradeLevel(new LevelUpgradeId(EUpgradeType.UnitLevel, _buttonData.iMDId));
 						break;
 					case EUnitBarButtonItemType.TacticalWeapon:
 						displayLevel = localPlayer.GetUpgradeLevel(new LevelUpgradeId(EUpgradeType.TacticalWeapon, _buttonData.iMDId));

@@ -105,7 +105,7 @@ namespace Frontend.View.Region.Effects.SuperWeapons
           float invProjSpeed = 0.05263158f;
 
           List<VisEntity> entitiesInRange = View.GetEntitiesInRange(View.ConvertToGridPosition(m_TargetPosition),
-              MDMain.Instance.Nuke.ImpactRadius, EEntityType.POI | EEntityType.SuperWeaponNukeSide);
+              (float)MDMain.Instance.Nuke.ImpactRadius, EEntityType.POI | EEntityType.SuperWeaponNukeSide);
 
           foreach (VisEntity entity in entitiesInRange)
           {

@@ -360,7 +360,7 @@ namespace Frontend.View.Region.Effects.SuperWeapons
 						return TargetEffect.EType.OwnAlliance;
 
 					}
-					else if (m_Alliance.AllRelations.Any(r => r.OtherAllianceId == _cell.OwnerId && r.Relation == (int)EAllianceRelation.Ally))
+					else if (m_Alliance.AllRelations.Any(r => r.OtherAllianceId == _cell.OwnerId && r.Relation == (int)EAllianceRelation.Allied))
 					{
 						return TargetEffect.EType.AlliedAlliance;
 					}
@@ -396,7 +396,7 @@ namespace Frontend.View.Region.Effects.SuperWeapons
 								{
 									return TargetEffect.EType.OwnAlliance;
 								}
-								else if (m_Alliance.AllRelations.Any(r => r.OtherAllianceId == visBase.OwnerId && r.Relation == (int)EAllianceRelation.Ally))
+								else if (m_Alliance.AllRelations.Any(r => r.OtherAllianceId == visBase.OwnerId && r.Relation == (int)EAllianceRelation.Allied))
 								{
 									return TargetEffect.EType.AlliedAlliance;
 								}

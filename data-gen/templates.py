@@ -1,0 +1,113 @@
+# Writes templates.txt (per GUI template the nodes, names and kinds its window code looks up: proxy paths, event source names, list items) and loca_tags.txt. Run: python3 data-gen/templates.py
+import re,os,glob,collections
+HERE=os.path.dirname(os.path.abspath(__file__)); SRC=os.path.join(HERE,'..','001_Frontend','src')
+files=[f for f in glob.glob(SRC+'/**/*.cs',recursive=True)]
+text={f:open(f,encoding='utf-8',errors='ignore').read() for f in files}
+consts={}
+for f,t in text.items():
+    for m in re.finditer(r'const\s+string\s+(\w+)\s*=\s*"([^"]*)"\s*;',t): consts[m.group(1)]=m.group(2)
+tmpl=set()
+for t in text.values():
+    for m in re.finditer(r'"(GUI/[A-Za-z0-9_/]+)\.raw\.nui"',t): tmpl.add(m.group(1))
+for n in ["MessengerWindow","MessengerSlideButtonWindow","MessengerBubbleWindow","MessengerDropdown","MessengerToolTipPopup","MessengerFadingErrorTextWindow","MessengerConfirmationWindow","MessengerChannelSelectionWindow"]:
+    tmpl.add("GUI/Messenger/"+n)
+byname={os.path.basename(p):p for p in tmpl}
+PT={'LabelProxy':'Label','ButtonProxy':'Button','SwitchProxy':'Switch','SliderProxy':'Slider','BitmapProxy':'Bitmap','ChoiceProxy':'Choice',
+ 'PieProxy':'Pie','TextBoxProxy':'TextBox','WindowProxy':'Window','AnimationProxy':'AnimationNode','BevelProxy':'Bevel','ScrollGroupProxy':'ScrollGroup',
+ 'ListBoxProxy':'ListBox','VirtualListBoxProxy':'VirtualListBox','ReferenceProxy':'Group','GroupProxy':'Group','MeshProxy':'Group','ImageItemProxy':'Bitmap',
+ 'VerticalGroupProxy':'Group','HorizontalGroupProxy':'Group','ControlProxy':'Button'}
+nodes=collections.defaultdict(dict)  # tmpl -> path tuple -> type
+rank={'Group':0}
+def inter(n):
+    for k,v in (('ani','AnimationNode'),('btn','Button'),('swt','Switch'),('sld','Slider'),('scr','ScrollGroup'),('chc','Choice')):
+        if n.startswith(k): return v
+    return 'Group'
+items={'ListItem':{},'MessengerListItem':{}}
+def additem(which,comps,typ):
+    d=items[which]
+    for i in range(len(comps)):
+        p=tuple(comps[:i+1]); ty=typ if i==len(comps)-1 else inter(comps[i])
+        if p not in d or d[p]=='Group': d[p]=ty
+def add(win,comps,typ):
+    if win not in byname: return
+    d=nodes[byname[win]]
+    for i in range(len(comps)):
+        p=tuple(comps[:i+1]); ty=typ if i==len(comps)-1 else inter(comps[i])
+        if p not in d or d[p]=='Group': d[p]=ty
+def argparts(s):
+    out=[];i=0
+    for m in re.finditer(r'"((?:[^"\\]|\\.)*)"|\b(this\.Name|Name|[A-Za-z_]\w*)\b',s):
+        if m.group(1) is not None: out.append(('L',m.group(1)))
+        else:
+            w=m.group(2)
+            if w in ('this.Name','Name'): out.append(('N',None))
+            elif w in consts: out.append(('L',consts[w]))
+            else: out.append(('V',w))
+    return out
+def fmt(m):
+    args=[a.strip() for a in re.findall(r'(?:[^,()]|\([^()]*\))+',m.group(2))]
+    out=re.sub(r'\{(\d+)\}',lambda k: '"+'+(args[int(k.group(1))] if int(k.group(1))<len(args) else 'X')+'+"',m.group(1))
+    return '"'+out+'"'
+for f in list(text):
+    text[f]=re.sub(r'string\.Format\s*\(\s*"([^"]*)"\s*,\s*([^;]*?)\)(?=\s*\))',fmt,text[f])
+cls_base={}; cls_tmpl={}; file_cls={}
+for f,t in text.items():
+    cm=re.search(r'\bclass\s+(\w+)(?:<[^>]*>)?\s*:\s*(\w+)',t)
+    if not cm: continue
+    file_cls[f]=cm.group(1); cls_base.setdefault(cm.group(1),cm.group(2))
+    bm=re.search(r':\s*base\s*\([^;]*?"(GUI/[A-Za-z0-9_/]+)\.raw\.nui"',t)
+    if bm: cls_tmpl[cm.group(1)]=os.path.basename(bm.group(1))
+def owner(c):
+    for _ in range(6):
+        if c in cls_tmpl: return cls_tmpl[c]
+        c=cls_base.get(c)
+        if not c: return None
+for f,t in text.items():
+    own=owner(file_cls[f]) if f in file_cls else None
+    if os.path.basename(f).startswith('Messenger'): own=own or 'MessengerWindow'
+    for m in re.finditer(r'(?:Create|GetNamedItem)\s*<\s*(\w+)\s*>\s*\(([^;]*?)\)\s*[;.)=]',t):
+        typ=PT.get(m.group(1))
+        if not typ: continue
+        parts=argparts(m.group(2))
+        if not parts: continue
+        s=''
+        multi=',' in m.group(2)
+        for k,v in parts:
+            piece = own if k=='N' else (v if k=='L' else '\x00')
+            if piece is None: piece='\x00'
+            s += ('.' if multi and s else '')+piece
+        s=s.replace('.@','@').replace('@.','@')
+        if '\x00' in s: continue   # a variable part: the name is made at run time
+        comps=[c for c in re.split(r'[.@]',s) if c]
+        if len(comps)<2: continue
+        add(comps[0],comps[1:],typ)
+    for m in re.finditer(r'(?:GetItem|GetDefaultItem)<(\w+)>\((?:[^,()]*,)?\s*\$?"([\w.]+)"\s*\)',t):
+        typ=PT.get(m.group(1))
+        if typ: additem('MessengerListItem' if 'MessengerFrontend' in f else 'ListItem',m.group(2).split('.'),typ)
+    if own:
+        for sw in re.finditer(r'switch\s*\(\s*[\w.]*SourceName\s*\)\s*\{',t):
+            d=1;j=sw.end()
+            while d and j<len(t): d+=(t[j]=='{')-(t[j]=='}'); j+=1
+            for c in re.finditer(r'case\s+"(\w+)"\s*:',t[sw.end():j]):
+                n=c.group(1)
+                if n!=own and (n,) not in nodes[byname[own]]: add(own,[n],'Button')
+        for m in re.finditer(r'SourceName\s*==\s*"(\w+)"|case\s+"((?:btn|chc|txt|sld)\w*)"\s*:',t):
+            n=m.group(1) or m.group(2)
+            if n!=own and (own,) and (n,) not in nodes[byname[own]]: add(own,[n],'Button')
+add('MessengerSlideButtonWindow',['btnSlideButton'],'Button')
+for n,k in (('lblUnreadCount','Label'),('swtUnread','Switch'),('wndMessengerButtonRestriction','Group'),('btnOk','Button'),('btnSlideButton','Button'),('btnGlobalOptions','Button'),('swtView','Switch')):
+    additem('MessengerListItem',[n],k)
+with open(os.path.join(HERE,'templates.txt'),'w') as o:
+    o.write('# GUI/**/*.raw.nui: one block per template; each line: <indent by depth> <NodeKind> <name> (the nodes the window code looks up)\n')
+    for p in sorted(tmpl):
+        o.write(p+'.raw.nui\n')
+        for path,ty in sorted(nodes[p].items()):
+            ref='=MessengerListItem' if ty in ('VirtualListBox','ListBox') and 'Messenger' in p else ('=ListItem' if ty in ('VirtualListBox','ListBox') else '')
+            o.write('  '*len(path)+ty+' '+path[-1]+ref+'\n')
+    for it,d in items.items():
+        o.write('GUI/Themes/'+it+'.raw.nui Group\n')
+        for path,ty in sorted(d.items()):
+            o.write('  '*len(path)+ty+' '+path[-1]+'\n')
+# loca_tags.txt: every literal tag the code passes to Localization.(Dynamic)Translate(Format)
+tags=sorted({m.group(1) for t in text.values() for m in re.finditer(r'Localization\.(?:Dynamic)?Translate(?:Format)?\(\s*"([^"]+)"',t)})
+open(os.path.join(HERE,'loca_tags.txt'),'w').write('\n'.join(tags)+'\n')
