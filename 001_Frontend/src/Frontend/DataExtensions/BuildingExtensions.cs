@@ -412,7 +412,7 @@ namespace Frontend.DataExtensions
 
             // The amount threshold is always required. The collection delay is waived while the
             // player's tutorial progress is at or before FTUE_StructureMove.
-            return _building.IsMinimumCollectableAmountReached() && ((_iLastCollectionTime + DataManager.GetStepsForSeconds(iCollectSeconds)) <= DataManager.GetCurrentServerStep() || DataManager.OwnPlayer.FTUEProgress <= EFTUEProgress.S1_AfterTrainingCenterBuild);
+            return _building.IsMinimumCollectableAmountReached() && ((_iLastCollectionTime + DataManager.GetStepsForSeconds(iCollectSeconds)) <= DataManager.GetCurrentServerStep() || DataManager.OwnPlayer.FTUEProgress <= (short)EFTUEProgress.S1_AfterTrainingCenterBuild);
         }
 
         public static bool MaxLevelReached(this IBuilding _building, bool _bAccountForUpgrading = false)

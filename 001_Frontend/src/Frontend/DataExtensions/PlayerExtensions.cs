@@ -942,7 +942,7 @@ namespace Frontend.DataExtensions
                         if (visEntity != null)
                         {
                             // get entity type
-                            int iAllianceIdAtPos = regionView.GetAllianceIdAtGridPos(pos);
+                            long iAllianceIdAtPos = regionView.GetAllianceIdAtGridPos(pos);
                             bool bIsOwnTerritory = regionView.IsAllianceTerritory(pos);
                             bool bHasBeenConquered = false;
 

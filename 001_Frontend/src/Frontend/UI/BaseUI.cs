@@ -550,7 +550,7 @@ namespace Frontend.UI {
                         bool showOffense = true;
                         if (m_BuildingContextMenuWindow.IsOpen) {
                             VisEntity visEntity = m_BuildingContextMenuWindow.VisEntity;
-                            if (visEntity != null && visEntity.Type == VisEntity.EType.Building) {
+                            if (visEntity != null && visEntity.Type == EEntityType.Building) {
                                 VisBuilding visBuilding = (VisBuilding)visEntity;
                                 // While the offense research building's context menu is open and
                                 // research time remains, the progress bar stays hidden so it does
@@ -575,7 +575,7 @@ namespace Frontend.UI {
                         bool showDefense = true;
                         if (m_BuildingContextMenuWindow.IsOpen) {
                             VisEntity visEntity = m_BuildingContextMenuWindow.VisEntity;
-                            if (visEntity != null && visEntity.Type == VisEntity.EType.Building) {
+                            if (visEntity != null && visEntity.Type == EEntityType.Building) {
                                 VisBuilding visBuilding = (VisBuilding)visEntity;
                                 // Same rule as offense: no defense bar over an open context menu
                                 // of a defense research building that has research running.
@@ -706,7 +706,7 @@ namespace Frontend.UI {
                             if (!bHasStarted) {
                                 // Reached only when no earlier check opened a confirmation window.
                                 // This starts the upgrade right away.
-                                rBase.LevelUpgrade(newUpgrade);
+                                rBase.LevelUpgrade(newUpgrade, 0);
                                 bHasStarted = true;
                             }
                         }

@@ -79,6 +79,41 @@ namespace Frontend.UI
 
         #endregion
 
+        public RegionUI(RegionView _view)
+            : base(_view)
+        {
+            m_BaseInformationWindow = new BaseInformationWindow(this);
+            m_OutpostInformationWindow = new OutpostInformationWindow(this);
+            m_POIInformationWindow = new PoiInformationWindow(this);
+            m_ContextMenuWindow = new RegionContextMenuWindow(this);
+            m_PlayerBaseRuinDistanceMarker = new PlayerBaseRuinDistanceMarkerWindow(this, "_PlayerBaseRuin");
+            m_PlayerBaseDistanceMarker = new PlayerBaseDistanceMarkerWindow(this, "_PlayerBase");
+            m_WashingtonMarker = new WashingtonDistanceMarkerWindow(this);
+            m_GuideDistanceMarkerWindows = new Dictionary<Vector3, DistanceMarkerWindow<RegionUI, RegionView>>();
+            m_GuideUIDistanceMarkerWindows = new Dictionary<int, DistanceMarkerWindow<RegionUI, RegionView>>();
+            m_BossCampDistanceMarkerWindow = new BossCampDistanceMarkerWindow(this);
+            m_MissingCurrencyWindow = new MissingCurrencyWindow(this);
+            m_MissingResourceConfirmationWindow = new MissingResourceConfirmationWindow(this);
+            m_AttackerOverviewWindow = new AttackerOverviewWindow(this);
+            m_RelocateBaseWindow = new RelocateBaseWindow(this);
+            m_MoveBaseContextMenuWindow = new MoveBaseContextMenuWindow(this);
+            m_MoveBaseInfoWindow = new MoveBaseInfoWindow(this);
+            m_CollectSupportRewardMarkerController = new CollectSupportRewardMarkerController(this);
+            m_SupportMenuWindow = new SupportMenuWindow(this);
+            m_SupporterListWindow = new SupporterListWindow(this);
+            m_ScrapSupportConfirmationWindow = new ScrapSupportConfirmationWindow(this);
+            m_AlliancePOIListWindow = new AlliancePOIListWindow(this);
+            m_SuperWeaponBarWindow = new SuperWeaponBarWindow(this);
+            m_SuperWeaponInfoWindow = new SuperWeaponInfoWindow(this);
+            m_SuperWeaponLaunchConfirmationWindow = new SuperWeaponLaunchConfirmationWindow(this);
+            m_SuperWeaponConfirmationContextWindow = new ConfirmationContextWindow<RegionUI>(this);
+            m_SuperWeaponNukeInformationWindow = new SuperWeaponNukeInformationWindow(this);
+            m_SuperWeaponNukeReportWindow = new SuperWeaponNukeReportWindow(this);
+            m_OverviewMapWindow = new OverviewMapWindow(this);
+            m_LongDistanceMoveConfirmationWindow = new LongDistanceMoveConfirmationWindow(this);
+            m_ReconWindow = new ReconWindow(this);
+        }
+
         /// <summary>
         /// Wird nicht in UI.LoadElements aufgerufen, also von EngineLoadScreenState.LoadScreenShot
         /// </summary>

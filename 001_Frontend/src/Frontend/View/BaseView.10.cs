@@ -37,6 +37,16 @@ namespace Frontend.View
 
         #region Methods
         /// <summary>
+        /// Drops the previous target's loot (a new dictionary replaces it on the next reply, so
+        /// the one the region view holds is left alone) and empties the loot display.
+        /// </summary>
+        private void ResetLoot()
+        {
+            m_NpcLootData = null;
+            UI.LootOverviewWindow.UpdateLootDisplay(new Dictionary<EResourceType, long>());
+        }
+
+        /// <summary>
         /// Updates the targets information.
         /// </summary>
         public void UpdatetargetInformation()
@@ -46,7 +56,7 @@ namespace Frontend.View
             this.ResetLoot();
 
             // Player bases take no server lookup, so nothing after this point runs for them.
-            if (this.CurrentBaseType == ETargetType.PlayerBase)
+            if (this.CurrentBaseType == CombatSetup.ETargetType.PlayerBase)
             {
                 return;
             }
@@ -59,52 +69,16 @@ namespace Frontend.View
             }
             // Defense boost shown in the combat info and defender panel; the reply callback
             // captures it, so it has to be set before the request goes out.
-            double fBoostInfo;
-            if (Version.UseOldVersion)
-            {
-
-                // The own base reads the live boost from the local player instead of from the
-                // target data.
-                if (this.IsOwnBase)
-                {
-                    fBoostInfo = DataManager.OwnPlayer.BaseBoostInfo.CurrentDefenseBoost;
-                }
-                else
-                {
-                    // With perfect scouting the exact current boost of the target is shown.
-                    if (Application.Instance.HasPerfectScout)
-                    {
-                        fBoostInfo = this.m_NpcBase.CurrentDefenseBoost;
-                    }
-                    else
-                    {
-                        BaseBoostInfo baseBoostInfo = this.m_NpcBase.GetICopy().BaseBoostInfo;
-                        // Without perfect scouting a boost at or above min + max is not shown
-                        // exactly but replaced by a capped estimate. Example: min 10, max 50 and a
-                        // current 70 give 70 - 10 = 60 >= 50, so 10 + 50 / 5 = 20 is shown.
-                        if (baseBoostInfo.CurrentDefenseBoost - this.m_NpcBase.DefenseBoostMin >= this.m_NpcBase.DefenseBoostMax)
-                        {
-                            fBoostInfo = this.m_NpcBase.DefenseBoostMin + (this.m_NpcBase.DefenseBoostMax / 5);
-                        }
-                        else
-                        {
-                            fBoostInfo = baseBoostInfo.CurrentDefenseBoost;
-                        }
-                    }
-                }
-            }
-            else
-            {
-                // Here the boost comes from the region network info already held for the target,
-                // not from a copy of the base.
-                fBoostInfo = this.m_NpcBase.RegionTargetNetworkInfo.DefenseBoost;
-            }
+            // The boost is worked out from the target's start step, base value and per-step
+            // delta at the current server step, capped from above and never below the minimum.
+            double fBoostInfo = new SimulationShared.ResourceInfoCapped(this.m_NpcBase.DefenseBoostStep, this.m_NpcBase.DefenseBoostBase,
+                this.m_NpcBase.DefenseBoostDelta, 72057594037927936.0, this.m_NpcBase.DefenseBoostMin).GetValue(DataManager.GetCurrentServerStep());
             {
                 // Only own or NPC bases are requested; the reply is handled asynchronously, so the
                 // view may have changed by the time it arrives.
-                if (this.IsOwnBase || this.IsNpcBase)
+                if (this.IsOwnPlayerBase || this.CurrentBaseType == CombatSetup.ETargetType.NPCBase)
                 {
-                    Networking.Instance.RegiontargetInfo(this.m_NpcBase.Id, (NetworkReply result) =>
+                    PlayerExtensions.GetTargetInfo(DataManager.OwnPlayer, this.m_NpcBase.Id, this.CurrentBaseType, (RegiontargetInfoResult result) =>
                     {
                         if (Version.UseOldVersion)
                         {
@@ -151,7 +125,7 @@ namespace Frontend.View
                                         this.UI.OpenCombatInfoWindow(this.m_NpcBase.Id, Localization.TranslateFormat("XsFort", reply.OwnerPlayerName), this.m_NpcBase.Level, fBoostInfo, this.m_NpcBase.DefenseBoostMin, this.CurrentBaseType, false, 0, friendly);
                                         // The level is cast to short for the defender panel, so
                                         // levels beyond the short range would wrap.
-                                        Application.Instance.MainUI.UpdateDefender(Localization.TranslateFormat("XsFort", reply.OwnerPlayerName), reply.OwnerAllianceName, (short)this.m_NpcBase.Level, fBoostInfo, this.m_NpcBase.DefenseBoostMin);
+                                        Application.Instance.MainUI.UpdateDefender(Localization.TranslateFormat("XsFort", reply.OwnerPlayerName), reply.OwnerAllianceName, (short)this.m_NpcBase.Level, fBoostInfo, this.m_NpcBase.DefenseBoostMin, false, 0L);
                                     }
                                 }
                             }
@@ -186,7 +160,7 @@ namespace Frontend.View
                                     {
                                         bool friendly = PlayerExtensions.IsTargetConsideredFriendly(DataManager.OwnPlayer, this.m_NpcBase.OwnerAllianceId);
                                         this.UI.OpenCombatInfoWindow(this.m_NpcBase.Id, Localization.TranslateFormat("XsFort", reply.OwnerPlayerName), this.m_NpcBase.Level, fBoostInfo, this.m_NpcBase.DefenseBoostMin, this.CurrentBaseType, false, 0, friendly);
-                                        Application.Instance.MainUI.UpdateDefender(Localization.TranslateFormat("XsFort", reply.OwnerPlayerName), reply.OwnerAllianceName, (short)this.m_NpcBase.Level, fBoostInfo, this.m_NpcBase.DefenseBoostMin);
+                                        Application.Instance.MainUI.UpdateDefender(Localization.TranslateFormat("XsFort", reply.OwnerPlayerName), reply.OwnerAllianceName, (short)this.m_NpcBase.Level, fBoostInfo, this.m_NpcBase.DefenseBoostMin, false, 0L);
                                     }
                                 }
                             }

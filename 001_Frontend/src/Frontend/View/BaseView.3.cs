@@ -95,27 +95,20 @@ namespace Frontend.View
 
                                     // If the server has no data for the owner, the cached base is
                                     // stale and the view leaves for the region map.
-                                    if ( result.CommandResult == (int)GameStateServer.ECommandResult.CommandResult_DB_NoDataFound )
+                                    // (GetPlayersState hands null when the server has no data.)
+                                    if ( result == null )
                                     {
                                         //allow switching from invalid cache entry
                                         Application.Instance.SwitchToView ( EViewType.Region, null, null, null );
                                     }
                                     else
                                     {
-                                        if ( result.CommandResult != (int)GameStateServer.ECommandResult.CommandResult_Ok )
-                                        {
-                                            Data.LogManager.Log ( "QueryRegiontarget cancelled, retrying..." );
-                                            return;
-                                        }
-
                                         // If the owner now shares our alliance, the cached base is
-                                        // out of date, so the view switches to the region map and
-                                        // the base is set up again as an invalid base.
-                                        if ( result.Count > 0 && result[ 0 ].PlayerAllianceId == Data.DataManager.OwnPlayer.AllianceId )
+                                        // out of date, so the view switches to the region map.
+                                        if ( result.AllianceId == Data.DataManager.OwnPlayer.AllianceId )
                                         {
                                             // by the time we are here our alliance state finally has catched up but the building might already be alliance2, refresh then
                                             Application.Instance.SwitchToView ( EViewType.Region, null, null, null );
-                                            Frontend.View.Base.FlocController.SetupForInvalidBase ( SyraLin.Application.Instance.Client.DataBase, m_iCurrentBaseId );
                                             return;
                                         }
                                     }
@@ -215,10 +208,10 @@ namespace Frontend.View
                     {
                        return;
                     }
-                    else if ( targetinfo_result.targetDatas.Count < 1 )
+                    // A player base without an owner is gone from the region.
+                    else if ( CurrentBaseType == ETargetType.PlayerBase && targetinfo_result.OwnerPlayerId == 0 )
                     {
                         ClearBaseObjects();
-                        Application.Instance.ViewManager.UI.ClosePanels ();
                         Application.Instance.SwitchToView ( EViewType.Region );
                         return;
                     }
@@ -719,7 +712,7 @@ namespace Frontend.View
 
                         // NPC units are matched to building data by unit type. When no building
                         // matches, a plain VisBuilding is created.
-                        MDBuilding mdBuilding = MDMain.Instance.Buildings.FirstOrDefault(b => (EUnitTypeCombat)b.Unit == (EUnitTypeCombat) unit.MDUnitId);
+                        MDBuilding mdBuilding = MDMain.Instance.Buildings.FirstOrDefault(b => (int)b.Unit == unit.MDUnitId);
                         VisBuilding createdBuilding;
                         if (mdBuilding != null && mdBuilding.IsDefSpawner())
                         {

@@ -227,7 +227,7 @@ namespace Frontend.View {
 				// base has no buildings.
 				if (!IsOwnPlayerBase)
 				{
-					float max = GameBase.AllBuildings.Max(b => b.Coord.ToVector2().Length);
+					float max = GameBase.AllBuildings.Max(b => { IntVector2 c = new IntVector2(b.Coord); return new Vector2(c.X, c.Y).Length(); });
 					centerjump.Z = -max * GridResolution.Z;
 				}
 			
@@ -246,7 +246,7 @@ namespace Frontend.View {
 				{
 					// Same rule as for player bases, measured over stationary defence units; an
 					// NPC base with none makes Max throw.
-					float max = m_NpcBase.AllStationaryDefenseUnits.Max(b => b.Coord.ToVector2().Length);
+					float max = m_NpcBase.AllStationaryDefenseUnits.Max(b => { IntVector2 c = new IntVector2(b.Position); return new Vector2(c.X, c.Y).Length(); });
 					centerjump.Z = -max * GridResolution.Z;
 				}
 			
@@ -336,11 +336,11 @@ namespace Frontend.View {
 				// Normal terrain.
 				if (building.PlacementNeedsResourceField())
 				{
-					if (m_BaseTerrain.GetTerrainType(_Coord + buildingCoord) != BaseTerrain.ETerrainType.Normal && building.GetResourceProductionType() == EResourceType.None)
+					if (m_BaseTerrain.GetTerrainType(_Coord + buildingCoord) != BaseTerrain.ETerrainType.Flat && building.GetResourceProductionType() == EResourceType.None)
 					{
 						return false;
 					}
-					if (m_BaseTerrain.GetTerrainType(_Coord + buildingCoord) == BaseTerrain.ETerrainType.Normal && building.GetResourceProductionType() != EResourceType.None)
+					if (m_BaseTerrain.GetTerrainType(_Coord + buildingCoord) == BaseTerrain.ETerrainType.Flat && building.GetResourceProductionType() != EResourceType.None)
 					{
 						return false;
 					}
@@ -349,7 +349,7 @@ namespace Frontend.View {
 						return false;
 					}
 				}
-				else if (m_BaseTerrain.GetTerrainType(_Coord + buildingCoord) != BaseTerrain.ETerrainType.Normal)
+				else if (m_BaseTerrain.GetTerrainType(_Coord + buildingCoord) != BaseTerrain.ETerrainType.Flat)
 				{
 					return false;
 				}
@@ -386,7 +386,7 @@ namespace Frontend.View {
 			{
 				foreach (IntVector2 coord in buildingCoord.Value)
 				{
-					building = m_Base.AllBuildings.FirstOrDefault(b => b.Coord == _coord + coord);
+					building = m_Base.AllBuildings.FirstOrDefault(b => b.Coord == (_coord + coord).ToInt());
 					if (building != null)
 					{
 						MDBuilding mdBuilding = MDMain.Instance.Buildings.GetById(building.MDBuildingId);
@@ -491,7 +491,7 @@ namespace Frontend.View {
 					{
 						// A candidate is rejected if any shape cell is occupied, not Normal, or
 						// past the terrain width or height.
-						if (BuildingGetAtCoord(coord + c) != null || m_BaseTerrain.GetTerrainType(coord + c) != BaseTerrain.ETerrainType.Normal
+						if (BuildingGetAtCoord(coord + c) != null || m_BaseTerrain.GetTerrainType(coord + c) != BaseTerrain.ETerrainType.Flat
 							|| (coord + c).Y >= m_BaseTerrain.Height || (coord + c).X >= m_BaseTerrain.Width)
 						{
 							pushedBack = true;

@@ -46,12 +46,12 @@ namespace Frontend.View
                 return;
             }
 
-            long sparklingDuration = MDMain.Instance.Base.UnitEffects.GetByKey(EBuildingShape.Square_1x1).LevelUpgradeFinished;
+            string sparklingDuration = MDMain.Instance.Base.UnitEffects.GetByKey(EBuildingShape.Square_1x1).LevelUpgradeFinished;
 
             // Only upgrades in the SingleLevelFinished state are handled. Each one is looked up
             // both as a unit and as a tactical weapon, and either match clears its sparkling state
             // and plays the effect once for that upgrade.
-            foreach (var upgrade in player.AllUpgradeLevels.Where((x) => { return x.UpgradeState == EUpgradeState.SingleLevelFinished; }))
+            foreach (var upgrade in player.AllUpgradeLevels.Where((x) => { return x.SparklingNew && x.ResearchStartStep == 0; }))
             {
                 // The id is narrowed to short before the enum cast, so the enum key is built from
                 // the low 16 bits of the unit id.
@@ -359,13 +359,13 @@ namespace Frontend.View
             long lootSteel;
             if (m_NpcLootData != null)
             {
-                m_NpcLootData.TryGetValue(GameStaticData.EResourceType.Steel, out lootSteel);
+                m_NpcLootData.TryGetValue(GameStaticData.EResourceType.GrindResource, out lootSteel);
                 customList.Add("steel");
                 customList.Add(lootSteel.ToString());
-                m_NpcLootData.TryGetValue(GameStaticData.EResourceType.Fuel, out lootSteel);
+                m_NpcLootData.TryGetValue(GameStaticData.EResourceType.SpeedupResource, out lootSteel);
                 customList.Add("fuel");
                 customList.Add(lootSteel.ToString());
-                m_NpcLootData.TryGetValue(GameStaticData.EResourceType.Power, out lootSteel);
+                m_NpcLootData.TryGetValue(GameStaticData.EResourceType.ProgressResource, out lootSteel);
                 customList.Add("power");
                 customList.Add(lootSteel.ToString());
             }
@@ -540,7 +540,7 @@ namespace Frontend.View
                     switch (condition.CampType)
                     {
                         case EAvmRegionObjectType.CampProgress:
-                            m_NpcLootData.TryGetValue(GameStaticData.EResourceType.Power, out power);
+                            m_NpcLootData.TryGetValue(GameStaticData.EResourceType.ProgressResource, out power);
                             break;
                     }
 

@@ -136,7 +136,7 @@ namespace Frontend.View
                                                         {
                                                             short nextLevel = 0;
                                                             short curLevel = 0;
-                                                            if (CurrentBase.GetUnitNextResearchableLevel((short)mdUnit.Id, out nextLevel, out curLevel) == EAccessResult.Ok)
+                                                            if (CurrentBase.GetUnitNextResearchableLevel((short)mdUnit.Id, out nextLevel, out curLevel) == EUnitLevelUpStatus.Ok)
                                                             {
                                                                 // researchLevel only moves to nextLevel when
                                                                 // nextLevel does not pass the target. If the next
@@ -167,7 +167,7 @@ namespace Frontend.View
                                                         // Works like the unit search but without the
                                                         // upgradable or buildable filter: every tactical
                                                         // weapon is tried in order.
-                                                        if (CurrentBase.GetTacticalWeaponNextResearchableLevel((int)mdTacticalWeapon.Id, out nextLevel, out curLevel) == EAccessResult.Ok)
+                                                        if (CurrentBase.GetTacticalWeaponNextResearchableLevel((int)mdTacticalWeapon.Id, out nextLevel, out curLevel) == EUnitLevelUpStatus.Ok)
                                                         {
                                                             if (_condition.TargetLevel <= 0 || nextLevel <= _condition.TargetLevel)
                                                             {
@@ -266,7 +266,7 @@ namespace Frontend.View
                             MDBuildingEffectPaths buildingEffectPath = MDMain.Instance.Base.BuildingEffects.GetByKey(EBuildingShape.Square_1x1);
                             // ToList copies the placed resources before filtering, so the loop
                             // does not run over the live collection.
-                            foreach (var resourceAmount in m_dPlacedRessources.ToList().Where(kvp => kvp.Value.ResourceType == EResourceType.Meltdown))
+                            foreach (var resourceAmount in m_dPlacedRessources.ToList().Where(kvp => kvp.Value.ResourceType == EResourceType.GrindResource))
                             {
                                 dDesiredHighlightsPerWorldPosition.Add(resourceAmount.Value.PositionWorld, new CachedAvmHighlight()
                                                                                                                  {
@@ -281,7 +281,7 @@ namespace Frontend.View
                     case MDGuidedAchievementHighlightWorldElement.EWorldElement.ResourceFieldProgress:
                         {
                             MDBuildingEffectPaths buildingEffectPath = MDMain.Instance.Base.BuildingEffects.GetByKey(EBuildingShape.Square_1x1);
-                            foreach (var resourceAmount in m_dPlacedRessources.ToList().Where(kvp => kvp.Value.ResourceType == EResourceType.Progress))
+                            foreach (var resourceAmount in m_dPlacedRessources.ToList().Where(kvp => kvp.Value.ResourceType == EResourceType.ProgressResource))
                             {
                                 dDesiredHighlightsPerWorldPosition.Add(resourceAmount.Value.PositionWorld, new CachedAvmHighlight()
                                                                                                                  {
@@ -296,7 +296,7 @@ namespace Frontend.View
                     case MDGuidedAchievementHighlightWorldElement.EWorldElement.ResourceFieldSpeedup:
                         {
                             MDBuildingEffectPaths buildingEffectPath = MDMain.Instance.Base.BuildingEffects.GetByKey(EBuildingShape.Square_1x1);
-                            foreach (var resourceAmount in m_dPlacedRessources.ToList().Where(kvp => kvp.Value.ResourceType == EResourceType.Diamond))
+                            foreach (var resourceAmount in m_dPlacedRessources.ToList().Where(kvp => kvp.Value.ResourceType == EResourceType.SpeedupResource))
                             {
                                 dDesiredHighlightsPerWorldPosition.Add(resourceAmount.Value.PositionWorld, new CachedAvmHighlight()
                                                                                                                  {
@@ -674,7 +674,7 @@ namespace Frontend.View
             }
 
             IntVector2 gridPosition = ConvertToGridPosition(_positionWorld);
-            EBaseEffectSortOrder sortOrder = (_eWEHighlightType == MDGuidedAchievementHighlightWorldElement.EWorldElementHighlightType.MoveBuilding) ? EBaseEffectSortOrder.GuideGhost : EBaseEffectSortOrder.GuideHighlight;            
+            EBaseEffectSortOrder sortOrder = (_eWEHighlightType == MDGuidedAchievementHighlightWorldElement.EWorldElementHighlightType.MoveBuilding) ? EBaseEffectSortOrder.EffectSet : EBaseEffectSortOrder.AchievementMarker;            
 
             // The grid Y is negated before the sort order is computed. MoveBuilding highlights
             // sort as ghosts and all other types as highlights.

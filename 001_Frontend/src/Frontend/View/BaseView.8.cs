@@ -408,7 +408,7 @@ namespace Frontend.View
             if (_eUnitCategory == EUnitCategory.Structure)
             {
                 // Terrain objects built as buildings count as structures too.
-                result.AddRange(from q in m_dPlacedTerrainObjects.Values where q.BuildCategory == EBuildCategory.Building select q);
+                result.AddRange(from q in m_dPlacedTerrainObjects.Values where q.Type == EEntityType.Mud || q.Type == EEntityType.ThornHedge select q);
             }
 
             return result;
@@ -550,25 +550,7 @@ namespace Frontend.View
                                                                                                                                             ETargetType
                                                                                                                                                 .PlayerBase),
                                                                                                                     null,
-                                                                                                                    () =>
-                                                                                                                    Data
-                                                                                                                        .DataManager
-                                                                                                                        .SetSelectedBaseState(
-                                                                                                                                              m_Base
-                                                                                                                                                  ?.Id
-                                                                                                                                                  ??
-                                                                                                                                                  0,
-                                                                                                                                              GameStaticData
-                                                                                                                                                  .EBaseState
-                                                                                                                                                  .RevengeAttack,
-                                                                                                                                              BaseRevengeStateMessage
-                                                                                                                                                  .EBaseRevengeReason
-                                                                                                                                                  .UnderAttack,
-                                                                                                                                              ECombatMode
-                                                                                                                                                  .QuickAttack,
-                                                                                                                                              GameStaticData
-                                                                                                                                                  .EWorldMapSelectionType
-                                                                                                                                                  .None)));
+                                                                                                                    null));
                     isUnderAttack = true;
                 }
             }
@@ -622,9 +604,7 @@ namespace Frontend.View
                     m_DefenseResearchBuilding =
                         m_PlacedBuildings.FirstOrDefault(
                                                          q =>
-                                                         q.BuildingUnitData.UnitId ==
-                                                         GameState.DataExtensions.MDevent.BUILDING_RESEARCH_LEVEL_UPGRADE_DEFENSE +
-                                                         GameStaticData.DataExtensions.MDUnit.ID_PREFACTS_BUILDING);
+                                                         q.BuildingObject != null && q.BuildingObject.IsDefenseResearch());
                 else if (m_DefenseResearchBuilding.IsDisposed) m_DefenseResearchBuilding = null;
                 return m_DefenseResearchBuilding;
             }
@@ -638,9 +618,7 @@ namespace Frontend.View
                     m_OffenseResearchBuilding =
                         m_PlacedBuildings.FirstOrDefault(
                                                          q =>
-                                                         q.BuildingUnitData.UnitId ==
-                                                         GameState.DataExtensions.MDevent.BUILDING_RESEARCH_LEVEL_UPGRADE_OFFENSE +
-                                                         GameStaticData.DataExtensions.MDUnit.ID_PREFACTS_BUILDING);
+                                                         q.BuildingObject != null && q.BuildingObject.IsOffenseResearch());
                 else if (m_OffenseResearchBuilding.IsDisposed) m_OffenseResearchBuilding = null;
                 return m_OffenseResearchBuilding;
             }
@@ -667,8 +645,7 @@ namespace Frontend.View
                     m_NuclearPowerPlant =
                         m_PlacedBuildings.FirstOrDefault(
                                                          q =>
-                                                         q.BuildingUnitData.UnitId ==
-                                                         GameState.DataExtensions.MDevent.NUCLEAR_POWER_PLANT + GameStaticData.DataExtensions.MDUnit.ID_PREFACTS_BUILDING);
+                                                         q.BuildingObject != null && q.BuildingObject.IsNuclearPowerPlant());
                 else if (m_NuclearPowerPlant.IsDisposed) m_NuclearPowerPlant = null;
                 return m_NuclearPowerPlant;
             }

@@ -103,13 +103,27 @@ namespace Frontend.View
                     // The old tracker is disabled before the new data is requested.
                     m_BaseTracker.Disable(false);
                 }
-                Frontend.Data.DataManager.GameStateCommand(delegate(CommandAccess access)
+                // As in ActivatePlayerBase: the server ensures the base's unit data, then a
+                // tracker calls OnBaseDataLoaded whenever the base becomes active.
+                Frontend.Data.DataManager.GameStateCommand((ss) =>
                 {
-                    LoadResetData();
-                    LoadBaseDataNetwork(access, RegionFilter.EType.InRelation);
-                }, delegate
+                    m_CommandBaseEnsureUnitData = Frontend.Data.DataManager.GameStateChannel.BeginBaseEnsureUnitData(CurrentBaseId, 1, ss);
+                }, (ss) =>
                 {
-                    OnBaseDataLoaded();
+                    SimulationShared.ESimulationErrorCode eErrorCode = (SimulationShared.ESimulationErrorCode)Frontend.Data.DataManager.GameStateChannel.EndBaseEnsureUnitData(ss);
+                    if (eErrorCode == SimulationShared.ESimulationErrorCode.Success)
+                    {
+                        m_BaseTracker = GameState.Tracker.CreateBasesTracker(CurrentBaseId, (bool active) =>
+                        {
+                            if (active)
+                                OnBaseDataLoaded();
+                        }, false);
+                    }
+                    else
+                    {
+                        Application.Instance.SwitchToView(EViewType.Region);
+                    }
+                    m_CommandBaseEnsureUnitData = null;
                 });
                 return;
             }
@@ -151,7 +165,7 @@ namespace Frontend.View
                     // only for a foreign base, not for the own main base.
                     if (Frontend.Data.DataManager.OwnPlayer.MainBase != m_Base.Id)
                     {
-                        Application.Instance.Messenger.AddRecentInteraction(m_Base.PlayerId, Frontend.Messenger.Shared.EInteractionType.HasScoutedPlayer);
+                        Application.Instance.Messenger.AddRecentInteraction(m_Base.PlayerId, global::Messenger.Shared.EInteractionType.HasScoutedPlayer);
                         // The owning player is searched for in the locally known players first. If
                         // none is found, the player state is requested from the server and the
                         // view waits for that callback.
@@ -278,48 +292,40 @@ namespace Frontend.View
                 }
                 m_CommandGetTargetInfo = Frontend.DataExtensions.PlayerExtensions.GetTargetInfo(Frontend.Data.DataManager.OwnPlayer, m_iCurrentBaseId, CurrentBaseType, delegate(RegiontargetInfoResult results)
                 {
-                    if (results != null)
+                    if (results != null && results.CommandResult == 0)
                     {
-                        long id = results.RegionTargetInfo.Id;
-                        SimulationShared.Combat.CombatSetup.ETargetType type = results.RegionTargetInfo.Type;
                         // The server's target info replaces the warning value set from cached
                         // data. For a player base, it stays zero after this reset.
                         m_iShowUIDefBoostWarningValueOnBaseCreated = 0;
-                        if (type == SimulationShared.Combat.CombatSetup.ETargetType.PlayerBase)
+                        if (CurrentBaseType == SimulationShared.Combat.CombatSetup.ETargetType.PlayerBase)
                         {
-                            IPlayer player2 = results.RegionTargetInfo.Player;
-                            if (player2 != null)
+                            if (results.OwnerPlayerId > 0)
                             {
-                                UI.CombatInfoWindowUpdateDefensiveData(player2.Name);
-                                UI.CombatInfoWindowUpdateDefender(player2.AllianceId);
-                                m_iPlayerAllianceId = player2.AllianceId;
+                                Application.Instance.MainUI.UpdateDefender(results.OwnerPlayerName, results.OwnerAllianceName, results.OwnerLevel, results.DefenseBoostCurrentPercent, results.DefenseBoostMinPercent, results.IsProtected, results.ProtectionEndStep);
+                                m_iPlayerAllianceId = results.OwnerAllianceId;
                             }
                         }
-                        else
+                        else if (m_NpcBase != null)
                         {
-                            Frontend.DataExtensions.NpcBaseExtensions.GetTranslatedDisplayName(new NpcBase(Frontend.Data.DataManager.WorldManager, GameStateStaticData.Instance, results.RegionTargetInfo.Base as JSONStructs.NPCBase));
-                            UI.CombatInfoWindowUpdateDefender(m_NpcBase.OwnerAllianceId);
-                            // A DefenseBoostStep of 0 means no boost is active, so zeros are
-                            // shown. Otherwise the boost is the base value plus the delta times a
-                            // seeded factor for the steps elapsed, capped from above. For example,
-                            // a base of 10, a delta of 5 and a factor of 0.4 give 12.
+                            // A DefenseBoostStep of 0 means no boost is active. Otherwise the
+                            // boost grows from its base value by the delta per step elapsed,
+                            // capped from above and never below the minimum.
+                            double num = 0.0;
                             if (m_NpcBase.DefenseBoostStep != 0)
                             {
-                                double numberBasedOnSeed = GameLogicCommon.GameMechanics.GetNumberBasedOnSeed(m_NpcBase.Seed, Frontend.Data.DataManager.GetCurrentServerStep() - m_NpcBase.DefenseBoostStep, true);
-                                double num = m_NpcBase.DefenseBoostBase + m_NpcBase.DefenseBoostDelta * numberBasedOnSeed;
-                                num = Math.Min(7.205759403792794E+16, num);
-                                UI.CombatInfoWindowUpdateDefensiveData(num, m_NpcBase.DefenseBoostMin, false, 0L);
+                                num = new ResourceInfoCapped(m_NpcBase.DefenseBoostStep, m_NpcBase.DefenseBoostBase, m_NpcBase.DefenseBoostDelta, 72057594037927936.0, m_NpcBase.DefenseBoostMin).GetValue(Frontend.Data.DataManager.GetCurrentServerStep());
                                 m_iShowUIDefBoostWarningValueOnBaseCreated = (int)Math.Round(num);
                             }
-                            else
+                            double minBoost = m_NpcBase.DefenseBoostStep != 0 ? m_NpcBase.DefenseBoostMin : 0.0;
+                            Magma.NUI.NuiManager.Instance.SendUpdate(delegate(Magma.NUI.Proxy.ProxyFactory factory)
                             {
-                                UI.CombatInfoWindowUpdateDefensiveData(0.0, 0L, false, 0L);
-                            }
+                                UI.CombatInfoWindowUpdateDefender(factory, num, minBoost, false, 0L);
+                            });
                         }
                     }
                     // This flag is set even when the results are null, so the loading check is not
                     // left waiting on the info window.
-                    m_bInfoWindowUpToDate = true;
+                    m_CommandGetTargetInfo = null;
                     CheckViewLoadingFinished();
                 });
                 // Level-up bars and resource collect icons belong to the own base only, so they

@@ -24,6 +24,13 @@ namespace Frontend.UI.Util
         private List<GameState.IPlayerMission> m_aDailyMissions;
         private DateTime m_CheckDate = new DateTime();
 
+        public AchievementButton(string _sName)
+        {
+            m_Name = _sName;
+            m_aAchievements = new List<GameState.IPlayerAchievement>();
+            m_aDailyMissions = new List<GameState.IPlayerMission>();
+        }
+
         #region Properties
 
         public string Name

@@ -134,7 +134,7 @@ namespace Frontend.UI.Windows
                             // and falls to the default case, so no relation warning is added.
                             byte relation = 0;
 
-                            foreach (IAllianceRelation rel in _allianceOfViewingPlayer.AllRelations)
+                            foreach (GameState.IAllianceRelation rel in _allianceOfViewingPlayer.AllRelations)
                             {
                                 if (rel.OtherAllianceId == _iTargetAllianceId)
                                 {

@@ -380,7 +380,7 @@ namespace Frontend.UI.Windows
                         if (m_bCheatItemCamp)
                         {
                             m_bCheatItemCamp = false;
-                            UI.OpenMessageConfirmationWindow("Confirm?", "Do you want to cheat the Item camp level " + m_sSelectedLevel +  with item " + item.DisplayName + "?", _proceed =>
+                            UI.OpenMessageConfirmationWindow("Confirm?", "Do you want to cheat the Item camp level " + m_sSelectedLevel + " with item " + item.DisplayName + "?", _proceed =>
                             {
                                 if (_proceed)
                                 {
@@ -436,7 +436,7 @@ namespace Frontend.UI.Windows
                     if (m_bCheatBossCamp)
                     {
                         m_bCheatBossCamp = false;
-                        UI.OpenMessageConfirmationWindow("Confirm?", "Do you want to cheat the Boss camp level " + m_sSelectedLevel +  with item " + lootItem.DisplayName + "?", _proceed =>
+                        UI.OpenMessageConfirmationWindow("Confirm?", "Do you want to cheat the Boss camp level " + m_sSelectedLevel + " with item " + lootItem.DisplayName + "?", _proceed =>
                         {
                             if (_proceed)
                             {

@@ -67,7 +67,7 @@ namespace Frontend.UI.Windows
                     {
                         // The item id is narrowed to short; ids above short.MaxValue wrap to a
                         // different value.
-                        Application.Instance.MainUI.OpenBossUnlockWindow((short)GameStaticData.MDMain.Instance.Items.GetByIndex(m_iItemPreviewId).Id);
+                        Application.Instance.MainUI.OpenBossUnlockWindow((short)GameStaticData.MDMain.Instance.Items.GetByIndex(m_iItemPreviewId).Id, null, true);
                         Close(true);
                     } break;
             }

@@ -541,7 +541,7 @@ namespace Frontend.UI.Windows
             GameStaticData.EResourceType eSelectedResourceType = EResourceType.None;
 
             if (app.CurrentViewType == EViewType.Base && app.BaseView.SelectedEntity != null &&
-                app.BaseView.SelectedEntity.Type == EVisEntityType.Building)
+                app.BaseView.SelectedEntity.Type == EEntityType.Building)
             {
                 var selectedBuilding = app.BaseView.SelectedEntity as VisBuilding;
                 // The selected visual entity is matched by Id against the own player's main base.
@@ -605,7 +605,7 @@ namespace Frontend.UI.Windows
                     btn.Tag = phase.Id.ToString();
                     // The phase the player is currently on is disabled, so only other phases can
                     // be chosen.
-                    btn.Enabled = Data.DataManager.OwnPlayer.FTUEProgress != phase.Id;
+                    btn.Enabled = (EFTUEProgress)Data.DataManager.OwnPlayer.FTUEProgress != phase.Id;
                     iIndex++;
                 }
             });

@@ -767,7 +767,7 @@ namespace Frontend.UI.Windows
 					// the UI update, so both runs must see the same static data for the row count
 					// to match the rows filled.
 					IEnumerable<MDTacticalWeapon> mdTws = from p in GameStaticData.MDMain.Instance.TacticalWeapons.Values
-					orderby p.Visuals.DisplayName
+					orderby p.Visuals.DisplayNameLocaTag
 					select p;
 					NuiManager.Instance.SendUpdate(delegate(ProxyFactory factory)
 					{
@@ -781,7 +781,7 @@ namespace Frontend.UI.Windows
 							ButtonProxy item2 = virtualListBoxProxy.GetItem<ButtonProxy>(num, "button");
 							// The "tw:" prefix marks tactical-weapon rows, and "u:" below marks
 							// unit rows.
-							item2.Tag = "tw:" + current.TypeTag;
+							item2.Tag = "tw:" + current.IdString;
 							num++;
 						}
 					});
@@ -802,7 +802,7 @@ namespace Frontend.UI.Windows
 						LabelProxy item = virtualListBoxProxy.GetItem<LabelProxy>(num, "lblText");
 						item.Text = Localization.DynamicTranslate(current.Visuals.DisplayName);
 						ButtonProxy item2 = virtualListBoxProxy.GetItem<ButtonProxy>(num, "button");
-						item2.Tag = "u:" + current.TypeTag;
+						item2.Tag = "u:" + current.IdString;
 						num++;
 					}
 				});

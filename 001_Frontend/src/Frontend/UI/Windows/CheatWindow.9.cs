@@ -163,14 +163,14 @@ namespace Frontend.UI.Windows
 
         private void UpdateStoryEventInfo()
         {
-            DataManager.GameStateChannel.BeginStoryEventLocaDescriptionTitleGet((a) =>
+            DataManager.GameStateChannel.BeginStoryEventLocaDescriptionTitleGet(new int[] { m_iSelectedStoryID }, (a) =>
             {
                 DataManager.GameStateChannel.EndStoryEventLocaDescriptionTitleGet(a);
             });
 
             // The title is read straight from the current story event when this method runs; it
             // does not wait for the request started above to finish.
-            var txt = Localization.Instance.GetTranslation(SimulationGameLogic.ControlPoints.StoryManager.Instance.CurrEvent.LocaDescriptionTitle);
+            var txt = Application.Instance.StoryEventManager.ActiveStoryEvent != null ? Application.Instance.StoryEventManager.ActiveStoryEvent.LocalizedEventHeadline : "<none>";
             NuiManager.Instance.SendUpdate(_factory =>
             {
                 var proxyLabel2 = _factory.Create<LabelProxy>(Name + ".lblStoryInfo@");
@@ -220,7 +220,7 @@ namespace Frontend.UI.Windows
         {
             // The zoom is rounded to two decimals for display, for example 1.2345 becomes 1.23,
             // and is read before the update is queued.
-            float zoomFactor = (float)Math.Round(Application.Instance.CurrentView.Camera.DebugCamaraZoomFactor,2);
+            float zoomFactor = (float)Math.Round(((Frontend.View.Camera.VisCamera)Application.Instance.CurrentView.Camera).ZoomFactor,2);
             NuiManager.Instance.SendUpdate(delegate (ProxyFactory _factory)
             {
                 var swtCameraMove = _factory.Create<SwitchProxy>(Name + "@tbCameraMoveFreeMode");
@@ -258,7 +258,7 @@ namespace Frontend.UI.Windows
         {
             // The flags are read once, before the update is queued, so every switch shows that
             // same snapshot.
-            SimulationShared.ECheatFlag playerCheatFlags = Application.Instance.MainUI.CurrentPlayerObject.CurrentPlayerStats.CheatFlags;
+            SimulationShared.ECheatFlag playerCheatFlags = (SimulationShared.ECheatFlag)DataManager.OwnPlayer.CheatFlags;
             NuiManager.Instance.SendUpdate(delegate (ProxyFactory _factory)
             {
                 var txtFx = _factory.Create<TextBoxProxy>(Name + ".txtScalePointFactor@");

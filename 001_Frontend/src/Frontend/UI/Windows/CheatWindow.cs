@@ -51,6 +51,10 @@ namespace Frontend.UI.Windows
 
         // Misc
         protected string m_sSelectedLevel = "0";
+        /// <summary>
+        /// Server delay typed into the panel, kept as entered.
+        /// </summary>
+        private uint m_ServerDelay = 0;
 
         // Progress
         protected string m_sSelectedAmount = string.Empty;
@@ -292,26 +296,9 @@ namespace Frontend.UI.Windows
         {
             NuiManager.Instance.SendUpdate(_factory =>
             {
-                EUiSkinType skinType = EUiSkinType.Vegas;
-                // The default is Vegas. Hunters map to the Junkers skin and Enclave to the Enclave
-                // skin; any other faction is logged and keeps Vegas.
-                switch (UserStandingDataManager.FactionType)
-                {
-                    case FactionType.Hunters:
-                        skinType = EUiSkinType.Junkers;
-                        break;
-
-                    case FactionType.Enclave:
-                        skinType = EUiSkinType.Enclave;
-                        break;
-                    default:
-                        Logger.Warning("WindowCheats.Init Player factionType {0}  equals none", UserStandingDataManager.FactionType);
-                        break;
-                }
-
-                // Index 0 means the faction's own skin is active, and index 1 means a different
-                // skin is in use.
-                _factory.Create<SwitchProxy>(Name + ".switcheUISkins@").CurrentIndex = Application.UI.SelectedSkin == skinType ? 0 : 1;
+                // The game state knows no factions and the UI has one skin, so the faction's own
+                // skin is always the active one: index 0.
+                _factory.Create<SwitchProxy>(Name + ".switcheUISkins@").CurrentIndex = 0;
             });
         }
 
@@ -368,19 +355,15 @@ namespace Frontend.UI.Windows
 
             NuiManager.Instance.SendUpdate(_factory =>
             {
-                _factory.Create<GroupProxy>(Name + ".grpTabEvents@isVisible").Value = m_CurrentTab == ETab.Events;
-                _factory.Create<GroupProxy>(Name + ".grpTabCamera@isVisible").Value = m_CurrentTab == ETab.Camera;
-                _factory.Create<GroupProxy>(Name + ".grpTabResources@isVisible").Value = m_CurrentTab == ETab.Resources;
-                _factory.Create<GroupProxy>(Name + ".grpTabSceneData@isVisible").Value = m_CurrentTab == ETab.SceneData;
-                _factory.Create<GroupProxy>(Name + ".grpTabMisc@isVisible").Value = m_CurrentTab == ETab.Misc;
-                _factory.Create<GroupProxy>(Name + ".grpTabProgress@isVisible").Value = m_CurrentTab == ETab.Progress;
-                _factory.Create<GroupProxy>(Name + ".grpTabInfo@isVisible").Value = m_CurrentTab == ETab.Info;
-                _factory.Create<GroupProxy>(Name + ".grpTabMovie@isVisible").Value = m_CurrentTab == ETab.Movie;
-                _factory.Create<GroupProxy>(Name + ".grpTabFlags@isVisible").Value = m_CurrentTab == ETab.Flags;
+                // The content switch shows the group named "grpTab" + the ETab member name.
+                _factory.Create<SwitchProxy>(Name + ".grpContent.swtTabContent@").SetCurrentIndexByChildName("grpTab" + m_CurrentTab);
 
                 // The button key is built from the enum name, so each button must be named
-                // "btnTab" + the ETab member name.
-                _factory.Buttons["btnTab" + m_CurrentTab].Highlighted = true;
+                // "btnTab" + the ETab member name. The open tab's button is disabled.
+                foreach (ETab tab in Enum.GetValues(typeof(ETab)))
+                {
+                    _factory.Create<ButtonProxy>(Name + "@btnTab" + tab).Enabled = tab != m_CurrentTab;
+                }
             });
 
             // UpdateTab runs after the visibility update so the newly shown group gets its values
@@ -660,7 +643,7 @@ namespace Frontend.UI.Windows
             {
                 // The upgrade list depends on the chosen type, so nothing opens until a type has
                 // been picked.
-                if (m_eSelectedUpgradeType != EUpgradeType.Undefined)
+                if (m_eSelectedUpgradeType != EUpgradeType.None)
                 {
                     ShowUpgradeChoice();
                 }
@@ -669,7 +652,7 @@ namespace Frontend.UI.Windows
             {
                 // Both an upgrade type and an upgrade must be chosen first. Both selections start
                 // out unset (Undefined and -1).
-                if (m_eSelectedUpgradeType != EUpgradeType.Undefined && m_iSelectedUpgrade > 0)
+                if (m_eSelectedUpgradeType != EUpgradeType.None && m_iSelectedUpgrade > 0)
                 {
                     SendCheatCommand(string.Format("Cheat setspecificupgradelevel {0} {1} {2}", (int)m_eSelectedUpgradeType, m_iSelectedUpgrade, m_CheatParameter));
                 }
@@ -735,24 +718,15 @@ namespace Frontend.UI.Windows
                     }
                 }
 
-                // Each slot is indexed by casting an EResourceType to int. The slot order must
-                // match the order of the seven AddResources arguments below.
-                int[] resourceValueArray = new int[]
-                {
-                    0, // EResourceType.CoolantResource
-                    0, // EResourceType.GrindResource
-                    0, // EResourceType.ProgressResource
-                    0, // EResourceType.SpeedupResource
-                    0, // EResourceType.RealCurrencyResource
-                    0, // EResourceType.CommandPointResource
-                    0  // EResourceType.SupportPointResource
-                };
+                // Each slot is indexed by casting an EResourceType to int, one slot per value. The
+                // seven AddResources arguments below pick their slots by name.
+                int[] resourceValueArray = new int[(int)EResourceType.XP + 1];
 
                 // Only the first matching flag is used, so a path that contains two keywords is
                 // resolved by this order. Coolant is checked before Grinding.
                 if (bCoolant)
                 {
-                    resourceValueArray[(int)EResourceType.CoolantResource] = iAmount;
+                    resourceValueArray[(int)EResourceType.Coolant] = iAmount;
                 }
                 else if (bGrinding)
                 {
@@ -777,15 +751,15 @@ namespace Frontend.UI.Windows
                         iAmount = (int)DataManager.User.Inventory.GetSpendablePremiumCurrency() * -1;
                     }
 
-                    resourceValueArray[(int)EResourceType.RealCurrencyResource] = iAmount;
+                    resourceValueArray[(int)EResourceType.Premium] = iAmount;
                 }
                 else if (bCommand)
                 {
-                    resourceValueArray[(int)EResourceType.CommandPointResource] = iAmount;
+                    resourceValueArray[(int)EResourceType.CommandPoints] = iAmount;
                 }
                 else if (bSupport)
                 {
-                    resourceValueArray[(int)EResourceType.SupportPointResource] = iAmount;
+                    resourceValueArray[(int)EResourceType.SupportPoints] = iAmount;
                 }
 
                 // Add building specific resource
@@ -808,7 +782,7 @@ namespace Frontend.UI.Windows
                     {
                         GameStaticData.EResourceType resourceType = spawnerBuilding.GetResourceProductionType();
 
-                        if (resourceType != GameStaticData.EResourceType.Undefined)
+                        if (resourceType != GameStaticData.EResourceType.None)
                         {
                             // bool.ToString gives "True" or "False", and that text is sent as the
                             // last command argument.
@@ -835,7 +809,7 @@ namespace Frontend.UI.Windows
                                 buildingId = spawnerBuilding.Id;
                                 command = string.Format(
                                     "Cheat BaseAddBuildingResource {0} {1} 0 0 0 {2}",
-                                    buildingId, resourceValueArray[(int)EResourceType.CoolantResource],
+                                    buildingId, resourceValueArray[(int)EResourceType.Coolant],
                                     sOverflow);
                             }
                             else if (bSpeedup && resourceType == GameStaticData.EResourceType.SpeedupResource)
@@ -859,13 +833,13 @@ namespace Frontend.UI.Windows
                 }
 
                 SendCheatCommand(string.Format("Cheat AddResources {0} {1} {2} {3} {4} {5} {6}",
-                    resourceValueArray[(int)EResourceType.CoolantResource],
+                    resourceValueArray[(int)EResourceType.Coolant],
                     resourceValueArray[(int)EResourceType.GrindResource],
                     resourceValueArray[(int)EResourceType.ProgressResource],
                     resourceValueArray[(int)EResourceType.SpeedupResource],
-                    resourceValueArray[(int)EResourceType.RealCurrencyResource],
-                    resourceValueArray[(int)EResourceType.CommandPointResource],
-                    resourceValueArray[(int)EResourceType.SupportPointResource]));
+                    resourceValueArray[(int)EResourceType.Premium],
+                    resourceValueArray[(int)EResourceType.CommandPoints],
+                    resourceValueArray[(int)EResourceType.SupportPoints]));
             }
         }
 

@@ -27,7 +27,7 @@ namespace Frontend.UI.Windows
 
         public static void PreloadElements (PreloadTracker _tracker)
         {
-            AddTemplate(_tracker, @"GUI/ConfirmationContextWindow.raw.nui", loadNode: false);
+            AddTemplate(_tracker, @"GUI/ConfirmationContextWindow.raw.nui");
         }
         
         /// <summary>

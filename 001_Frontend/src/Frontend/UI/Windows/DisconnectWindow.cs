@@ -22,7 +22,7 @@ namespace Frontend.UI.Windows
 
         public static void PreloadElements (SyraLin.Util.PreloadTracker _tracker)
         {
-            AddTemplate(_tracker, @"GUI/DisconnectWindow.raw.nui", loadNode: false);
+            AddTemplate(_tracker, @"GUI/DisconnectWindow.raw.nui");
         }
 
         public void Open ()

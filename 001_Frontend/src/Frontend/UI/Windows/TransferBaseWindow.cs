@@ -425,7 +425,7 @@ namespace Frontend.UI.Windows
                 // from a solo alliance.
                 foreach (IAllianceMember member in oldAlly.AllMembers)
                 {
-                  if (member.Role == GameStaticData.EAllianceRole.Leader)
+                  if ((GameStaticData.EAllianceRole)member.Role == GameStaticData.EAllianceRole.Leader)
                   {
                     iLeaderCount++;
 

@@ -285,17 +285,9 @@ namespace Frontend.View.Base
 
         public static int GetTotalAmountMax(EFTUEProgress _progress)
         {
-            var total = GetTotalAmountMax();
-
-            // Before the initial research step of the first-time flow, orbital slots are excluded
-            // from the total.
-            if (_progress < EFTUEProgress.FTUE_ConductResearch_Initial &&
-                m_dCurrentMaxSlotAmountByAspectType.ContainsKey(EAspectType.Orbital))
-            {
-                total -= m_dCurrentMaxSlotAmountByAspectType[EAspectType.Orbital];
-            }
-
-            return total;
+            // The first-time flow used to leave orbital slots out before its initial research
+            // step; the aspect table has no orbital slots, so the total is the same at every step.
+            return GetTotalAmountMax();
         }
 
         public static int GetTotalAmountMax(EBuildingType _eBuildingType)

@@ -233,7 +233,7 @@ namespace Frontend.UI.Windows.AccountLinking
 		{
 			Application app = Application.Instance;
 
-			if (_eError != AccountLinking.EError.Success)
+			if (_eError != AccountLinking.EError.None)
 			{
 				// Failures are shown through the intro view's UI, together with the error and the
 				// server's message.
@@ -378,8 +378,7 @@ namespace Frontend.UI.Windows.AccountLinking
 			NuiManager.Instance.SendUpdate((factory) =>
 			{
 				LabelProxy proxy = factory.Create<LabelProxy>(String.Format("{0}@lblCodeExpireTime", this.Name));
-				proxy.Text = Frontend.UI.Util.Time.FormatSeconds(iTimeRemainingSeconds, useSpaceAfterLetter: false,
-					showSeconds: false);
+				proxy.Text = Frontend.UI.Util.Time.FormatSeconds(iTimeRemainingSeconds);
 			});
 		}
 

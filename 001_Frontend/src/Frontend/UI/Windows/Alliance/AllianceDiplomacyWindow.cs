@@ -125,7 +125,7 @@ namespace Frontend.UI.Windows.Alliance
                 // A change is sent to the server and the window closes at once without a refresh;
                 // the result arrives later through OnSetAllianceDiplomacy.
                 if(m_iSelectedStatus != m_iInitialStatus) {
-                    m_iOtherAllianceId.SetAllianceDiplomacy(m_iSelectedStatus, OnSetAllianceDiplomacy);
+                    AllianceExtensions.SetAllianceDiplomacy(m_iOtherAllianceId, m_iSelectedStatus, OnSetAllianceDiplomacy);
                     Close();
                 } else {
                     Close(true);

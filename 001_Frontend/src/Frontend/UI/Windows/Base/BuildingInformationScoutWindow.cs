@@ -162,7 +162,7 @@ namespace Frontend.UI.Windows.Base
                                 {
                                     // FirstOrDefault yields null when no building lists this unit,
                                     // so the name is left unchanged in that case.
-                                    mdBuilding = MDMain.Instance.Buildings.FirstOrDefault(b => b.Unit == _building.UnitObject.MDUnitId);
+                                    mdBuilding = MDMain.Instance.Buildings.FirstOrDefault(b => (int)b.Unit == _building.UnitObject.MDUnitId);
                                     level = _building.UnitObject.UpgradeLevel;
                                 }
 
@@ -215,7 +215,7 @@ namespace Frontend.UI.Windows.Base
                                 }
                                 else
                                 {
-                                    mdBuilding = MDMain.Instance.Buildings.FirstOrDefault(b => b.Unit == _building.UnitObject.MDUnitId);
+                                    mdBuilding = MDMain.Instance.Buildings.FirstOrDefault(b => (int)b.Unit == _building.UnitObject.MDUnitId);
                                     level = _building.UnitObject.UpgradeLevel;
                                 }
 

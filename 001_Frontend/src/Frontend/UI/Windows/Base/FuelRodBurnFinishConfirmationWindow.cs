@@ -116,8 +116,8 @@ namespace Frontend.UI.Windows.Base
 
             //prepare premium currency costs
             IBuilding powerplant = currentBase.GetNuclearPowerPlantBuilding();
-            decimal dPremiumCostsFuelRod = MDMain.Instance.Exchange.GetCostFromFuelRodBurnExchangeRateForTime(EResourceType.Premium, powerplant.UpgradeLevel, iRemainingTime);
-            // The decimal cost is cut toward zero, so a cost of 12.7 becomes 12.
+            double dPremiumCostsFuelRod = MDMain.Instance.Exchange.GetCostFromFuelRodBurnExchangeRateForTime(EResourceType.Premium, powerplant.UpgradeLevel, iRemainingTime);
+            // The cost is cut toward zero, so a cost of 12.7 becomes 12.
             var iPremiumCostsFuelRod = (long)dPremiumCostsFuelRod;
             // Time cost is always 0 here, so the total is the fuel rod cost alone.
             long iPremiumCostsTime = iTimeLeftCosts;
@@ -184,7 +184,7 @@ namespace Frontend.UI.Windows.Base
 
             //prepare premium currency costs
             IBuilding powerplant = currentBase.GetNuclearPowerPlantBuilding();
-            decimal dPremiumCostsFuelRod = MDMain.Instance.Exchange.GetCostFromFuelRodBurnExchangeRateForTime(EResourceType.Premium, powerplant.UpgradeLevel, iRemainingTime);
+            double dPremiumCostsFuelRod = MDMain.Instance.Exchange.GetCostFromFuelRodBurnExchangeRateForTime(EResourceType.Premium, powerplant.UpgradeLevel, iRemainingTime);
             var iPremiumCostsFuelRod = (long)dPremiumCostsFuelRod;
 
             //fetch own balances

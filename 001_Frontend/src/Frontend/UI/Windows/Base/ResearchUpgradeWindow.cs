@@ -429,7 +429,7 @@ namespace Frontend.UI.Windows.Base
                     // only when the player has no stored level for this upgrade.
                     if (currentPlayer.HasUpgradeLevel(kvp.Key))
                     {
-                        short level = currentPlayer.GetUpgradeLevel(kvp.Key);
+                        int level = currentPlayer.GetUpgradeLevel(kvp.Key);
                         card.SetLevel((int)level, _factory);
                     }
                     else
@@ -488,7 +488,7 @@ namespace Frontend.UI.Windows.Base
                                 int iResearchDuration = 0;
                                 MDCollection<EResourceType, MDResourceAmount> costs = currentBase.GetUnitLevelUpCosts(iMDId, targetLevel, out iResearchDuration);
 
-                                if (DataManager.OwnPlayer.HasResourcesDetailed(costs) == EResourceCheckResult.Ok)
+                                if (DataManager.OwnPlayer.HasResourcesDetailed(costs) == EResourceCheckResult.HasResources)
                                 {
                                     researchList.Add(kvp.Key);
                                 }
@@ -1098,7 +1098,7 @@ namespace Frontend.UI.Windows.Base
                     if (card != null)
                     {
                         EUpgradeType upgradeType = card.CardType == UnitCardEntry.EUnitCardType.Unit ? EUpgradeType.UnitLevel : EUpgradeType.TacticalWeapon;
-                        UI.OpenUnitInformation(upgradeType, card.MDId, UnitInformationWindow.EInformationType.ResearchInformation);
+                        UI.OpenUnitInformation(upgradeType, card.MDId, UnitInformationWindow.EInformationType.UpgradeInfo);
                     }
                     break;
                 }

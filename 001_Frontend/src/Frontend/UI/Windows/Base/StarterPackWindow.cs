@@ -71,7 +71,7 @@ namespace Frontend.UI.Windows.Base
             // register window for back-button handling
 			BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this);
 
-            Open(isModal: false);
+            Open();
 
             EventHandlers[EventType.ControlClicked] = OnControlClicked;
 
@@ -88,7 +88,7 @@ namespace Frontend.UI.Windows.Base
 
         public void Close()
         {
-            Close(playAnimations: true);
+            Close();
 
 			// unregister window for back-button handling
 			BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);

@@ -214,7 +214,7 @@ namespace Frontend.UI.Windows.Base
         {
             if (_eventProperties.SourceName == Name)
             {
-                WindowSizeEventData data = _eventProperties.Data as WindowSizeEventData;
+                WindowSizeEventData data = (WindowSizeEventData)_eventProperties.Data;
                 // m_Rect is in screen coordinates. It stays at its default until the first size
                 // event arrives, so tooltips opened before that are offset from the origin
                 // instead.
@@ -434,7 +434,7 @@ namespace Frontend.UI.Windows.Base
 
                 int unitUpgradeLevelCurrent = player.GetUnitUpgradeLevel(mdUnit);
                 sUnitName = Localization.DynamicTranslate(mdUnit.Visuals.DisplayName);
-                meshInfo = mdUnit.GetMeshUI(unitUpgradeLevelCurrent, this.UI.View.AssetType, GameStaticData.EMeshState.Default);
+                meshInfo = mdUnit.GetMeshUI(unitUpgradeLevelCurrent, this.UI.View.AssetType, GameStaticData.EMeshState.Default, 0);
 
                 short unitNextResearchableLevel;
                 short researchTime;
@@ -449,7 +449,7 @@ namespace Frontend.UI.Windows.Base
                 long costGrindNextLevel = 0;
                 if (costGrind != null)
                 {
-                    costGrindNextLevel = costGrind.Amount;
+                    costGrindNextLevel = (long)costGrind.Amount;
                 }
 
                 if (!bUnitHasReachedMaxLevel)
@@ -458,7 +458,7 @@ namespace Frontend.UI.Windows.Base
                     costGrind = upgradeCosts.GetByKey(GameStaticData.EResourceType.GrindResource);
                     if (costGrind != null)
                     {
-                        costGrindNextLevel = costGrind.Amount;
+                        costGrindNextLevel = (long)costGrind.Amount;
                     }
                 }
 
@@ -1312,7 +1312,7 @@ namespace Frontend.UI.Windows.Base
 
                 int unitUpgradeLevelCurrent = player.GetUnitUpgradeLevel(mdUnit);
                 sUnitName = Localization.DynamicTranslate(mdUnit.Visuals.DisplayName);
-                meshInfo = mdUnit.GetMeshUI(unitUpgradeLevelCurrent, this.UI.View.AssetType, GameStaticData.EMeshState.Default);
+                meshInfo = mdUnit.GetMeshUI(unitUpgradeLevelCurrent, this.UI.View.AssetType, GameStaticData.EMeshState.Default, 0);
 
                 short unitNextResearchableLevel;
                 short researchTime;
@@ -1325,7 +1325,7 @@ namespace Frontend.UI.Windows.Base
                 long costGrindNextLevel = 0;
                 if (costGrind != null)
                 {
-                    costGrindNextLevel = costGrind.Amount;
+                    costGrindNextLevel = (long)costGrind.Amount;
                 }
 
                 if (!bUnitHasReachedMaxLevel)
@@ -1334,7 +1334,7 @@ namespace Frontend.UI.Windows.Base
                     costGrind = upgradeCosts.GetByKey(GameStaticData.EResourceType.GrindResource);
                     if (costGrind != null)
                     {
-                        costGrindNextLevel = costGrind.Amount;
+                        costGrindNextLevel = (long)costGrind.Amount;
                     }
                 }
 

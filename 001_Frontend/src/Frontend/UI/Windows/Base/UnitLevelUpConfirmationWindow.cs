@@ -716,7 +716,7 @@ namespace Frontend.UI.Windows.Base {
                 // No premium amount is passed here. The premium was spent on the finish, and the
                 // check just above requires that the remaining cost is affordable and no grind is
                 // missing.
-                playerBase.LevelUpgrade(m_LevelUpRequested.Value);
+                playerBase.LevelUpgrade(m_LevelUpRequested.Value, 0);
             }
 
             Close();

@@ -42,7 +42,7 @@ namespace Frontend.UI.Windows.Base
 				{
 					// This entry is pulled to the front whatever key it was filed under. The
 					// Contains checks below then keep it from being added a second time.
-					if( item.UnlockedType == EUnlockedType.Aspect && item.Id == (int)GameStaticData.EAspectType.Defense_ExclusiveBase )
+					if( item.UnlockedType == EUnlockedType.Aspect && item.Id == (int)GameStaticData.EAspectType.BaseTerrainLevel )
 					{
 						lOrderedUnlockList.Add( item );
 					}

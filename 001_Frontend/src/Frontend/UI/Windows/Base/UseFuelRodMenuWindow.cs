@@ -170,7 +170,7 @@ namespace Frontend.UI.Windows.Base
 						{
 							LabelProxy labelProxy = factory.Create<LabelProxy>($"{m_sLayoutPath}.lblBurnTime");
 							// Seconds are shown only once the remaining time drops below a minute.
-							labelProxy.Text = Time.FormatSeconds(m_iTimeRemainingSeconds, m_iTimeRemainingSeconds > 59, showHour: true);
+							labelProxy.Text = Time.FormatSeconds(m_iTimeRemainingSeconds, m_iTimeRemainingSeconds > 59);
 							BevelProxy bevelProxy = factory.Create<BevelProxy>($"{m_sLayoutPath}.bevFinishedBurnProgress");
 							bevelProxy.GridWeight = 1f - fProgress;
 							GroupProxy groupProxy = factory.Create<GroupProxy>($"{m_sLayoutPath}.grpNoProgress");
@@ -587,7 +587,7 @@ namespace Frontend.UI.Windows.Base
 				labelProxy4.Text = sUseADoubleChargeRight;
 				LabelProxy labelProxy5 = factory.Create<LabelProxy>($"{Name}@lblDoubleChargeAmount");
 				labelProxy5.Text = iDoubleChargesAvailable.ToString();
-				NUIHelper.SetFuelRodLabelState(factory, $"{Name}.UseFuelRodPopupWindow.grpContent.grpInfo.swtBottom.grpBurnCostsandButton.grpButtons.grpResourceCosts.resRods");
+				NUIHelper.SetFuelRodLabelState(factory, $"{Name}.UseFuelRodPopupWindow.grpContent.grpInfo.swtBottom.grpBurnCostsandButton.grpButtons.grpResourceCosts.resRods", 1);
 				NUIHelper.SetResourceLabelState(factory, $"{Name}.UseFuelRodPopupWindow.grpContent.grpInfo.swtBottom.grpBurnCostsandButton.grpButtons.grpResourceCosts.resWater", new MDResourceAmount
 				{
 					Id = EResourceType.Coolant,
@@ -888,7 +888,7 @@ namespace Frontend.UI.Windows.Base
 					// the (k+1)th slot.
 					for (int i = 1; i <= 30; i++)
 					{
-						Dictionary<EAspectType, double> aspectDiff = byId.GetAspectDiff(i - 1, i, collectAddition: false, collectChance: true);
+						Dictionary<EAspectType, double> aspectDiff = byId.GetAspectDiff(i - 1, i, false);
 						foreach (KeyValuePair<EAspectType, double> item in aspectDiff)
 						{
 							if (item.Key == EAspectType.FuelRodDoubleCharges && m_iFirstDoubleChargeUnlockLevel < 0)
@@ -930,7 +930,7 @@ namespace Frontend.UI.Windows.Base
 			}
 			// The checks run in a fixed order, so a missing coolant is reported before an empty
 			// selected slot.
-			if (m_Base.GetAmountFuelRodSlots(_includingLocked: false) < 1)
+			if (m_Base.GetAmountFuelRodSlots(false) < 1)
 			{
 				return EBurnSelectedFuelRodStatus.InsufficientFuelRodAmount;
 			}

@@ -45,7 +45,7 @@ namespace Frontend.UI.Windows.Combat
 
 		public static void PreloadElements (SyraLin.Util.PreloadTracker _tracker)
 		{
-			AddTemplate (_tracker, "GUI/HUDs/CombatHUD.raw.nui", bHighQualityOnly: true);
+			AddTemplate (_tracker, "GUI/HUDs/CombatHUD.raw.nui", true);
 		}
 
 		public void Open(bool _bIsOwnBase)

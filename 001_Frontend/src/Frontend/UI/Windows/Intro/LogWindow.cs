@@ -534,8 +534,8 @@ namespace Frontend.UI.Windows.Intro
 		{
 			// Only a left click or a touch-down triggers picking, so drags and releases do not
 			// spam the log.
-			bool bIsMouseSingleClick = (_e.Source == InputType.Mouse) && (_e.EventType == SyraLin.Input.Action.BtnLeftMouseSingleClick);
-			bool bIsTouchDown = (_e.Source == InputType.Touch) && (_e.EventType == SyraLin.Input.Action.TouchDown);
+			bool bIsMouseSingleClick = (_e.Source == InputType.Mouse) && (_e.EventType == (int)SyraLin.Input.MouseEvent.Click);
+			bool bIsTouchDown = (_e.Source == InputType.Touch) && (_e.EventType == (int)SyraLin.Input.TouchEvent.Down);
 			if(bIsTouchDown || bIsMouseSingleClick)
 			{
 				NuiManager nm = NuiManager.Instance;

@@ -103,7 +103,7 @@ namespace Frontend.UI.Windows.Inventory
 					{
 						case EItemTarget.Base:
 						{
-							m_CombatController.UseItem( DataManager.OwnPlayer.PlayerId, (short)item.MDId );
+							m_CombatController.UseItem( DataManager.OwnPlayer.PlayerId, (short)item.MDId, 0, 0 );
 							bCloseWindow = true;
 							break;
 						}
@@ -113,7 +113,7 @@ namespace Frontend.UI.Windows.Inventory
 							CombatView cmbView = app.CombatView;
 							// For ground-targeted items the window closes and the combat view
 							// takes over placement; the item is not used yet at this point.
-							cmbView.OnCombatAttackerInteraction( UnitBarWindow.EUnitBarButtonItemType.ConsumableItem, item.MDId, false );
+							cmbView.OnCombatAttackerInteraction( Combat.UnitBarWindow.EUnitBarButtonItemType.ConsumableItem, item.MDId, false );
 							cmbView.UI.CombatUnitBar.OnTargetedConsumableItemSelected();
 							app.MainUI.ShowPlaceItemWindow( item.MDId );
 							app.PlaySoundOnce( Sound.AudioEvents.ui_combat_select_new_card );

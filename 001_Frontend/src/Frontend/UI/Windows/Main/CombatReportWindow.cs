@@ -54,7 +54,7 @@ namespace Frontend.UI.Windows.Main
 
         private static Action<byte[]> Cb_ProcessCombatResultCompressdd;
 
-        public CombatReportWindow(MainUI _UI) : base(_UI, "GUI/Combat/CombatReportWindow.raw.nui", EWindowLayer.Reports, NUIDefaultSounds.PATH_SND_WND_OPEN_STANDARD)
+        public CombatReportWindow(MainUI _UI) : base(_UI, "GUI/Combat/CombatReportWindow.raw.nui", EWindowLayer.Reports)
         {
             EventHandlers[EventType.SizeChanged] = OnSizeChanged;
 
@@ -307,7 +307,7 @@ namespace Frontend.UI.Windows.Main
                     });
                     break;
                 case "btnReplay":
-                    application.SwitchToView(View.EViewType.Replay, new View.CombatViewParameter(View.ECombatMode.Replay, m_CombatReport), 
+                    application.SwitchToView(View.EViewType.Combat, new View.CombatViewParameter(View.ECombatMode.Replay, m_CombatReport), 
                         () =>
                         {
                             Close();
@@ -638,7 +638,7 @@ namespace Frontend.UI.Windows.Main
                     // If it's still unknown how to view the target base, we support it if friendly and scout it otherwise
                     if (eBaseViewMode == View.EBaseViewMode.None)
                     {
-                        eBaseViewMode = (DataManager.OwnPlayer.IsTargetConsideredFriendly(m_CombatReport.CombatSetup.DefenderAllianceId)) ? View.EBaseViewMode.Support : View.EBaseViewMode.Scout;
+                        eBaseViewMode = (DataManager.OwnPlayer.IsTargetConsideredFriendly(m_CombatReport.CombatSetup.DefenderAllianceId)) ? View.EBaseViewMode.VisitBase : View.EBaseViewMode.Scout;
                     }
 
                     application.SwitchToView(View.EViewType.Base, new View.BaseViewParameter(eBaseViewMode, iTargetBaseId, m_CombatReport.TargetType));
@@ -726,9 +726,9 @@ namespace Frontend.UI.Windows.Main
 
                         if (resourceReward != null)
                         {
-                            resourceReward.TryGetValue(EResourceType.Steel, out iLootAmountSteel);
-                            resourceReward.TryGetValue(EResourceType.Oil, out iLootAmountOil);
-                            resourceReward.TryGetValue(EResourceType.Progression, out iLootAmountProgression);
+                            resourceReward.TryGetValue(EResourceType.GrindResource, out iLootAmountSteel);
+                            resourceReward.TryGetValue(EResourceType.SpeedupResource, out iLootAmountOil);
+                            resourceReward.TryGetValue(EResourceType.ProgressResource, out iLootAmountProgression);
                         }
 
                         if (combatResult.UnitLostSource != null)

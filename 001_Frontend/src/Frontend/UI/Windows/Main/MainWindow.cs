@@ -1213,7 +1213,7 @@ namespace Frontend.UI.Windows.Main
                         }
 
                         // Set support button checkbox visibility and type.
-                        if (supportInfo.SupportSentState == (int) ESupportSentState.AllSentFinished)
+                        if (supportInfo.SupportSentState == (int) ESupportSentState.SomeSentNoneAllowed)
                         {
                             bSupportButtonCheckmarkVisible = true;
                             iSwtSupportButtonCheckmarkTypeIndex = 0;
@@ -1230,7 +1230,7 @@ namespace Frontend.UI.Windows.Main
                         if (Application.Instance.BaseView.CurrentBaseType == ETargetType.NPCBase)
                         {
                             // SP cannot to be gifted to NPC'S besides those who are currently player controlled.
-                            if (m_TargetNPCBaseState == null || m_TargetNPCBaseState.Type != (byte)ENPCBaseType.Player)
+                            if (m_TargetNPCBaseState == null || m_TargetNPCBaseState.OwnerPlayerId <= 0)
                             {
                                 bShowSupportButton = false;
                             }
@@ -1351,7 +1351,7 @@ namespace Frontend.UI.Windows.Main
             Application.Instance.Messenger.CanShowOtherPlayers = DataManager.OwnPlayer.HasFTUEComponentUnlocked(EUIUnlockableComponents.PlayerInfoScreenButtonsExceptAlliance);
             OnModeChanged();
 
-            if (DataManager.OwnPlayer.FTUEProgress <= (int)EFTUEProgress.RaidWatched)
+            if (DataManager.OwnPlayer.FTUEProgress <= (int)EFTUEProgress.S2_AfterDefeatAllSteelCampsAndBossCamp1)
             {
                 UpdateFTUECampsProgress();
             }
@@ -1390,7 +1390,7 @@ namespace Frontend.UI.Windows.Main
 
                                 // If the server result is not Ok, the flag stays true, so no new
                                 // request is made until the attack ends.
-                                if(iCmdResult == (int)ECombatStateResult.Ok)
+                                if(iCmdResult == (int)GameStateServer.ECommandResult.CommandResult_Ok)
                                 {
                                     string attackerPlayername = result.AttackerPlayerName;
                                     // For NPC attacks, the generic NPC faction name replaces the
@@ -1824,7 +1824,7 @@ namespace Frontend.UI.Windows.Main
                         }
                         else
                         {
-                            app.MainUI.OpenAllianceJoinCreateWindow();
+                            app.MainUI.OpenAllianceJoinCreateWindow(null);
                         }
                         break;
                     }
@@ -2228,9 +2228,9 @@ namespace Frontend.UI.Windows.Main
                       currentViewType == EViewType.Combat && combatMode == ECombatMode.Attack)) &&
                     ownPlayer.HasFTUEComponentUnlocked(EUIUnlockableComponents.Inventory);
 
-                // Recon is enabled only at RaidPvePieceDropped progress or once FTUE is complete.
+                // Recon is enabled only at S4_AfterRaidConsumable progress or once FTUE is complete.
                 m_bReconButtonEnabled = ownPlayer.HasFTUEComponentUnlocked(EUIUnlockableComponents.ConsumableSystem) &&
-                                        (ownPlayer.FTUEProgress == (int) EFTUEProgress.RaidPvePieceDropped ||
+                                        (ownPlayer.FTUEProgress == (int) EFTUEProgress.S4_AfterRaidConsumable ||
                                          ownPlayer.FTUEProgress >= (int) EFTUEProgress.FTUEComplete);
 
                 NuiManager.Instance.SendUpdate(
@@ -2448,7 +2448,7 @@ namespace Frontend.UI.Windows.Main
 
             if (WndInventoryButtonVisible)
             {
-                UI.UpdateAvailableItemPoints();
+                UI.UpdateAvailableItemPoints(app.CombatView.CombatController);
                 UI.InventoryAccessButton.UpdateItemAmount();
             }
 
@@ -2549,7 +2549,7 @@ namespace Frontend.UI.Windows.Main
             m_AchievementButton.OnAchievementChanged(_avm);
             UpdateAchievementButton();
 
-            if (DataManager.OwnPlayer.FTUEProgress <= (int)EFTUEProgress.RaidWatched)
+            if (DataManager.OwnPlayer.FTUEProgress <= (int)EFTUEProgress.S2_AfterDefeatAllSteelCampsAndBossCamp1)
             {
                 UpdateFTUECampsProgress();
             }
@@ -2761,14 +2761,14 @@ namespace Frontend.UI.Windows.Main
                             swtIsFTUE = factory.Create<SwitchProxy>(Name + "@swtShowRemainingFTUECamps");
                             swtIsFTUE.CurrentIndex = 0;
 
-                        long currentAchievement;
-                        long totalAchievement;
+                        int currentAchievement;
+                        int totalAchievement;
 
                             ButtonProxy btnScoutFTUECamp = factory.Create<ButtonProxy>(Name + "@btnScoutFTUECamp");
                             btnScoutFTUECamp.Enabled = false;
 
-                        // The scout button is enabled only before StoryMissionsComplete.
-                        if (DataManager.OwnPlayer.FTUEProgress < (int)EFTUEProgress.StoryMissionsComplete)
+                        // The scout button is enabled only before FTUEComplete.
+                        if (DataManager.OwnPlayer.FTUEProgress < (int)EFTUEProgress.FTUEComplete)
                         {
                             // show battle indicator
                             btnScoutFTUECamp.Enabled = true;
@@ -2776,7 +2776,7 @@ namespace Frontend.UI.Windows.Main
 
                         // In this tutorial step, the remaining counter is total minus current. For
                         // example, 5 and 2 give 3.
-                        if (DataManager.OwnPlayer.FTUEProgress == (int)EFTUEProgress.NewPvPTutorialsDefenses)
+                        if (DataManager.OwnPlayer.FTUEProgress == (int)EFTUEProgress.S2_AfterDefeatFirstNPC)
                         {
                             swtIsFTUE.CurrentIndex = 1;
 
@@ -3421,7 +3421,7 @@ namespace Frontend.UI.Windows.Main
                         }
                         else
                         {
-                            app.MainUI.OpenAllianceJoinCreateWindow();
+                            app.MainUI.OpenAllianceJoinCreateWindow(null);
                         }
                         break;
                     }
@@ -3596,7 +3596,7 @@ namespace Frontend.UI.Windows.Main
 
             if (WndInventoryButtonVisible)
             {
-                UI.UpdateAvailableItemPoints();
+                UI.UpdateAvailableItemPoints(app.CombatView.CombatController);
                 UI.InventoryAccessButton.UpdateItemAmount();
             }
 

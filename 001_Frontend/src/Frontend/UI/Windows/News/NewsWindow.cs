@@ -42,7 +42,7 @@ namespace Frontend.UI.Windows.News
 
         public static void PreloadElements(PreloadTracker _tracker)
         {
-            AddTemplate(_tracker, @"GUI/News/NewsWindow_KBL.raw.nui", loadNode: false);
+            AddTemplate(_tracker, @"GUI/News/NewsWindow_KBL.raw.nui");
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace Frontend.UI.Windows.Rankings
 
 			// set default values
 			m_DataModel = new AllianceModel();
-			m_DataModel.DefaultSortColumn = (int)EAllianceRankingType.Rank;
+			m_DataModel.DefaultSortColumn = (int)EAllianceRankingType.TotalPower;
 
 			// bind event handlers
 			EventHandlers[Magma.NUI.Events.EventType.ControlDisabledClicked] = OnControlDisabledClicked;

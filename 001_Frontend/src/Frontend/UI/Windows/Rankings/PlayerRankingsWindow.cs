@@ -206,9 +206,9 @@ namespace Frontend.UI.Windows.Rankings
             }
             else
             {
-                // When not connected, the login app is launched except in the OtherCameFromAndroid
+                // When not connected, the login app is launched except in the ConnectToOther
                 // context, where the click does nothing.
-                if (m_eDeviceContext != EDeviceContext.OtherCameFromAndroid)
+                if (m_eDeviceContext != EDeviceContext.ConnectToOther)
                 {
                     Close();
                     Frontend.Data.AccountLinking.LaunchExternalProviderLoginApplication(m_eIdentityType);

@@ -54,14 +54,14 @@ namespace Frontend.UI.Windows.Region
 						Frontend.Data.DataManager.World.WorldConfig.PlayerBaseMoveCoolDownMinLevel);
 				});
 
-			Open(notifyOtherWindowsToClose: false);
+			Open();
 		}
 
 		public void Close()
 		{
 			EventHandlers[EventType.ControlClicked] = null;
 			BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
-			Close(notifyOtherWindowsToClose: false);
+			Close();
 		}
 
 		void IBtnBackBehaviour.OnBtnBackPressed()

@@ -778,7 +778,7 @@ namespace Frontend.UI.Windows.Region
                                 {
                                     // We already have the infos for ourself from the server, no need to ask, re-use the existing infos since they are the same as the server DB ones
                                     OnGetPlayersState(Data.DataManager.OwnPlayer);
-                                    eAssetType = GameStaticData.EAssetType.Player;
+                                    eAssetType = GameStaticData.EAssetType.Player1;
                                 }
                                 else
                                 {
@@ -1042,7 +1042,7 @@ namespace Frontend.UI.Windows.Region
                     // state is not cleared.
                     if (eEntityType.HasValue)
                     {
-                        GameStaticData.MDMeshInfo mdMesh = GameStaticData.MDMain.Instance.Region.Objects.GetByKey(eEntityType.Value).GetUIMesh();
+                        GameStaticData.MDMeshInfo mdMesh = GameStaticData.MDMain.Instance.Region.Objects.GetByKey(eEntityType.Value).GetUIMesh(m_Base.Level, GameStaticData.EAssetType.None);
                         if (mdMesh != null && !string.IsNullOrWhiteSpace(mdMesh.FileName))
                         {
                             m_lgMesh.ShowLoadingState(false, factory);
@@ -1133,11 +1133,11 @@ namespace Frontend.UI.Windows.Region
                         if (m_Base.OwnerAllianceId == Data.DataManager.OwnPlayer.AllianceId)
                         {
                             m_lgDescription.SetText(Localization.Translate("OutpostWindowDescriptionConqByAllianceMember"), factory);
-                            eAssetType = GameStaticData.EAssetType.AllianceOwned;
+                            eAssetType = GameStaticData.EAssetType.Alliance1;
                         }
                         else
                         {
-                            eAssetType = GameStaticData.EAssetType.AllianceInfo;
+                            eAssetType = GameStaticData.EAssetType.Alliance2;
 
                             // Without an own alliance the neutral alliance colour stays; otherwise
                             // the relation chooses peace, war or friendship colours.
@@ -1147,13 +1147,13 @@ namespace Frontend.UI.Windows.Region
                                 switch (Frontend.DataExtensions.AllianceExtensions.GetAllianceRelation(alliance, m_Base.OwnerAllianceId))
                                 {
                                     case Frontend.DataExtensions.EAllianceRelation.NAP:
-                                        eAssetType = GameStaticData.EAssetType.PeaceInfo;
+                                        eAssetType = GameStaticData.EAssetType.NAP;
                                         break;
                                     case Frontend.DataExtensions.EAllianceRelation.Enemy:
-                                        eAssetType = GameStaticData.EAssetType.WarInfo;
+                                        eAssetType = GameStaticData.EAssetType.EnemyAlliance;
                                         break;
                                     case Frontend.DataExtensions.EAllianceRelation.Allied:
-                                        eAssetType = GameStaticData.EAssetType.FriendshipInfo;
+                                        eAssetType = GameStaticData.EAssetType.AlliedAlliance;
                                         break;
                                 }
                             }
@@ -1178,12 +1178,12 @@ namespace Frontend.UI.Windows.Region
                         if (m_Base.OwnerPlayerId == Data.DataManager.OwnPlayer.PlayerId)
                         {
                             m_lgDescription.SetText(Localization.Translate("OutpostWindowDescriptionConqByAllianceMember"), factory);
-                            eAssetType = GameStaticData.EAssetType.Player;
+                            eAssetType = GameStaticData.EAssetType.Player1;
                         }
                         else
                         {
                             m_lgDescription.SetText(Localization.Translate("OutpostWindowDescriptionConqByEnemy"), factory);
-                            eAssetType = GameStaticData.EAssetType.Enemy;
+                            eAssetType = GameStaticData.EAssetType.Player2;
                         }
                     }
                     else
@@ -1201,7 +1201,7 @@ namespace Frontend.UI.Windows.Region
                     {
                         // This callback is only reached for forts, so the fort mesh is loaded
                         // regardless of the stored entity type.
-                        GameStaticData.MDMeshInfo mdMesh = GameStaticData.MDMain.Instance.Region.Objects.GetByKey(GameStaticData.ERegionObjectType.Fort).GetUIMesh();
+                        GameStaticData.MDMeshInfo mdMesh = GameStaticData.MDMain.Instance.Region.Objects.GetByKey(GameStaticData.ERegionObjectType.Fort).GetUIMesh(m_Base.Level, GameStaticData.EAssetType.None);
                         if (mdMesh != null && !string.IsNullOrWhiteSpace(mdMesh.FileName))
                         {
                             m_lgMesh.ShowLoadingState(false, factory);
@@ -1249,7 +1249,7 @@ namespace Frontend.UI.Windows.Region
                     // inside it only the camera moves.
                     if (app.CurrentViewType != Frontend.View.EViewType.Region)
                     {
-                        Application.Instance.SwitchToView(Frontend.View.EViewType.Region, new Frontend.View.RegionViewParameter(m_GridPosition, cameraSwap: true), null, null);
+                        Application.Instance.SwitchToView(Frontend.View.EViewType.Region, new Frontend.View.RegionViewParameter(m_GridPosition), null, null);
                     }
                     else
                     {
@@ -1389,7 +1389,7 @@ namespace Frontend.UI.Windows.Region
             }
             else if (_eventProperties.SourceName == "btnUnlockTooltip")
             {
-                var buttonData = _eventProperties.Data as ButtonEventData;
+                var buttonData = (ButtonEventData)_eventProperties.Data;
 
                 // Tooltip offsets are given relative to the centre of the main window.
                 var dx = buttonData.X - Application.Instance.MainUI.MainWindow.Rect.Center.X;
@@ -1446,7 +1446,7 @@ namespace Frontend.UI.Windows.Region
         {
             if (_eventProperties.SourceName == "InventoryDisplayItem")
             {
-                WindowSizeEventData sizeEventData = _eventProperties.Data as WindowSizeEventData;
+                WindowSizeEventData sizeEventData = (WindowSizeEventData)_eventProperties.Data;
 
                 // The tile's screen rectangle is stored when its layout changes, since touch
                 // events do not carry it.

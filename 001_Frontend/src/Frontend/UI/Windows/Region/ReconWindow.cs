@@ -879,7 +879,7 @@ namespace Frontend.UI.Windows.Region
                         }
                         // The resources are removed on the client before the server answers. The
                         // premium limit lets premium cover missing resources up to that amount.
-                        player.RemoveResources(aCosts, extraGCRate: 0, iMaxPremiumSpending: _iPremiumSpendingLimit);
+                        player.RemoveResources(aCosts, player.GetMainBase().PlayerHqLevel, _iPremiumSpendingLimit);
                     }
 
                     // The setting enum is sent as a byte, so its values must fit in 0 to 255.

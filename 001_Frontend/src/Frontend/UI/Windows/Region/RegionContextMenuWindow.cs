@@ -291,7 +291,7 @@ namespace Frontend.UI.Windows.Region
                     m_TargetGridPosition = visPOI.PositionGrid;
                     // A POI with no id or no type has nothing to query. Loading is cleared at
                     // once, and the POI info button still works.
-                    if (visPOI.Id > 0 && visPOI.POIType != EPOIType.None)
+                    if (visPOI.Id > 0 && visPOI.POIType != EPointOfInterestType.Decorational)
                     {
                         bRequestPOIInfo = true;
                     }
@@ -968,7 +968,7 @@ namespace Frontend.UI.Windows.Region
                 SwitchProxy swtAlliance = _factory.Create<SwitchProxy>(Name + "@swtAlliance");
                 // The alliance line is shown only for a real POI, meaning one with an id and a
                 // type.
-                swtAlliance.CurrentIndex = (_visPOI.Id > 0 && _visPOI.POIType != EPOIType.None) ? 1 : 0;
+                swtAlliance.CurrentIndex = (_visPOI.Id > 0 && _visPOI.POIType != EPointOfInterestType.Decorational) ? 1 : 0;
 
                 SetButtonCount(_factory, 0);
                 UpdateButton(_factory, EMainButton.F4, EMainButtonAction.INFO);
@@ -1144,7 +1144,7 @@ namespace Frontend.UI.Windows.Region
             // button layout and the one with a cost.
             string[] arrayName = sButtonLayoutName.Split('.');
             string sLayout = arrayName.FirstOrDefault();
-            var layout = _factory.Create<AbstractUIProxy>(Name + "@" + sLayout + ".swtButtonType");
+            var layout = _factory.Create<SwitchProxy>(Name + "@" + sLayout + ".swtButtonType");
             layout.CurrentIndex = 0;
 
             LabelProxy lblButton = _factory.Create<LabelProxy>(Name + "@" + sLayout + "." + sButtonLayoutName + ".lblText");
@@ -1178,7 +1178,7 @@ namespace Frontend.UI.Windows.Region
                             bShowAttackDisabled = false;
                         }
 
-                        AbstractUIProxy hasCost = layout;
+                        SwitchProxy hasCost = layout;
                         hasCost.CurrentIndex = 0;
                         if (player.HasFTUEComponentUnlocked(EUIUnlockableComponents.ResourceSpeedup) && m_fCurrentAttackCost > 0)
                         {
@@ -1262,11 +1262,11 @@ namespace Frontend.UI.Windows.Region
                                 }
                             }
 
-                            SwitchProxy swtAttackDisabled = _factory.Create<SwitchProxy>(Name + "@" + sLayout + ".swtAttackDisabled");
+                            SwitchProxy swtSupportDisabled = _factory.Create<SwitchProxy>(Name + "@" + sLayout + ".swtAttackDisabled");
 
                             // TryGetValue writes into sLabelText as a side effect. The value is
                             // overwritten with "Support" right after.
-                            swtAttackDisabled.CurrentIndex = m_LookupBlockedReason.TryGetValue(EMainButtonAction.SUPPORT_BASE, out sLabelText) ? 1 : 0;
+                            swtSupportDisabled.CurrentIndex = m_LookupBlockedReason.TryGetValue(EMainButtonAction.SUPPORT_BASE, out sLabelText) ? 1 : 0;
                         }
 
                         sLabelText = Localization.Translate("Support");
@@ -1967,7 +1967,7 @@ namespace Frontend.UI.Windows.Region
                                 }
                                 else
                                 {   // Player other
-                                    Application.Instance.MainUI.ShowCombatReportWindow(new Guid(m_RuinTargetInfo.ReportGuid), SimCombatResult.ECombatReportType.Attack);
+                                    Application.Instance.MainUI.ShowCombatReportWindow(new Guid(m_RuinTargetInfo.ReportGuid), SimCombatResult.ECombatReportType.Offense);
                                 }
                                 break;
 
@@ -2099,7 +2099,7 @@ namespace Frontend.UI.Windows.Region
             //default scout or visit mode selection...
             if (eMode == EBaseViewMode.None)
             {
-                eMode = PlayerExtensions.IsTargetConsideredFriendly(DataManager.OwnPlayer, m_iTargetOwnerAllianceId) ? EBaseViewMode.VisitBase : EBaseViewMode.ScoutBase;
+                eMode = PlayerExtensions.IsTargetConsideredFriendly(DataManager.OwnPlayer, m_iTargetOwnerAllianceId) ? EBaseViewMode.VisitBase : EBaseViewMode.Scout;
             }
             Application.Instance.SwitchToView(EViewType.Base, new BaseViewParameter(eMode, _iEntityId, _eTargetType, false));
         }
@@ -3012,7 +3012,7 @@ namespace Frontend.UI.Windows.Region
                     m_iTargetBaseLevel = visPOI.Level;
                     m_iTargetOwnerPlayerId = 0;
                     m_TargetGridPosition = visPOI.PositionGrid;
-                    if (visPOI.Id > 0 && visPOI.POIType != EPOIType.None)
+                    if (visPOI.Id > 0 && visPOI.POIType != EPointOfInterestType.Decorational)
                     {
                         bRequestPOIInfo = true;
                     }
@@ -3183,7 +3183,7 @@ namespace Frontend.UI.Windows.Region
 
             string[] arrayName = sButtonLayoutName.Split('.');
             string sLayout = arrayName.FirstOrDefault();
-            var layout = _factory.Create<AbstractUIProxy>(Name + "@" + sLayout + ".swtButtonType");
+            var layout = _factory.Create<SwitchProxy>(Name + "@" + sLayout + ".swtButtonType");
             layout.CurrentIndex = 0;
 
             LabelProxy lblButton = _factory.Create<LabelProxy>(Name + "@" + sLayout + "." + sButtonLayoutName + ".lblText");
@@ -3215,7 +3215,7 @@ namespace Frontend.UI.Windows.Region
                             bShowAttackDisabled = false;
                         }
 
-                        AbstractUIProxy hasCost = layout;
+                        SwitchProxy hasCost = layout;
                         hasCost.CurrentIndex = 0;
                         if (player.HasFTUEComponentUnlocked(EUIUnlockableComponents.ResourceSpeedup) && m_fCurrentAttackCost > 0)
                         {
@@ -3291,9 +3291,9 @@ namespace Frontend.UI.Windows.Region
                                 }
                             }
 
-                            SwitchProxy swtAttackDisabled = _factory.Create<SwitchProxy>(Name + "@" + sLayout + ".swtAttackDisabled");
+                            SwitchProxy swtSupportDisabled = _factory.Create<SwitchProxy>(Name + "@" + sLayout + ".swtAttackDisabled");
 
-                            swtAttackDisabled.CurrentIndex = m_LookupBlockedReason.TryGetValue(EMainButtonAction.SUPPORT_BASE, out sLabelText) ? 1 : 0;
+                            swtSupportDisabled.CurrentIndex = m_LookupBlockedReason.TryGetValue(EMainButtonAction.SUPPORT_BASE, out sLabelText) ? 1 : 0;
                         }
 
                         sLabelText = Localization.Translate("Support");

@@ -41,7 +41,7 @@ namespace Frontend.UI.Windows.Region
             // OnGetTargetInfo; until then the loading state set below stays visible.
             DataManager.GameStateCommand(
                 (rs) => DataManager.GameStateChannel.BeginGetRegionTargetInfo(_visEntity.Id,
-                    (int)SuperWeaponSide.Nuke, rs, null),
+                    (int)SimulationShared.Combat.CombatSetup.ETargetType.POI, rs, null),
                 (async) =>
                 {
                     RegiontargetInfoResult result

@@ -1248,7 +1248,7 @@ namespace Frontend.UI.Windows.Shop
 			{
 				TabSetup tabSetup = keyValuePair.Value;
 
-				m_TabBar.AddTabOld( (int)keyValuePair.Key, tabSetup.DisplayTitle, 100, tabSetup.MarginLeft );
+				m_TabBar.AddTab( (int)keyValuePair.Key, tabSetup.DisplayTitle, 100, tabSetup.MarginLeft );
 			}
 
 			m_TabBar.Init();

@@ -62,7 +62,7 @@ namespace Frontend.UI.Windows.Support
             // into loading state, because the controllers survive Close and a reopened window must
             // not show the previous target's data while the new request runs.
             NuiManager.Instance.SendUpdate(delegate (ProxyFactory factory) {
-                SwitchProxy proxy = factory.Create<SwitchProxy>(base.Name + "@swtTitle", new object[0]);
+                SwitchProxy proxy = factory.Create<SwitchProxy>(base.Name + "@swtTitle");
                 if (!this.m_bGroupControllersInitialised)
                 {
                     this.m_lgWindowTitle = new Frontend.UI.Util.LoadedGroupController(Frontend.UI.Util.LoadedGroupController.ELoadedGroupControllerType.Label, factory, base.Name + "@winPopup.lgTitle", base.Name + "@winPopup.lblTitle");
@@ -115,7 +115,7 @@ namespace Frontend.UI.Windows.Support
             }
             NuiManager.Instance.SendUpdate(delegate (ProxyFactory factory) {
                 // Switch index 0 shows the list and 1 shows the info text set below.
-                factory.Create<SwitchProxy>(this.Name + "@swtRankVisibility", new object[0]).CurrentIndex = bShowSupporters ? 0 : 1;
+                factory.Create<SwitchProxy>(this.Name + "@swtRankVisibility").CurrentIndex = bShowSupporters ? 0 : 1;
             });
             if (bShowSupporters)
             {
@@ -143,7 +143,7 @@ namespace Frontend.UI.Windows.Support
                 if (action == null)
                 {
                     action = delegate (ProxyFactory factory) {
-                        factory.Create<LabelProxy>(this.Name + "@lblSupporterListViewInfo", new object[0]).Text = Localization.Translate("SupporterListViewErrorDifferentAlliance");
+                        factory.Create<LabelProxy>(this.Name + "@lblSupporterListViewInfo").Text = Localization.Translate("SupporterListViewErrorDifferentAlliance");
                     };
                 }
                 NuiManager.Instance.SendUpdate(action);
@@ -324,7 +324,7 @@ namespace Frontend.UI.Windows.Support
         {
             NuiManager.Instance.SendUpdate(delegate (ProxyFactory factory) {
                 string str;
-                VirtualListBoxProxy proxy = factory.Create<VirtualListBoxProxy>(this.Name + "@ListSupporterItems", new object[0]);
+                VirtualListBoxProxy proxy = factory.Create<VirtualListBoxProxy>(this.Name + "@ListSupporterItems");
                 // The item count is set before filling, and every visible item is rewritten on
                 // each call. This is why OnVisibleItemsChanged only calls this method again.
                 proxy.ItemCount = this.m_aSortedSupporters.Count;

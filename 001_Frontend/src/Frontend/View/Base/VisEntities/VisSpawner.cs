@@ -24,6 +24,15 @@ namespace Frontend.View.Base.VisEntities
 			
 		#endregion
 
+		/// <summary>
+		/// Creation order of the spawner: the server hands out growing ids, so a later spawner
+		/// has a larger id.
+		/// </summary>
+		public long CreationTime
+		{
+			get { return BuildingObject != null ? BuildingObject.Id : UnitObject.Id; }
+		}
+
 		#region Construction
 
 		/// <summary>

@@ -18,6 +18,17 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
         protected int m_iMDId;
         protected int m_iPlayoutCost;
         private bool? m_bVisible;
+
+        protected UnitBarButtonBaseClass(ButtonInitializeData _buttonData)
+        {
+            m_ButtonInitializeData = _buttonData;
+            m_iMDId = _buttonData.iMDId;
+            Level = _buttonData.iLevel;
+            BarId = _buttonData.iBarId;
+            ButtonPosition = _buttonData.iButtonPosition;
+            Type = _buttonData.eType;
+        }
+
         /// <summary>
         /// Builds the button subclass for the item type. An unknown type yields null and nothing
         /// else is set. Only unit buttons in a combat view get a LayoutItemId, taken from the first

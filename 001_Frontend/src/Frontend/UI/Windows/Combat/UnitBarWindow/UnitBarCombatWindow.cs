@@ -702,7 +702,7 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
 					{
 						// A camp-variation highlight applies only when its variation matches the
 						// current camp.
-						int iCurrentCampIndex = ((CombatUI)UI).View.FTUENPCCampUnitVariation;
+						GameStaticData.ENPCCampUnitVariation iCurrentCampIndex = ((CombatUI)UI).View.FTUENPCCampUnitVariation;
 						if (uuc.NPCCampUnitVariation != iCurrentCampIndex)
 						{
 							continue;
