@@ -15,4 +15,4 @@ SERVER=$!
 trap 'kill $SERVER 2>/dev/null' EXIT
 cd run
 ANDROID_DATA="$PWD/android" dotnet ../stubs/AndroidHost/bin/Debug/net10.0/AndroidHost.dll \
-	--app ../003_AndroidApp/bin/Debug/net10.0/AndroidApp.dll --manifest ../003_AndroidApp/AndroidManifest.xml "$@"
+	--manifest ../003_AndroidApp/AndroidManifest.xml "$@"

@@ -455,7 +455,7 @@ namespace Frontend
 			
 			NUIInputEventsEnabled = true;
 
-			SyraLin.Identity.IdentityManager.Init("https://identity.example/Portal/Service.svc", "IDENTITY_CLIENT_ID", Version.Build);
+			SyraLin.Identity.IdentityManager.Init(ConfigManager.GetValue<string>("Server", "Identity", "https://identity.example/Portal/Service.svc"), "IDENTITY_CLIENT_ID", Version.Build);
 			IdentityControl.Init();
 
 			String ecoMode = ConfigManager.GetValue<String>("System", "Ecomode", "off");

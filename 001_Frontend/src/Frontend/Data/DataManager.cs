@@ -1021,7 +1021,7 @@ namespace Frontend.Data
             if (debugUri == null)
             {
                 ForceServer = -1;
-                string requestUri = string.Format("{0}/3/activeshards/{1}/{2}", "https://portal.example/Portal/Service.svc", "wotan-prod", _sAccountTokens);
+                string requestUri = string.Format("{0}/3/activeshards/{1}/{2}", ConfigManager.GetValue<string>("Server", "Portal", "https://portal.example/Portal/Service.svc"), "wotan-prod", _sAccountTokens);
 
                 CommunicationManager.SendRequest(requestUri, null, (result, error) =>
                     {
@@ -1108,7 +1108,7 @@ namespace Frontend.Data
                 sSupportedVersions += version.ToString() + ';';
             }
 
-            string requestUri = string.Format("{0}/3/suggestedshards/{1}/{2}?supported_client_versions={3}&client_type={4}", "https://portal.example/Portal/Service.svc", "wotan-prod", GetAccountTokens(), sSupportedVersions,
+            string requestUri = string.Format("{0}/3/suggestedshards/{1}/{2}?supported_client_versions={3}&client_type={4}", ConfigManager.GetValue<string>("Server", "Portal", "https://portal.example/Portal/Service.svc"), "wotan-prod", GetAccountTokens(), sSupportedVersions,
                 SystemConfiguration.Platform.ToString().ToLower());
 
             CommunicationManager.SendRequest(requestUri, null, (result, error) =>

@@ -933,7 +933,7 @@ namespace Frontend.UI.Windows
 						accountTokens.Append(account.Token);
 						accountTokens.Append(';');
 					}
-					string sRequesturi = string.Format("{0}/2/activeshards/{1}/{2}", "https://portal.example/Portal/Service.svc", "APPLICATION_ID", accountTokens);
+					string sRequesturi = string.Format("{0}/2/activeshards/{1}/{2}", ConfigManager.GetValue<string>("Server", "Portal", "https://portal.example/Portal/Service.svc"), "APPLICATION_ID", accountTokens);
 					CommunicationManager.SendRequest(sRequesturi, null, (result, error) => {
 						if (result != null && error == null) {
 							try {

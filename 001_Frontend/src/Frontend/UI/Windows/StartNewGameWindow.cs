@@ -244,7 +244,7 @@ namespace Frontend.UI.Windows
             }
 
             string sUrl = string.Format(C_ShardRESTURI,
-                "https://portal.example/Portal/Service.svc",
+                ConfigManager.GetValue<string>("Server", "Portal", "https://portal.example/Portal/Service.svc"),
                 "YOUR_SERVICE_ID",
                 DataManager.GetAccountTokens(),
                 sVersions);
@@ -434,7 +434,7 @@ namespace Frontend.UI.Windows
                             break;
                         }
                     }
-                    String sUrl = String.Format(C_StandartRESTURI, "https://portal.example/Portal/Service.svc", "YOUR_SERVICE_ID", _iServerId, playerToken);
+                    String sUrl = String.Format(C_StandartRESTURI, ConfigManager.GetValue<string>("Server", "Portal", "https://portal.example/Portal/Service.svc"), "YOUR_SERVICE_ID", _iServerId, playerToken);
                     Byte[] requestBody = System.Text.Encoding.UTF8.GetBytes("{}");
                     CommunicationManager.SendRequest(sUrl, requestBody, (result, error) =>
                     {

@@ -268,7 +268,7 @@ namespace Frontend.UI.Windows
                 strSupportedVersions += iVersion.ToString() + ';';
             }
 
-            string sService = string.Format("{0}/2/shards/{1}/{2}?supported_client_versions={3}", "https://portal.example/Portal/Service.svc", "wotan-prod", DataManager.GetAccountTokens(), strSupportedVersions);
+            string sService = string.Format("{0}/2/shards/{1}/{2}?supported_client_versions={3}", SyraLin.Config.ConfigManager.GetValue<string>("Server", "Portal", "https://portal.example/Portal/Service.svc"), "wotan-prod", DataManager.GetAccountTokens(), strSupportedVersions);
             CommunicationManager.SendRequest(sService, null, delegate(byte[] result, Exception error)
             {
                 if (result != null && error == null)
@@ -573,7 +573,7 @@ namespace Frontend.UI.Windows
 		                            }
 		                        }
 
-		                        string url = string.Format("{0}/1/activeshards/{1}/{2}/prestart/{3}", "https://portal.example/Portal/Service.svc", "wotan-prod", _iServerId, identityToken);
+		                        string url = string.Format("{0}/1/activeshards/{1}/{2}/prestart/{3}", SyraLin.Config.ConfigManager.GetValue<string>("Server", "Portal", "https://portal.example/Portal/Service.svc"), "wotan-prod", _iServerId, identityToken);
 		                        CommunicationManager.SendRequest(url, Encoding.UTF8.GetBytes("{}"),delegate(byte[] result, Exception error)
 		                        {
 		                            if (result != null && error == null)
