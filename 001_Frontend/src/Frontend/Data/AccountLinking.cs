@@ -200,7 +200,7 @@ namespace Frontend.Data
 					}
 					if (needsToBeLinked) {
 						string apiFunctionToLinkAccounts = string.Format("{0}/1/linkaccounts/{1}/{2}/{3}",
-						                                                 "https://portal.example/Portal/Service.svc",
+						                                                 SyraLin.Config.ConfigManager.GetValue<string>("Server", "Portal", "https://portal.example/Portal/Service.svc"),
 						                                                 "wotan-prod",
 						                                                 anonymousAccount.Token,
 						                                                 accounts[i].Token);
@@ -330,7 +330,7 @@ namespace Frontend.Data
 
 			if (iServerId != -1)
 			{
-				string url = string.Format("{0}/1/activeshards/{1}/{2}/Prestart/{3}", "https://portal.example/Portal/Service.svc", "wotan-prod", iServerId, anonymousAccountToken);
+				string url = string.Format("{0}/1/activeshards/{1}/{2}/Prestart/{3}", SyraLin.Config.ConfigManager.GetValue<string>("Server", "Portal", "https://portal.example/Portal/Service.svc"), "wotan-prod", iServerId, anonymousAccountToken);
 				CommunicationManager.SendRequest(url, Encoding.UTF8.GetBytes(requestDataJson), (result, error) =>
 				{
 					// On failure only the onboarding step is reset; Status stays Busy.
@@ -858,7 +858,7 @@ namespace Frontend.Data
 			var jsonObj = JsonConvert.SerializeObject (requestBody);
 			
 			string apiFunction = string.Format("{0}/1/tempcode/{1}",
-			                                   "https://portal.example/Portal/Service.svc",
+			                                   SyraLin.Config.ConfigManager.GetValue<string>("Server", "Portal", "https://portal.example/Portal/Service.svc"),
 			                                   "wotan-prod");
 			
 			EError eError = EError.None;
@@ -932,7 +932,7 @@ namespace Frontend.Data
 							List<string> apiFunctionCalls = new List<string>();
 							foreach (var item in accounts.Where(q=>q.Type != IdentityType.Anonymous)) {
 								string apiFunctionLink = string.Format("{0}/1/linkaccounts/{1}/{2}/{3}",
-								                                       "https://portal.example/Portal/Service.svc",
+								                                       SyraLin.Config.ConfigManager.GetValue<string>("Server", "Portal", "https://portal.example/Portal/Service.svc"),
 								                                       "wotan-prod",
 								                                       primaryAccount.Token,
 								                                       item.Token);

@@ -395,7 +395,7 @@ namespace Frontend.Data
 
             string serverPath = 
                 string.Format("{0}/4/updates/{1}/{2}", 
-                "https://assets.example/Portal/Service.svc", 
+                SyraLin.Config.ConfigManager.GetValue<string>("Server", "Assets", "https://assets.example/Portal/Service.svc"), 
                 "wotan-prod", 
                 Version.Build);
 

@@ -1,0 +1,119 @@
+// Issue 15: StartActivity's disk check on the Android stand-in, started the way stubs/AndroidHost starts the app.
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using Android.Runtime;
+using AndroidApp;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Tests that change process-wide static state run alone.</summary>
+	[CollectionDefinition(Name, DisableParallelization = true)]
+	public class StaticStateCollection
+	{
+		public const string Name = "static state";
+	}
+
+	[Collection(StaticStateCollection.Name)]
+	public class AndroidAppTests
+	{
+		const string c_Package = "com.syralin.androidapp";
+		const UnixFileMode c_ReadOnly = UnixFileMode.UserRead | UnixFileMode.UserExecute | UnixFileMode.GroupRead | UnixFileMode.GroupExecute | UnixFileMode.OtherRead | UnixFileMode.OtherExecute;
+		const UnixFileMode c_Writable = c_ReadOnly | UnixFileMode.UserWrite;
+
+		static T OnMain<T>(Func<T> f)
+		{
+			T result = default(T);
+			using (var done = new ManualResetEventSlim()) {
+				new Handler(Looper.MainLooper).Post(() => { try { result = f(); } finally { done.Set(); } });
+				Assert.True(done.Wait(10000), "main looper stalled");
+			}
+			return result;
+		}
+
+		/// <summary>The error StartActivity shows, or the class of the activity on top when none.</summary>
+		static string Screen()
+		{
+			return OnMain(() => {
+				Activity top = ActivityThread.Top;
+				var start = top as StartActivity;
+				if (start == null)
+					return top == null ? null : top.GetType().Name;
+				var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+				if (typeof(StartActivity).GetField("m_ErrorDialog", flags).GetValue(start) == null)
+					return "StartActivity";
+				return typeof(StartActivity).GetField("m_ErrorStatus", flags).GetValue(start).ToString();
+			});
+		}
+
+		/// <summary>StartActivity retries once a second; waits until it shows the expected state.</summary>
+		static void WaitFor(string expected)
+		{
+			string seen = null;
+			for (int i = 0; i < 100 && (seen = Screen()) != expected; i++)
+				Thread.Sleep(100);
+			Assert.Equal(expected, seen);
+		}
+
+		[Fact]
+		public void StartActivityChecksTheDiskUntilItMayStartMainActivity()
+		{
+			// Device storage of the stand-in: the four config folder candidates, all read-only.
+			string root = Path.Combine(Path.GetTempPath(), "android-" + Guid.NewGuid().ToString("N"));
+			string sdcard = Path.Combine(root, "sdcard");
+			string external = Path.Combine(sdcard, "Android", "data", c_Package, "files");
+			string files = Path.Combine(root, "data", c_Package, "files");
+			string[] candidates = { sdcard, Path.Combine(sdcard, "Documents"), external, files };
+			foreach (string dir in candidates)
+				Directory.CreateDirectory(dir);
+			Array.Reverse(candidates);
+			foreach (string dir in candidates)
+				File.SetUnixFileMode(dir, c_ReadOnly);
+			System.Environment.SetEnvironmentVariable("ANDROID_DATA", root);
+
+			Exception crash = null;
+			EventHandler<RaiseThrowableEventArgs> raiser = (s, e) => { crash = crash ?? e.Exception; e.Handled = true; };
+			AndroidEnvironment.UnhandledExceptionRaiser += raiser;
+			using (var ready = new ManualResetEventSlim()) {
+				new Thread(() => { Looper.PrepareMainLooper(); ready.Set(); Looper.Loop(); }) { IsBackground = true, Name = "main" }.Start();
+				ready.Wait();
+			}
+			try {
+				ActivityThread.LaunchModes[typeof(MainActivity)] = LaunchMode.SingleTask;
+				OnMain(() => {
+					var app = ActivityThread.CreateApplication(typeof(App), c_Package);
+					var intent = new Intent(app, typeof(StartActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).SetFlags(ActivityFlags.NewTask);
+					app.StartActivity(intent);
+					return 0;
+				});
+
+				// 1. No writable folder: the error stays up and the check repeats.
+				WaitFor("NoConfigFolder");
+
+				// 2. The internal files folder is a volume with no free space (devpts reports 0 bytes).
+				Directory.Delete(files);
+				Directory.CreateSymbolicLink(files, "/dev/pts");
+				WaitFor("DiskFull");
+
+				// 3. The app's external folder on the real disk becomes writable: StartActivity starts
+				// MainActivity and finishes (Top skips a finishing activity).
+				File.SetUnixFileMode(external, c_Writable);
+				WaitFor("MainActivity");
+			} finally {
+				OnMain(() => { ActivityThread.Background(); Looper.MainLooper.Quit(); return 0; });
+				AndroidEnvironment.UnhandledExceptionRaiser -= raiser;
+				System.Environment.SetEnvironmentVariable("ANDROID_DATA", null);
+				foreach (string dir in candidates)
+					if (Directory.Exists(dir))
+						File.SetUnixFileMode(dir, c_Writable);
+				Directory.Delete(root, true);
+			}
+		}
+	}
+}

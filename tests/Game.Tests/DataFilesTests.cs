@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using GameStaticData;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The shipped data/ reads back whole with the project's own loaders.
+	public class DataFilesTests
+	{
+		private static string DataFolder()
+		{
+			string dir = AppContext.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(dir, "data", "GUI")))
+				dir = Path.GetDirectoryName(dir);
+			return Path.Combine(dir, "data");
+		}
+
+		// As DataManager.LoadMasterData: MDLoader.Load, then Validate.
+		[Fact]
+		public void MasterDataLoadsAndValidates()
+		{
+			using (var reader = new BinaryReader(File.OpenRead(Path.Combine(DataFolder(), "Binary", "MasterData.bin"))))
+			{
+				MDMain main = MDLoader.Load(reader);
+				main.Validate();
+				Assert.NotEmpty(main.Units);
+				Assert.Equal(reader.BaseStream.Length, reader.BaseStream.Position);
+			}
+		}
+
+		// As NodeTemplate and ThemeTemplate: Node.Load / Theme.Deserialize over the whole file; each
+		// template a theme names is there.
+		[Fact]
+		public void GuiFilesLoadWhole()
+		{
+			string gui = Path.Combine(DataFolder(), "GUI");
+			int count = 0;
+			foreach (string file in Directory.GetFiles(gui, "*.raw.nui*", SearchOption.AllDirectories))
+			{
+				using (var reader = new BinaryReader(File.OpenRead(file), System.Text.Encoding.UTF8))
+				{
+					if (file.EndsWith(".raw.nui"))
+						Assert.NotNull(Magma.NUI.Node.Load(reader));
+					else
+					{
+						var theme = new Magma.NUI.Theme.Theme();
+						theme.Deserialize(reader);
+						foreach (var template in theme.UITemplates)
+							Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(file), template.Value + ".raw.nui")), file + ": " + template.Value);
+					}
+					Assert.True(reader.BaseStream.Position == reader.BaseStream.Length, file);
+				}
+				count++;
+			}
+			Assert.True(count > 100);
+		}
+	}
+}
