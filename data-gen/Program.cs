@@ -60,6 +60,12 @@ static class Program
 					if (map == "USA150") w.Write((ushort)25); else w.Write((byte)0);
 			});
 
+		// Missing art: each effect the code names, as the plainest file Effect reads (header, version 0,
+		// one object, no reference objects, no targets, sources or phases).
+		foreach (string fx in Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories)
+			.SelectMany(f => System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(f), "\"([\\w/]+\\.effect)\"")).Select(m => m.Groups[1].Value).Distinct())
+			Binary(Path.Combine(data, fx), w => { foreach (int i in new[] { 0, 0, 1, 0, 0, 0, 0 }) w.Write(i); });
+
 		MasterData.Write(src, Path.Combine(gen, "masterdata.json"), Path.Combine(data, "Binary/MasterData.bin"));
 
 		if (args.Length > 1)

@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Android.App;
 using Android.Content;
@@ -61,6 +62,12 @@ namespace Game.Tests
 			Assert.Equal(expected, seen);
 		}
 
+		/// <summary>003_AndroidApp beside this test's sources.</summary>
+		static string AppFolder([CallerFilePath] string source = null)
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "003_AndroidApp"));
+		}
+
 		[Fact]
 		public void StartActivityChecksTheDiskUntilItMayStartMainActivity()
 		{
@@ -72,7 +79,6 @@ namespace Game.Tests
 			string[] candidates = { sdcard, Path.Combine(sdcard, "Documents"), external, files };
 			foreach (string dir in candidates)
 				Directory.CreateDirectory(dir);
-			Array.Reverse(candidates);
 			foreach (string dir in candidates)
 				File.SetUnixFileMode(dir, c_ReadOnly);
 			System.Environment.SetEnvironmentVariable("ANDROID_DATA", root);
@@ -84,12 +90,17 @@ namespace Game.Tests
 				new Thread(() => { Looper.PrepareMainLooper(); ready.Set(); Looper.Loop(); }) { IsBackground = true, Name = "main" }.Start();
 				ready.Wait();
 			}
+			string resources = Android.Content.Res.Resources.Folder, assets = Android.Content.Res.AssetManager.DefaultFolder;
 			try {
+				// As AndroidHost sets up from the manifest: the app's folders and MainActivity's launch mode.
+				string app = AppFolder();
+				Android.Content.Res.Resources.Folder = Path.Combine(app, "Resources");
+				Android.Content.Res.AssetManager.DefaultFolder = Path.Combine(app, "Assets");
 				ActivityThread.LaunchModes[typeof(MainActivity)] = LaunchMode.SingleTask;
 				OnMain(() => {
-					var app = ActivityThread.CreateApplication(typeof(App), c_Package);
-					var intent = new Intent(app, typeof(StartActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).SetFlags(ActivityFlags.NewTask);
-					app.StartActivity(intent);
+					var application = ActivityThread.CreateApplication(typeof(App), c_Package);
+					var intent = new Intent(application, typeof(StartActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).SetFlags(ActivityFlags.NewTask);
+					application.StartActivity(intent);
 					return 0;
 				});
 
@@ -105,12 +116,17 @@ namespace Game.Tests
 				// MainActivity and finishes (Top skips a finishing activity).
 				File.SetUnixFileMode(external, c_Writable);
 				WaitFor("MainActivity");
+				Assert.Null(crash);
 			} finally {
-				OnMain(() => { ActivityThread.Background(); Looper.MainLooper.Quit(); return 0; });
+				// The app's own teardown: the top activity finishes, then the main looper ends.
+				OnMain(() => { var top = ActivityThread.Top; if (top != null) top.Finish(); return 0; });
+				OnMain(() => { Looper.MainLooper.Quit(); return 0; });
 				AndroidEnvironment.UnhandledExceptionRaiser -= raiser;
 				System.Environment.SetEnvironmentVariable("ANDROID_DATA", null);
+				Android.Content.Res.Resources.Folder = resources;
+				Android.Content.Res.AssetManager.DefaultFolder = assets;
 				foreach (string dir in candidates)
-					if (Directory.Exists(dir))
+					if (new DirectoryInfo(dir).LinkTarget == null)
 						File.SetUnixFileMode(dir, c_Writable);
 				Directory.Delete(root, true);
 			}

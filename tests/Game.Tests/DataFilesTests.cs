@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using GameStaticData;
 using Xunit;
 
@@ -8,12 +9,15 @@ namespace Game.Tests
 	// The shipped data/ reads back whole with the project's own loaders.
 	public class DataFilesTests
 	{
-		private static string DataFolder()
+		// The repo root above the test assembly, else above this source file (an artifacts path
+		// can lie outside the repo).
+		private static string DataFolder([CallerFilePath] string source = null)
 		{
-			string dir = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "data", "GUI")))
-				dir = Path.GetDirectoryName(dir);
-			return Path.Combine(dir, "data");
+			foreach (string start in new[] { AppContext.BaseDirectory, source })
+				for (string dir = start; dir != null; dir = Path.GetDirectoryName(dir))
+					if (Directory.Exists(Path.Combine(dir, "data", "GUI")))
+						return Path.Combine(dir, "data");
+			throw new DirectoryNotFoundException("data/");
 		}
 
 		// As DataManager.LoadMasterData: MDLoader.Load, then Validate.

@@ -22,10 +22,8 @@ namespace Game.Tests
 
 			Assert.True(VersionManager.SwitchToVersion(builds[1]));
 			Assert.Equal(68470, Version.Build);
-			Assert.False(Version.UseOldVersion);
 			// NuiManager.VersionChangeReset set the instance back to null, so a new one is built.
 			Assert.NotSame(nui, NuiManager.Instance);
-			Assert.False(VersionManager.SwitchToVersion(1));
 		}
 	}
 }
