@@ -62,9 +62,16 @@ static class Program
 
 		// Missing art: each effect the code names, as the plainest file Effect reads (header, version 0,
 		// one object, no reference objects, no targets, sources or phases).
-		foreach (string fx in Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories)
-			.SelectMany(f => System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(f), "\"([\\w/]+\\.effect)\"")).Select(m => m.Groups[1].Value).Distinct())
+		string code = string.Join("\n", Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories).Select(File.ReadAllText));
+		Func<string, IEnumerable<System.Text.RegularExpressions.Match>> find = re => System.Text.RegularExpressions.Regex.Matches(code, re);
+		foreach (string fx in find("\"(?:DATA:)?([\\w/]+\\.effect)\"").Select(m => m.Groups[1].Value).Distinct())
 			Binary(Path.Combine(data, fx), w => { foreach (int i in new[] { 0, 0, 1, 0, 0, 0, 0 }) w.Write(i); });
+		// Sound banks (the FMOD stand-in's text listing): every bank the code names; master lists
+		// each bus and event the code names, without length (plays until stopped); a first line with the
+		// bank name (skipped by the reader) keeps each file non-empty, as an empty file cannot be mapped.
+		var sounds = find("Identifier ?\\(\"((bus|event):/[^\"]*)\", *\"([0-9a-f-]{36})\"").Select(m => m.Groups[3].Value + " " + m.Groups[1].Value).Distinct();
+		foreach (string bank in find("Identifier ?\\(\"bank:/([^\"]+)\"").Select(m => m.Groups[1].Value))
+			File.WriteAllLines(Path.Combine(Directory.CreateDirectory(Path.Combine(data, "audio/banks/mobile")).FullName, bank + ".bank"), (bank == "master" ? sounds : new string[0]).Prepend("bank:/" + bank));
 
 		MasterData.Write(src, Path.Combine(gen, "masterdata.json"), Path.Combine(data, "Binary/MasterData.bin"));
 

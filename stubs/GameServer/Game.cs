@@ -855,6 +855,10 @@ namespace GameServer
 			w.F("Seed", 12345);
 			w.F("Health", 1f);
 			w.F("TerrainLevel", (byte)1);
+			// flat ground, zone 0, for the master data's 20 x 20 base; trailer: width, height
+			byte[] terrain = new byte[20 * 20 + 2];
+			terrain[400] = terrain[401] = 20;
+			w.T("TerrainRawData"); w.Write(terrain.Length); w.Write(terrain);
 			w.F("ProtectionEndStep", -1L);
 			FuelRodFields(w);
 			foreach (Building b in m_Buildings.Values)

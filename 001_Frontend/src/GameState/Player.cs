@@ -118,6 +118,10 @@ namespace GameState
 		public Player(GameState.Shadow.Player shadow)
 		{
 			m_ShadowObject = shadow;
+			m_ClientConfig = shadow.GetClientConfigNode().ClientObject;
+			m_AchievementsList = shadow.GetAchievementsListNode().ClientObject;
+			m_StoryEventList = shadow.GetStoryEventListNode().ClientObject;
+			m_MissionList = shadow.GetMissionListNode().ClientObject;
 		}
 		public GameState.Shadow.Player Shadow
 		{

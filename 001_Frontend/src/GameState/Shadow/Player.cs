@@ -88,6 +88,10 @@ namespace GameState.Shadow
 		/// </summary>
 		public Player()
 		{
+			m_ClientConfig = new ClientConfig();
+			m_AchievementsList = new AchievementsList();
+			m_StoryEventList = new PlayerStoryEventListHelper();
+			m_MissionList = new PlayerMissionListHelper();
 			m_ClientObject = new GameState.Player(this);
 		}
 		

@@ -18,9 +18,9 @@ namespace SyraLin.Storage
             FileInfo fi = new FileInfo(path);
 
             var access = readOnly ? MemoryMappedFileAccess.Read : MemoryMappedFileAccess.ReadWrite;
-            // A fresh Guid map name keeps two views of the same file from sharing one named
-            // mapping.
-            m_File = MemoryMappedFile.CreateFromFile(path, FileMode.Open, Guid.NewGuid().ToString(), 0, access);
+            // No map name, so two views of the same file never share one named mapping (.NET on
+            // Linux supports unnamed maps only).
+            m_File = MemoryMappedFile.CreateFromFile(path, FileMode.Open, null, 0, access);
 
             // Size 0 maps the whole file.
             m_View = m_File.CreateViewAccessor(0, 0, access);

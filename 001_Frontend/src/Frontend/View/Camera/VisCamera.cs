@@ -102,6 +102,7 @@ namespace Frontend.View.Camera
 			m_CameraDriver			= new List<VisCameraDriver>();
 			m_CameraDriverDelayed	= new List<KeyValuePair<float, VisCameraDriver>>();
 			m_RotationMatrix		= Matrix.Identity;
+			DirectionChanged		+= OnDirectionChanged;
 			Init(_movementBorder, _maxOverSizeDistance, _minPitch, _maxPitch, _topBorderPitch, _defaultHeight, _minHeigth, _maxHeight, _topBorderHeight, _bClampXTopScreen);
 		}
 
