@@ -60,12 +60,20 @@ static class Program
 					if (map == "USA150") w.Write((ushort)25); else w.Write((byte)0);
 			});
 
-		// Missing art: each effect the code names, as the plainest file Effect reads (header, version 0,
+		// Missing art: each effect the code or the master data names, as the plainest file Effect reads (header, version 0,
 		// one object, no reference objects, no targets, sources or phases).
 		string code = string.Join("\n", Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories).Select(File.ReadAllText));
 		Func<string, IEnumerable<System.Text.RegularExpressions.Match>> find = re => System.Text.RegularExpressions.Regex.Matches(code, re);
-		foreach (string fx in find("\"(?:DATA:)?([\\w/]+\\.effect)\"").Select(m => m.Groups[1].Value).Distinct())
+		foreach (string fx in find("\"(?:DATA:)?([\\w/]+\\.effect)\"").Select(m => m.Groups[1].Value)
+			.Concat(md.Descendants().OfType<Newtonsoft.Json.Linq.JValue>().Select(v => v.Value as string).Where(v => v != null && v.EndsWith(".effect"))).Distinct())
 			Binary(Path.Combine(data, fx), w => { foreach (int i in new[] { 0, 0, 1, 0, 0, 0, 0 }) w.Write(i); });
+		// Meshes the master data names, the same way (header, version 2, no vertex streams, no index, no sub-meshes).
+		foreach (string mesh in md.Descendants().OfType<Newtonsoft.Json.Linq.JValue>().Select(v => v.Value as string).Where(v => v != null && v.EndsWith(".mesh")).Distinct())
+			Binary(Path.Combine(data, mesh), w => { w.Write(0); w.Write(2); w.Write(0); w.Write(""); w.Write(0); });
+		// Textures the master data names (...Texture): one grey RGBA texel (type, version 1, format 2, 1 x 1 x 1,
+		// one slice, one mip level: its width, height, byte count, then the texel).
+		foreach (string tex in md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>().Where(p => p.Name.EndsWith("Texture")).Select(p => (string)p.Value).Distinct())
+			Binary(Path.Combine(data, tex + ".raw.texture"), w => { foreach (int i in new[] { 0, 1, 2, 1, 1, 1, 1, 1, 1, 1, 4 }) w.Write(i); w.Write(0xFF808080u); });
 		// Sound banks (the FMOD stand-in's text listing): every bank the code names; master lists
 		// each bus and event the code names, without length (plays until stopped); a first line with the
 		// bank name (skipped by the reader) keeps each file non-empty, as an empty file cannot be mapped.

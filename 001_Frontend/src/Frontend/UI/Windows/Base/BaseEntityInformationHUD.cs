@@ -92,7 +92,7 @@ namespace Frontend.UI.Windows.Base
 		{
 			// The window has to be open before UpdatePosition runs below, because UpdatePosition
 			// returns early while IsOpen is false.
-			Open(false);
+			base.Open(false);
 			m_bIsOwnBase = _bIsOwnBase;
 			m_VisObject.PositionWorldChanged += OnPositionWorldChanged;
 			// Collect bubbles and the BuildingCollected subscription exist only for the player's
