@@ -123,8 +123,7 @@ namespace Frontend.UI.Windows
 
         public void Open()
         {
-            // The old layout uses its own open path, and none of the handlers below are registered
-            // for it.
+            // The old layout uses its own open path.
             if (Version.UseOldVersion)
             {
                 Open_old();
@@ -134,6 +133,13 @@ namespace Frontend.UI.Windows
             // Init sets the skin switch, and UpdateTab fills the current tab before the window is
             // shown.
             Init();
+            OpenAndListen();
+
+            UpdateBuildingResourceUI();
+        }
+
+        private void OpenAndListen()
+        {
             UpdateTab();
             Open(false);
 
@@ -155,8 +161,6 @@ namespace Frontend.UI.Windows
             // the panel.
             m_bCheatBossCamp = false;
             m_bCheatItemCamp = false;
-
-            UpdateBuildingResourceUI();
         }
 
         /// <summary>
@@ -166,23 +170,7 @@ namespace Frontend.UI.Windows
         private void Open_old()
         {
             UpdateDebugValues();
-            UpdateTab();
-            Open(false);
-
-            DataManager.OwnPlayer.OnChange -= OnPlayerChange;
-            DataManager.OwnPlayer.OnChange += OnPlayerChange;
-
-            EventHandlers[EventType.ControlClicked] = OnButtonClicked;
-            EventHandlers[EventType.TextChanged] = OnTextClicked;
-            EventHandlers[EventType.ChoiceChanged] = OnChoiceChanged;
-            EventHandlers[EventType.VisibleItemsChanged] = OnVisibleItemsChanged;
-
-            UpdatePlayerProgressButtons();
-            UpdatePlayerItemButtons();
-            UpdateBossButtons();
-
-            m_bCheatBossCamp = false;
-            m_bCheatItemCamp = false;
+            OpenAndListen();
         }
 
 
