@@ -38,7 +38,6 @@ using Frontend.DataExtensions;
 
 namespace Frontend
 {
-	using IBase = GameState.IBase;
 	public partial class Application : SyraLin.Application.Application, ACS.IAchievementDataProviderCurrentViewType, IUIScreenRestrictionProvider
 	{
 		#region SubClasses

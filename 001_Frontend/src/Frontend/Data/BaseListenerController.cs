@@ -12,7 +12,6 @@ using System.Linq;
 
 namespace Frontend.Data
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// Keeps one Base per id that watches game-state changes and feeds achievement data providers.
 	/// Bases are activated or deactivated together as the game server connects or disconnects.

@@ -14,7 +14,6 @@ using ShopCatalog = SimulationShared.Shop.ShopCatalog;
 
 namespace Frontend.Data
 {
-    using IBase = GameState.IBase;
     class ClientPremiumCurrencyShop
     {
         public enum EShopItemStatus

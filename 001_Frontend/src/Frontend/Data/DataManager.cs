@@ -26,7 +26,6 @@ using ShopCatalog = SimulationShared.Shop.ShopCatalog;
 
 namespace Frontend.Data
 {
-    using IBase = GameState.IBase;
     public static class DataManager
     {
         private static int m_OnlineTime;

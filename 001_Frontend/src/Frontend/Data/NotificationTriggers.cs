@@ -11,7 +11,6 @@ using Frontend.Data.Story;
 
 namespace Frontend.Data
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Contains static services for all push notification trigger
     /// </summary>

@@ -14,7 +14,6 @@ using Frontend.View.Base.VisEntities;
 
 namespace Frontend.DataExtensions
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// Extension methods on IBase that the client uses to read base state and to run building,
 	/// research, fuel rod and support commands. Each command changes local state inside

@@ -27,7 +27,6 @@ using Frontend.View.Region.VisEntities;
  */
 namespace Frontend.DataExtensions
 {
-    using IBase = GameState.IBase;
     public static class PlayerExtensions
     {
         // -----------------------------------------------------------------------

@@ -23,7 +23,6 @@ using SimulationShared;
 using SimulationShared.Combat;
 
 namespace Frontend.UI {
-    using IBase = GameState.IBase;
     public class BaseUI : UI<BaseView> {
         private BuildingContextMenuWindow m_BuildingContextMenuWindow;
 

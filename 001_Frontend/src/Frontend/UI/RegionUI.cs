@@ -25,7 +25,6 @@ using SimulationShared.Combat;
 
 namespace Frontend.UI
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// Screen-side controller for the region (world map) view. It owns every region window and
 	/// marker, and keeps player, alliance, base and boss camp change handlers subscribed only while

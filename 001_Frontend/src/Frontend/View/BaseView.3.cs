@@ -26,7 +26,6 @@ using ETargetType = SimulationShared.Combat.CombatSetup.ETargetType;
 
 namespace Frontend.View
 {
-    using IBase = GameState.IBase;
     public partial class BaseView : ViewEx<ViewMode<Base.ViewModes.EModeType, BaseView>, Base.ViewModes.EModeType, BaseView> ,
         IAchievementDataProviderCurrentViewMode ,IAchievementDataProviderBaseCurrentSelection ,
         IAchievementDataProviderCombatPointsState ,IAchievementDataProviderBaseResearchState ,

@@ -20,7 +20,6 @@ using Frontend.Achievements.StepConditions;
 
 namespace Frontend.View
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Summary description for Base View.
     /// </summary>

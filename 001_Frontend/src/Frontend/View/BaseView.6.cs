@@ -15,7 +15,6 @@ using GameStaticData;
 
 namespace Frontend.View
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Main game view (only this should use the view in the name).
     /// contains various other view implementations like CombatView in which it switches in cases but it's not necessarily equal to having a separate gamestate with separate controller

@@ -31,7 +31,6 @@ using ETargetType = SimulationShared.Combat.CombatSetup.ETargetType;
 
 namespace Frontend.View
 {
-    using IBase = GameState.IBase;
     public partial class BaseView : ViewEx<ViewMode<EModeType, BaseView>, EModeType, BaseView>,
                             IAchievementDataProviderCurrentViewMode,
                             IAchievementDataProviderBaseCurrentSelection,

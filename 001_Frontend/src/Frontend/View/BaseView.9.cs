@@ -1,6 +1,5 @@
 namespace Frontend.View
 {
-    using IBase = GameState.IBase;
     using Frontend.Achievements;
     using Frontend.Achievements.StepConditions;
     using Frontend.Data;

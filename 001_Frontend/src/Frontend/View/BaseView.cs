@@ -25,7 +25,6 @@ using SimulationShared.Support;
 
 namespace Frontend.View
 {
-	using IBase = GameState.IBase;
 	public partial class BaseView : ViewEx<ViewMode<EModeType, BaseView>, EModeType, BaseView>, IAchievementDataProviderCurrentViewMode, IAchievementDataProviderBaseCurrentSelection, IAchievementDataProviderCombatPointsState, IAchievementDataProviderBaseResearchState, IAchievementDataProviderBaseFuelRodCount, IAchievementDataProviderBaseFuelRodUseCount, IAchievementDataProviderPlayerHasResources, IAchievementDataProviderPlayerHasItem
 	{
 		public bool PostFX;

@@ -30,7 +30,6 @@ using Frontend.Achievements.StepConditions;
 
 namespace Frontend.View
 {
-	using IBase = GameState.IBase;
 	public class CombatView : ViewEx<ViewMode<Combat.ViewModes.EModeType, CombatView>, Combat.ViewModes.EModeType, CombatView>,
 		IAchievementDataProviderCombatState,
 		IAchievementDataProviderCombatPlayedOut,

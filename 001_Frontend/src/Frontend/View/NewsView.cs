@@ -14,7 +14,6 @@ using Frontend.View.News;
 
 namespace Frontend.View
 {
-    using IBase = GameState.IBase;
     public class NewsView : View
     {
         public override event Changed       ViewLoaded;

@@ -37,7 +37,6 @@ using SyraLin.Job;
 
 namespace Frontend.View
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Main world-map view. It streams terrain sectors of RegionSectorSize×RegionSectorSize grid
     /// cells around the camera and keeps per-player "global" cells for special and personal camps.

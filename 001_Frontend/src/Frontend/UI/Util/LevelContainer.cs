@@ -6,7 +6,6 @@ using Magma.NUI.Proxy;
 
 namespace Frontend.UI.Util
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Shows the own headquarters level and a two-slider tech progress pie, easing the displayed
     /// value toward the target one frame at a time.

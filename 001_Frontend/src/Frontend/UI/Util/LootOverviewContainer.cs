@@ -15,7 +15,6 @@ using System.IO;
 
 namespace Frontend.UI.Util
 {
-  using IBase = GameState.IBase;
   /// <summary>
   /// Shows the loot a target would yield, and whether a fuel rod can be taken from a progress camp.
   /// One Init overload must run before UpdateLootDisplay, since LootData is only created there.

@@ -9,7 +9,6 @@ using SyraLin.Math;
 
 namespace Frontend.UI.Util
 {
-  using IBase = GameState.IBase;
   /// <summary>
   /// Drives a two-state switch: index 0 shows loading, index 1 shows loaded. Construction always
   /// starts in the loading state.

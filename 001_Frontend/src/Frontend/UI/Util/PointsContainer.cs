@@ -17,7 +17,6 @@ using Math = System.Math;
 
 namespace Frontend.UI.Util
 {
-    using IBase = GameState.IBase;
     public class PointsContainer : ResourceContainer
     {
         /// <summary>

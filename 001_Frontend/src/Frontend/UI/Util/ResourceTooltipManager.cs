@@ -12,7 +12,6 @@ using SimulationShared;
 
 namespace Frontend.UI.Util
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// Tracks which slide-out point tooltips are open, so one click can open the chosen window and
 	/// close the rest in a single UI update.

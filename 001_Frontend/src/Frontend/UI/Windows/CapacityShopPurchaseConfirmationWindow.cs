@@ -11,7 +11,6 @@ using System.Linq;
 
 namespace Frontend.UI.Windows
 {
-	using IBase = GameState.IBase;
 	public class CapacityShopPurchaseConfirmationWindow : Window<MainUI>, IBtnBackBehaviour
 	{
 		private Action<bool> m_Callback;

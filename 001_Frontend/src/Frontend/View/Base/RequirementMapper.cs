@@ -12,7 +12,6 @@ using Frontend.MDExtensions;
 
 namespace Frontend.View.Base
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Static cache of slot counts, unlock levels and HQ requirements per aspect. Update must run
     /// before the getters are read; after ResetStatics every dictionary is null until InitStatics

@@ -25,7 +25,6 @@ using Frontend.UI.Windows.Shop;
 
 namespace Frontend.UI.Windows.Achievements
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// Handling windows-specific events
 	/// </summary>

@@ -21,7 +21,6 @@ using SimulationShared;
 
 namespace Frontend.UI.Windows.Alliance
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// Screen for one alliance. It holds at most one OnChange subscription to m_Alliance. Open and
 	/// Close must stay paired so the handler is never attached twice or left on a stale alliance.

@@ -24,7 +24,6 @@ using Localization = SyraLin.Localization;
 
 namespace Frontend.UI.Windows.Base
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// Overlay window that follows one VisObject on screen and drives its health bar, collect
 	/// bubble, fuel-rod and research badges, storage-full timer and tutorial highlight through NUI

@@ -18,7 +18,6 @@ using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// Displays a countdown and a progress bar above a building that is under construction.
 	/// </summary>

@@ -27,7 +27,6 @@ using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {
-	using IBase = GameState.IBase;
 	public class BuildingContextMenuWindow : Window<BaseUI>, IMovableGuideUIHighlight
 	{
 		#region Enums

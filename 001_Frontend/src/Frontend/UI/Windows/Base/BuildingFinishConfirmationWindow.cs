@@ -16,7 +16,6 @@ using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {
-    using IBase = GameState.IBase;
     public class BuildingFinishConfirmationWindow : Window<BaseUI>, IAchievementDataProviderUIWindowOpen, IBtnBackBehaviour
     {
         private Action<bool, long> m_Callback;

@@ -25,7 +25,6 @@ using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// Information or upgrade panel for one base building. It is opened either from a building in
 	/// the scene or from static building data alone. It registers for back-button handling while

@@ -14,7 +14,6 @@ using SyraLin.Util;
 
 namespace Frontend.UI.Windows.Base
 {
-	using IBase = GameState.IBase;
 	public class BuildingLevelUpConfirmationWindow : Window<BaseUI>, Frontend.UI.Windows.IBtnBackBehaviour
 	{
 		private MDCollection<EResourceType, MDResourceAmount> m_MissingResources = null;

@@ -16,7 +16,6 @@ using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Popup that lets the player finish the current fuel rod burn for premium currency, or sends
     /// them to the shop when the balance is short.

@@ -15,7 +15,6 @@ using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {
-    using IBase = GameState.IBase;
 
     /// <summary>
     /// Overlay bar above the power plant showing the fuel burn progress, time left and health, with

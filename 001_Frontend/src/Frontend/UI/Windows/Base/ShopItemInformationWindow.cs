@@ -17,7 +17,6 @@ using EWindowLayer = Frontend.UI.Windows.EWindowLayer;
 
 namespace Frontend.UI.Windows.Base
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Shows Information about a Item in a Shop.
     /// </summary>

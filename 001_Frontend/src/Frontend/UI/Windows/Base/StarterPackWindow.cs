@@ -18,7 +18,6 @@ using Frontend.DataExtensions;
 
 namespace Frontend.UI.Windows.Base
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Window offering the one-time starter pack. It stays open only while the shop reports the
     /// offer as available and gives a native shop id; otherwise every refresh closes it.

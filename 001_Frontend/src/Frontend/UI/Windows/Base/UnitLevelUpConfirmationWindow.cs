@@ -15,7 +15,6 @@ using SimulationShared;
 using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Confirmation popup for starting a unit or tactical weapon upgrade. It may first finish an
     /// upgrade in progress or a building construction with premium currency, or buy the missing

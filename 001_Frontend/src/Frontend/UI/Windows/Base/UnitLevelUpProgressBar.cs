@@ -13,7 +13,6 @@ using Node = SyraLin.Sound.Node;
 
 namespace Frontend.UI.Windows.Base
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// Overlay window that follows one building and shows the own player's research of one type:
 	/// icon, time left, progress, health and whether a speed-up is free.

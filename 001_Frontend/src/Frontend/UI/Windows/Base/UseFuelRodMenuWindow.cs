@@ -25,7 +25,6 @@ using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Base
 {
-	using IBase = GameState.IBase;
 	public class UseFuelRodMenuWindow : Window<BaseUI>, IAchievementDataProviderUIWindowOpen, IBtnBackBehaviour
 	{
 		private enum EFuelRodSlotState

@@ -9,7 +9,6 @@ using Frontend.MDExtensions;
 
 namespace Frontend.UI.Windows.Combat
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Resource earned from an in-combat attack (including the gold from attack on NPCs).
     /// </summary>

@@ -25,7 +25,6 @@ using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Main
 {
-    using IBase = GameState.IBase;
     public class CombatReportWindow : Window<MainUI>, IAchievementDataProviderUIWindowOpen, IBtnBackBehaviour
     {
         private CombatReport m_CombatReport;

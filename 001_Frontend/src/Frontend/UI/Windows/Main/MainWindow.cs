@@ -33,7 +33,6 @@ using ETargetType = SimulationShared.Combat.CombatSetup.ETargetType;
 
 namespace Frontend.UI.Windows.Main
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Main HUD window. It drives resource bars, the player badge, target info, attack, support and
     /// military buttons, achievements, free scans and cranes, and swaps its layout for each view.

@@ -18,7 +18,6 @@ using Frontend.Helper;
 
 namespace Frontend.UI.Windows.Main
 {
-    using IBase = GameState.IBase;
     public class PointsConfirmationWindow : Window<MainUI>, IAchievementDataProviderUIWindowOpen, IBtnBackBehaviour
     {
         private Action<bool, long> m_Callback;

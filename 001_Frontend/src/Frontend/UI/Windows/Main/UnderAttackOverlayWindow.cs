@@ -12,7 +12,6 @@ using Frontend.DataExtensions;
 using Frontend.View;
 
 namespace Frontend.UI.Windows.Main{
-    using IBase = GameState.IBase;
     /// <summary>
     /// Attack alert in two modes: base mode closes about one second after opening, region mode
     /// stays until the attack ends or the player dismisses it.

@@ -25,7 +25,6 @@ using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Region
 {
-	using IBase = GameState.IBase;
 	using Messenger.Shared;
 
 	/// <summary>

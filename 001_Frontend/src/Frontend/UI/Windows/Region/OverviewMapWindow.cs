@@ -14,7 +14,6 @@ using GameState;
 
 namespace Frontend.UI.Windows.Region
 {
-    using IBase = GameState.IBase;
     public class OverviewMapWindow : Window<RegionUI>, IBtnBackBehaviour
     {
         private IntVector2 m_ViewGridPosition;

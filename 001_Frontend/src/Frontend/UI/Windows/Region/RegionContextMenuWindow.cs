@@ -43,7 +43,6 @@ using Time = Frontend.UI.Util.Time;
 
 namespace Frontend.UI.Windows.Region
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Context menu shown next to a tapped world-map entity. It asks the server for target details
     /// and fills up to four buttons (F1–F3 plus the F4 info button) with the actions that apply.

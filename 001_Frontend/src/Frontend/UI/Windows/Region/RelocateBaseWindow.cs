@@ -14,7 +14,6 @@ using Frontend.Data;
 
 namespace Frontend.UI.Windows.Region 
 {
-    using IBase = GameState.IBase;
     public class RelocateBaseWindow : Window<RegionUI>, IBtnBackBehaviour
     {
         private bool m_bRespawnCommandSent;

@@ -15,7 +15,6 @@ using SimulationShared;
 
 namespace Frontend.UI.Windows.Shop
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Summary description for CapacityShopWindow.
     /// </summary>

@@ -13,7 +13,6 @@ using SyraLin.Util;
 
 namespace Frontend.UI.Windows.Shop
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// Lists the resources or premium currency the player lacks and offers a way into the premium
 	/// currency shop. The window is refused while the main base is under attack.

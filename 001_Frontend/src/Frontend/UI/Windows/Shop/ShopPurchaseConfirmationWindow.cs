@@ -15,7 +15,6 @@ using Frontend.UI.Util;
 
 namespace Frontend.UI.Windows.Shop
 {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Modal window that confirms a premium shop purchase. It registers with the back-button
     /// controller while open so that the back button closes it through the same path as the

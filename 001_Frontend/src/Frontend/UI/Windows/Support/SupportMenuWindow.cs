@@ -23,7 +23,6 @@ using SimulationShared.Combat;
 
 namespace Frontend.UI.Windows.Support
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// Window for sending defensive support units to a player base, fort or outpost, and for
 	/// scrapping units this player has already deployed there. It opens either from a map entity

@@ -23,7 +23,6 @@ using Frontend.View.Camera;
 
 namespace Frontend.View.Base.ViewModes
 {
-    using IBase = GameState.IBase;
     public class CreateBuilding : ViewMode<EModeType, BaseView>, Achievements.StepConditions.IAchievementDataProviderBaseBuildingPlacementState
     {
         #region Constructor, DeSerialization, Dispose

@@ -17,7 +17,6 @@ using System.Linq;
 
 namespace Frontend.View.Base.ViewModes
 {
-	using IBase = GameState.IBase;
 	/// <summary>
 	/// View mode for dragging one of the player's buildings to a new grid cell. It shows a valid or
 	/// invalid decal, scrolls the camera near screen edges, and saves the move only when placement

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace Frontend.View.Base.ViewModes {
-    using IBase = GameState.IBase;
     /// <summary>
     /// Default view mode. A tap selects the nearest hit object or collects a ready resource
     /// building. A drag that starts on a selected movable building switches to MoveBuilding.

@@ -15,7 +15,6 @@ using SyraLin.Scene;
 
 namespace Frontend.View.Base.VisEntities
 {
-  using IBase = GameState.IBase;
   public class VisBuilding : VisEntity
   {
     private int m_iCurrentUpgradeLevel;

@@ -29,7 +29,6 @@ using Localization = SyraLin.Localization;
 
 namespace Frontend.View.Region.ViewModes
 {
-    using IBase = GameState.IBase;
     public class MoveBase : ViewMode<EModeType, RegionView>, ICellListener, IAchievementDataProviderRegionMoveBase
     {
         #region Members

@@ -1,6 +1,5 @@
 namespace Frontend.View.Region.ViewModes
 {
-    using IBase = GameState.IBase;
     using System;
     using System.Linq;
     using Frontend.Data;
