@@ -70,7 +70,7 @@ namespace Frontend.UI.Windows.Base
             // register window for back-button handling
 			BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this);
 
-            Open();
+            base.Open();
 
             EventHandlers[EventType.ControlClicked] = OnControlClicked;
 
@@ -87,7 +87,7 @@ namespace Frontend.UI.Windows.Base
 
         public void Close()
         {
-            Close();
+            base.Close();
 
 			// unregister window for back-button handling
 			BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);

@@ -61,7 +61,7 @@ namespace Frontend.UI.Windows.Region
 		{
 			EventHandlers[EventType.ControlClicked] = null;
 			BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
-			Close();
+			base.Close();
 		}
 
 		void IBtnBackBehaviour.OnBtnBackPressed()

@@ -74,7 +74,7 @@ namespace Frontend.UI.Windows.Support
                 return;
             }
 
-            Close();
+            base.Close();
 
             // unregister window for back-button handling
 			BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
