@@ -125,7 +125,7 @@ static class Nui
 		w.Write(0); w.Write(0); w.Write(0); w.Write(0);
 	}
 
-	/// <summary>Reads templates.txt: a line "path.raw.nui" opens a template, indented "Kind name[=ref]" lines are its nodes.</summary>
+	/// <summary>Reads templates.txt: a line "path.raw.nui [Kind[=Other]]" opens a template, indented "Kind name[=ref]" lines are its nodes.</summary>
 	public static Dictionary<string, N> ReadSpec(string file)
 	{
 		var result = new Dictionary<string, N>();
@@ -140,7 +140,11 @@ static class Nui
 			if (depth == 0)
 			{
 				string name = Path.GetFileName(parts[0]).Replace(".raw.nui", "");
-				var root = new N { Kind = parts.Length > 1 ? parts[1] : "Window", Name = name };
+				// "Kind=Other": a template with the nodes of GUI/Themes/Other.raw.nui (an item template under another name)
+				string[] kindBase = (parts.Length > 1 ? parts[1] : "Window").Split('=');
+				var root = new N { Kind = kindBase[0], Name = name };
+				if (kindBase.Length > 1)
+					root.Children = result["GUI/Themes/" + kindBase[1] + ".raw.nui"].Children;
 				result[parts[0]] = root;
 				stack.Clear();
 				stack.Add(root);

@@ -28,10 +28,13 @@ static class Program
 			Copy(font, Path.Combine(data, f));
 
 		// UI templates (GUI/**/*.raw.nui) and themes.
-		foreach (var t in Nui.ReadSpec(Path.Combine(gen, "templates.txt")))
+		var spec = Nui.ReadSpec(Path.Combine(gen, "templates.txt"));
+		foreach (var t in spec)
 			Binary(Path.Combine(data, t.Key), w => Nui.Write(w, t.Value));
+		// The item templates (GUI/Themes/*.raw.nui) belong to the preload theme, the messenger's to its own.
+		string[] items = spec.Keys.Where(k => k.StartsWith("GUI/Themes/") && !k.Contains("Messenger")).Select(k => Path.GetFileName(k).Replace(".raw.nui", "")).ToArray();
 		var themes = new Dictionary<string, string[]> {
-			{ "sound", new string[0] }, { "preload", new[] { "ListItem" } }, { "preload_android", new string[0] },
+			{ "sound", new string[0] }, { "preload", items }, { "preload_android", new string[0] },
 			{ "generic", new string[0] }, { "MasterData", new string[0] }, { "android", new string[0] },
 			{ "messenger", new[] { "MessengerListItem" } } };
 		foreach (var t in themes)

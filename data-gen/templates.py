@@ -23,17 +23,18 @@ def inter(n):
         if n.startswith(k): return v
     return 'Group'
 items={'ListItem':{},'MessengerListItem':{}}
+LEAF=('Label','Bitmap','Bevel','Pie')  # kinds without children: one that has children found under it becomes a group
 def additem(which,comps,typ):
     d=items[which]
     for i in range(len(comps)):
         p=tuple(comps[:i+1]); ty=typ if i==len(comps)-1 else inter(comps[i])
-        if p not in d or d[p]=='Group': d[p]=ty
+        if p not in d or d[p]=='Group' and ty not in LEAF or i<len(comps)-1 and d[p] in LEAF: d[p]=ty
 def add(win,comps,typ):
     if win not in byname: return
     d=nodes[byname[win]]
     for i in range(len(comps)):
         p=tuple(comps[:i+1]); ty=typ if i==len(comps)-1 else inter(comps[i])
-        if p not in d or d[p]=='Group': d[p]=ty
+        if p not in d or d[p]=='Group' and ty not in LEAF or i<len(comps)-1 and d[p] in LEAF: d[p]=ty
 def argparts(s):
     out=[];i=0
     for m in re.finditer(r'"((?:[^"\\]|\\.)*)"|\b(this\.Name|Name|[A-Za-z_]\w*)\b',s):
@@ -62,8 +63,13 @@ def owner(c):
         if c in cls_tmpl: return cls_tmpl[c]
         c=cls_base.get(c)
         if not c: return None
-for f,t in text.items():
-    own=owner(file_cls[f]) if f in file_cls else None
+def owners(c):  # a base class without a template of its own serves its subclasses' templates
+    def anc(d):
+        for _ in range(6):
+            d=cls_base.get(d)
+            if d==c: return True
+    return [owner(c)] if owner(c) else [cls_tmpl[d] for d in cls_tmpl if anc(d)] or [None]
+for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if f in file_cls else [None])]:
     if os.path.basename(f).startswith('Messenger'): own=own or 'MessengerWindow'
     for m in re.finditer(r'(?:Create|GetNamedItem)\s*<\s*(\w+)\s*>\s*\(([^;]*?)\)\s*[;.)=]',t):
         typ=PT.get(m.group(1))
@@ -97,17 +103,35 @@ for f,t in text.items():
 add('MessengerSlideButtonWindow',['btnSlideButton'],'Button')
 for n,k in (('lblUnreadCount','Label'),('swtUnread','Switch'),('wndMessengerButtonRestriction','Group'),('btnOk','Button'),('btnSlideButton','Button'),('btnGlobalOptions','Button'),('swtView','Switch')):
     additem('MessengerListItem',[n],k)
+# The paths in templates_runtime.txt: the window name's longest template prefix owns it; a part after a list (lst*, List*)
+# is an item, whose nodes go to the shared item template.
+for line in open(os.path.join(HERE,'templates_runtime.txt')):
+    if line.startswith('#') or not line.strip(): continue
+    path,typ=line.split()
+    comps=[c for c in re.split(r'[.@]',path) if c]
+    win=max((b for b in byname if comps[0]==b or comps[0].startswith(b+'_') or comps[0][len(b):].isdigit() and comps[0].startswith(b)),key=len,default=None)
+    if not win: continue
+    if '*' in comps:
+        i=comps.index('*')
+        if i+1<len(comps): additem('MessengerListItem' if 'Messenger' in win else 'ListItem',comps[i+1:],typ)
+        add(win,comps[1:i],'ListBox' if comps[i-1].startswith('lst') or comps[i-1].startswith('List') else inter(comps[i-1]))
+    else: add(win,comps[1:],typ)
 with open(os.path.join(HERE,'templates.txt'),'w') as o:
     o.write('# GUI/**/*.raw.nui: one block per template; each line: <indent by depth> <NodeKind> <name> (the nodes the window code looks up)\n')
     for p in sorted(tmpl):
         o.write(p+'.raw.nui\n')
         for path,ty in sorted(nodes[p].items()):
-            ref='=MessengerListItem' if ty in ('VirtualListBox','ListBox') and 'Messenger' in p else ('=ListItem' if ty in ('VirtualListBox','ListBox') else '')
+            # Messenger lists take their theme's item; a game list box none, so each item takes the template its
+            # ListBoxChild names; a game virtual list one that SwitchToGame keeps loaded.
+            ref='=MessengerListItem' if ty in ('VirtualListBox','ListBox') and 'Messenger' in p else ('=ButtonLabel' if ty=='VirtualListBox' else '')
             o.write('  '*len(path)+ty+' '+path[-1]+ref+'\n')
     for it,d in items.items():
         o.write('GUI/Themes/'+it+'.raw.nui Group\n')
         for path,ty in sorted(d.items()):
             o.write('  '*len(path)+ty+' '+path[-1]+'\n')
+    # The item templates the code names (ListBoxChild, s_UsedUITemplates), each with ListItem's nodes.
+    used={l for t in text.values() for m in re.finditer(r'new\s+(?:Magma\.NUI\.)?ListBoxChild\s*\(([^,]*),|s_UsedUITemplates\s*=\s*new\s+string\s*\[\s*\]\s*\{([^}]*)\}',t) for l in re.findall(r'"(\w+)"',m.group(1) or m.group(2))}
+    for n in sorted(used): o.write('GUI/Themes/'+n+'.raw.nui Group=ListItem\n')
 # loca_tags.txt: every literal tag the code passes to Localization.(Dynamic)Translate(Format)
 tags=sorted({m.group(1) for t in text.values() for m in re.finditer(r'Localization\.(?:Dynamic)?Translate(?:Format)?\(\s*"([^"]+)"',t)})
 open(os.path.join(HERE,'loca_tags.txt'),'w').write('\n'.join(tags)+'\n')

@@ -59,5 +59,18 @@ namespace Game.Tests
 			}
 			Assert.True(count > 100);
 		}
+
+		// SwitchToGame unloads every theme template whose name Application.s_UsedUITemplates lacks;
+		// the list items the game windows build take these names, so the preload theme has each.
+		[Fact]
+		public void PreloadThemeHoldsTheItemTemplatesTheGameKeeps()
+		{
+			var theme = new Magma.NUI.Theme.Theme();
+			using (var reader = new BinaryReader(File.OpenRead(Path.Combine(DataFolder(), "GUI", "Themes", "preload.raw.nuitheme"))))
+				theme.Deserialize(reader);
+			var used = (string[])typeof(Frontend.Application).GetField("s_UsedUITemplates", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+			foreach (string name in used)
+				Assert.Contains(theme.UITemplates, t => t.Value == name);
+		}
 	}
 }
