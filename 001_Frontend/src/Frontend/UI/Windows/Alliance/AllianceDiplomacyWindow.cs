@@ -30,7 +30,7 @@ namespace Frontend.UI.Windows.Alliance
         }
         #region Other
         public static void PreloadElements(PreloadTracker _tracker) {
-            AddTemplate(_tracker, "GUI/Alliance/AllianceDiplomacyWindow.raw.nui", false);
+            AddTemplate(_tracker, "GUI/Alliance/AllianceDiplomacyWindow.raw.nui", true);
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace Frontend.UI.Windows.Alliance
 
         public static void PreloadElements(PreloadTracker _tracker)
         {
-            AddTemplate(_tracker, "GUI/Alliance/AllianceJoinRequirementsWindow.raw.nui", false);
+            AddTemplate(_tracker, "GUI/Alliance/AllianceJoinRequirementsWindow.raw.nui", true);
         }
 
         public void Open(GameState.IAlliance _alliance)
