@@ -133,5 +133,5 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
     used={l for t in text.values() for m in re.finditer(r'new\s+(?:Magma\.NUI\.)?ListBoxChild\s*\(([^,]*),|s_UsedUITemplates\s*=\s*new\s+string\s*\[\s*\]\s*\{([^}]*)\}',t) for l in re.findall(r'"(\w+)"',m.group(1) or m.group(2))}
     for n in sorted(used): o.write('GUI/Themes/'+n+'.raw.nui Group=ListItem\n')
 # loca_tags.txt: every literal tag the code passes to Localization.(Dynamic)Translate(Format)
-tags=sorted({m.group(1) for t in text.values() for m in re.finditer(r'Localization\.(?:Dynamic)?Translate(?:Format)?\(\s*"([^"]+)"',t)})
+tags=sorted({m.group(1) for t in text.values() for m in re.finditer(r'Localization\.(?:Dynamic)?Translate(?:Format)?\(\s*"([^"]+)"',t)}|{'World'})  # and the default region filter, which reaches Translate in a variable
 open(os.path.join(HERE,'loca_tags.txt'),'w').write('\n'.join(tags)+'\n')
