@@ -71,13 +71,17 @@ def owners(c):  # a base class without a template of its own serves its subclass
     return [owner(c)] if owner(c) else [cls_tmpl[d] for d in cls_tmpl if anc(d)] or [None]
 for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if f in file_cls else [None])]:
     if os.path.basename(f).startswith('Messenger'): own=own or 'MessengerWindow'
-    for m in re.finditer(r'(?:Create|GetNamedItem)\s*<\s*(\w+)\s*>\s*\(([^;]*?)\)\s*[;.)=]',t):
-        typ=PT.get(m.group(1))
+    calls=[(m.group(1),m.group(2)) for m in re.finditer(r'(?:Create|GetNamedItem)\s*<\s*(\w+)\s*>\s*\(([^;]*?)\)\s*[;.)=]',t)]
+    for m in re.finditer(r'new\s+LoadedGroupController\s*\(([^;]*?)\)\s*;',t):  # its switch path, then its label path
+        a=[x.strip() for x in re.findall(r'(?:[^,()]|\([^()]*\))+',m.group(1))]
+        calls+=list(zip(('SwitchProxy','LabelProxy'),a[2:4]))
+    for ptype,args in calls:
+        typ=PT.get(ptype)
         if not typ: continue
-        parts=argparts(m.group(2))
+        parts=argparts(args)
         if not parts: continue
         s=''
-        multi=',' in m.group(2)
+        multi=',' in args
         for k,v in parts:
             piece = own if k=='N' else (v if k=='L' else '\x00')
             if piece is None: piece='\x00'
