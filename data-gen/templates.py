@@ -23,6 +23,7 @@ def inter(n):
         if n.startswith(k): return v
     return 'Group'
 items={'ListItem':{},'MessengerListItem':{}}
+resource_labels=[]
 LEAF=('Label','Bitmap','Bevel','Pie')  # kinds without children: one that has children found under it becomes a group
 def additem(which,comps,typ):
     d=items[which]
@@ -71,6 +72,10 @@ def owners(c):  # a base class without a template of its own serves its subclass
     return [owner(c)] if owner(c) else [cls_tmpl[d] for d in cls_tmpl if anc(d)] or [None]
 for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if f in file_cls else [None])]:
     if os.path.basename(f).startswith('Messenger'): own=own or 'MessengerWindow'
+    for m in re.finditer(r'SetResourceLabelState\s*\(([^;]*?)\)\s*;',t):
+        a=[x.strip() for x in re.findall(r'(?:[^,()]|\([^()]*\))+',m.group(1))]
+        path=''.join(own if k=='N' else (v if k=='L' else '\x00') for k,v in argparts(a[1])) if len(a)>1 and own else '\x00'
+        if '\x00' not in path: resource_labels.append([c for c in re.split(r'[.@]',path) if c])
     calls=[(m.group(1),m.group(2)) for m in re.finditer(r'(?:Create|GetNamedItem)\s*<\s*(\w+)\s*>\s*\(([^;]*?)\)\s*[;.)=]',t)]
     for m in re.finditer(r'new\s+LoadedGroupController\s*\(([^;]*?)\)\s*;',t):  # its switch path, then its label path
         a=[x.strip() for x in re.findall(r'(?:[^,()]|\([^()]*\))+',m.group(1))]
@@ -109,17 +114,21 @@ for n,k in (('lblUnreadCount','Label'),('swtUnread','Switch'),('wndMessengerButt
     additem('MessengerListItem',[n],k)
 # The paths in templates_runtime.txt: the window name's longest template prefix owns it; a part after a list (lst*, List*)
 # is an item, whose nodes go to the shared item template.
-for line in open(os.path.join(HERE,'templates_runtime.txt')):
-    if line.startswith('#') or not line.strip(): continue
-    path,typ=line.split()
-    comps=[c for c in re.split(r'[.@]',path) if c]
+def place(comps,typ):
     win=max((b for b in byname if comps[0]==b or comps[0].startswith(b+'_') or comps[0][len(b):].isdigit() and comps[0].startswith(b)),key=len,default=None)
-    if not win: continue
+    if not win: return
     if '*' in comps:
         i=comps.index('*')
         if i+1<len(comps): additem('MessengerListItem' if 'Messenger' in win else 'ListItem',comps[i+1:],typ)
         add(win,comps[1:i],'ListBox' if comps[i-1].startswith('lst') or comps[i-1].startswith('List') else inter(comps[i-1]))
     else: add(win,comps[1:],typ)
+for line in open(os.path.join(HERE,'templates_runtime.txt')):
+    if line.startswith('#') or not line.strip(): continue
+    path,typ=line.split()
+    place([c for c in re.split(r'[.@]',path) if c],typ)
+for comps in resource_labels:  # NUIHelper.SetResourceLabelState: the nodes it sets under the path it is given
+    comps=[('*' if i and comps[i-1].startswith(('lst','List')) else c) for i,c in enumerate(comps)]
+    for n,k in (('lblAmount','Label'),('swtState','Switch'),('swtStateIcon','Switch'),('swtIconsResourceIcon','Switch')): place(comps+[n],k)
 with open(os.path.join(HERE,'templates.txt'),'w') as o:
     o.write('# GUI/**/*.raw.nui: one block per template; each line: <indent by depth> <NodeKind> <name> (the nodes the window code looks up)\n')
     for p in sorted(tmpl):
