@@ -25,17 +25,13 @@ def inter(n):
 items={'ListItem':{},'MessengerListItem':{}}
 resource_labels=[]
 LEAF=('Label','Bitmap','Bevel','Pie')  # kinds without children: one that has children found under it becomes a group
-def additem(which,comps,typ):
-    d=items[which]
+def put(d,comps,typ):
     for i in range(len(comps)):
         p=tuple(comps[:i+1]); ty=typ if i==len(comps)-1 else inter(comps[i])
         if p not in d or d[p]=='Group' and ty not in LEAF or i<len(comps)-1 and d[p] in LEAF: d[p]=ty
+def additem(which,comps,typ): put(items[which],comps,typ)
 def add(win,comps,typ):
-    if win not in byname: return
-    d=nodes[byname[win]]
-    for i in range(len(comps)):
-        p=tuple(comps[:i+1]); ty=typ if i==len(comps)-1 else inter(comps[i])
-        if p not in d or d[p]=='Group' and ty not in LEAF or i<len(comps)-1 and d[p] in LEAF: d[p]=ty
+    if win in byname: put(nodes[byname[win]],comps,typ)
 def argparts(s):
     out=[];i=0
     for m in re.finditer(r'"((?:[^"\\]|\\.)*)"|\b(this\.Name|Name|[A-Za-z_]\w*)\b',s):
