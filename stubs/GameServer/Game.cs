@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace GameServer
 {
-	public class Game
+	public partial class Game
 	{
 		#region Ids and rules (master data ids must match Binary/MasterData.bin, GameStaticData)
 		public const long AccountId = 1, ServerId = 1, PlayerId = 1, BaseId = 1;
