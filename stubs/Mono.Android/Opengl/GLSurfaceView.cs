@@ -97,8 +97,13 @@ namespace Android.Opengl
 			}
 		}
 
-		/// <summary>Detaching ends the render thread and releases its EGL context.</summary>
-		protected override void OnDetachedFromWindow() { Signal(() => { m_Attached = false; m_Exit = m_Thread != null; }); }
+		/// <summary>Detaching ends the render thread, releasing its EGL context, and waits for it to end.</summary>
+		protected override void OnDetachedFromWindow()
+		{
+			Signal(() => { m_Attached = false; m_Exit = m_Thread != null; });
+			if (m_Thread != null && m_Thread != Thread.CurrentThread)
+				m_Thread.Join();
+		}
 
 		internal override void OnSurfaceSize()
 		{
@@ -136,26 +141,35 @@ namespace Android.Opengl
 			try {
 				while (true) {
 					Action ev = null;
-					bool sizeChanged, draw;
-					int w, h;
+					bool sizeChanged = false, draw = false;
+					int w = 0, h = 0;
 					lock (m_Lock) {
-						while (!(Ready && (m_SizeChanged || m_Events.Count > 0 || RenderMode == Rendermode.Continuously || m_RenderRequested || m_Context == IntPtr.Zero))) {
+						while (!(Ready && (m_SizeChanged || RenderMode == Rendermode.Continuously || m_RenderRequested || m_Context == IntPtr.Zero))) {
 							if (m_Exit) {
 								if (m_Context != IntPtr.Zero)
 									ReleaseEgl();
 								return;
 							}
+							// queued events run paused or not, before any drawing, as on Android
+							if (m_Events.Count > 0)
+								break;
 							if (m_Context != IntPtr.Zero && (!m_Attached || m_Paused && !PreserveEGLContextOnPause))
 								ReleaseEgl();
 							Monitor.Wait(m_Lock);
 						}
 						if (m_Events.Count > 0)
 							ev = m_Events.Dequeue();
-						sizeChanged = m_SizeChanged;
-						m_SizeChanged = false;
-						w = m_Width; h = m_Height;
-						draw = RenderMode == Rendermode.Continuously || m_RenderRequested;
-						m_RenderRequested = false;
+						else {
+							sizeChanged = m_SizeChanged;
+							m_SizeChanged = false;
+							w = m_Width; h = m_Height;
+							draw = RenderMode == Rendermode.Continuously || m_RenderRequested;
+							m_RenderRequested = false;
+						}
+					}
+					if (ev != null) {
+						ev();
+						continue;
 					}
 					if (m_Context == IntPtr.Zero) {
 						CreateEgl(w, h);
@@ -165,10 +179,6 @@ namespace Android.Opengl
 						CreateSurface(w, h);
 					if (sizeChanged)
 						m_Renderer.OnSurfaceChanged(gl, w, h);
-					if (ev != null) {
-						ev();
-						continue;
-					}
 					if (!draw)
 						continue;
 					long wait = nextFrame - Environment.TickCount64;
