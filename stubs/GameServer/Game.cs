@@ -914,7 +914,7 @@ namespace GameServer
 		void WorldConfigFields(W w)
 		{
 			w.F("GlobalCheatsEnabled", false);
-			w.F("GlobalStarterPackABVariation", (byte)0);
+			w.F("GlobalStarterPackABVariation", (byte)1);   // 0 hides every shop item (ShopItemExtensions.IsVisibleToOwnPlayerGroup)
 			w.F("PlayerAttackTerritoryCheckRange", 10);
 			w.F("PlayerBaseFuelRodUseSeconds", 3600);
 			w.F("PlayerBaseMoveCoolDownSecondsMax", 3600L);

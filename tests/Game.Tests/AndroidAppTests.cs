@@ -1,6 +1,8 @@
 // Issue 15: StartActivity's disk check on the Android stand-in, started the way stubs/AndroidHost starts the app.
+// Issue 25: the premium shop's purchases through IAPManager and the Play billing stand-in.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -10,6 +12,7 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
 using AndroidApp;
+using SyraLin.IAP;
 using Xunit;
 
 namespace Game.Tests
@@ -62,6 +65,91 @@ namespace Game.Tests
 			Assert.Equal(expected, seen);
 		}
 
+		/// <summary>The main thread of the process, running its looper (as AndroidHost does).</summary>
+		static void StartMainLooper()
+		{
+			using (var ready = new ManualResetEventSlim()) {
+				new Thread(() => { Looper.PrepareMainLooper(); ready.Set(); Looper.Loop(); }) { IsBackground = true, Name = "main" }.Start();
+				ready.Wait();
+			}
+		}
+
+		/// <summary>Waits up to 10 s for a state the billing jobs (thread pool) and the main looper reach.</summary>
+		static void WaitUntil(Func<bool> reached, string what)
+		{
+			for (int i = 0; i < 100 && !reached(); i++)
+				Thread.Sleep(100);
+			Assert.True(reached(), what);
+		}
+
+		/// <summary>The game's SyraLin application as IAPManager uses it: app-thread actions and activity result handlers.</summary>
+		sealed class BillingGame : SyraLin.Application.Application
+		{
+			public override void BeginInit(SyraLin.Display.IDevice device) { }
+			public override void BeforeFirstFrame(SyraLin.Display.ISwapChain swapChain) { }
+			public override void NextFrame(SyraLin.Display.ISwapChain swapChain, SyraLin.Display.IDeviceContext context) { }
+		}
+
+		/// <summary>The game activity's part: its results go to the application's handlers (MainActivity, VersionControl).</summary>
+		sealed class BillingActivity : Activity
+		{
+			protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+			{
+				SyraLin.Application.Application.Current.ActivityOnActivityResult(requestCode, resultCode, data);
+			}
+		}
+
+		/// <summary>IAPManager bound to the Play billing stand-in on a main looper; buys the product and
+		/// returns the inventory once its purchase has left the screen.</summary>
+		static IInventoryItem Buy(string product)
+		{
+			StartMainLooper();
+			PlayBilling.InAppBillingService.Install();
+			new BillingGame();
+			try {
+				OnMain(() => { IAPManager.InitStaticState(); IAPManager.Init(new BillingActivity()); return 0; });
+				OnMain(() => 0);   // the bind's connection, posted by BindService, has run
+				IAPManager.SetProducts(new[] { product });
+				IAPManager.UpdateCatalogItems();
+				WaitUntil(() => IAPManager.Catalog.Any(), "the store's product details");
+				ICatalogItem item = IAPManager.Catalog.Single();
+				Assert.Equal(product, item.ProductId);
+				item.Buy();
+				WaitUntil(() => IAPManager.Inventory.Any(i => i.HasFailed || i.IsReadyToConsume), "the purchase's answer");
+				return IAPManager.Inventory.Single();
+			} finally {
+				OnMain(() => { Looper.MainLooper.Quit(); return 0; });
+			}
+		}
+
+		[Fact]
+		public void PremiumPurchaseEndsUnpaid()
+		{
+			IInventoryItem bought = Buy("premium_small");
+			Assert.True(bought.HasFailed);
+			Assert.False(bought.IsReadyToConsume);   // nothing for the app to send as IAPTransaction
+			IAPManager.ClearStaticState();
+			IAPManager.InitStaticState();
+		}
+
+		[Fact]
+		public void PaidPurchaseIsOwnedUntilConsumed()
+		{
+			PlayBilling.InAppBillingService.SetPaid("premium_large");
+			IInventoryItem bought = Buy("premium_large");
+			Assert.True(bought.IsReadyToConsume);
+			Assert.Contains("premium_large", bought.Receipt);
+			StartMainLooper();
+			try {
+				bought.Consume();
+				WaitUntil(() => !IAPManager.Inventory.Any(), "the consumed purchase leaves the inventory");
+			} finally {
+				OnMain(() => { Looper.MainLooper.Quit(); return 0; });
+				IAPManager.ClearStaticState();
+				IAPManager.InitStaticState();
+			}
+		}
+
 		/// <summary>003_AndroidApp beside this test's sources.</summary>
 		static string AppFolder([CallerFilePath] string source = null)
 		{
@@ -86,10 +174,7 @@ namespace Game.Tests
 			Exception crash = null;
 			EventHandler<RaiseThrowableEventArgs> raiser = (s, e) => { crash = crash ?? e.Exception; e.Handled = true; };
 			AndroidEnvironment.UnhandledExceptionRaiser += raiser;
-			using (var ready = new ManualResetEventSlim()) {
-				new Thread(() => { Looper.PrepareMainLooper(); ready.Set(); Looper.Loop(); }) { IsBackground = true, Name = "main" }.Start();
-				ready.Wait();
-			}
+			StartMainLooper();
 			string resources = Android.Content.Res.Resources.Folder, assets = Android.Content.Res.AssetManager.DefaultFolder;
 			try {
 				// As AndroidHost sets up from the manifest: the app's folders and MainActivity's launch mode.

@@ -60,6 +60,8 @@ namespace Android.App
 		internal bool m_Finishing, m_Resumed, m_Started, m_Destroyed;
 		internal Activity m_ResultTo;
 		internal int m_RequestCode = -1;
+		internal Result m_ResultCode = Result.Canceled;
+		internal Intent m_ResultData;
 
 		public Activity() { }
 
@@ -106,6 +108,7 @@ namespace Android.App
 		}
 
 		public void Finish() { ActivityThread.Finish(this); }
+		public void SetResult(Result resultCode, Intent data) { m_ResultCode = resultCode; m_ResultData = data; }
 		public bool MoveTaskToBack(bool nonRoot) { ActivityThread.Background(); return true; }
 
 		/// <summary>Transitions are not animated here; the call only has to be accepted.</summary>
@@ -158,6 +161,10 @@ namespace Android.App
 
 		/// <summary>Activity classes of the manifest by intent action (filled by the host).</summary>
 		public static readonly Dictionary<string, Type> ActionActivities = new Dictionary<string, Type>();
+
+		/// <summary>Services of other packages on the device, by package and intent action
+		/// ("package/action"); the host fills it with the system apps it stands in for.</summary>
+		public static readonly Dictionary<string, Type> PackageServices = new Dictionary<string, Type>();
 
 		/// <summary>Launch modes the manifest gives activity classes (filled by the host).</summary>
 		public static readonly Dictionary<Type, LaunchMode> LaunchModes = new Dictionary<Type, LaunchMode>();
@@ -257,10 +264,10 @@ namespace Android.App
 						next.PerformStart();
 					}
 					if (a.m_ResultTo == next)
-						next.PerformResult(a.m_RequestCode, Result.Canceled, null);
+						next.PerformResult(a.m_RequestCode, a.m_ResultCode, a.m_ResultData);
 					next.PerformResume();
 				} else if (a.m_ResultTo != null)
-					a.m_ResultTo.PerformResult(a.m_RequestCode, Result.Canceled, null);
+					a.m_ResultTo.PerformResult(a.m_RequestCode, a.m_ResultCode, a.m_ResultData);
 				if (a.m_Started)
 					a.PerformStop();
 				a.PerformDestroy();
@@ -341,15 +348,23 @@ namespace Android.App
 			});
 		}
 
-		/// <summary>Binds one of this app's services; services of other packages do not exist here.</summary>
+		/// <summary>The service of another package an implicit intent names by its package and action.</summary>
+		internal static Type ResolveService(Intent intent)
+		{
+			Type t;
+			return intent.Package != null && intent.Action != null && PackageServices.TryGetValue(intent.Package + "/" + intent.Action, out t) ? t : null;
+		}
+
+		/// <summary>Binds one of this app's services, or a service of another package the host provides.</summary>
 		internal static bool BindService(Context from, Intent intent, IServiceConnection conn)
 		{
-			if (intent.ComponentType == null)
+			var type = intent.ComponentType ?? ResolveService(intent);
+			if (type == null)
 				return false;
 			Post(() => {
-				var s = ServiceFor(intent.ComponentType);
+				var s = ServiceFor(type);
 				s_Bound[conn] = s;
-				conn.OnServiceConnected(new ComponentName(ContextImpl.PackageName, intent.ComponentType.FullName), s.OnBind(intent));
+				conn.OnServiceConnected(new ComponentName(intent.Package ?? ContextImpl.PackageName, type.FullName), s.OnBind(intent));
 			});
 			return true;
 		}

@@ -450,11 +450,11 @@ namespace Android.Content.PM
 			return new PackageInfo { PackageName = packageName, VersionName = VersionName };
 		}
 
-		/// <summary>Services of other packages are not installed: only this app's own explicit services resolve.</summary>
+		/// <summary>This app's own explicit services and the services of other packages the host provides for the action (of the package, when set).</summary>
 		public IList<ResolveInfo> QueryIntentServices(Intent intent, PackageInfoFlags flags)
 		{
 			var r = new List<ResolveInfo>();
-			if (intent.ComponentType != null)
+			if (intent.ComponentType != null || ActivityThread.PackageServices.Keys.Any(k => k == (intent.Package ?? k.Substring(0, k.IndexOf('/'))) + "/" + intent.Action))
 				r.Add(new ResolveInfo());
 			return r;
 		}

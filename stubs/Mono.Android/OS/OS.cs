@@ -58,6 +58,7 @@ namespace Android.OS
 		public void PutInt(string key, int value) { m_Values[key] = value; }
 		public void PutBoolean(string key, bool value) { m_Values[key] = value; }
 		public void PutString(string key, string value) { m_Values[key] = value; }
+		public void PutParcelable(string key, Java.Lang.Object value) { m_Values[key] = value; }
 		public void PutStringArrayList(string key, IList<string> value) { m_Values[key] = value == null ? null : new List<string>(value); }
 		public ICollection<string> KeySet() { return m_Values.Keys; }
 	}
