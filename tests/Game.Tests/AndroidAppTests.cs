@@ -1,5 +1,6 @@
 // Issue 15: StartActivity's disk check on the Android stand-in, started the way stubs/AndroidHost starts the app.
 // Issue 25: the premium shop's purchases through IAPManager and the Play billing stand-in.
+// Issue 21: a local notification shown by its alarm and opened by a tap.
 using System;
 using System.IO;
 using System.Linq;
@@ -77,9 +78,10 @@ namespace Game.Tests
 		/// <summary>Waits up to 10 s for a state the billing jobs (thread pool) and the main looper reach.</summary>
 		static void WaitUntil(Func<bool> reached, string what)
 		{
-			for (int i = 0; i < 100 && !reached(); i++)
+			bool done = false;
+			for (int i = 0; i < 100 && !(done = reached()); i++)
 				Thread.Sleep(100);
-			Assert.True(reached(), what);
+			Assert.True(done, what);
 		}
 
 		/// <summary>The game's SyraLin application as IAPManager uses it: app-thread actions and activity result handlers.</summary>
@@ -147,6 +149,43 @@ namespace Game.Tests
 				OnMain(() => { Looper.MainLooper.Quit(); return 0; });
 				IAPManager.ClearStaticState();
 				IAPManager.InitStaticState();
+			}
+		}
+
+		/// <summary>The activity a local notification opens: it keeps the target its intent carries.</summary>
+		sealed class NotifiedActivity : Activity
+		{
+			internal static string s_Target;
+
+			protected override void OnCreate(Bundle savedInstanceState)
+			{
+				s_Target = Intent.GetStringExtra("Target");
+			}
+		}
+
+		[Fact]
+		public void LocalNotificationShowsWhenDueAndItsTapOpensTheTarget()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "android-" + Guid.NewGuid().ToString("N"));
+			System.Environment.SetEnvironmentVariable("ANDROID_DATA", root);
+			StartMainLooper();
+			try {
+				var shade = OnMain(() => {
+					var app = new Android.App.Application();
+					SyraLin.Notification.NotificationManager.Init(app, typeof(NotifiedActivity), new string[0], "Game");
+					SyraLin.Notification.NotificationManager.AddLocalNotification(DateTime.Now.AddSeconds(1), "Upgrade finished", null, false, "wotan:base", 1);
+					return (Android.App.NotificationManager)app.GetSystemService(Context.NotificationService);
+				});
+				Assert.False(OnMain(() => shade.Tap(null)), "shown before its time");
+				WaitUntil(() => OnMain(() => shade.Tap(null)), "the notification is shown when its alarm goes off");
+				WaitUntil(() => NotifiedActivity.s_Target != null, "the tap starts the activity");
+				Assert.Equal("wotan:base", NotifiedActivity.s_Target);
+			} finally {
+				OnMain(() => { var top = ActivityThread.Top; if (top != null) top.Finish(); return 0; });
+				OnMain(() => { Looper.MainLooper.Quit(); return 0; });
+				System.Environment.SetEnvironmentVariable("ANDROID_DATA", null);
+				if (Directory.Exists(root))
+					Directory.Delete(root, true);
 			}
 		}
 

@@ -215,9 +215,16 @@ namespace Android.App
 			var single = mode != LaunchMode.Multiple || (intent.Flags & (ActivityFlags.SingleTop | ActivityFlags.BroughtToFront)) != 0;
 			var existing = single ? s_Stack.LastOrDefault(a => a.GetType() == type && !a.m_Finishing) : null;
 			var prev = s_Stack.LastOrDefault();
+			// a started activity brings the app to the front (e.g. a tapped notification)
+			s_Foreground = true;
 			if (existing != null && existing == prev) {
-				existing.PerformPause();
+				if (existing.m_Resumed)
+					existing.PerformPause();
 				existing.PerformNewIntent(intent);
+				if (!existing.m_Started) {
+					existing.PerformRestart();
+					existing.PerformStart();
+				}
 				existing.PerformResume();
 				return;
 			}

@@ -1,6 +1,7 @@
 // Stand-in for Android.App's dialogs and system services: AlertDialog (prints its text),
 // ActivityManager, AlarmManager (alarms fire on the main looper), PendingIntent, notifications
-// (printed), DownloadManager (HTTP downloads on the thread pool).
+// (printed; the host taps one to send its content intent), DownloadManager (HTTP downloads on the
+// thread pool).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -175,19 +176,44 @@ namespace Android.App
 	{
 		internal string Title, Text;
 		internal IList<string> Lines;
+		internal PendingIntent ContentIntent;
+		internal bool AutoCancel;
 	}
 
+	/// <summary>Keeps the posted notifications and prints each one; the user (the host) taps one by id.</summary>
 	public class NotificationManager : Java.Lang.Object
 	{
 		readonly Dictionary<int, Notification> m_Shown = new Dictionary<int, Notification>();
+		int m_Last;
 
 		public void Notify(int id, Notification notification)
 		{
-			lock (m_Shown) m_Shown[id] = notification;
+			lock (m_Shown) {
+				m_Shown[id] = notification;
+				m_Last = id;
+			}
 			Console.WriteLine("I/Notification: #{0} {1}: {2}", id, notification.Title, notification.Text);
 		}
 
 		public void CancelAll() { lock (m_Shown) m_Shown.Clear(); }
+
+		/// <summary>A tap on a shown notification (the last one posted when id is null) sends its
+		/// content intent and, with auto-cancel, removes it; false when there is none.</summary>
+		public bool Tap(int? id)
+		{
+			Notification n = null;
+			lock (m_Shown) {
+				int key = id ?? m_Last;
+				if (m_Shown.TryGetValue(key, out n) && n.AutoCancel)
+					m_Shown.Remove(key);
+			}
+			if (n == null)
+				return false;
+			Console.WriteLine("I/Notification: tapped {0}: {1}", n.Title, n.Text);
+			if (n.ContentIntent != null)
+				n.ContentIntent.Send();
+			return true;
+		}
 	}
 
 	#region downloads

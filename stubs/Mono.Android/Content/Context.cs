@@ -205,6 +205,7 @@ namespace Android.Content
 		public Intent PutExtra(string name, bool value) { Ext.PutBoolean(name, value); return this; }
 		public string GetStringExtra(string name) { return m_Extras == null ? null : m_Extras.GetString(name); }
 		public int GetIntExtra(string name, int defaultValue) { return m_Extras == null ? defaultValue : m_Extras.GetInt(name, defaultValue); }
+		public bool GetBooleanExtra(string name, bool defaultValue) { return m_Extras == null ? defaultValue : m_Extras.GetBoolean(name, defaultValue); }
 
 		/// <summary>The component that would handle this intent: the explicit class, else an
 		/// activity of the manifest whose filter names the action (null when none does).</summary>
@@ -226,6 +227,30 @@ namespace Android.Content
 					parts.Add((v is Java.Lang.Integer ? "i." : v is Java.Lang.Boolean ? "B." : "S.") + k + "=" + Uri.EscapeDataString(v.ToString()));
 				}
 			return (Data != null ? Data.ToString() : "") + "#Intent;" + string.Join(";", parts) + ";end";
+		}
+
+		/// <summary>Reads back an intent written by ToUri (an explicit class must be one of the app's).</summary>
+		public static Intent ParseUri(string uri, IntentUriType flags)
+		{
+			int hash = uri.IndexOf("#Intent;", StringComparison.Ordinal);
+			if (hash < 0)
+				return new Intent(ActionView, Android.Net.Uri.Parse(uri));
+			var intent = new Intent();
+			if (hash > 0)
+				intent.Data = Android.Net.Uri.Parse(uri.Substring(0, hash));
+			foreach (var part in uri.Substring(hash + 8).Split(';')) {
+				int eq = part.IndexOf('=');
+				if (eq < 0)
+					continue;
+				string key = part.Substring(0, eq), value = Uri.UnescapeDataString(part.Substring(eq + 1));
+				if (key == "action") intent.Action = value;
+				else if (key == "category") intent.m_Categories.Add(value);
+				else if (key == "component") intent.ComponentType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(value.Substring(value.IndexOf('/') + 1))).FirstOrDefault(t => t != null);
+				else if (key.StartsWith("i.")) intent.PutExtra(key.Substring(2), int.Parse(value));
+				else if (key.StartsWith("B.")) intent.PutExtra(key.Substring(2), value == "true");
+				else if (key.StartsWith("S.")) intent.PutExtra(key.Substring(2), value);
+			}
+			return intent;
 		}
 	}
 

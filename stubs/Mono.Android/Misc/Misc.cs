@@ -168,10 +168,12 @@ namespace Android.Support.V4.App
 		{
 			string m_Title, m_Text;
 			Style m_Style;
+			PendingIntent m_ContentIntent;
+			bool m_AutoCancel;
 
 			public Builder(Context context) { }
-			public Builder SetAutoCancel(bool autoCancel) { return this; }
-			public Builder SetContentIntent(PendingIntent intent) { return this; }
+			public Builder SetAutoCancel(bool autoCancel) { m_AutoCancel = autoCancel; return this; }
+			public Builder SetContentIntent(PendingIntent intent) { m_ContentIntent = intent; return this; }
 			public Builder SetContentText(string text) { m_Text = text; return this; }
 			public Builder SetContentTitle(string title) { m_Title = title; return this; }
 			public Builder SetSmallIcon(int icon) { return this; }
@@ -181,7 +183,8 @@ namespace Android.Support.V4.App
 
 			public Notification Build()
 			{
-				return new Notification { Title = m_Title, Text = m_Style != null && m_Style.Summary != null ? m_Style.Summary : m_Text, Lines = m_Style == null ? null : m_Style.Lines };
+				return new Notification { Title = m_Title, Text = m_Style != null && m_Style.Summary != null ? m_Style.Summary : m_Text, Lines = m_Style == null ? null : m_Style.Lines,
+					ContentIntent = m_ContentIntent, AutoCancel = m_AutoCancel };
 			}
 		}
 	}

@@ -51,6 +51,7 @@ namespace Android.OS
 		}
 
 		public int GetInt(string key, int defaultValue) { object v; return m_Values.TryGetValue(key, out v) && v is int ? (int)v : defaultValue; }
+		public bool GetBoolean(string key, bool defaultValue) { object v; return m_Values.TryGetValue(key, out v) && v is bool ? (bool)v : defaultValue; }
 		public string GetString(string key) { object v; m_Values.TryGetValue(key, out v); return v as string; }
 		public Java.Lang.Object GetParcelable(string key) { object v; m_Values.TryGetValue(key, out v); return v as Java.Lang.Object; }
 		public IList<string> GetStringArrayList(string key) { object v; m_Values.TryGetValue(key, out v); return v as IList<string>; }

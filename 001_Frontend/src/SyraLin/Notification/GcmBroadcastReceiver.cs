@@ -2,6 +2,8 @@ using System;
 using Android.Content;
 using Android.App;
 using Gcm.Client;
+using SyraLin.Math.Base;
+using ME.Leolin.Shortcutbadger;
 
 namespace SyraLin.Notification
 {
@@ -108,6 +110,58 @@ namespace SyraLin.Notification
 		public override Android.OS.IBinder OnBind (Intent intent)
 		{
 			return null;
+		}
+
+		/// <summary>
+		/// The alarm set by NotificationManager.AddLocalNotification starts this service when its
+		/// time comes: it posts the notification the extras describe. Tapping it starts the launch
+		/// intent of ContentIntentUri, which carries its own copy of the target.
+		/// </summary>
+		public override StartCommandResult OnStartCommand (Intent intent, StartCommandFlags flags, int startId)
+		{
+			if (intent != null && intent.Extras != null)
+			{
+				string text = intent.GetStringExtra("Text");
+				string sound = intent.GetStringExtra("Sound");
+				string contentIntentUri = intent.GetStringExtra("ContentIntentUri");
+				int badge = intent.GetIntExtra("Badge", -1);
+
+				var builder = new Android.Support.V4.App.NotificationCompat.Builder(this);
+				builder.SetContentTitle(intent.GetStringExtra("Title")).SetSmallIcon(intent.GetIntExtra("SmallIcon", 0)).SetContentText(text).SetAutoCancel(true);
+
+				if (sound == "default")
+					builder.SetSound(Android.Provider.Settings.System.DefaultNotificationUri);
+				else if (!String.IsNullOrEmpty(sound))
+					builder.SetSound(Android.Net.Uri.Parse("android.resource://" + PackageName + sound));
+
+				if (intent.GetBooleanExtra("Vibrate", false))
+					builder.SetVibrate(new long[] { 0, 200, 200, 200 });
+
+				// As for pushes, the request code and the id come from the text, so each text
+				// keeps its own notification and launch intent.
+				if (!String.IsNullOrEmpty(contentIntentUri))
+				{
+					Intent ni = Intent.ParseUri(contentIntentUri, IntentUriType.Scheme);
+					builder.SetContentIntent(PendingIntent.GetActivity(this, (int)Crc32.FromString(text), ni, PendingIntentFlags.UpdateCurrent));
+				}
+
+				var notificationManager = (Android.App.NotificationManager)GetSystemService(NotificationService);
+				notificationManager.Notify((int)Crc32.FromString(text), builder.Build());
+
+				if (badge >= 0)
+				{
+					try
+					{
+						ShortcutBadger.SetBadge(this, badge);
+					}
+					catch (Exception)
+					{
+					}
+				}
+			}
+
+			StopSelf ();
+			return StartCommandResult.NotSticky;
 		}
 
 		public override void OnDestroy ()
