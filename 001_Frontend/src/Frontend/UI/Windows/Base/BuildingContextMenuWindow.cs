@@ -91,11 +91,11 @@ namespace Frontend.UI.Windows.Base
 			{
 				OnButtonClicked(_eventProperties, false);
 			};
-			EventHandlers[EventType.ButtonPressed] = (EventProperties _eventProperties) =>
+			EventHandlers[EventType.MouseButtonDown] = (EventProperties _eventProperties) =>
 			{
 				OnButtonClicked(_eventProperties, false);
 			};
-			EventHandlers[EventType.ButtonDisabledPressed] = (EventProperties _eventProperties) =>
+			EventHandlers[EventType.TouchStart] = (EventProperties _eventProperties) =>
 			{
 				OnButtonClicked(_eventProperties, false);
 			};
