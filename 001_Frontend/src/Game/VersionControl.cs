@@ -316,8 +316,10 @@ namespace Game
 
         public bool OnBackPressed()
         {
-            // Back is turned into a keyboard event with key code 0x08 so the game handles it in
-            // its input loop; returning true always consumes it.
+            // Back is turned into keyboard events with key code 0x08 so the game handles it in
+            // its input loop: the release (read by the back button controller and the views) and
+            // the press (read by the news view); returning true always consumes it.
+            SyraLin.Input.InputManager.AddEvent(new SyraLin.Input.Event(SyraLin.Input.InputType.Keyboard, (int)SyraLin.Input.KeyboardEvent.Up, 0f, 0f, 0f, 0x08, Android.OS.SystemClock.UptimeMillis()));
             SyraLin.Input.InputManager.AddEvent(new SyraLin.Input.Event(SyraLin.Input.InputType.Keyboard, 2, 0f, 0f, 0f, 0x08, Android.OS.SystemClock.UptimeMillis()));
             return true;
         }

@@ -86,9 +86,9 @@ namespace Frontend.View
 
             var pointer = -1;
 
-            // The back key arrives as a keyboard KeyDown with data 8; it is handled before the
+            // The back key arrives as a keyboard release with data 8; it is handled before the
             // pointer logic below, which still runs afterwards for the same event.
-            if (e.Source == InputType.Keyboard && e.EventType == (int)KeyboardEvent.Down && e.Data == 8)
+            if (e.Source == InputType.Keyboard && e.EventType == (int)KeyboardEvent.Up && e.Data == 8)
             {
                 if (Mode == EBaseViewMode.Scout)
                 {
