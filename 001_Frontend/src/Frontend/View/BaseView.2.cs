@@ -328,6 +328,12 @@ namespace Frontend.View
 
         private void ActivateOwnBaseFinished()
         {
+            if (Version.UseOldVersion)
+            {
+                ShowPlacedBuildings();
+                return;
+            }
+
             int fuelRodUseCountNextUpdate;
             // The current fuel rod use count is cached here; the next update step it returns is
             // not used.
@@ -472,6 +478,12 @@ namespace Frontend.View
 
         private void ActivateNPC(bool _bBaseChanged)
         {
+            if (Version.UseOldVersion)
+            {
+                InitiateBaseViewLoad(_bBaseChanged);
+                return;
+            }
+
             UI.CloseBuildingConstructionProgressBar(null);
             UI.CloseAllBuildingCollectResourceIcons();
             PushViewMode(new SelectScoutBase());
@@ -680,6 +692,12 @@ namespace Frontend.View
 
         private void ShowBuildingIndicators()
         {
+            if (Version.UseOldVersion)
+            {
+                ShowBuildingInformationHUDs();
+                return;
+            }
+
             foreach (VisBuilding eachBuilding in PlacedBuildings)
             {
                 UI.ShowBuildingInformationHUD(eachBuilding);

@@ -36,6 +36,12 @@ namespace Frontend.View
 
         void OnBaseDataLoaded ()
         {
+            if (Version.UseOldVersion)
+            {
+                LoadBaseDataCached();
+                return;
+            }
+
             m_iShowUIDefBoostWarningValueOnBaseCreated = 0;
             double fBoostInfo = 0;
 
@@ -211,6 +217,7 @@ namespace Frontend.View
                     else if ( CurrentBaseType == ETargetType.PlayerBase && targetinfo_result.OwnerPlayerId == 0 )
                     {
                         ClearBaseObjects();
+                        UI.CloseAll ();
                         Application.Instance.SwitchToView ( EViewType.Region );
                         return;
                     }

@@ -236,6 +236,11 @@ namespace Frontend.View
 
         private void PlayEntitySelectionSound( VisEntity _selectedEntity )
         {
+            if( Version.UseOldVersion )
+            {
+                ClickedEntity( _selectedEntity );
+                return;
+            }
             if( _selectedEntity == null )
             {
                 return;

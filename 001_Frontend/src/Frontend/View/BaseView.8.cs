@@ -603,7 +603,7 @@ namespace Frontend.View
                     m_DefenseResearchBuilding =
                         m_PlacedBuildings.FirstOrDefault(
                                                          q =>
-                                                         q.BuildingObject != null && q.BuildingObject.IsDefenseResearch());
+                                                         q.BuildingObject.IsDefenseResearch());
                 else if (m_DefenseResearchBuilding.IsDisposed) m_DefenseResearchBuilding = null;
                 return m_DefenseResearchBuilding;
             }
@@ -617,7 +617,7 @@ namespace Frontend.View
                     m_OffenseResearchBuilding =
                         m_PlacedBuildings.FirstOrDefault(
                                                          q =>
-                                                         q.BuildingObject != null && q.BuildingObject.IsOffenseResearch());
+                                                         q.BuildingObject.IsOffenseResearch());
                 else if (m_OffenseResearchBuilding.IsDisposed) m_OffenseResearchBuilding = null;
                 return m_OffenseResearchBuilding;
             }
@@ -644,7 +644,7 @@ namespace Frontend.View
                     m_NuclearPowerPlant =
                         m_PlacedBuildings.FirstOrDefault(
                                                          q =>
-                                                         q.BuildingObject != null && q.BuildingObject.IsNuclearPowerPlant());
+                                                         q.BuildingObject.IsNuclearPowerPlant());
                 else if (m_NuclearPowerPlant.IsDisposed) m_NuclearPowerPlant = null;
                 return m_NuclearPowerPlant;
             }

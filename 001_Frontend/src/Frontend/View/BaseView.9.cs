@@ -29,6 +29,12 @@ namespace Frontend.View
     {
         private static Dictionary<long, long> m_SuperWeaponLastIncomingLaunchedStep = new Dictionary<long, long>();
 
+        /// <summary>
+        /// Set by the old build's target-info reply, whatever it held. The request it answers is
+        /// complete by then, which is what CheckViewLoadingFinished waits on.
+        /// </summary>
+        private bool m_bInfoWindowUpToDate;
+
         private void ShowPlacedBuildings()
         {
             int fuelRodUsageCount;
@@ -291,7 +297,7 @@ namespace Frontend.View
                 }
                 m_CommandGetTargetInfo = Frontend.DataExtensions.PlayerExtensions.GetTargetInfo(Frontend.Data.DataManager.OwnPlayer, m_iCurrentBaseId, CurrentBaseType, delegate(RegiontargetInfoResult results)
                 {
-                    if (results != null && results.CommandResult == 0)
+                    if (results != null)
                     {
                         // The server's target info replaces the warning value set from cached
                         // data. For a player base, it stays zero after this reset.
@@ -304,8 +310,9 @@ namespace Frontend.View
                                 m_iPlayerAllianceId = results.OwnerAllianceId;
                             }
                         }
-                        else if (m_NpcBase != null)
+                        else
                         {
+                            Frontend.DataExtensions.NpcBaseExtensions.GetTranslatedDisplayName(m_NpcBase);
                             // A DefenseBoostStep of 0 means no boost is active. Otherwise the
                             // boost grows from its base value by the delta per step elapsed,
                             // capped from above and never below the minimum.
@@ -324,7 +331,7 @@ namespace Frontend.View
                     }
                     // This flag is set even when the results are null, so the loading check is not
                     // left waiting on the info window.
-                    m_CommandGetTargetInfo = null;
+                    m_bInfoWindowUpToDate = true;
                     CheckViewLoadingFinished();
                 });
                 // Level-up bars and resource collect icons belong to the own base only, so they
