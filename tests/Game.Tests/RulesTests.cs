@@ -1,5 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using Frontend.DataExtensions;
+using Frontend.View.Base;
+using GameState;
 using GameStaticData;
 using SimulationShared.Combat;
 using SimulationShared.Combat.DebugTrace;
@@ -8,6 +12,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+	// In the static-state collection: these tests set MDMain.Instance and the base rule caches.
+	[Collection(StaticStateCollection.Name)]
 	public class RulesTests
 	{
 		const int Grid = 512;
@@ -122,6 +128,89 @@ namespace Game.Tests
 			Assert.Equal(250L, ((GameStateUser.IUser)shadow).Inventory.PremiumCurrency);
 			Assert.Single(changed);
 			Assert.Equal(stream.Length, stream.Position);
+		}
+
+		// A game-state object that answers the named properties and defaults for the rest.
+		public class StateStub : DispatchProxy
+		{
+			public Dictionary<string, object> Values = new Dictionary<string, object>();
+
+			protected override object Invoke(MethodInfo _method, object[] _args)
+			{
+				object value;
+				if (Values.TryGetValue(_method.Name.Replace("get_", ""), out value))
+					return value;
+				return _method.ReturnType.IsValueType && _method.ReturnType != typeof(void) ? System.Activator.CreateInstance(_method.ReturnType) : null;
+			}
+		}
+
+		static T Stub<T>(Dictionary<string, object> _values)
+		{
+			T stub = DispatchProxy.Create<T, StateStub>();
+			((StateStub)(object)stub).Values = _values;
+			return stub;
+		}
+
+		static MDBuildingLevelData Level(int _id, params MDAspect[] _aspects)
+		{
+			var level = new MDBuildingLevelData { Id = _id };
+			foreach (MDAspect aspect in _aspects)
+				level.Aspects.Add(aspect);
+			return level;
+		}
+
+		// A base with its HQ (level 1: 2 orbital slots, 3 production slots) and a grind production
+		// building (level 2: 500 storage, 80 per hour, plus 50 per hour for the building itself).
+		static IBase SetUpBase()
+		{
+			var main = new MDMain();
+			main.Units = new MDCollection<EUnitType, MDUnit>();
+			main.TacticalWeapons = new MDCollection<ETacticalWeapon, MDTacticalWeapon>();
+			main.FTUE = new MDFTUE();
+			main.FTUE.UIUnlocks.Add(new MDUIUnlock { Id = EUIUnlockableComponents.ResearchUnits, Phase = EFTUEProgress.S2_AfterDefeatFirstNPC });
+			main.Buildings = new MDCollection<MDBuilding>();
+			var hq = new MDBuilding { Id = 1 };
+			hq.Aspects.Add(new MDAspect { Id = EAspectType.Headquarters, Value = 1 });
+			hq.LevelInformation.Add(Level(1, new MDAspect { Id = EAspectType.Orbital, Value = 2 }, new MDAspect { Id = EAspectType.GrindProductionBuildingSlots, Value = 3 }));
+			main.Buildings.Add(hq);
+			main.Buildings.Add(new MDBuilding { Id = 2, IsUserBuildable = true, SlotAspect = EAspectType.Orbital });
+			var grind = new MDBuilding { Id = 3, IsUserBuildable = true, SlotAspect = EAspectType.GrindProductionBuildingSlots };
+			grind.Aspects.Add(new MDAspect { Id = EAspectType.GrindProductionPerHourBuilding, Value = 50 });
+			grind.LevelInformation.Add(Level(2, new MDAspect { Id = EAspectType.GrindStorage, Value = 500 }, new MDAspect { Id = EAspectType.GrindProductionPerHour, Value = 80 }));
+			main.Buildings.Add(grind);
+			MDMain.Instance = main;
+
+			var buildings = new List<IBuilding>
+			{
+				Stub<IBuilding>(new Dictionary<string, object> { { "MDBuildingId", 1 }, { "UpgradeLevel", (short)1 } }),
+				Stub<IBuilding>(new Dictionary<string, object> { { "MDBuildingId", 3 }, { "UpgradeLevel", (short)2 } }),
+			};
+			return Stub<IBase>(new Dictionary<string, object> { { "AllBuildings", buildings } });
+		}
+
+		// The resource tooltip reads storage and production per hour from the base's aspects.
+		[Fact]
+		public void BaseAspectsGiveStorageAndProductionPerHour()
+		{
+			IBase ownBase = SetUpBase();
+			ownBase.ComputeAspects();
+			Assert.Equal(500, ownBase.GetAspectValue(EAspectType.GrindStorage));
+			Assert.Equal(130, ownBase.GetAspectValue(EAspectType.GrindProductionPerHour) + ownBase.GetAspectValue(EAspectType.GrindProductionPerHourBuilding));
+			Assert.Equal(2, ownBase.GetAspectValue(EAspectType.Orbital));
+		}
+
+		// The unbuilt-buildings badge leaves orbital slots out until research is unlocked.
+		[Fact]
+		public void OrbitalSlotsCountOnlyFromTheResearchStep()
+		{
+			IBase ownBase = SetUpBase();
+			ownBase.ComputeAspects();
+			RequirementMapper.InitStatics();
+			RequirementMapper.OnSwitchToGame();
+			RequirementMapper.Update(ownBase);
+			Assert.Equal(5, RequirementMapper.GetTotalAmountMax());
+			Assert.Equal(3, RequirementMapper.GetTotalAmountMax(EFTUEProgress.S1_AfterIntroduceCP));
+			Assert.Equal(5, RequirementMapper.GetTotalAmountMax(EFTUEProgress.S2_AfterDefeatFirstNPC));
 		}
 	}
 }

@@ -109,6 +109,22 @@ namespace GameStaticData
         NeutTerrainMudSlots,            // amount of unique available mud items
 
         ParallelBuildCount,             // max buildings under construction or upgrade at the same time
+
+        /// <summary>
+        /// Named by the client's first-time flow (orbital slots) and storage list
+        /// (BaseExtensions.ComputeAspects); no record of the shipped data carries them.
+        /// </summary>
+        Orbital,
+        ResourceDeposit,
+        ResourceMetalStorage,
+        ResourcePremiumInvestedStorage,
+        ConvertBonusResourceGrindAmount,
+        ResourceGrindStorageRaid,
+        ResourcePlasmaStorage,
+        ResourcePremiumStorage,
+        ResourceGrindStorageBonus,
+        ResourceMetalStorageBonus,
+        ResourceOilStorageBonus,
     }
 
     /// <summary>

@@ -1507,10 +1507,26 @@ namespace Frontend.DataExtensions
 
             // Keys are seeded with 0 so every storage aspect has an entry even when no building
             // provides it.
+            dAspects.Add(EAspectType.ResourceDeposit, 0);
             dAspects.Add(EAspectType.GrindStorage, 0);
-            dAspects.Add(EAspectType.ProgressStorage, 0);
+            dAspects.Add(EAspectType.ResourceMetalStorage, 0);
             dAspects.Add(EAspectType.SpeedupStorage, 0);
+            dAspects.Add(EAspectType.ResourcePremiumInvestedStorage, 0);
+            dAspects.Add(EAspectType.ConvertBonusResourceGrindAmount, 0);
+            dAspects.Add(EAspectType.ResourceGrindStorageRaid, 0);
+
+            dAspects.Add(EAspectType.ResourcePlasmaStorage, 0);
+            dAspects.Add(EAspectType.ProgressStorage, 0);
+            dAspects.Add(EAspectType.ResourcePremiumStorage, 0);
             dAspects.Add(EAspectType.CoolantStorage, 0);
+
+            dAspects.Add(EAspectType.ResourceGrindStorageBonus, 0);
+            dAspects.Add(EAspectType.ResourceMetalStorageBonus, 0);
+            dAspects.Add(EAspectType.ResourceOilStorageBonus, 0);
+
+            // The storages of command and support points, and the production per hour the
+            // resource tooltips and notifications read, are seeded too: the calculator only sums
+            // the aspects it is given.
             dAspects.Add(EAspectType.CommandPointStorage, 0);
             dAspects.Add(EAspectType.SupportPointStorage, 0);
 

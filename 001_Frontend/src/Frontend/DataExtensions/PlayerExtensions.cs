@@ -3253,7 +3253,7 @@ namespace Frontend.DataExtensions
                 return false;
             }
 
-            // Only exactly TutorialFinished counts as completed.
+            // Only exactly FTUEComplete counts as completed.
             return _player.FTUEProgress == (Int16) EFTUEProgress.FTUEComplete;
         }
 
@@ -3284,7 +3284,8 @@ namespace Frontend.DataExtensions
                 return false;
             }
 
-            return _player.FTUEProgress >= (Int16) EFTUEProgress.FTUEComplete;
+            // The step from which the build info button is unlocked.
+            return _player.HasFTUEComponentUnlocked(EUIUnlockableComponents.BuildInfoButton);
         }
         
         /// <summary>
@@ -3366,7 +3367,7 @@ namespace Frontend.DataExtensions
          */
         public static bool NeedExtendedAssets(this GameState.IPlayer _player)
         {
-            return _player.FTUEProgress >= (short)GameStaticData.EFTUEProgress.FTUEComplete;
+            return _player.FTUEProgress >= (short)MDMain.Instance.FTUE.TerritoryGamePlayEnabled;
         }
 
         /// <summary>
@@ -3376,7 +3377,7 @@ namespace Frontend.DataExtensions
         /// <returns></returns>
         public static bool HasExtendedAssets(this GameState.IPlayer _player)
         {
-            return _player.FTUEProgress >= (short)GameStaticData.EFTUEProgress.FTUEComplete;
+            return _player.FTUEProgress >= (short)MDMain.Instance.FTUE.TerritoryGamePlayEnabled;
         }
 
         

@@ -284,9 +284,17 @@ namespace Frontend.View.Base
 
         public static int GetTotalAmountMax(EFTUEProgress _progress)
         {
-            // The first-time flow used to leave orbital slots out before its initial research
-            // step; the aspect table has no orbital slots, so the total is the same at every step.
-            return GetTotalAmountMax();
+            var total = GetTotalAmountMax();
+
+            // Before the initial research step of the first-time flow (the step that unlocks unit
+            // research), orbital slots are excluded from the total.
+            if (_progress < MDMain.Instance.FTUE.UIUnlocks.GetByKey(EUIUnlockableComponents.ResearchUnits).Phase &&
+                m_dCurrentMaxSlotAmountByAspectType.ContainsKey(EAspectType.Orbital))
+            {
+                total -= m_dCurrentMaxSlotAmountByAspectType[EAspectType.Orbital];
+            }
+
+            return total;
         }
 
         public static int GetTotalAmountMax(EBuildingType _eBuildingType)

@@ -2766,8 +2766,9 @@ namespace Frontend.UI.Windows.Main
                             ButtonProxy btnScoutFTUECamp = factory.Create<ButtonProxy>(Name + "@btnScoutFTUECamp");
                             btnScoutFTUECamp.Enabled = false;
 
-                        // The scout button is enabled only before FTUEComplete.
-                        if (DataManager.OwnPlayer.FTUEProgress < (int)EFTUEProgress.FTUEComplete)
+                        // The scout button is enabled only before the story missions are complete
+                        // (S6_AfterBossBattle7, the last one).
+                        if (DataManager.OwnPlayer.FTUEProgress < (int)EFTUEProgress.S6_AfterBossBattle7)
                         {
                             // show battle indicator
                             btnScoutFTUECamp.Enabled = true;
