@@ -831,18 +831,42 @@ namespace MessengerFrontend
             MessengerWindow.s_UsedUITemplates = new string[]
             {
             };
-            // Lower numbers sort first: system messages, then story, then invitations, with all
-            // other types tied at 10.
+            // Lower numbers sort first: the global channel (system messages), then story, then
+            // invitations, with all other types tied at 10.
             m_dChannelSortPriority = new Dictionary<EChannelType, int>
             {
-                { (EChannelType)3, 1 },
-                { (EChannelType)5, 2 },
-                { (EChannelType)4, 10 },
-                { (EChannelType)6, 4 },
-                { (EChannelType)1, 10 },
-                { (EChannelType)2, 10 },
-                { (EChannelType)0, 10 },
-                { (EChannelType)200, 10 }
+                {
+                    EChannelType.Global,
+                    1
+                },
+                {
+                    EChannelType.Story,
+                    2
+                },
+                {
+                    EChannelType.AllianceInvitationChannel,
+                    4
+                },
+                {
+                    EChannelType.AllianceChannel,
+                    10
+                },
+                {
+                    EChannelType.GroupChannel,
+                    10
+                },
+                {
+                    EChannelType.CombatReportChannel,
+                    10
+                },
+                {
+                    EChannelType.ConversationChannel,
+                    10
+                },
+                {
+                    EChannelType.AllianceOfficerChannel,
+                    10
+                }
             };
             s_bTooltipInitialized = false;
         }

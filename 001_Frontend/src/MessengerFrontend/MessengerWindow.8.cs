@@ -82,6 +82,59 @@ namespace MessengerFrontend
 			}
 		}
 
+		/// <summary>
+		/// The old build's fill of the contacts' friends list.
+		/// </summary>
+		private void UpdateContactsViewFriendsVirtualListBox_600_4_000(ProxyFactory _factory)
+		{
+			VirtualListBoxProxy vlbFriends = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpContacts.vlbFriends@");
+			vlbFriends.ItemCount = m_ContactsViewFriendsRelationData.Count;
+
+			LabelProxy lblPlayerName = vlbFriends.GetDefaultItem<LabelProxy>("lblPlayerName");
+			lblPlayerName.Text = ""; // placeholder (for proper spacing)
+
+			SwitchProxy swtIcon = vlbFriends.GetDefaultItem<SwitchProxy>("swtIcon");
+			swtIcon.CurrentIndex = 0;
+
+			SwitchProxy swtTime = vlbFriends.GetDefaultItem<SwitchProxy>("swtTime");
+			swtTime.CurrentIndex = 0;
+
+			// Friends and ignored players are filled in full rather than the first 10 rows.
+			ContactsViewSetPlayerInfoFriends(vlbFriends, 0, m_ContactsViewFriendsRelationData.Count);
+
+			SwitchProxy swtFriends = _factory.Create<SwitchProxy>("MessengerWindow.grpContacts@swtFriends");
+			// Index 1 shows the list and index 0 the empty state.
+			swtFriends.CurrentIndex = m_ContactsViewFriendsRelationData.Count > 0 ? 1 : 0;
+		}
+
+		/// <summary>
+		/// The old build's fill of the contacts' ignored list.
+		/// </summary>
+		private void UpdateContactsViewIgnoredVirtualListBox_600_4_000(ProxyFactory _factory)
+		{
+			VirtualListBoxProxy vlbIgnored = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpContacts.vlbIgnored@");
+			vlbIgnored.ItemCount = m_ContactsViewIgnoredRelationData.Count;
+
+			LabelProxy lblPlayerName = vlbIgnored.GetDefaultItem<LabelProxy>("lblPlayerName");
+			lblPlayerName.Text = ""; // placeholder (for proper spacing)
+
+			SwitchProxy swtIcon = vlbIgnored.GetDefaultItem<SwitchProxy>("swtIcon");
+			swtIcon.CurrentIndex = 0;
+
+			SwitchProxy swtTime = vlbIgnored.GetDefaultItem<SwitchProxy>("swtTime");
+			swtTime.CurrentIndex = 0;
+
+			ContactsViewSetPlayerInfoIgnored(vlbIgnored, 0, m_ContactsViewIgnoredRelationData.Count);
+
+			SwitchProxy swtIgnored = _factory.Create<SwitchProxy>("MessengerWindow.grpContacts@swtIgnored");
+			swtIgnored.CurrentIndex = m_ContactsViewIgnoredRelationData.Count > 0 ? 1 : 0;
+
+			SwitchProxy swtIgnoredTabVisible = _factory.Create<SwitchProxy>("MessengerWindow.grpContacts.swtIgnoredTabVisible@");
+			// This is reversed from the switch above: with no ignored players, index 1 hides
+			// the Ignored tab.
+			swtIgnoredTabVisible.CurrentIndex = m_ContactsViewIgnoredRelationData.Count > 0 ? 0 : 1;
+		}
+
 		/// update contacts window data
 		private void ContactsViewUpdateOld()
 		{
@@ -135,54 +188,11 @@ namespace MessengerFrontend
 			});
 
 			m_ContactsViewFriendsRelationData = GetPlayersWithRelation(EPlayerRelationType.Friend);
-			NuiManager.Instance.SendUpdate(_factory =>
-			{
-				VirtualListBoxProxy vlbFriends = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpContacts.vlbFriends@");
-				vlbFriends.ItemCount = m_ContactsViewFriendsRelationData.Count;
-
-				LabelProxy lblPlayerName = vlbFriends.GetDefaultItem<LabelProxy>("lblPlayerName");
-				lblPlayerName.Text = ""; // placeholder (for proper spacing)
-
-				SwitchProxy swtIcon = vlbFriends.GetDefaultItem<SwitchProxy>("swtIcon");
-				swtIcon.CurrentIndex = 0;
-
-				SwitchProxy swtTime = vlbFriends.GetDefaultItem<SwitchProxy>("swtTime");
-				swtTime.CurrentIndex = 0;
-
-				// Friends and ignored players are filled in full rather than the first 10 rows.
-				ContactsViewSetPlayerInfoFriends(vlbFriends, 0, m_ContactsViewFriendsRelationData.Count);
-
-				SwitchProxy swtFriends = _factory.Create<SwitchProxy>("MessengerWindow.grpContacts@swtFriends");
-				// Index 1 shows the list and index 0 the empty state.
-				swtFriends.CurrentIndex = m_ContactsViewFriendsRelationData.Count > 0 ? 1 : 0;
-			});
+			NuiManager.Instance.SendUpdate(UpdateContactsViewFriendsVirtualListBox_600_4_000);
 
 			
 			m_ContactsViewIgnoredRelationData = GetPlayersWithRelation(EPlayerRelationType.Ignore);
-			NuiManager.Instance.SendUpdate(_factory =>
-			{
-				VirtualListBoxProxy vlbIgnored = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpContacts.vlbIgnored@");
-				vlbIgnored.ItemCount = m_ContactsViewIgnoredRelationData.Count;
-
-				LabelProxy lblPlayerName = vlbIgnored.GetDefaultItem<LabelProxy>("lblPlayerName");
-				lblPlayerName.Text = ""; // placeholder (for proper spacing)
-
-				SwitchProxy swtIcon = vlbIgnored.GetDefaultItem<SwitchProxy>("swtIcon");
-				swtIcon.CurrentIndex = 0;
-
-				SwitchProxy swtTime = vlbIgnored.GetDefaultItem<SwitchProxy>("swtTime");
-				swtTime.CurrentIndex = 0;
-
-				ContactsViewSetPlayerInfoIgnored(vlbIgnored, 0, m_ContactsViewIgnoredRelationData.Count);
-
-				SwitchProxy swtIgnored = _factory.Create<SwitchProxy>("MessengerWindow.grpContacts@swtIgnored");
-				swtIgnored.CurrentIndex = m_ContactsViewIgnoredRelationData.Count > 0 ? 1 : 0;
-
-				SwitchProxy swtIgnoredTabVisible = _factory.Create<SwitchProxy>("MessengerWindow.grpContacts.swtIgnoredTabVisible@");
-				// This is reversed from the switch above: with no ignored players, index 1 hides
-				// the Ignored tab.
-				swtIgnoredTabVisible.CurrentIndex = m_ContactsViewIgnoredRelationData.Count > 0 ? 0 : 1;
-			});
+			NuiManager.Instance.SendUpdate(UpdateContactsViewIgnoredVirtualListBox_600_4_000);
 		}
 	}
 

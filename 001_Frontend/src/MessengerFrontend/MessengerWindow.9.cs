@@ -100,7 +100,7 @@ namespace MessengerFrontend
       {
         // Each selected entry is a tuple of player id and name; the id is compared against list
         // rows elsewhere.
-        string[] selectedNames = m_NewConversationSelectedPlayer.Select(gsk).ToArray();
+        string[] selectedNames = m_NewConversationSelectedPlayer.Select(GetSelectedPlayerName).ToArray();
         string title;
         string names;
 
@@ -208,8 +208,8 @@ namespace MessengerFrontend
       m_MessengerManager.GetRecentInteractions(interactionData =>
       {
         m_NewConversationRecentInteractionData = interactionData ?? new InteractionData[0];
-        m_NewConversationRecentInteractionData = m_NewConversationRecentInteractionData.OrderByDescending(goa).ToArray();
-        NuiManager.Instance.SendUpdate(gob);
+        m_NewConversationRecentInteractionData = m_NewConversationRecentInteractionData.OrderByDescending(GetInteractionTimeForSort).ToArray();
+        NuiManager.Instance.SendUpdate(NewConversationInitRecent);
       });
 
       m_NewConversationAllianceInteractionData = GetAllianceMembers();
@@ -231,18 +231,23 @@ namespace MessengerFrontend
       });
 
       m_NewConversationFriendsRelationData = GetPlayersWithRelation(EPlayerRelationType.Friend);
-      NuiManager.Instance.SendUpdate(_factory =>
-      {
-        VirtualListBoxProxy vlb = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpNewConversation.vlbFriends@");
-        vlb.ItemCount = m_NewConversationFriendsRelationData.Count;
-        LabelProxy lblPlayerName = vlb.GetDefaultItem<LabelProxy>("lblPlayerName");
-        lblPlayerName.Text = "";
-        SwitchProxy swt = vlb.GetDefaultItem<SwitchProxy>("swtSelection");
-        swt.CurrentIndex = 1;
-        NewConversationSetPlayerInfoFriends(vlb, 0, m_NewConversationFriendsRelationData.Count);
-        swt = _factory.Create<SwitchProxy>("MessengerWindow.grpNewConversation@swtFriends");
-        swt.CurrentIndex = m_NewConversationFriendsRelationData.Count > 0 ? 1 : 0;
-      });
+      NuiManager.Instance.SendUpdate(CheckBoxSelectionStateAndSetPlayerNames_600_4_000);
+    }
+
+    /// <summary>
+    /// The old build's fill of the new conversation's friends list.
+    /// </summary>
+    private void CheckBoxSelectionStateAndSetPlayerNames_600_4_000(ProxyFactory _factory)
+    {
+      VirtualListBoxProxy vlb = _factory.Create<VirtualListBoxProxy>("MessengerWindow.grpNewConversation.vlbFriends@");
+      vlb.ItemCount = m_NewConversationFriendsRelationData.Count;
+      LabelProxy lblPlayerName = vlb.GetDefaultItem<LabelProxy>("lblPlayerName");
+      lblPlayerName.Text = "";
+      SwitchProxy swt = vlb.GetDefaultItem<SwitchProxy>("swtSelection");
+      swt.CurrentIndex = 1;
+      NewConversationSetPlayerInfoFriends(vlb, 0, m_NewConversationFriendsRelationData.Count);
+      swt = _factory.Create<SwitchProxy>("MessengerWindow.grpNewConversation@swtFriends");
+      swt.CurrentIndex = m_NewConversationFriendsRelationData.Count > 0 ? 1 : 0;
     }
 
     private void NewConversationSetPlayerInfoFriendsOld(VirtualListBoxProxy _vlb, int _iStartIndex, int _iEndIndex)
@@ -319,7 +324,7 @@ namespace MessengerFrontend
 
     private void OptionsViewOpen()
     {
-      NuiManager.Instance.SendUpdate(gso);
+      NuiManager.Instance.SendUpdate(ChannelViewShowChannelOptionsTextbox);
       OptionsViewUpdate();
     }
 
@@ -428,6 +433,31 @@ namespace MessengerFrontend
       });
     }
 
+    /// <summary>
+    /// The old build's answer to "start a new conversation" on a local-only channel: the new
+    /// conversation starts with the channel's other participants selected.
+    /// </summary>
+    private void RenameChannel_600_4_000(bool _result)
+    {
+      if (_result)
+      {
+        m_bNewConversationMode = true;
+        SwitchToView(EView.NewConversation);
+        m_NewConversationSelectedPlayer.Clear();
+        foreach (Participant participant in CurrentChannel.Participants)
+        {
+          if (participant.PlayerId != OwnPlayerId)
+          {
+            m_NewConversationSelectedPlayer.Add(new Tuple<long, string>(participant.PlayerId, participant.PlayerName));
+          }
+        }
+        UpdateSelection();
+        // The fake channel is removed last, after the current participants have been
+        // copied into the selection, since the copy reads CurrentChannel.Participants.
+        RemoveFakeChannel(CurrentChannel);
+      }
+    }
+
     private bool OptionsViewButtonClicked(EventProperties _eventProperties)
     {
       ButtonEventData buttonData = (ButtonEventData)_eventProperties.Data;
@@ -437,7 +467,7 @@ namespace MessengerFrontend
       if (_eventProperties.SourceName == "btnBack")
       {
         OptionsViewChannelName = string.Empty;
-        NuiManager.Instance.SendUpdate(gok);
+        NuiManager.Instance.SendUpdate(ChannelViewChannelOptionsSetName);
         return false;
       }
 
@@ -447,7 +477,7 @@ namespace MessengerFrontend
           Localization.Translate("Messenger_LeaveConversation_Title"),
           Localization.Translate("Messenger_ConfirmLeaveConversation"),
           Localization.Translate("Messenger_OK"),
-          goi);
+          ChannelViewPasswordOptionsTextConfirmed);
         return true;
       }
 
@@ -479,26 +509,7 @@ namespace MessengerFrontend
             Localization.Translate("Messenger_P2PChannelWillBeDeleted_Title"),
             Localization.Translate("Messenger_P2PChannelWillBeDeleted_Message"),
             Localization.Translate("Messenger_P2PChannelWillBedDleted_Button"),
-            _result =>
-            {
-              if (_result)
-              {
-                m_bNewConversationMode = true;
-                SwitchToView(EView.NewConversation);
-                m_NewConversationSelectedPlayer.Clear();
-                foreach (Participant participant in CurrentChannel.Participants)
-                {
-                  if (participant.PlayerId != OwnPlayerId)
-                  {
-                    m_NewConversationSelectedPlayer.Add(new Tuple<long, string>(participant.PlayerId, participant.PlayerName));
-                  }
-                }
-                UpdateSelection();
-                // The fake channel is removed last, after the current participants have been
-                // copied into the selection, since the copy reads CurrentChannel.Participants.
-                RemoveFakeChannel(CurrentChannel);
-              }
-            });
+            RenameChannel_600_4_000);
         }
         else
         {

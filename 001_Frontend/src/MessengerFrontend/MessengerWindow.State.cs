@@ -851,45 +851,6 @@ namespace MessengerFrontend
 
         #endregion
 
-        #region obfuscated helper names
-
-        private static DateTime goa(InteractionData _data)
-        {
-            return GetInteractionTimeForSort(_data);
-        }
-
-        private void gob(ProxyFactory _factory)
-        {
-            NewConversationInitRecent(_factory);
-        }
-
-        private void goi(bool _bResult)
-        {
-            ChannelViewPasswordOptionsTextConfirmed(_bResult);
-        }
-
-        private static void gok(ProxyFactory _factory)
-        {
-            ChannelViewChannelOptionsSetName(_factory);
-        }
-
-        private List<PlayerRelationData> gor(EPlayerRelationType _eType)
-        {
-            return GetPlayerRelations(_eType);
-        }
-
-        private static string gsk(Tuple<long, string> _player)
-        {
-            return GetSelectedPlayerName(_player);
-        }
-
-        private static void gso(ProxyFactory _factory)
-        {
-            ChannelViewShowChannelOptionsTextbox(_factory);
-        }
-
-        #endregion
-
         #region build profile
 
         /// <summary>
@@ -964,13 +925,6 @@ namespace MessengerFrontend
         private void OnContextMenuVisibleItemsChanged_600_4_000(EventProperties _eventProperties) { ContextPopulateActions(_eventProperties); }
         private void TooltipOpen_600_4_000(float _fX, float _fY, string _sTitle, object _content, ETooltipPosition _ePosition) { ShowTooltipGeneral(_fX, _fY, _sTitle, _content, _ePosition); }
         private void FriendClicked_600_4_000(long channelId) { ParticipantSelectorChannelEntryClick(channelId); }
-        private void RenameChannel_600_4_000(bool _result) { ContactLeave(_result); }
-        private void UpdateContactsViewFriendsVirtualListBox_600_4_000(ProxyFactory _factory) { ContactsViewSetPlayerInfoFriends(_factory.Create<VirtualListBoxProxy>(kVlbFriends), 0, m_ContactsViewFriendsRelationData.Count); }
-        private void UpdateContactsViewIgnoredVirtualListBox_600_4_000(ProxyFactory _factory) { ContactsViewSetPlayerInfoIgnored(_factory.Create<VirtualListBoxProxy>(kVlbIgnored), 0, m_ContactsViewIgnoredRelationData.Count); }
-        private void CheckBoxSelectionStateAndSetPlayerNames_600_4_000(ProxyFactory _factory)
-        {
-            NewConversationSetPlayerInfoFriends(_factory.Create<VirtualListBoxProxy>("MessengerWindow.grpNewConversation.vlbFriends@"), 0, m_NewConversationFriendsRelationData.Count);
-        }
 
         private void OnChannelSelectionVisibleItemsChanged_old(EventProperties _eventProperties)
         {

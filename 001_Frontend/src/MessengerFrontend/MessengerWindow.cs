@@ -706,7 +706,7 @@ namespace MessengerFrontend
         {
             if (Frontend.Version.UseOldVersion)
             {
-                return gor(_eType);
+                return GetPlayerRelations(_eType);
             }
             else
             {

@@ -113,15 +113,8 @@ namespace MessengerFrontend.Data {
     public Channel(ChannelData _data) : this() {
       Update(_data);
       m_iNumUnreadMessages = _data.NumUnreadMessages;
-      // CreateMessage throws for message types the client does not know; the channel then shows
-      // no preview instead of failing the whole session.
-      try {
-        if (_data.LastMessage != null)
-          m_LastMessage = Message.CreateMessage(_data.LastMessage);
-      }
-      catch (NotImplementedException) {
-        m_LastMessage = null;
-      }
+      if (_data.LastMessage != null)
+        m_LastMessage = Message.CreateMessage(_data.LastMessage);
     }
 
     /// <summary>
