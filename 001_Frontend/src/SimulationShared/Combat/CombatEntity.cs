@@ -479,7 +479,7 @@ namespace SimulationShared.Combat
 			// Snaps the Y down to the grid so the target cell stays stable while the bomber moves.
 			int iAdjustedRectTopY = (int)iTargetRectTopY / GameStaticData.MDMain.Instance.Combat.GridResolution * GameStaticData.MDMain.Instance.Combat.GridResolution; //here we actually use grid coordinates
 			Rectangle tgtRect = new Rectangle(Position.X, iAdjustedRectTopY, GameStaticData.MDMain.Instance.Combat.GridResolution, GameStaticData.MDMain.Instance.Combat.GridResolution);
-			var possibleTargets = Simulation.SceneManager.GetUnitsInRect(tgtRect, s_UnitFilterOffense, default(GameStaticData.EPlacementLayer?), ValidTargetCategories);
+			var possibleTargets = Simulation.SceneManager.GetUnitsInRect(tgtRect, s_UnitFilterOffense, GameStaticData.EPlacementLayer.HighAir, ValidTargetCategories);
 			
 			// A change of cell counts as a target change for the structure damage bonus.
 			if(CurrentTargetGrid != tgtRect.Position) {

@@ -170,7 +170,7 @@ namespace Frontend.UI.Windows
 
             // The title is read straight from the current story event when this method runs; it
             // does not wait for the request started above to finish.
-            var txt = Application.Instance.StoryEventManager.ActiveStoryEvent != null ? Application.Instance.StoryEventManager.ActiveStoryEvent.LocalizedEventHeadline : "<none>";
+            var txt = Application.Instance.StoryEventManager.ActiveStoryEvent.LocalizedEventHeadline;
             NuiManager.Instance.SendUpdate(_factory =>
             {
                 var proxyLabel2 = _factory.Create<LabelProxy>(Name + ".lblStoryInfo@");

@@ -57,7 +57,7 @@ namespace Frontend.UI.Windows
         private uint m_ServerDelay = 0;
 
         // Progress
-        protected string m_sSelectedAmount = string.Empty;
+        protected string m_sSelectedAmount = Constants.TextInvalidValue;
         protected int m_iSelectedStoryID = -1;
         protected int m_iSelectedStoryDelay = -1;
         protected int m_iSelectedStoryDuration = -1;
@@ -79,7 +79,8 @@ namespace Frontend.UI.Windows
         private int m_iSpawnPlayersArg1 = 1;
         private int m_iSpawnPlayersArg2 = 1;
         /// <summary>
-        /// The loot contingent starts from the static data default for bosses.
+        /// -1 means no value: the loot contingent button sends nothing until one is typed (the
+        /// static data holds no boss default to start from).
         /// </summary>
         private int m_iLootContingent = -1;
 

@@ -229,7 +229,7 @@ namespace Frontend.View.ViewEffects
                 Item item = new Item ();
                 item.Node = new SyraLin.Draw.Node (View.Scene);
                 item.Node.SetWorldCoordinates (new CoordinateSystem (Matrix.FromTranslation (_startPosition)));
-                item.Duration = COLLECT_EFFECT_DURATION + (COLLECT_EFFECT_DURATION_PER_ITEM * i);
+                item.Duration = COLLECT_EFFECT_DURATION + (COLLECT_EFFECT_DURATION_ART_RANGE * i);
                 // The curve's middle point is pushed right by 15–30% of a grid field width,
                 // chosen at random, so the paths spread out.
                 item.Middle = _startPosition + new Vector3 (View.GridResolution.X * (0.15f + (float)s_Random.NextDouble() * 0.15f), 0f, 0f);
@@ -238,8 +238,8 @@ namespace Frontend.View.ViewEffects
                 item.Billboard.BillboardAlignMode = SyraLin.Draw.Components.Billboard.AlignMode.Camera;
                 // Starts fully transparent; OnNextFrame fades it in.
                 item.Billboard.Color = new Vector4 (1f, 1f, 1f, 0f);
-                item.Billboard.PlayAnimation = true;
-                item.Billboard.AnimationFramesPerSecond = 30;
+                // The sheets hold 8x8 sprites (as ResourceLootEffect and CollectEffect2D read
+                // them); with no animation only the first, top-left sprite is shown.
                 item.Billboard.SpriteColumns = 8;
                 item.Billboard.SpriteRows = 8;
                 item.Billboard.SetTexture ("DATA:" + sTexture);
@@ -249,10 +249,12 @@ namespace Frontend.View.ViewEffects
         }
 
         /// <summary>
-        /// Flight time in seconds of the first item; each further item takes one step longer.
+        /// Flight time in seconds of the first item; each further item takes one step longer. The
+        /// ten items at most land between 0.5 and 1 second, the range ResourceLootEffect gives its
+        /// items from the same sheets.
         /// </summary>
-        private const float COLLECT_EFFECT_DURATION = 0.6f;
-        private const float COLLECT_EFFECT_DURATION_PER_ITEM = 0.08f;
+        private const float COLLECT_EFFECT_DURATION = 0.5f;
+        private const float COLLECT_EFFECT_DURATION_ART_RANGE = 0.05f;
         private static readonly Random s_Random = new Random ();
 
         public class Item

@@ -6,6 +6,7 @@ namespace Frontend.View.Base.ViewModes
     /// </summary>
     public enum EModeType
     {
+        None,
         CameraDrag,
         CameraScale,
         CameraResync,

@@ -159,7 +159,7 @@ namespace Frontend.View.Base.ViewModes
 			}
 			// None and CameraScale leave the drag alive, so pinch zoom doesn't cancel it. Any
 			// other mode pushed on top reverts the building to its start and pops this mode.
-			if (_type != EModeType.CameraScale)
+			if (_type != EModeType.None && _type != EModeType.CameraScale)
 			{
 				if (m_MoveEffect != null)
 				{

@@ -645,7 +645,8 @@ namespace Frontend.View.Base.VisEntities
 
         if (m_BuildingCrane != null)
         {
-          // The crane animation is cloned, so each crane runs its own copy.
+          // Each call builds its own blend tree node on the crane's own timer, so each crane runs
+          // its own copy of the animation.
           m_BuildingCrane.PlayAnimationLoop(CRCs.Animation.Idle[0], 0.0f, float.MinValue);
           m_BuildingCrane.Attach();
         }
