@@ -1,5 +1,9 @@
 // Writes Magma.NUI binary node trees (.raw.nui) and themes (.raw.nuitheme) in the field order of
 // Node.Load/Deserialize, Group, Window, Visual, Label, ControlGroup, Button, ... and Theme.Deserialize.
+// Layout, the plainest that shows every node: a template's window is screen-wide at its start position
+// (TopLeft, grown around its centre as Window.LayoutUpdate places it), every group flows its children
+// in rows, a control stacks a blank rectangle (the preload theme's white texel) under its content and,
+// for a button without a label, its node name.
 using System.Collections.Generic;
 using System.IO;
 
@@ -7,7 +11,7 @@ static class Nui
 {
 	public class N
 	{
-		public string Kind, Name, Ref;
+		public string Kind, Name, Ref, Loca;
 		public List<N> Children = new List<N>();
 	}
 
@@ -16,14 +20,24 @@ static class Nui
 		{ "Window", 11 }, { "Slider", 12 }, { "Switch", 13 }, { "Choice", 14 }, { "Pie", 15 }, { "TextBox", 16 },
 		{ "ContentContainer", 18 }, { "AnimationNode", 20 }, { "VirtualListBox", 21 } };
 
+	/// <summary>The preload theme's white texel that controls draw as their blank rectangle.</summary>
+	public const string Blank = "Blank";
+	/// <summary>The node names buttons show (the loca maps each to itself).</summary>
+	public static readonly HashSet<string> Shown = new HashSet<string>();
+
 	static void Anim(BinaryWriter w) { w.Write(1); w.Write(0); }            // Animation: version, no tracks
 	static void Measure(BinaryWriter w, float v = 0) { w.Write(v); w.Write((byte)1); } // pixels
 	static void Ref(BinaryWriter w, string name) { w.Write(0); w.Write(name != null); if (name != null) w.Write(name); }
 	static void Color(BinaryWriter w, int argb) { w.Write(0); w.Write(false); w.Write(argb); }
 	static void Flag(BinaryWriter w) { w.Write(0); w.Write(false); w.Write(false); }
 
-	public static void Write(BinaryWriter w, N n)
+	public static void Write(BinaryWriter w, N n, bool top = true)
 	{
+		bool blank = n.Ref == Blank;                       // a control's blank rectangle
+		bool screenWide = top && n.Kind == "Window";
+		// A text box and a slider have no content that sizes them, so they get a fixed size.
+		float width = n.Kind == "TextBox" ? 200 : n.Kind == "Slider" ? 100 : 0, height = n.Kind == "Slider" ? 16 : 0;
+		float pad = n.Loca != null ? 6 : 0;                // a button's name keeps a margin inside its rectangle
 		w.Write(0);
 		w.Write(s_Types[n.Kind]);
 		// Node
@@ -31,25 +45,25 @@ static class Nui
 		Measure(w); Anim(w); Measure(w); Anim(w);
 		w.Write(1f); w.Write(1f); Anim(w);                 // scale
 		w.Write(0f); Anim(w);                              // rotation
-		Color(w, -1); Anim(w);                             // colour white
+		Color(w, blank ? unchecked((int)0xFF404850) : -1); Anim(w); // colour white, a blank rectangle dark grey
 		w.Write(0); w.Write(false); w.Write(0f); w.Write(0f); // alignment anchor
 		w.Write(n.Name);
-		w.Write(1f); Anim(w);                              // grid weight
-		// Controls get a fixed size (160 x 48 px) so they can be hit; everything else sizes itself.
-		bool control = n.Kind == "Button" || n.Kind == "Choice" || n.Kind == "TextBox" || n.Kind == "Slider";
-		w.Write(control); if (control) Measure(w, 160);
-		w.Write(control); if (control) Measure(w, 48);
-		Measure(w); Measure(w); Measure(w); Measure(w);    // margins
-		w.Write(0f); w.Write(0f); Anim(w); Anim(w);        // growth pivot, anchor animation
-		w.Write(false); w.Write(false); w.Write(false);
+		w.Write(0f); Anim(w);                              // grid weight 0: a flow starts a new row only when one is full
+		w.Write(screenWide || width > 0);
+		if (screenWide) { w.Write(1f); w.Write((byte)3); } // Unit.Screen: the screen's width
+		else if (width > 0) Measure(w, width);
+		w.Write(height > 0); if (height > 0) Measure(w, height);
+		Measure(w, pad); Measure(w, pad); Measure(w, pad / 2); Measure(w, pad / 2); // margins
+		w.Write(0.5f); w.Write(0.5f); Anim(w); Anim(w);    // growth pivot: the centre, as Window.LayoutUpdate's start positions take it; anchor animation
+		w.Write(blank); w.Write(blank); w.Write(false);    // grow horizontally and vertically: the blank rectangle fills its control
 		Color(w, 0); Anim(w);                              // additive colour none
 		w.Write(false); w.Write("");
 		switch (n.Kind)
 		{
 			case "Label":
 				Visual(w);
-				// loca tag, font (the preload theme's "Default"), text colour, line spacing, image height, max lines, outline colour
-				w.Write(0); w.Write(""); Ref(w, "Default"); Color(w, -1); w.Write(0f); w.Write(0f); w.Write(0); Color(w, 0);
+				// loca tag, font (the preload theme's "Default"), text colour, line spacing 1, image height, max lines, outline colour
+				w.Write(0); w.Write(n.Loca ?? ""); Ref(w, "Default"); Color(w, -1); w.Write(1f); w.Write(0f); w.Write(0); Color(w, 0);
 				w.Write(0); w.Write(false); w.Write((byte)0); w.Write(0f);
 				return;
 			case "Bitmap": case "Pie": case "Bevel":
@@ -67,17 +81,20 @@ static class Nui
 				if (n.Kind == "Pie") { w.Write(0); w.Write(0f); Anim(w); w.Write(360f); Anim(w); }
 				return;
 		}
-		// Group.DeserializeWithoutChildren: version 18, layouter (a window flows its children in
-		// rows, left to right; other groups have none), clip flag
+		bool control = n.Kind == "Button" || n.Kind == "Choice" || n.Kind == "TextBox" || n.Kind == "Slider";
+		// Group.DeserializeWithoutChildren: version 18, layouter (a control stacks its content, a virtual
+		// list box places its items itself, every other group flows its children in rows, left to right,
+		// 4 px apart), clip flag
 		w.Write(18);
-		w.Write(n.Kind == "Window");
-		if (n.Kind == "Window") { w.Write(6); w.Write(0); Flag(w); w.Write(0); w.Write(false); w.Write((byte)0); Measure(w, 4); Measure(w, 4); }
+		w.Write(n.Kind != "VirtualListBox");
+		if (control) { w.Write(5); w.Write(0); }
+		else if (n.Kind != "VirtualListBox") { w.Write(6); w.Write(0); Flag(w); w.Write(0); w.Write(false); w.Write((byte)0); Measure(w, 4); Measure(w, 4); }
 		w.Write(false);
 		switch (n.Kind)
 		{
 			case "ListBox":
 				w.Write(0);
-				Write(w, new N { Kind = "Reference", Name = n.Name + "Item", Ref = n.Ref });
+				Write(w, new N { Kind = "Reference", Name = n.Name + "Item", Ref = n.Ref }, false);
 				w.Write("");
 				return;
 			case "Reference":                              // node reference, design data, clone name, no content
@@ -93,11 +110,22 @@ static class Nui
 			n.Children.Add(label = new N { Kind = "Label", Name = "lblInput" });
 		if (n.Kind == "Switch" && n.Children.Count == 0)
 			for (int i = 0; i < 4; i++) n.Children.Add(new N { Kind = "Group", Name = "state" + i });
-		w.Write(n.Children.Count);
-		foreach (N c in n.Children) Write(w, c);
+		var children = new List<N>(n.Children);
+		if (control)
+		{
+			// Missing art: the blank rectangle under the content; a button without a label of its own shows its name.
+			children.Insert(0, new N { Kind = "Bitmap", Name = "imgBlank", Ref = Blank });
+			if ((n.Kind == "Button" || n.Kind == "Choice") && !HasLabel(n))
+			{
+				children.Add(new N { Kind = "Label", Name = "lblNodeName", Loca = n.Name });
+				Shown.Add(n.Name);
+			}
+		}
+		w.Write(children.Count);
+		foreach (N c in children) Write(w, c, false);
 		switch (n.Kind)
 		{
-			case "Window": w.Write(0); w.Write(false); w.Write(0); w.Write(false); break;
+			case "Window": w.Write(0); w.Write(false); w.Write(top ? 0 : 9); w.Write(false); break; // start position: TopLeft, a window inside another Custom (where the flow puts it)
 			case "AnimationNode": w.Write(0); w.Write(0); break;
 			case "Button": case "Choice": case "TextBox": case "Slider": case "ScrollGroup":
 				w.Write(0); w.Write(true);                 // ControlGroup: enabled
@@ -110,16 +138,20 @@ static class Nui
 		}
 	}
 
+	static bool HasLabel(N n) { return n.Children.Exists(c => c.Kind == "Label" || HasLabel(c)); }
+
 	static void Visual(BinaryWriter w) { w.Write(0); w.Write(true); w.Write(true); }
 
-	/// <summary>Theme.Deserialize: length, colours, fonts, textures, UI templates, alignments, text alignments, flags, sounds.</summary>
-	public static void WriteTheme(BinaryWriter w, IList<string> templates, bool defaultFont)
+	/// <summary>Theme.Deserialize: length, colours, fonts, textures, UI templates, alignments, text alignments, flags, sounds.
+	/// The preload theme holds the font "Default" and the texture Blank (GUI/Themes/Blank.raw.texture).</summary>
+	public static void WriteTheme(BinaryWriter w, IList<string> templates, bool preload)
 	{
 		w.Write(0);
 		w.Write(0);
-		w.Write(defaultFont ? 1 : 0);                     // font "Default": the game's Exo2 TTF, 16 pt, no outline, no fallbacks
-		if (defaultFont) { w.Write("Default"); w.Write(0); w.Write(false); w.Write("GUI/Fonts/Exo2-SemiBold.ttf"); w.Write(16f); w.Write(0f); w.Write(0); w.Write(0); }
-		w.Write(0);
+		w.Write(preload ? 1 : 0);                         // font "Default": the game's Exo2 TTF, 8 pt, no outline, no fallbacks
+		if (preload) { w.Write("Default"); w.Write(0); w.Write(false); w.Write("GUI/Fonts/Exo2-SemiBold.ttf"); w.Write(8f); w.Write(0f); w.Write(0); w.Write(0); }
+		w.Write(preload ? 1 : 0);
+		if (preload) { w.Write(Blank); w.Write(Blank); }
 		w.Write(templates.Count);
 		foreach (string t in templates) w.Write(t);
 		w.Write(0); w.Write(0); w.Write(0); w.Write(0);

@@ -40,7 +40,7 @@ static class Program
 		foreach (var t in themes)
 			Binary(Path.Combine(data, "GUI/Themes", t.Key + ".raw.nuitheme"), w => Nui.WriteTheme(w, t.Value, t.Key == "preload"));
 
-		// Loca: every tag the code asks for and the master data's texts, each mapped to itself
+		// Loca: every tag the code asks for, the master data's texts and the node names buttons show, each mapped to itself
 		// (Localization.Load: string pairs; tags are unique ignoring case).
 		var tags = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 		var md = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(gen, "masterdata.json")));
@@ -48,7 +48,7 @@ static class Program
 			.Where(p => p.Name.Contains("DisplayName") || p.Name.Contains("Description") || p.Name.Contains("LocaTag")).Select(p => (string)p.Value);
 		Binary(Path.Combine(data, "Binary/Loca/loca_en_US.bin"), w =>
 		{
-			foreach (string tag in File.ReadAllLines(Path.Combine(gen, "loca_tags.txt")).Concat(mdTexts))
+			foreach (string tag in File.ReadAllLines(Path.Combine(gen, "loca_tags.txt")).Concat(mdTexts).Concat(Nui.Shown))
 				if (tag.Length > 0 && tags.Add(tag)) { w.Write(tag); w.Write(tag); }
 		});
 
@@ -73,10 +73,10 @@ static class Program
 		// Meshes the master data names, the same way (header, version 2, no vertex streams, no index, no sub-meshes).
 		foreach (string mesh in md.Descendants().OfType<Newtonsoft.Json.Linq.JValue>().Select(v => v.Value as string).Where(v => v != null && v.EndsWith(".mesh")).Distinct())
 			Binary(Path.Combine(data, mesh), w => { w.Write(0); w.Write(2); w.Write(0); w.Write(""); w.Write(0); });
-		// Textures the master data names (...Texture): one grey RGBA texel (type, version 1, format 2, 1 x 1 x 1,
-		// one slice, one mip level: its width, height, byte count, then the texel).
+		// Textures the master data names (...Texture): one grey RGBA texel; the preload theme's blank texture, one white texel.
 		foreach (string tex in md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>().Where(p => p.Name.EndsWith("Texture")).Select(p => (string)p.Value).Distinct())
-			Binary(Path.Combine(data, tex + ".raw.texture"), w => { foreach (int i in new[] { 0, 1, 2, 1, 1, 1, 1, 1, 1, 1, 4 }) w.Write(i); w.Write(0xFF808080u); });
+			Texel(Path.Combine(data, tex + ".raw.texture"), 0xFF808080u);
+		Texel(Path.Combine(data, "GUI/Themes", Nui.Blank + ".raw.texture"), 0xFFFFFFFFu);
 		// Sound banks (the FMOD stand-in's text listing): every bank the code names; master lists
 		// each bus and event the code names, without length (plays until stopped); a first line with the
 		// bank name (skipped by the reader) keeps each file non-empty, as an empty file cannot be mapped.
@@ -93,6 +93,12 @@ static class Program
 				File.ReadAllText(Path.Combine(data, "config.json")).Replace("file:data/", "file:" + data + "/"));
 		}
 		Console.WriteLine("DATA: written to " + data);
+	}
+
+	/// <summary>A texture of one RGBA texel (type, version 1, format 2, 1 x 1 x 1, one slice, one mip level: its width, height, byte count, then the texel).</summary>
+	static void Texel(string file, uint rgba)
+	{
+		Binary(file, w => { foreach (int i in new[] { 0, 1, 2, 1, 1, 1, 1, 1, 1, 1, 4 }) w.Write(i); w.Write(rgba); });
 	}
 
 	static void Copy(string from, string to)

@@ -233,6 +233,9 @@ namespace Android.Opengl
 				return;
 			var px = new byte[w * h * 4];
 			glReadPixels(0, 0, w, h, 0x1908 /* GL_RGBA */, 0x1401 /* GL_UNSIGNED_BYTE */, px);
+			// A window's surface is opaque on screen: the frame's alpha is not shown, so the capture drops it.
+			for (int i = 3; i < px.Length; i += 4)
+				px[i] = 255;
 			foreach (var c in todo) {
 				bool ok;
 				try { WritePng(c.File, w, h, px); ok = true; } catch (IOException e) { Console.WriteLine("E/GLThread: screencap " + e.Message); ok = false; }

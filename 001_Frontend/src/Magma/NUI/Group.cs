@@ -557,6 +557,14 @@ namespace Magma.NUI
 		#region draw
 
 		/// <summary>
+		/// A group draws its children through DrawGroup.
+		/// </summary>
+		public override bool Draw(ref Matrix3x2 _nodeToScreenMatrixParent, ref Vector4 _color, ref Vector4 _colorAdditive, ref Matrix3x2 _nodeToClipMatrixParent, ref Matrix3x2 _clipMatrix, ref BoundingRect _clipRect, IDrawContext _context)
+		{
+			return DrawGroup(ref _nodeToScreenMatrixParent, ref _color, ref _colorAdditive, ref _nodeToClipMatrixParent, ref _clipMatrix, ref _clipRect, _context);
+		}
+
+		/// <summary>
 		/// Returns false when the node is culled against the parent clip rect, and true otherwise.
 		/// </summary>
 		public virtual bool DrawGroup(ref Matrix3x2 _nodeToScreenMatrixParent, ref Vector4 _color, ref Vector4 _colorAdditive, ref Matrix3x2 _nodeToClipMatrixParent, ref Matrix3x2 _clipMatrix, ref BoundingRect _clipRect, IDrawContext _context)
