@@ -1,16 +1,28 @@
-// Stand-in for the game's servers: one world in memory (one player with a main base, its buildings,
-// resources, research, the shop catalog, server info and world config), the game RPCs and the chat.
+// Stand-in for the game's servers: one world in memory (accounts, their players with a main base each,
+// buildings, resources, research, alliances, the shop catalog, server info and world config), the game RPCs
+// and the chat.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace GameServer
 {
+	/// <summary>Marks a Game method bool (Session, R, W) as the handler of an RPC id (taken before the built-in calls).</summary>
+	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+	public class HandlesAttribute : Attribute
+	{
+		public readonly uint Method;
+
+		public HandlesAttribute(uint method)
+		{
+			Method = method;
+		}
+	}
+
 	public partial class Game
 	{
 		#region Ids and rules (master data ids must match Binary/MasterData.bin, GameStaticData)
-		public const long AccountId = 1, ServerId = 1, PlayerId = 1, BaseId = 1;
-		public const string AuthToken = "token-1";
+		public const long ServerId = 1;
 		public const int BinaryVersion = 68470;
 		public static readonly int AssetVersion = int.Parse(Environment.GetEnvironmentVariable("GAMESERVER_ASSET_VERSION") ?? "1");
 		const int c_ShopCatalogId = 2;
@@ -93,7 +105,7 @@ namespace GameServer
 		};
 		#endregion
 
-		class Rule
+		internal class Rule
 		{
 			public string Resource;
 			public double PerStep, Storage;
@@ -105,7 +117,7 @@ namespace GameServer
 			}
 		}
 
-		class Res
+		public class Res
 		{
 			public double Amount, Storage, Delta;
 			public long Step;
@@ -116,7 +128,7 @@ namespace GameServer
 			}
 		}
 
-		class Building
+		public class Building
 		{
 			public long Id, BuildStartStep = -1, ResourceStep;
 			public int Coord, MDBuildingId;
@@ -124,15 +136,53 @@ namespace GameServer
 			public double ResourceAmount;
 			public bool IsConstructionRunning, SparklingNew, IsNewCreatedNotification;
 
-			public Rule Rule { get { return s_Rules.TryGetValue(MDBuildingId, out Rule r) ? r : s_DefaultRule; } }
+			internal Rule Rule { get { return s_Rules.TryGetValue(MDBuildingId, out Rule r) ? r : s_DefaultRule; } }
 		}
 
-		class LevelUpgrade
+		public class LevelUpgrade
 		{
 			public long Id, ResearchStartStep = -1;
 			public int UpgradeIdAndType;
 			public short UpgradeLevel;
 			public bool SparklingNew;
+		}
+
+		/// <summary>An identity's account (identity stand-in); PlayerId 0 until it creates its player.</summary>
+		public class Account
+		{
+			public long Id, PlayerId;
+			public string Identity, AuthToken;
+		}
+
+		public class Player
+		{
+			public long Id, AccountId, MainBase, AllianceId, AllianceJoinStep, Premium = 500;
+			public string Name;
+			public bool IsNewCreatedNotification = true;
+			public byte CapacityUnlock, BuilderUnlock;
+			public readonly Dictionary<string, Res> Resources = new Dictionary<string, Res>();
+			public readonly Dictionary<int, LevelUpgrade> UpgradeLevels = new Dictionary<int, LevelUpgrade>();
+			public readonly Dictionary<string, string> Config = new Dictionary<string, string>();
+			public readonly Dictionary<long, byte> Relations = new Dictionary<long, byte>();
+		}
+
+		public class Base
+		{
+			public long Id, PlayerId;
+			public uint Position;
+			public readonly Dictionary<int, Building> Buildings = new Dictionary<int, Building>();
+			public readonly int[] FuelRods = { 100, 200, 300, 400 };     // Progress each fuel rod slot yields
+			public short FuelRodActiveSlot = -1;
+			public long FuelRodStartStep = -1;
+			public bool FuelRodDouble;
+		}
+
+		public class Alliance
+		{
+			public long Id, ChannelId;
+			public string Name, Description;
+			public short JoinMinLevel;
+			public readonly Dictionary<long, byte> Members = new Dictionary<long, byte>();   // player id, EAllianceRole
 		}
 
 		class Channel
@@ -155,47 +205,72 @@ namespace GameServer
 		readonly Server m_Server;
 		readonly object m_Lock = new object();
 		readonly DateTime m_ZeroStepTime = DateTime.UtcNow.AddDays(-1);
-		readonly Dictionary<string, Res> m_Resources = new Dictionary<string, Res>();
-		readonly Dictionary<int, Building> m_Buildings = new Dictionary<int, Building>();
-		readonly Dictionary<int, LevelUpgrade> m_UpgradeLevels = new Dictionary<int, LevelUpgrade>();
+		readonly Dictionary<long, Account> m_Accounts = new Dictionary<long, Account>();
+		readonly Dictionary<long, Player> m_Players = new Dictionary<long, Player>();
+		readonly Dictionary<long, Base> m_Bases = new Dictionary<long, Base>();
+		readonly Dictionary<long, Alliance> m_Alliances = new Dictionary<long, Alliance>();
 		readonly Dictionary<long, Channel> m_Channels = new Dictionary<long, Channel>();
-		readonly Dictionary<long, byte> m_Relations = new Dictionary<long, byte>();
-		readonly Dictionary<string, string> m_Config = new Dictionary<string, string>();
-		string m_Name = "Commander";
-		bool m_IsNewCreatedNotification = true;
-		uint m_Position = (100u << 16) | 100u;
-		readonly int[] m_FuelRods = { 100, 200, 300, 400 };     // Progress each fuel rod slot yields
-		short m_FuelRodActiveSlot = -1;
-		long m_FuelRodStartStep = -1;
-		bool m_FuelRodDouble;
-		byte m_CapacityUnlock, m_BuilderUnlock;
-		long m_AllianceId, m_AllianceJoinStep;
-		string m_AllianceName, m_AllianceDescription;
-		short m_AllianceJoinMinLevel;
-		long m_Premium = 500, m_NextId = 100;
+		readonly Dictionary<uint, Func<Session, R, W, bool>> m_Handlers = new Dictionary<uint, Func<Session, R, W, bool>>();
+		long m_NextId = 100;
 
 		public Game(Server server)
 		{
 			m_Server = server;
-			long step = Step;
-			foreach (string name in s_Resources)
-				m_Resources[name] = new Res { Amount = 1000, Storage = 5000, Step = step };
-			AddBuilding(c_MDHeadquarters, 10, 10);
-			AddBuilding(c_MDGrindCollector, 16, 10);
-			AddBuilding(c_MDProgressCollector, 10, 16);
-			AddBuilding(c_MDCoolantCollector, 16, 16);
-			m_Channels[1] = new Channel { Id = 1, Name = "Global", Type = 0, Participants = { PlayerId } };
+			m_Channels[1] = new Channel { Id = 1, Name = "Global", Type = 0 };
+			foreach (System.Reflection.MethodInfo m in GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+				foreach (HandlesAttribute h in m.GetCustomAttributes(typeof(HandlesAttribute), false))
+					m_Handlers[h.Method] = (Func<Session, R, W, bool>)Delegate.CreateDelegate(typeof(Func<Session, R, W, bool>), this, m);
+			NewPlayer(NewAccount(null), "Commander");
 		}
 
 		long Step { get { return (long)(DateTime.UtcNow - m_ZeroStepTime).TotalMilliseconds / c_StepMs; } }
 
-		short HqLevel { get { return m_Buildings.Values.Where(b => b.MDBuildingId == c_MDHeadquarters).Select(b => b.UpgradeLevel).DefaultIfEmpty((short)1).Max(); } }
+		short HqLevel(Base home)
+		{
+			return home.Buildings.Values.Where(b => b.MDBuildingId == c_MDHeadquarters).Select(b => b.UpgradeLevel).DefaultIfEmpty((short)1).Max();
+		}
 
-		Building AddBuilding(int md, int x, int y)
+		Building AddBuilding(Base home, int md, int x, int y)
 		{
 			var b = new Building { Id = m_NextId++, MDBuildingId = md, Coord = (x << 16) | (y & 0xFFFF), ResourceStep = Step };
-			m_Buildings[b.Coord] = b;
+			home.Buildings[b.Coord] = b;
 			return b;
+		}
+
+		/// <summary>The account of an identity.</summary>
+		public Account Identify(string identity)
+		{
+			lock (m_Lock)
+				return m_Accounts.Values.First();
+		}
+
+		/// <summary>An account for an identity (null: none), with its auth token and no player yet.</summary>
+		public Account NewAccount(string identity)
+		{
+			var a = new Account { Id = m_NextId++, Identity = identity };
+			a.AuthToken = "token-" + a.Id;
+			m_Accounts[a.Id] = a;
+			return a;
+		}
+
+		/// <summary>The account's player with its start base: resources, headquarters and collectors.</summary>
+		Player NewPlayer(Account a, string name)
+		{
+			long step = Step;
+			var me = new Player { Id = m_NextId++, AccountId = a.Id, Name = name };
+			var home = new Base { Id = m_NextId++, PlayerId = me.Id, Position = (uint)(100 + 4 * m_Bases.Count) << 16 | 100u };
+			me.MainBase = home.Id;
+			foreach (string resource in s_Resources)
+				me.Resources[resource] = new Res { Amount = 1000, Storage = 5000, Step = step };
+			AddBuilding(home, c_MDHeadquarters, 10, 10);
+			AddBuilding(home, c_MDGrindCollector, 16, 10);
+			AddBuilding(home, c_MDProgressCollector, 10, 16);
+			AddBuilding(home, c_MDCoolantCollector, 16, 16);
+			m_Players[me.Id] = me;
+			m_Bases[home.Id] = home;
+			a.PlayerId = me.Id;
+			m_Channels[1].Participants.Add(me.Id);
+			return me;
 		}
 
 		#region Requests
@@ -253,7 +328,11 @@ namespace GameServer
 		/// <summary>Writes the reply of the calls this server implements; false leaves the default reply.</summary>
 		bool Handle(Session s, Rpc method, R r, W w)
 		{
+			if (m_Handlers.TryGetValue((uint)method, out Func<Session, R, W, bool> handler))
+				return handler(s, r, w);
 			long step = Step;
+			Player me = s.Player;
+			Base home = me == null ? null : m_Bases[me.MainBase];
 			switch (method)
 			{
 				case Rpc.GetServerVersions:
@@ -264,11 +343,16 @@ namespace GameServer
 					w.Write((byte)1); w.Write(true); w.Date(DateTime.UtcNow);
 					return true;
 				case Rpc.SetAuthToken:
+				{
 					r.Long();
-					bool ok = !string.IsNullOrEmpty(r.Str());
+					string token = r.Str();
+					bool ok = !string.IsNullOrEmpty(token);
 					w.Write((byte)1); w.Write(ok ? c_Success : c_Fail); w.Date(DateTime.UtcNow.AddDays(1));
 					s.LoggedIn = ok;
+					s.Account = m_Accounts.Values.FirstOrDefault(a => a.AuthToken == token) ?? m_Accounts.Values.First();
+					s.Player = m_Players.TryGetValue(s.Account.PlayerId, out Player player) ? player : null;
 					return true;
+				}
 				case Rpc.FetchGameState:
 					w.Bytes(Node(r.Bytes(), false));
 					return true;
@@ -287,19 +371,19 @@ namespace GameServer
 					string name = r.Str();
 					if (string.IsNullOrWhiteSpace(name))
 						return Result(w, 4); // InvalidName
-					m_Name = name;
-					PushPlayer(p => p.F("Name", m_Name));
+					me.Name = name;
+					PushPlayer(me, p => p.F("Name", me.Name));
 					return Result(w, c_Success);
 				}
 				case Rpc.PlayerNameSuggest:
 				{
 					string name = r.Str();
-					w.Write((byte)1); w.Write(c_Success); w.Str(string.IsNullOrWhiteSpace(name) ? m_Name : name);
+					w.Write((byte)1); w.Write(c_Success); w.Str(string.IsNullOrWhiteSpace(name) ? me.Name : name);
 					return true;
 				}
 				case Rpc.PlayerRemoveIsNewCreatedNotification:
-					m_IsNewCreatedNotification = false;
-					PushPlayer(p => p.F("IsNewCreatedNotification", false));
+					me.IsNewCreatedNotification = false;
+					PushPlayer(me, p => p.F("IsNewCreatedNotification", false));
 					return Result(w, c_Success);
 				case Rpc.PlayerSetConfigValue:
 				{
@@ -311,8 +395,8 @@ namespace GameServer
 					var check = new W();
 					if (!ConfigField(check, name, value))
 						return Result(w, c_InvalidArguments);
-					m_Config[name] = value;
-					PushPlayer(p => { p.T("ClientConfig"); ConfigField(p, name, value); p.End(); });
+					me.Config[name] = value;
+					PushPlayer(me, p => { p.T("ClientConfig"); ConfigField(p, name, value); p.End(); });
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingCreate:
@@ -320,78 +404,78 @@ namespace GameServer
 					int md = r.Int(), x = r.Int(), y = r.Int();
 					int coord = (x << 16) | (y & 0xFFFF);
 					Rule rule = s_Rules.TryGetValue(md, out Rule found) ? found : s_DefaultRule;
-					if (m_Buildings.ContainsKey(coord))
+					if (home.Buildings.ContainsKey(coord))
 						return Result(w, c_InvalidArguments);
-					if (!Pay("Grind", rule.Cost * HqLevel))
+					if (!Pay(me, "Grind", rule.Cost * HqLevel(home)))
 						return Result(w, c_NotEnoughResources);
-					Building b = AddBuilding(md, x, y);
-					b.UpgradeLevel = HqLevel;
+					Building b = AddBuilding(home, md, x, y);
+					b.UpgradeLevel = HqLevel(home);
 					b.BuildStartStep = step;
 					b.IsConstructionRunning = true;
-					Push(PlayerResources("Grind"), BaseRecord(bw => BuildingRecord(bw, b)));
+					Push(me, PlayerResources(me, "Grind"), BaseRecord(home, bw => BuildingRecord(bw, b)));
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingUpgrade:
 				{
-					Building b = ById(r.Long());
+					Building b = ById(home, r.Long());
 					bool instant = r.Bool();
 					if (b == null || b.BuildStartStep > 0)
 						return Result(w, c_InvalidArguments);
-					if (instant ? !PayPremium(Minutes(b.Rule.Seconds * (b.UpgradeLevel + 1))) : !Pay("Grind", b.Rule.Cost * (b.UpgradeLevel + 1)))
+					if (instant ? !PayPremium(me, Minutes(b.Rule.Seconds * (b.UpgradeLevel + 1))) : !Pay(me, "Grind", b.Rule.Cost * (b.UpgradeLevel + 1)))
 						return Result(w, c_NotEnoughResources);
 					if (instant)
 						FinishBuilding(b);
 					else
 						b.BuildStartStep = step;
 					b.SparklingNew = instant;
-					Push(PlayerResources("Grind"), BaseRecord(bw => BuildingRecord(bw, b)));
-					PushUser();
+					Push(me, PlayerResources(me, "Grind"), BaseRecord(home, bw => BuildingRecord(bw, b)));
+					PushUser(me);
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingFinish:
 				{
-					Building b = ById(r.Long());
+					Building b = ById(home, r.Long());
 					if (b == null || b.BuildStartStep <= 0)
 						return Result(w, c_InvalidArguments);
-					if (!PayPremium(Minutes(BuildSeconds(b) - (int)(step - b.BuildStartStep) * c_StepMs / 1000)))
+					if (!PayPremium(me, Minutes(BuildSeconds(b) - (int)(step - b.BuildStartStep) * c_StepMs / 1000)))
 						return Result(w, c_NotEnoughResources);
 					FinishBuilding(b);
-					Push(BaseRecord(bw => BuildingRecord(bw, b)));
-					PushUser();
+					Push(me, BaseRecord(home, bw => BuildingRecord(bw, b)));
+					PushUser(me);
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingCancel:
 				{
-					Building b = ById(r.Long());
+					Building b = ById(home, r.Long());
 					if (b == null || b.BuildStartStep <= 0)
 						return Result(w, c_InvalidArguments);
-					Res grind = m_Resources["Grind"];
+					Res grind = me.Resources["Grind"];
 					grind.Amount = grind.Value(step) + b.Rule.Cost * (b.IsConstructionRunning ? b.UpgradeLevel : b.UpgradeLevel + 1);
 					grind.Step = step;
 					if (b.IsConstructionRunning)
 					{
-						m_Buildings.Remove(b.Coord);
-						Push(PlayerResources("Grind"), BaseRecord(bw => { bw.Write(c_RemoveBuildings); bw.Write(b.Coord); }));
+						home.Buildings.Remove(b.Coord);
+						Push(me, PlayerResources(me, "Grind"), BaseRecord(home, bw => { bw.Write(c_RemoveBuildings); bw.Write(b.Coord); }));
 					}
 					else
 					{
 						b.BuildStartStep = -1;
-						Push(PlayerResources("Grind"), BaseRecord(bw => BuildingRecord(bw, b)));
+						Push(me, PlayerResources(me, "Grind"), BaseRecord(home, bw => BuildingRecord(bw, b)));
 					}
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingMove:
 				{
-					Building b = ById(r.Long());
+					Building b = ById(home, r.Long());
 					int x = r.Int(), y = r.Int();
 					int coord = (x << 16) | (y & 0xFFFF);
-					if (b == null || m_Buildings.ContainsKey(coord))
+					if (b == null || home.Buildings.ContainsKey(coord))
 						return Result(w, c_InvalidArguments);
 					int old = b.Coord;
-					m_Buildings.Remove(old);
+					home.Buildings.Remove(old);
 					b.Coord = coord;
-					m_Buildings[coord] = b;
-					Push(BaseRecord(bw => { bw.Write(c_RemoveBuildings); bw.Write(old); BuildingRecord(bw, b); }));
+					home.Buildings[coord] = b;
+					Push(me, BaseRecord(home, bw => { bw.Write(c_RemoveBuildings); bw.Write(old); BuildingRecord(bw, b); }));
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingCollect:
@@ -400,10 +484,10 @@ namespace GameServer
 					var resources = new HashSet<string>();
 					foreach (long id in r.Longs())
 					{
-						Building b = ById(id);
+						Building b = ById(home, id);
 						if (b == null || b.Rule.Resource == null || b.IsConstructionRunning)
 							continue;
-						Res res = m_Resources[b.Rule.Resource];
+						Res res = me.Resources[b.Rule.Resource];
 						double stored = Math.Min(b.ResourceAmount + (step - b.ResourceStep) * b.Rule.PerStep, b.Rule.Storage);
 						double take = Math.Max(0, Math.Min(res.Storage - res.Value(step), stored));
 						res.Amount = res.Value(step) + take;
@@ -415,33 +499,33 @@ namespace GameServer
 					}
 					if (changed.Count == 0)
 						return Result(w, c_InvalidArguments);
-					Push(PlayerResources(resources.ToArray()), BaseRecord(bw => changed.ForEach(b => BuildingRecord(bw, b))));
+					Push(me, PlayerResources(me, resources.ToArray()), BaseRecord(home, bw => changed.ForEach(b => BuildingRecord(bw, b))));
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingRemoveIsNewCreatedNotification: case Rpc.BuildingRemoveSparklingNew:
 				{
-					Building b = ById(r.Long());
+					Building b = ById(home, r.Long());
 					if (b == null)
 						return Result(w, c_InvalidArguments);
 					if (method == Rpc.BuildingRemoveSparklingNew)
 						b.SparklingNew = false;
 					else
 						b.IsNewCreatedNotification = false;
-					Push(BaseRecord(bw => BuildingRecord(bw, b)));
+					Push(me, BaseRecord(home, bw => BuildingRecord(bw, b)));
 					return Result(w, c_Success);
 				}
 				case Rpc.LevelUpgrade: case Rpc.LevelUpgradeCancel: case Rpc.LevelUpgradeFinish:
 				{
 					r.Long();
 					int raw = (r.Byte() << 16) | (r.Int() & 0xFFFF);
-					if (!m_UpgradeLevels.TryGetValue(raw, out LevelUpgrade u))
+					if (!me.UpgradeLevels.TryGetValue(raw, out LevelUpgrade u))
 						u = new LevelUpgrade { Id = m_NextId++, UpgradeIdAndType = raw };
 					int cost = c_ResearchCost * (u.UpgradeLevel + 1);
 					if (method == Rpc.LevelUpgrade)
 					{
-						if (u.ResearchStartStep > 0 || m_UpgradeLevels.Values.Any(o => o.ResearchStartStep > 0))
+						if (u.ResearchStartStep > 0 || me.UpgradeLevels.Values.Any(o => o.ResearchStartStep > 0))
 							return Result(w, c_InvalidArguments);
-						if (!Pay("Progress", cost))
+						if (!Pay(me, "Progress", cost))
 							return Result(w, c_NotEnoughResources);
 						u.ResearchStartStep = step;
 						u.SparklingNew = false;
@@ -450,119 +534,128 @@ namespace GameServer
 						return Result(w, c_InvalidArguments);
 					else if (method == Rpc.LevelUpgradeCancel)
 					{
-						Pay("Progress", -cost);
+						Pay(me, "Progress", -cost);
 						u.ResearchStartStep = -1;
 					}
 					else
 					{
-						if (!PayPremium(Minutes(c_ResearchSeconds * (u.UpgradeLevel + 1) - (int)(step - u.ResearchStartStep) * c_StepMs / 1000)))
+						if (!PayPremium(me, Minutes(c_ResearchSeconds * (u.UpgradeLevel + 1) - (int)(step - u.ResearchStartStep) * c_StepMs / 1000)))
 							return Result(w, c_NotEnoughResources);
 						FinishResearch(u);
-						PushUser();
+						PushUser(me);
 					}
-					m_UpgradeLevels[raw] = u;
-					Push(PlayerResources("Progress"), PlayerRecord(p => UpgradeRecord(p, u)));
+					me.UpgradeLevels[raw] = u;
+					Push(me, PlayerResources(me, "Progress"), PlayerRecord(me, p => UpgradeRecord(p, u)));
 					return Result(w, c_Success);
 				}
 				case Rpc.UpgradeLevelRemoveSparklingNew:
 				{
 					int raw = (r.Byte() << 16) | (r.Int() & 0xFFFF);
-					if (!m_UpgradeLevels.TryGetValue(raw, out LevelUpgrade u))
+					if (!me.UpgradeLevels.TryGetValue(raw, out LevelUpgrade u))
 						return Result(w, c_InvalidArguments);
 					u.SparklingNew = false;
-					Push(PlayerRecord(p => UpgradeRecord(p, u)));
+					Push(me, PlayerRecord(me, p => UpgradeRecord(p, u)));
 					return Result(w, c_Success);
 				}
 				case Rpc.BaseMove:
-					m_Position = ((uint)r.Int() << 16) | ((uint)r.Int() & 0xFFFF);
-					Push(BaseRecord(bw => bw.F("Position", m_Position)));
+					home.Position = ((uint)r.Int() << 16) | ((uint)r.Int() & 0xFFFF);
+					Push(me, BaseRecord(home, bw => bw.F("Position", home.Position)));
 					return Result(w, c_Success);
 				case Rpc.UseFuelRod:
 				{
 					short slot = r.Short();
-					if (slot < 0 || slot >= m_FuelRods.Length || m_FuelRodActiveSlot >= 0)
+					if (slot < 0 || slot >= home.FuelRods.Length || home.FuelRodActiveSlot >= 0)
 						return Result(w, c_InvalidArguments);
-					m_FuelRodActiveSlot = slot;
-					m_FuelRodStartStep = step;
-					m_FuelRodDouble = r.Bool();
-					Push(BaseRecord(FuelRodFields));
+					home.FuelRodActiveSlot = slot;
+					home.FuelRodStartStep = step;
+					home.FuelRodDouble = r.Bool();
+					Push(me, BaseRecord(home, bw => FuelRodFields(bw, home)));
 					return Result(w, c_Success);
 				}
 				case Rpc.UseFuelRodCancel: case Rpc.UseFuelRodFinish:
-					if (m_FuelRodActiveSlot < 0)
+					if (home.FuelRodActiveSlot < 0)
 						return Result(w, c_InvalidArguments);
 					if (method == Rpc.UseFuelRodFinish)
 					{
-						if (!PayPremium(Minutes(c_FuelRodSeconds - (int)(step - m_FuelRodStartStep) * c_StepMs / 1000)))
+						if (!PayPremium(me, Minutes(c_FuelRodSeconds - (int)(step - home.FuelRodStartStep) * c_StepMs / 1000)))
 							return Result(w, c_NotEnoughResources);
-						FinishFuelRod();
-						PushUser();
+						FinishFuelRod(me, home);
+						PushUser(me);
 					}
 					else
-						m_FuelRodActiveSlot = -1;
-					Push(PlayerResources("Progress"), BaseRecord(FuelRodFields));
+						home.FuelRodActiveSlot = -1;
+					Push(me, PlayerResources(me, "Progress"), BaseRecord(home, bw => FuelRodFields(bw, home)));
 					return Result(w, c_Success);
 				case Rpc.BuyBuildingResourceCapacityItem: case Rpc.BuyItemAdditionalBuilderUnlock:
 				{
 					byte item = (byte)r.Int();
-					if (!PayPremium(c_ItemPrice))
+					if (!PayPremium(me, c_ItemPrice))
 						return Result(w, c_NotEnoughResources);
 					if (method == Rpc.BuyBuildingResourceCapacityItem)
-						m_CapacityUnlock = item;
+						me.CapacityUnlock = item;
 					else
-						m_BuilderUnlock = item;
-					PushPlayer(UnlockFields);
-					PushUser();
+						me.BuilderUnlock = item;
+					PushPlayer(me, x => UnlockFields(x, me));
+					PushUser(me);
 					return Result(w, c_Success);
 				}
 				case Rpc.AllianceCreate:
 				{
 					string name = r.Str(), description = r.Str();
-					if (m_AllianceId != 0)
+					if (me.AllianceId != 0)
 						return Result(w, c_PlayerAlreadyInAlliance);
 					if (string.IsNullOrWhiteSpace(name))
 						return Result(w, c_InvalidName);
-					m_AllianceId = m_NextId++;
-					m_AllianceName = name;
-					m_AllianceDescription = description;
-					m_AllianceJoinStep = step;
-					var c = new Channel { Id = m_NextId++, Name = name, OwnerId = PlayerId, Type = 3, Participants = { PlayerId } };
+					var a = new Alliance { Id = m_NextId++, Name = name, Description = description, Members = { { me.Id, c_AllianceLeader } } };
+					m_Alliances[a.Id] = a;
+					me.AllianceId = a.Id;
+					me.AllianceJoinStep = step;
+					var c = new Channel { Id = m_NextId++, Name = name, OwnerId = me.Id, Type = 3, Participants = { me.Id } };
 					m_Channels[c.Id] = c;
-					Push(AllianceRecord(AllianceFields), PlayerRecord(PlayerAllianceFields));
-					Broadcast(c_NewChannel, x => ChannelData(x, c));
+					a.ChannelId = c.Id;
+					Push(me, AllianceRecord(a, x => AllianceFields(x, a)), PlayerRecord(me, x => PlayerAllianceFields(x, me)));
+					Broadcast(c.Participants, c_NewChannel, x => ChannelData(x, c));
 					return Result(w, c_Success);
 				}
 				case Rpc.AllianceLeave:
 				{
-					if (m_AllianceId == 0)
+					if (me.AllianceId == 0)
 						return Result(w, c_NotInAlliance);
-					long id = m_AllianceId;
-					m_AllianceId = 0;
-					m_AllianceName = null;
-					Push(x => { x.Write(c_RemoveAlliances); x.Write(id); }, PlayerRecord(PlayerAllianceFields));
-					foreach (Channel c in m_Channels.Values.Where(c => c.Type == 3).ToList())
+					long id = me.AllianceId;
+					Alliance a = m_Alliances[id];
+					a.Members.Remove(me.Id);
+					if (a.Members.Count == 0)
+						m_Alliances.Remove(id);
+					me.AllianceId = 0;
+					Push(me, x => { x.Write(c_RemoveAlliances); x.Write(id); }, PlayerRecord(me, x => PlayerAllianceFields(x, me)));
+					foreach (Channel c in m_Channels.Values.Where(c => c.Type == 3 && c.Participants.Contains(me.Id)).ToList())
 					{
-						m_Channels.Remove(c.Id);
-						Broadcast(c_LeftChannel, x => x.Write(c.Id));
+						c.Participants.Remove(me.Id);
+						if (c.Participants.Count == 0)
+							m_Channels.Remove(c.Id);
+						Broadcast(new[] { me.Id }, c_LeftChannel, x => x.Write(c.Id));
 					}
 					return Result(w, c_Success);
 				}
 				case Rpc.AllianceSetName: case Rpc.AllianceSetDescription: case Rpc.AllianceSetJoinMinLevel:
-					if (m_AllianceId == 0)
+				{
+					if (me.AllianceId == 0)
 						return Result(w, c_NotInAlliance);
+					Alliance a = m_Alliances[me.AllianceId];
 					if (method == Rpc.AllianceSetJoinMinLevel)
-						m_AllianceJoinMinLevel = r.Short();
+						a.JoinMinLevel = r.Short();
 					else if (method == Rpc.AllianceSetDescription)
-						m_AllianceDescription = r.Str();
+						a.Description = r.Str();
 					else
 					{
 						string name = r.Str();
 						if (string.IsNullOrWhiteSpace(name))
 							return Result(w, c_InvalidName);
-						m_AllianceName = name;
+						a.Name = name;
 					}
-					Push(AllianceRecord(AllianceFields), PlayerRecord(PlayerAllianceFields));
+					Push(me, AllianceRecord(a, x => AllianceFields(x, a)), PlayerRecord(me, x => PlayerAllianceFields(x, me)));
 					return Result(w, c_Success);
+				}
 				case Rpc.StartCombat:
 					// No combat setup is made here: the attack cannot start.
 					w.Write((byte)1); w.Write(c_Fail); w.Bytes(null); w.Str(""); w.Str("");
@@ -578,28 +671,29 @@ namespace GameServer
 		/// <summary>What a call pushes after its reply: the world, the user and GameConnected after login.</summary>
 		void AfterReply(Session s, Rpc method)
 		{
+			Player me = s.Player;
 			if (method == Rpc.SetAuthToken && s.LoggedIn)
 			{
 				var w = new W();
 				w.F("Complete", true);
 				w.T("Time"); w.F("Interval", c_StepMs); w.F("ZeroStepTime", m_ZeroStepTime); w.End();
 				w.T("ServerInfo"); ServerInfoFields(w); w.End();
-				w.T("Players"); w.Write(PlayerId); PlayerFields(w); w.End();
+				w.T("Players"); w.Write(me.Id); PlayerFields(w, me); w.End();
 				w.End();
 				s.Event(c_GameStateUpdate, ByteArg(w.ToArray()));
-				s.Event(c_UserUpdate, ByteArg(UserRecord()));
-				s.Event(c_GameConnected, BitConverter.GetBytes(PlayerId));
+				s.Event(c_UserUpdate, ByteArg(UserRecord(me)));
+				s.Event(c_GameConnected, BitConverter.GetBytes(me.Id));
 			}
 			else if (method == Rpc.CreatePlayer)
-				s.Event(c_GameConnected, BitConverter.GetBytes(PlayerId));
+				s.Event(c_GameConnected, BitConverter.GetBytes(me.Id));
 			else if (method == Rpc.ClientReady)
 			{
 				var w = new W();
-				var channels = m_Channels.Values.Where(c => c.Participants.Contains(PlayerId)).ToList();
+				var channels = m_Channels.Values.Where(c => c.Participants.Contains(me.Id)).ToList();
 				w.ArrayHead(channels.Count);
 				channels.ForEach(c => ChannelData(w, c));
-				w.ArrayHead(m_Relations.Count);
-				foreach (KeyValuePair<long, byte> pair in m_Relations)
+				w.ArrayHead(me.Relations.Count);
+				foreach (KeyValuePair<long, byte> pair in me.Relations)
 					RelationData(w, pair.Key, pair.Value);
 				s.Event(c_StartSession, w.ToArray());
 			}
@@ -611,9 +705,9 @@ namespace GameServer
 			return true;
 		}
 
-		Building ById(long id)
+		Building ById(Base home, long id)
 		{
-			return m_Buildings.Values.FirstOrDefault(b => b.Id == id);
+			return home.Buildings.Values.FirstOrDefault(b => b.Id == id);
 		}
 
 		int BuildSeconds(Building b)
@@ -626,9 +720,9 @@ namespace GameServer
 			return Math.Max(0, (seconds + 59) / 60);
 		}
 
-		bool Pay(string resource, double amount)
+		bool Pay(Player me, string resource, double amount)
 		{
-			Res res = m_Resources[resource];
+			Res res = me.Resources[resource];
 			long step = Step;
 			double value = res.Value(step);
 			if (value < amount)
@@ -638,11 +732,11 @@ namespace GameServer
 			return true;
 		}
 
-		bool PayPremium(long amount)
+		bool PayPremium(Player me, long amount)
 		{
-			if (m_Premium < amount)
+			if (me.Premium < amount)
 				return false;
-			m_Premium -= amount;
+			me.Premium -= amount;
 			return true;
 		}
 
@@ -658,13 +752,13 @@ namespace GameServer
 			b.ResourceStep = Step;
 		}
 
-		void FinishFuelRod()
+		void FinishFuelRod(Player me, Base home)
 		{
-			Res progress = m_Resources["Progress"];
+			Res progress = me.Resources["Progress"];
 			long step = Step;
-			progress.Amount = progress.Value(step) + m_FuelRods[m_FuelRodActiveSlot] * (m_FuelRodDouble ? 2 : 1);
+			progress.Amount = progress.Value(step) + home.FuelRods[home.FuelRodActiveSlot] * (home.FuelRodDouble ? 2 : 1);
 			progress.Step = step;
-			m_FuelRodActiveSlot = -1;
+			home.FuelRodActiveSlot = -1;
 		}
 
 		void FinishResearch(LevelUpgrade u)
@@ -680,25 +774,30 @@ namespace GameServer
 			lock (m_Lock)
 			{
 				long step = Step;
-				var done = m_Buildings.Values.Where(b => b.BuildStartStep > 0 && (step - b.BuildStartStep) * c_StepMs >= BuildSeconds(b) * 1000L).ToList();
-				var researched = m_UpgradeLevels.Values.Where(u => u.ResearchStartStep > 0 && (step - u.ResearchStartStep) * c_StepMs >= c_ResearchSeconds * (u.UpgradeLevel + 1) * 1000L).ToList();
-				done.ForEach(FinishBuilding);
-				researched.ForEach(FinishResearch);
-				if (done.Count > 0)
-					Push(BaseRecord(bw => done.ForEach(b => BuildingRecord(bw, b))));
-				if (researched.Count > 0)
-					Push(PlayerRecord(p => researched.ForEach(u => UpgradeRecord(p, u))));
-				if (m_FuelRodActiveSlot >= 0 && (step - m_FuelRodStartStep) * c_StepMs >= c_FuelRodSeconds * 1000L)
+				foreach (Player me in m_Players.Values)
 				{
-					FinishFuelRod();
-					Push(PlayerResources("Progress"), BaseRecord(FuelRodFields));
+					Base home = m_Bases[me.MainBase];
+					var done = home.Buildings.Values.Where(b => b.BuildStartStep > 0 && (step - b.BuildStartStep) * c_StepMs >= BuildSeconds(b) * 1000L).ToList();
+					var researched = me.UpgradeLevels.Values.Where(u => u.ResearchStartStep > 0 && (step - u.ResearchStartStep) * c_StepMs >= c_ResearchSeconds * (u.UpgradeLevel + 1) * 1000L).ToList();
+					done.ForEach(FinishBuilding);
+					researched.ForEach(FinishResearch);
+					if (done.Count > 0)
+						Push(me, BaseRecord(home, bw => done.ForEach(b => BuildingRecord(bw, b))));
+					if (researched.Count > 0)
+						Push(me, PlayerRecord(me, p => researched.ForEach(u => UpgradeRecord(p, u))));
+					if (home.FuelRodActiveSlot >= 0 && (step - home.FuelRodStartStep) * c_StepMs >= c_FuelRodSeconds * 1000L)
+					{
+						FinishFuelRod(me, home);
+						Push(me, PlayerResources(me, "Progress"), BaseRecord(home, bw => FuelRodFields(bw, home)));
+					}
 				}
 			}
 		}
 		#endregion
 
 		#region State records (GameState.Shadow / GameStateUser.Shadow formats)
-		void Push(params Action<W>[] records)
+		/// <summary>Pushes state records to the sessions of a player.</summary>
+		void Push(Player to, params Action<W>[] records)
 		{
 			var w = new W();
 			foreach (Action<W> record in records)
@@ -708,21 +807,21 @@ namespace GameServer
 			}
 			byte[] data = ByteArg(w.ToArray());
 			foreach (Session s in m_Server.Sessions)
-				if (s.LoggedIn)
+				if (s.LoggedIn && s.Player == to)
 					s.Event(c_GameStateUpdate, data);
 		}
 
-		void PushUser()
+		void PushUser(Player to)
 		{
-			byte[] data = ByteArg(UserRecord());
+			byte[] data = ByteArg(UserRecord(to));
 			foreach (Session s in m_Server.Sessions)
-				if (s.LoggedIn)
+				if (s.LoggedIn && s.Player == to)
 					s.Event(c_UserUpdate, data);
 		}
 
-		void PushPlayer(Action<W> fields)
+		void PushPlayer(Player me, Action<W> fields)
 		{
-			Push(PlayerRecord(fields));
+			Push(me, PlayerRecord(me, fields));
 		}
 
 		static byte[] ByteArg(byte[] data)
@@ -732,59 +831,63 @@ namespace GameServer
 			return w.ToArray();
 		}
 
-		static Action<W> PlayerRecord(Action<W> fields)
+		static Action<W> PlayerRecord(Player me, Action<W> fields)
 		{
-			return w => { w.T("Players"); w.Write(PlayerId); fields(w); w.End(); };
+			return w => { w.T("Players"); w.Write(me.Id); fields(w); w.End(); };
 		}
 
-		Action<W> AllianceRecord(Action<W> fields)
+		static Action<W> AllianceRecord(Alliance a, Action<W> fields)
 		{
-			return w => { w.T("Alliances"); w.Write(m_AllianceId); fields(w); w.End(); };
+			return w => { w.T("Alliances"); w.Write(a.Id); fields(w); w.End(); };
 		}
 
-		void PlayerAllianceFields(W w)
+		void PlayerAllianceFields(W w, Player me)
 		{
-			w.F("AllianceId", m_AllianceId);
-			w.F("AllianceName", m_AllianceName);
-			w.F("AllianceRank", m_AllianceId == 0 ? 0 : 1);
+			w.F("AllianceId", me.AllianceId);
+			w.F("AllianceName", me.AllianceId == 0 ? null : m_Alliances[me.AllianceId].Name);
+			w.F("AllianceRank", me.AllianceId == 0 ? 0 : 1);
 		}
 
-		void AllianceFields(W w)
+		void AllianceFields(W w, Alliance a)
 		{
-			w.F("Id", m_AllianceId);
-			w.F("Name", m_AllianceName);
+			w.F("Id", a.Id);
+			w.F("Name", a.Name);
 			w.F("Rank", 1);
-			w.F("Description", m_AllianceDescription);
-			w.F("JoinMinLevel", m_AllianceJoinMinLevel);
-			w.T("Members"); w.Write(PlayerId);
-			w.F("PlayerId", PlayerId);
-			w.F("PlayerLevel", HqLevel);
-			w.F("Role", c_AllianceLeader);
-			w.F("Rank", 1);
-			w.F("JoinStep", m_AllianceJoinStep);
-			w.F("Online", true);
-			w.F("LastSeen", DateTime.UtcNow);
-			w.F("PlayerName", m_Name);
-			w.End();
+			w.F("Description", a.Description);
+			w.F("JoinMinLevel", a.JoinMinLevel);
+			foreach (KeyValuePair<long, byte> member in a.Members)
+			{
+				Player p = m_Players[member.Key];
+				w.T("Members"); w.Write(p.Id);
+				w.F("PlayerId", p.Id);
+				w.F("PlayerLevel", HqLevel(m_Bases[p.MainBase]));
+				w.F("Role", member.Value);
+				w.F("Rank", 1);
+				w.F("JoinStep", p.AllianceJoinStep);
+				w.F("Online", m_Server.Sessions.Any(s => s.LoggedIn && s.Player == p));
+				w.F("LastSeen", DateTime.UtcNow);
+				w.F("PlayerName", p.Name);
+				w.End();
+			}
 		}
 
-		static Action<W> BaseRecord(Action<W> fields)
+		static Action<W> BaseRecord(Base home, Action<W> fields)
 		{
-			return w => { w.T("Bases"); w.Write(BaseId); fields(w); w.End(); };
+			return w => { w.T("Bases"); w.Write(home.Id); fields(w); w.End(); };
 		}
 
-		Action<W> PlayerResources(params string[] names)
+		static Action<W> PlayerResources(Player me, params string[] names)
 		{
-			return PlayerRecord(w =>
+			return PlayerRecord(me, w =>
 			{
 				foreach (string name in names)
-					ResourceFields(w, name);
+					ResourceFields(w, me, name);
 			});
 		}
 
-		void ResourceFields(W w, string name)
+		static void ResourceFields(W w, Player me, string name)
 		{
-			Res res = m_Resources[name];
+			Res res = me.Resources[name];
 			w.F(name + "ResourceAmount", res.Amount);
 			w.F(name + "ResourceStep", res.Step);
 			w.F(name + "ResourceStorage", res.Storage);
@@ -793,26 +896,26 @@ namespace GameServer
 				w.F(name + "ResourceMaxStorage", res.Storage);
 		}
 
-		void PlayerFields(W w)
+		void PlayerFields(W w, Player me)
 		{
-			w.F("AccountId", AccountId);
-			w.F("PlayerId", PlayerId);
+			w.F("AccountId", me.AccountId);
+			w.F("PlayerId", me.Id);
 			w.F("CreationDate", m_ZeroStepTime.ToBinary());
-			w.F("Name", m_Name);
+			w.F("Name", me.Name);
 			w.F("Anonymous", true);
-			w.F("MainBase", BaseId);
+			w.F("MainBase", me.MainBase);
 			w.F("FTUEProgress", c_FTUEComplete);
-			w.F("IsNewCreatedNotification", m_IsNewCreatedNotification);
+			w.F("IsNewCreatedNotification", me.IsNewCreatedNotification);
 			w.F("ParallelBuildCountMax", (byte)2);
 			w.F("ScanItemCampsNormalAmountLeft", (byte)3);
-			UnlockFields(w);
-			PlayerAllianceFields(w);
+			UnlockFields(w, me);
+			PlayerAllianceFields(w, me);
 			foreach (string name in s_Resources)
-				ResourceFields(w, name);
-			foreach (LevelUpgrade u in m_UpgradeLevels.Values)
+				ResourceFields(w, me, name);
+			foreach (LevelUpgrade u in me.UpgradeLevels.Values)
 				UpgradeRecord(w, u);
 			w.T("ClientConfig");
-			foreach (KeyValuePair<string, string> pair in m_Config)
+			foreach (KeyValuePair<string, string> pair in me.Config)
 				ConfigField(w, pair.Key, pair.Value);
 			w.End();
 		}
@@ -846,12 +949,12 @@ namespace GameServer
 			w.End();
 		}
 
-		void BaseFields(W w)
+		void BaseFields(W w, Base home)
 		{
-			w.F("Id", BaseId);
-			w.F("PlayerId", PlayerId);
-			w.F("PlayerHqLevel", (byte)HqLevel);
-			w.F("Position", m_Position);
+			w.F("Id", home.Id);
+			w.F("PlayerId", home.PlayerId);
+			w.F("PlayerHqLevel", (byte)HqLevel(home));
+			w.F("Position", home.Position);
 			w.F("Seed", 12345);
 			w.F("Health", 1f);
 			w.F("TerrainLevel", (byte)1);
@@ -860,24 +963,24 @@ namespace GameServer
 			terrain[400] = terrain[401] = 20;
 			w.T("TerrainRawData"); w.Write(terrain.Length); w.Write(terrain);
 			w.F("ProtectionEndStep", -1L);
-			FuelRodFields(w);
-			foreach (Building b in m_Buildings.Values)
+			FuelRodFields(w, home);
+			foreach (Building b in home.Buildings.Values)
 				BuildingRecord(w, b);
 		}
 
-		void FuelRodFields(W w)
+		static void FuelRodFields(W w, Base home)
 		{
-			for (int i = 0; i < m_FuelRods.Length; i++)
-				w.F("FuelRodSlot" + i, m_FuelRods[i]);
-			w.F("FuelRodActiveSlot", m_FuelRodActiveSlot);
-			w.F("FuelRodUseDoubleCharge", m_FuelRodDouble);
-			w.F("FuelRodActiveSlotStartStep", m_FuelRodStartStep);
+			for (int i = 0; i < home.FuelRods.Length; i++)
+				w.F("FuelRodSlot" + i, home.FuelRods[i]);
+			w.F("FuelRodActiveSlot", home.FuelRodActiveSlot);
+			w.F("FuelRodUseDoubleCharge", home.FuelRodDouble);
+			w.F("FuelRodActiveSlotStartStep", home.FuelRodStartStep);
 		}
 
-		void UnlockFields(W w)
+		static void UnlockFields(W w, Player me)
 		{
-			w.F("ResourceBuildingCapacityUnlock", m_CapacityUnlock);
-			w.F("ItemAdditionalBuilderUnlock", m_BuilderUnlock);
+			w.F("ResourceBuildingCapacityUnlock", me.CapacityUnlock);
+			w.F("ItemAdditionalBuilderUnlock", me.BuilderUnlock);
 		}
 
 		static void BuildingRecord(W w, Building b)
@@ -946,10 +1049,10 @@ namespace GameServer
 			return w.ToArray();
 		}
 
-		byte[] UserRecord()
+		static byte[] UserRecord(Player me)
 		{
 			var w = new W();
-			w.T("Inventory"); w.F("State", 0); w.F("PremiumCurrency", m_Premium); w.End();
+			w.T("Inventory"); w.F("State", 0); w.F("PremiumCurrency", me.Premium); w.End();
 			w.End();
 			return w.ToArray();
 		}
@@ -978,23 +1081,23 @@ namespace GameServer
 				byte[] shop = ShopData();
 				w.T("ShopData"); w.Write(shop.Length); w.Write(shop);
 			}
-			else if (tag == W.Crc("Players") && r.Long() == PlayerId)
+			else if (tag == W.Crc("Players") && m_Players.TryGetValue(r.Long(), out Player me))
 			{
 				if (asUpdate)
-					w.Write(PlayerId);
-				PlayerFields(w);
+					w.Write(me.Id);
+				PlayerFields(w, me);
 			}
-			else if (tag == W.Crc("Alliances") && m_AllianceId != 0 && r.Long() == m_AllianceId)
+			else if (tag == W.Crc("Alliances") && m_Alliances.TryGetValue(r.Long(), out Alliance a))
 			{
 				if (asUpdate)
-					w.Write(m_AllianceId);
-				AllianceFields(w);
+					w.Write(a.Id);
+				AllianceFields(w, a);
 			}
-			else if (tag == W.Crc("Bases") && r.Long() == BaseId)
+			else if (tag == W.Crc("Bases") && m_Bases.TryGetValue(r.Long(), out Base home))
 			{
 				if (asUpdate)
-					w.Write(BaseId);
-				BaseFields(w);
+					w.Write(home.Id);
+				BaseFields(w, home);
 			}
 			else
 				return null;
@@ -1032,6 +1135,7 @@ namespace GameServer
 		#region Chat (Messenger)
 		bool HandleChat(Session s, Rpc method, R r, W w)
 		{
+			Player me = s.Player;
 			switch (method)
 			{
 				case Rpc.SendMessage:
@@ -1040,7 +1144,7 @@ namespace GameServer
 					string content = r.Str();
 					if (!m_Channels.TryGetValue(id, out Channel c) || string.IsNullOrEmpty(content) || content.Length > 140)
 						return Result(w, c_InvalidArguments);
-					AddMessage(c, PlayerId, content);
+					AddMessage(c, me.Id, content);
 					return Result(w, c_Success);
 				}
 				case Rpc.GetAllChannelMessages:
@@ -1053,7 +1157,7 @@ namespace GameServer
 				}
 				case Rpc.CreateConversationChannel: case Rpc.CreateGroupChannel:
 				{
-					var c = new Channel { Id = m_NextId++, OwnerId = PlayerId, Participants = { PlayerId } };
+					var c = new Channel { Id = m_NextId++, OwnerId = me.Id, Participants = { me.Id } };
 					string text = null;
 					if (method == Rpc.CreateConversationChannel)
 					{
@@ -1064,13 +1168,13 @@ namespace GameServer
 					else
 					{
 						c.Type = 2;
-						c.Participants.AddRange(r.Longs().Where(p => p != PlayerId));
+						c.Participants.AddRange(r.Longs().Where(p => p != me.Id));
 						c.Name = r.Str();
 					}
 					m_Channels[c.Id] = c;
-					Broadcast(c_NewChannel, x => ChannelData(x, c));
+					Broadcast(c.Participants, c_NewChannel, x => ChannelData(x, c));
 					if (!string.IsNullOrEmpty(text))
-						AddMessage(c, PlayerId, text);
+						AddMessage(c, me.Id, text);
 					w.Write((byte)1); w.Write(c_Success); w.Write(c.Id);
 					return true;
 				}
@@ -1080,7 +1184,7 @@ namespace GameServer
 						return Result(w, c_InvalidArguments);
 					var added = r.Longs().Where(p => !c.Participants.Contains(p)).ToList();
 					c.Participants.AddRange(added);
-					Broadcast(c_NewParticipant, x => { x.Write(c.Id); x.ArrayHead(added.Count); added.ForEach(p => ParticipantData(x, c, p)); });
+					Broadcast(c.Participants, c_NewParticipant, x => { x.Write(c.Id); x.ArrayHead(added.Count); added.ForEach(p => ParticipantData(x, c, p)); });
 					return Result(w, c_Success);
 				}
 				case Rpc.LeaveChannel:
@@ -1088,8 +1192,10 @@ namespace GameServer
 					long id = r.Long();
 					if (!m_Channels.TryGetValue(id, out Channel c) || c.Type == 0)
 						return Result(w, c_InvalidArguments);
-					m_Channels.Remove(id);
-					Broadcast(c_LeftChannel, x => x.Write(id));
+					c.Participants.Remove(me.Id);
+					if (c.Participants.Count == 0)
+						m_Channels.Remove(id);
+					Broadcast(new[] { me.Id }, c_LeftChannel, x => x.Write(id));
 					return Result(w, c_Success);
 				}
 				case Rpc.ChangeChannelName:
@@ -1097,7 +1203,7 @@ namespace GameServer
 					if (!m_Channels.TryGetValue(r.Long(), out Channel c))
 						return Result(w, c_InvalidArguments);
 					c.Name = r.Str();
-					Broadcast(c_ChannelDataChanged, x => ChannelData(x, c));
+					Broadcast(c.Participants, c_ChannelDataChanged, x => ChannelData(x, c));
 					return Result(w, c_Success);
 				}
 				case Rpc.AddPlayerRelation: case Rpc.RemovePlayerRelation:
@@ -1105,10 +1211,10 @@ namespace GameServer
 					byte type = r.Byte();
 					long other = r.Long();
 					if (method == Rpc.AddPlayerRelation)
-						m_Relations[other] = type;
+						me.Relations[other] = type;
 					else
-						m_Relations.Remove(other);
-					Broadcast(method == Rpc.AddPlayerRelation ? c_PlayerRelationAdded : c_PlayerRelationRemoved, x => RelationData(x, other, type));
+						me.Relations.Remove(other);
+					Broadcast(new[] { me.Id }, method == Rpc.AddPlayerRelation ? c_PlayerRelationAdded : c_PlayerRelationRemoved, x => RelationData(x, other, type));
 					return Result(w, c_Success);
 				}
 				default:
@@ -1120,22 +1226,24 @@ namespace GameServer
 		{
 			var m = new Message { Id = m_NextId++, ChannelId = c.Id, SenderId = sender, Content = content };
 			c.Messages.Add(m);
-			Broadcast(c_NewMessage, x => MessageData(x, m));
+			Broadcast(c.Participants, c_NewMessage, x => MessageData(x, m));
 		}
 
-		void Broadcast(uint eventId, Action<W> payload)
+		/// <summary>Sends a chat event to the sessions of the players named.</summary>
+		void Broadcast(IEnumerable<long> players, uint eventId, Action<W> payload)
 		{
 			var w = new W();
 			payload(w);
 			byte[] data = w.ToArray();
+			var to = new HashSet<long>(players);
 			foreach (Session s in m_Server.Sessions)
-				if (s.LoggedIn)
+				if (s.LoggedIn && s.Player != null && to.Contains(s.Player.Id))
 					s.Event(eventId, data);
 		}
 
 		string PlayerName(long id)
 		{
-			return id == PlayerId ? m_Name : "Player " + id;
+			return m_Players.TryGetValue(id, out Player p) ? p.Name : "Player " + id;
 		}
 
 		void ChannelData(W w, Channel c)

@@ -97,10 +97,11 @@ namespace GameServer
 		{
 			string path = ctx.Request.Url.AbsolutePath;
 			string body = null;
+			Game.Account account = Game.Identify(null);
 			if (path.Contains("/accounts/"))
-				body = "{\"accounts\":[{\"id\":" + Game.AccountId + ",\"auth_token\":\"" + Game.AuthToken + "\",\"country\":\"US\",\"language\":\"en-US\",\"type\":\"anonymous\",\"federated\":[]}]}";
+				body = "{\"accounts\":[{\"id\":" + account.Id + ",\"auth_token\":\"" + account.AuthToken + "\",\"country\":\"US\",\"language\":\"en-US\",\"type\":\"anonymous\",\"federated\":[]}]}";
 			else if (path.Contains("shards/"))
-				body = "{\"qa_entitled\":false,\"cert_entitled\":false,\"shards\":[{\"accountId\":" + Game.AccountId + ",\"shardId\":" + Game.ServerId +
+				body = "{\"qa_entitled\":false,\"cert_entitled\":false,\"shards\":[{\"accountId\":" + account.Id + ",\"shardId\":" + Game.ServerId +
 					",\"shard_uri\":\"ws://127.0.0.1:" + Port + "/\",\"shard_asset_version\":" + Game.AssetVersion + ",\"last_seen\":\"" + DateTime.UtcNow.ToString("o") +
 					"\",\"shard_mode\":0,\"shard_maintenance\":null,\"shard_hidden\":false,\"shard_online\":true,\"shard_binary_version\":" + Game.BinaryVersion + "}]}";
 			else if (path.Contains("/updates/"))
@@ -178,6 +179,8 @@ namespace GameServer
 		int m_NextOut;
 		int m_EventSequence;
 		public bool LoggedIn;
+		public Game.Account Account;
+		public Game.Player Player;
 
 		public Session(Server server)
 		{
