@@ -12,7 +12,7 @@ dotnet run --no-build --project data-gen -- data run/android/sdcard/belsalin/pat
 PORT=${GAMESERVER_PORT:-9000}
 sed -i "s/127.0.0.1:9000/127.0.0.1:$PORT/" run/android/sdcard/belsalin/pathofwar/config.json
 ln -sfn ../data/system run/system
-dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll $PORT &
+dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll $PORT run/gameserver-accounts.txt &
 SERVER=$!
 trap 'kill $SERVER 2>/dev/null' EXIT
 cd run

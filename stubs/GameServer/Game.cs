@@ -3,6 +3,7 @@
 // and the chat.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace GameServer
@@ -54,7 +55,7 @@ namespace GameServer
 			"MessengerBlockStrangers", "MessengerProfanityFilterEnabled", "PNMilitary", "PNEconomy", "PNArmyProductionFinished", "PNBaseDestroyed",
 			"PNSuperweaponReady", "PNBuildingFinished", "PNUnitOrTWFinished", "PNPowerProduction", "PNCoolantProduction", "MessengerPushNotifications",
 			"AttackUnitLayout", "PNSupportProductionFinished", "RecoverAchievementsConfirmation", "RecoverResourceConfirmation" };
-		const int c_Success = 0, c_Fail = 1, c_InvalidArguments = 2, c_InvalidName = 4, c_PlayerAlreadyInAlliance = 13, c_NotInAlliance = 28,
+		const int c_Success = 0, c_Fail = 1, c_InvalidArguments = 2, c_DuplicateName = 3, c_InvalidName = 4, c_PlayerAlreadyInAlliance = 13, c_NotInAlliance = 28,
 			c_NotEnoughResources = 29, c_ReceiptVerificationError = 32;
 		const byte c_AllianceLeader = 3;                   // EAllianceRole.Leader
 		#endregion
@@ -204,6 +205,7 @@ namespace GameServer
 
 		readonly Server m_Server;
 		readonly object m_Lock = new object();
+		readonly string m_AccountsFile;
 		readonly DateTime m_ZeroStepTime = DateTime.UtcNow.AddDays(-1);
 		readonly Dictionary<long, Account> m_Accounts = new Dictionary<long, Account>();
 		readonly Dictionary<long, Player> m_Players = new Dictionary<long, Player>();
@@ -213,14 +215,27 @@ namespace GameServer
 		readonly Dictionary<uint, Func<Session, R, W, bool>> m_Handlers = new Dictionary<uint, Func<Session, R, W, bool>>();
 		long m_NextId = 100;
 
-		public Game(Server server)
+		/// <summary>The world; accountsFile (or null) keeps the accounts and their players' names across runs.</summary>
+		public Game(Server server, string accountsFile)
 		{
 			m_Server = server;
+			m_AccountsFile = accountsFile;
 			m_Channels[1] = new Channel { Id = 1, Name = "Global", Type = 0 };
 			foreach (System.Reflection.MethodInfo m in GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
 				foreach (HandlesAttribute h in m.GetCustomAttributes(typeof(HandlesAttribute), false))
 					m_Handlers[h.Method] = (Func<Session, R, W, bool>)Delegate.CreateDelegate(typeof(Func<Session, R, W, bool>), this, m);
-			NewPlayer(NewAccount(null), "Commander");
+			if (accountsFile == null || !File.Exists(accountsFile))
+				return;
+			// identity, account id, player id (0: none), player name
+			string[][] lines = File.ReadAllLines(accountsFile).Select(l => l.Split('\t')).ToArray();
+			m_NextId = lines.Select(l => Math.Max(long.Parse(l[1]), long.Parse(l[2]))).DefaultIfEmpty(0).Max() + m_NextId;
+			foreach (string[] line in lines)
+			{
+				Account a = NewAccount(line[0], long.Parse(line[1]));
+				a.PlayerId = long.Parse(line[2]);
+				if (a.PlayerId != 0)
+					NewPlayer(a, line[3]);
+			}
 		}
 
 		long Step { get { return (long)(DateTime.UtcNow - m_ZeroStepTime).TotalMilliseconds / c_StepMs; } }
@@ -237,27 +252,48 @@ namespace GameServer
 			return b;
 		}
 
-		/// <summary>The account of an identity.</summary>
+		/// <summary>The account of an identity: a new one, without a player, for an identity not seen before.</summary>
 		public Account Identify(string identity)
 		{
 			lock (m_Lock)
-				return m_Accounts.Values.First();
+			{
+				Account a = m_Accounts.Values.FirstOrDefault(x => x.Identity == identity);
+				if (a == null)
+				{
+					a = NewAccount(identity);
+					SaveAccounts();
+				}
+				return a;
+			}
+		}
+
+		public Account AccountByToken(string token)
+		{
+			lock (m_Lock)
+				return m_Accounts.Values.FirstOrDefault(a => a.AuthToken == token);
 		}
 
 		/// <summary>An account for an identity (null: none), with its auth token and no player yet.</summary>
-		public Account NewAccount(string identity)
+		public Account NewAccount(string identity, long id = 0)
 		{
-			var a = new Account { Id = m_NextId++, Identity = identity };
+			var a = new Account { Id = id != 0 ? id : m_NextId++, Identity = identity };
 			a.AuthToken = "token-" + a.Id;
 			m_Accounts[a.Id] = a;
 			return a;
+		}
+
+		void SaveAccounts()
+		{
+			if (m_AccountsFile != null)
+				File.WriteAllLines(m_AccountsFile, m_Accounts.Values.Where(a => a.Identity != null).Select(a =>
+					string.Join("\t", a.Identity, a.Id, a.PlayerId, a.PlayerId == 0 ? "" : m_Players[a.PlayerId].Name)));
 		}
 
 		/// <summary>The account's player with its start base: resources, headquarters and collectors.</summary>
 		Player NewPlayer(Account a, string name)
 		{
 			long step = Step;
-			var me = new Player { Id = m_NextId++, AccountId = a.Id, Name = name };
+			var me = new Player { Id = a.PlayerId != 0 ? a.PlayerId : m_NextId++, AccountId = a.Id, Name = name };
 			var home = new Base { Id = m_NextId++, PlayerId = me.Id, Position = (uint)(100 + 4 * m_Bases.Count) << 16 | 100u };
 			me.MainBase = home.Id;
 			foreach (string resource in s_Resources)
@@ -346,11 +382,10 @@ namespace GameServer
 				{
 					r.Long();
 					string token = r.Str();
-					bool ok = !string.IsNullOrEmpty(token);
-					w.Write((byte)1); w.Write(ok ? c_Success : c_Fail); w.Date(DateTime.UtcNow.AddDays(1));
-					s.LoggedIn = ok;
-					s.Account = m_Accounts.Values.FirstOrDefault(a => a.AuthToken == token) ?? m_Accounts.Values.First();
-					s.Player = m_Players.TryGetValue(s.Account.PlayerId, out Player player) ? player : null;
+					s.Account = m_Accounts.Values.FirstOrDefault(a => a.AuthToken == token);
+					s.Player = s.Account != null && m_Players.TryGetValue(s.Account.PlayerId, out Player player) ? player : null;
+					s.LoggedIn = s.Account != null;
+					w.Write((byte)1); w.Write(s.LoggedIn ? c_Success : c_Fail); w.Date(DateTime.UtcNow.AddDays(1));
 					return true;
 				}
 				case Rpc.FetchGameState:
@@ -370,15 +405,24 @@ namespace GameServer
 				{
 					string name = r.Str();
 					if (string.IsNullOrWhiteSpace(name))
-						return Result(w, 4); // InvalidName
-					me.Name = name;
-					PushPlayer(me, p => p.F("Name", me.Name));
+						return Result(w, c_InvalidName);
+					if (me != null || s.Account == null)
+						return Result(w, c_Fail);
+					if (m_Players.Values.Any(p => p.Name == name))
+						return Result(w, c_DuplicateName);
+					s.Player = me = NewPlayer(s.Account, name);
+					SaveAccounts();
+					Push(me, PlayerRecord(me, p => PlayerFields(p, me)));
+					PushUser(me);
 					return Result(w, c_Success);
 				}
 				case Rpc.PlayerNameSuggest:
 				{
-					string name = r.Str();
-					w.Write((byte)1); w.Write(c_Success); w.Str(string.IsNullOrWhiteSpace(name) ? me.Name : name);
+					// The name itself when free, else the first free one with a number appended.
+					string name = r.Str()?.Trim(), free = string.IsNullOrEmpty(name) ? "Commander" : name;
+					for (int i = 1; m_Players.Values.Any(p => p != me && p.Name == free); i++)
+						free = (string.IsNullOrEmpty(name) ? "Commander" : name) + i;
+					w.Write((byte)1); w.Write(c_Success); w.Str(free);
 					return true;
 				}
 				case Rpc.PlayerRemoveIsNewCreatedNotification:
@@ -678,15 +722,20 @@ namespace GameServer
 				w.F("Complete", true);
 				w.T("Time"); w.F("Interval", c_StepMs); w.F("ZeroStepTime", m_ZeroStepTime); w.End();
 				w.T("ServerInfo"); ServerInfoFields(w); w.End();
-				w.T("Players"); w.Write(me.Id); PlayerFields(w, me); w.End();
+				if (me != null)
+				{
+					w.T("Players"); w.Write(me.Id); PlayerFields(w, me); w.End();
+				}
 				w.End();
 				s.Event(c_GameStateUpdate, ByteArg(w.ToArray()));
-				s.Event(c_UserUpdate, ByteArg(UserRecord(me)));
-				s.Event(c_GameConnected, BitConverter.GetBytes(me.Id));
+				if (me != null)
+					s.Event(c_UserUpdate, ByteArg(UserRecord(me)));
+				// 0: the account has no player yet, the client creates one.
+				s.Event(c_GameConnected, BitConverter.GetBytes(me == null ? 0L : me.Id));
 			}
-			else if (method == Rpc.CreatePlayer)
+			else if (method == Rpc.CreatePlayer && me != null)
 				s.Event(c_GameConnected, BitConverter.GetBytes(me.Id));
-			else if (method == Rpc.ClientReady)
+			else if (method == Rpc.ClientReady && me != null)
 			{
 				var w = new W();
 				var channels = m_Channels.Values.Where(c => c.Participants.Contains(me.Id)).ToList();

@@ -1,12 +1,14 @@
 // Stand-in for the game's servers: the identity/portal HTTP calls and the game WebSocket (reliable
-// framing, EdgeClient RPC, events), one process on 127.0.0.1. Start: GameServer [port] (or env
-// GAMESERVER_PORT; default 9000); the client's config points at it (Server/Game = ws://127.0.0.1:9000/).
+// framing, EdgeClient RPC, events), one process on 127.0.0.1. Start: GameServer [port [accounts file]]
+// (or env GAMESERVER_PORT; default 9000); the client's config points at it (Server/Game = ws://127.0.0.1:9000/).
+// The accounts file keeps the accounts made for identities and their players' names across runs.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.WebSockets;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using K4os.Compression.LZ4;
@@ -18,7 +20,7 @@ namespace GameServer
 		public static void Main(string[] args)
 		{
 			int port = args.Length > 0 ? int.Parse(args[0]) : int.Parse(Environment.GetEnvironmentVariable("GAMESERVER_PORT") ?? "9000");
-			var server = new Server(port);
+			var server = new Server(port, args.Length > 1 ? args[1] : null);
 			server.Start();
 			Console.WriteLine("GameServer listening on http://127.0.0.1:{0}/ and ws://127.0.0.1:{0}/", port);
 			Thread.Sleep(Timeout.Infinite);
@@ -34,10 +36,10 @@ namespace GameServer
 		public readonly int Port;
 		public readonly Game Game;
 
-		public Server(int port)
+		public Server(int port, string accountsFile = null)
 		{
 			Port = port;
-			Game = new Game(this);
+			Game = new Game(this, accountsFile);
 			m_Listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
 		}
 
@@ -97,13 +99,34 @@ namespace GameServer
 		{
 			string path = ctx.Request.Url.AbsolutePath;
 			string body = null;
-			Game.Account account = Game.Identify(null);
 			if (path.Contains("/accounts/"))
-				body = "{\"accounts\":[{\"id\":" + account.Id + ",\"auth_token\":\"" + account.AuthToken + "\",\"country\":\"US\",\"language\":\"en-US\",\"type\":\"anonymous\",\"federated\":[]}]}";
+			{
+				// {"identities":[{"provider":"anonymous","token":"<guid>"}],...}: the account of each identity
+				var accounts = new List<string>();
+				using (var reader = new StreamReader(ctx.Request.InputStream))
+				using (JsonDocument request = JsonDocument.Parse(reader.ReadToEnd()))
+					foreach (JsonElement identity in request.RootElement.GetProperty("identities").EnumerateArray())
+					{
+						Game.Account account = Game.Identify(identity.GetProperty("provider").GetString() + ":" + identity.GetProperty("token").GetString());
+						accounts.Add("{\"id\":" + account.Id + ",\"auth_token\":\"" + account.AuthToken + "\",\"country\":\"US\",\"language\":\"en-US\",\"type\":\"" +
+							identity.GetProperty("provider").GetString() + "\",\"federated\":[]}");
+					}
+				body = "{\"accounts\":[" + string.Join(",", accounts) + "]}";
+			}
 			else if (path.Contains("shards/"))
-				body = "{\"qa_entitled\":false,\"cert_entitled\":false,\"shards\":[{\"accountId\":" + account.Id + ",\"shardId\":" + Game.ServerId +
-					",\"shard_uri\":\"ws://127.0.0.1:" + Port + "/\",\"shard_asset_version\":" + Game.AssetVersion + ",\"last_seen\":\"" + DateTime.UtcNow.ToString("o") +
-					"\",\"shard_mode\":0,\"shard_maintenance\":null,\"shard_hidden\":false,\"shard_online\":true,\"shard_binary_version\":" + Game.BinaryVersion + "}]}";
+			{
+				// .../<token1;token2;>: the shard of each known account
+				var shards = new List<string>();
+				foreach (string token in path.Substring(path.LastIndexOf('/') + 1).Split(';'))
+				{
+					Game.Account account = Game.AccountByToken(token);
+					if (account != null)
+						shards.Add("{\"accountId\":" + account.Id + ",\"shardId\":" + Game.ServerId +
+							",\"shard_uri\":\"ws://127.0.0.1:" + Port + "/\",\"shard_asset_version\":" + Game.AssetVersion + ",\"last_seen\":\"" + DateTime.UtcNow.ToString("o") +
+							"\",\"shard_mode\":0,\"shard_maintenance\":null,\"shard_hidden\":false,\"shard_online\":true,\"shard_binary_version\":" + Game.BinaryVersion + "}");
+				}
+				body = "{\"qa_entitled\":false,\"cert_entitled\":false,\"shards\":[" + string.Join(",", shards) + "]}";
+			}
 			else if (path.Contains("/updates/"))
 				body = "{\"active_Versions\":[" + Game.AssetVersion + "],\"packages\":[]}";
 			byte[] data = Encoding.UTF8.GetBytes(body ?? "{}");
