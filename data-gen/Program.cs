@@ -73,9 +73,9 @@ static class Program
 		// Meshes the master data names, the same way (header, version 2, no vertex streams, no index, no sub-meshes).
 		foreach (string mesh in md.Descendants().OfType<Newtonsoft.Json.Linq.JValue>().Select(v => v.Value as string).Where(v => v != null && v.EndsWith(".mesh")).Distinct())
 			Binary(Path.Combine(data, mesh), w => { w.Write(0); w.Write(2); w.Write(0); w.Write(""); w.Write(0); });
-		// Textures the master data names (...Texture): one grey RGBA texel (type, version 1, format 2, 1 x 1 x 1,
+		// Textures the master data names (...Texture, and the base's Icons): one grey RGBA texel (type, version 1, format 2, 1 x 1 x 1,
 		// one slice, one mip level: its width, height, byte count, then the texel).
-		foreach (string tex in md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>().Where(p => p.Name.EndsWith("Texture")).Select(p => (string)p.Value).Distinct())
+		foreach (string tex in md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>().Where(p => p.Name.EndsWith("Texture") || (p.Parent?.Parent as Newtonsoft.Json.Linq.JProperty)?.Name == "Icons").Select(p => (string)p.Value).Distinct())
 			Binary(Path.Combine(data, tex + ".raw.texture"), w => { foreach (int i in new[] { 0, 1, 2, 1, 1, 1, 1, 1, 1, 1, 4 }) w.Write(i); w.Write(0xFF808080u); });
 		// Sound banks (the FMOD stand-in's text listing): every bank the code names; master lists
 		// each bus and event the code names, without length (plays until stopped); a first line with the

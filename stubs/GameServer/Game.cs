@@ -5,6 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using GameStaticData;
+using SimulationShared;
+using SimulationShared.Shop;
 
 namespace GameServer
 {
@@ -29,24 +32,26 @@ namespace GameServer
 		const int c_ShopCatalogId = 2;
 		const short c_FTUEComplete = 10000;                // EFTUEProgress.FTUEComplete
 		const int c_StepMs = 1000;                         // Time.Interval
-		const int c_MDHeadquarters = 1;                    // MDBuilding ids
-		const int c_MDGrindCollector = 2, c_MDProgressCollector = 3, c_MDCoolantCollector = 4;
+		const int c_MDHeadquarters = 1;                    // MDBuilding ids of the start base
+		const int c_MDGrindCollector = 2, c_MDProgressCollector = 3, c_MDCoolantCollector = 4, c_MDOffenseResearch = 5, c_MDNuclearPowerPlant = 6;
+		const byte c_StarterPackABVariation = 2;           // WorldConfig.GlobalStarterPackABVariation: starter packs of groups A and B live
+		/// <summary>The client's master data: costs, times, production, storage, slots, exchange rates.</summary>
+		public readonly MDMain MD = LoadMasterData();
+		// The player's resources by shadow field prefix (its storage and production aspects are named the same way).
+		static readonly Dictionary<EResourceType, string> s_ResourceTypes = new Dictionary<EResourceType, string> { { EResourceType.Coolant, "Coolant" },
+			{ EResourceType.GrindResource, "Grind" }, { EResourceType.ProgressResource, "Progress" }, { EResourceType.SpeedupResource, "Speedup" },
+			{ EResourceType.CommandPoints, "CommandPoint" }, { EResourceType.SupportPoints, "SupportPoint" } };
+		static readonly string[] s_Resources = s_ResourceTypes.Values.ToArray();
 
-		/// <summary>Per MDBuilding id: produced resource, production per step, storage, Grind cost and build seconds per level.</summary>
-		static readonly Dictionary<int, Rule> s_Rules = new Dictionary<int, Rule>
-		{
-			{ c_MDHeadquarters, new Rule(null, 0, 0, 500, 60) },
-			{ c_MDGrindCollector, new Rule("Grind", 1, 1000, 100, 10) },
-			{ c_MDProgressCollector, new Rule("Progress", 0.5, 500, 100, 10) },
-			{ c_MDCoolantCollector, new Rule("Coolant", 0.2, 200, 150, 20) },
-		};
-		static readonly Rule s_DefaultRule = new Rule(null, 0, 0, 100, 10);
-		const int c_ResearchCost = 100, c_ResearchSeconds = 30; // Progress cost and seconds per research level
-		const int c_FuelRodSeconds = 3600, c_ItemPrice = 100;   // WorldConfig.PlayerBaseFuelRodUseSeconds; premium price of capacity/builder items
-		static readonly string[] s_Resources = { "Coolant", "Grind", "Progress", "Speedup", "CommandPoint", "SupportPoint" };
-
-		// Premium packs of the shop catalog (ShopItem: id, native store product id, currency granted).
-		static readonly string[][] s_ShopItems = { new[] { "premium_small", "premium_small", "500" }, new[] { "premium_large", "premium_large", "3000" } };
+		// The shop catalog (SimulationShared.Shop.ShopItem): premium packs and the starter packs (ids beginning with
+		// Commerce.StarterPackItemId) of visibility groups A and B, each granting premium, a storage item and a crane pack.
+		static readonly ShopOffer[] s_ShopItems = {
+			new ShopOffer("premium_small", "premium_small", ShopItem.EVisibilityGroup.All, Tuple.Create(EGameItemType.Currency, "premium", 500)),
+			new ShopOffer("premium_large", "premium_large", ShopItem.EVisibilityGroup.All, Tuple.Create(EGameItemType.Currency, "premium", 3000)),
+			new ShopOffer("StarterPackA", "starter_pack_a", ShopItem.EVisibilityGroup.A, Tuple.Create(EGameItemType.Currency, "premium", 500),
+				Tuple.Create(EGameItemType.ResourceBuildingStorageItem, "1", 1), Tuple.Create(EGameItemType.AdditionalBuilderUnlock, "1", 1)),
+			new ShopOffer("StarterPackB", "starter_pack_b", ShopItem.EVisibilityGroup.B, Tuple.Create(EGameItemType.Currency, "premium", 800),
+				Tuple.Create(EGameItemType.ResourceBuildingStorageItem, "1", 1), Tuple.Create(EGameItemType.AdditionalBuilderUnlock, "1", 1)) };
 
 		static readonly bool s_Log = Environment.GetEnvironmentVariable("GAMESERVER_LOG") == "1";
 		// SimulationShared.EClientConfigKey by value (1..26); the ClientConfig shadow tag is the CRC-32 of the name.
@@ -56,7 +61,8 @@ namespace GameServer
 			"PNSuperweaponReady", "PNBuildingFinished", "PNUnitOrTWFinished", "PNPowerProduction", "PNCoolantProduction", "MessengerPushNotifications",
 			"AttackUnitLayout", "PNSupportProductionFinished", "RecoverAchievementsConfirmation", "RecoverResourceConfirmation" };
 		const int c_Success = 0, c_Fail = 1, c_InvalidArguments = 2, c_DuplicateName = 3, c_InvalidName = 4, c_PlayerAlreadyInAlliance = 13, c_NotInAlliance = 28,
-			c_NotEnoughResources = 29, c_ReceiptVerificationError = 32;
+			c_NotEnoughResources = 29, c_ReceiptVerificationError = 32, c_HQCantUpgradeOtherBuildingsTooLow = 64, c_UpgradeTechLevelTooLow = 65,
+			c_BuildingMissing = 66, c_ResearchWorkersBusy = 67;
 		const byte c_AllianceLeader = 3;                   // EAllianceRole.Leader
 		#endregion
 
@@ -85,7 +91,7 @@ namespace GameServer
 		const uint c_GameConnected = 164313633, c_GameStateUpdate = 1114636087, c_UserUpdate = 2729178818;
 		const uint c_NewChannel = 2649932350, c_LeftChannel = 1123371853, c_ChannelDataChanged = 67698645, c_NewMessage = 1176100752,
 			c_NewParticipant = 2448075783, c_StartSession = 303319766, c_PlayerRelationAdded = 977916803, c_PlayerRelationRemoved = 2117302142;
-		const uint c_RemoveBuildings = 0x991E9BFE, c_RemoveAlliances = 0x7B91B404;
+		const uint c_RemoveBuildings = 0x991E9BFE, c_RemoveAlliances = 0x7B91B404, c_RemoveUpgradeLevels = 1032602794;
 
 		/// <summary>
 		/// Default replies of the other calls (rpc-table.tsv; result layouts of GameStateServer.Parse.cs
@@ -106,15 +112,15 @@ namespace GameServer
 		};
 		#endregion
 
-		internal class Rule
+		class ShopOffer
 		{
-			public string Resource;
-			public double PerStep, Storage;
-			public int Cost, Seconds;
+			public string Id, NativeShopId;
+			public ShopItem.EVisibilityGroup Group;
+			public Tuple<EGameItemType, string, int>[] Grants;
 
-			public Rule(string resource, double perStep, double storage, int cost, int seconds)
+			public ShopOffer(string id, string nativeShopId, ShopItem.EVisibilityGroup group, params Tuple<EGameItemType, string, int>[] grants)
 			{
-				Resource = resource; PerStep = perStep; Storage = storage; Cost = cost; Seconds = seconds;
+				Id = id; NativeShopId = nativeShopId; Group = group; Grants = grants;
 			}
 		}
 
@@ -136,8 +142,6 @@ namespace GameServer
 			public short UpgradeLevel = 1;
 			public double ResourceAmount;
 			public bool IsConstructionRunning, SparklingNew, IsNewCreatedNotification;
-
-			internal Rule Rule { get { return s_Rules.TryGetValue(MDBuildingId, out Rule r) ? r : s_DefaultRule; } }
 		}
 
 		public class LevelUpgrade
@@ -157,10 +161,11 @@ namespace GameServer
 
 		public class Player
 		{
-			public long Id, AccountId, MainBase, AllianceId, AllianceJoinStep, Premium = 500;
+			public long Id, AccountId, MainBase, AllianceId, AllianceJoinStep, Premium, TechPower;
 			public string Name;
 			public bool IsNewCreatedNotification = true;
-			public byte CapacityUnlock, BuilderUnlock;
+			public byte CapacityUnlock, BuilderUnlock, ParallelBuildCountMax;
+			public int BurnedFuelRods;
 			public readonly Dictionary<string, Res> Resources = new Dictionary<string, Res>();
 			public readonly Dictionary<int, LevelUpgrade> UpgradeLevels = new Dictionary<int, LevelUpgrade>();
 			public readonly Dictionary<string, string> Config = new Dictionary<string, string>();
@@ -172,7 +177,7 @@ namespace GameServer
 			public long Id, PlayerId;
 			public uint Position;
 			public readonly Dictionary<int, Building> Buildings = new Dictionary<int, Building>();
-			public readonly int[] FuelRods = { 100, 200, 300, 400 };     // Progress each fuel rod slot yields
+			public readonly int[] FuelRods = { 100, 200, 300, 400 };     // power (Progress and tech power) each fuel rod slot yields
 			public short FuelRodActiveSlot = -1;
 			public long FuelRodStartStep = -1;
 			public bool FuelRodDouble;
@@ -296,14 +301,24 @@ namespace GameServer
 			var me = new Player { Id = a.PlayerId != 0 ? a.PlayerId : m_NextId++, AccountId = a.Id, Name = name };
 			var home = new Base { Id = m_NextId++, PlayerId = me.Id, Position = (uint)(100 + 4 * m_Bases.Count) << 16 | 100u };
 			me.MainBase = home.Id;
+			MDGlobals globals = MD.Globals;
+			var start = new Dictionary<string, int> { { "Coolant", globals.StartResourceCoolant }, { "Grind", globals.StartResourceGrind },
+				{ "Progress", globals.StartResourceProgress }, { "Speedup", globals.StartResourceSpeedup } };
 			foreach (string resource in s_Resources)
-				me.Resources[resource] = new Res { Amount = 1000, Storage = 5000, Step = step };
+				me.Resources[resource] = new Res { Amount = start.TryGetValue(resource, out int amount) ? amount : 0, Step = step };
+			me.Premium = globals.StartResourcePremium;
 			AddBuilding(home, c_MDHeadquarters, 10, 10);
 			AddBuilding(home, c_MDGrindCollector, 16, 10);
 			AddBuilding(home, c_MDProgressCollector, 10, 16);
 			AddBuilding(home, c_MDCoolantCollector, 16, 16);
+			AddBuilding(home, c_MDOffenseResearch, 6, 10);
+			AddBuilding(home, c_MDNuclearPowerPlant, 10, 6);
 			m_Players[me.Id] = me;
 			m_Bases[home.Id] = home;
+			UpdateResources(me);
+			// The points (no start amount in the globals) start full.
+			me.Resources["CommandPoint"].Amount = me.Resources["CommandPoint"].Storage;
+			me.Resources["SupportPoint"].Amount = me.Resources["SupportPoint"].Storage;
 			a.PlayerId = me.Id;
 			m_Channels[1].Participants.Add(me.Id);
 			return me;
@@ -446,45 +461,53 @@ namespace GameServer
 				case Rpc.BuildingCreate:
 				{
 					int md = r.Int(), x = r.Int(), y = r.Int();
+					long limit = r.Long();
 					int coord = (x << 16) | (y & 0xFFFF);
-					Rule rule = s_Rules.TryGetValue(md, out Rule found) ? found : s_DefaultRule;
-					if (home.Buildings.ContainsKey(coord))
+					MDBuilding mdBuilding = MD.Buildings.GetById(md);
+					if (mdBuilding == null || home.Buildings.ContainsKey(coord))
 						return Result(w, c_InvalidArguments);
-					if (!Pay(me, "Grind", rule.Cost * HqLevel(home)))
+					if (!Pay(me, mdBuilding.GetCompleteBuildResourceRequirements(HqLevel(home)), HqLevel(home), limit))
 						return Result(w, c_NotEnoughResources);
 					Building b = AddBuilding(home, md, x, y);
 					b.UpgradeLevel = HqLevel(home);
 					b.BuildStartStep = step;
 					b.IsConstructionRunning = true;
-					Push(me, PlayerResources(me, "Grind"), BaseRecord(home, bw => BuildingRecord(bw, b)));
+					Push(me, PlayerResources(me, s_Resources), BaseRecord(home, bw => BuildingRecord(bw, b)));
+					PushUser(me);
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingUpgrade:
 				{
 					Building b = ById(home, r.Long());
 					bool instant = r.Bool();
-					if (b == null || b.BuildStartStep > 0)
+					long limit = r.Long();
+					if (b == null || b.BuildStartStep > 0 || MD.Buildings.GetById(b.MDBuildingId).LevelInformation.GetById(b.UpgradeLevel + 1) == null)
 						return Result(w, c_InvalidArguments);
-					if (instant ? !PayPremium(me, Minutes(b.Rule.Seconds * (b.UpgradeLevel + 1))) : !Pay(me, "Grind", b.Rule.Cost * (b.UpgradeLevel + 1)))
+					// BaseExtensions.CanUpgradeBuilding: the HQ up to the tech level, the others up to the HQ.
+					if (b.MDBuildingId == c_MDHeadquarters ? MDPlayerTechLevel.TechLevelByTechPower(me.TechPower) <= b.UpgradeLevel : HqLevel(home) <= b.UpgradeLevel)
+						return Result(w, b.MDBuildingId == c_MDHeadquarters ? c_UpgradeTechLevelTooLow : c_HQCantUpgradeOtherBuildingsTooLow);
+					if (!Pay(me, MD.Buildings.GetById(b.MDBuildingId).GetUpgradeResourceRequirements(b.UpgradeLevel + 1, instant), b.UpgradeLevel + 1, limit))
 						return Result(w, c_NotEnoughResources);
 					if (instant)
-						FinishBuilding(b);
+						FinishBuilding(me, b);
 					else
 						b.BuildStartStep = step;
 					b.SparklingNew = instant;
-					Push(me, PlayerResources(me, "Grind"), BaseRecord(home, bw => BuildingRecord(bw, b)));
+					Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, p => p.F("ParallelBuildCountMax", me.ParallelBuildCountMax)), BaseRecord(home, bw => BuildingRecord(bw, b)));
 					PushUser(me);
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingFinish:
 				{
 					Building b = ById(home, r.Long());
+					long limit = r.Long();
 					if (b == null || b.BuildStartStep <= 0)
 						return Result(w, c_InvalidArguments);
-					if (!PayPremium(me, Minutes(BuildSeconds(b) - (int)(step - b.BuildStartStep) * c_StepMs / 1000)))
+					JobCosts(b, out int seconds);
+					if (!PayPremium(me, MDTimeExchange.GetConstructionPremiumExchange(SecondsLeft(b.BuildStartStep, seconds)), limit))
 						return Result(w, c_NotEnoughResources);
-					FinishBuilding(b);
-					Push(me, BaseRecord(home, bw => BuildingRecord(bw, b)));
+					FinishBuilding(me, b);
+					Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, p => p.F("ParallelBuildCountMax", me.ParallelBuildCountMax)), BaseRecord(home, bw => BuildingRecord(bw, b)));
 					PushUser(me);
 					return Result(w, c_Success);
 				}
@@ -493,18 +516,22 @@ namespace GameServer
 					Building b = ById(home, r.Long());
 					if (b == null || b.BuildStartStep <= 0)
 						return Result(w, c_InvalidArguments);
-					Res grind = me.Resources["Grind"];
-					grind.Amount = grind.Value(step) + b.Rule.Cost * (b.IsConstructionRunning ? b.UpgradeLevel : b.UpgradeLevel + 1);
-					grind.Step = step;
+					// BaseExtensions.BuildingCancel refunds the costs of the running job, past the storage.
+					foreach (MDResourceAmount cost in JobCosts(b, out int seconds))
+						if (Resource(me, cost.Id) is Res res)
+						{
+							res.Amount = res.Value(step) + cost.Amount;
+							res.Step = step;
+						}
 					if (b.IsConstructionRunning)
 					{
 						home.Buildings.Remove(b.Coord);
-						Push(me, PlayerResources(me, "Grind"), BaseRecord(home, bw => { bw.Write(c_RemoveBuildings); bw.Write(b.Coord); }));
+						Push(me, PlayerResources(me, s_Resources), BaseRecord(home, bw => { bw.Write(c_RemoveBuildings); bw.Write(b.Coord); }));
 					}
 					else
 					{
 						b.BuildStartStep = -1;
-						Push(me, PlayerResources(me, "Grind"), BaseRecord(home, bw => BuildingRecord(bw, b)));
+						Push(me, PlayerResources(me, s_Resources), BaseRecord(home, bw => BuildingRecord(bw, b)));
 					}
 					return Result(w, c_Success);
 				}
@@ -525,25 +552,29 @@ namespace GameServer
 				case Rpc.BuildingCollect:
 				{
 					var changed = new List<Building>();
-					var resources = new HashSet<string>();
 					foreach (long id in r.Longs())
 					{
 						Building b = ById(home, id);
-						if (b == null || b.Rule.Resource == null || b.IsConstructionRunning)
+						if (b == null || b.IsConstructionRunning)
 							continue;
-						Res res = me.Resources[b.Rule.Resource];
-						double stored = Math.Min(b.ResourceAmount + (step - b.ResourceStep) * b.Rule.PerStep, b.Rule.Storage);
+						EResourceType type = Production(b, out double perStep, out double storage);
+						if (type == EResourceType.None)
+							continue;
+						// BaseExtensions.BuildingCollect: what the player's storage takes, the rest stays.
+						Res res = Resource(me, type);
+						double stored = Math.Min(b.ResourceAmount + (step - b.ResourceStep) * perStep, storage);
 						double take = Math.Max(0, Math.Min(res.Storage - res.Value(step), stored));
 						res.Amount = res.Value(step) + take;
 						res.Step = step;
 						b.ResourceAmount = stored - take;
 						b.ResourceStep = step;
+						if (type == EResourceType.ProgressResource)
+							me.TechPower += (long)take;
 						changed.Add(b);
-						resources.Add(b.Rule.Resource);
 					}
 					if (changed.Count == 0)
 						return Result(w, c_InvalidArguments);
-					Push(me, PlayerResources(me, resources.ToArray()), BaseRecord(home, bw => changed.ForEach(b => BuildingRecord(bw, b))));
+					Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, p => p.F("TechPower", me.TechPower)), BaseRecord(home, bw => changed.ForEach(b => BuildingRecord(bw, b))));
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingRemoveIsNewCreatedNotification: case Rpc.BuildingRemoveSparklingNew:
@@ -561,35 +592,52 @@ namespace GameServer
 				case Rpc.LevelUpgrade: case Rpc.LevelUpgradeCancel: case Rpc.LevelUpgradeFinish:
 				{
 					r.Long();
-					int raw = (r.Byte() << 16) | (r.Int() & 0xFFFF);
-					if (!me.UpgradeLevels.TryGetValue(raw, out LevelUpgrade u))
-						u = new LevelUpgrade { Id = m_NextId++, UpgradeIdAndType = raw };
-					int cost = c_ResearchCost * (u.UpgradeLevel + 1);
+					var id = new LevelUpgradeId((EUpgradeType)r.Byte(), r.Int());
+					long limit = method == Rpc.LevelUpgradeCancel ? 0 : r.Long();
+					bool known = me.UpgradeLevels.TryGetValue(id.RawId, out LevelUpgrade u);
 					if (method == Rpc.LevelUpgrade)
 					{
-						if (u.ResearchStartStep > 0 || me.UpgradeLevels.Values.Any(o => o.ResearchStartStep > 0))
+						// BaseExtensions.GetUnitNextResearchableLevel: the next level, or for a first research the research building's level.
+						Building lab = ResearchBuilding(home, id);
+						if (id.UpgradeType == EUpgradeType.UnitLevel && lab == null)
+							return Result(w, c_BuildingMissing);
+						short level = known ? (short)(u.UpgradeLevel + 1) : lab != null ? lab.UpgradeLevel : (short)1;
+						MDCollection<EResourceType, MDResourceAmount> costs = ResearchCosts(id, level, out int seconds);
+						if (costs == null || (lab != null && lab.UpgradeLevel < level))
 							return Result(w, c_InvalidArguments);
-						if (!Pay(me, "Progress", cost))
+						if (me.UpgradeLevels.Values.Any(o => o.ResearchStartStep > 0))
+							return Result(w, c_ResearchWorkersBusy);
+						if (!Pay(me, costs, level, limit))
 							return Result(w, c_NotEnoughResources);
+						if (!known)
+							me.UpgradeLevels[id.RawId] = u = new LevelUpgrade { Id = m_NextId++, UpgradeIdAndType = id.RawId };
+						u.UpgradeLevel = (short)(level - 1);
 						u.ResearchStartStep = step;
 						u.SparklingNew = false;
 					}
-					else if (u.ResearchStartStep <= 0)
+					else if (!known || u.ResearchStartStep <= 0)
 						return Result(w, c_InvalidArguments);
 					else if (method == Rpc.LevelUpgradeCancel)
 					{
-						Pay(me, "Progress", -cost);
+						// BaseExtensions.LevelUpgradeCancel refunds the level's costs and drops a first research.
+						Refund(me, ResearchCosts(id, u.UpgradeLevel + 1, out int seconds));
 						u.ResearchStartStep = -1;
+						if (u.UpgradeLevel == 0)
+						{
+							me.UpgradeLevels.Remove(id.RawId);
+							Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, p => { p.Write(c_RemoveUpgradeLevels); p.Write(id.RawId); }));
+							return Result(w, c_Success);
+						}
 					}
 					else
 					{
-						if (!PayPremium(me, Minutes(c_ResearchSeconds * (u.UpgradeLevel + 1) - (int)(step - u.ResearchStartStep) * c_StepMs / 1000)))
+						ResearchCosts(id, u.UpgradeLevel + 1, out int seconds);
+						if (!PayPremium(me, MDTimeExchange.GetResearchPremiumExchange(SecondsLeft(u.ResearchStartStep, seconds)), limit))
 							return Result(w, c_NotEnoughResources);
 						FinishResearch(u);
 						PushUser(me);
 					}
-					me.UpgradeLevels[raw] = u;
-					Push(me, PlayerResources(me, "Progress"), PlayerRecord(me, p => UpgradeRecord(p, u)));
+					Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, p => UpgradeRecord(p, u)));
 					return Result(w, c_Success);
 				}
 				case Rpc.UpgradeLevelRemoveSparklingNew:
@@ -608,12 +656,19 @@ namespace GameServer
 				case Rpc.UseFuelRod:
 				{
 					short slot = r.Short();
-					if (slot < 0 || slot >= home.FuelRods.Length || home.FuelRodActiveSlot >= 0)
+					Building plant = PowerPlant(home);
+					if (plant == null)
+						return Result(w, c_BuildingMissing);
+					// A slot beyond the plant level's FuelRodSlotsMax, an empty one or a second burn is refused.
+					if (slot < 0 || slot >= Math.Min(home.FuelRods.Length, FuelRodSlots(plant)) || home.FuelRods[slot] <= 0 || home.FuelRodActiveSlot >= 0)
 						return Result(w, c_InvalidArguments);
+					var coolant = new MDCollection<EResourceType, MDResourceAmount> { new MDResourceAmount { Id = EResourceType.Coolant, Amount = MD.Base.FuelRodUseCostCoolant } };
+					if (!Pay(me, coolant, plant.UpgradeLevel, 0))
+						return Result(w, c_NotEnoughResources);
 					home.FuelRodActiveSlot = slot;
 					home.FuelRodStartStep = step;
 					home.FuelRodDouble = r.Bool();
-					Push(me, BaseRecord(home, bw => FuelRodFields(bw, home)));
+					Push(me, PlayerResources(me, s_Resources), BaseRecord(home, bw => FuelRodFields(bw, home)));
 					return Result(w, c_Success);
 				}
 				case Rpc.UseFuelRodCancel: case Rpc.UseFuelRodFinish:
@@ -621,25 +676,45 @@ namespace GameServer
 						return Result(w, c_InvalidArguments);
 					if (method == Rpc.UseFuelRodFinish)
 					{
-						if (!PayPremium(me, Minutes(c_FuelRodSeconds - (int)(step - home.FuelRodStartStep) * c_StepMs / 1000)))
+						// UseFuelRodMenuWindow.GetSpeedUpCostForRemainingTime: the fuel rod burn rate of the plant's level.
+						long premium = (long)MD.Exchange.GetCostFromFuelRodBurnExchangeRateForTime(EResourceType.Premium, PowerPlant(home).UpgradeLevel,
+							SecondsLeft(home.FuelRodStartStep, MD.Base.FuelRodUseSeconds));
+						if (!PayPremium(me, premium, r.Long()))
 							return Result(w, c_NotEnoughResources);
 						FinishFuelRod(me, home);
 						PushUser(me);
 					}
 					else
+					{
 						home.FuelRodActiveSlot = -1;
-					Push(me, PlayerResources(me, "Progress"), BaseRecord(home, bw => FuelRodFields(bw, home)));
+						home.FuelRodStartStep = -1;
+					}
+					Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, FuelRodPlayerFields(me)), BaseRecord(home, bw => FuelRodFields(bw, home)));
 					return Result(w, c_Success);
-				case Rpc.BuyBuildingResourceCapacityItem: case Rpc.BuyItemAdditionalBuilderUnlock:
+				case Rpc.BuyBuildingResourceCapacityItem:
 				{
-					byte item = (byte)r.Int();
-					if (!PayPremium(me, c_ItemPrice))
+					MDResourceBuildingStorageItem item = MD.Commerce.ResourceBuildingStorageItems.GetById(r.Int());
+					if (item == null)
+						return Result(w, c_InvalidArguments);
+					if (!PayPremium(me, item.Price, item.Price))
 						return Result(w, c_NotEnoughResources);
-					if (method == Rpc.BuyBuildingResourceCapacityItem)
-						me.CapacityUnlock = item;
-					else
-						me.BuilderUnlock = item;
+					me.CapacityUnlock = (byte)item.Id;
 					PushPlayer(me, x => UnlockFields(x, me));
+					PushUser(me);
+					return Result(w, c_Success);
+				}
+				case Rpc.BuyItemAdditionalBuilderUnlock:
+				{
+					// ConstructionCraneShopWindow: a pack above the one held, priced at the difference.
+					MDItemAdditionalBuilder item = MD.Commerce.ItemAdditionalBuilder.GetById(r.Int()), held = MD.Commerce.ItemAdditionalBuilder.GetById(me.BuilderUnlock);
+					if (item == null || item.Id <= me.BuilderUnlock)
+						return Result(w, c_InvalidArguments);
+					long price = item.Price - (held == null ? 0 : held.Price);
+					if (!PayPremium(me, price, price))
+						return Result(w, c_NotEnoughResources);
+					me.BuilderUnlock = (byte)item.Id;
+					UpdateResources(me);
+					PushPlayer(me, x => { UnlockFields(x, me); x.F("ParallelBuildCountMax", me.ParallelBuildCountMax); });
 					PushUser(me);
 					return Result(w, c_Success);
 				}
@@ -759,37 +834,22 @@ namespace GameServer
 			return home.Buildings.Values.FirstOrDefault(b => b.Id == id);
 		}
 
-		int BuildSeconds(Building b)
+		/// <summary>Seconds left of a job started at a step (the client's remaining time).</summary>
+		long SecondsLeft(long startStep, int seconds)
 		{
-			return b.Rule.Seconds * (b.IsConstructionRunning ? b.UpgradeLevel : b.UpgradeLevel + 1);
+			return Math.Max(0, seconds - (Step - startStep) * c_StepMs / 1000);
 		}
 
-		static int Minutes(int seconds)
+		/// <summary>Premium for a finish: never more than the limit the client sent.</summary>
+		bool PayPremium(Player me, long amount, long limit)
 		{
-			return Math.Max(0, (seconds + 59) / 60);
-		}
-
-		bool Pay(Player me, string resource, double amount)
-		{
-			Res res = me.Resources[resource];
-			long step = Step;
-			double value = res.Value(step);
-			if (value < amount)
-				return false;
-			res.Amount = value - amount;
-			res.Step = step;
-			return true;
-		}
-
-		bool PayPremium(Player me, long amount)
-		{
-			if (me.Premium < amount)
+			if (amount > limit || me.Premium < amount)
 				return false;
 			me.Premium -= amount;
 			return true;
 		}
 
-		void FinishBuilding(Building b)
+		void FinishBuilding(Player me, Building b)
 		{
 			if (b.IsConstructionRunning)
 				b.IsNewCreatedNotification = true;
@@ -799,15 +859,21 @@ namespace GameServer
 			b.BuildStartStep = -1;
 			b.SparklingNew = true;
 			b.ResourceStep = Step;
+			UpdateResources(me);
 		}
 
+		/// <summary>The burned rod's power goes to Progress (twice with a double charge) and to the tech power; the slot is empty.</summary>
 		void FinishFuelRod(Player me, Base home)
 		{
 			Res progress = me.Resources["Progress"];
-			long step = Step;
-			progress.Amount = progress.Value(step) + home.FuelRods[home.FuelRodActiveSlot] * (home.FuelRodDouble ? 2 : 1);
+			long step = Step, power = home.FuelRods[home.FuelRodActiveSlot] * (home.FuelRodDouble ? 2 : 1);
+			progress.Amount = progress.Value(step) + power;
 			progress.Step = step;
+			me.TechPower += power;
+			me.BurnedFuelRods++;
+			home.FuelRods[home.FuelRodActiveSlot] = 0;
 			home.FuelRodActiveSlot = -1;
+			home.FuelRodStartStep = -1;
 		}
 
 		void FinishResearch(LevelUpgrade u)
@@ -817,7 +883,7 @@ namespace GameServer
 			u.SparklingNew = true;
 		}
 
-		/// <summary>Game clock: finishes constructions and research whose time is up.</summary>
+		/// <summary>Game clock: finishes constructions, research and fuel rod burns whose time is up.</summary>
 		public void Tick()
 		{
 			lock (m_Lock)
@@ -826,21 +892,170 @@ namespace GameServer
 				foreach (Player me in m_Players.Values)
 				{
 					Base home = m_Bases[me.MainBase];
-					var done = home.Buildings.Values.Where(b => b.BuildStartStep > 0 && (step - b.BuildStartStep) * c_StepMs >= BuildSeconds(b) * 1000L).ToList();
-					var researched = me.UpgradeLevels.Values.Where(u => u.ResearchStartStep > 0 && (step - u.ResearchStartStep) * c_StepMs >= c_ResearchSeconds * (u.UpgradeLevel + 1) * 1000L).ToList();
-					done.ForEach(FinishBuilding);
+					var done = home.Buildings.Values.Where(b => { JobCosts(b, out int seconds); return b.BuildStartStep > 0 && SecondsLeft(b.BuildStartStep, seconds) == 0; }).ToList();
+					var researched = me.UpgradeLevels.Values.Where(u => { ResearchCosts(new LevelUpgradeId(u.UpgradeIdAndType), u.UpgradeLevel + 1, out int seconds); return u.ResearchStartStep > 0 && SecondsLeft(u.ResearchStartStep, seconds) == 0; }).ToList();
+					done.ForEach(b => FinishBuilding(me, b));
 					researched.ForEach(FinishResearch);
 					if (done.Count > 0)
-						Push(me, BaseRecord(home, bw => done.ForEach(b => BuildingRecord(bw, b))));
+						Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, p => p.F("ParallelBuildCountMax", me.ParallelBuildCountMax)), BaseRecord(home, bw => done.ForEach(b => BuildingRecord(bw, b))));
 					if (researched.Count > 0)
 						Push(me, PlayerRecord(me, p => researched.ForEach(u => UpgradeRecord(p, u))));
-					if (home.FuelRodActiveSlot >= 0 && (step - home.FuelRodStartStep) * c_StepMs >= c_FuelRodSeconds * 1000L)
+					if (home.FuelRodActiveSlot >= 0 && SecondsLeft(home.FuelRodStartStep, MD.Base.FuelRodUseSeconds) == 0)
 					{
 						FinishFuelRod(me, home);
-						Push(me, PlayerResources(me, "Progress"), BaseRecord(home, bw => FuelRodFields(bw, home)));
+						Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, FuelRodPlayerFields(me)), BaseRecord(home, bw => FuelRodFields(bw, home)));
 					}
 				}
 			}
+		}
+		#endregion
+
+		#region Master data rules (GameStaticData on Binary/MasterData.bin, read as the client reads it)
+		/// <summary>The client's master data, through its own loader.</summary>
+		static MDMain LoadMasterData()
+		{
+			for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
+			{
+				string file = Path.Combine(dir, "data", "Binary", "MasterData.bin");
+				if (File.Exists(file))
+					using (var reader = new BinaryReader(File.OpenRead(file)))
+						return MDLoader.Load(reader);
+			}
+			throw new FileNotFoundException("data/Binary/MasterData.bin not found above " + AppContext.BaseDirectory);
+		}
+
+		Res Resource(Player me, EResourceType type)
+		{
+			return s_ResourceTypes.TryGetValue(type, out string name) ? me.Resources[name] : null;
+		}
+
+		/// <summary>
+		/// Takes costs as PlayerExtensions.RemoveResources does: what a resource lacks is paid in premium at the
+		/// exchange rate of the level (premium costs directly); nothing is taken when that premium is past the
+		/// limit the client sent or the premium held.
+		/// </summary>
+		bool Pay(Player me, MDCollection<EResourceType, MDResourceAmount> costs, int level, long limit)
+		{
+			long step = Step, premium = 0;
+			foreach (MDResourceAmount cost in costs)
+			{
+				Res res = Resource(me, cost.Id);
+				if (cost.Id == EResourceType.Premium)
+					premium += (long)Math.Ceiling(cost.Amount);
+				else if (res != null && res.Value(step) < cost.Amount)
+					premium += MD.Exchange.GetPremiumCostForResource(cost.Id, cost.Amount - res.Value(step), level);
+			}
+			if (!PayPremium(me, premium, limit))
+				return false;
+			foreach (MDResourceAmount cost in costs.Where(c => c.Amount > 0))
+				if (Resource(me, cost.Id) is Res res)
+				{
+					res.Amount = Math.Max(0, res.Value(step) - cost.Amount);
+					res.Step = step;
+				}
+			return true;
+		}
+
+		void Refund(Player me, MDCollection<EResourceType, MDResourceAmount> costs)
+		{
+			long step = Step;
+			foreach (MDResourceAmount cost in costs)
+				if (Resource(me, cost.Id) is Res res)
+				{
+					res.Amount = res.Value(step) + cost.Amount;
+					res.Step = step;
+				}
+		}
+
+		/// <summary>
+		/// Costs and seconds of a building's running job, as BaseExtensions.GetBuildingConstructionCosts reads
+		/// them: the complete build at its level while it is built, else the next level's upgrade.
+		/// </summary>
+		MDCollection<EResourceType, MDResourceAmount> JobCosts(Building b, out int seconds)
+		{
+			MDBuilding md = MD.Buildings.GetById(b.MDBuildingId);
+			if (b.IsConstructionRunning)
+				return md.GetCompleteBuildResourceRequirements(b.UpgradeLevel, out seconds);
+			MDBuildingLevelData next = md.LevelInformation.GetById(b.UpgradeLevel + 1);
+			seconds = next == null ? 0 : next.UpgradeTimeSeconds;
+			return next == null ? new MDCollection<EResourceType, MDResourceAmount>() : next.UpgradeResourceRequirements;
+		}
+
+		/// <summary>Research costs and seconds of a unit's or tactical weapon's level (BaseExtensions.Get...LevelUpCosts); null when it has none.</summary>
+		MDCollection<EResourceType, MDResourceAmount> ResearchCosts(LevelUpgradeId id, int level, out int seconds)
+		{
+			seconds = 0;
+			if (id.UpgradeType == EUpgradeType.UnitLevel && MD.Units.GetByKey((EUnitType)id.MDBId)?.LevelInformation.GetById(level) is MDUnitLevelData unit)
+			{
+				seconds = unit.ResearchTimeSeconds;
+				return unit.ResearchResourceRequirements;
+			}
+			if (id.UpgradeType == EUpgradeType.TacticalWeapon && MD.TacticalWeapons.GetByKey((ETacticalWeapon)id.MDBId)?.LevelInformation.GetById(level) is MDTacticalWeaponLevelData weapon)
+			{
+				seconds = weapon.ResearchTimeSeconds;
+				return weapon.ResearchResourceRequirements;
+			}
+			return null;
+		}
+
+		/// <summary>The finished research building a unit's research needs (offense or defense research), null for others.</summary>
+		Building ResearchBuilding(Base home, LevelUpgradeId id)
+		{
+			MDUnit unit = id.UpgradeType == EUpgradeType.UnitLevel ? MD.Units.GetByKey((EUnitType)id.MDBId) : null;
+			return unit == null ? null : home.Buildings.Values.FirstOrDefault(b => !b.IsConstructionRunning &&
+				(unit.Side == ECombatSide.Offense ? MD.Buildings.GetById(b.MDBuildingId).IsOffenseResearch() : MD.Buildings.GetById(b.MDBuildingId).IsDefenseResearch()));
+		}
+
+		Building PowerPlant(Base home)
+		{
+			return home.Buildings.Values.FirstOrDefault(b => !b.IsConstructionRunning && MD.Buildings.GetById(b.MDBuildingId).IsNuclearPowerPlant());
+		}
+
+		/// <summary>The plant level's FuelRodSlotsMax (UseFuelRodMenuWindow, BaseExtensions.GetAmountFuelRodSlots).</summary>
+		int FuelRodSlots(Building plant)
+		{
+			MDAspect slots = MD.Buildings.GetById(plant.MDBuildingId).LevelInformation.GetById(plant.UpgradeLevel)?.Aspects.GetByKey(EAspectType.FuelRodSlotsMax);
+			return slots == null ? 0 : (int)slots.Value;
+		}
+
+		/// <summary>A resource building's production per step and storage at its level (MDBuilding.GetResourceProduction).</summary>
+		EResourceType Production(Building b, out double perStep, out double storage)
+		{
+			MDBuilding md = MD.Buildings.GetById(b.MDBuildingId);
+			double perHour = 0, hours = 0;
+			EResourceType type = md == null ? EResourceType.None : md.GetResourceProduction(b.UpgradeLevel, out perHour, out hours);
+			perStep = perHour * c_StepMs / 3600000.0;
+			storage = perHour * hours;
+			return type;
+		}
+
+		/// <summary>
+		/// The player's storage and passive production from the main base's aspects (summed over its finished
+		/// buildings as BaseExtensions.ComputeAspects does), and the construction cranes: the HQ's plus the pack held.
+		/// </summary>
+		void UpdateResources(Player me)
+		{
+			var calc = new ValueCalculator((EAspectType[])Enum.GetValues(typeof(EAspectType)));
+			foreach (Building b in m_Bases[me.MainBase].Buildings.Values.Where(b => !b.IsConstructionRunning))
+			{
+				MDBuilding md = MD.Buildings.GetById(b.MDBuildingId);
+				calc.AddAspect(md.Aspects);
+				if (md.LevelInformation.GetById(b.UpgradeLevel) is MDBuildingLevelData level)
+					calc.AddAspect(level.Aspects);
+			}
+			var aspects = new Dictionary<EAspectType, double>();
+			calc.ComputeAdd(aspects);
+			Func<string, double> aspect = name => aspects.TryGetValue((EAspectType)Enum.Parse(typeof(EAspectType), name), out double v) ? v : 0;
+			long step = Step;
+			foreach (KeyValuePair<string, Res> pair in me.Resources)
+			{
+				pair.Value.Amount = pair.Value.Value(step);
+				pair.Value.Step = step;
+				pair.Value.Storage = aspect(pair.Key + "Storage");
+				pair.Value.Delta = aspect(pair.Key + "ProductionPerHour") * c_StepMs / 3600000.0;
+			}
+			MDItemAdditionalBuilder pack = MD.Commerce.ItemAdditionalBuilder.GetById(me.BuilderUnlock);
+			me.ParallelBuildCountMax = (byte)(aspect("ParallelBuildCount") + (pack == null ? 0 : pack.Amount));
 		}
 		#endregion
 
@@ -955,8 +1170,9 @@ namespace GameServer
 			w.F("MainBase", me.MainBase);
 			w.F("FTUEProgress", c_FTUEComplete);
 			w.F("IsNewCreatedNotification", me.IsNewCreatedNotification);
-			w.F("ParallelBuildCountMax", (byte)2);
+			w.F("ParallelBuildCountMax", me.ParallelBuildCountMax);
 			w.F("ScanItemCampsNormalAmountLeft", (byte)3);
+			FuelRodPlayerFields(me)(w);
 			UnlockFields(w, me);
 			PlayerAllianceFields(w, me);
 			foreach (string name in s_Resources)
@@ -1026,15 +1242,20 @@ namespace GameServer
 			w.F("FuelRodActiveSlotStartStep", home.FuelRodStartStep);
 		}
 
+		static Action<W> FuelRodPlayerFields(Player me)
+		{
+			return w => { w.F("TechPower", me.TechPower); w.F("BurnedFuelRods", me.BurnedFuelRods); };
+		}
+
 		static void UnlockFields(W w, Player me)
 		{
 			w.F("ResourceBuildingCapacityUnlock", me.CapacityUnlock);
 			w.F("ItemAdditionalBuilderUnlock", me.BuilderUnlock);
 		}
 
-		static void BuildingRecord(W w, Building b)
+		void BuildingRecord(W w, Building b)
 		{
-			Rule rule = b.Rule;
+			Production(b, out double perStep, out double storage);
 			w.T("Buildings"); w.Write(b.Coord);
 			w.F("Id", b.Id);
 			w.F("Coord", b.Coord);
@@ -1044,8 +1265,8 @@ namespace GameServer
 			w.F("BuildStartStep", b.BuildStartStep);
 			w.F("ResourceAmount", b.ResourceAmount);
 			w.F("ResourceStep", b.ResourceStep);
-			w.F("ResourceStorage", rule.Storage);
-			w.F("ResourceDelta", b.IsConstructionRunning ? 0 : rule.PerStep);
+			w.F("ResourceStorage", storage);
+			w.F("ResourceDelta", b.IsConstructionRunning ? 0 : perStep);
 			w.F("SparklingNew", b.SparklingNew);
 			w.F("IsConstructionRunning", b.IsConstructionRunning);
 			w.F("IsNewCreatedNotification", b.IsNewCreatedNotification);
@@ -1066,9 +1287,9 @@ namespace GameServer
 		void WorldConfigFields(W w)
 		{
 			w.F("GlobalCheatsEnabled", false);
-			w.F("GlobalStarterPackABVariation", (byte)0);
+			w.F("GlobalStarterPackABVariation", c_StarterPackABVariation);
 			w.F("PlayerAttackTerritoryCheckRange", 10);
-			w.F("PlayerBaseFuelRodUseSeconds", 3600);
+			w.F("PlayerBaseFuelRodUseSeconds", MD.Base.FuelRodUseSeconds);
 			w.F("PlayerBaseMoveCoolDownSecondsMax", 3600L);
 			w.F("PlayerBaseMoveCoolDownSecondsMin", 60L);
 			w.F("PlayerBaseMoveCoolDownMinLevel", (short)5);
@@ -1078,22 +1299,28 @@ namespace GameServer
 		}
 
 		/// <summary>SimulationShared.Shop.ShopCatalog: count, then per item its fields (UTF-8 7-bit strings).</summary>
+		/// <summary>SimulationShared.Shop.ShopCatalog: count, then per item its fields (UTF-8 7-bit strings).</summary>
 		static byte[] ShopData()
 		{
 			var w = new W();
 			w.Write(s_ShopItems.Length);
 			for (int i = 0; i < s_ShopItems.Length; i++)
 			{
-				w.Write(s_ShopItems[i][0]);
+				ShopOffer offer = s_ShopItems[i];
+				w.Write(offer.Id);
 				w.Write(i);
-				w.Write((byte)0); w.Write((byte)0); w.Write((byte)0); w.Write((byte)0); // no loca tags, icons
-				w.Write(s_ShopItems[i][1]);
+				w.Write((byte)1); w.Write(offer.Id);              // display name tag
+				w.Write((byte)0); w.Write((byte)0); w.Write((byte)0); // no description tag, icons
+				w.Write(offer.NativeShopId);
 				w.Write(false);
-				w.Write(1);
-				w.Write("premium"); w.Write(int.Parse(s_ShopItems[i][2])); w.Write((byte)1); // EGameItemType.Currency
+				w.Write(offer.Grants.Length);
+				foreach (Tuple<EGameItemType, string, int> grant in offer.Grants)
+				{
+					w.Write(grant.Item2); w.Write(grant.Item3); w.Write((byte)grant.Item1);
+				}
 				w.Write((byte)0); // no replace rule
 				w.Write(false);
-				w.Write((byte)1); // EVisibilityGroup.All
+				w.Write((byte)offer.Group);
 			}
 			return w.ToArray();
 		}

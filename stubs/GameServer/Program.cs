@@ -21,6 +21,8 @@ namespace GameServer
 		{
 			int port = args.Length > 0 ? int.Parse(args[0]) : int.Parse(Environment.GetEnvironmentVariable("GAMESERVER_PORT") ?? "9000");
 			var server = new Server(port, args.Length > 1 ? args[1] : null);
+			// The rules' static parts (time exchange, tech levels) read the master data the client way.
+			GameStaticData.MDMain.Instance = server.Game.MD;
 			server.Start();
 			Console.WriteLine("GameServer listening on http://127.0.0.1:{0}/ and ws://127.0.0.1:{0}/", port);
 			Thread.Sleep(Timeout.Infinite);

@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using GameStateServer;
+using GameStaticData;
 using Newtonsoft.Json.Linq;
 using SyraLin.Network;
 using Xunit;
@@ -46,15 +47,52 @@ namespace Game.Tests
 				c.Pump(() => c.Connected.Count == 2);
 
 				int seen = c.Updates.Count, seenAtReply = -1, result = -1;
-				c.Master.BeginBuildingCreate(2, 20, 21, 0, (a) => { seenAtReply = c.Updates.Count; result = c.Master.EndBuildingCreate(a); }, null);
+				c.Master.BeginBuildingCreate(2, 12, 13, 0, (a) => { seenAtReply = c.Updates.Count; result = c.Master.EndBuildingCreate(a); }, null);
 				c.Pump(() => result != -1);
 
 				Assert.Equal(0, result);
 				Assert.Equal(seen + 1, seenAtReply);
 				byte[] key = new byte[8];
 				BitConverter.GetBytes(0x18A03404u).CopyTo(key, 0); // tag of Base.Buildings
-				BitConverter.GetBytes((20 << 16) | 21).CopyTo(key, 4);
+				BitConverter.GetBytes((12 << 16) | 13).CopyTo(key, 4);
 				Assert.True(Contains(c.Updates[seen], key));
+			}
+		}
+
+		// Research of a unit's first level takes that level's costs as the research window reads them
+		// (master data, the research building's level), a second research waits, and the cancel gives
+		// the costs back.
+		[Fact]
+		public void ResearchTakesTheLevelsCostsAndCancelGivesThemBack()
+		{
+			using (var c = new Connection())
+			{
+				Assert.Equal(0, c.CreatePlayer("Researcher"));
+				c.Pump(() => c.Connected.Count == 2);
+				double grind = c.Last("GrindResourceAmount"), progress = c.Last("ProgressResourceAmount");
+				MDCollection<EResourceType, MDResourceAmount> costs = c.MD.Units.GetByKey(EUnitType.OFFInfVsInf).LevelInformation.GetById(1).ResearchResourceRequirements;
+
+				Assert.Equal(0, c.Call(a => c.Master.BeginLevelUpgrade(0, (byte)EUpgradeType.UnitLevel, (int)EUnitType.OFFInfVsInf, 0, a, null), c.Master.EndLevelUpgrade));
+				Assert.Equal(grind - costs.GetByKey(EResourceType.GrindResource).Amount, c.Last("GrindResourceAmount"), 0);
+				Assert.Equal(progress - costs.GetByKey(EResourceType.ProgressResource).Amount, c.Last("ProgressResourceAmount"), 0);
+				Assert.Equal(67, c.Call(a => c.Master.BeginLevelUpgrade(0, (byte)EUpgradeType.UnitLevel, (int)EUnitType.OFFVehVsInf, 0, a, null), c.Master.EndLevelUpgrade));
+
+				Assert.Equal(0, c.Call(a => c.Master.BeginLevelUpgradeCancel(0, (byte)EUpgradeType.UnitLevel, (int)EUnitType.OFFInfVsInf, a, null), c.Master.EndLevelUpgradeCancel));
+				Assert.Equal(grind, c.Last("GrindResourceAmount"), 0);
+				Assert.Equal(progress, c.Last("ProgressResourceAmount"), 0);
+			}
+		}
+
+		// A building other than the HQ upgrades only below the HQ's level (BaseExtensions.CanUpgradeBuilding).
+		[Fact]
+		public void UpgradeAboveTheHeadquartersIsRefused()
+		{
+			using (var c = new Connection())
+			{
+				Assert.Equal(0, c.CreatePlayer("Upgrader"));
+				c.Pump(() => c.Connected.Count == 2);
+				long collector = c.BuildingId(16, 10);
+				Assert.Equal(64, c.Call(a => c.Master.BeginBuildingUpgrade(collector, false, 0, a, null), c.Master.EndBuildingUpgrade));
 			}
 		}
 
@@ -100,12 +138,57 @@ namespace Game.Tests
 				Assert.Equal(0, auth.ErrorCode);
 			}
 
+			public MDMain MD { get { return m_Server.Game.MD; } }
+
 			public int CreatePlayer(string name)
 			{
-				int result = -1;
-				Master.BeginCreatePlayer(name, (a) => result = Master.EndCreatePlayer(a), null);
-				Pump(() => result != -1);
+				return Call(a => Master.BeginCreatePlayer(name, a, null), Master.EndCreatePlayer);
+			}
+
+			/// <summary>Sends a call and waits for its result.</summary>
+			public int Call(Action<AsyncCallback> begin, Func<IAsyncResult, int> end)
+			{
+				int result = int.MinValue;
+				begin(a => result = end(a));
+				Pump(() => result != int.MinValue);
 				return result;
+			}
+
+			/// <summary>The last value pushed for a double shadow field.</summary>
+			public double Last(string field)
+			{
+				return BitConverter.ToDouble(LastField(field, out int at), at);
+			}
+
+			/// <summary>The update holding the last value pushed for a shadow field (tag, value) and the value's offset.</summary>
+			byte[] LastField(string field, out int at)
+			{
+				byte[] tag = BitConverter.GetBytes(GameServer.W.Crc(field));
+				for (int u = Updates.Count - 1; u >= 0; u--)
+					for (at = Updates[u].Length - 12; at >= 0; at--)
+						if (Contains(Updates[u], tag, at))
+						{
+							at += 4;
+							return Updates[u];
+						}
+				throw new InvalidOperationException(field + " not pushed");
+			}
+
+			/// <summary>The id of the main base's building at a cell, from the base fetched as the client fetches a node.</summary>
+			public long BuildingId(int x, int y)
+			{
+				var path = new List<byte>(BitConverter.GetBytes(GameServer.W.Crc("Bases")));
+				path.AddRange(LastField("MainBase", out int at).AsSpan(at, 8).ToArray());
+				byte[] node = null;
+				Master.BeginFetchGameState(path.ToArray(), true, a => node = Master.EndFetchGameState(a), null);
+				Pump(() => node != null);
+				var key = new List<byte>(BitConverter.GetBytes(GameServer.W.Crc("Buildings")));
+				key.AddRange(BitConverter.GetBytes((x << 16) | y));
+				key.AddRange(BitConverter.GetBytes(GameServer.W.Crc("Id")));
+				for (int i = 0; i + key.Count + 8 <= node.Length; i++)
+					if (Contains(node, key.ToArray(), i))
+						return BitConverter.ToInt64(node, i + key.Count);
+				throw new InvalidOperationException("no building at " + x + "," + y);
 			}
 
 			public void Pump(Func<bool> done)
@@ -128,14 +211,17 @@ namespace Game.Tests
 		static bool Contains(byte[] data, byte[] part)
 		{
 			for (int i = 0; i + part.Length <= data.Length; i++)
-			{
-				int n = 0;
-				while (n < part.Length && data[i + n] == part[n])
-					n++;
-				if (n == part.Length)
+				if (Contains(data, part, i))
 					return true;
-			}
 			return false;
+		}
+
+		static bool Contains(byte[] data, byte[] part, int at)
+		{
+			int n = 0;
+			while (n < part.Length && at + n < data.Length && data[at + n] == part[n])
+				n++;
+			return n == part.Length;
 		}
 	}
 }
