@@ -517,12 +517,7 @@ namespace GameServer
 					if (b == null || b.BuildStartStep <= 0)
 						return Result(w, c_InvalidArguments);
 					// BaseExtensions.BuildingCancel refunds the costs of the running job, past the storage.
-					foreach (MDResourceAmount cost in JobCosts(b, out int seconds))
-						if (Resource(me, cost.Id) is Res res)
-						{
-							res.Amount = res.Value(step) + cost.Amount;
-							res.Step = step;
-						}
+					Refund(me, JobCosts(b, out int seconds));
 					if (b.IsConstructionRunning)
 					{
 						home.Buildings.Remove(b.Coord);
@@ -956,6 +951,7 @@ namespace GameServer
 			return true;
 		}
 
+		/// <summary>Gives costs back, past the storage (PlayerExtensions.AddResources with overflow).</summary>
 		void Refund(Player me, MDCollection<EResourceType, MDResourceAmount> costs)
 		{
 			long step = Step;
