@@ -73,8 +73,8 @@ static class Program
 		// Meshes the master data names, the same way (header, version 2, no vertex streams, no index, no sub-meshes).
 		foreach (string mesh in md.Descendants().OfType<Newtonsoft.Json.Linq.JValue>().Select(v => v.Value as string).Where(v => v != null && v.EndsWith(".mesh")).Distinct())
 			Binary(Path.Combine(data, mesh), w => { w.Write(0); w.Write(2); w.Write(0); w.Write(""); w.Write(0); });
-		// Textures the master data names (...Texture): one grey RGBA texel; the preload theme's blank texture, one white texel.
-		foreach (string tex in md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>().Where(p => p.Name.EndsWith("Texture")).Select(p => (string)p.Value).Distinct())
+		// Textures the master data names (...Texture, and the base's Icons): one grey RGBA texel; the preload theme's blank texture, one white texel.
+		foreach (string tex in md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>().Where(p => p.Name.EndsWith("Texture") || (p.Parent?.Parent as Newtonsoft.Json.Linq.JProperty)?.Name == "Icons").Select(p => (string)p.Value).Distinct())
 			Texel(Path.Combine(data, tex + ".raw.texture"), 0xFF808080u);
 		Texel(Path.Combine(data, "GUI/Themes", Nui.Blank + ".raw.texture"), 0xFFFFFFFFu);
 		// Sound banks (the FMOD stand-in's text listing): every bank the code names; master lists

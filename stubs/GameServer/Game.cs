@@ -1,39 +1,57 @@
-// Stand-in for the game's servers: one world in memory (one player with a main base, its buildings,
-// resources, research, the shop catalog, server info and world config), the game RPCs and the chat.
+// Stand-in for the game's servers: one world in memory (accounts, their players with a main base each,
+// buildings, resources, research, alliances, the shop catalog, server info and world config), the game RPCs
+// and the chat.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using GameStaticData;
+using SimulationShared;
+using SimulationShared.Shop;
 
 namespace GameServer
 {
+	/// <summary>Marks a Game method bool (Session, R, W) as the handler of an RPC id (taken before the built-in calls).</summary>
+	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+	public class HandlesAttribute : Attribute
+	{
+		public readonly uint Method;
+
+		public HandlesAttribute(uint method)
+		{
+			Method = method;
+		}
+	}
+
 	public partial class Game
 	{
 		#region Ids and rules (master data ids must match Binary/MasterData.bin, GameStaticData)
-		public const long AccountId = 1, ServerId = 1, PlayerId = 1, BaseId = 1;
-		public const string AuthToken = "token-1";
+		public const long ServerId = 1;
 		public const int BinaryVersion = 68470;
 		public static readonly int AssetVersion = int.Parse(Environment.GetEnvironmentVariable("GAMESERVER_ASSET_VERSION") ?? "1");
 		const int c_ShopCatalogId = 2;
 		const short c_FTUEComplete = 10000;                // EFTUEProgress.FTUEComplete
 		const int c_StepMs = 1000;                         // Time.Interval
-		const int c_MDHeadquarters = 1;                    // MDBuilding ids
-		const int c_MDGrindCollector = 2, c_MDProgressCollector = 3, c_MDCoolantCollector = 4;
+		const int c_MDHeadquarters = 1;                    // MDBuilding ids of the start base
+		const int c_MDGrindCollector = 2, c_MDProgressCollector = 3, c_MDCoolantCollector = 4, c_MDOffenseResearch = 5, c_MDNuclearPowerPlant = 6;
+		const byte c_StarterPackABVariation = 2;           // WorldConfig.GlobalStarterPackABVariation: starter packs of groups A and B live
+		/// <summary>The client's master data: costs, times, production, storage, slots, exchange rates.</summary>
+		public readonly MDMain MD = LoadMasterData();
+		// The player's resources by shadow field prefix (its storage and production aspects are named the same way).
+		static readonly Dictionary<EResourceType, string> s_ResourceTypes = new Dictionary<EResourceType, string> { { EResourceType.Coolant, "Coolant" },
+			{ EResourceType.GrindResource, "Grind" }, { EResourceType.ProgressResource, "Progress" }, { EResourceType.SpeedupResource, "Speedup" },
+			{ EResourceType.CommandPoints, "CommandPoint" }, { EResourceType.SupportPoints, "SupportPoint" } };
+		static readonly string[] s_Resources = s_ResourceTypes.Values.ToArray();
 
-		/// <summary>Per MDBuilding id: produced resource, production per step, storage, Grind cost and build seconds per level.</summary>
-		static readonly Dictionary<int, Rule> s_Rules = new Dictionary<int, Rule>
-		{
-			{ c_MDHeadquarters, new Rule(null, 0, 0, 500, 60) },
-			{ c_MDGrindCollector, new Rule("Grind", 1, 1000, 100, 10) },
-			{ c_MDProgressCollector, new Rule("Progress", 0.5, 500, 100, 10) },
-			{ c_MDCoolantCollector, new Rule("Coolant", 0.2, 200, 150, 20) },
-		};
-		static readonly Rule s_DefaultRule = new Rule(null, 0, 0, 100, 10);
-		const int c_ResearchCost = 100, c_ResearchSeconds = 30; // Progress cost and seconds per research level
-		const int c_FuelRodSeconds = 3600, c_ItemPrice = 100;   // WorldConfig.PlayerBaseFuelRodUseSeconds; premium price of capacity/builder items
-		static readonly string[] s_Resources = { "Coolant", "Grind", "Progress", "Speedup", "CommandPoint", "SupportPoint" };
-
-		// Premium packs of the shop catalog (ShopItem: id, native store product id, currency granted).
-		static readonly string[][] s_ShopItems = { new[] { "premium_small", "premium_small", "500" }, new[] { "premium_large", "premium_large", "3000" } };
+		// The shop catalog (SimulationShared.Shop.ShopItem): premium packs and the starter packs (ids beginning with
+		// Commerce.StarterPackItemId) of visibility groups A and B, each granting premium, a storage item and a crane pack.
+		static readonly ShopOffer[] s_ShopItems = {
+			new ShopOffer("premium_small", "premium_small", ShopItem.EVisibilityGroup.All, Tuple.Create(EGameItemType.Currency, "premium", 500)),
+			new ShopOffer("premium_large", "premium_large", ShopItem.EVisibilityGroup.All, Tuple.Create(EGameItemType.Currency, "premium", 3000)),
+			new ShopOffer("StarterPackA", "starter_pack_a", ShopItem.EVisibilityGroup.A, Tuple.Create(EGameItemType.Currency, "premium", 500),
+				Tuple.Create(EGameItemType.ResourceBuildingStorageItem, "1", 1), Tuple.Create(EGameItemType.AdditionalBuilderUnlock, "1", 1)),
+			new ShopOffer("StarterPackB", "starter_pack_b", ShopItem.EVisibilityGroup.B, Tuple.Create(EGameItemType.Currency, "premium", 800),
+				Tuple.Create(EGameItemType.ResourceBuildingStorageItem, "1", 1), Tuple.Create(EGameItemType.AdditionalBuilderUnlock, "1", 1)) };
 
 		static readonly bool s_Log = Environment.GetEnvironmentVariable("GAMESERVER_LOG") == "1";
 		// SimulationShared.EClientConfigKey by value (1..26); the ClientConfig shadow tag is the CRC-32 of the name.
@@ -42,8 +60,9 @@ namespace GameServer
 			"MessengerBlockStrangers", "MessengerProfanityFilterEnabled", "PNMilitary", "PNEconomy", "PNArmyProductionFinished", "PNBaseDestroyed",
 			"PNSuperweaponReady", "PNBuildingFinished", "PNUnitOrTWFinished", "PNPowerProduction", "PNCoolantProduction", "MessengerPushNotifications",
 			"AttackUnitLayout", "PNSupportProductionFinished", "RecoverAchievementsConfirmation", "RecoverResourceConfirmation" };
-		const int c_Success = 0, c_Fail = 1, c_InvalidArguments = 2, c_InvalidName = 4, c_PlayerAlreadyInAlliance = 13, c_NotInAlliance = 28,
-			c_NotEnoughResources = 29, c_ReceiptVerificationError = 32;
+		const int c_Success = 0, c_Fail = 1, c_InvalidArguments = 2, c_DuplicateName = 3, c_InvalidName = 4, c_PlayerAlreadyInAlliance = 13, c_NotInAlliance = 28,
+			c_NotEnoughResources = 29, c_ReceiptVerificationError = 32, c_HQCantUpgradeOtherBuildingsTooLow = 64, c_UpgradeTechLevelTooLow = 65,
+			c_BuildingMissing = 66, c_ResearchWorkersBusy = 67;
 		const byte c_AllianceLeader = 3;                   // EAllianceRole.Leader
 		#endregion
 
@@ -72,7 +91,7 @@ namespace GameServer
 		const uint c_GameConnected = 164313633, c_GameStateUpdate = 1114636087, c_UserUpdate = 2729178818;
 		const uint c_NewChannel = 2649932350, c_LeftChannel = 1123371853, c_ChannelDataChanged = 67698645, c_NewMessage = 1176100752,
 			c_NewParticipant = 2448075783, c_StartSession = 303319766, c_PlayerRelationAdded = 977916803, c_PlayerRelationRemoved = 2117302142;
-		const uint c_RemoveBuildings = 0x991E9BFE, c_RemoveAlliances = 0x7B91B404;
+		const uint c_RemoveBuildings = 0x991E9BFE, c_RemoveAlliances = 0x7B91B404, c_RemoveUpgradeLevels = 1032602794;
 
 		/// <summary>
 		/// Default replies of the other calls (rpc-table.tsv; result layouts of GameStateServer.Parse.cs
@@ -93,19 +112,19 @@ namespace GameServer
 		};
 		#endregion
 
-		class Rule
+		class ShopOffer
 		{
-			public string Resource;
-			public double PerStep, Storage;
-			public int Cost, Seconds;
+			public string Id, NativeShopId;
+			public ShopItem.EVisibilityGroup Group;
+			public Tuple<EGameItemType, string, int>[] Grants;
 
-			public Rule(string resource, double perStep, double storage, int cost, int seconds)
+			public ShopOffer(string id, string nativeShopId, ShopItem.EVisibilityGroup group, params Tuple<EGameItemType, string, int>[] grants)
 			{
-				Resource = resource; PerStep = perStep; Storage = storage; Cost = cost; Seconds = seconds;
+				Id = id; NativeShopId = nativeShopId; Group = group; Grants = grants;
 			}
 		}
 
-		class Res
+		public class Res
 		{
 			public double Amount, Storage, Delta;
 			public long Step;
@@ -116,23 +135,60 @@ namespace GameServer
 			}
 		}
 
-		class Building
+		public class Building
 		{
 			public long Id, BuildStartStep = -1, ResourceStep;
 			public int Coord, MDBuildingId;
 			public short UpgradeLevel = 1;
 			public double ResourceAmount;
 			public bool IsConstructionRunning, SparklingNew, IsNewCreatedNotification;
-
-			public Rule Rule { get { return s_Rules.TryGetValue(MDBuildingId, out Rule r) ? r : s_DefaultRule; } }
 		}
 
-		class LevelUpgrade
+		public class LevelUpgrade
 		{
 			public long Id, ResearchStartStep = -1;
 			public int UpgradeIdAndType;
 			public short UpgradeLevel;
 			public bool SparklingNew;
+		}
+
+		/// <summary>An identity's account (identity stand-in); PlayerId 0 until it creates its player.</summary>
+		public class Account
+		{
+			public long Id, PlayerId;
+			public string Identity, AuthToken;
+		}
+
+		public class Player
+		{
+			public long Id, AccountId, MainBase, AllianceId, AllianceJoinStep, Premium, TechPower;
+			public string Name;
+			public bool IsNewCreatedNotification = true;
+			public byte CapacityUnlock, BuilderUnlock, ParallelBuildCountMax;
+			public int BurnedFuelRods;
+			public readonly Dictionary<string, Res> Resources = new Dictionary<string, Res>();
+			public readonly Dictionary<int, LevelUpgrade> UpgradeLevels = new Dictionary<int, LevelUpgrade>();
+			public readonly Dictionary<string, string> Config = new Dictionary<string, string>();
+			public readonly Dictionary<long, byte> Relations = new Dictionary<long, byte>();
+		}
+
+		public class Base
+		{
+			public long Id, PlayerId;
+			public uint Position;
+			public readonly Dictionary<int, Building> Buildings = new Dictionary<int, Building>();
+			public readonly int[] FuelRods = { 100, 200, 300, 400 };     // power (Progress and tech power) each fuel rod slot yields
+			public short FuelRodActiveSlot = -1;
+			public long FuelRodStartStep = -1;
+			public bool FuelRodDouble;
+		}
+
+		public class Alliance
+		{
+			public long Id, ChannelId;
+			public string Name, Description;
+			public short JoinMinLevel;
+			public readonly Dictionary<long, byte> Members = new Dictionary<long, byte>();   // player id, EAllianceRole
 		}
 
 		class Channel
@@ -154,48 +210,118 @@ namespace GameServer
 
 		readonly Server m_Server;
 		readonly object m_Lock = new object();
+		readonly string m_AccountsFile;
 		readonly DateTime m_ZeroStepTime = DateTime.UtcNow.AddDays(-1);
-		readonly Dictionary<string, Res> m_Resources = new Dictionary<string, Res>();
-		readonly Dictionary<int, Building> m_Buildings = new Dictionary<int, Building>();
-		readonly Dictionary<int, LevelUpgrade> m_UpgradeLevels = new Dictionary<int, LevelUpgrade>();
+		readonly Dictionary<long, Account> m_Accounts = new Dictionary<long, Account>();
+		readonly Dictionary<long, Player> m_Players = new Dictionary<long, Player>();
+		readonly Dictionary<long, Base> m_Bases = new Dictionary<long, Base>();
+		readonly Dictionary<long, Alliance> m_Alliances = new Dictionary<long, Alliance>();
 		readonly Dictionary<long, Channel> m_Channels = new Dictionary<long, Channel>();
-		readonly Dictionary<long, byte> m_Relations = new Dictionary<long, byte>();
-		readonly Dictionary<string, string> m_Config = new Dictionary<string, string>();
-		string m_Name = "Commander";
-		bool m_IsNewCreatedNotification = true;
-		uint m_Position = (100u << 16) | 100u;
-		readonly int[] m_FuelRods = { 100, 200, 300, 400 };     // Progress each fuel rod slot yields
-		short m_FuelRodActiveSlot = -1;
-		long m_FuelRodStartStep = -1;
-		bool m_FuelRodDouble;
-		byte m_CapacityUnlock, m_BuilderUnlock;
-		long m_AllianceId, m_AllianceJoinStep;
-		string m_AllianceName, m_AllianceDescription;
-		short m_AllianceJoinMinLevel;
-		long m_Premium = 500, m_NextId = 100;
+		readonly Dictionary<uint, Func<Session, R, W, bool>> m_Handlers = new Dictionary<uint, Func<Session, R, W, bool>>();
+		long m_NextId = 100;
 
-		public Game(Server server)
+		/// <summary>The world; accountsFile (or null) keeps the accounts and their players' names across runs.</summary>
+		public Game(Server server, string accountsFile)
 		{
 			m_Server = server;
-			long step = Step;
-			foreach (string name in s_Resources)
-				m_Resources[name] = new Res { Amount = 1000, Storage = 5000, Step = step };
-			AddBuilding(c_MDHeadquarters, 10, 10);
-			AddBuilding(c_MDGrindCollector, 16, 10);
-			AddBuilding(c_MDProgressCollector, 10, 16);
-			AddBuilding(c_MDCoolantCollector, 16, 16);
-			m_Channels[1] = new Channel { Id = 1, Name = "Global", Type = 0, Participants = { PlayerId } };
+			m_AccountsFile = accountsFile;
+			m_Channels[1] = new Channel { Id = 1, Name = "Global", Type = 0 };
+			foreach (System.Reflection.MethodInfo m in GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+				foreach (HandlesAttribute h in m.GetCustomAttributes(typeof(HandlesAttribute), false))
+					m_Handlers[h.Method] = (Func<Session, R, W, bool>)Delegate.CreateDelegate(typeof(Func<Session, R, W, bool>), this, m);
+			if (accountsFile == null || !File.Exists(accountsFile))
+				return;
+			// identity, account id, player id (0: none), player name
+			string[][] lines = File.ReadAllLines(accountsFile).Select(l => l.Split('\t')).ToArray();
+			m_NextId = lines.Select(l => Math.Max(long.Parse(l[1]), long.Parse(l[2]))).DefaultIfEmpty(0).Max() + m_NextId;
+			foreach (string[] line in lines)
+			{
+				Account a = NewAccount(line[0], long.Parse(line[1]));
+				a.PlayerId = long.Parse(line[2]);
+				if (a.PlayerId != 0)
+					NewPlayer(a, line[3]);
+			}
 		}
 
 		long Step { get { return (long)(DateTime.UtcNow - m_ZeroStepTime).TotalMilliseconds / c_StepMs; } }
 
-		short HqLevel { get { return m_Buildings.Values.Where(b => b.MDBuildingId == c_MDHeadquarters).Select(b => b.UpgradeLevel).DefaultIfEmpty((short)1).Max(); } }
+		short HqLevel(Base home)
+		{
+			return home.Buildings.Values.Where(b => b.MDBuildingId == c_MDHeadquarters).Select(b => b.UpgradeLevel).DefaultIfEmpty((short)1).Max();
+		}
 
-		Building AddBuilding(int md, int x, int y)
+		Building AddBuilding(Base home, int md, int x, int y)
 		{
 			var b = new Building { Id = m_NextId++, MDBuildingId = md, Coord = (x << 16) | (y & 0xFFFF), ResourceStep = Step };
-			m_Buildings[b.Coord] = b;
+			home.Buildings[b.Coord] = b;
 			return b;
+		}
+
+		/// <summary>The account of an identity: a new one, without a player, for an identity not seen before.</summary>
+		public Account Identify(string identity)
+		{
+			lock (m_Lock)
+			{
+				Account a = m_Accounts.Values.FirstOrDefault(x => x.Identity == identity);
+				if (a == null)
+				{
+					a = NewAccount(identity);
+					SaveAccounts();
+				}
+				return a;
+			}
+		}
+
+		public Account AccountByToken(string token)
+		{
+			lock (m_Lock)
+				return m_Accounts.Values.FirstOrDefault(a => a.AuthToken == token);
+		}
+
+		/// <summary>An account for an identity (null: none), with its auth token and no player yet.</summary>
+		public Account NewAccount(string identity, long id = 0)
+		{
+			var a = new Account { Id = id != 0 ? id : m_NextId++, Identity = identity };
+			a.AuthToken = "token-" + a.Id;
+			m_Accounts[a.Id] = a;
+			return a;
+		}
+
+		void SaveAccounts()
+		{
+			if (m_AccountsFile != null)
+				File.WriteAllLines(m_AccountsFile, m_Accounts.Values.Where(a => a.Identity != null).Select(a =>
+					string.Join("\t", a.Identity, a.Id, a.PlayerId, a.PlayerId == 0 ? "" : m_Players[a.PlayerId].Name)));
+		}
+
+		/// <summary>The account's player with its start base: resources, headquarters and collectors.</summary>
+		Player NewPlayer(Account a, string name)
+		{
+			long step = Step;
+			var me = new Player { Id = a.PlayerId != 0 ? a.PlayerId : m_NextId++, AccountId = a.Id, Name = name };
+			var home = new Base { Id = m_NextId++, PlayerId = me.Id, Position = (uint)(100 + 4 * m_Bases.Count) << 16 | 100u };
+			me.MainBase = home.Id;
+			MDGlobals globals = MD.Globals;
+			var start = new Dictionary<string, int> { { "Coolant", globals.StartResourceCoolant }, { "Grind", globals.StartResourceGrind },
+				{ "Progress", globals.StartResourceProgress }, { "Speedup", globals.StartResourceSpeedup } };
+			foreach (string resource in s_Resources)
+				me.Resources[resource] = new Res { Amount = start.TryGetValue(resource, out int amount) ? amount : 0, Step = step };
+			me.Premium = globals.StartResourcePremium;
+			AddBuilding(home, c_MDHeadquarters, 10, 10);
+			AddBuilding(home, c_MDGrindCollector, 16, 10);
+			AddBuilding(home, c_MDProgressCollector, 10, 16);
+			AddBuilding(home, c_MDCoolantCollector, 16, 16);
+			AddBuilding(home, c_MDOffenseResearch, 6, 10);
+			AddBuilding(home, c_MDNuclearPowerPlant, 10, 6);
+			m_Players[me.Id] = me;
+			m_Bases[home.Id] = home;
+			UpdateResources(me);
+			// The points (no start amount in the globals) start full.
+			me.Resources["CommandPoint"].Amount = me.Resources["CommandPoint"].Storage;
+			me.Resources["SupportPoint"].Amount = me.Resources["SupportPoint"].Storage;
+			a.PlayerId = me.Id;
+			m_Channels[1].Participants.Add(me.Id);
+			return me;
 		}
 
 		#region Requests
@@ -253,7 +379,11 @@ namespace GameServer
 		/// <summary>Writes the reply of the calls this server implements; false leaves the default reply.</summary>
 		bool Handle(Session s, Rpc method, R r, W w)
 		{
+			if (m_Handlers.TryGetValue((uint)method, out Func<Session, R, W, bool> handler))
+				return handler(s, r, w);
 			long step = Step;
+			Player me = s.Player;
+			Base home = me == null ? null : m_Bases[me.MainBase];
 			switch (method)
 			{
 				case Rpc.GetServerVersions:
@@ -264,11 +394,15 @@ namespace GameServer
 					w.Write((byte)1); w.Write(true); w.Date(DateTime.UtcNow);
 					return true;
 				case Rpc.SetAuthToken:
+				{
 					r.Long();
-					bool ok = !string.IsNullOrEmpty(r.Str());
-					w.Write((byte)1); w.Write(ok ? c_Success : c_Fail); w.Date(DateTime.UtcNow.AddDays(1));
-					s.LoggedIn = ok;
+					string token = r.Str();
+					s.Account = m_Accounts.Values.FirstOrDefault(a => a.AuthToken == token);
+					s.Player = s.Account != null && m_Players.TryGetValue(s.Account.PlayerId, out Player player) ? player : null;
+					s.LoggedIn = s.Account != null;
+					w.Write((byte)1); w.Write(s.LoggedIn ? c_Success : c_Fail); w.Date(DateTime.UtcNow.AddDays(1));
 					return true;
+				}
 				case Rpc.FetchGameState:
 					w.Bytes(Node(r.Bytes(), false));
 					return true;
@@ -286,20 +420,29 @@ namespace GameServer
 				{
 					string name = r.Str();
 					if (string.IsNullOrWhiteSpace(name))
-						return Result(w, 4); // InvalidName
-					m_Name = name;
-					PushPlayer(p => p.F("Name", m_Name));
+						return Result(w, c_InvalidName);
+					if (me != null || s.Account == null)
+						return Result(w, c_Fail);
+					if (m_Players.Values.Any(p => p.Name == name))
+						return Result(w, c_DuplicateName);
+					s.Player = me = NewPlayer(s.Account, name);
+					SaveAccounts();
+					Push(me, PlayerRecord(me, p => PlayerFields(p, me)));
+					PushUser(me);
 					return Result(w, c_Success);
 				}
 				case Rpc.PlayerNameSuggest:
 				{
-					string name = r.Str();
-					w.Write((byte)1); w.Write(c_Success); w.Str(string.IsNullOrWhiteSpace(name) ? m_Name : name);
+					// The name itself when free, else the first free one with a number appended.
+					string name = r.Str()?.Trim(), free = string.IsNullOrEmpty(name) ? "Commander" : name;
+					for (int i = 1; m_Players.Values.Any(p => p != me && p.Name == free); i++)
+						free = (string.IsNullOrEmpty(name) ? "Commander" : name) + i;
+					w.Write((byte)1); w.Write(c_Success); w.Str(free);
 					return true;
 				}
 				case Rpc.PlayerRemoveIsNewCreatedNotification:
-					m_IsNewCreatedNotification = false;
-					PushPlayer(p => p.F("IsNewCreatedNotification", false));
+					me.IsNewCreatedNotification = false;
+					PushPlayer(me, p => p.F("IsNewCreatedNotification", false));
 					return Result(w, c_Success);
 				case Rpc.PlayerSetConfigValue:
 				{
@@ -311,258 +454,322 @@ namespace GameServer
 					var check = new W();
 					if (!ConfigField(check, name, value))
 						return Result(w, c_InvalidArguments);
-					m_Config[name] = value;
-					PushPlayer(p => { p.T("ClientConfig"); ConfigField(p, name, value); p.End(); });
+					me.Config[name] = value;
+					PushPlayer(me, p => { p.T("ClientConfig"); ConfigField(p, name, value); p.End(); });
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingCreate:
 				{
 					int md = r.Int(), x = r.Int(), y = r.Int();
+					long limit = r.Long();
 					int coord = (x << 16) | (y & 0xFFFF);
-					Rule rule = s_Rules.TryGetValue(md, out Rule found) ? found : s_DefaultRule;
-					if (m_Buildings.ContainsKey(coord))
+					MDBuilding mdBuilding = MD.Buildings.GetById(md);
+					if (mdBuilding == null || home.Buildings.ContainsKey(coord))
 						return Result(w, c_InvalidArguments);
-					if (!Pay("Grind", rule.Cost * HqLevel))
+					if (!Pay(me, mdBuilding.GetCompleteBuildResourceRequirements(HqLevel(home)), HqLevel(home), limit))
 						return Result(w, c_NotEnoughResources);
-					Building b = AddBuilding(md, x, y);
-					b.UpgradeLevel = HqLevel;
+					Building b = AddBuilding(home, md, x, y);
+					b.UpgradeLevel = HqLevel(home);
 					b.BuildStartStep = step;
 					b.IsConstructionRunning = true;
-					Push(PlayerResources("Grind"), BaseRecord(bw => BuildingRecord(bw, b)));
+					Push(me, PlayerResources(me, s_Resources), BaseRecord(home, bw => BuildingRecord(bw, b)));
+					PushUser(me);
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingUpgrade:
 				{
-					Building b = ById(r.Long());
+					Building b = ById(home, r.Long());
 					bool instant = r.Bool();
-					if (b == null || b.BuildStartStep > 0)
+					long limit = r.Long();
+					if (b == null || b.BuildStartStep > 0 || MD.Buildings.GetById(b.MDBuildingId).LevelInformation.GetById(b.UpgradeLevel + 1) == null)
 						return Result(w, c_InvalidArguments);
-					if (instant ? !PayPremium(Minutes(b.Rule.Seconds * (b.UpgradeLevel + 1))) : !Pay("Grind", b.Rule.Cost * (b.UpgradeLevel + 1)))
+					// BaseExtensions.CanUpgradeBuilding: the HQ up to the tech level, the others up to the HQ.
+					if (b.MDBuildingId == c_MDHeadquarters ? MDPlayerTechLevel.TechLevelByTechPower(me.TechPower) <= b.UpgradeLevel : HqLevel(home) <= b.UpgradeLevel)
+						return Result(w, b.MDBuildingId == c_MDHeadquarters ? c_UpgradeTechLevelTooLow : c_HQCantUpgradeOtherBuildingsTooLow);
+					if (!Pay(me, MD.Buildings.GetById(b.MDBuildingId).GetUpgradeResourceRequirements(b.UpgradeLevel + 1, instant), b.UpgradeLevel + 1, limit))
 						return Result(w, c_NotEnoughResources);
 					if (instant)
-						FinishBuilding(b);
+						FinishBuilding(me, b);
 					else
 						b.BuildStartStep = step;
 					b.SparklingNew = instant;
-					Push(PlayerResources("Grind"), BaseRecord(bw => BuildingRecord(bw, b)));
-					PushUser();
+					Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, p => p.F("ParallelBuildCountMax", me.ParallelBuildCountMax)), BaseRecord(home, bw => BuildingRecord(bw, b)));
+					PushUser(me);
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingFinish:
 				{
-					Building b = ById(r.Long());
+					Building b = ById(home, r.Long());
+					long limit = r.Long();
 					if (b == null || b.BuildStartStep <= 0)
 						return Result(w, c_InvalidArguments);
-					if (!PayPremium(Minutes(BuildSeconds(b) - (int)(step - b.BuildStartStep) * c_StepMs / 1000)))
+					JobCosts(b, out int seconds);
+					if (!PayPremium(me, MDTimeExchange.GetConstructionPremiumExchange(SecondsLeft(b.BuildStartStep, seconds)), limit))
 						return Result(w, c_NotEnoughResources);
-					FinishBuilding(b);
-					Push(BaseRecord(bw => BuildingRecord(bw, b)));
-					PushUser();
+					FinishBuilding(me, b);
+					Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, p => p.F("ParallelBuildCountMax", me.ParallelBuildCountMax)), BaseRecord(home, bw => BuildingRecord(bw, b)));
+					PushUser(me);
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingCancel:
 				{
-					Building b = ById(r.Long());
+					Building b = ById(home, r.Long());
 					if (b == null || b.BuildStartStep <= 0)
 						return Result(w, c_InvalidArguments);
-					Res grind = m_Resources["Grind"];
-					grind.Amount = grind.Value(step) + b.Rule.Cost * (b.IsConstructionRunning ? b.UpgradeLevel : b.UpgradeLevel + 1);
-					grind.Step = step;
+					// BaseExtensions.BuildingCancel refunds the costs of the running job, past the storage.
+					Refund(me, JobCosts(b, out int seconds));
 					if (b.IsConstructionRunning)
 					{
-						m_Buildings.Remove(b.Coord);
-						Push(PlayerResources("Grind"), BaseRecord(bw => { bw.Write(c_RemoveBuildings); bw.Write(b.Coord); }));
+						home.Buildings.Remove(b.Coord);
+						Push(me, PlayerResources(me, s_Resources), BaseRecord(home, bw => { bw.Write(c_RemoveBuildings); bw.Write(b.Coord); }));
 					}
 					else
 					{
 						b.BuildStartStep = -1;
-						Push(PlayerResources("Grind"), BaseRecord(bw => BuildingRecord(bw, b)));
+						Push(me, PlayerResources(me, s_Resources), BaseRecord(home, bw => BuildingRecord(bw, b)));
 					}
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingMove:
 				{
-					Building b = ById(r.Long());
+					Building b = ById(home, r.Long());
 					int x = r.Int(), y = r.Int();
 					int coord = (x << 16) | (y & 0xFFFF);
-					if (b == null || m_Buildings.ContainsKey(coord))
+					if (b == null || home.Buildings.ContainsKey(coord))
 						return Result(w, c_InvalidArguments);
 					int old = b.Coord;
-					m_Buildings.Remove(old);
+					home.Buildings.Remove(old);
 					b.Coord = coord;
-					m_Buildings[coord] = b;
-					Push(BaseRecord(bw => { bw.Write(c_RemoveBuildings); bw.Write(old); BuildingRecord(bw, b); }));
+					home.Buildings[coord] = b;
+					Push(me, BaseRecord(home, bw => { bw.Write(c_RemoveBuildings); bw.Write(old); BuildingRecord(bw, b); }));
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingCollect:
 				{
 					var changed = new List<Building>();
-					var resources = new HashSet<string>();
 					foreach (long id in r.Longs())
 					{
-						Building b = ById(id);
-						if (b == null || b.Rule.Resource == null || b.IsConstructionRunning)
+						Building b = ById(home, id);
+						if (b == null || b.IsConstructionRunning)
 							continue;
-						Res res = m_Resources[b.Rule.Resource];
-						double stored = Math.Min(b.ResourceAmount + (step - b.ResourceStep) * b.Rule.PerStep, b.Rule.Storage);
+						EResourceType type = Production(b, out double perStep, out double storage);
+						if (type == EResourceType.None)
+							continue;
+						// BaseExtensions.BuildingCollect: what the player's storage takes, the rest stays.
+						Res res = Resource(me, type);
+						double stored = Math.Min(b.ResourceAmount + (step - b.ResourceStep) * perStep, storage);
 						double take = Math.Max(0, Math.Min(res.Storage - res.Value(step), stored));
 						res.Amount = res.Value(step) + take;
 						res.Step = step;
 						b.ResourceAmount = stored - take;
 						b.ResourceStep = step;
+						if (type == EResourceType.ProgressResource)
+							me.TechPower += (long)take;
 						changed.Add(b);
-						resources.Add(b.Rule.Resource);
 					}
 					if (changed.Count == 0)
 						return Result(w, c_InvalidArguments);
-					Push(PlayerResources(resources.ToArray()), BaseRecord(bw => changed.ForEach(b => BuildingRecord(bw, b))));
+					Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, p => p.F("TechPower", me.TechPower)), BaseRecord(home, bw => changed.ForEach(b => BuildingRecord(bw, b))));
 					return Result(w, c_Success);
 				}
 				case Rpc.BuildingRemoveIsNewCreatedNotification: case Rpc.BuildingRemoveSparklingNew:
 				{
-					Building b = ById(r.Long());
+					Building b = ById(home, r.Long());
 					if (b == null)
 						return Result(w, c_InvalidArguments);
 					if (method == Rpc.BuildingRemoveSparklingNew)
 						b.SparklingNew = false;
 					else
 						b.IsNewCreatedNotification = false;
-					Push(BaseRecord(bw => BuildingRecord(bw, b)));
+					Push(me, BaseRecord(home, bw => BuildingRecord(bw, b)));
 					return Result(w, c_Success);
 				}
 				case Rpc.LevelUpgrade: case Rpc.LevelUpgradeCancel: case Rpc.LevelUpgradeFinish:
 				{
 					r.Long();
-					int raw = (r.Byte() << 16) | (r.Int() & 0xFFFF);
-					if (!m_UpgradeLevels.TryGetValue(raw, out LevelUpgrade u))
-						u = new LevelUpgrade { Id = m_NextId++, UpgradeIdAndType = raw };
-					int cost = c_ResearchCost * (u.UpgradeLevel + 1);
+					var id = new LevelUpgradeId((EUpgradeType)r.Byte(), r.Int());
+					long limit = method == Rpc.LevelUpgradeCancel ? 0 : r.Long();
+					bool known = me.UpgradeLevels.TryGetValue(id.RawId, out LevelUpgrade u);
 					if (method == Rpc.LevelUpgrade)
 					{
-						if (u.ResearchStartStep > 0 || m_UpgradeLevels.Values.Any(o => o.ResearchStartStep > 0))
+						// BaseExtensions.GetUnitNextResearchableLevel: the next level, or for a first research the research building's level.
+						Building lab = ResearchBuilding(home, id);
+						if (id.UpgradeType == EUpgradeType.UnitLevel && lab == null)
+							return Result(w, c_BuildingMissing);
+						short level = known ? (short)(u.UpgradeLevel + 1) : lab != null ? lab.UpgradeLevel : (short)1;
+						MDCollection<EResourceType, MDResourceAmount> costs = ResearchCosts(id, level, out int seconds);
+						if (costs == null || (lab != null && lab.UpgradeLevel < level))
 							return Result(w, c_InvalidArguments);
-						if (!Pay("Progress", cost))
+						if (me.UpgradeLevels.Values.Any(o => o.ResearchStartStep > 0))
+							return Result(w, c_ResearchWorkersBusy);
+						if (!Pay(me, costs, level, limit))
 							return Result(w, c_NotEnoughResources);
+						if (!known)
+							me.UpgradeLevels[id.RawId] = u = new LevelUpgrade { Id = m_NextId++, UpgradeIdAndType = id.RawId };
+						u.UpgradeLevel = (short)(level - 1);
 						u.ResearchStartStep = step;
 						u.SparklingNew = false;
 					}
-					else if (u.ResearchStartStep <= 0)
+					else if (!known || u.ResearchStartStep <= 0)
 						return Result(w, c_InvalidArguments);
 					else if (method == Rpc.LevelUpgradeCancel)
 					{
-						Pay("Progress", -cost);
+						// BaseExtensions.LevelUpgradeCancel refunds the level's costs and drops a first research.
+						Refund(me, ResearchCosts(id, u.UpgradeLevel + 1, out int seconds));
 						u.ResearchStartStep = -1;
+						if (u.UpgradeLevel == 0)
+						{
+							me.UpgradeLevels.Remove(id.RawId);
+							Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, p => { p.Write(c_RemoveUpgradeLevels); p.Write(id.RawId); }));
+							return Result(w, c_Success);
+						}
 					}
 					else
 					{
-						if (!PayPremium(Minutes(c_ResearchSeconds * (u.UpgradeLevel + 1) - (int)(step - u.ResearchStartStep) * c_StepMs / 1000)))
+						ResearchCosts(id, u.UpgradeLevel + 1, out int seconds);
+						if (!PayPremium(me, MDTimeExchange.GetResearchPremiumExchange(SecondsLeft(u.ResearchStartStep, seconds)), limit))
 							return Result(w, c_NotEnoughResources);
 						FinishResearch(u);
-						PushUser();
+						PushUser(me);
 					}
-					m_UpgradeLevels[raw] = u;
-					Push(PlayerResources("Progress"), PlayerRecord(p => UpgradeRecord(p, u)));
+					Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, p => UpgradeRecord(p, u)));
 					return Result(w, c_Success);
 				}
 				case Rpc.UpgradeLevelRemoveSparklingNew:
 				{
 					int raw = (r.Byte() << 16) | (r.Int() & 0xFFFF);
-					if (!m_UpgradeLevels.TryGetValue(raw, out LevelUpgrade u))
+					if (!me.UpgradeLevels.TryGetValue(raw, out LevelUpgrade u))
 						return Result(w, c_InvalidArguments);
 					u.SparklingNew = false;
-					Push(PlayerRecord(p => UpgradeRecord(p, u)));
+					Push(me, PlayerRecord(me, p => UpgradeRecord(p, u)));
 					return Result(w, c_Success);
 				}
 				case Rpc.BaseMove:
-					m_Position = ((uint)r.Int() << 16) | ((uint)r.Int() & 0xFFFF);
-					Push(BaseRecord(bw => bw.F("Position", m_Position)));
+					home.Position = ((uint)r.Int() << 16) | ((uint)r.Int() & 0xFFFF);
+					Push(me, BaseRecord(home, bw => bw.F("Position", home.Position)));
 					return Result(w, c_Success);
 				case Rpc.UseFuelRod:
 				{
 					short slot = r.Short();
-					if (slot < 0 || slot >= m_FuelRods.Length || m_FuelRodActiveSlot >= 0)
+					Building plant = PowerPlant(home);
+					if (plant == null)
+						return Result(w, c_BuildingMissing);
+					// A slot beyond the plant level's FuelRodSlotsMax, an empty one or a second burn is refused.
+					if (slot < 0 || slot >= Math.Min(home.FuelRods.Length, FuelRodSlots(plant)) || home.FuelRods[slot] <= 0 || home.FuelRodActiveSlot >= 0)
 						return Result(w, c_InvalidArguments);
-					m_FuelRodActiveSlot = slot;
-					m_FuelRodStartStep = step;
-					m_FuelRodDouble = r.Bool();
-					Push(BaseRecord(FuelRodFields));
+					var coolant = new MDCollection<EResourceType, MDResourceAmount> { new MDResourceAmount { Id = EResourceType.Coolant, Amount = MD.Base.FuelRodUseCostCoolant } };
+					if (!Pay(me, coolant, plant.UpgradeLevel, 0))
+						return Result(w, c_NotEnoughResources);
+					home.FuelRodActiveSlot = slot;
+					home.FuelRodStartStep = step;
+					home.FuelRodDouble = r.Bool();
+					Push(me, PlayerResources(me, s_Resources), BaseRecord(home, bw => FuelRodFields(bw, home)));
 					return Result(w, c_Success);
 				}
 				case Rpc.UseFuelRodCancel: case Rpc.UseFuelRodFinish:
-					if (m_FuelRodActiveSlot < 0)
+					if (home.FuelRodActiveSlot < 0)
 						return Result(w, c_InvalidArguments);
 					if (method == Rpc.UseFuelRodFinish)
 					{
-						if (!PayPremium(Minutes(c_FuelRodSeconds - (int)(step - m_FuelRodStartStep) * c_StepMs / 1000)))
+						// UseFuelRodMenuWindow.GetSpeedUpCostForRemainingTime: the fuel rod burn rate of the plant's level.
+						long premium = (long)MD.Exchange.GetCostFromFuelRodBurnExchangeRateForTime(EResourceType.Premium, PowerPlant(home).UpgradeLevel,
+							SecondsLeft(home.FuelRodStartStep, MD.Base.FuelRodUseSeconds));
+						if (!PayPremium(me, premium, r.Long()))
 							return Result(w, c_NotEnoughResources);
-						FinishFuelRod();
-						PushUser();
+						FinishFuelRod(me, home);
+						PushUser(me);
 					}
 					else
-						m_FuelRodActiveSlot = -1;
-					Push(PlayerResources("Progress"), BaseRecord(FuelRodFields));
+					{
+						home.FuelRodActiveSlot = -1;
+						home.FuelRodStartStep = -1;
+					}
+					Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, FuelRodPlayerFields(me)), BaseRecord(home, bw => FuelRodFields(bw, home)));
 					return Result(w, c_Success);
-				case Rpc.BuyBuildingResourceCapacityItem: case Rpc.BuyItemAdditionalBuilderUnlock:
+				case Rpc.BuyBuildingResourceCapacityItem:
 				{
-					byte item = (byte)r.Int();
-					if (!PayPremium(c_ItemPrice))
+					MDResourceBuildingStorageItem item = MD.Commerce.ResourceBuildingStorageItems.GetById(r.Int());
+					if (item == null)
+						return Result(w, c_InvalidArguments);
+					if (!PayPremium(me, item.Price, item.Price))
 						return Result(w, c_NotEnoughResources);
-					if (method == Rpc.BuyBuildingResourceCapacityItem)
-						m_CapacityUnlock = item;
-					else
-						m_BuilderUnlock = item;
-					PushPlayer(UnlockFields);
-					PushUser();
+					me.CapacityUnlock = (byte)item.Id;
+					PushPlayer(me, x => UnlockFields(x, me));
+					PushUser(me);
+					return Result(w, c_Success);
+				}
+				case Rpc.BuyItemAdditionalBuilderUnlock:
+				{
+					// ConstructionCraneShopWindow: a pack above the one held, priced at the difference.
+					MDItemAdditionalBuilder item = MD.Commerce.ItemAdditionalBuilder.GetById(r.Int()), held = MD.Commerce.ItemAdditionalBuilder.GetById(me.BuilderUnlock);
+					if (item == null || item.Id <= me.BuilderUnlock)
+						return Result(w, c_InvalidArguments);
+					long price = item.Price - (held == null ? 0 : held.Price);
+					if (!PayPremium(me, price, price))
+						return Result(w, c_NotEnoughResources);
+					me.BuilderUnlock = (byte)item.Id;
+					UpdateResources(me);
+					PushPlayer(me, x => { UnlockFields(x, me); x.F("ParallelBuildCountMax", me.ParallelBuildCountMax); });
+					PushUser(me);
 					return Result(w, c_Success);
 				}
 				case Rpc.AllianceCreate:
 				{
 					string name = r.Str(), description = r.Str();
-					if (m_AllianceId != 0)
+					if (me.AllianceId != 0)
 						return Result(w, c_PlayerAlreadyInAlliance);
 					if (string.IsNullOrWhiteSpace(name))
 						return Result(w, c_InvalidName);
-					m_AllianceId = m_NextId++;
-					m_AllianceName = name;
-					m_AllianceDescription = description;
-					m_AllianceJoinStep = step;
-					var c = new Channel { Id = m_NextId++, Name = name, OwnerId = PlayerId, Type = 3, Participants = { PlayerId } };
+					var a = new Alliance { Id = m_NextId++, Name = name, Description = description, Members = { { me.Id, c_AllianceLeader } } };
+					m_Alliances[a.Id] = a;
+					me.AllianceId = a.Id;
+					me.AllianceJoinStep = step;
+					var c = new Channel { Id = m_NextId++, Name = name, OwnerId = me.Id, Type = 3, Participants = { me.Id } };
 					m_Channels[c.Id] = c;
-					Push(AllianceRecord(AllianceFields), PlayerRecord(PlayerAllianceFields));
-					Broadcast(c_NewChannel, x => ChannelData(x, c));
+					a.ChannelId = c.Id;
+					Push(me, AllianceRecord(a, x => AllianceFields(x, a)), PlayerRecord(me, x => PlayerAllianceFields(x, me)));
+					Broadcast(c.Participants, c_NewChannel, x => ChannelData(x, c));
 					return Result(w, c_Success);
 				}
 				case Rpc.AllianceLeave:
 				{
-					if (m_AllianceId == 0)
+					if (me.AllianceId == 0)
 						return Result(w, c_NotInAlliance);
-					long id = m_AllianceId;
-					m_AllianceId = 0;
-					m_AllianceName = null;
-					Push(x => { x.Write(c_RemoveAlliances); x.Write(id); }, PlayerRecord(PlayerAllianceFields));
-					foreach (Channel c in m_Channels.Values.Where(c => c.Type == 3).ToList())
+					long id = me.AllianceId;
+					Alliance a = m_Alliances[id];
+					a.Members.Remove(me.Id);
+					if (a.Members.Count == 0)
+						m_Alliances.Remove(id);
+					me.AllianceId = 0;
+					Push(me, x => { x.Write(c_RemoveAlliances); x.Write(id); }, PlayerRecord(me, x => PlayerAllianceFields(x, me)));
+					foreach (Channel c in m_Channels.Values.Where(c => c.Type == 3 && c.Participants.Contains(me.Id)).ToList())
 					{
-						m_Channels.Remove(c.Id);
-						Broadcast(c_LeftChannel, x => x.Write(c.Id));
+						c.Participants.Remove(me.Id);
+						if (c.Participants.Count == 0)
+							m_Channels.Remove(c.Id);
+						Broadcast(new[] { me.Id }, c_LeftChannel, x => x.Write(c.Id));
 					}
 					return Result(w, c_Success);
 				}
 				case Rpc.AllianceSetName: case Rpc.AllianceSetDescription: case Rpc.AllianceSetJoinMinLevel:
-					if (m_AllianceId == 0)
+				{
+					if (me.AllianceId == 0)
 						return Result(w, c_NotInAlliance);
+					Alliance a = m_Alliances[me.AllianceId];
 					if (method == Rpc.AllianceSetJoinMinLevel)
-						m_AllianceJoinMinLevel = r.Short();
+						a.JoinMinLevel = r.Short();
 					else if (method == Rpc.AllianceSetDescription)
-						m_AllianceDescription = r.Str();
+						a.Description = r.Str();
 					else
 					{
 						string name = r.Str();
 						if (string.IsNullOrWhiteSpace(name))
 							return Result(w, c_InvalidName);
-						m_AllianceName = name;
+						a.Name = name;
 					}
-					Push(AllianceRecord(AllianceFields), PlayerRecord(PlayerAllianceFields));
+					Push(me, AllianceRecord(a, x => AllianceFields(x, a)), PlayerRecord(me, x => PlayerAllianceFields(x, me)));
 					return Result(w, c_Success);
+				}
 				case Rpc.StartCombat:
 					// No combat setup is made here: the attack cannot start.
 					w.Write((byte)1); w.Write(c_Fail); w.Bytes(null); w.Str(""); w.Str("");
@@ -578,28 +785,34 @@ namespace GameServer
 		/// <summary>What a call pushes after its reply: the world, the user and GameConnected after login.</summary>
 		void AfterReply(Session s, Rpc method)
 		{
+			Player me = s.Player;
 			if (method == Rpc.SetAuthToken && s.LoggedIn)
 			{
 				var w = new W();
 				w.F("Complete", true);
 				w.T("Time"); w.F("Interval", c_StepMs); w.F("ZeroStepTime", m_ZeroStepTime); w.End();
 				w.T("ServerInfo"); ServerInfoFields(w); w.End();
-				w.T("Players"); w.Write(PlayerId); PlayerFields(w); w.End();
+				if (me != null)
+				{
+					w.T("Players"); w.Write(me.Id); PlayerFields(w, me); w.End();
+				}
 				w.End();
 				s.Event(c_GameStateUpdate, ByteArg(w.ToArray()));
-				s.Event(c_UserUpdate, ByteArg(UserRecord()));
-				s.Event(c_GameConnected, BitConverter.GetBytes(PlayerId));
+				if (me != null)
+					s.Event(c_UserUpdate, ByteArg(UserRecord(me)));
+				// 0: the account has no player yet, the client creates one.
+				s.Event(c_GameConnected, BitConverter.GetBytes(me == null ? 0L : me.Id));
 			}
-			else if (method == Rpc.CreatePlayer)
-				s.Event(c_GameConnected, BitConverter.GetBytes(PlayerId));
-			else if (method == Rpc.ClientReady)
+			else if (method == Rpc.CreatePlayer && me != null)
+				s.Event(c_GameConnected, BitConverter.GetBytes(me.Id));
+			else if (method == Rpc.ClientReady && me != null)
 			{
 				var w = new W();
-				var channels = m_Channels.Values.Where(c => c.Participants.Contains(PlayerId)).ToList();
+				var channels = m_Channels.Values.Where(c => c.Participants.Contains(me.Id)).ToList();
 				w.ArrayHead(channels.Count);
 				channels.ForEach(c => ChannelData(w, c));
-				w.ArrayHead(m_Relations.Count);
-				foreach (KeyValuePair<long, byte> pair in m_Relations)
+				w.ArrayHead(me.Relations.Count);
+				foreach (KeyValuePair<long, byte> pair in me.Relations)
 					RelationData(w, pair.Key, pair.Value);
 				s.Event(c_StartSession, w.ToArray());
 			}
@@ -611,42 +824,27 @@ namespace GameServer
 			return true;
 		}
 
-		Building ById(long id)
+		Building ById(Base home, long id)
 		{
-			return m_Buildings.Values.FirstOrDefault(b => b.Id == id);
+			return home.Buildings.Values.FirstOrDefault(b => b.Id == id);
 		}
 
-		int BuildSeconds(Building b)
+		/// <summary>Seconds left of a job started at a step (the client's remaining time).</summary>
+		long SecondsLeft(long startStep, int seconds)
 		{
-			return b.Rule.Seconds * (b.IsConstructionRunning ? b.UpgradeLevel : b.UpgradeLevel + 1);
+			return Math.Max(0, seconds - (Step - startStep) * c_StepMs / 1000);
 		}
 
-		static int Minutes(int seconds)
+		/// <summary>Premium for a finish: never more than the limit the client sent.</summary>
+		bool PayPremium(Player me, long amount, long limit)
 		{
-			return Math.Max(0, (seconds + 59) / 60);
-		}
-
-		bool Pay(string resource, double amount)
-		{
-			Res res = m_Resources[resource];
-			long step = Step;
-			double value = res.Value(step);
-			if (value < amount)
+			if (amount > limit || me.Premium < amount)
 				return false;
-			res.Amount = value - amount;
-			res.Step = step;
+			me.Premium -= amount;
 			return true;
 		}
 
-		bool PayPremium(long amount)
-		{
-			if (m_Premium < amount)
-				return false;
-			m_Premium -= amount;
-			return true;
-		}
-
-		void FinishBuilding(Building b)
+		void FinishBuilding(Player me, Building b)
 		{
 			if (b.IsConstructionRunning)
 				b.IsNewCreatedNotification = true;
@@ -656,15 +854,21 @@ namespace GameServer
 			b.BuildStartStep = -1;
 			b.SparklingNew = true;
 			b.ResourceStep = Step;
+			UpdateResources(me);
 		}
 
-		void FinishFuelRod()
+		/// <summary>The burned rod's power goes to Progress (twice with a double charge) and to the tech power; the slot is empty.</summary>
+		void FinishFuelRod(Player me, Base home)
 		{
-			Res progress = m_Resources["Progress"];
-			long step = Step;
-			progress.Amount = progress.Value(step) + m_FuelRods[m_FuelRodActiveSlot] * (m_FuelRodDouble ? 2 : 1);
+			Res progress = me.Resources["Progress"];
+			long step = Step, power = home.FuelRods[home.FuelRodActiveSlot] * (home.FuelRodDouble ? 2 : 1);
+			progress.Amount = progress.Value(step) + power;
 			progress.Step = step;
-			m_FuelRodActiveSlot = -1;
+			me.TechPower += power;
+			me.BurnedFuelRods++;
+			home.FuelRods[home.FuelRodActiveSlot] = 0;
+			home.FuelRodActiveSlot = -1;
+			home.FuelRodStartStep = -1;
 		}
 
 		void FinishResearch(LevelUpgrade u)
@@ -674,31 +878,186 @@ namespace GameServer
 			u.SparklingNew = true;
 		}
 
-		/// <summary>Game clock: finishes constructions and research whose time is up.</summary>
+		/// <summary>Game clock: finishes constructions, research and fuel rod burns whose time is up.</summary>
 		public void Tick()
 		{
 			lock (m_Lock)
 			{
 				long step = Step;
-				var done = m_Buildings.Values.Where(b => b.BuildStartStep > 0 && (step - b.BuildStartStep) * c_StepMs >= BuildSeconds(b) * 1000L).ToList();
-				var researched = m_UpgradeLevels.Values.Where(u => u.ResearchStartStep > 0 && (step - u.ResearchStartStep) * c_StepMs >= c_ResearchSeconds * (u.UpgradeLevel + 1) * 1000L).ToList();
-				done.ForEach(FinishBuilding);
-				researched.ForEach(FinishResearch);
-				if (done.Count > 0)
-					Push(BaseRecord(bw => done.ForEach(b => BuildingRecord(bw, b))));
-				if (researched.Count > 0)
-					Push(PlayerRecord(p => researched.ForEach(u => UpgradeRecord(p, u))));
-				if (m_FuelRodActiveSlot >= 0 && (step - m_FuelRodStartStep) * c_StepMs >= c_FuelRodSeconds * 1000L)
+				foreach (Player me in m_Players.Values)
 				{
-					FinishFuelRod();
-					Push(PlayerResources("Progress"), BaseRecord(FuelRodFields));
+					Base home = m_Bases[me.MainBase];
+					var done = home.Buildings.Values.Where(b => { JobCosts(b, out int seconds); return b.BuildStartStep > 0 && SecondsLeft(b.BuildStartStep, seconds) == 0; }).ToList();
+					var researched = me.UpgradeLevels.Values.Where(u => { ResearchCosts(new LevelUpgradeId(u.UpgradeIdAndType), u.UpgradeLevel + 1, out int seconds); return u.ResearchStartStep > 0 && SecondsLeft(u.ResearchStartStep, seconds) == 0; }).ToList();
+					done.ForEach(b => FinishBuilding(me, b));
+					researched.ForEach(FinishResearch);
+					if (done.Count > 0)
+						Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, p => p.F("ParallelBuildCountMax", me.ParallelBuildCountMax)), BaseRecord(home, bw => done.ForEach(b => BuildingRecord(bw, b))));
+					if (researched.Count > 0)
+						Push(me, PlayerRecord(me, p => researched.ForEach(u => UpgradeRecord(p, u))));
+					if (home.FuelRodActiveSlot >= 0 && SecondsLeft(home.FuelRodStartStep, MD.Base.FuelRodUseSeconds) == 0)
+					{
+						FinishFuelRod(me, home);
+						Push(me, PlayerResources(me, s_Resources), PlayerRecord(me, FuelRodPlayerFields(me)), BaseRecord(home, bw => FuelRodFields(bw, home)));
+					}
 				}
 			}
 		}
 		#endregion
 
+		#region Master data rules (GameStaticData on Binary/MasterData.bin, read as the client reads it)
+		/// <summary>The client's master data, through its own loader.</summary>
+		static MDMain LoadMasterData()
+		{
+			for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
+			{
+				string file = Path.Combine(dir, "data", "Binary", "MasterData.bin");
+				if (File.Exists(file))
+					using (var reader = new BinaryReader(File.OpenRead(file)))
+						return MDLoader.Load(reader);
+			}
+			throw new FileNotFoundException("data/Binary/MasterData.bin not found above " + AppContext.BaseDirectory);
+		}
+
+		Res Resource(Player me, EResourceType type)
+		{
+			return s_ResourceTypes.TryGetValue(type, out string name) ? me.Resources[name] : null;
+		}
+
+		/// <summary>
+		/// Takes costs as PlayerExtensions.RemoveResources does: what a resource lacks is paid in premium at the
+		/// exchange rate of the level (premium costs directly); nothing is taken when that premium is past the
+		/// limit the client sent or the premium held.
+		/// </summary>
+		bool Pay(Player me, MDCollection<EResourceType, MDResourceAmount> costs, int level, long limit)
+		{
+			long step = Step, premium = 0;
+			foreach (MDResourceAmount cost in costs)
+			{
+				Res res = Resource(me, cost.Id);
+				if (cost.Id == EResourceType.Premium)
+					premium += (long)Math.Ceiling(cost.Amount);
+				else if (res != null && res.Value(step) < cost.Amount)
+					premium += MD.Exchange.GetPremiumCostForResource(cost.Id, cost.Amount - res.Value(step), level);
+			}
+			if (!PayPremium(me, premium, limit))
+				return false;
+			foreach (MDResourceAmount cost in costs.Where(c => c.Amount > 0))
+				if (Resource(me, cost.Id) is Res res)
+				{
+					res.Amount = Math.Max(0, res.Value(step) - cost.Amount);
+					res.Step = step;
+				}
+			return true;
+		}
+
+		/// <summary>Gives costs back, past the storage (PlayerExtensions.AddResources with overflow).</summary>
+		void Refund(Player me, MDCollection<EResourceType, MDResourceAmount> costs)
+		{
+			long step = Step;
+			foreach (MDResourceAmount cost in costs)
+				if (Resource(me, cost.Id) is Res res)
+				{
+					res.Amount = res.Value(step) + cost.Amount;
+					res.Step = step;
+				}
+		}
+
+		/// <summary>
+		/// Costs and seconds of a building's running job, as BaseExtensions.GetBuildingConstructionCosts reads
+		/// them: the complete build at its level while it is built, else the next level's upgrade.
+		/// </summary>
+		MDCollection<EResourceType, MDResourceAmount> JobCosts(Building b, out int seconds)
+		{
+			MDBuilding md = MD.Buildings.GetById(b.MDBuildingId);
+			if (b.IsConstructionRunning)
+				return md.GetCompleteBuildResourceRequirements(b.UpgradeLevel, out seconds);
+			MDBuildingLevelData next = md.LevelInformation.GetById(b.UpgradeLevel + 1);
+			seconds = next == null ? 0 : next.UpgradeTimeSeconds;
+			return next == null ? new MDCollection<EResourceType, MDResourceAmount>() : next.UpgradeResourceRequirements;
+		}
+
+		/// <summary>Research costs and seconds of a unit's or tactical weapon's level (BaseExtensions.Get...LevelUpCosts); null when it has none.</summary>
+		MDCollection<EResourceType, MDResourceAmount> ResearchCosts(LevelUpgradeId id, int level, out int seconds)
+		{
+			seconds = 0;
+			if (id.UpgradeType == EUpgradeType.UnitLevel && MD.Units.GetByKey((EUnitType)id.MDBId)?.LevelInformation.GetById(level) is MDUnitLevelData unit)
+			{
+				seconds = unit.ResearchTimeSeconds;
+				return unit.ResearchResourceRequirements;
+			}
+			if (id.UpgradeType == EUpgradeType.TacticalWeapon && MD.TacticalWeapons.GetByKey((ETacticalWeapon)id.MDBId)?.LevelInformation.GetById(level) is MDTacticalWeaponLevelData weapon)
+			{
+				seconds = weapon.ResearchTimeSeconds;
+				return weapon.ResearchResourceRequirements;
+			}
+			return null;
+		}
+
+		/// <summary>The finished research building a unit's research needs (offense or defense research), null for others.</summary>
+		Building ResearchBuilding(Base home, LevelUpgradeId id)
+		{
+			MDUnit unit = id.UpgradeType == EUpgradeType.UnitLevel ? MD.Units.GetByKey((EUnitType)id.MDBId) : null;
+			return unit == null ? null : home.Buildings.Values.FirstOrDefault(b => !b.IsConstructionRunning &&
+				(unit.Side == ECombatSide.Offense ? MD.Buildings.GetById(b.MDBuildingId).IsOffenseResearch() : MD.Buildings.GetById(b.MDBuildingId).IsDefenseResearch()));
+		}
+
+		Building PowerPlant(Base home)
+		{
+			return home.Buildings.Values.FirstOrDefault(b => !b.IsConstructionRunning && MD.Buildings.GetById(b.MDBuildingId).IsNuclearPowerPlant());
+		}
+
+		/// <summary>The plant level's FuelRodSlotsMax (UseFuelRodMenuWindow, BaseExtensions.GetAmountFuelRodSlots).</summary>
+		int FuelRodSlots(Building plant)
+		{
+			MDAspect slots = MD.Buildings.GetById(plant.MDBuildingId).LevelInformation.GetById(plant.UpgradeLevel)?.Aspects.GetByKey(EAspectType.FuelRodSlotsMax);
+			return slots == null ? 0 : (int)slots.Value;
+		}
+
+		/// <summary>A resource building's production per step and storage at its level (MDBuilding.GetResourceProduction).</summary>
+		EResourceType Production(Building b, out double perStep, out double storage)
+		{
+			MDBuilding md = MD.Buildings.GetById(b.MDBuildingId);
+			double perHour = 0, hours = 0;
+			EResourceType type = md == null ? EResourceType.None : md.GetResourceProduction(b.UpgradeLevel, out perHour, out hours);
+			perStep = perHour * c_StepMs / 3600000.0;
+			storage = perHour * hours;
+			return type;
+		}
+
+		/// <summary>
+		/// The player's storage and passive production from the main base's aspects (summed over its finished
+		/// buildings as BaseExtensions.ComputeAspects does), and the construction cranes: the HQ's plus the pack held.
+		/// </summary>
+		void UpdateResources(Player me)
+		{
+			var calc = new ValueCalculator((EAspectType[])Enum.GetValues(typeof(EAspectType)));
+			foreach (Building b in m_Bases[me.MainBase].Buildings.Values.Where(b => !b.IsConstructionRunning))
+			{
+				MDBuilding md = MD.Buildings.GetById(b.MDBuildingId);
+				calc.AddAspect(md.Aspects);
+				if (md.LevelInformation.GetById(b.UpgradeLevel) is MDBuildingLevelData level)
+					calc.AddAspect(level.Aspects);
+			}
+			var aspects = new Dictionary<EAspectType, double>();
+			calc.ComputeAdd(aspects);
+			Func<string, double> aspect = name => aspects.TryGetValue((EAspectType)Enum.Parse(typeof(EAspectType), name), out double v) ? v : 0;
+			long step = Step;
+			foreach (KeyValuePair<string, Res> pair in me.Resources)
+			{
+				pair.Value.Amount = pair.Value.Value(step);
+				pair.Value.Step = step;
+				pair.Value.Storage = aspect(pair.Key + "Storage");
+				pair.Value.Delta = aspect(pair.Key + "ProductionPerHour") * c_StepMs / 3600000.0;
+			}
+			MDItemAdditionalBuilder pack = MD.Commerce.ItemAdditionalBuilder.GetById(me.BuilderUnlock);
+			me.ParallelBuildCountMax = (byte)(aspect("ParallelBuildCount") + (pack == null ? 0 : pack.Amount));
+		}
+		#endregion
+
 		#region State records (GameState.Shadow / GameStateUser.Shadow formats)
-		void Push(params Action<W>[] records)
+		/// <summary>Pushes state records to the sessions of a player.</summary>
+		void Push(Player to, params Action<W>[] records)
 		{
 			var w = new W();
 			foreach (Action<W> record in records)
@@ -708,21 +1067,21 @@ namespace GameServer
 			}
 			byte[] data = ByteArg(w.ToArray());
 			foreach (Session s in m_Server.Sessions)
-				if (s.LoggedIn)
+				if (s.LoggedIn && s.Player == to)
 					s.Event(c_GameStateUpdate, data);
 		}
 
-		void PushUser()
+		void PushUser(Player to)
 		{
-			byte[] data = ByteArg(UserRecord());
+			byte[] data = ByteArg(UserRecord(to));
 			foreach (Session s in m_Server.Sessions)
-				if (s.LoggedIn)
+				if (s.LoggedIn && s.Player == to)
 					s.Event(c_UserUpdate, data);
 		}
 
-		void PushPlayer(Action<W> fields)
+		void PushPlayer(Player me, Action<W> fields)
 		{
-			Push(PlayerRecord(fields));
+			Push(me, PlayerRecord(me, fields));
 		}
 
 		static byte[] ByteArg(byte[] data)
@@ -732,59 +1091,63 @@ namespace GameServer
 			return w.ToArray();
 		}
 
-		static Action<W> PlayerRecord(Action<W> fields)
+		static Action<W> PlayerRecord(Player me, Action<W> fields)
 		{
-			return w => { w.T("Players"); w.Write(PlayerId); fields(w); w.End(); };
+			return w => { w.T("Players"); w.Write(me.Id); fields(w); w.End(); };
 		}
 
-		Action<W> AllianceRecord(Action<W> fields)
+		static Action<W> AllianceRecord(Alliance a, Action<W> fields)
 		{
-			return w => { w.T("Alliances"); w.Write(m_AllianceId); fields(w); w.End(); };
+			return w => { w.T("Alliances"); w.Write(a.Id); fields(w); w.End(); };
 		}
 
-		void PlayerAllianceFields(W w)
+		void PlayerAllianceFields(W w, Player me)
 		{
-			w.F("AllianceId", m_AllianceId);
-			w.F("AllianceName", m_AllianceName);
-			w.F("AllianceRank", m_AllianceId == 0 ? 0 : 1);
+			w.F("AllianceId", me.AllianceId);
+			w.F("AllianceName", me.AllianceId == 0 ? null : m_Alliances[me.AllianceId].Name);
+			w.F("AllianceRank", me.AllianceId == 0 ? 0 : 1);
 		}
 
-		void AllianceFields(W w)
+		void AllianceFields(W w, Alliance a)
 		{
-			w.F("Id", m_AllianceId);
-			w.F("Name", m_AllianceName);
+			w.F("Id", a.Id);
+			w.F("Name", a.Name);
 			w.F("Rank", 1);
-			w.F("Description", m_AllianceDescription);
-			w.F("JoinMinLevel", m_AllianceJoinMinLevel);
-			w.T("Members"); w.Write(PlayerId);
-			w.F("PlayerId", PlayerId);
-			w.F("PlayerLevel", HqLevel);
-			w.F("Role", c_AllianceLeader);
-			w.F("Rank", 1);
-			w.F("JoinStep", m_AllianceJoinStep);
-			w.F("Online", true);
-			w.F("LastSeen", DateTime.UtcNow);
-			w.F("PlayerName", m_Name);
-			w.End();
+			w.F("Description", a.Description);
+			w.F("JoinMinLevel", a.JoinMinLevel);
+			foreach (KeyValuePair<long, byte> member in a.Members)
+			{
+				Player p = m_Players[member.Key];
+				w.T("Members"); w.Write(p.Id);
+				w.F("PlayerId", p.Id);
+				w.F("PlayerLevel", HqLevel(m_Bases[p.MainBase]));
+				w.F("Role", member.Value);
+				w.F("Rank", 1);
+				w.F("JoinStep", p.AllianceJoinStep);
+				w.F("Online", m_Server.Sessions.Any(s => s.LoggedIn && s.Player == p));
+				w.F("LastSeen", DateTime.UtcNow);
+				w.F("PlayerName", p.Name);
+				w.End();
+			}
 		}
 
-		static Action<W> BaseRecord(Action<W> fields)
+		static Action<W> BaseRecord(Base home, Action<W> fields)
 		{
-			return w => { w.T("Bases"); w.Write(BaseId); fields(w); w.End(); };
+			return w => { w.T("Bases"); w.Write(home.Id); fields(w); w.End(); };
 		}
 
-		Action<W> PlayerResources(params string[] names)
+		static Action<W> PlayerResources(Player me, params string[] names)
 		{
-			return PlayerRecord(w =>
+			return PlayerRecord(me, w =>
 			{
 				foreach (string name in names)
-					ResourceFields(w, name);
+					ResourceFields(w, me, name);
 			});
 		}
 
-		void ResourceFields(W w, string name)
+		static void ResourceFields(W w, Player me, string name)
 		{
-			Res res = m_Resources[name];
+			Res res = me.Resources[name];
 			w.F(name + "ResourceAmount", res.Amount);
 			w.F(name + "ResourceStep", res.Step);
 			w.F(name + "ResourceStorage", res.Storage);
@@ -793,26 +1156,27 @@ namespace GameServer
 				w.F(name + "ResourceMaxStorage", res.Storage);
 		}
 
-		void PlayerFields(W w)
+		void PlayerFields(W w, Player me)
 		{
-			w.F("AccountId", AccountId);
-			w.F("PlayerId", PlayerId);
+			w.F("AccountId", me.AccountId);
+			w.F("PlayerId", me.Id);
 			w.F("CreationDate", m_ZeroStepTime.ToBinary());
-			w.F("Name", m_Name);
+			w.F("Name", me.Name);
 			w.F("Anonymous", true);
-			w.F("MainBase", BaseId);
+			w.F("MainBase", me.MainBase);
 			w.F("FTUEProgress", c_FTUEComplete);
-			w.F("IsNewCreatedNotification", m_IsNewCreatedNotification);
-			w.F("ParallelBuildCountMax", (byte)2);
+			w.F("IsNewCreatedNotification", me.IsNewCreatedNotification);
+			w.F("ParallelBuildCountMax", me.ParallelBuildCountMax);
 			w.F("ScanItemCampsNormalAmountLeft", (byte)3);
-			UnlockFields(w);
-			PlayerAllianceFields(w);
+			FuelRodPlayerFields(me)(w);
+			UnlockFields(w, me);
+			PlayerAllianceFields(w, me);
 			foreach (string name in s_Resources)
-				ResourceFields(w, name);
-			foreach (LevelUpgrade u in m_UpgradeLevels.Values)
+				ResourceFields(w, me, name);
+			foreach (LevelUpgrade u in me.UpgradeLevels.Values)
 				UpgradeRecord(w, u);
 			w.T("ClientConfig");
-			foreach (KeyValuePair<string, string> pair in m_Config)
+			foreach (KeyValuePair<string, string> pair in me.Config)
 				ConfigField(w, pair.Key, pair.Value);
 			w.End();
 		}
@@ -846,12 +1210,12 @@ namespace GameServer
 			w.End();
 		}
 
-		void BaseFields(W w)
+		void BaseFields(W w, Base home)
 		{
-			w.F("Id", BaseId);
-			w.F("PlayerId", PlayerId);
-			w.F("PlayerHqLevel", (byte)HqLevel);
-			w.F("Position", m_Position);
+			w.F("Id", home.Id);
+			w.F("PlayerId", home.PlayerId);
+			w.F("PlayerHqLevel", (byte)HqLevel(home));
+			w.F("Position", home.Position);
 			w.F("Seed", 12345);
 			w.F("Health", 1f);
 			w.F("TerrainLevel", (byte)1);
@@ -860,29 +1224,34 @@ namespace GameServer
 			terrain[400] = terrain[401] = 20;
 			w.T("TerrainRawData"); w.Write(terrain.Length); w.Write(terrain);
 			w.F("ProtectionEndStep", -1L);
-			FuelRodFields(w);
-			foreach (Building b in m_Buildings.Values)
+			FuelRodFields(w, home);
+			foreach (Building b in home.Buildings.Values)
 				BuildingRecord(w, b);
 		}
 
-		void FuelRodFields(W w)
+		static void FuelRodFields(W w, Base home)
 		{
-			for (int i = 0; i < m_FuelRods.Length; i++)
-				w.F("FuelRodSlot" + i, m_FuelRods[i]);
-			w.F("FuelRodActiveSlot", m_FuelRodActiveSlot);
-			w.F("FuelRodUseDoubleCharge", m_FuelRodDouble);
-			w.F("FuelRodActiveSlotStartStep", m_FuelRodStartStep);
+			for (int i = 0; i < home.FuelRods.Length; i++)
+				w.F("FuelRodSlot" + i, home.FuelRods[i]);
+			w.F("FuelRodActiveSlot", home.FuelRodActiveSlot);
+			w.F("FuelRodUseDoubleCharge", home.FuelRodDouble);
+			w.F("FuelRodActiveSlotStartStep", home.FuelRodStartStep);
 		}
 
-		void UnlockFields(W w)
+		static Action<W> FuelRodPlayerFields(Player me)
 		{
-			w.F("ResourceBuildingCapacityUnlock", m_CapacityUnlock);
-			w.F("ItemAdditionalBuilderUnlock", m_BuilderUnlock);
+			return w => { w.F("TechPower", me.TechPower); w.F("BurnedFuelRods", me.BurnedFuelRods); };
 		}
 
-		static void BuildingRecord(W w, Building b)
+		static void UnlockFields(W w, Player me)
 		{
-			Rule rule = b.Rule;
+			w.F("ResourceBuildingCapacityUnlock", me.CapacityUnlock);
+			w.F("ItemAdditionalBuilderUnlock", me.BuilderUnlock);
+		}
+
+		void BuildingRecord(W w, Building b)
+		{
+			Production(b, out double perStep, out double storage);
 			w.T("Buildings"); w.Write(b.Coord);
 			w.F("Id", b.Id);
 			w.F("Coord", b.Coord);
@@ -892,8 +1261,8 @@ namespace GameServer
 			w.F("BuildStartStep", b.BuildStartStep);
 			w.F("ResourceAmount", b.ResourceAmount);
 			w.F("ResourceStep", b.ResourceStep);
-			w.F("ResourceStorage", rule.Storage);
-			w.F("ResourceDelta", b.IsConstructionRunning ? 0 : rule.PerStep);
+			w.F("ResourceStorage", storage);
+			w.F("ResourceDelta", b.IsConstructionRunning ? 0 : perStep);
 			w.F("SparklingNew", b.SparklingNew);
 			w.F("IsConstructionRunning", b.IsConstructionRunning);
 			w.F("IsNewCreatedNotification", b.IsNewCreatedNotification);
@@ -914,9 +1283,9 @@ namespace GameServer
 		void WorldConfigFields(W w)
 		{
 			w.F("GlobalCheatsEnabled", false);
-			w.F("GlobalStarterPackABVariation", (byte)0);
+			w.F("GlobalStarterPackABVariation", c_StarterPackABVariation);
 			w.F("PlayerAttackTerritoryCheckRange", 10);
-			w.F("PlayerBaseFuelRodUseSeconds", 3600);
+			w.F("PlayerBaseFuelRodUseSeconds", MD.Base.FuelRodUseSeconds);
 			w.F("PlayerBaseMoveCoolDownSecondsMax", 3600L);
 			w.F("PlayerBaseMoveCoolDownSecondsMin", 60L);
 			w.F("PlayerBaseMoveCoolDownMinLevel", (short)5);
@@ -926,30 +1295,36 @@ namespace GameServer
 		}
 
 		/// <summary>SimulationShared.Shop.ShopCatalog: count, then per item its fields (UTF-8 7-bit strings).</summary>
+		/// <summary>SimulationShared.Shop.ShopCatalog: count, then per item its fields (UTF-8 7-bit strings).</summary>
 		static byte[] ShopData()
 		{
 			var w = new W();
 			w.Write(s_ShopItems.Length);
 			for (int i = 0; i < s_ShopItems.Length; i++)
 			{
-				w.Write(s_ShopItems[i][0]);
+				ShopOffer offer = s_ShopItems[i];
+				w.Write(offer.Id);
 				w.Write(i);
-				w.Write((byte)0); w.Write((byte)0); w.Write((byte)0); w.Write((byte)0); // no loca tags, icons
-				w.Write(s_ShopItems[i][1]);
+				w.Write((byte)1); w.Write(offer.Id);              // display name tag
+				w.Write((byte)0); w.Write((byte)0); w.Write((byte)0); // no description tag, icons
+				w.Write(offer.NativeShopId);
 				w.Write(false);
-				w.Write(1);
-				w.Write("premium"); w.Write(int.Parse(s_ShopItems[i][2])); w.Write((byte)1); // EGameItemType.Currency
+				w.Write(offer.Grants.Length);
+				foreach (Tuple<EGameItemType, string, int> grant in offer.Grants)
+				{
+					w.Write(grant.Item2); w.Write(grant.Item3); w.Write((byte)grant.Item1);
+				}
 				w.Write((byte)0); // no replace rule
 				w.Write(false);
-				w.Write((byte)1); // EVisibilityGroup.All
+				w.Write((byte)offer.Group);
 			}
 			return w.ToArray();
 		}
 
-		byte[] UserRecord()
+		static byte[] UserRecord(Player me)
 		{
 			var w = new W();
-			w.T("Inventory"); w.F("State", 0); w.F("PremiumCurrency", m_Premium); w.End();
+			w.T("Inventory"); w.F("State", 0); w.F("PremiumCurrency", me.Premium); w.End();
 			w.End();
 			return w.ToArray();
 		}
@@ -978,23 +1353,23 @@ namespace GameServer
 				byte[] shop = ShopData();
 				w.T("ShopData"); w.Write(shop.Length); w.Write(shop);
 			}
-			else if (tag == W.Crc("Players") && r.Long() == PlayerId)
+			else if (tag == W.Crc("Players") && m_Players.TryGetValue(r.Long(), out Player me))
 			{
 				if (asUpdate)
-					w.Write(PlayerId);
-				PlayerFields(w);
+					w.Write(me.Id);
+				PlayerFields(w, me);
 			}
-			else if (tag == W.Crc("Alliances") && m_AllianceId != 0 && r.Long() == m_AllianceId)
+			else if (tag == W.Crc("Alliances") && m_Alliances.TryGetValue(r.Long(), out Alliance a))
 			{
 				if (asUpdate)
-					w.Write(m_AllianceId);
-				AllianceFields(w);
+					w.Write(a.Id);
+				AllianceFields(w, a);
 			}
-			else if (tag == W.Crc("Bases") && r.Long() == BaseId)
+			else if (tag == W.Crc("Bases") && m_Bases.TryGetValue(r.Long(), out Base home))
 			{
 				if (asUpdate)
-					w.Write(BaseId);
-				BaseFields(w);
+					w.Write(home.Id);
+				BaseFields(w, home);
 			}
 			else
 				return null;
@@ -1032,6 +1407,7 @@ namespace GameServer
 		#region Chat (Messenger)
 		bool HandleChat(Session s, Rpc method, R r, W w)
 		{
+			Player me = s.Player;
 			switch (method)
 			{
 				case Rpc.SendMessage:
@@ -1040,7 +1416,7 @@ namespace GameServer
 					string content = r.Str();
 					if (!m_Channels.TryGetValue(id, out Channel c) || string.IsNullOrEmpty(content) || content.Length > 140)
 						return Result(w, c_InvalidArguments);
-					AddMessage(c, PlayerId, content);
+					AddMessage(c, me.Id, content);
 					return Result(w, c_Success);
 				}
 				case Rpc.GetAllChannelMessages:
@@ -1053,7 +1429,7 @@ namespace GameServer
 				}
 				case Rpc.CreateConversationChannel: case Rpc.CreateGroupChannel:
 				{
-					var c = new Channel { Id = m_NextId++, OwnerId = PlayerId, Participants = { PlayerId } };
+					var c = new Channel { Id = m_NextId++, OwnerId = me.Id, Participants = { me.Id } };
 					string text = null;
 					if (method == Rpc.CreateConversationChannel)
 					{
@@ -1064,13 +1440,13 @@ namespace GameServer
 					else
 					{
 						c.Type = 2;
-						c.Participants.AddRange(r.Longs().Where(p => p != PlayerId));
+						c.Participants.AddRange(r.Longs().Where(p => p != me.Id));
 						c.Name = r.Str();
 					}
 					m_Channels[c.Id] = c;
-					Broadcast(c_NewChannel, x => ChannelData(x, c));
+					Broadcast(c.Participants, c_NewChannel, x => ChannelData(x, c));
 					if (!string.IsNullOrEmpty(text))
-						AddMessage(c, PlayerId, text);
+						AddMessage(c, me.Id, text);
 					w.Write((byte)1); w.Write(c_Success); w.Write(c.Id);
 					return true;
 				}
@@ -1080,7 +1456,7 @@ namespace GameServer
 						return Result(w, c_InvalidArguments);
 					var added = r.Longs().Where(p => !c.Participants.Contains(p)).ToList();
 					c.Participants.AddRange(added);
-					Broadcast(c_NewParticipant, x => { x.Write(c.Id); x.ArrayHead(added.Count); added.ForEach(p => ParticipantData(x, c, p)); });
+					Broadcast(c.Participants, c_NewParticipant, x => { x.Write(c.Id); x.ArrayHead(added.Count); added.ForEach(p => ParticipantData(x, c, p)); });
 					return Result(w, c_Success);
 				}
 				case Rpc.LeaveChannel:
@@ -1088,8 +1464,10 @@ namespace GameServer
 					long id = r.Long();
 					if (!m_Channels.TryGetValue(id, out Channel c) || c.Type == 0)
 						return Result(w, c_InvalidArguments);
-					m_Channels.Remove(id);
-					Broadcast(c_LeftChannel, x => x.Write(id));
+					c.Participants.Remove(me.Id);
+					if (c.Participants.Count == 0)
+						m_Channels.Remove(id);
+					Broadcast(new[] { me.Id }, c_LeftChannel, x => x.Write(id));
 					return Result(w, c_Success);
 				}
 				case Rpc.ChangeChannelName:
@@ -1097,7 +1475,7 @@ namespace GameServer
 					if (!m_Channels.TryGetValue(r.Long(), out Channel c))
 						return Result(w, c_InvalidArguments);
 					c.Name = r.Str();
-					Broadcast(c_ChannelDataChanged, x => ChannelData(x, c));
+					Broadcast(c.Participants, c_ChannelDataChanged, x => ChannelData(x, c));
 					return Result(w, c_Success);
 				}
 				case Rpc.AddPlayerRelation: case Rpc.RemovePlayerRelation:
@@ -1105,10 +1483,10 @@ namespace GameServer
 					byte type = r.Byte();
 					long other = r.Long();
 					if (method == Rpc.AddPlayerRelation)
-						m_Relations[other] = type;
+						me.Relations[other] = type;
 					else
-						m_Relations.Remove(other);
-					Broadcast(method == Rpc.AddPlayerRelation ? c_PlayerRelationAdded : c_PlayerRelationRemoved, x => RelationData(x, other, type));
+						me.Relations.Remove(other);
+					Broadcast(new[] { me.Id }, method == Rpc.AddPlayerRelation ? c_PlayerRelationAdded : c_PlayerRelationRemoved, x => RelationData(x, other, type));
 					return Result(w, c_Success);
 				}
 				default:
@@ -1120,22 +1498,24 @@ namespace GameServer
 		{
 			var m = new Message { Id = m_NextId++, ChannelId = c.Id, SenderId = sender, Content = content };
 			c.Messages.Add(m);
-			Broadcast(c_NewMessage, x => MessageData(x, m));
+			Broadcast(c.Participants, c_NewMessage, x => MessageData(x, m));
 		}
 
-		void Broadcast(uint eventId, Action<W> payload)
+		/// <summary>Sends a chat event to the sessions of the players named.</summary>
+		void Broadcast(IEnumerable<long> players, uint eventId, Action<W> payload)
 		{
 			var w = new W();
 			payload(w);
 			byte[] data = w.ToArray();
+			var to = new HashSet<long>(players);
 			foreach (Session s in m_Server.Sessions)
-				if (s.LoggedIn)
+				if (s.LoggedIn && s.Player != null && to.Contains(s.Player.Id))
 					s.Event(eventId, data);
 		}
 
 		string PlayerName(long id)
 		{
-			return id == PlayerId ? m_Name : "Player " + id;
+			return m_Players.TryGetValue(id, out Player p) ? p.Name : "Player " + id;
 		}
 
 		void ChannelData(W w, Channel c)
