@@ -104,7 +104,7 @@ static class Nui
 				if (n.Kind == "Slider") { w.Write(0); w.Write(""); w.Write(""); w.Write(""); w.Write(0); w.Write(100); w.Write(0); w.Write(1); break; }
 				if (n.Kind == "ScrollGroup") { w.Write(18); w.Write(1); Flag(w); w.Write(0); w.Write(0); w.Write(""); break; }
 				w.Write(0);                                // Button
-				if (n.Kind == "Choice") { w.Write(0); w.Write(""); }
+				if (n.Kind == "Choice") { w.Write(0); w.Write(n.Ref ?? ""); }   // Choice: the switch it toggles (its ref in templates.txt)
 				if (n.Kind == "TextBox") { w.Write(13); w.Write(label.Name); w.Write(""); w.Write(140); w.Write(0); w.Write(0); w.Write(""); }
 				break;
 		}

@@ -32,11 +32,11 @@ static class Program
 		foreach (var t in spec)
 			Binary(Path.Combine(data, t.Key), w => Nui.Write(w, t.Value));
 		// The item templates (GUI/Themes/*.raw.nui) belong to the preload theme, the messenger's to its own.
-		string[] items = spec.Keys.Where(k => k.StartsWith("GUI/Themes/") && !k.Contains("Messenger")).Select(k => Path.GetFileName(k).Replace(".raw.nui", "")).ToArray();
+		string[] items = spec.Keys.Where(k => k.StartsWith("GUI/Themes/")).Select(k => Path.GetFileName(k).Replace(".raw.nui", "")).ToArray();
 		var themes = new Dictionary<string, string[]> {
-			{ "sound", new string[0] }, { "preload", items }, { "preload_android", new string[0] },
+			{ "sound", new string[0] }, { "preload", items.Where(i => !i.Contains("Messenger")).ToArray() }, { "preload_android", new string[0] },
 			{ "generic", new string[0] }, { "MasterData", new string[0] }, { "android", new string[0] },
-			{ "messenger", new[] { "MessengerListItem" } } };
+			{ "messenger", items.Where(i => i.Contains("Messenger")).ToArray() } };
 		foreach (var t in themes)
 			Binary(Path.Combine(data, "GUI/Themes", t.Key + ".raw.nuitheme"), w => Nui.WriteTheme(w, t.Value, t.Key == "preload"));
 

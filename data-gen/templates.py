@@ -19,10 +19,11 @@ PT={'LabelProxy':'Label','ButtonProxy':'Button','SwitchProxy':'Switch','SliderPr
 nodes=collections.defaultdict(dict)  # tmpl -> path tuple -> type
 rank={'Group':0}
 def inter(n):
-    for k,v in (('ani','AnimationNode'),('btn','Button'),('swt','Switch'),('sld','Slider'),('scr','ScrollGroup'),('chc','Choice')):
+    for k,v in (('ani','AnimationNode'),('btn','Button'),('swt','Switch'),('sld','Slider'),('scr','ScrollGroup'),('chc','Choice'),('cb','Choice')):
         if n.startswith(k): return v
     return 'Group'
 items={'ListItem':{},'MessengerListItem':{}}
+named=[]; children=[]; depth=set(); runtime_items=collections.defaultdict(set)  # (window, name, kind); path; (window, name, part index); window -> item node names
 resource_labels=[]
 LEAF=('Label','Bitmap','Bevel','Pie')  # kinds without children: one that has children found under it becomes a group
 def put(d,comps,typ):
@@ -42,12 +43,49 @@ def argparts(s):
             elif w in consts: out.append(('L',consts[w]))
             else: out.append(('V',w))
     return out
-def fmt(m):
-    args=[a.strip() for a in re.findall(r'(?:[^,()]|\([^()]*\))+',m.group(2))]
-    out=re.sub(r'\{(\d+)\}',lambda k: '"+'+(args[int(k.group(1))] if int(k.group(1))<len(args) else 'X')+'+"',m.group(1))
-    return '"'+out+'"'
+def body(t,i):  # the braced block that starts at or after t[i]
+    i=t.index('{',i); d=1; j=i+1
+    while d and j<len(t): d+=(t[j]=='{')-(t[j]=='}'); j+=1
+    return t[i:j]
+def expand(expr,t,own,depth=0):  # the strings an expression of literals, Name and variables can take in file t (None: unknown)
+    if not all(re.fullmatch(r'"(?:[^"\\]|\\.)*"|(?:this\.)?[A-Za-z_]\w*|\+',x) for x in re.findall(r'"(?:[^"\\]|\\.)*"|[\w.]+|\S',expr)): return None
+    outs=['']
+    for k,v in argparts(expr):
+        opts=[v] if k=='L' else ([own] if own else None) if k=='N' else resolve(v,t,own,depth+1) if depth<3 else None
+        if not opts: return None
+        outs=[o+x for o in outs for x in opts]
+        if len(outs)>16: return None
+    return outs
+def resolve(v,t,own,depth):  # a variable's values: each assignment's literal, expression, or the literals the called method of the file returns
+    res=[]
+    for a in re.findall(r'\b'+v+r'\s*=(?!=)\s*([^;]*);',t):
+        a=a.strip(); c=re.match(r'(\w+)\s*\(',a); d=c and re.search(r'\b(?:string|void)\s+'+c.group(1)+r'\s*\(',t)
+        if a=='null': continue
+        if d: res+=re.findall(r'(?:return\s+|\b\w+\s*=\s*)"(\w+)"',body(t,d.end())) or [None]
+        else: res+=expand(a,t,own,depth) or [None]
+    return None if None in res else res
+def fmt(t):  # string.Format("a{0}b", x) as "a"+x+"b"
+    i=0
+    while True:
+        m=re.compile(r'string\.Format\s*\(\s*"([^"]*)"\s*,').search(t,i)
+        if not m: return t
+        j=m.end(); d=1; args=['']
+        while d and j<len(t):
+            c=t[j]
+            if c=='"':
+                k=re.compile(r'"(?:[^"\\]|\\.)*"').match(t,j); args[-1]+=k.group(); j=k.end(); continue
+            d+=(c in '([{')-(c in ')]}')
+            if c==',' and d==1: args.append('')
+            elif d: args[-1]+=c
+            j+=1
+        args=[a.strip() for a in args]
+        out='"'+re.sub(r'\{(\d+)\}',lambda k: '"+'+(args[int(k.group(1))] if int(k.group(1))<len(args) else 'X')+'+"',m.group(1))+'"'
+        t=t[:m.start()]+out+t[j:]; i=m.start()+1
+def interp(m):  # $"a{x}b" as "a"+x+"b"
+    return '"'+re.sub(r'\{([^{}:]*)\}',lambda k: '"+'+k.group(1)+'+"',m.group(1))+'"'
 for f in list(text):
-    text[f]=re.sub(r'string\.Format\s*\(\s*"([^"]*)"\s*,\s*([^;]*?)\)(?=\s*\))',fmt,text[f])
+    text[f]=fmt(text[f])
+    text[f]=re.sub(r'\$"((?:[^"\\]|\\.)*)"',interp,text[f])
 cls_base={}; cls_tmpl={}; file_cls={}
 for f,t in text.items():
     cm=re.search(r'\bclass\s+(\w+)(?:<[^>]*>)?\s*:\s*(\w+)',t)
@@ -72,7 +110,7 @@ for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if
         a=[x.strip() for x in re.findall(r'(?:[^,()]|\([^()]*\))+',m.group(1))]
         path=''.join(own if k=='N' else (v if k=='L' else '\x00') for k,v in argparts(a[1])) if len(a)>1 and own else '\x00'
         if '\x00' not in path: resource_labels.append([c for c in re.split(r'[.@]',path) if c])
-    calls=[(m.group(1),m.group(2)) for m in re.finditer(r'(?:Create|GetNamedItem)\s*<\s*(\w+)\s*>\s*\(([^;]*?)\)\s*[;.)=]',t)]
+    calls=[(m.group(1),m.group(2)) for m in re.finditer(r'(?:Create|GetNamedItem)\s*<\s*(?:[\w.]+\.)?(\w+)\s*>\s*\(([^;]*?)\)\s*[;.)=]',t)]
     for m in re.finditer(r'new\s+LoadedGroupController\s*\(([^;]*?)\)\s*;',t):  # its switch path, then its label path
         a=[x.strip() for x in re.findall(r'(?:[^,()]|\([^()]*\))+',m.group(1))]
         calls+=list(zip(('SwitchProxy','LabelProxy'),a[2:4]))
@@ -88,23 +126,32 @@ for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if
             if piece is None: piece='\x00'
             s += ('.' if multi and s else '')+piece
         s=s.replace('.@','@').replace('@.','@')
-        if '\x00' in s: continue   # a variable part: the name is made at run time
-        comps=[c for c in re.split(r'[.@]',s) if c]
-        if len(comps)<2: continue
-        add(comps[0],comps[1:],typ)
-    for m in re.finditer(r'(?:GetItem|GetDefaultItem)<(\w+)>\((?:[^,()]*,)?\s*\$?"([\w.]+)"\s*\)',t):
+        for s in [s] if '\x00' not in s else [] if multi else expand(args,t,own) or []:  # a variable part: the names it is given in the file
+            comps=[c for c in re.split(r'[.@]',s) if c]
+            if len(comps)>1: add(comps[0],comps[1:],typ)
+    for m in re.finditer(r'(?:GetItem|GetDefaultItem)<(?:[\w.]+\.)?(\w+)>\((?:[^,()]*,)?\s*\$?"([\w.]+)"\s*\)',t):
         typ=PT.get(m.group(1))
         if typ: additem('MessengerListItem' if 'MessengerFrontend' in f else 'ListItem',m.group(2).split('.'),typ)
-    if own:
-        for sw in re.finditer(r'switch\s*\(\s*[\w.]*SourceName\s*\)\s*\{',t):
-            d=1;j=sw.end()
-            while d and j<len(t): d+=(t[j]=='{')-(t[j]=='}'); j+=1
-            for c in re.finditer(r'case\s+"(\w+)"\s*:',t[sw.end():j]):
-                n=c.group(1)
-                if n!=own and (n,) not in nodes[byname[own]]: add(own,[n],'Button')
-        for m in re.finditer(r'SourceName\s*==\s*"(\w+)"|case\s+"((?:btn|chc|txt|sld)\w*)"\s*:',t):
-            n=m.group(1) or m.group(2)
-            if n!=own and (own,) and (n,) not in nodes[byname[own]]: add(own,[n],'Button')
+    if own:  # the names the event handlers compare (placed after the run-time paths, where a name is not yet in the window)
+        for sw in re.finditer(r'switch\s*\(\s*[\w.]*(?i:SourceName)\s*\)\s*\{',t):
+            named.extend((own,c.group(1),'Button') for c in re.finditer(r'case\s+\(?"(\w+)"\)?\s*:',body(t,sw.start())))
+        for m in re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"|case\s+\(?"((?:btn|chc|txt|sld)\w*)"\)?\s*:|Source(?:Path|Name)\.Contains\(\s*"\.?([a-z]{2,4}[A-Z]\w*)\.?"\s*\)',t):
+            n=m.group(1) or m.group(2) or m.group(3)
+            named.append((own,n,'Bitmap' if n.startswith(('bmp','img')) else 'Label' if n.startswith('lbl') else inter(n) if m.group(3) else 'Button'))
+        # a ChoiceChanged handler's names are choices
+        for h in re.finditer(r'EventHandlers\[\s*(?:[\w.]+\.)?EventType\.ChoiceChanged\s*\]\s*=\s*(\w+)\s*;',t):
+            for d in re.finditer(r'void\s+'+h.group(1)+r'\s*\(',t):
+                named.extend((own,m.group(1) or m.group(2),'Choice') for m in re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"|Source(?:Path|Name)\.Contains\(\s*"\.?(\w+)\.?"\s*\)',body(t,d.end())))
+        # a switch's children that the code shows by name: a literal, or the literals a variable is given in the file
+        for m in re.finditer(r'(\w+)\.SetCurrentIndexByChildName\(\s*((?:"\w+"|[^;+"])*?)\s*\)\s*;',t):
+            c=[x for x in re.finditer(r'\b'+m.group(1)+r'\s*=\s*\w+\.Create\s*<\s*(?:[\w.]+\.)?SwitchProxy\s*>\s*\(([^;]*?)\)\s*;',t[:m.start()])]
+            path=''.join(own if k=='N' else (v if k=='L' else '\x00') for k,v in argparts(c[-1].group(1))) if c else '\x00'
+            for n in re.findall(r'"(\w+)"',m.group(2)) or expand(m.group(2),t,own) or []:
+                if '\x00' not in path: children.append([x for x in re.split(r'[.@]',path) if x]+[n])
+        # a handler that reads the Nth part of the source path (SourcePath.Split('.')[N]) for a source named X: the nodes
+        # named X... sit at that depth, each holding its X
+        for m in re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"\s*\)\s*\{[^;]*SourcePath\.Split\(\s*\'\.\'\s*\)\s*\[\s*(\d+)\s*\]',t):
+            depth.add((own,m.group(1),int(m.group(2))))
 add('MessengerSlideButtonWindow',['btnSlideButton'],'Button')
 for n,k in (('lblUnreadCount','Label'),('swtUnread','Switch'),('wndMessengerButtonRestriction','Group'),('btnOk','Button'),('btnSlideButton','Button'),('btnGlobalOptions','Button'),('swtView','Switch')):
     additem('MessengerListItem',[n],k)
@@ -115,7 +162,7 @@ def place(comps,typ):
     if not win: return
     if '*' in comps:
         i=comps.index('*')
-        if i+1<len(comps): additem('MessengerListItem' if 'Messenger' in win else 'ListItem',comps[i+1:],typ)
+        if i+1<len(comps): additem('MessengerListItem' if 'Messenger' in win else 'ListItem',comps[i+1:],typ); runtime_items[win].update(comps[i+1:])
         add(win,comps[1:i],'ListBox' if comps[i-1].startswith('lst') or comps[i-1].startswith('List') else inter(comps[i-1]))
     else: add(win,comps[1:],typ)
 for line in open(os.path.join(HERE,'templates_runtime.txt')):
@@ -125,22 +172,45 @@ for line in open(os.path.join(HERE,'templates_runtime.txt')):
 for comps in resource_labels:  # NUIHelper.SetResourceLabelState: the nodes it sets under the path it is given
     comps=[('*' if i and comps[i-1].startswith(('lst','List')) else c) for i,c in enumerate(comps)]
     for n,k in (('lblAmount','Label'),('swtState','Switch'),('swtStateIcon','Switch'),('swtIconsResourceIcon','Switch')): place(comps+[n],k)
+for comps in children: place(comps,'Group')
+# The item templates the code names (ListBoxChild, s_UsedUITemplates), each with ListItem's nodes; and the messenger's:
+# its channel lists' rows are the MessengerChannelListItem the channel list's tap handler compares, the other lists' MessengerListItem.
+used={l for t in text.values() for m in re.finditer(r'new\s+(?:Magma\.NUI\.)?ListBoxChild\s*\(([^,]*),|s_UsedUITemplates\s*=\s*new\s+string\s*\[\s*\]\s*\{([^}]*)\}',t) for l in re.findall(r'"(\w+)"',m.group(1) or m.group(2))}
+messenger_items={'vlbChannelListBox':'MessengerChannelListItem'}
+def has(win,n): return any(k[-1]==n for k in nodes[byname[win]]) or n in used or n in messenger_items.values()  # an item template's root is no window node
+for win,n,k in sorted(named,key=lambda x: x[2]=='Choice'):
+    if k=='Choice':  # a choice the code already reaches under a path keeps its place
+        for p in [p for p in nodes[byname[win]] if p[-1]==n] or [(n,)]: nodes[byname[win]][p]='Choice'
+    elif n!=win and not has(win,n) and n not in runtime_items[win]: add(win,[n],k)
+for win,x,depth_n in depth:
+    d=nodes[byname[win]]
+    for k in sorted({p[0] for p in d if p[0].startswith(x) and p[0]!=x}):
+        chain=tuple('grp'+k[3:]+str(i) for i in range(1,depth_n))
+        for p in [p for p in d if p[0]==k]: d[chain+p]=d.pop(p)
+        for i in range(len(chain)): d[chain[:i+1]]='Group'
+        d[chain+(k,)]='Group'; d[chain+(k,x)]='Button'
+    if not any(p[0]==x and len(p)>1 for p in d): d.pop((x,),None)
+def order(d):  # by name, but a switch's children in the order the code names them (a choice steps through them in order)
+    idx={p:i for i,p in enumerate(d)}
+    return sorted(d.items(),key=lambda kv: tuple((idx[kv[0][:i+1]],'') if i and d.get(kv[0][:i])=='Switch' else (0,kv[0][i]) for i in range(len(kv[0]))))
+def choice_ref(d,path,ty):  # a Choice names the switch it toggles: its state switch (swtStates where it has one beside others)
+    sw=sorted(p for p,t in d.items() if t=='Switch' and p[:len(path)]==path and len(p)>len(path))
+    return '='+min(sw,key=lambda p: (p[-1]!='swtStates',len(p),p))[-1] if ty=='Choice' and sw else ''
 with open(os.path.join(HERE,'templates.txt'),'w') as o:
     o.write('# GUI/**/*.raw.nui: one block per template; each line: <indent by depth> <NodeKind> <name> (the nodes the window code looks up)\n')
     for p in sorted(tmpl):
         o.write(p+'.raw.nui\n')
-        for path,ty in sorted(nodes[p].items()):
+        for path,ty in order(nodes[p]):
             # Messenger lists take their theme's item; a game list box none, so each item takes the template its
             # ListBoxChild names; a game virtual list one that SwitchToGame keeps loaded.
-            ref='=MessengerListItem' if ty in ('VirtualListBox','ListBox') and 'Messenger' in p else ('=ButtonLabel' if ty=='VirtualListBox' else '')
-            o.write('  '*len(path)+ty+' '+path[-1]+ref+'\n')
+            ref='='+messenger_items.get(path[-1],'MessengerListItem') if ty in ('VirtualListBox','ListBox') and 'Messenger' in p else ('=ButtonLabel' if ty=='VirtualListBox' else '')
+            o.write('  '*len(path)+ty+' '+path[-1]+(ref or choice_ref(nodes[p],path,ty))+'\n')
     for it,d in items.items():
         o.write('GUI/Themes/'+it+'.raw.nui Group\n')
-        for path,ty in sorted(d.items()):
-            o.write('  '*len(path)+ty+' '+path[-1]+'\n')
-    # The item templates the code names (ListBoxChild, s_UsedUITemplates), each with ListItem's nodes.
-    used={l for t in text.values() for m in re.finditer(r'new\s+(?:Magma\.NUI\.)?ListBoxChild\s*\(([^,]*),|s_UsedUITemplates\s*=\s*new\s+string\s*\[\s*\]\s*\{([^}]*)\}',t) for l in re.findall(r'"(\w+)"',m.group(1) or m.group(2))}
+        for path,ty in order(d):
+            o.write('  '*len(path)+ty+' '+path[-1]+choice_ref(d,path,ty)+'\n')
     for n in sorted(used): o.write('GUI/Themes/'+n+'.raw.nui Group=ListItem\n')
+    for n in sorted(set(messenger_items.values())): o.write('GUI/Themes/'+n+'.raw.nui Button=MessengerListItem\n')  # a row tapped as a whole
 # loca_tags.txt: every literal tag the code passes to Localization.(Dynamic)Translate(Format)
 tags=sorted({m.group(1) for t in text.values() for m in re.finditer(r'Localization\.(?:Dynamic)?Translate(?:Format)?\(\s*"([^"]+)"',t)}|{'World'})  # and the default region filter, which reaches Translate in a variable
 open(os.path.join(HERE,'loca_tags.txt'),'w').write('\n'.join(tags)+'\n')

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using GameStaticData;
 using Xunit;
@@ -58,6 +60,53 @@ namespace Game.Tests
 				count++;
 			}
 			Assert.True(count > 100);
+		}
+
+		// Choice.OnClick toggles the switch its SwitchNodeName names and only then raises ChoiceChanged, so every
+		// choice the windows handle (alliance join level, diplomacy, option toggles, double charge) finds one.
+		[Fact]
+		public void EveryChoiceFindsTheSwitchItToggles()
+		{
+			int count = 0;
+			foreach (string file in Directory.GetFiles(Path.Combine(DataFolder(), "GUI"), "*.raw.nui", SearchOption.AllDirectories))
+				foreach (var choice in Descendants(Load(file)).OfType<Magma.NUI.Choice>())
+				{
+					Assert.True(choice.SwitchNode != null, file + ": " + choice.Name);
+					count++;
+				}
+			Assert.True(count > 10);
+		}
+
+		// OptionsWindow.OnButtonClicked takes a tap on "btnTab" to the tab SourcePath.Split('.')[9] names
+		// ("btnTabGeneral" gives "TabGeneral"); the path names the window first, then each named ancestor.
+		[Fact]
+		public void OptionsTabButtonsSitAtThePathPartTheTabHandlerReads()
+		{
+			var tabs = Descendants(Load(Path.Combine(DataFolder(), "GUI", "Options", "OptionsWindow.raw.nui"))).Where(n => n.Name == "btnTab").ToList();
+			Assert.Equal(5, tabs.Count);
+			foreach (var tab in tabs)
+			{
+				var path = new List<string>();
+				for (Magma.NUI.Node n = tab; n != null; n = n.Parent)
+					path.Insert(0, n.Name);
+				Assert.Contains(path[9].Substring(3), new[] { "TabGeneral", "TabGames", "TabNotifications", "TabSound", "TabSupport" });
+			}
+		}
+
+		private static Magma.NUI.Node Load(string file)
+		{
+			using (var reader = new BinaryReader(File.OpenRead(file), System.Text.Encoding.UTF8))
+				return Magma.NUI.Node.Load(reader);
+		}
+
+		private static IEnumerable<Magma.NUI.Node> Descendants(Magma.NUI.Node node)
+		{
+			yield return node;
+			var group = node as Magma.NUI.Group;
+			if (group != null)
+				foreach (var child in group.Children)
+					foreach (var n in Descendants(child))
+						yield return n;
 		}
 
 		// SwitchToGame unloads every theme template whose name Application.s_UsedUITemplates lacks;
