@@ -23,7 +23,7 @@ def inter(n):
         if n.startswith(k): return v
     return 'Group'
 items={'ListItem':{},'MessengerListItem':{}}
-named=[]; children=[]; depth=set(); runtime_items=collections.defaultdict(set)  # (window, name, kind); path; (window, name, part index); window -> item node names
+named=[]; children=[]; depth=set(); item_names=collections.defaultdict(set)  # (window, name, kind); path; (window, name, part index); window -> item node names
 resource_labels=[]
 LEAF=('Label','Bitmap','Bevel','Pie')  # kinds without children: one that has children found under it becomes a group
 def put(d,comps,typ):
@@ -129,9 +129,9 @@ for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if
         for s in [s] if '\x00' not in s else [] if multi else expand(args,t,own) or []:  # a variable part: the names it is given in the file
             comps=[c for c in re.split(r'[.@]',s) if c]
             if len(comps)>1: add(comps[0],comps[1:],typ)
-    for m in re.finditer(r'(?:GetItem|GetDefaultItem)<(?:[\w.]+\.)?(\w+)>\((?:[^,()]*,)?\s*\$?"([\w.]+)"\s*\)',t):
+    for m in re.finditer(r'(?:GetItem|GetDefaultItem)\s*<\s*(?:[\w.]+\.)?(\w+)\s*>\s*\((?:[^,()]*,)?\s*\$?"([\w.]+)"\s*\)',t):
         typ=PT.get(m.group(1))
-        if typ: additem('MessengerListItem' if 'MessengerFrontend' in f else 'ListItem',m.group(2).split('.'),typ)
+        if typ: additem('MessengerListItem' if 'MessengerFrontend' in f else 'ListItem',m.group(2).split('.'),typ); item_names[own].update(m.group(2).split('.'))
     if own:  # the names the event handlers compare (placed after the run-time paths, where a name is not yet in the window)
         for sw in re.finditer(r'switch\s*\(\s*[\w.]*(?i:SourceName)\s*\)\s*\{',t):
             named.extend((own,c.group(1),'Button') for c in re.finditer(r'case\s+\(?"(\w+)"\)?\s*:',body(t,sw.start())))
@@ -162,7 +162,7 @@ def place(comps,typ):
     if not win: return
     if '*' in comps:
         i=comps.index('*')
-        if i+1<len(comps): additem('MessengerListItem' if 'Messenger' in win else 'ListItem',comps[i+1:],typ); runtime_items[win].update(comps[i+1:])
+        if i+1<len(comps): additem('MessengerListItem' if 'Messenger' in win else 'ListItem',comps[i+1:],typ); item_names[win].update(comps[i+1:])
         add(win,comps[1:i],'ListBox' if comps[i-1].startswith('lst') or comps[i-1].startswith('List') else inter(comps[i-1]))
     else: add(win,comps[1:],typ)
 for line in open(os.path.join(HERE,'templates_runtime.txt')):
@@ -181,7 +181,7 @@ def has(win,n): return any(k[-1]==n for k in nodes[byname[win]]) or n in used or
 for win,n,k in sorted(named,key=lambda x: x[2]=='Choice'):
     if k=='Choice':  # a choice the code already reaches under a path keeps its place
         for p in [p for p in nodes[byname[win]] if p[-1]==n] or [(n,)]: nodes[byname[win]][p]='Choice'
-    elif n!=win and not has(win,n) and n not in runtime_items[win]: add(win,[n],k)
+    elif n!=win and not has(win,n) and n not in item_names[win]: add(win,[n],k)
 for win,x,depth_n in depth:
     d=nodes[byname[win]]
     for k in sorted({p[0] for p in d if p[0].startswith(x) and p[0]!=x}):
