@@ -23,7 +23,7 @@ def inter(n):
         if n.startswith(k): return v
     return 'Group'
 items={'ListItem':{},'MessengerListItem':{}}
-named=[]; children=[]; depth=set(); item_names=collections.defaultdict(set)  # (window, name, kind); path; (window, name, part index); window -> item node names
+named=[]; children=[]; depth=set(); item_names=collections.defaultdict(set)  # (window, name, kind, contained); path; (window, name, part index); window -> item node names
 resource_labels=[]
 LEAF=('Label','Bitmap','Bevel','Pie')  # kinds without children: one that has children found under it becomes a group
 def put(d,comps,typ):
@@ -134,14 +134,14 @@ for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if
         if typ: additem('MessengerListItem' if 'MessengerFrontend' in f else 'ListItem',m.group(2).split('.'),typ); item_names[own].update(m.group(2).split('.'))
     if own:  # the names the event handlers compare (placed after the run-time paths, where a name is not yet in the window)
         for sw in re.finditer(r'switch\s*\(\s*[\w.]*(?i:SourceName)\s*\)\s*\{',t):
-            named.extend((own,c.group(1),'Button') for c in re.finditer(r'case\s+\(?"(\w+)"\)?\s*:',body(t,sw.start())))
-        for m in re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"|case\s+\(?"((?:btn|chc|txt|sld)\w*)"\)?\s*:|Source(?:Path|Name)\.Contains\(\s*"\.?([a-z]{2,4}[A-Z]\w*)\.?"\s*\)',t):
-            n=m.group(1) or m.group(2) or m.group(3)
-            named.append((own,n,'Bitmap' if n.startswith(('bmp','img')) else 'Label' if n.startswith('lbl') else inter(n) if m.group(3) else 'Button'))
+            named.extend((own,c.group(1),'Button',False) for c in re.finditer(r'case\s+\(?"(\w+)"\)?\s*:',body(t,sw.start())))
+        for m in re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"|case\s+\(?"((?:btn|chc|txt|sld)\w*)"\)?\s*:|Source(?:Path|Name)\.Contains\(\s*"(\.?[a-z]{2,4}[A-Z]\w*\.?)"\s*\)',t):
+            n=(m.group(1) or m.group(2) or m.group(3)).strip('.')  # ".grpHeal." names a whole part, "btnBuy" any name holding it
+            named.append((own,n,'Bitmap' if n.startswith(('bmp','img')) else 'Label' if n.startswith('lbl') else inter(n) if m.group(3) else 'Button',bool(m.group(3)) and not re.fullmatch(r'\..*\.',m.group(3))))
         # a ChoiceChanged handler's names are choices
         for h in re.finditer(r'EventHandlers\[\s*(?:[\w.]+\.)?EventType\.ChoiceChanged\s*\]\s*=\s*(\w+)\s*;',t):
             for d in re.finditer(r'void\s+'+h.group(1)+r'\s*\(',t):
-                named.extend((own,m.group(1) or m.group(2),'Choice') for m in re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"|Source(?:Path|Name)\.Contains\(\s*"\.?(\w+)\.?"\s*\)',body(t,d.end())))
+                named.extend((own,m.group(1) or m.group(2),'Choice',False) for m in re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"|Source(?:Path|Name)\.Contains\(\s*"\.?(\w+)\.?"\s*\)',body(t,d.end())))
         # a switch's children that the code shows by name: a literal, or the literals a variable is given in the file
         for m in re.finditer(r'(\w+)\.SetCurrentIndexByChildName\(\s*((?:"\w+"|[^;+"])*?)\s*\)\s*;',t):
             c=[x for x in re.finditer(r'\b'+m.group(1)+r'\s*=\s*\w+\.Create\s*<\s*(?:[\w.]+\.)?SwitchProxy\s*>\s*\(([^;]*?)\)\s*;',t[:m.start()])]
@@ -177,11 +177,13 @@ for comps in children: place(comps,'Group')
 # its channel lists' rows are the MessengerChannelListItem the channel list's tap handler compares, the other lists' MessengerListItem.
 used={l for t in text.values() for m in re.finditer(r'new\s+(?:Magma\.NUI\.)?ListBoxChild\s*\(([^,]*),|s_UsedUITemplates\s*=\s*new\s+string\s*\[\s*\]\s*\{([^}]*)\}',t) for l in re.findall(r'"(\w+)"',m.group(1) or m.group(2))}
 messenger_items={'vlbChannelListBox':'MessengerChannelListItem'}
-def has(win,n): return any(k[-1]==n for k in nodes[byname[win]]) or n in used or n in messenger_items.values()  # an item template's root is no window node
-for win,n,k in sorted(named,key=lambda x: x[2]=='Choice'):
+def has(win,n,sub=False): return any(n in k[-1] if sub else k[-1]==n for k in nodes[byname[win]]) or n in used or n in messenger_items.values()  # an item template's root is no window node
+for win,n,k,sub in sorted(named,key=lambda x: x[2]=='Choice'):  # sub: the path need only contain the name
     if k=='Choice':  # a choice the code already reaches under a path keeps its place
         for p in [p for p in nodes[byname[win]] if p[-1]==n] or [(n,)]: nodes[byname[win]][p]='Choice'
-    elif n!=win and not has(win,n) and n not in item_names[win]: add(win,[n],k)
+    elif n!=win and not has(win,n,sub) and not any(n in i if sub else n==i for i in item_names[win]): add(win,[n],k)
+for d in nodes.values():  # a lone top-level button whose name the window also holds deeper is the one the code reaches there (a row's)
+    for p in [p for p in d if len(p)==1 and d[p]=='Button' and not any(q[0]==p[0] and len(q)>1 for q in d) and any(q[-1]==p[0] and len(q)>1 for q in d)]: del d[p]
 for win,x,depth_n in depth:
     d=nodes[byname[win]]
     for k in sorted({p[0] for p in d if p[0].startswith(x) and p[0]!=x}):
