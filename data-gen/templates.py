@@ -23,7 +23,7 @@ def inter(n):
         if n.startswith(k): return v
     return 'Group'
 items={'ListItem':{},'MessengerListItem':{}}
-named=[]; children=[]; depth=set(); item_names=collections.defaultdict(set)  # (window, name, kind, contained); path; (window, name, part index); window -> item node names
+named=[]; children=[]; depth=set(); toggles=set(); item_names=collections.defaultdict(set)  # (window, name, kind, contained); path; (window, name, part index); window -> item node names
 resource_labels=[]
 LEAF=('Label','Bitmap','Bevel','Pie')  # kinds without children: one that has children found under it becomes a group
 def put(d,comps,typ):
@@ -138,8 +138,9 @@ for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if
         for m in re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"|case\s+\(?"((?:btn|chc|txt|sld)\w*)"\)?\s*:|Source(?:Path|Name)\.Contains\(\s*"(\.?[a-z]{2,4}[A-Z]\w*\.?)"\s*\)',t):
             n=(m.group(1) or m.group(2) or m.group(3)).strip('.')  # ".grpHeal." names a whole part, "btnBuy" any name holding it
             named.append((own,n,'Bitmap' if n.startswith(('bmp','img')) else 'Label' if n.startswith('lbl') else inter(n) if m.group(3) else 'Button',bool(m.group(3)) and not re.fullmatch(r'\..*\.',m.group(3))))
-        # a ChoiceChanged handler's names are choices
+        # a ChoiceChanged handler's names are choices, and so are the toggles (nodes with a swtStates) of its window
         for h in re.finditer(r'EventHandlers\[\s*(?:[\w.]+\.)?EventType\.ChoiceChanged\s*\]\s*=\s*(\w+)\s*;',t):
+            toggles.add(own)
             for d in re.finditer(r'void\s+'+h.group(1)+r'\s*\(',t):
                 named.extend((own,m.group(1) or m.group(2),'Choice',False) for m in re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"|Source(?:Path|Name)\.Contains\(\s*"\.?(\w+)\.?"\s*\)',body(t,d.end())))
         # a switch's children that the code shows by name: a literal, or the literals a variable is given in the file
@@ -178,6 +179,7 @@ for comps in children: place(comps,'Group')
 used={l for t in text.values() for m in re.finditer(r'new\s+(?:Magma\.NUI\.)?ListBoxChild\s*\(([^,]*),|s_UsedUITemplates\s*=\s*new\s+string\s*\[\s*\]\s*\{([^}]*)\}',t) for l in re.findall(r'"(\w+)"',m.group(1) or m.group(2))}
 messenger_items={'vlbChannelListBox':'MessengerChannelListItem'}
 def has(win,n,sub=False): return any(n in k[-1] if sub else k[-1]==n for k in nodes[byname[win]]) or n in used or n in messenger_items.values()  # an item template's root is no window node
+named+=[(w,p[-2],'Choice',False) for w in toggles for p in nodes[byname[w]] if len(p)>1 and p[-1]=='swtStates']
 for win,n,k,sub in sorted(named,key=lambda x: x[2]=='Choice'):  # sub: the path need only contain the name
     if k=='Choice':  # a choice the code already reaches under a path keeps its place
         for p in [p for p in nodes[byname[win]] if p[-1]==n] or [(n,)]: nodes[byname[win]][p]='Choice'
