@@ -1,4 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Frontend;
 using Frontend.Achievements;
 using Frontend.Achievements.StepConditions;
 using Frontend.Helper;
@@ -8,6 +12,7 @@ using Xunit;
 
 namespace Game.Tests
 {
+	[Collection(StaticStateCollection.Name)]
 	public class FrontendTests
 	{
 		private class BackWindow : IBtnBackBehaviour
@@ -76,5 +81,28 @@ namespace Game.Tests
 				AchievementController.Instance.DeregisterDataProvider(provider);
 			}
 		}
+
+		// An update that inserts an item into the player (ItemsInserted, then the item's MDItemId and
+		// Amount) puts it into the player's items, as the inventory lists them.
+		[Fact]
+		public void ItemInsertedByAnUpdateIsAmongThePlayersItems()
+		{
+			var stream = new MemoryStream();
+			var w = new BinaryWriter(stream);
+			w.Write(551536201u); w.Write(7);          // ItemsInserted, id 7
+			w.Write(1684556507u); w.Write(3);         // MDItemId
+			w.Write(2299360628u); w.Write(2);         // Amount
+			w.Write(0u); w.Write(0u);
+			stream.Position = 0;
+
+			var shadow = new GameState.Shadow.Player();
+			typeof(GameState.Shadow.Player).GetMethod("ParseUpdateData", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(shadow, new object[] { new BinaryReader(stream), new HashSet<SyraLin.Network.ISync>() });
+
+			GameState.IItem item = Assert.Single(((GameState.IPlayer)shadow.ClientObject).AllItems);
+			Assert.Equal(3, item.MDItemId);
+			Assert.Equal(2, item.Amount);
+		}
+
 	}
 }
