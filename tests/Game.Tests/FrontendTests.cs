@@ -104,5 +104,18 @@ namespace Game.Tests
 			Assert.Equal(2, item.Amount);
 		}
 
+		// A restart (build switch) drops the own base of the run, so the next login waits for its own
+		// base (OnboardStep.WaitForBaseData) instead of completing on the old one.
+		[Fact]
+		public void SwitchDropsTheOwnBaseOfTheRun()
+		{
+			Assert.True(VersionManager.SwitchToVersion(VersionManager.GetSupportedVersions()[1]));
+			typeof(Frontend.Data.DataManager).GetField("s_OwnBase", BindingFlags.NonPublic | BindingFlags.Static)
+				.SetValue(null, new GameState.Shadow.Base().ClientObject);
+			Assert.NotNull(Frontend.Data.DataManager.OwnPrimaryBase);
+
+			Assert.True(VersionManager.SwitchToVersion(VersionManager.GetSupportedVersions()[1]));
+			Assert.Null(Frontend.Data.DataManager.OwnPrimaryBase);
+		}
 	}
 }

@@ -2391,6 +2391,10 @@ namespace Frontend.Data
         internal static void VersionChangeReset()
         {
             Shutdown();
+            // Shutdown leaves the own base and the missions tracker flag of the run: the next run
+            // waits for its own base and sets its own tracker.
+            s_OwnBase = null;
+            m_bMissionsTrackerSet = false;
         }
 
         internal static void VersionChangeRestart()
