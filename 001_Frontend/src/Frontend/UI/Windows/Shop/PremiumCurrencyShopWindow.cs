@@ -28,6 +28,7 @@ namespace Frontend.UI.Windows.Shop
 		public PremiumCurrencyShopWindow(MainUI _mainUI)
 			: base(_mainUI, EWindowLayer.ShopPremium)
 		{
+			m_LookupPremiumShopLayoutItem = new Dictionary<string, PremiumShopLayoutItem>();
 		}
 
 		public static void PreloadElements( PreloadTracker _tracker )
