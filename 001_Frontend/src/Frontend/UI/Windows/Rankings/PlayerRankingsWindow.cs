@@ -67,6 +67,19 @@ namespace Frontend.UI.Windows.Rankings
             base.Open(_iFocusId, _btnBackCallback);
         }
 
+        protected override void Initialize()
+        {
+            // define the way we want to sort the table
+            SetTableColumns(typeof(EPlayerRankingType));
+
+            // set default values
+            m_DataModel = new Frontend.Data.Rankings.PlayerModel();
+            m_DataModel.DefaultSortColumn = (int)EPlayerRankingType.TotalPower;
+
+            // call parent
+            base.Initialize();
+        }
+
         private void UpdateLeaderBoardButton()
         {
             // The switch index selects the button variant: 0 none, 1 Google Play Games, 2 Game
