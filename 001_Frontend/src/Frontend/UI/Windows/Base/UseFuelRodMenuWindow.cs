@@ -678,11 +678,11 @@ namespace Frontend.UI.Windows.Base
 			string sourceName = _eventProperties.SourceName;
 			if (sourceName != null)
 			{
-				// btnClose closes. BtnLevelUp falls through to the burn action. Any other name
+				// btnClose closes. btnBurnFuelRod falls through to the burn action. Any other name
 				// does nothing.
 				if (!(sourceName == "btnClose"))
 				{
-					if (!(sourceName == "BtnLevelUp"))
+					if (!(sourceName == "btnBurnFuelRod"))
 					{
 						return;
 					}
@@ -1003,8 +1003,6 @@ namespace Frontend.UI.Windows.Base
 				return;
 			}
 			string sourceName = _eventProperties.SourceName;
-			// Legacy layouts use btnBurnFuelRod as the burn button, where the current layout uses
-			// BtnLevelUp.
 			if (sourceName != null && sourceName == "btnClose")
 			{
 				Close();
