@@ -60,6 +60,7 @@ namespace Frontend.UI.Windows.Achievements
 			: base(_mainUI)
 		{
 			m_AvmController = AchievementController.Instance;
+			m_VirtualListBoxItems = new List<IPlayerAchievement>();
 			m_VirtualListBoxItemsNewShown = new List<int>();
 			m_dDailyMissionTexts = new Dictionary<long, List<string>>();
 			m_dCollectedPlayerMissions = new Dictionary<long, IPlayerMission>();
@@ -70,6 +71,10 @@ namespace Frontend.UI.Windows.Achievements
 
 			EventHandlers[EventType.ControlClicked] = OnControlClicked;
 			EventHandlers[EventType.VisibleItemsChanged] = OnVisibleItemsChanged;
+
+			// setup TabBar
+			CreateTabBar();
+			SetTabBarVisible(true);
 		}
 
 		/// <summary>
@@ -126,6 +131,69 @@ namespace Frontend.UI.Windows.Achievements
 		public override void OnNextFrame(float _deltaTime)
 		{
 			base.OnNextFrame(_deltaTime);
+		}
+
+		public override void Open()
+		{
+			if (Version.UseOldVersion)
+			{
+				Open_V0();
+				return;
+			}
+
+			// The daily and recovery tabs come and go with the data, so the data is read first.
+			SetData();
+			UpdateTabBar();
+			if (!SwitchToNextCollectableTab())
+			{
+				UpdateMissionsAchievements(true);
+			}
+			UpdateNewAchievementCounts();
+			UpdateCurrentTabDynamicValues();
+
+			// Register for events
+			AchievementController.Instance.AchievementAdded += OnAchievementAdded;
+			AchievementController.Instance.AchievementRemoved += OnAchievementRemoved;
+			AchievementController.Instance.AchievementChanged += OnAchievementChanged;
+			AchievementController.Instance.NewAchievementCountChanged += UpdateNewAchievementCounts;
+			AchievementController.Instance.MissionChanged += OnMissionChanged;
+
+			base.Open();
+
+			AchievementController.Instance.RegisterDataProvider(this);
+			AchievementController.Instance.UpdateCurrentAchievement(false);
+			AchievementController.Instance.AchievementWindowOpened();
+
+			// Register to BtnBackController
+			BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this);
+		}
+
+		public override void Close()
+		{
+			if (Version.UseOldVersion)
+			{
+				Close_V0();
+				return;
+			}
+
+			// Deregister from events
+			AchievementController.Instance.AchievementAdded -= OnAchievementAdded;
+			AchievementController.Instance.AchievementRemoved -= OnAchievementRemoved;
+			AchievementController.Instance.AchievementChanged -= OnAchievementChanged;
+			AchievementController.Instance.NewAchievementCountChanged -= UpdateNewAchievementCounts;
+			AchievementController.Instance.MissionChanged -= OnMissionChanged;
+			m_AvmController.ClearExemptFromDoneTabList();
+
+			DateTime utcNow = DateTime.UtcNow;
+			AchievementController.Instance.UpdateLastVisitTime(EMissionTab.None, utcNow);
+			AchievementController.Instance.UpdateLastVisitTime(m_eCurrentTab, utcNow);
+
+			base.Close();
+
+			AchievementController.Instance.DeregisterDataProvider(this);
+			AchievementController.Instance.UpdateCurrentAchievement(false);
+			// Deregister from BtnBackController
+			BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
 		}
 		#endregion 
 
