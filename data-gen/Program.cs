@@ -41,16 +41,19 @@ static class Program
 			Binary(Path.Combine(data, "GUI/Themes", t.Key + ".raw.nuitheme"), w => Nui.WriteTheme(w, t.Value, t.Key == "preload"));
 
 		// Loca: every tag the code asks for and the master data's texts, each mapped to itself
-		// (Localization.Load: string pairs; tags are unique ignoring case).
+		// (Localization.Load: string pairs; tags are unique ignoring case), in one file for each
+		// language the language window offers (Application's s_aAllLoca).
 		var tags = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 		var md = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(gen, "masterdata.json")));
 		var mdTexts = md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>()
 			.Where(p => p.Name.Contains("DisplayName") || p.Name.Contains("Description") || p.Name.Contains("LocaTag")).Select(p => (string)p.Value);
-		Binary(Path.Combine(data, "Binary/Loca/loca_en_US.bin"), w =>
-		{
-			foreach (string tag in File.ReadAllLines(Path.Combine(gen, "loca_tags.txt")).Concat(mdTexts))
-				if (tag.Length > 0 && tags.Add(tag)) { w.Write(tag); w.Write(tag); }
-		});
+		var locaTags = File.ReadAllLines(Path.Combine(gen, "loca_tags.txt")).Concat(mdTexts).Where(tag => tag.Length > 0 && tags.Add(tag)).ToList();
+		string allLoca = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Path.Combine(src, "Frontend/Application.cs")), "s_aAllLoca = \\{([^}]*)\\}").Groups[1].Value;
+		foreach (string loca in allLoca.Split(',').Select(l => l.Trim(' ', '"')))
+			Binary(Path.Combine(data, "Binary/Loca/loca_" + loca + ".bin"), w =>
+			{
+				foreach (string tag in locaTags) { w.Write(tag); w.Write(tag); }
+			});
 
 		// A small world (StaticWorldMap: w, h, xscale, yscale, xoffset, yoffset, then cells):
 		// 128 x 128 cells of land, terrain layer 25, no water, all playfield.
