@@ -26,7 +26,7 @@ namespace Frontend.UI.Windows.Shop
 	public class PremiumCurrencyShopWindow : ShopWindow<MainUI>, IBtnBackBehaviour
 	{
 		public PremiumCurrencyShopWindow(MainUI _mainUI)
-			: base(_mainUI, EWindowLayer.ShopPremium)
+			: base(_mainUI, EWindowLayer.ShopPremium, "PremiumCurrencyShop")
 		{
 			m_LookupPremiumShopLayoutItem = new Dictionary<string, PremiumShopLayoutItem>();
 		}
