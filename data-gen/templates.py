@@ -214,7 +214,11 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
         for path,ty in order(d):
             o.write('  '*len(path)+ty+' '+path[-1]+choice_ref(d,path,ty)+'\n')
     for n in sorted(used): o.write('GUI/Themes/'+n+'.raw.nui Group=ListItem\n')
-    for n in sorted(set(messenger_items.values())): o.write('GUI/Themes/'+n+'.raw.nui Button=MessengerListItem\n')  # a row tapped as a whole
+    for n in sorted(set(messenger_items.values())):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
+        o.write('GUI/Themes/'+n+'.raw.nui Button\n')
+        d=items['MessengerListItem']
+        for path,ty in order(d):
+            if not any(d[path[:i+1]] in ('Button','Choice','TextBox','Slider') for i in range(len(path))): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
 # loca_tags.txt: every literal tag the code passes to Localization.(Dynamic)Translate(Format)
 tags=sorted({m.group(1) for t in text.values() for m in re.finditer(r'Localization\.(?:Dynamic)?Translate(?:Format)?\(\s*"([^"]+)"',t)}|{'World'})  # and the default region filter, which reaches Translate in a variable
 open(os.path.join(HERE,'loca_tags.txt'),'w').write('\n'.join(tags)+'\n')
