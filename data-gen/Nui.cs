@@ -36,7 +36,7 @@ static class Nui
 		bool blank = n.Ref == Blank;                       // a control's blank rectangle
 		bool screenWide = top && n.Kind == "Window";
 		// A text box and a slider have no content that sizes them, so they get a fixed size.
-		float width = n.Kind == "TextBox" ? 200 : n.Kind == "Slider" ? 100 : 0, height = n.Kind == "Slider" ? 16 : 0;
+		float width = n.Kind == "TextBox" ? 200 : n.Kind == "Slider" ? 100 : 0, height = n.Kind == "TextBox" ? 28 : n.Kind == "Slider" ? 16 : 0;
 		float pad = n.Loca != null ? 6 : 0;                // a button's name keeps a margin inside its rectangle
 		w.Write(0);
 		w.Write(s_Types[n.Kind]);
