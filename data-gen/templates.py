@@ -23,6 +23,7 @@ def inter(n):
         if n.startswith(k): return v
     return 'Group'
 items={'ListItem':{},'MessengerListItem':{}}
+list_items=collections.defaultdict(dict)  # list name -> the nodes of its rows
 named=[]; children=[]; depth=set(); toggles=set(); item_names=collections.defaultdict(set)  # (window, name, kind, contained); path; (window, name, part index); window -> item node names
 resource_labels=[]
 LEAF=('Label','Bitmap','Bevel','Pie')  # kinds without children: one that has children found under it becomes a group
@@ -163,7 +164,7 @@ def place(comps,typ):
     if not win: return
     if '*' in comps:
         i=comps.index('*')
-        if i+1<len(comps): additem('MessengerListItem' if 'Messenger' in win else 'ListItem',comps[i+1:],typ); item_names[win].update(comps[i+1:])
+        if i+1<len(comps): additem('MessengerListItem' if 'Messenger' in win else 'ListItem',comps[i+1:],typ); item_names[win].update(comps[i+1:]); put(list_items[comps[i-1]],comps[i+1:],typ)
         add(win,comps[1:i],'ListBox' if comps[i-1].startswith('lst') or comps[i-1].startswith('List') else inter(comps[i-1]))
     else: add(win,comps[1:],typ)
 for line in open(os.path.join(HERE,'templates_runtime.txt')):
@@ -213,7 +214,16 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
         o.write('GUI/Themes/'+it+'.raw.nui Group\n')
         for path,ty in order(d):
             o.write('  '*len(path)+ty+' '+path[-1]+choice_ref(d,path,ty)+'\n')
-    for n in sorted(used): o.write('GUI/Themes/'+n+'.raw.nui Group=ListItem\n')
+    # A row template of a ListBoxChild takes the row nodes recorded for the lists its files' paths name; one without (and
+    # ButtonLabel, the virtual lists' row) the nodes of every row.
+    for n in sorted(used):
+        d={}
+        for t in text.values():
+            if n!='ButtonLabel' and re.search(r'ListBoxChild\s*\(\s*"'+n+'"',t):
+                for l in list_items:
+                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t): d.update(list_items[l])
+        o.write('GUI/Themes/'+n+'.raw.nui Group'+('' if d else '=ListItem')+'\n')
+        for path,ty in order(d): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
     for n in sorted(set(messenger_items.values())):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
         o.write('GUI/Themes/'+n+'.raw.nui Button\n')
         d=items['MessengerListItem']
