@@ -125,7 +125,7 @@ static class Nui
 		foreach (N c in children) Write(w, c, false);
 		switch (n.Kind)
 		{
-			case "Window": w.Write(0); w.Write(false); w.Write(top ? 0 : 9); w.Write(false); break; // start position: TopLeft, a window inside another Custom (where the flow puts it)
+			case "Window": w.Write(0); w.Write(n.Ref == "Open"); w.Write(top ? 0 : 9); w.Write(false); break; // initially open (the code opens the others), start position: TopLeft, a window inside another Custom (where the flow puts it)
 			case "AnimationNode": w.Write(0); w.Write(0); break;
 			case "Button": case "Choice": case "TextBox": case "Slider": case "ScrollGroup":
 				w.Write(0); w.Write(true);                 // ControlGroup: enabled

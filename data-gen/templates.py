@@ -209,7 +209,8 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
             # Messenger lists take their theme's item; a game list box none, so each item takes the template its
             # ListBoxChild names; a game virtual list one that SwitchToGame keeps loaded.
             ref='='+messenger_items.get(path[-1],'MessengerListItem') if ty in ('VirtualListBox','ListBox') and 'Messenger' in p else ('=ButtonLabel' if ty=='VirtualListBox' else '')
-            o.write('  '*len(path)+ty+' '+path[-1]+(ref or choice_ref(nodes[p],path,ty))+'\n')
+            ty,_,r=ty.partition('=')  # Window=Open: a window inside another that the code never opens, shown with it
+            o.write('  '*len(path)+ty+' '+path[-1]+(ref or choice_ref(nodes[p],path,ty) or r and '='+r)+'\n')
     for it,d in items.items():
         o.write('GUI/Themes/'+it+'.raw.nui Group\n')
         for path,ty in order(d):
