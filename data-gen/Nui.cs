@@ -1,17 +1,20 @@
 // Writes Magma.NUI binary node trees (.raw.nui) and themes (.raw.nuitheme) in the field order of
 // Node.Load/Deserialize, Group, Window, Visual, Label, ControlGroup, Button, ... and Theme.Deserialize.
 // Layout, the plainest that shows every node: a template's window is screen-wide at its start position
-// (TopLeft, grown around its centre as Window.LayoutUpdate places it), every group flows its children
-// in rows, a control stacks a blank rectangle (the preload theme's white texel) under its content and,
-// for a button without a label, its node name.
+// (TopLeft, grown around its centre as Window.LayoutUpdate places it) over a blank backdrop, or centred
+// where the code places it (Custom); every group flows its children in rows; a control stacks a blank
+// rectangle (the preload theme's white texel) under its content and, for a button without a label, its
+// node name.
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 
 static class Nui
 {
 	public class N
 	{
 		public string Kind, Name, Ref, Loca;
+		public bool Backdrop, Placed, Centred;
 		public List<N> Children = new List<N>();
 	}
 
@@ -33,8 +36,8 @@ static class Nui
 
 	public static void Write(BinaryWriter w, N n, bool top = true)
 	{
-		bool blank = n.Ref == Blank;                       // a control's blank rectangle
-		bool screenWide = top && n.Kind == "Window";
+		bool blank = n.Ref == Blank && !n.Backdrop;        // a control's blank rectangle
+		bool window = top && n.Kind == "Window", screenWide = window || n.Backdrop;
 		// A text box and a slider have no content that sizes them, so they get a fixed size.
 		float width = n.Kind == "TextBox" ? 200 : n.Kind == "Slider" ? 100 : 0, height = n.Kind == "Slider" ? 16 : 0;
 		float pad = n.Loca != null ? 6 : 0;                // a button's name keeps a margin inside its rectangle
@@ -45,16 +48,21 @@ static class Nui
 		Measure(w); Anim(w); Measure(w); Anim(w);
 		w.Write(1f); w.Write(1f); Anim(w);                 // scale
 		w.Write(0f); Anim(w);                              // rotation
-		Color(w, blank ? unchecked((int)0xFF404850) : -1); Anim(w); // colour white, a blank rectangle dark grey
-		w.Write(0); w.Write(false); w.Write(0f); w.Write(0f); // alignment anchor
+		Color(w, blank ? unchecked((int)0xFF404850) : n.Backdrop ? unchecked((int)0xE0181C20) : -1); Anim(w); // colour white, a blank rectangle dark grey, a backdrop nearly opaque
+		// alignment anchor: a window the code places is centred on its point, one at a point of the world stands above it
+		float anchor = window && n.Placed ? 0.5f : 0;
+		w.Write(0); w.Write(false); w.Write(anchor); w.Write(n.Centred ? 1f : anchor);
 		w.Write(n.Name);
 		w.Write(0f); Anim(w);                              // grid weight 0: a flow starts a new row only when one is full
 		w.Write(screenWide || width > 0);
 		if (screenWide) { w.Write(1f); w.Write((byte)3); } // Unit.Screen: the screen's width
 		else if (width > 0) Measure(w, width);
-		w.Write(height > 0); if (height > 0) Measure(w, height);
-		Measure(w, pad); Measure(w, pad); Measure(w, pad / 2); Measure(w, pad / 2); // margins
-		w.Write(0.5f); w.Write(0.5f); Anim(w); Anim(w);    // growth pivot: the centre, as Window.LayoutUpdate's start positions take it; anchor animation
+		w.Write(height > 0 || n.Backdrop); if (n.Backdrop) { w.Write(1f); w.Write((byte)3); } else if (height > 0) Measure(w, height);
+		if (n.Backdrop)                                    // margins: a backdrop takes no room in the flow (its right and bottom margins undo its size)
+		{ Measure(w); w.Write(-1f); w.Write((byte)3); Measure(w); w.Write(-1f); w.Write((byte)3); }
+		else { Measure(w, pad); Measure(w, pad); Measure(w, pad / 2); Measure(w, pad / 2); }
+		float pivot = window ? 0.5f : 0;                   // growth pivot: a template's window grows around its centre, as Window.LayoutUpdate's start positions take it
+		w.Write(pivot); w.Write(pivot); Anim(w); Anim(w);  // anchor animation
 		w.Write(blank); w.Write(blank); w.Write(false);    // grow horizontally and vertically: the blank rectangle fills its control
 		Color(w, 0); Anim(w);                              // additive colour none
 		w.Write(false); w.Write("");
@@ -67,7 +75,7 @@ static class Nui
 				w.Write(0); w.Write(false); w.Write((byte)0); w.Write(0f);
 				return;
 			case "Bitmap": case "Pie": case "Bevel":
-				Visual(w);
+				w.Write(0); w.Write(!n.Backdrop); w.Write(true); // Visual: hit-test visible (a backdrop lets taps through), visible
 				w.Write(13); Ref(w, n.Ref); w.Write((byte)0);  // BitmapBase: texture reference, aspect mode
 				if (n.Kind == "Bevel")
 				{
@@ -84,12 +92,12 @@ static class Nui
 		bool control = n.Kind == "Button" || n.Kind == "Choice" || n.Kind == "TextBox" || n.Kind == "Slider";
 		// Group.DeserializeWithoutChildren: version 18, layouter (a control stacks its content, a virtual
 		// list box places its items itself, every other group flows its children in rows, left to right,
-		// 4 px apart), clip flag
+		// 4 px apart; a window the code places at a point of the world rows centred), clip flag
 		w.Write(18);
 		w.Write(n.Kind != "VirtualListBox");
 		if (control) { w.Write(5); w.Write(0); }
-		else if (n.Kind != "VirtualListBox") { w.Write(6); w.Write(0); Flag(w); w.Write(0); w.Write(false); w.Write((byte)0); Measure(w, 4); Measure(w, 4); }
-		w.Write(false);
+		else if (n.Kind != "VirtualListBox") { w.Write(6); w.Write(0); Flag(w); w.Write(0); w.Write(false); w.Write((byte)(window && n.Centred ? 1 : 0)); Measure(w, 4); Measure(w, 4); }
+		w.Write(window && !n.Placed);                      // a template's window clips what it draws (its backdrop) to its own rectangle
 		switch (n.Kind)
 		{
 			case "ListBox":
@@ -111,6 +119,9 @@ static class Nui
 		if (n.Kind == "Switch" && n.Children.Count == 0)
 			for (int i = 0; i < 4; i++) n.Children.Add(new N { Kind = "Group", Name = "state" + i });
 		var children = new List<N>(n.Children);
+		// Missing art: a template's window at its start position has a blank backdrop, so it shows over the windows beneath.
+		if (window && !n.Placed)
+			children.Insert(0, new N { Kind = "Bitmap", Name = "imgBlankBackdrop", Ref = Blank, Backdrop = true });
 		if (control)
 		{
 			// Missing art: the blank rectangle under the content; a button without a label of its own shows its name.
@@ -125,7 +136,8 @@ static class Nui
 		foreach (N c in children) Write(w, c, false);
 		switch (n.Kind)
 		{
-			case "Window": w.Write(0); w.Write(false); w.Write(top ? 0 : 9); w.Write(false); break; // start position: TopLeft, a window inside another Custom (where the flow puts it)
+			// start position: TopLeft; Custom (where its translation puts it) for a window the code places and a window inside another (where the flow puts it)
+			case "Window": w.Write(0); w.Write(false); w.Write(window && !n.Placed ? 0 : 9); w.Write(false); break;
 			case "AnimationNode": w.Write(0); w.Write(0); break;
 			case "Button": case "Choice": case "TextBox": case "Slider": case "ScrollGroup":
 				w.Write(0); w.Write(true);                 // ControlGroup: enabled
@@ -155,6 +167,28 @@ static class Nui
 		w.Write(templates.Count);
 		foreach (string t in templates) w.Write(t);
 		w.Write(0); w.Write(0); w.Write(0); w.Write(0);
+	}
+
+	/// <summary>The windows the code places itself, by template name: a window proxy (Name + "@" in the file
+	/// naming the template, or "Template@") whose TranslationX the code sets; true where it is set to a point
+	/// of the world on the screen (ConvertWorldToScreen), where the window's rows are centred.</summary>
+	public static Dictionary<string, bool> PlacedByCode(string srcDir)
+	{
+		var result = new Dictionary<string, bool>();
+		foreach (string file in Directory.GetFiles(srcDir, "*.cs", SearchOption.AllDirectories))
+		{
+			string code = File.ReadAllText(file);
+			foreach (Match m in Regex.Matches(code, @"(\w+)\s*=\s*\w*\.Create<WindowProxy>\(\s*(?:this\.)?(?:Name\s*\+\s*""@""|string\.Format\(""\{0\}@"",\s*(?:this\.)?Name\)|""(\w+)@"")\s*\)"))
+				if (Regex.IsMatch(code, @"\b" + m.Groups[1].Value + @"\.TranslationX\s*="))
+				{
+					if (m.Groups[2].Success)
+						result[m.Groups[2].Value] = code.Contains("ConvertWorldToScreen");
+					else
+						foreach (Match t in Regex.Matches(code, @"""GUI/(?:[\w/]+/)?(\w+)\.raw\.nui"""))
+							result[t.Groups[1].Value] = code.Contains("ConvertWorldToScreen");
+				}
+		}
+		return result;
 	}
 
 	/// <summary>Reads templates.txt: a line "path.raw.nui [Kind[=Other]]" opens a template, indented "Kind name[=ref]" lines are its nodes.</summary>

@@ -29,6 +29,12 @@ static class Program
 
 		// UI templates (GUI/**/*.raw.nui) and themes.
 		var spec = Nui.ReadSpec(Path.Combine(gen, "templates.txt"));
+		var placed = Nui.PlacedByCode(src);
+		foreach (var t in spec)
+		{
+			t.Value.Placed = placed.ContainsKey(t.Value.Name);
+			t.Value.Centred = t.Value.Placed && placed[t.Value.Name];
+		}
 		foreach (var t in spec)
 			Binary(Path.Combine(data, t.Key), w => Nui.Write(w, t.Value));
 		// The item templates (GUI/Themes/*.raw.nui) belong to the preload theme, the messenger's to its own.
@@ -70,9 +76,14 @@ static class Program
 		foreach (string fx in find("\"(?:DATA:)?([\\w/]+\\.effect)\"").Select(m => m.Groups[1].Value)
 			.Concat(md.Descendants().OfType<Newtonsoft.Json.Linq.JValue>().Select(v => v.Value as string).Where(v => v != null && v.EndsWith(".effect"))).Distinct())
 			Binary(Path.Combine(data, fx), w => { foreach (int i in new[] { 0, 0, 1, 0, 0, 0, 0 }) w.Write(i); });
-		// Meshes the master data names, the same way (header, version 2, no vertex streams, no index, no sub-meshes).
+		// Meshes the master data names: a unit's (so a building's) a blank box of its footprint, any other the
+		// plainest file (header, version 2, no vertex streams, no index, no sub-meshes).
+		var footprints = Meshes.Footprints(md);
 		foreach (string mesh in md.Descendants().OfType<Newtonsoft.Json.Linq.JValue>().Select(v => v.Value as string).Where(v => v != null && v.EndsWith(".mesh")).Distinct())
-			Binary(Path.Combine(data, mesh), w => { w.Write(0); w.Write(2); w.Write(0); w.Write(""); w.Write(0); });
+			if (footprints.ContainsKey(mesh))
+				Meshes.Box(Path.Combine(data, mesh), footprints[mesh], Binary, Texel);
+			else
+				Binary(Path.Combine(data, mesh), w => { w.Write(0); w.Write(2); w.Write(0); w.Write(""); w.Write(0); });
 		// Textures the master data names (...Texture, and the base's Icons): one grey RGBA texel; the preload theme's blank texture, one white texel.
 		foreach (string tex in md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>().Where(p => p.Name.EndsWith("Texture") || (p.Parent?.Parent as Newtonsoft.Json.Linq.JProperty)?.Name == "Icons").Select(p => (string)p.Value).Distinct())
 			Texel(Path.Combine(data, tex + ".raw.texture"), 0xFF808080u);
@@ -95,10 +106,10 @@ static class Program
 		Console.WriteLine("DATA: written to " + data);
 	}
 
-	/// <summary>A texture of one RGBA texel (type, version 1, format 2, 1 x 1 x 1, one slice, one mip level: its width, height, byte count, then the texel).</summary>
-	static void Texel(string file, uint rgba)
+	/// <summary>A texture of one row of RGBA texels (type, version 1, format 2, n x 1 x 1, one slice, one mip level: its width, height, byte count, then the texels).</summary>
+	static void Texel(string file, params uint[] rgba)
 	{
-		Binary(file, w => { foreach (int i in new[] { 0, 1, 2, 1, 1, 1, 1, 1, 1, 1, 4 }) w.Write(i); w.Write(rgba); });
+		Binary(file, w => { foreach (int i in new[] { 0, 1, 2, rgba.Length, 1, 1, 1, 1, rgba.Length, 1, 4 * rgba.Length }) w.Write(i); foreach (uint t in rgba) w.Write(t); });
 	}
 
 	static void Copy(string from, string to)

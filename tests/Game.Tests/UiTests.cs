@@ -1,4 +1,8 @@
-// Issue 19: the UI draws what the windows hold.
+// Issue 19: the UI draws what the windows hold, the base shows its buildings; issue 27: the base camera looks down.
+using System.IO;
+using System.Runtime.CompilerServices;
+using Frontend.View.Camera;
+using GameStaticData;
 using Magma.NUI;
 using SyraLin.Math;
 using Xunit;
@@ -8,6 +12,11 @@ namespace Game.Tests
 	[Collection(StaticStateCollection.Name)]
 	public class UiTests
 	{
+		static string DataFolder([CallerFilePath] string source = null)
+		{
+			return Path.Combine(Path.GetDirectoryName(source), "..", "..", "data");
+		}
+
 		class CountingNode : Group
 		{
 			public int Draws;
@@ -33,6 +42,48 @@ namespace Game.Tests
 			var clip = new BoundingRect(new Vector2(-1, -1), new Vector2(1281, 721));
 			Assert.True(group.Draw(ref screen, ref color, ref additive, ref identity, ref clipMatrix, ref clip, null));
 			Assert.Equal(1, child.Draws);
+		}
+
+		// As BaseView builds its camera (pitch 30..60 degrees, heights 10..50, default 30): at the default zoom it
+		// looks down at the ground, not along it.
+		[Fact]
+		public void BaseCameraLooksDownAtItsPitch()
+		{
+			var margin = new VisCamera.RectMargin { Top = 3, Left = 3, Bottom = 3, Right = 3 };
+			var camera = new VisCamera(null, BoundingBox.Empty, margin, MathTools.DegreesToRadians(30), MathTools.DegreesToRadians(60),
+				MathTools.DegreesToRadians(60), 30, 10, 50, 50, false);
+			camera.SetDefaultZoom();
+			Assert.True(camera.PitchEnabled);
+			Assert.Equal(-0.7071f, camera.Direction.Y, 3);
+		}
+
+		// As VisBuilding.GetMesh: every building of the shipped master data has a mesh in its unit's asset set, a
+		// file with a vertex stream (so it shows, and UpdateMesh makes its picking box).
+		[Fact]
+		public void EveryBuildingHasAMesh()
+		{
+			string data = DataFolder();
+			MDMain previous = MDMain.Instance;
+			using (var reader = new BinaryReader(File.OpenRead(Path.Combine(data, "Binary", "MasterData.bin"))))
+				MDMain.Instance = MDLoader.Load(reader);
+			try
+			{
+				foreach (MDBuilding building in MDMain.Instance.Buildings)
+				{
+					MDMeshInfo mesh = building.GetMesh(1, EAssetType.Player1, EMeshState.Default, 0);
+					Assert.NotNull(mesh);
+					// LoadedMesh: header, version, vertex stream count
+					using (var meshReader = new BinaryReader(File.OpenRead(Path.Combine(data, mesh.FileName))))
+					{
+						meshReader.ReadInt32();
+						Assert.True(meshReader.ReadInt32() >= 2 && meshReader.ReadInt32() > 0, mesh.FileName);
+					}
+				}
+			}
+			finally
+			{
+				MDMain.Instance = previous;
+			}
 		}
 	}
 }

@@ -103,6 +103,9 @@ namespace Frontend.View.Camera
 			m_CameraDriverDelayed	= new List<KeyValuePair<float, VisCameraDriver>>();
 			m_RotationMatrix		= Matrix.Identity;
 			DirectionChanged		+= OnDirectionChanged;
+			// A camera built with pitch limits looks down at its pitch: SetZoomFactor applies it
+			// (nothing else ever sets this flag, and Init already places the camera by the pitch).
+			m_PitchEnabled			= true;
 			Init(_movementBorder, _maxOverSizeDistance, _minPitch, _maxPitch, _topBorderPitch, _defaultHeight, _minHeigth, _maxHeight, _topBorderHeight, _bClampXTopScreen);
 		}
 
