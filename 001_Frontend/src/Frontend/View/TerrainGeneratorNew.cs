@@ -485,6 +485,13 @@ namespace Frontend.View
 
 			static Instance()
 			{
+				// The old build fills the same road tables.
+				if (Version.UseOldVersion)
+				{
+					InitStaticData();
+					return;
+				}
+
 				InitStaticData();
 			}
 
