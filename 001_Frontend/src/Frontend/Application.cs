@@ -3309,6 +3309,11 @@ namespace Frontend
 			get { return m_MainUI; }
 		}
 
+		/// <summary>
+		/// With perfect scouting, a scouted base shows its exact defense boost.
+		/// </summary>
+		public bool HasPerfectScout { get; set; }
+
 		public ResourceManager ResManager
 		{
 			get { return m_ResManager; }

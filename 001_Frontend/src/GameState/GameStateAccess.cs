@@ -35,6 +35,8 @@ namespace GameState
         private static IPlayer Read(Shadow.Player shadow, byte[] data)
         {
             shadow.ParseUpdateData(Reader(data), null);
+            // The reply carried the node; a reply without one is handed on as null.
+            shadow.CommandResult = (int)GameStateServer.ECommandResult.CommandResult_Ok;
             return shadow.ClientObject;
         }
 

@@ -195,6 +195,11 @@ namespace GameState
 
         byte[] SuperWeaponLevels { get; }
 
+        /// <summary>
+        /// ECommandResult of the fetch the player was read from (GameStateAccess.GetPlayersState).
+        /// </summary>
+        int CommandResult { get; }
+
         event SyraLin.Network.Change OnChange;
     }
 }

@@ -189,6 +189,10 @@ namespace GameState
 		{
 			get { return m_AllianceId; }
 		}
+		int IPlayer.CommandResult
+		{
+			get { return m_ShadowObject.CommandResult; }
+		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
 		internal bool SetName(string value)
 		{

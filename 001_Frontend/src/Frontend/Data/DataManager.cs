@@ -37,6 +37,12 @@ namespace Frontend.Data
         private static PlayerServer[] m_PlayerServers;
         private static int m_SelectedServer = -1;
         private static int m_ForceServer = -1;
+        // the base state selected on leaving for a combat (SetSelectedBaseState)
+        private static long m_SelectedBaseId;
+        private static EBaseState m_SelectedBaseState;
+        private static BaseRevengeStateMessage.EBaseRevengeReason m_SelectedBaseRevengeReason;
+        private static Frontend.View.ECombatMode m_SelectedBaseCombatMode;
+        private static EWorldMapSelectionType m_SelectedWorldMapSelectionType;
         private static ConnectionData s_ConnectionData;
         private static Account[] m_Accounts = null;
 
@@ -2243,6 +2249,20 @@ namespace Frontend.Data
         public static int SelectedServer
         {
             set { m_SelectedServer = value; }
+        }
+
+        /// <summary>
+        /// Keeps the base selected on leaving for a combat: its id, state, why it is in that state,
+        /// the combat mode and how the world map selects it.
+        /// </summary>
+        public static void SetSelectedBaseState(long _iBaseId, EBaseState _eState, BaseRevengeStateMessage.EBaseRevengeReason _eReason,
+            Frontend.View.ECombatMode _eCombatMode, EWorldMapSelectionType _eSelectionType)
+        {
+            m_SelectedBaseId = _iBaseId;
+            m_SelectedBaseState = _eState;
+            m_SelectedBaseRevengeReason = _eReason;
+            m_SelectedBaseCombatMode = _eCombatMode;
+            m_SelectedWorldMapSelectionType = _eSelectionType;
         }
 
         public static int ForceServer

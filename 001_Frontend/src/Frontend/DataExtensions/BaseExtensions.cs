@@ -1639,9 +1639,69 @@ namespace Frontend.DataExtensions
 
         public static ResourceInfoCapped GetDefenseBoostInfo(this IBase _base)
         {
+            return GetDefenseBoostInfo(_base.DefenseBoostStep, _base.DefenseBoostBase, _base.DefenseBoostDelta, _base.DefenseBoostMin);
+        }
+
+        private static ResourceInfoCapped GetDefenseBoostInfo(long _iStep, double _fBase, double _fDelta, double _fMin)
+        {
             // The cap passed here is 2^56.
-            return new ResourceInfoCapped(_base.DefenseBoostStep, _base.DefenseBoostBase,
-                _base.DefenseBoostDelta, 72057594037927936d, _base.DefenseBoostMin);
+            return new ResourceInfoCapped(_iStep, _fBase, _fDelta, 72057594037927936d, _fMin);
+        }
+
+        /// <summary>
+        /// The client's NPC base object is its copy of the server's base.
+        /// </summary>
+        public static INPCBase GetICopy(this INPCBase _base)
+        {
+            return _base;
+        }
+
+        extension(IPlayer _player)
+        {
+            /// <summary>
+            /// The boost of the player's main base, taken now.
+            /// </summary>
+            public BaseBoostInfo BaseBoostInfo
+            {
+                get
+                {
+                    IBase mainBase = DataManager.World.GetBases(_player.MainBase);
+                    return new BaseBoostInfo(mainBase.GetDefenseBoostInfo(), DataManager.GetCurrentServerStep());
+                }
+            }
+        }
+
+        extension(INPCBase _base)
+        {
+            /// <summary>
+            /// The NPC base's boost, taken now.
+            /// </summary>
+            public BaseBoostInfo BaseBoostInfo
+            {
+                get { return new BaseBoostInfo(GetDefenseBoostInfo(_base.DefenseBoostStep, _base.DefenseBoostBase, _base.DefenseBoostDelta, _base.DefenseBoostMin), DataManager.GetCurrentServerStep()); }
+            }
+
+            public double CurrentDefenseBoost
+            {
+                get { return _base.BaseBoostInfo.CurrentDefenseBoost; }
+            }
+
+            /// <summary>
+            /// The boost as the region network info holds it: taken at the step the server sent
+            /// it for.
+            /// </summary>
+            public BaseBoostInfo RegionTargetNetworkInfo
+            {
+                get { return new BaseBoostInfo(GetDefenseBoostInfo(_base.DefenseBoostStep, _base.DefenseBoostBase, _base.DefenseBoostDelta, _base.DefenseBoostMin), _base.DefenseBoostStep); }
+            }
+
+            /// <summary>
+            /// The highest boost a base reaches: the top tier of the master data's boost values.
+            /// </summary>
+            public double DefenseBoostMax
+            {
+                get { return MDMain.Instance.Globals.DefenseBoostValues.SegmentBaseValuePercent6; }
+            }
         }
 
 	    /// <summary>

@@ -69,10 +69,46 @@ namespace Frontend.View
             }
             // Defense boost shown in the combat info and defender panel; the reply callback
             // captures it, so it has to be set before the request goes out.
-            // The boost is worked out from the target's start step, base value and per-step
-            // delta at the current server step, capped from above and never below the minimum.
-            double fBoostInfo = new SimulationShared.ResourceInfoCapped(this.m_NpcBase.DefenseBoostStep, this.m_NpcBase.DefenseBoostBase,
-                this.m_NpcBase.DefenseBoostDelta, 72057594037927936.0, this.m_NpcBase.DefenseBoostMin).GetValue(DataManager.GetCurrentServerStep());
+            double fBoostInfo;
+            if (Version.UseOldVersion)
+            {
+
+                // The own base reads the live boost from the local player instead of from the
+                // target data.
+                if (this.IsOwnPlayerBase)
+                {
+                    fBoostInfo = DataManager.OwnPlayer.BaseBoostInfo.CurrentDefenseBoost;
+                }
+                else
+                {
+                    // With perfect scouting the exact current boost of the target is shown.
+                    if (Application.Instance.HasPerfectScout)
+                    {
+                        fBoostInfo = this.m_NpcBase.CurrentDefenseBoost;
+                    }
+                    else
+                    {
+                        BaseBoostInfo baseBoostInfo = this.m_NpcBase.GetICopy().BaseBoostInfo;
+                        // Without perfect scouting a boost at or above min + max is not shown
+                        // exactly but replaced by a capped estimate. Example: min 10, max 50 and a
+                        // current 70 give 70 - 10 = 60 >= 50, so 10 + 50 / 5 = 20 is shown.
+                        if (baseBoostInfo.CurrentDefenseBoost - this.m_NpcBase.DefenseBoostMin >= this.m_NpcBase.DefenseBoostMax)
+                        {
+                            fBoostInfo = this.m_NpcBase.DefenseBoostMin + (this.m_NpcBase.DefenseBoostMax / 5);
+                        }
+                        else
+                        {
+                            fBoostInfo = baseBoostInfo.CurrentDefenseBoost;
+                        }
+                    }
+                }
+            }
+            else
+            {
+                // Here the boost comes from the region network info already held for the target,
+                // not from a copy of the base.
+                fBoostInfo = this.m_NpcBase.RegionTargetNetworkInfo.DefenseBoost;
+            }
             {
                 // Only own or NPC bases are requested; the reply is handled asynchronously, so the
                 // view may have changed by the time it arrives.

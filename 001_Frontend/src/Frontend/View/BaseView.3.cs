@@ -108,12 +108,20 @@ namespace Frontend.View
                                     }
                                     else
                                     {
+                                        if ( result.CommandResult != (int)GameStateServer.ECommandResult.CommandResult_Ok )
+                                        {
+                                            LogManager.Log ( "QueryRegiontarget cancelled, retrying..." );
+                                            return;
+                                        }
+
                                         // If the owner now shares our alliance, the cached base is
-                                        // out of date, so the view switches to the region map.
+                                        // out of date, so the view switches to the region map and
+                                        // the base is set up again as an invalid base.
                                         if ( result.AllianceId == Data.DataManager.OwnPlayer.AllianceId )
                                         {
                                             // by the time we are here our alliance state finally has catched up but the building might already be alliance2, refresh then
                                             Application.Instance.SwitchToView ( EViewType.Region, null, null, null );
+                                            Frontend.View.Base.FlocController.SetupForInvalidBase ( Data.DataManager.World, m_iCurrentBaseId );
                                             return;
                                         }
                                     }

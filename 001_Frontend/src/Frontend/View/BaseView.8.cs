@@ -549,7 +549,25 @@ namespace Frontend.View
                                                                                                                                             ETargetType
                                                                                                                                                 .PlayerBase),
                                                                                                                     null,
-                                                                                                                    null));
+                                                                                                                    () =>
+                                                                                                                    Data
+                                                                                                                        .DataManager
+                                                                                                                        .SetSelectedBaseState(
+                                                                                                                                              m_Base
+                                                                                                                                                  ?.Id
+                                                                                                                                                  ??
+                                                                                                                                                  0,
+                                                                                                                                              GameStaticData
+                                                                                                                                                  .EBaseState
+                                                                                                                                                  .RevengeAttack,
+                                                                                                                                              BaseRevengeStateMessage
+                                                                                                                                                  .EBaseRevengeReason
+                                                                                                                                                  .UnderAttack,
+                                                                                                                                              ECombatMode
+                                                                                                                                                  .QuickAttack,
+                                                                                                                                              GameStaticData
+                                                                                                                                                  .EWorldMapSelectionType
+                                                                                                                                                  .None)));
                     isUnderAttack = true;
                 }
             }

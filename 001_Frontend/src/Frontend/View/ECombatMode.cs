@@ -9,5 +9,6 @@ namespace Frontend.View
         Attack,
         Spectate,
         Replay,
+        QuickAttack,
     }
 }

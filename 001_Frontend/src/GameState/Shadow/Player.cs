@@ -1222,6 +1222,11 @@ namespace GameState.Shadow
 			}
 		}
 		
+		/// <summary>
+		/// Set by GameStateAccess from the server's reply to the fetch this node was read from.
+		/// </summary>
+		internal int CommandResult { get; set; }
+		int IPlayer.CommandResult { get { return CommandResult; } }
 		long IPlayer.AccountId { get { return m_AccountId; } }
 		long IPlayer.PlayerId { get { return m_PlayerId; } }
 		long IPlayer.CreationDate { get { return m_CreationDate; } }

@@ -43,6 +43,17 @@ namespace Frontend.View.Base {
                 ResetCreationTime();
             }
         }
+
+        /// <summary>
+        /// The cached base _iBaseId is an invalid cache entry (its owner's alliance changed under
+        /// it): the world syncs its bases from the server's state again, so the base is set up
+        /// anew the next time it is shown.
+        /// </summary>
+        public static void SetupForInvalidBase(GameState.IWorld _world, long _iBaseId) {
+            if (_world.GetBases(_iBaseId) != null) {
+                ((GameState.World)_world).ForceBasesSync();
+            }
+        }
         #endregion
 
         #region Creation

@@ -1,0 +1,13 @@
+namespace Frontend.Data
+{
+    /// <summary>
+    /// A base's revenge state; the reason is what DataManager.SetSelectedBaseState keeps.
+    /// </summary>
+    public class BaseRevengeStateMessage
+    {
+        public enum EBaseRevengeReason
+        {
+            UnderAttack
+        }
+    }
+}
