@@ -458,6 +458,7 @@ public static partial class MDLoader
 				FuelRodUseSeconds = reader.ReadInt32 (), 
 				LootContingentIncreaseDurationSeconds = reader.ReadInt32 (), 
 				LootContingentIncreasePercent = reader.ReadDouble (), 
+				BossLootContingent = reader.ReadDouble (), 
 				MoveCoolDownMinLevel = reader.ReadInt32 (), 
 				MoveCoolDownThresholdDistance = reader.ReadDouble (), 
 				MoveCoolDownSecondsMax = reader.ReadInt32 (), 

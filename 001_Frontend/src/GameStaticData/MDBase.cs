@@ -56,6 +56,11 @@ namespace GameStaticData
 		public int LootContingentIncreaseDurationSeconds = 3600;
 		[DefaultValue(2d)]
 		public double LootContingentIncreasePercent = 2;
+		/// <summary>
+		/// The loot contingent, in percent like its increase, a boss camp starts with: all of it.
+		/// </summary>
+		[DefaultValue(100d)]
+		public double BossLootContingent = 100;
 		[DefaultValue(9)]
 		public int MoveCoolDownMinLevel = 9;
 		/// <summary>

@@ -700,6 +700,15 @@ namespace Magma.NUI
             return ret;
         }
 
+        /// <summary>
+        /// The node a proxy path names (the first one found), or null.
+        /// </summary>
+        public Node GetProxy(string path)
+        {
+            var nodes = GetNodes(path);
+            return nodes.Count > 0 ? nodes[0] : null;
+        }
+
         public string GetNodePath(Node node)
         {
             var pathComponents = new List<string>(2);

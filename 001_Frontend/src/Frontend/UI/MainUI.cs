@@ -1129,6 +1129,11 @@ namespace Frontend.UI
             get { return m_UnderAttackOverlayWindow; }
         }
 
+        /// <summary>
+        /// The skin the UI is shown in; Vegas unless another is selected.
+        /// </summary>
+        public EUiSkinType SelectedSkin { get; set; }
+
         public PointsConfirmationWindow PointsConfirmationWindow
         {
             get { return m_PointsConfirmationWindow; }

@@ -64,8 +64,14 @@ namespace Frontend.UI.Windows
             if ((nullable != null) && (m_CurrentTab != nullable.Value))
             {
                 m_CurrentTab = nullable.Value;
-                // SwitchTab shows the page named after the tab and disables its tab button.
-                SwitchTab(m_CurrentTab.ToString());
+                NuiManager.Instance.SendUpdate(delegate (ProxyFactory _factory) {
+                    Type[] types = new Type[] { typeof(Node), typeof(SwitchProxy) };
+                    object[] parameters = new object[] { NuiManager.Instance.GetProxy(Name + ".grpContent.swtTabContent"), _tabName };
+                    // The page switch goes through the UI proxy after a 0.01 second delay rather
+                    // than immediately. UpdateTab below runs straight away, before that delayed
+                    // call.
+                    _factory.CallMethodDelayed("SetPage", 0.01f, types, parameters);
+                });
                 UpdateTab();
             }
         }
@@ -536,7 +542,8 @@ namespace Frontend.UI.Windows
                                         this.SendCheatCommand(requestId, delegate (string _result) {
                                             if ((_result != null) && (_result.Length > 0))
                                             {
-                                                string attackCommand = string.Format("solve_boss {0}", data.Id);
+                                                // The old build's command names the world (its domain) before the boss.
+                                                string attackCommand = string.Format("solve_boss {0} {1}", Data.DataManager.World.ServerInfo.Id, data.Id);
                                                 this.SendCheatCommand(additionalCommand, delegate (string _response) {
                                                     if ((_response != null) && (_response.Length > 0))
                                                     {

@@ -79,10 +79,9 @@ namespace Frontend.UI.Windows
         private int m_iSpawnPlayersArg1 = 1;
         private int m_iSpawnPlayersArg2 = 1;
         /// <summary>
-        /// -1 means no value: the loot contingent button sends nothing until one is typed (the
-        /// static data holds no boss default to start from).
+        /// The loot contingent starts from the static data default for bosses.
         /// </summary>
-        private int m_iLootContingent = -1;
+        private int m_iLootContingent = (int)MDStaticData.BossLootContingent;
 
         private SyraLin.Math.Vector3 m_CameraMovePositionSource;
         private SyraLin.Math.Vector3 m_CameraMovePositionTarget;
@@ -285,9 +284,26 @@ namespace Frontend.UI.Windows
         {
             NuiManager.Instance.SendUpdate(_factory =>
             {
-                // The game state knows no factions and the UI has one skin, so the faction's own
-                // skin is always the active one: index 0.
-                _factory.Create<SwitchProxy>(Name + ".switcheUISkins@").CurrentIndex = 0;
+                EUiSkinType skinType = EUiSkinType.Vegas;
+                // The default is Vegas. Hunters map to the Junkers skin and Enclave to the Enclave
+                // skin; any other faction is logged and keeps Vegas.
+                switch (UserStandingDataManager.FactionType)
+                {
+                    case FactionType.Hunters:
+                        skinType = EUiSkinType.Junkers;
+                        break;
+
+                    case FactionType.Enclave:
+                        skinType = EUiSkinType.Enclave;
+                        break;
+                    default:
+                        LogManager.LogFormat("WindowCheats.Init Player factionType {0}  equals none", UserStandingDataManager.FactionType);
+                        break;
+                }
+
+                // Index 0 means the faction's own skin is active, and index 1 means a different
+                // skin is in use.
+                _factory.Create<SwitchProxy>(Name + ".switcheUISkins@").CurrentIndex = Application.Instance.MainUI.SelectedSkin == skinType ? 0 : 1;
             });
         }
 
@@ -344,6 +360,15 @@ namespace Frontend.UI.Windows
 
             NuiManager.Instance.SendUpdate(_factory =>
             {
+                _factory.Create<GroupProxy>(Name + ".grpTabEvents@isVisible").Value = m_CurrentTab == ETab.Events;
+                _factory.Create<GroupProxy>(Name + ".grpTabCamera@isVisible").Value = m_CurrentTab == ETab.Camera;
+                _factory.Create<GroupProxy>(Name + ".grpTabResources@isVisible").Value = m_CurrentTab == ETab.Resources;
+                _factory.Create<GroupProxy>(Name + ".grpTabSceneData@isVisible").Value = m_CurrentTab == ETab.SceneData;
+                _factory.Create<GroupProxy>(Name + ".grpTabMisc@isVisible").Value = m_CurrentTab == ETab.Misc;
+                _factory.Create<GroupProxy>(Name + ".grpTabProgress@isVisible").Value = m_CurrentTab == ETab.Progress;
+                _factory.Create<GroupProxy>(Name + ".grpTabInfo@isVisible").Value = m_CurrentTab == ETab.Info;
+                _factory.Create<GroupProxy>(Name + ".grpTabMovie@isVisible").Value = m_CurrentTab == ETab.Movie;
+                _factory.Create<GroupProxy>(Name + ".grpTabFlags@isVisible").Value = m_CurrentTab == ETab.Flags;
                 // The content switch shows the group named "grpTab" + the ETab member name.
                 _factory.Create<SwitchProxy>(Name + ".grpContent.swtTabContent@").SetCurrentIndexByChildName("grpTab" + m_CurrentTab);
 

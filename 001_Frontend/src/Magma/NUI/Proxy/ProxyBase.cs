@@ -131,6 +131,11 @@ namespace Magma.NUI.Proxy
 			: base(_proxyFactory, nodePath, NodeType.Group)
 		{ }
 
+		/// <summary>
+		/// Shows or hides the nodes at the path: the Visible flag, as VisualProxy.Visible sets it.
+		/// </summary>
+		public bool Value { set { SetProperty("Visible", value); } }
+
 		internal GroupProxy(ProxyFactory _proxyFactory, string nodePath, NodeType _nodeType = NodeType.Group)
 			: base(_proxyFactory, nodePath, _nodeType)
 		{ }

@@ -147,6 +147,38 @@ namespace Magma.NUI.Proxy
 		}
 
 		/// <summary>
+		/// Calls a proxy method on a node once the delay (UI time, seconds) has passed, in a UI
+		/// update of its own. _types[0] is the type the node (the first parameter) must have,
+		/// _types[1] the proxy type whose method is called with the remaining parameters.
+		/// </summary>
+		public void CallMethodDelayed(string _methodName, float _delay, Type[] _types, object[] _parameters)
+		{
+			float dueTime = NuiManager.Instance.Timer + _delay;
+			Action call = null;
+			call = () =>
+			{
+				// Queued actions run once per UI update; until the delay has passed the call
+				// queues itself again.
+				if (NuiManager.Instance.Timer < dueTime)
+				{
+					NuiManager.Instance.EnqueueAction(call);
+					return;
+				}
+				if (!_types[0].IsInstanceOfType(_parameters[0]))
+				{
+					return;
+				}
+				string path = NuiManager.Instance.GetNodePath((Node)_parameters[0]);
+				NuiManager.Instance.SendUpdate(_factory =>
+				{
+					object proxy = typeof(ProxyFactory).GetMethod("Create", new[] { typeof(string) }).MakeGenericMethod(_types[1]).Invoke(_factory, new object[] { path });
+					_types[1].GetMethod(_methodName).Invoke(proxy, _parameters.Skip(1).ToArray());
+				});
+			};
+			NuiManager.Instance.EnqueueAction(call);
+		}
+
+		/// <summary>
 		/// Sends all nodes that need preparation.
 		/// </summary>
 		internal void Send()

@@ -38,5 +38,14 @@ namespace Magma.NUI.Proxy
 			// change.
 			this.SetProperty("SetCurrentIndexByChildName", _name);
 		}
+
+		/// <summary>
+		/// Shows the page: the child group named "grp" + the page name.
+		/// </summary>
+		/// <param name="_page">The page name.</param>
+		public void SetPage(string _page)
+		{
+			SetCurrentIndexByChildName("grp" + _page);
+		}
     }
 }
