@@ -32,25 +32,28 @@ static class Program
 		foreach (var t in spec)
 			Binary(Path.Combine(data, t.Key), w => Nui.Write(w, t.Value));
 		// The item templates (GUI/Themes/*.raw.nui) belong to the preload theme, the messenger's to its own.
-		string[] items = spec.Keys.Where(k => k.StartsWith("GUI/Themes/") && !k.Contains("Messenger")).Select(k => Path.GetFileName(k).Replace(".raw.nui", "")).ToArray();
+		string[] items = spec.Keys.Where(k => k.StartsWith("GUI/Themes/")).Select(k => Path.GetFileName(k).Replace(".raw.nui", "")).ToArray();
 		var themes = new Dictionary<string, string[]> {
-			{ "sound", new string[0] }, { "preload", items }, { "preload_android", new string[0] },
+			{ "sound", new string[0] }, { "preload", items.Where(i => !i.Contains("Messenger")).ToArray() }, { "preload_android", new string[0] },
 			{ "generic", new string[0] }, { "MasterData", new string[0] }, { "android", new string[0] },
-			{ "messenger", new[] { "MessengerListItem" } } };
+			{ "messenger", items.Where(i => i.Contains("Messenger")).ToArray() } };
 		foreach (var t in themes)
 			Binary(Path.Combine(data, "GUI/Themes", t.Key + ".raw.nuitheme"), w => Nui.WriteTheme(w, t.Value, t.Key == "preload"));
 
-		// Loca: every tag the code asks for and the master data's texts, each mapped to itself
-		// (Localization.Load: string pairs; tags are unique ignoring case).
+		// Loca: every tag the code asks for, the master data's texts and the node names buttons show, each mapped to itself
+		// (Localization.Load: string pairs; tags are unique ignoring case), in one file for each
+		// language the language window offers (Application's s_aAllLoca).
 		var tags = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 		var md = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(gen, "masterdata.json")));
 		var mdTexts = md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>()
 			.Where(p => p.Name.Contains("DisplayName") || p.Name.Contains("Description") || p.Name.Contains("LocaTag")).Select(p => (string)p.Value);
-		Binary(Path.Combine(data, "Binary/Loca/loca_en_US.bin"), w =>
-		{
-			foreach (string tag in File.ReadAllLines(Path.Combine(gen, "loca_tags.txt")).Concat(mdTexts))
-				if (tag.Length > 0 && tags.Add(tag)) { w.Write(tag); w.Write(tag); }
-		});
+		var locaTags = File.ReadAllLines(Path.Combine(gen, "loca_tags.txt")).Concat(mdTexts).Concat(Nui.Shown).Where(tag => tag.Length > 0 && tags.Add(tag)).ToList();
+		string allLoca = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Path.Combine(src, "Frontend/Application.cs")), "s_aAllLoca = \\{([^}]*)\\}").Groups[1].Value;
+		foreach (string loca in allLoca.Split(',').Select(l => l.Trim(' ', '"')))
+			Binary(Path.Combine(data, "Binary/Loca/loca_" + loca + ".bin"), w =>
+			{
+				foreach (string tag in locaTags) { w.Write(tag); w.Write(tag); }
+			});
 
 		// A small world (StaticWorldMap: w, h, xscale, yscale, xoffset, yoffset, then cells):
 		// 128 x 128 cells of land, terrain layer 25, no water, all playfield.
@@ -73,10 +76,10 @@ static class Program
 		// Meshes the master data names, the same way (header, version 2, no vertex streams, no index, no sub-meshes).
 		foreach (string mesh in md.Descendants().OfType<Newtonsoft.Json.Linq.JValue>().Select(v => v.Value as string).Where(v => v != null && v.EndsWith(".mesh")).Distinct())
 			Binary(Path.Combine(data, mesh), w => { w.Write(0); w.Write(2); w.Write(0); w.Write(""); w.Write(0); });
-		// Textures the master data names (...Texture): one grey RGBA texel (type, version 1, format 2, 1 x 1 x 1,
-		// one slice, one mip level: its width, height, byte count, then the texel).
-		foreach (string tex in md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>().Where(p => p.Name.EndsWith("Texture")).Select(p => (string)p.Value).Distinct())
-			Binary(Path.Combine(data, tex + ".raw.texture"), w => { foreach (int i in new[] { 0, 1, 2, 1, 1, 1, 1, 1, 1, 1, 4 }) w.Write(i); w.Write(0xFF808080u); });
+		// Textures the master data names (...Texture, and the base's Icons): one grey RGBA texel; the preload theme's blank texture, one white texel.
+		foreach (string tex in md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>().Where(p => p.Name.EndsWith("Texture") || (p.Parent?.Parent as Newtonsoft.Json.Linq.JProperty)?.Name == "Icons").Select(p => (string)p.Value).Distinct())
+			Texel(Path.Combine(data, tex + ".raw.texture"), 0xFF808080u);
+		Texel(Path.Combine(data, "GUI/Themes", Nui.Blank + ".raw.texture"), 0xFFFFFFFFu);
 		// Sound banks (the FMOD stand-in's text listing): every bank the code names; master lists
 		// each bus and event the code names, without length (plays until stopped); a first line with the
 		// bank name (skipped by the reader) keeps each file non-empty, as an empty file cannot be mapped.
@@ -93,6 +96,12 @@ static class Program
 				File.ReadAllText(Path.Combine(data, "config.json")).Replace("file:data/", "file:" + data + "/"));
 		}
 		Console.WriteLine("DATA: written to " + data);
+	}
+
+	/// <summary>A texture of one RGBA texel (type, version 1, format 2, 1 x 1 x 1, one slice, one mip level: its width, height, byte count, then the texel).</summary>
+	static void Texel(string file, uint rgba)
+	{
+		Binary(file, w => { foreach (int i in new[] { 0, 1, 2, 1, 1, 1, 1, 1, 1, 1, 4 }) w.Write(i); w.Write(rgba); });
 	}
 
 	static void Copy(string from, string to)
