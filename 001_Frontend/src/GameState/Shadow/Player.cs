@@ -92,6 +92,10 @@ namespace GameState.Shadow
 			m_AchievementsList = new AchievementsList();
 			m_StoryEventList = new PlayerStoryEventListHelper();
 			m_MissionList = new PlayerMissionListHelper();
+			m_UpgradeLevels = new System.Collections.Generic.Dictionary<int, LevelUpgrade>();
+			m_SupportRewards = new System.Collections.Generic.Dictionary<int, SupportReward>();
+			m_Items = new System.Collections.Generic.Dictionary<int, Item>();
+			m_SpecialCamps = new System.Collections.Generic.Dictionary<long, SpecialCamp>();
 			m_ClientObject = new GameState.Player(this);
 		}
 		
@@ -1222,6 +1226,11 @@ namespace GameState.Shadow
 			}
 		}
 		
+		/// <summary>
+		/// Set by GameStateAccess from the server's reply to the fetch this node was read from.
+		/// </summary>
+		internal int CommandResult { get; set; }
+		int IPlayer.CommandResult { get { return CommandResult; } }
 		long IPlayer.AccountId { get { return m_AccountId; } }
 		long IPlayer.PlayerId { get { return m_PlayerId; } }
 		long IPlayer.CreationDate { get { return m_CreationDate; } }
