@@ -44,6 +44,42 @@ namespace Game.Tests
 			Assert.Equal(1, child.Draws);
 		}
 
+		// As Application sets up the interface (a 1280 x 720 screen, the root window's origin at its centre) and
+		// Window<T> opens MainWindow's template: the window lies at the top left of the screen, as wide as the screen.
+		[Fact]
+		public void MainWindowLiesAtTheTopLeftOfTheScreen()
+		{
+			NuiManager nui = NuiManager.Instance;
+			nui.DeviceWidth = 1280;
+			nui.DeviceHeight = 720;
+			nui.RootWindow.DesiredWidth = new Measure { Count = 1280, Unit = Unit.Pixel };
+			nui.RootWindow.DesiredHeight = new Measure { Count = 720, Unit = Unit.Pixel };
+			nui.RootWindow.TranslationX = new Measure { Count = 640, Unit = Unit.Pixel };
+			nui.RootWindow.TranslationY = new Measure { Count = 360, Unit = Unit.Pixel };
+			Window window;
+			using (var reader = new BinaryReader(File.OpenRead(Path.Combine(DataFolder(), "GUI", "Main", "MainWindow.raw.nui"))))
+				window = (Window)Node.Load(reader);
+			try
+			{
+				window.Initialize();
+				nui.AddWindow(window, 5);
+				window.Show();
+				nui.LayoutForceFullUpdate();
+				nui.Update();
+				Matrix3x2 toScreen = window.GetNodeToScreenMatrix();
+				Vector2 topLeft = Matrix3x2.TransformPoint(toScreen, window.LayoutedRect.Min);
+				Vector2 bottomRight = Matrix3x2.TransformPoint(toScreen, window.LayoutedRect.Max);
+				Assert.Equal(0f, topLeft.X, 1);
+				Assert.Equal(0f, topLeft.Y, 1);
+				Assert.Equal(1280f, bottomRight.X, 1);
+				Assert.InRange(bottomRight.Y, 1f, 720f);
+			}
+			finally
+			{
+				NuiManager.Reset();
+			}
+		}
+
 		// As BaseView builds its camera (pitch 30..60 degrees, heights 10..50, default 30): at the default zoom it
 		// looks down at the ground, not along it.
 		[Fact]
