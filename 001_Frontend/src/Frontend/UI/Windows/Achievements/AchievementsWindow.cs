@@ -1106,6 +1106,7 @@ namespace Frontend.UI.Windows.Achievements
 
 		public static void SortAchievements(List<IPlayerAchievement> _aAch)
 		{
+			GUIDESKEYS = GUIDESKEYS ?? new HashSet<EAchievement>(MDMain.Instance.GuidedAchievements.Keys);
 			if(Version.UseOldVersion)
 			{
 				SortAvms_V0( _aAch );
@@ -1127,8 +1128,8 @@ namespace Frontend.UI.Windows.Achievements
 
 			Comparison<IPlayerAchievement> sortGuideFirst = delegate(IPlayerAchievement x, IPlayerAchievement y)
 			{
-				// GUIDESKEYS is static and starts out null; it must be set before sorting, because
-				// ResetStaticData and ResetGuideKeys null it again.
+				// GUIDESKEYS, the guided achievements' keys, is built at the top of the sort after
+				// ResetStaticData and ResetGuideKeys null it.
 				bool blX = GUIDESKEYS.Contains((EAchievement) x.AchievementId);
 				bool blY = GUIDESKEYS.Contains((EAchievement) y.AchievementId);
 
@@ -2578,6 +2579,7 @@ namespace Frontend.UI.Windows.Achievements
 
 		public static void SortAvms_V0(List<IPlayerAchievement> _aAch)
 		{
+			GUIDESKEYS = GUIDESKEYS ?? new HashSet<EAchievement>(MDMain.Instance.GuidedAchievements.Keys);
 			Comparison<IPlayerAchievement> sortRunningGuideFirst = delegate(IPlayerAchievement x, IPlayerAchievement y)
 			{
 				if (AchievementController.Instance.IsGuidedAchievementRunning((EAchievement) x.AchievementId))
