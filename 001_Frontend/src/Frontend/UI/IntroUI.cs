@@ -275,9 +275,9 @@ namespace Frontend.UI
 
 		public void StartPlayerCreation()
 		{
-			// The name window opens until a player has been created (IsFinished); Closeable is set
-			// to false so the player cannot skip naming.
-			if (!this.m_SetPlayerNameWindow.IsFinished)
+			// The name window opens only when its IsFinished is true; Closeable is set to false so
+			// the player cannot skip naming.
+			if (this.m_SetPlayerNameWindow.IsFinished)
 			{
 				if (Application.Instance.MusicHandler != null)
 				{

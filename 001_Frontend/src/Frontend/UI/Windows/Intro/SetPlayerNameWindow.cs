@@ -30,6 +30,8 @@ namespace Frontend.UI.Windows.Intro
 			EventHandlers[EventType.ControlClicked] = OnButtonClicked;
 			EventHandlers[EventType.TextChanged] = OnTextChanged;
 			EventHandlers[EventType.TextEditInProgress] = OnTextEditInProgress;
+			// No creation is under way until Open starts one.
+			IsFinished = true;
 		}
 
 		#region Opening and closing
