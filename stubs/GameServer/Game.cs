@@ -199,6 +199,7 @@ namespace GameServer
 		class Message
 		{
 			public long Id, ChannelId, SenderId;
+			public byte Type;                              // EMessageType
 			public string Content;
 			public DateTime SendTime = DateTime.UtcNow;
 		}
@@ -233,7 +234,7 @@ namespace GameServer
 			{
 				Account a = NewAccount(line[0], long.Parse(line[1]));
 				a.PlayerId = long.Parse(line[2]);
-				if (a.PlayerId != 0)
+				if (a.PlayerId != 0 && !m_Players.ContainsKey(a.PlayerId))   // a linked device's account plays another account's player
 					NewPlayer(a, line[3]);
 			}
 		}
@@ -373,7 +374,7 @@ namespace GameServer
 			{
 				case Rpc.GetServerVersions:
 					int build = r.Int();
-					w.Write((byte)1); w.Write(build == 0 ? BinaryVersion : build); w.Write(AssetVersion); w.Write(false);
+					w.Write((byte)1); w.Write(build == 0 ? BinaryVersion : build); w.Write(AssetVersion); w.Write(AllowCheats);
 					return true;
 				case Rpc.CheckStatus:
 					w.Write((byte)1); w.Write(true); w.Date(DateTime.UtcNow);
@@ -839,6 +840,7 @@ namespace GameServer
 						FinishFuelRod(me, home);
 						Push(me, PlayerResources(me, "Progress"), BaseRecord(home, bw => FuelRodFields(bw, home)));
 					}
+					ProgressTick(me, step);
 				}
 			}
 		}
@@ -918,6 +920,7 @@ namespace GameServer
 				w.F("PlayerName", p.Name);
 				w.End();
 			}
+			AllianceRelationFields(w, a);
 		}
 
 		static Action<W> BaseRecord(Base home, Action<W> fields)
@@ -967,6 +970,7 @@ namespace GameServer
 			foreach (KeyValuePair<string, string> pair in me.Config)
 				ConfigField(w, pair.Key, pair.Value);
 			w.End();
+			ProgressFields(w, me);
 		}
 
 		/// <summary>One ClientConfig field: the locale and unit layout are strings, the visit date a long, the rest bools.</summary>
@@ -1065,7 +1069,8 @@ namespace GameServer
 
 		void WorldConfigFields(W w)
 		{
-			w.F("GlobalCheatsEnabled", false);
+			w.F("GlobalCheatsEnabled", AllowCheats);
+			w.F("MissionResetTime", MissionResetTime.ToBinary());
 			w.F("GlobalStarterPackABVariation", (byte)0);
 			w.F("PlayerAttackTerritoryCheckRange", 10);
 			w.F("PlayerBaseFuelRodUseSeconds", 3600);
@@ -1312,7 +1317,7 @@ namespace GameServer
 			w.Write((byte)(m == null ? 0 : 1));
 			if (m == null)
 				return;
-			w.Write(m.Id); w.Write(m.ChannelId); w.Str(PlayerName(m.SenderId)); w.Write(m.SenderId); w.Write((byte)0); w.Str(m.Content); w.Date(m.SendTime);
+			w.Write(m.Id); w.Write(m.ChannelId); w.Str(PlayerName(m.SenderId)); w.Write(m.SenderId); w.Write(m.Type); w.Str(m.Content); w.Date(m.SendTime);
 		}
 
 		void ParticipantData(W w, Channel c, long player)

@@ -107,28 +107,19 @@ namespace GameServer
 				using (JsonDocument request = JsonDocument.Parse(reader.ReadToEnd()))
 					foreach (JsonElement identity in request.RootElement.GetProperty("identities").EnumerateArray())
 					{
-						Game.Account account = Game.Identify(identity.GetProperty("provider").GetString() + ":" + identity.GetProperty("token").GetString());
-						accounts.Add("{\"id\":" + account.Id + ",\"auth_token\":\"" + account.AuthToken + "\",\"country\":\"US\",\"language\":\"en-US\",\"type\":\"" +
-							identity.GetProperty("provider").GetString() + "\",\"federated\":[]}");
+						// a link code stands for the account it was made for (portal's tempcode)
+						Game.Account account = identity.GetProperty("provider").GetString() == "tempcode" ? Game.AccountOfCode(identity.GetProperty("token").GetString())
+							: Game.Identify(identity.GetProperty("provider").GetString() + ":" + identity.GetProperty("token").GetString());
+						if (account != null)
+							accounts.Add("{\"id\":" + account.Id + ",\"auth_token\":\"" + account.AuthToken + "\",\"country\":\"US\",\"language\":\"en-US\",\"type\":\"" +
+								identity.GetProperty("provider").GetString() + "\",\"federated\":[]}");
 					}
 				body = "{\"accounts\":[" + string.Join(",", accounts) + "]}";
 			}
-			else if (path.Contains("shards/"))
-			{
-				// .../<token1;token2;>: the shard of each known account
-				var shards = new List<string>();
-				foreach (string token in path.Substring(path.LastIndexOf('/') + 1).Split(';'))
-				{
-					Game.Account account = Game.AccountByToken(token);
-					if (account != null)
-						shards.Add("{\"accountId\":" + account.Id + ",\"shardId\":" + Game.ServerId +
-							",\"shard_uri\":\"ws://127.0.0.1:" + Port + "/\",\"shard_asset_version\":" + Game.AssetVersion + ",\"last_seen\":\"" + DateTime.UtcNow.ToString("o") +
-							"\",\"shard_mode\":0,\"shard_maintenance\":null,\"shard_hidden\":false,\"shard_online\":true,\"shard_binary_version\":" + Game.BinaryVersion + "}");
-				}
-				body = "{\"qa_entitled\":false,\"cert_entitled\":false,\"shards\":[" + string.Join(",", shards) + "]}";
-			}
 			else if (path.Contains("/updates/"))
 				body = "{\"active_Versions\":[" + Game.AssetVersion + "],\"packages\":[]}";
+			else
+				body = Game.Portal(path, new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd());
 			byte[] data = Encoding.UTF8.GetBytes(body ?? "{}");
 			ctx.Response.StatusCode = body == null ? 404 : 200;
 			ctx.Response.ContentType = "application/json";

@@ -92,6 +92,10 @@ namespace GameState.Shadow
 			m_AchievementsList = new AchievementsList();
 			m_StoryEventList = new PlayerStoryEventListHelper();
 			m_MissionList = new PlayerMissionListHelper();
+			m_UpgradeLevels = new System.Collections.Generic.Dictionary<int, LevelUpgrade>();
+			m_SupportRewards = new System.Collections.Generic.Dictionary<int, SupportReward>();
+			m_Items = new System.Collections.Generic.Dictionary<int, Item>();
+			m_SpecialCamps = new System.Collections.Generic.Dictionary<long, SpecialCamp>();
 			m_ClientObject = new GameState.Player(this);
 		}
 		
