@@ -58,31 +58,40 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>A server stand-in and a client logged in with a new anonymous identity.</summary>
-		class Connection : IDisposable
+		/// <summary>A server stand-in (or the one given) and a client logged in with an anonymous identity (a new one unless given).</summary>
+		internal class Connection : IDisposable
 		{
-			readonly GameServer.Server m_Server;
+			public readonly GameServer.Server Server;
+			readonly bool m_OwnServer;
 			readonly WebSocketClient m_Socket;
 			readonly EdgeClient m_Edge;
 			public readonly GameStateMaster Master;
 			public readonly List<byte[]> Updates = new List<byte[]>();
 			public readonly List<long> Connected = new List<long>();
+			public readonly string Identity, Token;
 
-			public Connection()
+			public Connection(GameServer.Server server = null, string identity = null)
 			{
-				var probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-				m_Server = new GameServer.Server(port);
-				m_Server.Start();
+				if (server == null)
+				{
+					var probe = new TcpListener(IPAddress.Loopback, 0);
+					probe.Start();
+					int free = ((IPEndPoint)probe.LocalEndpoint).Port;
+					probe.Stop();
+					server = new GameServer.Server(free);
+					server.Start();
+					m_OwnServer = true;
+				}
+				Server = server;
+				int port = server.Port;
 
 				// The identity request as IdentityManager.RequestAccounts sends it.
-				string body = "{\"identities\":[{\"provider\":\"anonymous\", \"token\":\"" + Guid.NewGuid() + "\"}],\"language\":\"en-US\",\"client_type\":\"android\"}";
+				Identity = identity ?? Guid.NewGuid().ToString();
+				string body = "{\"identities\":[{\"provider\":\"anonymous\", \"token\":\"" + Identity + "\"}],\"language\":\"en-US\",\"client_type\":\"android\"}";
 				string reply;
 				using (var http = new HttpClient())
 					reply = http.PostAsync("http://127.0.0.1:" + port + "/2/accounts/IDENTITY_CLIENT_ID?clientVersion=68470", new StringContent(body)).Result.Content.ReadAsStringAsync().Result;
-				string token = (string)JObject.Parse(reply)["accounts"][0]["auth_token"];
+				string token = Token = (string)JObject.Parse(reply)["accounts"][0]["auth_token"];
 
 				m_Socket = new WebSocketClient("ws://127.0.0.1:" + port + "/", Guid.NewGuid().ToString());
 				var opened = new ManualResetEventSlim();
@@ -121,7 +130,8 @@ namespace Game.Tests
 			public void Dispose()
 			{
 				m_Socket.Close();
-				m_Server.Stop();
+				if (m_OwnServer)
+					Server.Stop();
 			}
 		}
 

@@ -1,0 +1,182 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using GameStateServer;
+using Newtonsoft.Json.Linq;
+using SimulationShared;
+using Xunit;
+using Connection = Game.Tests.GameServerTests.Connection;
+
+namespace Game.Tests
+{
+	// The progress and social jobs through the client's own RPC classes and result parsers, against the
+	// server stand-in.
+	public class SocialTests
+	{
+		// The rankings window's model asks for a page and for the row of a player: every player the
+		// server holds is ranked.
+		[Fact]
+		public void PlayerRankingsRankEveryPlayerHeld()
+		{
+			using (var a = new Connection())
+			using (var b = new Connection(a.Server))
+			{
+				a.CreatePlayer("Alice");
+				b.CreatePlayer("Bob");
+				b.Pump(() => b.Connected.Count == 2);
+
+				PlayerRankingResult page = Call(a, cb => a.Master.BeginGetPlayerRankings((int)EPlayerRankingType.PlayerName, 0, 0, 20, cb), a.Master.EndGetPlayerRankings);
+				PlayerRankingResult bob = Call(a, cb => a.Master.BeginGetPlayerRankings((int)EPlayerRankingType.PlayerName, b.Connected[1], 0, 1, cb), a.Master.EndGetPlayerRankings);
+
+				Assert.Equal(2, page.TotalCount);
+				Assert.Equal(new[] { "Alice", "Bob" }, page.Rankings.Select(e => e.PlayerName));
+				Assert.Equal(1, bob.FirstIndex);
+			}
+		}
+
+		// Joining follows the alliance's join setting: invite only refuses the join until a member
+		// invites; the alliance record then pushed to the members holds the new member.
+		[Fact]
+		public void AllianceJoinFollowsItsJoinSetting()
+		{
+			using (var a = new Connection())
+			using (var b = new Connection(a.Server))
+			{
+				a.CreatePlayer("Alice");
+				b.CreatePlayer("Bob");
+				b.Pump(() => b.Connected.Count == 2);
+				Call(a, cb => a.Master.BeginAllianceCreate("Wolves", "", false, cb), a.Master.EndAllianceCreate);
+				Call(a, cb => a.Master.BeginAllianceSetJoinMinLevel(0, cb), a.Master.EndAllianceSetJoinMinLevel);
+				AllianceSuggestResult suggested = Call(b, cb => b.Master.BeginAllianceSuggest(10, cb), b.Master.EndAllianceSuggest);
+				long wolves = suggested.Alliances.Single(e => e.AllianceName == "Wolves").AllianceId;
+
+				int refused = Call(b, cb => b.Master.BeginAllianceJoin(wolves, cb), b.Master.EndAllianceJoin);
+				Assert.Equal(0, Call(a, cb => a.Master.BeginAllianceInvite(b.Connected[1], cb), a.Master.EndAllianceInvite));
+				int seen = a.Updates.Count;
+				int joined = Call(b, cb => b.Master.BeginAllianceJoin(wolves, cb), b.Master.EndAllianceJoin);
+				a.Pump(() => a.Updates.Count > seen);
+
+				Assert.Equal((int)ESimulationErrorCode.AllianceJoinConditionNotMet, refused);
+				Assert.Equal(0, joined);
+				Assert.True(Contains(a.Updates.Last(), Key(0x8A1DEB63u, BitConverter.GetBytes(b.Connected[1])))); // Alliance.Members
+			}
+		}
+
+		// The achievements window's collect: a completed achievement pays its reward once and stays
+		// collected.
+		[Fact]
+		public void AchievementRewardIsCollectedOnce()
+		{
+			using (var c = new Connection())
+			{
+				c.CreatePlayer("Alice");
+				int achievement = (int)GameStaticData.EAchievement.TutUpgradeBase;
+
+				int first = Call(c, cb => c.Master.BeginPlayerCollectAchievementReward(achievement, cb), c.Master.EndPlayerCollectAchievementReward);
+				byte[] pushed = c.Updates.Last();
+				int again = Call(c, cb => c.Master.BeginPlayerCollectAchievementReward(achievement, cb), c.Master.EndPlayerCollectAchievementReward);
+
+				Assert.Equal(0, first);
+				Assert.Equal((int)ESimulationErrorCode.InvalidAchievementState, again);
+				Assert.True(Contains(pushed, Key(0xC913A506u, BitConverter.GetBytes(achievement), BitConverter.GetBytes(0x54DE2225u), BitConverter.GetBytes(achievement),
+					BitConverter.GetBytes(0x6252FDFFu), new byte[] { (byte)EAchievementState.Collected })));
+			}
+		}
+
+		// Points production as PointsContainer starts and finishes it: the command points end at their
+		// storage.
+		[Fact]
+		public void PointsProductionEndsWithThePoints()
+		{
+			using (var c = new Connection())
+			{
+				c.CreatePlayer("Alice");
+				int points = (int)GameStaticData.EResourceType.CommandPoints;
+
+				int started = Call(c, cb => c.Master.BeginStartResourceProduction(points, 0, cb), c.Master.EndStartResourceProduction);
+				int finished = Call(c, cb => c.Master.BeginFinishResourceProduction(points, 0, cb), c.Master.EndFinishResourceProduction);
+
+				Assert.Equal(0, started);
+				Assert.Equal(0, finished);
+				Assert.True(Contains(c.Updates.Last(), Key(W("CommandPointResourceAmount"), BitConverter.GetBytes(5000.0))));
+			}
+		}
+
+		// The news view's clip texts come in the layout StoryManager reads (CommandResultByteArray of
+		// SimResultWithDictionaryStringString): each text tag of the clip.
+		[Fact]
+		public void NewsClipTextsComeInStoryManagersLayout()
+		{
+			using (var c = new Connection())
+			{
+				c.CreatePlayer("Alice");
+
+				CommandResultByteArray result = Call(c, cb => c.Master.BeginStoryEventLocaNewsClipTextGet(3, 1, cb), c.Master.EndStoryEventLocaNewsClipTextGet);
+				var texts = new SimResultWithDictionaryStringString();
+				texts.Deserialize(new BinaryReader(new MemoryStream(result.m_aResultStream)));
+
+				Assert.Equal(new[] { "MD_STORY_3_CLIP_1_TEXT_0", "MD_STORY_3_CLIP_1_TEXT_1" }, texts.TagLoca.Keys);
+			}
+		}
+
+		// Connect devices: the code made for one device's account, given on a second device, links it
+		// (the calls AccountLinking sends); the second device then plays the first one's player, and
+		// the options' games tab lists that player for it.
+		[Fact]
+		public void LinkCodeLinksASecondDevice()
+		{
+			using (var a = new Connection())
+			using (var b = new Connection(a.Server))
+			{
+				a.CreatePlayer("Alice");
+				a.Pump(() => a.Connected.Count == 2);
+				string portal = "http://127.0.0.1:" + a.Server.Port;
+				string code = (string)JObject.Parse(Post(portal + "/1/tempcode/wotan-prod", "{\"identity\":{\"provider\":\"anonymous\",\"token\":\"" + a.Identity + "\"}}"))["auth_token"];
+				JToken accounts = JObject.Parse(Post(portal + "/2/accounts/IDENTITY_CLIENT_ID?clientVersion=68470",
+					"{\"identities\":[{\"provider\":\"tempcode\", \"token\":\"" + code + "\"},{\"provider\":\"anonymous\", \"token\":\"" + b.Identity + "\"}]}"))["accounts"];
+				Post(portal + "/1/linkaccounts/wotan-prod/" + b.Token + "/" + (string)accounts[0]["auth_token"], "");
+
+				using (var again = new Connection(a.Server, b.Identity))
+				{
+					JObject shards = JObject.Parse(new HttpClient().GetStringAsync(portal + "/2/activeshards/APPLICATION_ID/" + b.Token + ";").Result);
+
+					Assert.Equal(a.Connected[1], again.Connected[0]);
+					Assert.Equal("Alice", (string)JObject.Parse((string)shards["shards"][0]["meta"])["name"]);
+				}
+			}
+		}
+
+		static T Call<T>(Connection c, Action<AsyncCallback> begin, Func<IAsyncResult, T> end)
+		{
+			bool done = false;
+			T result = default(T);
+			begin(a => { result = end(a); done = true; });
+			c.Pump(() => done);
+			return result;
+		}
+
+		static string Post(string url, string body)
+		{
+			using (var http = new HttpClient())
+				return http.PostAsync(url, new StringContent(body, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result;
+		}
+
+		/// <summary>A shadow tag (CRC-32 of the property name).</summary>
+		static uint W(string name)
+		{
+			return GameServer.W.Crc(name);
+		}
+
+		static byte[] Key(uint tag, params byte[][] parts)
+		{
+			return BitConverter.GetBytes(tag).Concat(parts.SelectMany(p => p)).ToArray();
+		}
+
+		static bool Contains(byte[] data, byte[] part)
+		{
+			return Enumerable.Range(0, Math.Max(0, data.Length - part.Length + 1)).Any(i => data.Skip(i).Take(part.Length).SequenceEqual(part));
+		}
+	}
+}
