@@ -365,12 +365,17 @@ namespace GameServer
 		[Handles(3163755575)] // PlayerUpdateAchievements
 		bool PlayerUpdateAchievements(Session s, R r, W w)
 		{
-			PlayerProgress p = Progress(s.Player);
-			int stories = p.Stories.Count;
-			List<PlayerAchievement> changed = UpdateAchievements(s.Player, p);
-			if (changed.Count > 0)
-				PushProgress(s.Player, changed, null, new List<string>(), p.Stories.Count != stories);
+			PushAchievements(s.Player, Progress(s.Player));
 			return Result(w, c_Success);
+		}
+
+		/// <summary>Updates the player's achievements and pushes those changed (with the story events an achievement started).</summary>
+		void PushAchievements(Player me, PlayerProgress p)
+		{
+			int stories = p.Stories.Count;
+			List<PlayerAchievement> changed = UpdateAchievements(me, p);
+			if (changed.Count > 0)
+				PushProgress(me, changed, null, new List<string>(), p.Stories.Count != stories);
 		}
 
 		[Handles(3942180565)] // PlayerSetAchievementSolved
@@ -671,9 +676,11 @@ namespace GameServer
 		}
 		#endregion
 
-		/// <summary>Game clock of the progress: productions that reached their storage end; a new day starts the day's missions.</summary>
+		/// <summary>Game clock of the progress: achievements follow what the player holds; productions that reached their storage end; a new day starts the day's missions.</summary>
 		void ProgressTick(Player me, long step)
 		{
+			PlayerProgress p = Progress(me);
+			PushAchievements(me, p);
 			foreach (string name in new[] { "CommandPoint", "SupportPoint" })
 			{
 				Res res = me.Resources[name];
@@ -683,7 +690,6 @@ namespace GameServer
 					Push(me, PlayerResources(me, name));
 				}
 			}
-			PlayerProgress p = Progress(me);
 			if (p.MissionDay != DateTime.UtcNow.Date)
 				foreach (PlayerMission m in StartMissionDay(me, p))
 					PushProgress(me, null, m, new List<string>());
