@@ -111,6 +111,7 @@ namespace Frontend.UI
             m_OverviewMapWindow = new OverviewMapWindow(this);
             m_LongDistanceMoveConfirmationWindow = new LongDistanceMoveConfirmationWindow(this);
             m_ReconWindow = new ReconWindow(this);
+            m_OrderOffenseUnitConfirmationWindow = new OrderOffenseUnitConfirmationWindow(this);
         }
 
         /// <summary>
@@ -171,6 +172,7 @@ namespace Frontend.UI
         protected override void ActivateInternal()
 		{
 			Activate();
+			View.SelectedEntityChanged += OnSelectedEntityChanged;
 			var player = DataManager.OwnPlayer;
 			if (player != null)
 			{
@@ -230,6 +232,12 @@ namespace Frontend.UI
 				//playerbase kann hier noch null sein
                 UpdateBossMarker(true);
             }
+		}
+
+		protected override void DeactiveInternal()
+		{
+			View.SelectedEntityChanged -= OnSelectedEntityChanged;
+			DeactivateRegion();
 		}
 
 		public void OpenBaseInformationFromPlayer(long _playerId, Action _backBtnCallback = null)
