@@ -74,7 +74,10 @@ namespace GameServer
 			BuyBuildingResourceCapacityItem = 511813662, BuyItemAdditionalBuilderUnlock = 4234556090,
 			AllianceCreate = 142007187, AllianceLeave = 423471352, AllianceSetName = 3589076069, AllianceSetDescription = 1828195250,
 			AllianceSetJoinMinLevel = 3151805997,
-			StartCombat = 3900207740, IAPTransaction = 2516057600,
+			StartCombat = 3900207740, IAPTransaction = 2516057600, UpdateCombat = 203428936, FinishCombat = 4261420983, RetreatFromCombat = 271082195,
+			SpectateCombat = 89857051, StopSpectatingCombat = 1688489855, GetCombatInformation = 3967577002, GetReport = 376069850,
+			CreateLinkMessageReport = 2233157104, BaseEnsureUnitData = 4210629486, GetRegionTargetInfo = 62115826, CalculateLootableResources = 2417889176,
+			SupportGetInfo = 791536334, SupportSend = 1647508149, SupportScrap = 1957835134, SupportGetSupporters = 883986499, SupportRewardCollect = 3792787587,
 			ClientReady = 3826355533, SendMessage = 3898804822, GetAllChannelMessages = 4240407213,
 			CreateConversationChannel = 2186892281, CreateGroupChannel = 2133632759, AddParticipantToGroupChannel = 1219599057,
 			LeaveChannel = 2788356919, StartViewingChannel = 1802866115, ChangeChannelName = 3564801514,
@@ -199,6 +202,7 @@ namespace GameServer
 		{
 			public long Id, ChannelId, SenderId;
 			public string Content;
+			public byte Type;                              // Messenger EMessageType
 			public DateTime SendTime = DateTime.UtcNow;
 		}
 
@@ -221,6 +225,7 @@ namespace GameServer
 				foreach (HandlesAttribute h in m.GetCustomAttributes(typeof(HandlesAttribute), false))
 					m_Handlers[h.Method] = (Func<Session, R, W, bool>)Delegate.CreateDelegate(typeof(Func<Session, R, W, bool>), this, m);
 			NewPlayer(NewAccount(null), "Commander");
+			MakeWorld();
 		}
 
 		long Step { get { return (long)(DateTime.UtcNow - m_ZeroStepTime).TotalMilliseconds / c_StepMs; } }
@@ -560,6 +565,7 @@ namespace GameServer
 				case Rpc.BaseMove:
 					home.Position = ((uint)r.Int() << 16) | ((uint)r.Int() & 0xFFFF);
 					Push(me, BaseRecord(home, bw => bw.F("Position", home.Position)));
+					PushMaps();
 					return Result(w, c_Success);
 				case Rpc.UseFuelRod:
 				{
@@ -656,10 +662,6 @@ namespace GameServer
 					Push(me, AllianceRecord(a, x => AllianceFields(x, a)), PlayerRecord(me, x => PlayerAllianceFields(x, me)));
 					return Result(w, c_Success);
 				}
-				case Rpc.StartCombat:
-					// No combat setup is made here: the attack cannot start.
-					w.Write((byte)1); w.Write(c_Fail); w.Bytes(null); w.Str(""); w.Str("");
-					return true;
 				case Rpc.IAPTransaction:
 					// Receipts cannot be verified here: no purchase is granted.
 					return Result(w, c_ReceiptVerificationError);
@@ -683,6 +685,7 @@ namespace GameServer
 				s.Event(c_GameStateUpdate, ByteArg(w.ToArray()));
 				s.Event(c_UserUpdate, ByteArg(UserRecord(me)));
 				s.Event(c_GameConnected, BitConverter.GetBytes(me.Id));
+				WorldLogin(s);
 			}
 			else if (method == Rpc.CreatePlayer)
 				s.Event(c_GameConnected, BitConverter.GetBytes(me.Id));
@@ -908,6 +911,8 @@ namespace GameServer
 			w.F("IsNewCreatedNotification", me.IsNewCreatedNotification);
 			w.F("ParallelBuildCountMax", (byte)2);
 			w.F("ScanItemCampsNormalAmountLeft", (byte)3);
+			FTUEFields(w, me);
+			SupportRewardFields(w, me);
 			UnlockFields(w, me);
 			PlayerAllianceFields(w, me);
 			foreach (string name in s_Resources)
@@ -964,6 +969,8 @@ namespace GameServer
 			w.T("TerrainRawData"); w.Write(terrain.Length); w.Write(terrain);
 			w.F("ProtectionEndStep", -1L);
 			FuelRodFields(w, home);
+			AttackFields(w, home);
+			SupportUnitFields(w, home);
 			foreach (Building b in home.Buildings.Values)
 				BuildingRecord(w, b);
 		}
@@ -1063,6 +1070,9 @@ namespace GameServer
 		/// </summary>
 		byte[] Node(byte[] path, bool asUpdate)
 		{
+			byte[] npc = NPCNode(path, asUpdate);
+			if (npc != null)
+				return npc;
 			var r = new R(path, 0);
 			uint tag = r.UInt();
 			var w = new W();
@@ -1222,9 +1232,9 @@ namespace GameServer
 			}
 		}
 
-		void AddMessage(Channel c, long sender, string content)
+		void AddMessage(Channel c, long sender, string content, byte type = 0)
 		{
-			var m = new Message { Id = m_NextId++, ChannelId = c.Id, SenderId = sender, Content = content };
+			var m = new Message { Id = m_NextId++, ChannelId = c.Id, SenderId = sender, Content = content, Type = type };
 			c.Messages.Add(m);
 			Broadcast(c.Participants, c_NewMessage, x => MessageData(x, m));
 		}
@@ -1263,7 +1273,7 @@ namespace GameServer
 			w.Write((byte)(m == null ? 0 : 1));
 			if (m == null)
 				return;
-			w.Write(m.Id); w.Write(m.ChannelId); w.Str(PlayerName(m.SenderId)); w.Write(m.SenderId); w.Write((byte)0); w.Str(m.Content); w.Date(m.SendTime);
+			w.Write(m.Id); w.Write(m.ChannelId); w.Str(PlayerName(m.SenderId)); w.Write(m.SenderId); w.Write(m.Type); w.Str(m.Content); w.Date(m.SendTime);
 		}
 
 		void ParticipantData(W w, Channel c, long player)

@@ -1,0 +1,486 @@
+// Stand-in for the game's servers: combat. StartCombat answers a CombatSetup (the layout
+// SimulationShared.Combat.CombatSetup reads, format 14) built from the attacker's units and the
+// defender's base; UpdateCombat records the attacker's interactions; FinishCombat and RetreatFromCombat
+// replay them in the project's own SimulationShared.Combat.CombatSimulation (Frontend assembly) for the
+// result, record the report (CombatReportShared) and post its link in each side's combat report channel;
+// GetReport answers it. SpectateCombat, GetCombatInformation and the CombatProgressUpdate event serve
+// spectators; with GAMESERVER_INCOMING_ATTACK=<seconds> the second player attacks the first player's
+// base that long after the first login, the stand-in playing its units.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameStaticData;
+using SimulationShared.Combat;
+
+namespace GameServer
+{
+	public partial class Game
+	{
+		const uint c_CombatProgressUpdate = 1158897521;
+		const byte c_Running = 1, c_Ended = 4;             // CombatSimulation.ECombatSimulationState
+		const byte c_LinkMessage = 9, c_CombatReportChannel = 6;
+		static readonly int s_IncomingAttackSeconds = int.Parse(Environment.GetEnvironmentVariable("GAMESERVER_INCOMING_ATTACK") ?? "-1");
+		static MDMain s_MasterData;
+
+		/// <summary>A running or ended combat.</summary>
+		public class Attack
+		{
+			public long Id, AttackerPlayerId, AttackerBaseId, DefenderBaseId, DefenderPlayerId, CombatStep, Sequence;
+			public byte TargetType, State = c_Running;
+			public byte[] Setup;
+			public string ReportGuid;
+			public bool ByServer;
+			public DateTime Started = DateTime.UtcNow;
+			public readonly List<CombatUserInteraction> Interactions = new List<CombatUserInteraction>();
+			public readonly HashSet<Session> Spectators = new HashSet<Session>();
+		}
+
+		readonly Dictionary<long, Attack> m_Attacks = new Dictionary<long, Attack>();
+		readonly Dictionary<Guid, byte[]> m_Reports = new Dictionary<Guid, byte[]>();
+		System.Threading.Timer m_CombatTimer;
+		bool m_IncomingAttackStarted;
+		DateTime m_FirstLogin = DateTime.MinValue;
+
+		/// <summary>The game's master data (data/Binary/MasterData.bin, found from the working or program folder up), as MDMain.Instance.</summary>
+		static MDMain MasterData()
+		{
+			if (s_MasterData == null)
+			{
+				string file = new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory }
+					.SelectMany(d => Enumerable.Range(0, 8).Select(up => Path.Combine(new[] { d }.Concat(Enumerable.Repeat("..", up)).Concat(new[] { "data", "Binary", "MasterData.bin" }).ToArray())))
+					.First(File.Exists);
+				using (var reader = new BinaryReader(File.OpenRead(file)))
+					s_MasterData = MDLoader.Load(reader);
+			}
+			MDMain.Instance = s_MasterData;
+			return s_MasterData;
+		}
+
+		bool IsUnderAttack(long baseId)
+		{
+			return m_Attacks.Values.Any(a => a.DefenderBaseId == baseId && a.State != c_Ended);
+		}
+
+		static long Hitpoints(MDUnit unit, int level)
+		{
+			return (long)(MDMain.Instance.Combat.HpResolution * unit.GetHitpoints(level) + 0.5);
+		}
+
+		/// <summary>The player's attack units: every user-buildable offense unit, at its researched level (at least 1).</summary>
+		IEnumerable<Tuple<MDUnit, int>> OffenseUnits(Player p)
+		{
+			foreach (MDUnit unit in MDMain.Instance.Units.Where(u => u.Side == ECombatSide.Offense && u.IsUserBuildable))
+				yield return Tuple.Create(unit, Math.Max(1, p.UpgradeLevels.Values.Where(u => (u.UpgradeIdAndType & 0xFFFF) == (int)unit.Id).Select(u => (int)u.UpgradeLevel).DefaultIfEmpty(1).Max()));
+		}
+
+		/// <summary>CombatSetup, format 14: slots, defenders, supporters, weapons, items, grid and the two sides.</summary>
+		byte[] CombatSetupData(Attack a)
+		{
+			MDMain md = MasterData();
+			int grid = md.Combat.GridResolution;
+			Player attacker = m_Players[a.AttackerPlayerId];
+			Base from = m_Bases[a.AttackerBaseId];
+			m_Bases.TryGetValue(a.DefenderBaseId, out Base target);
+			m_NPCBases.TryGetValue(a.DefenderBaseId, out NPCBase camp);
+			Player defender = target == null ? null : m_Players[target.PlayerId];
+			var w = new W();
+			w.Write((byte)14);
+			w.Write(a.Id);
+			var slots = OffenseUnits(attacker).ToList();
+			w.Write(slots.Count);
+			for (int i = 0; i < slots.Count; i++)
+			{
+				w.Write(a.Id * 100 + i); w.Write(i); w.Write((int)slots[i].Item1.Id);
+				w.Write(Hitpoints(slots[i].Item1, slots[i].Item2)); w.Write(slots[i].Item2);
+			}
+			// defenders: the base's buildings with a combat unit, or the camp's stationary units (cells)
+			var defenders = new List<Tuple<MDUnit, long, int, int, double, byte>>();
+			if (target != null)
+				foreach (Building b in target.Buildings.Values)
+				{
+					MDBuilding building = md.Buildings.GetById(b.MDBuildingId);
+					MDUnit unit = building == null ? null : md.Units.GetByKey(building.Unit);
+					if (unit != null)
+						defenders.Add(Tuple.Create(unit, b.Id, (int)b.UpgradeLevel, b.Coord, 1.0, (byte)(b.IsConstructionRunning ? 1 : b.BuildStartStep > 0 ? 2 : 0)));
+				}
+			else
+				foreach (NPCUnit u in camp.Units)
+					defenders.Add(Tuple.Create(md.Units.GetByKey((EUnitType)u.MDUnitId), u.Id, (int)u.UpgradeLevel, u.Position, u.HitpointRatio, (byte)0));
+			w.Write(defenders.Count);
+			foreach (var d in defenders)
+			{
+				long hitpoints = Hitpoints(d.Item1, d.Item3);
+				w.Write((int)d.Item1.Id); w.Write(d.Item2); w.Write(hitpoints); w.Write((long)(hitpoints * d.Item5)); w.Write(d.Item3);
+				w.Write(d.Item4 >> 16); w.Write(d.Item4 & 0xFFFF); w.Write(d.Item6);
+				w.Write(d.Item1.IsHeadquarters && defender != null ? (long)(defender.Resources["Grind"].Value(Step) / 10) : 0L); w.Write(0L);
+			}
+			w.Write(0);                                  // supporters
+			w.Write(0);                                  // tactical weapons
+			w.Write((short)0);                           // items
+			MDNPCLevelData level = camp == null ? null : md.NPCBaseData.TypeData.GetByKey((ENPCBaseType)camp.Type).Levels.GetById(camp.Level);
+			w.Write((level == null ? md.Base.BaseSizeX : level.BaseAreaWidth) * grid);
+			w.Write((level == null ? md.Base.BaseSizeY : level.BaseAreaHeight) * grid + (md.Base.PreBaseSizeY + md.Base.ReserveSizeY) * grid);
+			w.Write((long)(md.Combat.StandardDurationSeconds * md.Combat.StepsPerSecond));
+			w.Write(attacker.Id); w.Write(HqLevel(from)); w.Write(from.Id);
+			w.Write(defender == null ? 0L : defender.Id); w.Write(defender == null ? 0L : defender.Id);
+			w.Write(target == null ? (short)camp.Level : HqLevel(target)); w.Write(a.DefenderBaseId);
+			w.Write(camp == null ? 1 : (int)camp.Level);  // base area (MDBase.Areas) or NPC level
+			w.Write((short)0);                           // defence boost
+			w.Write(camp == null ? (byte)0 : camp.Type);
+			w.Write(0); w.Write(0); w.Write(false);      // cheat flags, story, double attack charge
+			w.Write(attacker.AllianceId); w.Write(defender == null ? 0L : defender.AllianceId);
+			Res points = attacker.Resources["CommandPoint"];
+			w.Write((short)points.Value(Step)); w.Write((short)points.Storage);
+			w.Write(target == null ? camp.Position : target.Position);
+			w.Write((byte)HqLevel(from));
+			return w.ToArray();
+		}
+
+		Attack BeginAttack(Player attacker, long defenderBaseId, byte targetType, bool byServer)
+		{
+			var a = new Attack { Id = m_NextId++, AttackerPlayerId = attacker.Id, AttackerBaseId = attacker.MainBase, DefenderBaseId = defenderBaseId, TargetType = targetType, ByServer = byServer };
+			if (m_Bases.TryGetValue(defenderBaseId, out Base target))
+				a.DefenderPlayerId = target.PlayerId;
+			a.Setup = CombatSetupData(a);
+			m_Attacks[a.Id] = a;
+			m_MapActions.Add(new MapAction { Id = (int)a.Id, Type = 0, Source = m_Bases[a.AttackerBaseId].Position, Target = TargetPosition(a), StartStep = Step, PlayerId = attacker.Id, AllianceId = attacker.AllianceId });
+			PushAttackState(a);
+			return a;
+		}
+
+		uint TargetPosition(Attack a)
+		{
+			return m_Bases.TryGetValue(a.DefenderBaseId, out Base target) ? target.Position : m_NPCBases[a.DefenderBaseId].Position;
+		}
+
+		/// <summary>The defending base's incoming attack (Base.IncomingAttack*, NPCBase.IncomingAttackId) to both sides, and the map.</summary>
+		void PushAttackState(Attack a)
+		{
+			Player attacker = m_Players[a.AttackerPlayerId];
+			long incoming = a.State == c_Ended ? 0 : a.Id;
+			Action<W> record;
+			if (m_Bases.TryGetValue(a.DefenderBaseId, out Base target))
+				record = BaseRecord(target, w => { w.F("IncomingAttackId", incoming); w.F("IncomingAttackIsNPC", false); w.F("IncomingAttackPlayerName", attacker.Name); });
+			else
+				record = w => { w.T("NPCBases"); w.Write(a.DefenderBaseId); w.F("IncomingAttackId", incoming); w.End(); };
+			Push(attacker, record);
+			if (a.DefenderPlayerId != 0)
+				Push(m_Players[a.DefenderPlayerId], record);
+			PushMaps();
+		}
+
+		/// <summary>The defending base's state fields a base record carries.</summary>
+		void AttackFields(W w, Base home)
+		{
+			Attack a = m_Attacks.Values.FirstOrDefault(x => x.DefenderBaseId == home.Id && x.State != c_Ended);
+			w.F("IncomingAttackId", a == null ? 0L : a.Id);
+			w.F("IncomingAttackIsNPC", false);
+			w.F("IncomingAttackPlayerName", a == null ? null : m_Players[a.AttackerPlayerId].Name);
+		}
+
+		[Handles(3900207740)] // StartCombat (long attackerBaseId, long defenderBaseId, int targetType, long premiumLimit) -> StartCombatResult
+		bool StartCombat(Session s, R r, W w)
+		{
+			r.Long();
+			long defenderBaseId = r.Long();
+			byte targetType = (byte)r.Int();
+			Player me = s.Player;
+			bool known = m_Bases.ContainsKey(defenderBaseId) && defenderBaseId != me.MainBase || m_NPCBases.ContainsKey(defenderBaseId);
+			if (!known || IsUnderAttack(defenderBaseId))
+			{
+				w.Write((byte)1); w.Write(known ? c_Fail : c_InvalidArguments); w.Bytes(null); w.Str(""); w.Str("");
+				return true;
+			}
+			Attack a = BeginAttack(me, defenderBaseId, targetType, false);
+			string defender = a.DefenderPlayerId == 0 ? "" : m_Players[a.DefenderPlayerId].Name;
+			w.Write((byte)1); w.Write(c_Success); w.Bytes(a.Setup); w.Str(defender); w.Str(defender);
+			return true;
+		}
+
+		[Handles(203428936)] // UpdateCombat (long combatId, byte[] interactions, long step) -> int
+		bool UpdateCombat(Session s, R r, W w)
+		{
+			if (!m_Attacks.TryGetValue(r.Long(), out Attack a) || a.State == c_Ended || a.AttackerPlayerId != s.Player.Id)
+				return Result(w, c_InvalidArguments);
+			CombatUserInteraction[] added = CombatUserInteraction.Deserialize(r.Bytes()) ?? new CombatUserInteraction[0];
+			a.Interactions.AddRange(added);
+			a.CombatStep = Math.Max(a.CombatStep, r.Long());
+			Progress(a, added);
+			return Result(w, c_Success);
+		}
+
+		[Handles(4261420983)] bool FinishCombat(Session s, R r, W w) { return EndCombat(s, r, w, false); }
+		[Handles(271082195)] bool RetreatFromCombat(Session s, R r, W w) { return EndCombat(s, r, w, true); }
+
+		/// <summary>FinishCombat/RetreatFromCombat (long combatId, byte[] trace[, byte reason]) -> CombatEndResult.</summary>
+		bool EndCombat(Session s, R r, W w, bool retreat)
+		{
+			if (!m_Attacks.TryGetValue(r.Long(), out Attack a) || a.State == c_Ended || a.AttackerPlayerId != s.Player.Id)
+				return false;
+			byte[] trace = r.Bytes();
+			CombatSimulation sim = Finish(a, retreat, trace);
+			w.Write((byte)1); w.Write(c_Success); w.Str(a.ReportGuid);
+			w.Write(BaseHealthPercent(sim)); w.Write(0); w.Write(false); w.Write((byte)0); w.Write((byte)100); w.Write((byte)0);
+			w.Bytes(m_Reports[new Guid(a.ReportGuid)]);
+			return true;
+		}
+
+		/// <summary>Health of the defender's structures left, in percent of their start.</summary>
+		static byte BaseHealthPercent(CombatSimulation sim)
+		{
+			var entities = sim.SceneManager.AllEntities.Values.Concat(sim.SceneManager.DestroyedEntities).Where(e => e.MDUnit.Side == ECombatSide.Defense).ToList();
+			long start = entities.Sum(e => e.HitpointsStart);
+			return (byte)(start == 0 ? 0 : 100 * entities.Sum(e => Math.Max(0, e.HitpointsCurrent)) / start);
+		}
+
+		/// <summary>Plays the combat's interactions in the simulation to its end (or to the retreat), records the result and the report.</summary>
+		CombatSimulation Finish(Attack a, bool retreat, byte[] trace)
+		{
+			MasterData();
+			var sim = new CombatSimulation(CombatSetup.Deserialize(a.Setup), null);
+			sim.StartCombat();
+			sim.AddFutureUserInteractions(a.Interactions.ToArray());
+			if (retreat)
+			{
+				sim.StepTo(a.CombatStep);
+				sim.Retreat();
+			}
+			else
+				sim.StepTo(sim.Setup.CombatMaxDurationSteps + 1);
+			a.State = c_Ended;
+			a.CombatStep = sim.CombatStep;
+			Player attacker = m_Players[a.AttackerPlayerId];
+			foreach (KeyValuePair<EResourceType, long> loot in sim.AttackerResourceRewards.Where(l => l.Key == EResourceType.GrindResource))
+			{
+				Pay(attacker, "Grind", -loot.Value);
+				if (a.DefenderPlayerId != 0)
+					Pay(m_Players[a.DefenderPlayerId], "Grind", loot.Value);
+			}
+			if (m_NPCBases.TryGetValue(a.DefenderBaseId, out NPCBase camp))
+			{
+				camp.LastCombatStep = Step;
+				foreach (NPCUnit u in camp.Units)
+				{
+					// a stationary unit keeps its cell (Position in grid units)
+					CombatEntity e = sim.SceneManager.AllEntities.Values.Concat(sim.SceneManager.DestroyedEntities).FirstOrDefault(x => x.MDUnit.Side == ECombatSide.Defense
+						&& x.Position.X == (u.Position >> 16) * MDMain.Instance.Combat.GridResolution && x.Position.Y == (u.Position & 0xFFFF) * MDMain.Instance.Combat.GridResolution);
+					if (e != null)
+						u.HitpointRatio = Math.Max(0, (double)e.HitpointsCurrent / e.HitpointsMax);
+				}
+			}
+			Guid guid = Guid.NewGuid();
+			a.ReportGuid = guid.ToString();
+			m_Reports[guid] = ReportData(a, sim, trace);
+			m_MapActions.RemoveAll(x => x.Id == (int)a.Id);
+			m_MapActions.Add(new MapAction { Id = (int)a.Id, Type = 1, Source = m_Bases[a.AttackerBaseId].Position, Target = TargetPosition(a), StartStep = Step, PlayerId = attacker.Id, AllianceId = attacker.AllianceId });
+			RewardSupporters(a);
+			PostReport(attacker, a, sim, 1);
+			if (a.DefenderPlayerId != 0)
+				PostReport(m_Players[a.DefenderPlayerId], a, sim, 2);
+			Push(attacker, PlayerResources(attacker, "Grind"));
+			Progress(a, new CombatUserInteraction[0]);
+			PushAttackState(a);
+			return sim;
+		}
+
+		string Name(long playerId)
+		{
+			return m_Players.TryGetValue(playerId, out Player p) ? p.Name : null;
+		}
+
+		string AllianceName(long playerId)
+		{
+			return m_Players.TryGetValue(playerId, out Player p) && m_Alliances.TryGetValue(p.AllianceId, out Alliance a) ? a.Name : null;
+		}
+
+		static void OptString(W w, string v)
+		{
+			w.Write(v != null);
+			if (v != null)
+				w.Write(v);
+		}
+
+		/// <summary>CombatReportShared, format 2: the result (SimCombatResult, format 11), the setup, the interactions and the trace.</summary>
+		byte[] ReportData(Attack a, CombatSimulation sim, byte[] trace)
+		{
+			var w = new W();
+			w.Write((byte)2);
+			w.Write((byte)11);
+			OptString(w, AllianceName(a.AttackerPlayerId)); OptString(w, AllianceName(a.DefenderPlayerId));
+			OptString(w, Name(a.AttackerPlayerId)); OptString(w, Name(a.DefenderPlayerId)); OptString(w, Name(a.DefenderPlayerId));
+			w.Write(sim.Setup.AttackerTechLevel); w.Write(sim.Setup.DefenderTechLevel);
+			w.Write(BaseHealthPercent(sim)); w.Write((byte)100);
+			w.Write((byte)sim.CombatResult); w.Write(a.TargetType);
+			w.Write(DateTime.UtcNow.ToBinary());
+			w.Write((int)sim.CombatStep);
+			w.Write(false); w.Write(false); w.Write(false); w.Write(0L); w.Write(sim.Setup.DefenderTechLevel);
+			w.Write((byte)0); w.Write((byte)100); w.Write((byte)0);
+			w.Write((byte)(sim.CombatResult == CombatSimulation.ECombatResult.AttackerRetreated ? ECombatEndReason.UserRetreated : ECombatEndReason.None));
+			w.Write((short)0);
+			var rewards = sim.AttackerResourceRewards.Where(l => l.Value > 0).ToList();
+			w.Write((short)rewards.Count);
+			rewards.ForEach(l => { w.Write((byte)l.Key); w.Write(l.Value); });
+			w.Write((short)0);
+			w.Write(a.Setup);
+			byte[] interactions = CombatUserInteraction.Serialize(a.Interactions) ?? new byte[0];
+			w.Write(interactions.Length); w.Write(interactions);
+			trace = trace ?? new byte[0];
+			w.Write(trace.Length); w.Write(trace);
+			return w.ToArray();
+		}
+
+		/// <summary>The report's link (MessageLinkData: CombatReport) in the player's combat report channel.</summary>
+		void PostReport(Player p, Attack a, CombatSimulation sim, int reportType)
+		{
+			Channel c = m_Channels.Values.FirstOrDefault(x => x.Type == c_CombatReportChannel && x.OwnerId == p.Id);
+			if (c == null)
+			{
+				c = new Channel { Id = m_NextId++, OwnerId = p.Id, Type = c_CombatReportChannel, Participants = { p.Id } };
+				m_Channels[c.Id] = c;
+				Broadcast(c.Participants, c_NewChannel, x => ChannelData(x, c));
+			}
+			string target = a.DefenderPlayerId == 0 ? "" : Name(a.DefenderPlayerId);
+			AddMessage(c, p.Id, string.Join(",", (int)SimulationShared.EMessageLinkType.CombatReport, sim.CombatResult, Name(a.AttackerPlayerId), target, a.ReportGuid,
+				BaseHealthPercent(sim), (CombatSetup.ETargetType)a.TargetType, (SimCombatResult.ECombatReportType)reportType), c_LinkMessage);
+		}
+
+		[Handles(376069850)] // GetReport (Guid) -> byte[]
+		bool GetReport(Session s, R r, W w)
+		{
+			byte[] id = r.Bytes();
+			if (id == null || id.Length != 16 || !m_Reports.TryGetValue(new Guid(id), out byte[] report))
+				return false;
+			w.Bytes(report);
+			return true;
+		}
+
+		[Handles(2233157104)] // CreateLinkMessageReport (long channelId, Guid report, int type) -> int: a shared report link in the channel
+		bool CreateLinkMessageReport(Session s, R r, W w)
+		{
+			long channel = r.Long();
+			byte[] id = r.Bytes();
+			if (!m_Channels.TryGetValue(channel, out Channel c) || !c.Participants.Contains(s.Player.Id) || id == null || id.Length != 16 || !m_Reports.TryGetValue(new Guid(id), out byte[] report))
+				return Result(w, c_InvalidArguments);
+			CombatReportShared shared = CombatReportShared.Deserialize(report);
+			SimCombatResult result = shared.CombatResult;
+			AddMessage(c, s.Player.Id, string.Join(",", (int)SimulationShared.EMessageLinkType.SharedCombatReport, result.CombatResult, result.PlayerNameSource, result.PlayerNameTarget,
+				new Guid(id), result.BaseHealthPercentTarget, result.TargetType, SimCombatResult.ECombatReportType.Spectator), c_LinkMessage);
+			return Result(w, c_Success);
+		}
+
+		#region Spectating
+		/// <summary>SpectateCombatResult: result, CombatStateData, attacker name and tech level, defender and owner names.</summary>
+		void SpectateResult(W w, Attack a)
+		{
+			w.Write((byte)1); w.Write(c_Success);
+			w.Write((byte)1);
+			CombatState(w, a, a.Interactions);
+			w.Str(Name(a.AttackerPlayerId)); w.Write((long)HqLevel(m_Bases[a.AttackerBaseId]));
+			w.Str(Name(a.DefenderPlayerId) ?? ""); w.Str(Name(a.DefenderPlayerId) ?? "");
+		}
+
+		/// <summary>CombatStateData: sequence, combat id, step, NPC max step, setup, interactions, simulation state, report id.</summary>
+		void CombatState(W w, Attack a, IEnumerable<CombatUserInteraction> interactions)
+		{
+			w.Write(a.Sequence); w.Write(a.Id); w.Write(a.CombatStep); w.Write(a.CombatStep);
+			w.Bytes(a.Setup);
+			w.Bytes(CombatUserInteraction.Serialize(interactions.ToList()));
+			w.Write(a.State);
+			w.Str(a.ReportGuid);
+		}
+
+		[Handles(89857051)] // SpectateCombat (long combatId) -> SpectateCombatResult
+		bool SpectateCombat(Session s, R r, W w)
+		{
+			if (!m_Attacks.TryGetValue(r.Long(), out Attack a) || a.State == c_Ended)
+				return false;
+			a.Spectators.Add(s);
+			SpectateResult(w, a);
+			return true;
+		}
+
+		[Handles(3967577002)] // GetCombatInformation (long combatId) -> SpectateCombatResult
+		bool GetCombatInformation(Session s, R r, W w)
+		{
+			if (!m_Attacks.TryGetValue(r.Long(), out Attack a))
+				return false;
+			SpectateResult(w, a);
+			return true;
+		}
+
+		[Handles(1688489855)] // StopSpectatingCombat (long combatId) -> int
+		bool StopSpectatingCombat(Session s, R r, W w)
+		{
+			if (!m_Attacks.TryGetValue(r.Long(), out Attack a) || !a.Spectators.Remove(s))
+				return Result(w, c_InvalidArguments);
+			return Result(w, c_Success);
+		}
+
+		/// <summary>CombatProgressUpdate (combat id, CombatStateData with the new interactions) to the spectators.</summary>
+		void Progress(Attack a, IEnumerable<CombatUserInteraction> added)
+		{
+			a.Sequence++;
+			var w = new W();
+			w.Write(a.Id);
+			w.Write((byte)1);
+			CombatState(w, a, added);
+			byte[] data = w.ToArray();
+			foreach (Session s in a.Spectators.Where(x => m_Server.Sessions.Contains(x)))
+				s.Event(c_CombatProgressUpdate, data);
+		}
+		#endregion
+
+		#region The second player's attack
+		/// <summary>On the setting, the second player attacks the first player's base once the first player is in.</summary>
+		void StartIncomingAttack()
+		{
+			if (s_IncomingAttackSeconds < 0 || m_IncomingAttackStarted)
+				return;
+			m_IncomingAttackStarted = true;
+			m_CombatTimer = new System.Threading.Timer(_ => CombatTick(), null, 500, 500);
+		}
+
+		/// <summary>Every half second: starts the attack, plays one of its units a second and advances it with the clock; ends it at its end.</summary>
+		void CombatTick()
+		{
+			lock (m_Lock)
+			{
+				if (m_FirstLogin == DateTime.MinValue || (DateTime.UtcNow - m_FirstLogin).TotalSeconds < s_IncomingAttackSeconds)
+					return;
+				MDMain md = MasterData();
+				Attack a = m_Attacks.Values.FirstOrDefault(x => x.ByServer && x.State != c_Ended);
+				if (a == null)
+				{
+					if (m_Attacks.Values.Any(x => x.ByServer))
+					{
+						m_CombatTimer.Dispose();
+						return;
+					}
+					Player rival = m_Players.Values.Skip(1).First(), first = m_Players.Values.First();
+					a = BeginAttack(rival, first.MainBase, c_PlayerBase, true);
+				}
+				CombatSetup setup = CombatSetup.Deserialize(a.Setup);
+				long step = (long)((DateTime.UtcNow - a.Started).TotalSeconds * md.Combat.StepsPerSecond);
+				var added = new List<CombatUserInteraction>();
+				if (a.Interactions.Count < 4 && step >= 10 * (a.Interactions.Count + 1) && setup.AttackerSlots.Count > 0)
+				{
+					int grid = md.Combat.GridResolution;
+					added.Add(new CombatUnitPlayout { PlayerId = a.AttackerPlayerId, Step = step, SlotId = setup.AttackerSlots[0].SlotId,
+						PositionX = (6 + 3 * a.Interactions.Count) * grid, PositionY = setup.GridHeight - grid });
+					a.Interactions.AddRange(added);
+				}
+				a.CombatStep = step;
+				var sim = new CombatSimulation(setup, null);
+				sim.StartCombat();
+				sim.AddFutureUserInteractions(a.Interactions.ToArray());
+				sim.StepTo(step);
+				if (sim.HasEnded || step >= setup.CombatMaxDurationSteps)
+					Finish(a, false, null);
+				else
+					Progress(a, added);
+			}
+		}
+		#endregion
+	}
+}
