@@ -110,7 +110,7 @@ namespace GameServer
 					PlayerProgress p = Progress(me);
 					if (args.Length == 0 || !Enum.TryParse(args[0], out EAchievement id) || !p.Achievements.TryGetValue((int)id, out PlayerAchievement a) || a.State >= c_AvmCompleted)
 						return "No running achievement " + string.Join(" ", args);
-					Complete(me, p, a, MD.Achievements.GetByKey(id));
+					Complete(me, p, a, MasterData().Achievements.GetByKey(id));
 					PushProgress(me, new[] { a }, null, new List<string>(), true);
 					return "Achievement completed";
 				}
@@ -119,7 +119,7 @@ namespace GameServer
 					// A player story event of master data, starting after the delay (seconds).
 					PlayerProgress p = Progress(me);
 					int id = (int)number(0);
-					if (MD.StoryEvents.GetById(id) == null)
+					if (MasterData().StoryEvents.GetById(id) == null)
 						return "No story event " + id;
 					p.Stories[id] = step + (long)(number(1) * 1000 / c_StepMs);
 					PushPlayer(me, x => StoryFields(x, p));

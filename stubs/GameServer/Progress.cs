@@ -4,7 +4,6 @@
 // that change it.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GameStaticData;
 
@@ -13,25 +12,6 @@ namespace GameServer
 	public partial class Game
 	{
 		#region Master data
-		static MDMain s_MD;
-
-		/// <summary>The client's master data: Binary/MasterData.bin of the data folder above the working or program folder.</summary>
-		static MDMain MD
-		{
-			get
-			{
-				if (s_MD == null)
-				{
-					string file = new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory }
-						.SelectMany(d => Enumerable.Range(0, 8).Select(up => Path.Combine(d, string.Concat(Enumerable.Repeat("../", up)), "data/Binary/MasterData.bin")))
-						.First(File.Exists);
-					using (var reader = new BinaryReader(File.OpenRead(file)))
-						s_MD = MDLoader.Load(reader);
-				}
-				return s_MD;
-			}
-		}
-
 		/// <summary>This server's resource name of a master-data resource ("Premium" for the premium currency; null: none held).</summary>
 		static string ResourceName(EResourceType type)
 		{
@@ -105,9 +85,9 @@ namespace GameServer
 			if (m_Progress.TryGetValue(me.Id, out PlayerProgress p))
 				return p;
 			p = m_Progress[me.Id] = new PlayerProgress();
-			foreach (MDAchievement md in MD.Achievements)
+			foreach (MDAchievement md in MasterData().Achievements)
 				p.Achievements[(int)md.Id] = new PlayerAchievement { Id = (int)md.Id };
-			foreach (MDItem item in MD.Items)
+			foreach (MDItem item in MasterData().Items)
 				p.Items[item.Id] = item.MaxStackSize;
 			foreach (string name in s_Overflows)
 				p.Overflow[name] = 0;
@@ -324,7 +304,7 @@ namespace GameServer
 			var changed = new List<PlayerAchievement>();
 			foreach (PlayerAchievement a in p.Achievements.Values)
 			{
-				MDAchievement md = MD.Achievements.GetByKey((EAchievement)a.Id);
+				MDAchievement md = MasterData().Achievements.GetByKey((EAchievement)a.Id);
 				byte state = a.State;
 				long progress = a.Progress;
 				if (a.State == c_AvmHidden && Met(me, md.VisibilityConditions)
@@ -356,7 +336,7 @@ namespace GameServer
 		/// <summary>A player story event of master data (0: none) joins the player's story events from now.</summary>
 		bool StartStory(PlayerProgress p, int mdStoryEvent)
 		{
-			if (mdStoryEvent <= 0 || MD.StoryEvents.GetById(mdStoryEvent) == null || p.Stories.ContainsKey(mdStoryEvent))
+			if (mdStoryEvent <= 0 || MasterData().StoryEvents.GetById(mdStoryEvent) == null || p.Stories.ContainsKey(mdStoryEvent))
 				return false;
 			p.Stories[mdStoryEvent] = Step;
 			return true;
@@ -384,7 +364,7 @@ namespace GameServer
 			PlayerProgress p = Progress(s.Player);
 			if (!p.Achievements.TryGetValue(r.Int(), out PlayerAchievement a))
 				return Result(w, c_InvalidAchievementId);
-			MDAchievement md = MD.Achievements.GetByKey((EAchievement)a.Id);
+			MDAchievement md = MasterData().Achievements.GetByKey((EAchievement)a.Id);
 			if (!md.IsSetSolvedAllowed || a.State != c_AvmRunning)
 				return Result(w, c_InvalidAchievementState);
 			Complete(s.Player, p, a, md);
@@ -400,7 +380,7 @@ namespace GameServer
 				return Result(w, c_InvalidAchievementId);
 			if (a.State != c_AvmCompleted)
 				return Result(w, c_InvalidAchievementState);
-			MDAchievement md = MD.Achievements.GetByKey((EAchievement)a.Id);
+			MDAchievement md = MasterData().Achievements.GetByKey((EAchievement)a.Id);
 			var resources = new List<string>();
 			a.State = c_AvmCollected;
 			Give(s.Player, md.Reward, resources);
@@ -429,7 +409,7 @@ namespace GameServer
 			}
 			p.MissionDay = DateTime.UtcNow.Date;
 			short hq = HqLevel(m_Bases[me.MainBase]);
-			foreach (MDMission md in MD.Missions.Where(md => md.IsEnabled && md.CycleType == ECycleType.Daily))
+			foreach (MDMission md in MasterData().Missions.Where(md => md.IsEnabled && md.CycleType == ECycleType.Daily))
 			{
 				if (md.Requirements != null && md.Requirements.OfType<MDMissionRequirementHQLevel>().Any(q => !Compare(hq, q.ComparisonType, q.Level)))
 					continue;
@@ -442,7 +422,7 @@ namespace GameServer
 
 		MDMissionLevelInformation MissionLevel(PlayerMission m)
 		{
-			return MD.Missions.GetById(m.MDId).MissionLevelInformations.FirstOrDefault(l => l.Id == m.HQLevelStart);
+			return MasterData().Missions.GetById(m.MDId).MissionLevelInformations.FirstOrDefault(l => l.Id == m.HQLevelStart);
 		}
 
 		[Handles(1638456297)] // PlayerMissionRewardCollect
@@ -525,14 +505,14 @@ namespace GameServer
 		[Handles(554295965)] // StoryEventLocaDescriptionTitleGet
 		bool StoryEventLocaDescriptionTitleGet(Session s, R r, W w)
 		{
-			var events = Ints(r).Select(id => MD.StoryEvents.GetById(id)).Where(e => e != null);
+			var events = Ints(r).Select(id => MasterData().StoryEvents.GetById(id)).Where(e => e != null);
 			return LocaResult(w, events.SelectMany(e => new[] { e.EventName, e.EventStartedNotification, e.EventEndedNotification }.Concat(e.NewsClips.Select(c => c.HeadlineText))));
 		}
 
 		[Handles(3459790682)] // StoryEventLocaNewsClipTextGet
 		bool StoryEventLocaNewsClipTextGet(Session s, R r, W w)
 		{
-			MDStoryEvent e = MD.StoryEvents.GetById(r.Int());
+			MDStoryEvent e = MasterData().StoryEvents.GetById(r.Int());
 			int clip = r.Int();
 			MDNewsClip md = e?.NewsClips.GetById(clip);
 			return LocaResult(w, md == null ? new string[0] : md.NewsClipTexts.Select(t => t.Text));
@@ -543,7 +523,7 @@ namespace GameServer
 		{
 			PlayerProgress p = Progress(s.Player);
 			int story = r.Int(), clip = r.Int();
-			MDStoryEvent e = MD.StoryEvents.GetById(story);
+			MDStoryEvent e = MasterData().StoryEvents.GetById(story);
 			if (e == null || e.NewsClips.GetById(clip) == null)
 				return Result(w, c_InvalidArguments);
 			long read = (long)story << 32 | (uint)clip;
@@ -560,7 +540,7 @@ namespace GameServer
 		{
 			return m_Bases[me.MainBase].Buildings.Values.Where(b =>
 			{
-				MDBuilding md = MD.Buildings.GetById(b.MDBuildingId);
+				MDBuilding md = MasterData().Buildings.GetById(b.MDBuildingId);
 				return md != null && (type == EResourceType.CommandPoints ? md.IsOffenseResearch() : md.IsDefenseResearch());
 			}).Select(b => b.UpgradeLevel).DefaultIfEmpty((short)0).First();
 		}
@@ -585,12 +565,12 @@ namespace GameServer
 				return Result(w, c_InvalidArguments);
 			short level = ResearchLevel(me, type);
 			var exchange = type == EResourceType.CommandPoints ? EExchangeType.CommandPointResource : EExchangeType.SupportPointResource;
-			MDLevelExchangeRate time = MD.Exchange.GetExchangeRate(EExchangeType.Time, exchange, level);
+			MDLevelExchangeRate time = MasterData().Exchange.GetExchangeRate(EExchangeType.Time, exchange, level);
 			double missing = res.Storage - res.Value(step);
 			if (res.Delta > 0 || missing <= 0 || time == null || time.Amount <= 0)
 				return Result(w, c_InvalidArguments);
-			double grind = MD.Exchange.GetExchangeAmount(type, EResourceType.GrindResource, missing, level), held = me.Resources["Grind"].Value(step);
-			long premium = grind > held ? MD.Exchange.GetPremiumCostForResource(EResourceType.GrindResource, grind - held, level) : 0;
+			double grind = MasterData().Exchange.GetExchangeAmount(type, EResourceType.GrindResource, missing, level), held = me.Resources["Grind"].Value(step);
+			long premium = grind > held ? MasterData().Exchange.GetPremiumCostForResource(EResourceType.GrindResource, grind - held, level) : 0;
 			if (premium > limit)
 				return Result(w, c_SpendingLimitReached);
 			if (!PayPremium(me, premium))
@@ -619,8 +599,8 @@ namespace GameServer
 			double seconds = (res.Storage - res.Value(step)) / res.Delta * c_StepMs / 1000.0;
 			short hq = HqLevel(m_Bases[me.MainBase]);
 			long premium = (long)Math.Ceiling(type == EResourceType.CommandPoints
-				? MD.Exchange.GetCostFromRecruitOffenseExchangeRateForTime(EResourceType.Premium, hq, seconds)
-				: MD.Exchange.GetCostFromRecruitSupportExchangeRateForTime(EResourceType.Premium, hq, seconds));
+				? MasterData().Exchange.GetCostFromRecruitOffenseExchangeRateForTime(EResourceType.Premium, hq, seconds)
+				: MasterData().Exchange.GetCostFromRecruitSupportExchangeRateForTime(EResourceType.Premium, hq, seconds));
 			if (premium > limit)
 				return Result(w, c_SpendingLimitReached);
 			if (!PayPremium(me, premium))
@@ -653,7 +633,7 @@ namespace GameServer
 			Func<Building, double> lost = b => Math.Max(0, b.ResourceAmount + (step - b.ResourceStep) * b.Rule.PerStep - Math.Max(b.Rule.Storage, b.ResourceAmount));
 			if (name == null || !p.Overflow.ContainsKey(name) || amount <= 0 || p.Overflow[name] + collectors.Sum(lost) < amount)
 				return Result(w, c_InvalidArguments);
-			long premium = MD.Exchange.GetPremiumCostForResourceRecover(type, amount, HqLevel(home));
+			long premium = MasterData().Exchange.GetPremiumCostForResourceRecover(type, amount, HqLevel(home));
 			if (premium > limit)
 				return Result(w, c_SpendingLimitReached);
 			if (!PayPremium(me, premium))

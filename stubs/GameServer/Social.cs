@@ -14,7 +14,7 @@ namespace GameServer
 			c_AllianceJoinConditionNotMet = 19, c_InvalidPlayerId = 40, c_InvalidAllianceId = 41, c_AllianceLeaderMayNotDemoteSelf = 70,
 			c_AllianceMemberInKickList = 71;
 		const uint c_RemoveMembers = 1247466202, c_RemoveRelations = 2415684018;
-		const byte c_InvitationChannel = 4, c_LinkMessage = 9, c_AllianceInviteLink = 3;   // EChannelType, EMessageType, EMessageLinkType
+		const byte c_InvitationChannel = 4, c_AllianceInviteLink = 3;   // EChannelType, EMessageLinkType
 
 		/// <summary>What an alliance holds besides its members: relations to other alliances, open invitations, kicked players.</summary>
 		class AllianceSocial
@@ -67,7 +67,7 @@ namespace GameServer
 
 		MDAllianceRole Role(Alliance a, Player me)
 		{
-			return MD.AllianceRoles.GetByKey((EAllianceRole)a.Members[me.Id]);
+			return MasterData().AllianceRoles.GetByKey((EAllianceRole)a.Members[me.Id]);
 		}
 		#endregion
 
@@ -80,7 +80,7 @@ namespace GameServer
 
 		float DistanceToWashington(Player p)
 		{
-			MDPointOfInterest washington = MD.Washington;
+			MDPointOfInterest washington = MasterData().Washington;
 			uint position = m_Bases[p.MainBase].Position;
 			return washington == null ? 0 : (float)Math.Sqrt(Math.Pow((int)(position >> 16) - washington.X, 2) + Math.Pow((int)(position & 0xFFFF) - washington.Y, 2));
 		}
@@ -203,7 +203,7 @@ namespace GameServer
 				return Result(w, c_AllianceMemberInKickList);
 			if (!invited && (a.JoinMinLevel == 0 || HqLevel(m_Bases[me.MainBase]) < a.JoinMinLevel))
 				return Result(w, c_AllianceJoinConditionNotMet);
-			if (a.Members.Count >= MD.Globals.AllianceMemberLimit)
+			if (a.Members.Count >= MasterData().Globals.AllianceMemberLimit)
 				return Result(w, c_AllianceMemberLimitExceeded);
 			if (me.AllianceId != 0)
 			{
@@ -280,10 +280,7 @@ namespace GameServer
 				m_Channels[inbox.Id] = inbox;
 				Broadcast(new[] { invited.Id }, c_NewChannel, x => ChannelData(x, inbox));
 			}
-			var m = new Message { Id = m_NextId++, ChannelId = inbox.Id, SenderId = me.Id, Type = c_LinkMessage,
-				Content = string.Format("{0},{1},{2}", c_AllianceInviteLink, a.Id, a.Name.Replace(",", "|")) };
-			inbox.Messages.Add(m);
-			Broadcast(inbox.Participants, c_NewMessage, x => MessageData(x, m));
+			AddMessage(inbox, me.Id, string.Format("{0},{1},{2}", c_AllianceInviteLink, a.Id, a.Name.Replace(",", "|")), c_LinkMessage);
 			return Result(w, c_Success);
 		}
 

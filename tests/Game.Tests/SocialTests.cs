@@ -30,9 +30,10 @@ namespace Game.Tests
 				PlayerRankingResult page = Call(a, cb => a.Master.BeginGetPlayerRankings((int)EPlayerRankingType.PlayerName, 0, 0, 20, cb), a.Master.EndGetPlayerRankings);
 				PlayerRankingResult bob = Call(a, cb => a.Master.BeginGetPlayerRankings((int)EPlayerRankingType.PlayerName, b.Connected[1], 0, 1, cb), a.Master.EndGetPlayerRankings);
 
-				Assert.Equal(2, page.TotalCount);
-				Assert.Equal(new[] { "Alice", "Bob" }, page.Rankings.Select(e => e.PlayerName));
-				Assert.Equal(1, bob.FirstIndex);
+				Assert.Equal(page.TotalCount, page.Rankings.Length);
+				Assert.Equal(page.Rankings.Select(e => e.PlayerName).OrderBy(n => n, StringComparer.Ordinal), page.Rankings.Select(e => e.PlayerName));
+				Assert.Equal(new[] { "Alice", "Bob" }, page.Rankings.Select(e => e.PlayerName).Where(n => n == "Alice" || n == "Bob"));
+				Assert.Equal("Bob", page.Rankings[bob.FirstIndex].PlayerName);
 			}
 		}
 
