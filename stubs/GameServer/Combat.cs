@@ -46,16 +46,11 @@ namespace GameServer
 		static MDMain MasterData()
 		{
 			if (s_MasterData == null)
-			{
-				string file = new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory }
-					.SelectMany(d => Enumerable.Range(0, 8).Select(up => Path.Combine(new[] { d }.Concat(Enumerable.Repeat("..", up)).Concat(new[] { "data", "Binary", "MasterData.bin" }).ToArray())))
-					.First(File.Exists);
-				using (var reader = new BinaryReader(File.OpenRead(file)))
-					s_MasterData = MDLoader.Load(reader);
-			}
+				s_MasterData = LoadMasterData();
 			MDMain.Instance = s_MasterData;
 			return s_MasterData;
 		}
+
 
 		bool IsUnderAttack(long baseId)
 		{

@@ -15,17 +15,7 @@ namespace GameServer
 		/// <summary>This server's resource name of a master-data resource ("Premium" for the premium currency; null: none held).</summary>
 		static string ResourceName(EResourceType type)
 		{
-			switch (type)
-			{
-				case EResourceType.GrindResource: return "Grind";
-				case EResourceType.ProgressResource: return "Progress";
-				case EResourceType.SpeedupResource: return "Speedup";
-				case EResourceType.Coolant: return "Coolant";
-				case EResourceType.CommandPoints: return "CommandPoint";
-				case EResourceType.SupportPoints: return "SupportPoint";
-				case EResourceType.Premium: return "Premium";
-				default: return null;
-			}
+			return s_ResourceTypes.TryGetValue(type, out string name) ? name : type == EResourceType.Premium ? "Premium" : null;
 		}
 
 		static bool Compare(long value, ENumericComparisonType comparison, long target)
@@ -75,6 +65,7 @@ namespace GameServer
 			public readonly Dictionary<string, double> Overflow = new Dictionary<string, double>();
 			public DateTime MissionDay;
 			public long TechPower;
+			public readonly HashSet<string> Producing = new HashSet<string>();        // the points being produced
 		}
 
 		readonly Dictionary<long, PlayerProgress> m_Progress = new Dictionary<long, PlayerProgress>();
@@ -85,9 +76,9 @@ namespace GameServer
 			if (m_Progress.TryGetValue(me.Id, out PlayerProgress p))
 				return p;
 			p = m_Progress[me.Id] = new PlayerProgress();
-			foreach (MDAchievement md in MasterData().Achievements)
+			foreach (MDAchievement md in MD.Achievements)
 				p.Achievements[(int)md.Id] = new PlayerAchievement { Id = (int)md.Id };
-			foreach (MDItem item in MasterData().Items)
+			foreach (MDItem item in MD.Items)
 				p.Items[item.Id] = item.MaxStackSize;
 			foreach (string name in s_Overflows)
 				p.Overflow[name] = 0;
@@ -228,29 +219,6 @@ namespace GameServer
 				Progress(me).Overflow[name] += amount.Amount - room;
 		}
 
-		/// <summary>Pays master-data resource amounts, premium within the spending limit; nothing is paid when one is short.</summary>
-		int PayAll(Player me, IEnumerable<MDResourceAmount> costs, long premiumLimit, List<string> changed)
-		{
-			long step = Step;
-			foreach (MDResourceAmount cost in costs)
-			{
-				string name = ResourceName(cost.Id);
-				if (name == "Premium" && cost.Amount > premiumLimit)
-					return c_SpendingLimitReached;
-				if (name == "Premium" ? me.Premium < cost.Amount : name == null || me.Resources[name].Value(step) < cost.Amount)
-					return name == "Premium" ? c_InsufficientPremiumCurrency : c_NotEnoughResources;
-			}
-			foreach (MDResourceAmount cost in costs)
-			{
-				string name = ResourceName(cost.Id);
-				if (name == "Premium")
-					PayPremium(me, (long)cost.Amount);
-				else
-					Pay(me, name, cost.Amount);
-				changed.Add(name);
-			}
-			return c_Success;
-		}
 		#endregion
 
 		#region Achievements
@@ -304,7 +272,7 @@ namespace GameServer
 			var changed = new List<PlayerAchievement>();
 			foreach (PlayerAchievement a in p.Achievements.Values)
 			{
-				MDAchievement md = MasterData().Achievements.GetByKey((EAchievement)a.Id);
+				MDAchievement md = MD.Achievements.GetByKey((EAchievement)a.Id);
 				byte state = a.State;
 				long progress = a.Progress;
 				if (a.State == c_AvmHidden && Met(me, md.VisibilityConditions)
@@ -336,7 +304,7 @@ namespace GameServer
 		/// <summary>A player story event of master data (0: none) joins the player's story events from now.</summary>
 		bool StartStory(PlayerProgress p, int mdStoryEvent)
 		{
-			if (mdStoryEvent <= 0 || MasterData().StoryEvents.GetById(mdStoryEvent) == null || p.Stories.ContainsKey(mdStoryEvent))
+			if (mdStoryEvent <= 0 || MD.StoryEvents.GetById(mdStoryEvent) == null || p.Stories.ContainsKey(mdStoryEvent))
 				return false;
 			p.Stories[mdStoryEvent] = Step;
 			return true;
@@ -364,7 +332,7 @@ namespace GameServer
 			PlayerProgress p = Progress(s.Player);
 			if (!p.Achievements.TryGetValue(r.Int(), out PlayerAchievement a))
 				return Result(w, c_InvalidAchievementId);
-			MDAchievement md = MasterData().Achievements.GetByKey((EAchievement)a.Id);
+			MDAchievement md = MD.Achievements.GetByKey((EAchievement)a.Id);
 			if (!md.IsSetSolvedAllowed || a.State != c_AvmRunning)
 				return Result(w, c_InvalidAchievementState);
 			Complete(s.Player, p, a, md);
@@ -380,7 +348,7 @@ namespace GameServer
 				return Result(w, c_InvalidAchievementId);
 			if (a.State != c_AvmCompleted)
 				return Result(w, c_InvalidAchievementState);
-			MDAchievement md = MasterData().Achievements.GetByKey((EAchievement)a.Id);
+			MDAchievement md = MD.Achievements.GetByKey((EAchievement)a.Id);
 			var resources = new List<string>();
 			a.State = c_AvmCollected;
 			Give(s.Player, md.Reward, resources);
@@ -409,7 +377,7 @@ namespace GameServer
 			}
 			p.MissionDay = DateTime.UtcNow.Date;
 			short hq = HqLevel(m_Bases[me.MainBase]);
-			foreach (MDMission md in MasterData().Missions.Where(md => md.IsEnabled && md.CycleType == ECycleType.Daily))
+			foreach (MDMission md in MD.Missions.Where(md => md.IsEnabled && md.CycleType == ECycleType.Daily))
 			{
 				if (md.Requirements != null && md.Requirements.OfType<MDMissionRequirementHQLevel>().Any(q => !Compare(hq, q.ComparisonType, q.Level)))
 					continue;
@@ -422,7 +390,7 @@ namespace GameServer
 
 		MDMissionLevelInformation MissionLevel(PlayerMission m)
 		{
-			return MasterData().Missions.GetById(m.MDId).MissionLevelInformations.FirstOrDefault(l => l.Id == m.HQLevelStart);
+			return MD.Missions.GetById(m.MDId).MissionLevelInformations.FirstOrDefault(l => l.Id == m.HQLevelStart);
 		}
 
 		[Handles(1638456297)] // PlayerMissionRewardCollect
@@ -442,11 +410,11 @@ namespace GameServer
 		{
 			if (!Progress(s.Player).Missions.TryGetValue(r.Long(), out PlayerMission m) || m.State != c_MissionMissed)
 				return Result(w, c_InvalidArguments);
-			var resources = new List<string>();
 			MDMissionLevelInformation level = MissionLevel(m);
-			int paid = PayAll(s.Player, level == null ? new MDResourceAmount[0] : level.RecoverCosts.ToArray(), r.Long(), resources);
-			if (paid != c_Success)
-				return Result(w, paid);
+			var costs = level == null ? new MDCollection<EResourceType, MDResourceAmount>() : level.RecoverCosts;
+			if (!Pay(s.Player, costs, HqLevel(m_Bases[s.Player.MainBase]), r.Long()))
+				return Result(w, c_NotEnoughResources);
+			var resources = costs.Select(c => ResourceName(c.Id)).Where(n => n != null).Concat(new[] { "Premium" }).ToList();
 			m.State = c_MissionCompleted;
 			m.Completed = DateTime.UtcNow;
 			PushProgress(s.Player, null, m, resources);
@@ -505,14 +473,14 @@ namespace GameServer
 		[Handles(554295965)] // StoryEventLocaDescriptionTitleGet
 		bool StoryEventLocaDescriptionTitleGet(Session s, R r, W w)
 		{
-			var events = Ints(r).Select(id => MasterData().StoryEvents.GetById(id)).Where(e => e != null);
+			var events = Ints(r).Select(id => MD.StoryEvents.GetById(id)).Where(e => e != null);
 			return LocaResult(w, events.SelectMany(e => new[] { e.EventName, e.EventStartedNotification, e.EventEndedNotification }.Concat(e.NewsClips.Select(c => c.HeadlineText))));
 		}
 
 		[Handles(3459790682)] // StoryEventLocaNewsClipTextGet
 		bool StoryEventLocaNewsClipTextGet(Session s, R r, W w)
 		{
-			MDStoryEvent e = MasterData().StoryEvents.GetById(r.Int());
+			MDStoryEvent e = MD.StoryEvents.GetById(r.Int());
 			int clip = r.Int();
 			MDNewsClip md = e?.NewsClips.GetById(clip);
 			return LocaResult(w, md == null ? new string[0] : md.NewsClipTexts.Select(t => t.Text));
@@ -523,7 +491,7 @@ namespace GameServer
 		{
 			PlayerProgress p = Progress(s.Player);
 			int story = r.Int(), clip = r.Int();
-			MDStoryEvent e = MasterData().StoryEvents.GetById(story);
+			MDStoryEvent e = MD.StoryEvents.GetById(story);
 			if (e == null || e.NewsClips.GetById(clip) == null)
 				return Result(w, c_InvalidArguments);
 			long read = (long)story << 32 | (uint)clip;
@@ -540,7 +508,7 @@ namespace GameServer
 		{
 			return m_Bases[me.MainBase].Buildings.Values.Where(b =>
 			{
-				MDBuilding md = MasterData().Buildings.GetById(b.MDBuildingId);
+				MDBuilding md = MD.Buildings.GetById(b.MDBuildingId);
 				return md != null && (type == EResourceType.CommandPoints ? md.IsOffenseResearch() : md.IsDefenseResearch());
 			}).Select(b => b.UpgradeLevel).DefaultIfEmpty((short)0).First();
 		}
@@ -554,7 +522,10 @@ namespace GameServer
 			return type == EResourceType.CommandPoints || type == EResourceType.SupportPoints ? me.Resources[name] : null;
 		}
 
-		/// <summary>Production refills the points to their storage: the grind the missing points cost (the rest bought with premium within the limit), at the master data's seconds per point.</summary>
+		/// <summary>
+		/// Production refills the points to their storage for the grind the missing points cost (the grind lacking
+		/// bought with premium within the limit), at the master data's seconds per point (Time to points exchange).
+		/// </summary>
 		[Handles(1671727701)] // StartResourceProduction
 		bool StartResourceProduction(Session s, R r, W w)
 		{
@@ -565,23 +536,20 @@ namespace GameServer
 				return Result(w, c_InvalidArguments);
 			short level = ResearchLevel(me, type);
 			var exchange = type == EResourceType.CommandPoints ? EExchangeType.CommandPointResource : EExchangeType.SupportPointResource;
-			MDLevelExchangeRate time = MasterData().Exchange.GetExchangeRate(EExchangeType.Time, exchange, level);
+			MDLevelExchangeRate time = MD.Exchange.GetExchangeRate(EExchangeType.Time, exchange, level);
 			double missing = res.Storage - res.Value(step);
-			if (res.Delta > 0 || missing <= 0 || time == null || time.Amount <= 0)
+			if (Progress(me).Producing.Contains(name) || missing <= 0 || time == null || time.Amount <= 0)
 				return Result(w, c_InvalidArguments);
-			double grind = MasterData().Exchange.GetExchangeAmount(type, EResourceType.GrindResource, missing, level), held = me.Resources["Grind"].Value(step);
-			long premium = grind > held ? MasterData().Exchange.GetPremiumCostForResource(EResourceType.GrindResource, grind - held, level) : 0;
-			if (premium > limit)
-				return Result(w, c_SpendingLimitReached);
-			if (!PayPremium(me, premium))
-				return Result(w, c_InsufficientPremiumCurrency);
-			Pay(me, "Grind", Math.Min(grind, held));
+			var grind = new MDCollection<EResourceType, MDResourceAmount> {
+				new MDResourceAmount { Id = EResourceType.GrindResource, Amount = MD.Exchange.GetExchangeAmount(type, EResourceType.GrindResource, missing, level) } };
+			if (!Pay(me, grind, level, limit))
+				return Result(w, c_NotEnoughResources);
 			res.Amount = res.Value(step);
 			res.Step = step;
 			res.Delta = c_StepMs / 1000.0 / time.Amount;
+			Progress(me).Producing.Add(name);
 			Push(me, PlayerResources(me, "Grind", name));
-			if (premium > 0)
-				PushUser(me);
+			PushUser(me);
 			return Result(w, c_Success);
 		}
 
@@ -594,28 +562,29 @@ namespace GameServer
 			Res res = Points(me, r, out EResourceType type, out long limit, out string name);
 			if (res == null)
 				return Result(w, c_InvalidArguments);
-			if (res.Delta <= 0)
+			if (!Progress(me).Producing.Contains(name))
 				return Result(w, c_NoProductionRunning);
 			double seconds = (res.Storage - res.Value(step)) / res.Delta * c_StepMs / 1000.0;
 			short hq = HqLevel(m_Bases[me.MainBase]);
 			long premium = (long)Math.Ceiling(type == EResourceType.CommandPoints
-				? MasterData().Exchange.GetCostFromRecruitOffenseExchangeRateForTime(EResourceType.Premium, hq, seconds)
-				: MasterData().Exchange.GetCostFromRecruitSupportExchangeRateForTime(EResourceType.Premium, hq, seconds));
-			if (premium > limit)
-				return Result(w, c_SpendingLimitReached);
-			if (!PayPremium(me, premium))
+				? MD.Exchange.GetCostFromRecruitOffenseExchangeRateForTime(EResourceType.Premium, hq, seconds)
+				: MD.Exchange.GetCostFromRecruitSupportExchangeRateForTime(EResourceType.Premium, hq, seconds));
+			if (!PayPremium(me, premium, limit))
 				return Result(w, c_InsufficientPremiumCurrency);
-			EndProduction(res, step);
+			EndProduction(me, name, step);
 			Push(me, PlayerResources(me, name));
 			PushUser(me);
 			return Result(w, c_Success);
 		}
 
-		static void EndProduction(Res res, long step)
+		/// <summary>The points are full; they go on refilling at their own production (UpdateResources).</summary>
+		void EndProduction(Player me, string name, long step)
 		{
+			Res res = me.Resources[name];
 			res.Amount = Math.Max(res.Value(step), res.Storage);
 			res.Step = step;
-			res.Delta = 0;
+			Progress(me).Producing.Remove(name);
+			UpdateResources(me);
 		}
 
 		/// <summary>Recovers resources lost over storage (the player's overflow, then the collectors' past their storage) for premium.</summary>
@@ -629,14 +598,17 @@ namespace GameServer
 			string name = ResourceName(type);
 			PlayerProgress p = Progress(me);
 			Base home = m_Bases[me.MainBase];
-			var collectors = home.Buildings.Values.Where(b => b.Rule.Resource == name && b.Rule.PerStep > 0 && !b.IsConstructionRunning).ToList();
-			Func<Building, double> lost = b => Math.Max(0, b.ResourceAmount + (step - b.ResourceStep) * b.Rule.PerStep - Math.Max(b.Rule.Storage, b.ResourceAmount));
+			var collectors = home.Buildings.Values.Where(b => Production(b, out double perStep, out double storage) == type && perStep > 0 && !b.IsConstructionRunning).ToList();
+			Func<Building, double> perStepOf = b => { Production(b, out double perStep, out double storage); return perStep; };
+			Func<Building, double> lost = b =>
+			{
+				Production(b, out double perStep, out double storage);
+				return Math.Max(0, b.ResourceAmount + (step - b.ResourceStep) * perStep - Math.Max(storage, b.ResourceAmount));
+			};
 			if (name == null || !p.Overflow.ContainsKey(name) || amount <= 0 || p.Overflow[name] + collectors.Sum(lost) < amount)
 				return Result(w, c_InvalidArguments);
-			long premium = MasterData().Exchange.GetPremiumCostForResourceRecover(type, amount, HqLevel(home));
-			if (premium > limit)
-				return Result(w, c_SpendingLimitReached);
-			if (!PayPremium(me, premium))
+			long premium = MD.Exchange.GetPremiumCostForResourceRecover(type, amount, HqLevel(home));
+			if (!PayPremium(me, premium, limit))
 				return Result(w, c_InsufficientPremiumCurrency);
 			double rest = amount, take = Math.Min(rest, p.Overflow[name]);
 			p.Overflow[name] -= take;
@@ -644,7 +616,7 @@ namespace GameServer
 			foreach (Building b in collectors.Where(b => lost(b) > 0))
 			{
 				take = Math.Min(rest, lost(b));
-				b.ResourceStep += (long)Math.Ceiling(take / b.Rule.PerStep);
+				b.ResourceStep += (long)Math.Ceiling(take / perStepOf(b));
 				rest -= take;
 			}
 			Res res = me.Resources[name];
@@ -661,12 +633,11 @@ namespace GameServer
 		{
 			PlayerProgress p = Progress(me);
 			PushAchievements(me, p);
-			foreach (string name in new[] { "CommandPoint", "SupportPoint" })
+			foreach (string name in p.Producing.ToList())
 			{
-				Res res = me.Resources[name];
-				if (res.Delta > 0 && res.Value(step) >= res.Storage)
+				if (me.Resources[name].Value(step) >= me.Resources[name].Storage)
 				{
-					EndProduction(res, step);
+					EndProduction(me, name, step);
 					Push(me, PlayerResources(me, name));
 				}
 			}

@@ -67,7 +67,7 @@ namespace GameServer
 
 		MDAllianceRole Role(Alliance a, Player me)
 		{
-			return MasterData().AllianceRoles.GetByKey((EAllianceRole)a.Members[me.Id]);
+			return MD.AllianceRoles.GetByKey((EAllianceRole)a.Members[me.Id]);
 		}
 		#endregion
 
@@ -80,7 +80,7 @@ namespace GameServer
 
 		float DistanceToWashington(Player p)
 		{
-			MDPointOfInterest washington = MasterData().Washington;
+			MDPointOfInterest washington = MD.Washington;
 			uint position = m_Bases[p.MainBase].Position;
 			return washington == null ? 0 : (float)Math.Sqrt(Math.Pow((int)(position >> 16) - washington.X, 2) + Math.Pow((int)(position & 0xFFFF) - washington.Y, 2));
 		}
@@ -203,7 +203,7 @@ namespace GameServer
 				return Result(w, c_AllianceMemberInKickList);
 			if (!invited && (a.JoinMinLevel == 0 || HqLevel(m_Bases[me.MainBase]) < a.JoinMinLevel))
 				return Result(w, c_AllianceJoinConditionNotMet);
-			if (a.Members.Count >= MasterData().Globals.AllianceMemberLimit)
+			if (a.Members.Count >= MD.Globals.AllianceMemberLimit)
 				return Result(w, c_AllianceMemberLimitExceeded);
 			if (me.AllianceId != 0)
 			{

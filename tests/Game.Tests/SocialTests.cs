@@ -45,13 +45,7 @@ namespace Game.Tests
 			using (var a = new Connection())
 			using (var b = new Connection(a.Server))
 			{
-				a.CreatePlayer("Alice");
-				b.CreatePlayer("Bob");
-				b.Pump(() => b.Connected.Count == 2);
-				Call(a, cb => a.Master.BeginAllianceCreate("Wolves", "", false, cb), a.Master.EndAllianceCreate);
-				Call(a, cb => a.Master.BeginAllianceSetJoinMinLevel(0, cb), a.Master.EndAllianceSetJoinMinLevel);
-				AllianceSuggestResult suggested = Call(b, cb => b.Master.BeginAllianceSuggest(10, cb), b.Master.EndAllianceSuggest);
-				long wolves = suggested.Alliances.Single(e => e.AllianceName == "Wolves").AllianceId;
+				long wolves = Wolves(a, b, 0);
 
 				int refused = Call(b, cb => b.Master.BeginAllianceJoin(wolves, cb), b.Master.EndAllianceJoin);
 				Assert.Equal(0, Call(a, cb => a.Master.BeginAllianceInvite(b.Connected[1], cb), a.Master.EndAllianceInvite));
@@ -86,22 +80,28 @@ namespace Game.Tests
 			}
 		}
 
-		// Points production as PointsContainer starts and finishes it: the command points end at their
-		// storage.
+		// Points production as PointsContainer starts and finishes it: support points spent on an ally's
+		// base are produced back to their storage.
 		[Fact]
 		public void PointsProductionEndsWithThePoints()
 		{
-			using (var c = new Connection())
+			using (var a = new Connection())
+			using (var b = new Connection(a.Server))
 			{
-				c.CreatePlayer("Alice");
-				int points = (int)GameStaticData.EResourceType.CommandPoints;
+				long wolves = Wolves(a, b, 1);
+				Call(b, cb => b.Master.BeginAllianceJoin(wolves, cb), b.Master.EndAllianceJoin);
+				double full = a.Last("SupportPointResourceAmount");
+				Call(a, cb => a.Master.BeginSupportSend(LastLong(a, "MainBase"), LastLong(b, "MainBase"), 1, new[] { (int)GameStaticData.EUnitType.DEFInfVsInfMobile }, 0, cb), a.Master.EndSupportSend);
+				double spent = a.Last("SupportPointResourceAmount");
+				int points = (int)GameStaticData.EResourceType.SupportPoints;
 
-				int started = Call(c, cb => c.Master.BeginStartResourceProduction(points, 0, cb), c.Master.EndStartResourceProduction);
-				int finished = Call(c, cb => c.Master.BeginFinishResourceProduction(points, 0, cb), c.Master.EndFinishResourceProduction);
+				int started = Call(a, cb => a.Master.BeginStartResourceProduction(points, 0, cb), a.Master.EndStartResourceProduction);
+				int finished = Call(a, cb => a.Master.BeginFinishResourceProduction(points, 0, cb), a.Master.EndFinishResourceProduction);
 
+				Assert.True(spent < full);
 				Assert.Equal(0, started);
 				Assert.Equal(0, finished);
-				Assert.True(Contains(c.Updates.Last(), Key(W("CommandPointResourceAmount"), BitConverter.GetBytes(5000.0))));
+				Assert.Equal(full, a.Last("SupportPointResourceAmount"));
 			}
 		}
 
@@ -149,6 +149,18 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>Players Alice (a) and Bob (b); Alice's alliance Wolves with the join setting given, as Bob's alliance list offers it.</summary>
+		static long Wolves(Connection a, Connection b, short joinMinLevel)
+		{
+			a.CreatePlayer("Alice");
+			b.CreatePlayer("Bob");
+			b.Pump(() => b.Connected.Count == 2);
+			Call(a, cb => a.Master.BeginAllianceCreate("Wolves", "", false, cb), a.Master.EndAllianceCreate);
+			Call(a, cb => a.Master.BeginAllianceSetJoinMinLevel(joinMinLevel, cb), a.Master.EndAllianceSetJoinMinLevel);
+			AllianceSuggestResult suggested = Call(b, cb => b.Master.BeginAllianceSuggest(10, cb), b.Master.EndAllianceSuggest);
+			return suggested.Alliances.Single(e => e.AllianceName == "Wolves").AllianceId;
+		}
+
 		static T Call<T>(Connection c, Action<AsyncCallback> begin, Func<IAsyncResult, T> end)
 		{
 			bool done = false;
@@ -164,10 +176,13 @@ namespace Game.Tests
 				return http.PostAsync(url, new StringContent(body, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result;
 		}
 
-		/// <summary>A shadow tag (CRC-32 of the property name).</summary>
-		static uint W(string name)
+		/// <summary>The last long value pushed to the client for a shadow field.</summary>
+		static long LastLong(Connection c, string field)
 		{
-			return GameServer.W.Crc(name);
+			byte[] tag = BitConverter.GetBytes(GameServer.W.Crc(field));
+			byte[] update = c.Updates.Last(u => Contains(u, tag));
+			int at = Enumerable.Range(0, update.Length - 11).Last(i => update.Skip(i).Take(4).SequenceEqual(tag));
+			return BitConverter.ToInt64(update, at + 4);
 		}
 
 		static byte[] Key(uint tag, params byte[][] parts)
