@@ -542,7 +542,7 @@ namespace GameServer
 				return Result(w, c_InvalidArguments);
 			var grind = new MDCollection<EResourceType, MDResourceAmount> {
 				new MDResourceAmount { Id = EResourceType.GrindResource, Amount = MD.Exchange.GetExchangeAmount(type, EResourceType.GrindResource, missing, level) } };
-			if (!Pay(me, grind, level, limit))
+			if (!Pay(me, grind, level, Math.Max(limit, 0)))              // -1: paid with grind alone (PointsConfirmationWindow)
 				return Result(w, c_NotEnoughResources);
 			res.Amount = res.Value(step);
 			res.Step = step;
