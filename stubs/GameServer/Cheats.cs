@@ -93,8 +93,8 @@ namespace GameServer
 				}
 				case "settechpower":
 				{
-					Progress(me).TechPower = (long)number(0);
-					PushPlayer(me, x => x.F("TechPower", Progress(me).TechPower));
+					me.TechPower = (long)number(0);
+					PushPlayer(me, x => x.F("TechPower", me.TechPower));
 					return "Tech power set";
 				}
 				case "basesetbuildinglevel":

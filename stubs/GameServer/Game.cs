@@ -1123,7 +1123,7 @@ namespace GameServer
 		void PlayerAllianceFields(W w, Player me)
 		{
 			w.F("AllianceId", me.AllianceId);
-			w.F("AllianceName", me.AllianceId == 0 ? null : m_Alliances[me.AllianceId].Name);
+			w.F("AllianceName", me.AllianceId == 0 ? "" : m_Alliances[me.AllianceId].Name);
 			w.F("AllianceRank", me.AllianceId == 0 ? 0 : 1);
 		}
 

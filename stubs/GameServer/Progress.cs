@@ -64,7 +64,6 @@ namespace GameServer
 			public readonly List<long> StoryRead = new List<long>();                         // event id << 32 | clip id
 			public readonly Dictionary<string, double> Overflow = new Dictionary<string, double>();
 			public DateTime MissionDay;
-			public long TechPower;
 			public readonly HashSet<string> Producing = new HashSet<string>();        // the points being produced
 		}
 
@@ -92,7 +91,7 @@ namespace GameServer
 		void ProgressFields(W w, Player me)
 		{
 			PlayerProgress p = Progress(me);
-			w.F("TechPower", p.TechPower);
+			w.F("TechPower", me.TechPower);
 			w.T("AchievementsList");
 			foreach (PlayerAchievement a in p.Achievements.Values)
 				AchievementRecord(w, a);

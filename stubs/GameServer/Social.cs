@@ -75,7 +75,7 @@ namespace GameServer
 		/// <summary>Tech power of a player (held, set by the settechpower cheat), the power the rankings show.</summary>
 		long Power(Player p)
 		{
-			return Progress(p).TechPower;
+			return p.TechPower;
 		}
 
 		float DistanceToWashington(Player p)
