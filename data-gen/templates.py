@@ -215,14 +215,14 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
         o.write('GUI/Themes/'+it+'.raw.nui Group\n')
         for path,ty in order(d):
             o.write('  '*len(path)+ty+' '+path[-1]+choice_ref(d,path,ty)+'\n')
-    # A row template of a ListBoxChild takes the row nodes recorded for the lists its files' paths name; one without (and
-    # ButtonLabel, the virtual lists' row) the nodes of every row.
+    # A row template of a ListBoxChild takes the row nodes recorded for the lists its files' paths name, or whose row buttons
+    # its files' paths name (a card class given its list's path); one without (and ButtonLabel, the virtual lists' row) the nodes of every row.
     for n in sorted(used):
         d={}
         for t in text.values():
             if n!='ButtonLabel' and re.search(r'ListBoxChild\s*\(\s*"'+n+'"',t):
                 for l in list_items:
-                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t): d.update(list_items[l])
+                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t) or any(ty=='Button' and re.search(r'"[^"\n]*@'+q[-1]+r'"',t) for q,ty in list_items[l].items()): d.update(list_items[l])
         o.write('GUI/Themes/'+n+'.raw.nui Group'+('' if d else '=ListItem')+'\n')
         for path,ty in order(d): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
     for n in sorted(set(messenger_items.values())):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
