@@ -96,6 +96,7 @@ static class Nui
 		w.Write(18);
 		w.Write(n.Kind != "VirtualListBox");
 		if (control) { w.Write(5); w.Write(0); }
+		else if (window && n.Children.Count == 1 && n.Children[0].Name == "grp" + n.Name) { w.Write(0); w.Write(0); } // a canvas: the group named after its window, its content, stands where the code moves it
 		else if (n.Kind != "VirtualListBox") { w.Write(6); w.Write(0); Flag(w); w.Write(0); w.Write(false); w.Write((byte)(window && n.Centred ? 1 : 0)); Measure(w, 4); Measure(w, 4); }
 		w.Write(window && !n.Placed);                      // a template's window clips what it draws (its backdrop) to its own rectangle
 		switch (n.Kind)
