@@ -37,7 +37,8 @@ static class Nui
 	public static void Write(BinaryWriter w, N n, bool top = true)
 	{
 		bool blank = n.Ref == Blank && !n.Backdrop;        // a control's blank rectangle
-		bool window = top && n.Kind == "Window", screenWide = window || n.Backdrop;
+		// A virtual list's row (ButtonLabel, the nodes of every row) is screen-wide, so its rows wrap and its labels show.
+		bool window = top && n.Kind == "Window", screenWide = window || n.Backdrop || top && n.Name == "ButtonLabel";
 		// A text box and a slider have no content that sizes them, so they get a fixed size.
 		float width = n.Kind == "TextBox" ? 200 : n.Kind == "Slider" ? 100 : 0, height = n.Kind == "TextBox" ? 28 : n.Kind == "Slider" ? 16 : 0;
 		float pad = n.Loca != null ? 6 : 0;                // a button's name keeps a margin inside its rectangle

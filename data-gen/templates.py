@@ -185,8 +185,9 @@ for win,n,k,sub in sorted(named,key=lambda x: x[2]=='Choice'):  # sub: the path 
     if k=='Choice':  # a choice the code already reaches under a path keeps its place
         for p in [p for p in nodes[byname[win]] if p[-1]==n] or [(n,)]: nodes[byname[win]][p]='Choice'
     elif n!=win and not has(win,n,sub) and not any(n in i if sub else n==i for i in item_names[win]): add(win,[n],k)
-for d in nodes.values():  # a lone top-level button whose name the window also holds deeper is the one the code reaches there (a row's)
-    for p in [p for p in d if len(p)==1 and d[p]=='Button' and not any(q[0]==p[0] and len(q)>1 for q in d) and any(q[-1]==p[0] and len(q)>1 for q in d)]: del d[p]
+for d in nodes.values():  # a lone top-level button or virtual list whose name the window also holds deeper is the one the code reaches there (a row's; a list in a group)
+    for p in [p for p in d if len(p)==1 and d[p] in ('Button','VirtualListBox') and not any(q[0]==p[0] and len(q)>1 for q in d) and any(q[-1]==p[0] and len(q)>1 for q in d)]:
+        d.update({q:d[p] for q in d if q[-1]==p[0] and d[p]=='VirtualListBox'}); del d[p]
 for win,x,depth_n in depth:
     d=nodes[byname[win]]
     for k in sorted({p[0] for p in d if p[0].startswith(x) and p[0]!=x}):
