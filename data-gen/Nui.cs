@@ -133,7 +133,16 @@ static class Nui
 			}
 		}
 		w.Write(children.Count);
-		foreach (N c in children) Write(w, c, false);
+		foreach (N c in children)
+		{
+			// A tab's button (btnTab in the group btnTabGames) shows its group's name, so the tabs can be told apart.
+			if (c.Kind == "Button" && c.Name != n.Name && n.Name.StartsWith(c.Name) && !HasLabel(c))
+			{
+				c.Children.Add(new N { Kind = "Label", Name = "lblNodeName", Loca = n.Name });
+				Shown.Add(n.Name);
+			}
+			Write(w, c, false);
+		}
 		switch (n.Kind)
 		{
 			// initially open (a window inside another that the code never opens; the code opens the others); start position: TopLeft;
