@@ -38,6 +38,8 @@ static class Nui
 	{
 		bool blank = n.Ref == Blank && !n.Backdrop;        // a control's blank rectangle
 		bool window = top && n.Kind == "Window", screenWide = window || n.Backdrop;
+		// a canvas: a window whose only node is the group named after it, its content, which the code moves; it fills the screen
+		bool canvas = window && n.Children.Count == 1 && n.Children[0].Name == "grp" + n.Name;
 		// A text box and a slider have no content that sizes them, so they get a fixed size.
 		float width = n.Kind == "TextBox" ? 200 : n.Kind == "Slider" ? 100 : 0, height = n.Kind == "TextBox" ? 28 : n.Kind == "Slider" ? 16 : 0;
 		float pad = n.Loca != null ? 6 : 0;                // a button's name keeps a margin inside its rectangle
@@ -57,7 +59,7 @@ static class Nui
 		w.Write(screenWide || width > 0);
 		if (screenWide) { w.Write(1f); w.Write((byte)3); } // Unit.Screen: the screen's width
 		else if (width > 0) Measure(w, width);
-		w.Write(height > 0 || n.Backdrop); if (n.Backdrop) { w.Write(1f); w.Write((byte)3); } else if (height > 0) Measure(w, height);
+		w.Write(height > 0 || n.Backdrop || canvas); if (n.Backdrop || canvas) { w.Write(1f); w.Write((byte)3); } else if (height > 0) Measure(w, height);
 		if (n.Backdrop)                                    // margins: a backdrop takes no room in the flow (its right and bottom margins undo its size)
 		{ Measure(w); w.Write(-1f); w.Write((byte)3); Measure(w); w.Write(-1f); w.Write((byte)3); }
 		else { Measure(w, pad); Measure(w, pad); Measure(w, pad / 2); Measure(w, pad / 2); }
@@ -96,7 +98,7 @@ static class Nui
 		w.Write(18);
 		w.Write(n.Kind != "VirtualListBox");
 		if (control) { w.Write(5); w.Write(0); }
-		else if (window && n.Children.Count == 1 && n.Children[0].Name == "grp" + n.Name) { w.Write(0); w.Write(0); } // a canvas: the group named after its window, its content, stands where the code moves it
+		else if (canvas) { w.Write(0); w.Write(0); }      // a canvas: its group stands where the code moves it
 		else if (n.Kind != "VirtualListBox") { w.Write(6); w.Write(0); Flag(w); w.Write(0); w.Write(false); w.Write((byte)(window && n.Centred ? 1 : 0)); Measure(w, 4); Measure(w, 4); }
 		w.Write(window && !n.Placed);                      // a template's window clips what it draws (its backdrop) to its own rectangle
 		switch (n.Kind)

@@ -17,6 +17,28 @@ namespace Game.Tests
 			return Path.Combine(Path.GetDirectoryName(source), "..", "..", "data");
 		}
 
+		// As Application sets up the interface (a 1280 x 720 screen, the root window's origin at its centre) and
+		// Window<T> opens a template's window.
+		static Window OpenTemplate(params string[] path)
+		{
+			NuiManager nui = NuiManager.Instance;
+			nui.DeviceWidth = 1280;
+			nui.DeviceHeight = 720;
+			nui.RootWindow.DesiredWidth = new Measure { Count = 1280, Unit = Unit.Pixel };
+			nui.RootWindow.DesiredHeight = new Measure { Count = 720, Unit = Unit.Pixel };
+			nui.RootWindow.TranslationX = new Measure { Count = 640, Unit = Unit.Pixel };
+			nui.RootWindow.TranslationY = new Measure { Count = 360, Unit = Unit.Pixel };
+			Window window;
+			using (var reader = new BinaryReader(File.OpenRead(Path.Combine(DataFolder(), "GUI", Path.Combine(path)))))
+				window = (Window)Node.Load(reader);
+			window.Initialize();
+			nui.AddWindow(window, 5);
+			window.Show();
+			nui.LayoutForceFullUpdate();
+			nui.Update();
+			return window;
+		}
+
 		class CountingNode : Group
 		{
 			public int Draws;
@@ -49,23 +71,9 @@ namespace Game.Tests
 		[Fact]
 		public void MainWindowLiesAtTheTopLeftOfTheScreen()
 		{
-			NuiManager nui = NuiManager.Instance;
-			nui.DeviceWidth = 1280;
-			nui.DeviceHeight = 720;
-			nui.RootWindow.DesiredWidth = new Measure { Count = 1280, Unit = Unit.Pixel };
-			nui.RootWindow.DesiredHeight = new Measure { Count = 720, Unit = Unit.Pixel };
-			nui.RootWindow.TranslationX = new Measure { Count = 640, Unit = Unit.Pixel };
-			nui.RootWindow.TranslationY = new Measure { Count = 360, Unit = Unit.Pixel };
-			Window window;
-			using (var reader = new BinaryReader(File.OpenRead(Path.Combine(DataFolder(), "GUI", "Main", "MainWindow.raw.nui"))))
-				window = (Window)Node.Load(reader);
+			Window window = OpenTemplate("Main", "MainWindow.raw.nui");
 			try
 			{
-				window.Initialize();
-				nui.AddWindow(window, 5);
-				window.Show();
-				nui.LayoutForceFullUpdate();
-				nui.Update();
 				Matrix3x2 toScreen = window.GetNodeToScreenMatrix();
 				Vector2 topLeft = Matrix3x2.TransformPoint(toScreen, window.LayoutedRect.Min);
 				Vector2 bottomRight = Matrix3x2.TransformPoint(toScreen, window.LayoutedRect.Max);
@@ -119,6 +127,35 @@ namespace Game.Tests
 			finally
 			{
 				MDMain.Instance = previous;
+			}
+		}
+
+		// As ConfirmationContextWindow.UpdatePosition: the group it moves to the building being placed carries the
+		// window's OK button there.
+		[Fact]
+		public void PlacementConfirmationStandsWhereTheCodeMovesIt()
+		{
+			Window window = OpenTemplate("ConfirmationContextWindow.raw.nui");
+			try
+			{
+				Node ok = NuiManager.Instance.GetNodes("ConfirmationContextWindow.btnOk")[0];
+				Vector2 before = Matrix3x2.TransformPoint(ok.GetNodeToScreenMatrix(), ok.LayoutedRect.Min);
+				NuiManager.Instance.SendUpdate(factory =>
+				{
+					var group = factory.Create<Magma.NUI.Proxy.GroupProxy>("ConfirmationContextWindow.grpConfirmationContextWindow@");
+					group.TranslationX = new Measure { Count = 300, Unit = Unit.Pixel };
+					group.TranslationY = new Measure { Count = 200, Unit = Unit.Pixel };
+				});
+				NuiManager.Instance.Update();
+				NuiManager.Instance.LayoutForceFullUpdate();
+				NuiManager.Instance.Update();
+				Vector2 after = Matrix3x2.TransformPoint(ok.GetNodeToScreenMatrix(), ok.LayoutedRect.Min);
+				Assert.Equal(300f, after.X - before.X, 1);
+				Assert.Equal(200f, after.Y - before.Y, 1);
+			}
+			finally
+			{
+				NuiManager.Reset();
 			}
 		}
 	}
