@@ -388,6 +388,14 @@ namespace Frontend.View
 		}
 
 		/// <summary>
+		/// The view's activation (controller, mode, target, view modes) is the one Activate_OLD holds.
+		/// </summary>
+		public override void Activate(ViewParameter _parameter)
+		{
+			Activate_OLD(_parameter);
+		}
+
+		/// <summary>
 		/// Replay is stopped and the controller told to retreat before Cleanup disposes the
 		/// controller, because Cleanup nulls m_CombatController and nothing after it could reach
 		/// it.
