@@ -131,6 +131,9 @@ static class Nui
 				children.Add(new N { Kind = "Label", Name = "lblNodeName", Loca = n.Name });
 				Shown.Add(n.Name);
 			}
+			// a confirmation's OK button whose label the code leaves empty (AttackBaseMissingResourcesConfirmationWindow) shows its name, so it can be tapped
+			else if (n.Name == "btnOk")
+				n.Children.FindAll(c => c.Kind == "Label" && c.Loca == null).ForEach(c => { c.Loca = n.Name; Shown.Add(n.Name); });
 		}
 		w.Write(children.Count);
 		foreach (N c in children) Write(w, c, false);
