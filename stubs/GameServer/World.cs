@@ -208,7 +208,7 @@ namespace GameServer
 			w.T("TerrainRawData"); w.Write(terrain.Length); w.Write(terrain);
 			foreach (NPCUnit u in camp.Units)
 			{
-				w.T("StationaryDefenseUnits"); w.Write(u.Id);
+				w.T("StationaryDefenseUnits"); w.Write((int)u.Id);      // keyed by int (Shadow.NPCBase)
 				w.F("Id", u.Id);
 				w.F("MDUnitId", u.MDUnitId);
 				w.F("Position", u.Position);
