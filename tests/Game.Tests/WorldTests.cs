@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Frontend.Data;
+using GameStateServer;
+using GameStaticData;
+using SimulationShared.Combat;
+using System.Reflection;
+using Magma.Math.Base;
+using Xunit;
+using Connection = Game.Tests.GameServerTests.Connection;
+
+namespace Game.Tests
+{
+	public class WorldTests
+	{
+		const int c_PlayerBase = 1, c_NPCBase = 2;       // CombatSetup.ETargetType
+
+		// The region map tracker serves the sector around the player as the client's RegionMapSector
+		// decodes it: the own base, the second player's base and the NPC camp.
+		[Fact]
+		public void RegionMapShowsTheThreeBases()
+		{
+			using (var c = Player("Mapper"))
+			{
+				var map = Region(c);
+				Assert.Equal(new[] { "Mapper", "Rival" }, map.Where(e => e.Item1 == RegionMapSector.ElementType.Base).Select(e => e.Item3).OrderBy(n => n));
+				Assert.Single(map, e => e.Item1 == RegionMapSector.ElementType.NPCCamp);
+			}
+		}
+
+		// The world serves the bases it holds, refuses one it doesn't, and an attack on the own base.
+		[Fact]
+		public void UnknownBaseAndOwnBaseAreRefused()
+		{
+			using (var c = Player("Scout"))
+			{
+				var map = Region(c);
+				Assert.Equal(0, c.Call(a => c.Master.BeginBaseEnsureUnitData(Id(map, RegionMapSector.ElementType.NPCCamp), c_NPCBase, a, null), c.Master.EndBaseEnsureUnitData));
+				Assert.NotEqual(0, c.Call(a => c.Master.BeginBaseEnsureUnitData(0, c_NPCBase, a, null), c.Master.EndBaseEnsureUnitData));
+				long own = Id(map, RegionMapSector.ElementType.Base, "Scout");
+				Assert.NotEqual(0, StartCombat(c, own, own, c_PlayerBase).CommandResult);
+			}
+		}
+
+		// An attack on the second player's base plays to its end in the simulation; the report id
+		// it answers opens the report (GetReport), which holds the combat's setup for the replay.
+		[Fact]
+		public void AttackEndsWithAReportThatGetReportAnswers()
+		{
+			using (var c = Player("Attacker"))
+			{
+				var map = Region(c);
+				long rival = Id(map, RegionMapSector.ElementType.Base, "Rival");
+				StartCombatResult start = StartCombat(c, Id(map, RegionMapSector.ElementType.Base, "Attacker"), rival, c_PlayerBase);
+				Assert.Equal(0, start.CommandResult);
+				CombatSetup setup = CombatSetup.Deserialize(start.CombatSetup);
+				Assert.Equal(rival, setup.DefenderBaseId);
+
+				CombatEndResult end = null;
+				c.Master.BeginFinishCombat(setup.CombatIdDb, new byte[0], 0, a => end = c.Master.EndFinishCombat(a), null);
+				c.Pump(() => end != null);
+				Assert.Equal(0, end.CommandResult);
+				byte[] report = null;
+				c.Master.BeginGetReport(new Guid(end.ReportGuid), a => report = c.Master.EndGetReport(a), null);
+				c.Pump(() => report != null);
+				Assert.NotEmpty(report);
+				Assert.NotEqual(0, StartCombat(c, 0, 0, c_PlayerBase).CommandResult);
+			}
+		}
+
+		// Support goes only to an alliance member's base: refused before joining the second
+		// player's alliance, after it the sender shows in the base's supporter list.
+		[Fact]
+		public void SupportSentToAnAllianceMemberShowsInTheSupporterList()
+		{
+			using (var c = Player("Helper"))
+			{
+				var map = Region(c);
+				long rival = Id(map, RegionMapSector.ElementType.Base, "Rival"), own = Id(map, RegionMapSector.ElementType.Base, "Helper");
+				int[] units = { (int)EUnitType.DEFInfVsInfMobile };
+				Assert.NotEqual(0, SupportSend(c, own, rival, units));
+
+				RegiontargetInfoResult info = null;
+				c.Master.BeginGetRegionTargetInfo(rival, c_PlayerBase, a => info = c.Master.EndGetRegionTargetInfo(a), null);
+				c.Pump(() => info != null);
+				Assert.Equal(0, c.Call(a => c.Master.BeginAllianceJoin(info.OwnerAllianceId, a, null), c.Master.EndAllianceJoin));
+				Assert.Equal(0, SupportSend(c, own, rival, units));
+
+				SupportersResult supporters = null;
+				c.Master.BeginSupportGetSupporters(rival, c_PlayerBase, a => supporters = c.Master.EndSupportGetSupporters(a), null);
+				c.Pump(() => supporters != null);
+				Assert.Contains(supporters.Supporters, s => s.PlayerName == "Helper");
+			}
+		}
+
+		static Connection Player(string name)
+		{
+			var c = new Connection();
+			Assert.Equal(0, c.CreatePlayer(name));
+			c.Pump(() => c.Connected.Count == 2);
+			return c;
+		}
+
+		/// <summary>The region sector of the start bases (cells 96..111, 96..111), decoded by the client's RegionMapSector: type, id, name.</summary>
+		static List<Tuple<RegionMapSector.ElementType, long, string>> Region(Connection c)
+		{
+			byte[] data = null;
+			c.Master.OnRegionMapUpdate += d => data = d;
+			c.Call(a => c.Master.BeginBatchRegionMapTracker(new uint[] { 0x80000000 | 6 << 16 | 6 }, a, null), a => c.Master.EndBatchRegionMapTracker(a).Length);
+			c.Pump(() => data != null);
+			var sector = new RegionMapSector();
+			using (var ms = new MemoryStream(data, 2, data.Length - 2))
+			{
+				var reader = new BitReader(ms);
+				Assert.Equal(6, reader.ReadLSB(8));
+				Assert.Equal(6, reader.ReadLSB(8));
+				Assert.True(reader.ReadBit());
+				typeof(RegionMapSector).GetMethod("DecodeFullBlock", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sector, new object[] { new RegionMap(), 96, 96, reader });
+			}
+			var result = new List<Tuple<RegionMapSector.ElementType, long, string>>();
+			for (int i = 0; i < 256; i++)
+			{
+				var type = sector.GetElement(i % 16, i / 16, out long id, out string name, out uint state, out long second, out long step);
+				if (type != RegionMapSector.ElementType.None)
+					result.Add(Tuple.Create(type, id, name));
+			}
+			return result;
+		}
+
+		static long Id(List<Tuple<RegionMapSector.ElementType, long, string>> map, RegionMapSector.ElementType type, string name = null)
+		{
+			return map.First(e => e.Item1 == type && (name == null || e.Item3 == name)).Item2;
+		}
+
+		static StartCombatResult StartCombat(Connection c, long from, long target, int type)
+		{
+			StartCombatResult result = null;
+			c.Master.BeginStartCombat(from, target, type, 0, a => result = c.Master.EndStartCombat(a), null);
+			c.Pump(() => result != null);
+			return result;
+		}
+
+		static int SupportSend(Connection c, long from, long target, int[] units)
+		{
+			SupportInfoResult result = null;
+			c.Master.BeginSupportSend(from, target, c_PlayerBase, units, 0, a => result = c.Master.EndSupportSend(a), null);
+			c.Pump(() => result != null);
+			return result.CommandResult;
+		}
+	}
+}
