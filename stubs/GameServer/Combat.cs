@@ -393,7 +393,11 @@ namespace GameServer
 		bool SpectateCombat(Session s, R r, W w)
 		{
 			if (!m_Attacks.TryGetValue(r.Long(), out Attack a) || a.State == c_Ended)
-				return false;
+			{
+				// no combat to watch: a failure without a combat state (a default "success" without one throws in CombatController)
+				w.Write((byte)1); w.Write(c_InvalidArguments); w.Write((byte)0); w.Str(null); w.Write(0L); w.Str(null); w.Str(null);
+				return true;
+			}
 			a.Spectators.Add(s);
 			SpectateResult(w, a);
 			return true;

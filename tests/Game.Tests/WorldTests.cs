@@ -95,9 +95,41 @@ namespace Game.Tests
 			}
 		}
 
-		static Connection Player(string name)
+		// The defender spectates a running attack on its base (the attacker's setup and state); a
+		// combat that has ended is refused, not answered as a success without a combat state.
+		[Fact]
+		public void DefenderSpectatesTheRunningAttackOnly()
 		{
-			var c = new Connection();
+			using (var d = Player("Defender"))
+			using (var c = Player("Raider", d.Server))
+			{
+				var map = Region(c);
+				StartCombatResult start = StartCombat(c, Id(map, RegionMapSector.ElementType.Base, "Raider"), Id(map, RegionMapSector.ElementType.Base, "Defender"), c_PlayerBase);
+				long combat = CombatSetup.Deserialize(start.CombatSetup).CombatIdDb;
+				SpectateCombatResult watch = Spectate(d, combat);
+				Assert.Equal(0, watch.CommandResult);
+				Assert.Equal(combat, CombatSetup.Deserialize(watch.CombatState.CombatSetup).CombatIdDb);
+
+				CombatEndResult end = null;
+				c.Master.BeginRetreatFromCombat(combat, new byte[0], a => end = c.Master.EndRetreatFromCombat(a), null);
+				c.Pump(() => end != null);
+				watch = Spectate(d, combat);
+				Assert.NotEqual(0, watch.CommandResult);
+				Assert.Null(watch.CombatState);
+			}
+		}
+
+		static SpectateCombatResult Spectate(Connection c, long combat)
+		{
+			SpectateCombatResult result = null;
+			c.Master.BeginSpectateCombat(combat, a => result = c.Master.EndSpectateCombat(a), null);
+			c.Pump(() => result != null);
+			return result;
+		}
+
+		static Connection Player(string name, GameServer.Server server = null)
+		{
+			var c = new Connection(server);
 			Assert.Equal(0, c.CreatePlayer(name));
 			c.Pump(() => c.Connected.Count == 2);
 			return c;
