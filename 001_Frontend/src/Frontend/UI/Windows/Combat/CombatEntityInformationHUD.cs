@@ -52,7 +52,7 @@ namespace Frontend.UI.Windows.Combat
 		{
 			// The own-base flag is stored so that showing the health bar later can reopen the
 			// window with the same value.
-			Open(false);
+			base.Open(false);
 			m_bIsOwnBase = _bIsOwnBase;
 			// Each Open subscribes once, and Close or Dispose removes it, so Open should not be
 			// called twice without a Close in between.
