@@ -132,6 +132,8 @@ static class Nui
 				children.Add(new N { Kind = "Label", Name = "lblNodeName", Loca = n.Name });
 				Shown.Add(n.Name);
 			}
+			else if (n.Kind == "Button")                    // its own labels start with its name (an achievement's btnCollect keeps an empty one)
+				foreach (N l in n.Children.FindAll(c => c.Kind == "Label" && c.Loca == null)) { l.Loca = n.Name; Shown.Add(n.Name); }
 		}
 		w.Write(children.Count);
 		foreach (N c in children) Write(w, c, false);

@@ -23,7 +23,7 @@ def inter(n):
         if n.startswith(k): return v
     return 'Group'
 items={'ListItem':{},'MessengerListItem':{}}
-list_items=collections.defaultdict(dict)  # list name -> the nodes of its rows
+list_items=collections.defaultdict(dict); list_roots={}  # list name -> the nodes of its rows; the kind of its rows
 named=[]; children=[]; depth=set(); toggles=set(); item_names=collections.defaultdict(set)  # (window, name, kind, contained); path; (window, name, part index); window -> item node names
 resource_labels=[]
 LEAF=('Label','Bitmap','Bevel','Pie')  # kinds without children: one that has children found under it becomes a group
@@ -165,6 +165,7 @@ def place(comps,typ):
     if '*' in comps:
         i=comps.index('*')
         if i+1<len(comps): additem('MessengerListItem' if 'Messenger' in win else 'ListItem',comps[i+1:],typ); item_names[win].update(comps[i+1:]); put(list_items[comps[i-1]],comps[i+1:],typ)
+        else: list_roots[comps[i-1]]=typ  # the row itself (a tab bar's tab is a button)
         add(win,comps[1:i],'ListBox' if comps[i-1].startswith('lst') or comps[i-1].startswith('List') else inter(comps[i-1]))
     else: add(win,comps[1:],typ)
 for line in open(os.path.join(HERE,'templates_runtime.txt')):
@@ -196,6 +197,10 @@ for win,x,depth_n in depth:
         for i in range(len(chain)): d[chain[:i+1]]='Group'
         d[chain+(k,)]='Group'; d[chain+(k,x)]='Button'
     if not any(p[0]==x and len(p)>1 for p in d): d.pop((x,),None)
+for d in list(items.values())+list(list_items.values()):  # a row's top-level button or group whose name the row holds deeper is that one, with its children
+    for p in [p for p in d if len(p)==1 and d[p] in ('Button','Group') and any(q[-1]==p[0] and len(q)>1 for q in d)]:
+        q=min((q for q in d if q[-1]==p[0] and len(q)>1),key=len)
+        for r in [r for r in list(d) if r[0]==p[0]]: t=d.pop(r); d.setdefault(q[:-1]+r,t)
 def order(d):  # by name, but a switch's children in the order the code names them (a choice steps through them in order)
     idx={p:i for i,p in enumerate(d)}
     return sorted(d.items(),key=lambda kv: tuple((idx[kv[0][:i+1]],'') if i and d.get(kv[0][:i])=='Switch' else (0,kv[0][i]) for i in range(len(kv[0]))))
@@ -217,14 +222,16 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
         for path,ty in order(d):
             o.write('  '*len(path)+ty+' '+path[-1]+choice_ref(d,path,ty)+'\n')
     # A row template of a ListBoxChild takes the row nodes recorded for the lists its files' paths name; one without (and
-    # ButtonLabel, the virtual lists' row) the nodes of every row.
+    # ButtonLabel, the virtual lists' row) the nodes of every row. A template named in a variable (string s = "X") is its
+    # file's, whose class the file that makes it (new Class() passes its list path.
     for n in sorted(used):
-        d={}
-        for t in text.values():
-            if n!='ButtonLabel' and re.search(r'ListBoxChild\s*\(\s*"'+n+'"',t):
+        d={}; root='Group'
+        own=[f for f,t in text.items() if re.search(r'ListBoxChild\s*\(\s*"'+n+r'"|\bstring\s+\w+\s*=\s*"'+n+r'"\s*;[^}]*new\s+ListBoxChild\s*\(',t)]
+        for t in [text[f] for f in own]+[t for t in text.values() for f in own for c in re.findall(r'\bclass\s+(\w+)',text[f]) if 'new '+c+'(' in t]:
+            if n!='ButtonLabel':
                 for l in list_items:
-                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t): d.update(list_items[l])
-        o.write('GUI/Themes/'+n+'.raw.nui Group'+('' if d else '=ListItem')+'\n')
+                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t): d.update(list_items[l]); root=list_roots.get(l,root)
+        o.write('GUI/Themes/'+n+'.raw.nui '+root+('' if d else '=ListItem')+'\n')
         for path,ty in order(d): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
     for n in sorted(set(messenger_items.values())):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
         o.write('GUI/Themes/'+n+'.raw.nui Button\n')
