@@ -65,10 +65,10 @@ def resolve(v,t,own,depth):  # a variable's values: each assignment's literal, e
         if d: res+=re.findall(r'(?:return\s+|\b\w+\s*=\s*)"(\w+)"',body(t,d.end())) or [None]
         else: res+=expand(a,t,own,depth) or [None]
     return None if None in res else res
-def fmt(t):  # string.Format("a{0}b", x) as "a"+x+"b"
+def fmt(t):  # string.Format("a{0}b", x) (or String.Format) as "a"+x+"b"
     i=0
     while True:
-        m=re.compile(r'string\.Format\s*\(\s*"([^"]*)"\s*,').search(t,i)
+        m=re.compile(r'[Ss]tring\.Format\s*\(\s*"([^"]*)"\s*,').search(t,i)
         if not m: return t
         j=m.end(); d=1; args=['']
         while d and j<len(t):
@@ -149,7 +149,7 @@ for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if
             c=[x for x in re.finditer(r'\b'+m.group(1)+r'\s*=\s*\w+\.Create\s*<\s*(?:[\w.]+\.)?SwitchProxy\s*>\s*\(([^;]*?)\)\s*;',t[:m.start()])]
             path=''.join(own if k=='N' else (v if k=='L' else '\x00') for k,v in argparts(c[-1].group(1))) if c else '\x00'
             for n in re.findall(r'"(\w+)"',m.group(2)) or expand(m.group(2),t,own) or []:
-                if '\x00' not in path: children.append([x for x in re.split(r'[.@]',path) if x]+[n])
+                if '\x00' not in path and n: children.append([x for x in re.split(r'[.@]',path) if x]+[n])
         # a handler that reads the Nth part of the source path (SourcePath.Split('.')[N]) for a source named X: the nodes
         # named X... sit at that depth, each holding its X
         for m in re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"\s*\)\s*\{[^;]*SourcePath\.Split\(\s*\'\.\'\s*\)\s*\[\s*(\d+)\s*\]',t):
