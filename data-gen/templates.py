@@ -23,7 +23,7 @@ def inter(n):
         if n.startswith(k): return v
     return 'Group'
 items={'ListItem':{},'MessengerListItem':{}}
-list_items=collections.defaultdict(dict)  # list name -> the nodes of its rows
+list_items=collections.defaultdict(dict); list_roots={}  # list name -> the nodes of its rows; the kind of its rows
 named=[]; children=[]; depth=set(); toggles=set(); item_names=collections.defaultdict(set)  # (window, name, kind, contained); path; (window, name, part index); window -> item node names
 resource_labels=[]
 LEAF=('Label','Bitmap','Bevel','Pie')  # kinds without children: one that has children found under it becomes a group
@@ -65,10 +65,10 @@ def resolve(v,t,own,depth):  # a variable's values: each assignment's literal, e
         if d: res+=re.findall(r'(?:return\s+|\b\w+\s*=\s*)"(\w+)"',body(t,d.end())) or [None]
         else: res+=expand(a,t,own,depth) or [None]
     return None if None in res else res
-def fmt(t):  # string.Format("a{0}b", x) as "a"+x+"b"
+def fmt(t):  # string.Format("a{0}b", x) (or String.Format) as "a"+x+"b"
     i=0
     while True:
-        m=re.compile(r'string\.Format\s*\(\s*"([^"]*)"\s*,').search(t,i)
+        m=re.compile(r'[Ss]tring\.Format\s*\(\s*"([^"]*)"\s*,').search(t,i)
         if not m: return t
         j=m.end(); d=1; args=['']
         while d and j<len(t):
@@ -149,7 +149,7 @@ for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if
             c=[x for x in re.finditer(r'\b'+m.group(1)+r'\s*=\s*\w+\.Create\s*<\s*(?:[\w.]+\.)?SwitchProxy\s*>\s*\(([^;]*?)\)\s*;',t[:m.start()])]
             path=''.join(own if k=='N' else (v if k=='L' else '\x00') for k,v in argparts(c[-1].group(1))) if c else '\x00'
             for n in re.findall(r'"(\w+)"',m.group(2)) or expand(m.group(2),t,own) or []:
-                if '\x00' not in path: children.append([x for x in re.split(r'[.@]',path) if x]+[n])
+                if '\x00' not in path and n: children.append([x for x in re.split(r'[.@]',path) if x]+[n])
         # a handler that reads the Nth part of the source path (SourcePath.Split('.')[N]) for a source named X: the nodes
         # named X... sit at that depth, each holding its X
         for m in re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"\s*\)\s*\{[^;]*SourcePath\.Split\(\s*\'\.\'\s*\)\s*\[\s*(\d+)\s*\]',t):
@@ -165,6 +165,7 @@ def place(comps,typ):
     if '*' in comps:
         i=comps.index('*')
         if i+1<len(comps): additem('MessengerListItem' if 'Messenger' in win else 'ListItem',comps[i+1:],typ); item_names[win].update(comps[i+1:]); put(list_items[comps[i-1]],comps[i+1:],typ)
+        else: list_roots[comps[i-1]]=typ  # the row itself (a tab bar's tab is a button)
         add(win,comps[1:i],'ListBox' if comps[i-1].startswith('lst') or comps[i-1].startswith('List') else inter(comps[i-1]))
     else: add(win,comps[1:],typ)
 for line in open(os.path.join(HERE,'templates_runtime.txt')):
@@ -200,6 +201,10 @@ for p in tmpl:  # a group named after its window that the code moves (Translatio
     g='grp'+os.path.basename(p); d=nodes[p]
     if (g,) in d and any(re.search(r'GroupProxy>\(Name \+ "\.'+g+r'@"\);\s*\w+\.TranslationX',t) for t in text.values()):
         for q in [q for q in d if q[0]!=g]: d[(g,)+q]=d.pop(q)
+for d in list(items.values())+list(list_items.values()):  # a row's top-level button or group whose name the row holds deeper is that one, with its children
+    for p in [p for p in d if len(p)==1 and d[p] in ('Button','Group') and any(q[-1]==p[0] and len(q)>1 for q in d)]:
+        q=min((q for q in d if q[-1]==p[0] and len(q)>1),key=len)
+        for r in [r for r in list(d) if r[0]==p[0]]: t=d.pop(r); d.setdefault(q[:-1]+r,t)
 def order(d):  # by name, but a switch's children in the order the code names them (a choice steps through them in order)
     idx={p:i for i,p in enumerate(d)}
     return sorted(d.items(),key=lambda kv: tuple((idx[kv[0][:i+1]],'') if i and d.get(kv[0][:i])=='Switch' else (0,kv[0][i]) for i in range(len(kv[0]))))
@@ -221,14 +226,17 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
         for path,ty in order(d):
             o.write('  '*len(path)+ty+' '+path[-1]+choice_ref(d,path,ty)+'\n')
     # A row template of a ListBoxChild takes the row nodes recorded for the lists its files' paths name, or whose row buttons
-    # its files' paths name (a card class given its list's path); one without (and ButtonLabel, the virtual lists' row) the nodes of every row.
+    # its files' paths name (a card class given its list's path); one without (and ButtonLabel, the virtual lists' row) the
+    # nodes of every row. A template named in a variable (string s = "X") is its file's, whose class the file that makes it
+    # (new Class() passes its list path.
     for n in sorted(used):
-        d={}
-        for t in text.values():
-            if n!='ButtonLabel' and re.search(r'ListBoxChild\s*\(\s*"'+n+'"',t):
+        d={}; root='Group'
+        own=[f for f,t in text.items() if re.search(r'ListBoxChild\s*\(\s*"'+n+r'"|\bstring\s+\w+\s*=\s*"'+n+r'"\s*;[^}]*new\s+ListBoxChild\s*\(',t)]
+        for t in [text[f] for f in own]+[t for t in text.values() for f in own for c in re.findall(r'\bclass\s+(\w+)',text[f]) if 'new '+c+'(' in t]:
+            if n!='ButtonLabel':
                 for l in list_items:
-                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t) or any(ty=='Button' and re.search(r'"[^"\n]*@'+q[-1]+r'"',t) for q,ty in list_items[l].items()): d.update(list_items[l])
-        o.write('GUI/Themes/'+n+'.raw.nui Group'+('' if d else '=ListItem')+'\n')
+                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t) or any(ty=='Button' and re.search(r'"[^"\n]*@'+q[-1]+r'"',t) for q,ty in list_items[l].items()): d.update(list_items[l]); root=list_roots.get(l,root)
+        o.write('GUI/Themes/'+n+'.raw.nui '+root+('' if d else '=ListItem')+'\n')
         for path,ty in order(d): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
     for n in sorted(set(messenger_items.values())):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
         o.write('GUI/Themes/'+n+'.raw.nui Button\n')
