@@ -221,8 +221,9 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
         d={}
         for t in text.values():
             if n!='ButtonLabel' and re.search(r'ListBoxChild\s*\(\s*"'+n+'"',t):
+                users=[t]+[u for c in re.findall(r'\bclass\s+(\w+)',t) for u in text.values() if re.search(r'\bnew\s+'+c+r'\s*\(',u)]  # and the files that make its class (a card)
                 for l in list_items:
-                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t): d.update(list_items[l])
+                    if any(re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',u) for u in users): d.update(list_items[l])
         o.write('GUI/Themes/'+n+'.raw.nui Group'+('' if d else '=ListItem')+'\n')
         for path,ty in order(d): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
     for n in sorted(set(messenger_items.values())):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
