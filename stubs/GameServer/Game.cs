@@ -661,8 +661,10 @@ namespace GameServer
 					Building plant = PowerPlant(home);
 					if (plant == null)
 						return Result(w, c_BuildingMissing);
-					// A slot beyond the plant level's FuelRodSlotsMax, an empty one or a second burn is refused.
-					if (slot < 0 || slot >= Math.Min(home.FuelRods.Length, FuelRodSlots(plant)) || home.FuelRods[slot] <= 0 || home.FuelRodActiveSlot >= 0)
+					// The plant level's FuelRodSlotsMax unlocks the strongest rods (UseFuelRodMenuWindow lays the slots out by power,
+					// highest first, ties by slot); a locked slot, an empty one or a second burn is refused.
+					if (slot < 0 || slot >= home.FuelRods.Length || home.FuelRods[slot] <= 0 || home.FuelRodActiveSlot >= 0
+						|| home.FuelRods.Where((p, i) => p > home.FuelRods[slot] || p == home.FuelRods[slot] && i < slot).Count() >= FuelRodSlots(plant))
 						return Result(w, c_InvalidArguments);
 					var coolant = new MDCollection<EResourceType, MDResourceAmount> { new MDResourceAmount { Id = EResourceType.Coolant, Amount = MD.Base.FuelRodUseCostCoolant } };
 					if (!Pay(me, coolant, plant.UpgradeLevel, 0))
