@@ -131,6 +131,12 @@ static class Nui
 				children.Add(new N { Kind = "Label", Name = "lblNodeName", Loca = n.Name });
 				Shown.Add(n.Name);
 			}
+			// One whose own text label the code may leave empty (btnOk's lblText) shows its name there until the code sets a text.
+			else if (n.Kind == "Button" && n.Children.Find(c => c.Kind == "Label" && c.Name == "lblText" && c.Loca == null) is N text)
+			{
+				text.Loca = n.Name;
+				Shown.Add(n.Name);
+			}
 		}
 		w.Write(children.Count);
 		foreach (N c in children)
