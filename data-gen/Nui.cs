@@ -37,7 +37,8 @@ static class Nui
 	public static void Write(BinaryWriter w, N n, bool top = true)
 	{
 		bool blank = n.Ref == Blank && !n.Backdrop;        // a control's blank rectangle
-		bool window = top && n.Kind == "Window", screenWide = window || n.Backdrop;
+		// A virtual list's row (ButtonLabel, the nodes of every row) is screen-wide, so its rows wrap and its labels show.
+		bool window = top && n.Kind == "Window", screenWide = window || n.Backdrop || top && n.Name == "ButtonLabel";
 		// a canvas: a window whose only node is the group named after it, its content, which the code moves; it fills the screen
 		bool canvas = window && n.Children.Count == 1 && n.Children[0].Name == "grp" + n.Name;
 		// A text box and a slider have no content that sizes them, so they get a fixed size.
@@ -136,7 +137,16 @@ static class Nui
 			}
 		}
 		w.Write(children.Count);
-		foreach (N c in children) Write(w, c, false);
+		foreach (N c in children)
+		{
+			// A tab's button (btnTab in the group btnTabGames) shows its group's name, so the tabs can be told apart.
+			if (c.Kind == "Button" && c.Name != n.Name && n.Name.StartsWith(c.Name) && !HasLabel(c))
+			{
+				c.Children.Add(new N { Kind = "Label", Name = "lblNodeName", Loca = n.Name });
+				Shown.Add(n.Name);
+			}
+			Write(w, c, false);
+		}
 		switch (n.Kind)
 		{
 			// initially open (a window inside another that the code never opens; the code opens the others); start position: TopLeft;
