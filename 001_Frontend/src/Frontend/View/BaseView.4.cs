@@ -386,7 +386,7 @@ namespace Frontend.View {
 			{
 				foreach (IntVector2 coord in buildingCoord.Value)
 				{
-					building = m_Base.AllBuildings.FirstOrDefault(b => b.Coord == (_coord + coord).ToInt());
+					building = m_Base.AllBuildings.FirstOrDefault(b => b.Coord == (_coord - coord).ToInt());
 					if (building != null)
 					{
 						MDBuilding mdBuilding = MDMain.Instance.Buildings.GetById(building.MDBuildingId);
