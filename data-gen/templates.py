@@ -230,13 +230,13 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
     # nodes of every row. A template named in a variable (string s = "X") is its file's, whose class the file that makes it
     # (new Class() passes its list path.
     for n in sorted(used):
-        d={}; root='Group'
+        d={}; roots=set()
         own=[f for f,t in text.items() if re.search(r'ListBoxChild\s*\(\s*"'+n+r'"|\bstring\s+\w+\s*=\s*"'+n+r'"\s*;[^}]*new\s+ListBoxChild\s*\(',t)]
         for t in [text[f] for f in own]+[t for t in text.values() for f in own for c in re.findall(r'\bclass\s+(\w+)',text[f]) if 'new '+c+'(' in t]:
             if n!='ButtonLabel':
                 for l in list_items:
-                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t) or any(ty=='Button' and re.search(r'"[^"\n]*@'+q[-1]+r'"',t) for q,ty in list_items[l].items()): d.update(list_items[l]); root=list_roots.get(l,root)
-        o.write('GUI/Themes/'+n+'.raw.nui '+root+('' if d else '=ListItem')+'\n')
+                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t) or any(ty=='Button' and re.search(r'"[^"\n]*@'+q[-1]+r'"',t) for q,ty in list_items[l].items()): d.update(list_items[l]); roots.add(list_roots.get(l,'Group'))
+        o.write('GUI/Themes/'+n+'.raw.nui '+(roots.pop() if len(roots)==1 else 'Group')+('' if d else '=ListItem')+'\n')  # the kind its lists' rows agree on
         for path,ty in order(d): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
     for n in sorted(set(messenger_items.values())):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
         o.write('GUI/Themes/'+n+'.raw.nui Button\n')
