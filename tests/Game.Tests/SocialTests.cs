@@ -149,6 +149,20 @@ namespace Game.Tests
 			}
 		}
 
+		// A row's tap reaches its handler: a rankings row's ItemN is the path part 3 RankingsWindowBase reads
+		// (its list sits in a group) and the row holds the name cell it handles; an achievement row's
+		// btnCollect lies in grpContent, where AchievementsWindow's collect cuts the source path.
+		[Fact]
+		public void RowButtonsSitWhereTheirHandlersReadThePath()
+		{
+			Magma.NUI.Node rankings = Gui("Rankings/PlayerRankingsWindow"), row = Gui("Themes/ButtonLabel");
+			Magma.NUI.Node list = Find(rankings, "ListRankingsTable");
+
+			Assert.Same(rankings, list.Parent.Parent);
+			Assert.NotNull(Find(row, "btnTD_PlayerName"));
+			Assert.Equal("grpContent", Find(row, "btnCollect").Parent.Name);
+		}
+
 		/// <summary>Players Alice (a) and Bob (b); Alice's alliance Wolves with the join setting given, as Bob's alliance list offers it.</summary>
 		static long Wolves(Connection a, Connection b, short joinMinLevel)
 		{
@@ -159,6 +173,17 @@ namespace Game.Tests
 			Call(a, cb => a.Master.BeginAllianceSetJoinMinLevel(joinMinLevel, cb), a.Master.EndAllianceSetJoinMinLevel);
 			AllianceSuggestResult suggested = Call(b, cb => b.Master.BeginAllianceSuggest(10, cb), b.Master.EndAllianceSuggest);
 			return suggested.Alliances.Single(e => e.AllianceName == "Wolves").AllianceId;
+		}
+
+		static Magma.NUI.Node Gui(string template, [System.Runtime.CompilerServices.CallerFilePath] string source = null)
+		{
+			using (var reader = new BinaryReader(File.OpenRead(Path.Combine(Path.GetDirectoryName(source), "..", "..", "data", "GUI", template + ".raw.nui"))))
+				return Magma.NUI.Node.Load(reader);
+		}
+
+		static Magma.NUI.Node Find(Magma.NUI.Node node, string name)
+		{
+			return node.Name == name ? node : (node as Magma.NUI.Group)?.Children.Select(c => Find(c, name)).FirstOrDefault(f => f != null);
 		}
 
 		static T Call<T>(Connection c, Action<AsyncCallback> begin, Func<IAsyncResult, T> end)
