@@ -226,8 +226,9 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
     # file's, whose class the file that makes it (new Class() passes its list path.
     for n in sorted(used):
         d={}; root='Group'
-        own=[f for f,t in text.items() if re.search(r'ListBoxChild\s*\(\s*"'+n+r'"|\bstring\s+\w+\s*=\s*"'+n+r'"\s*;[^}]*new\s+ListBoxChild\s*\(',t)]
-        for t in [text[f] for f in own]+[t for t in text.values() for f in own for c in re.findall(r'\bclass\s+(\w+)',text[f]) if 'new '+c+'(' in t]:
+        own=[f for f,t in text.items() if re.search(r'ListBoxChild\s*\(\s*"'+n+'"',t)]
+        var=[f for f,t in text.items() if re.search(r'\bstring\s+\w+\s*=\s*"'+n+r'"\s*;[^}]*new\s+ListBoxChild\s*\(',t)]
+        for t in [text[f] for f in own+var]+[t for t in text.values() for f in var for c in re.findall(r'\bclass\s+(\w+)',text[f]) if 'new '+c+'(' in t]:
             if n!='ButtonLabel':
                 for l in list_items:
                     if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t): d.update(list_items[l]); root=list_roots.get(l,root)
