@@ -651,10 +651,16 @@ namespace GameServer
 					return Result(w, c_Success);
 				}
 				case Rpc.BaseMove:
-					home.Position = ((uint)r.Int() << 16) | ((uint)r.Int() & 0xFFFF);
+				{
+					int x = r.Int(), y = r.Int();
+					// inside the world map the client loads, on a cell no base or camp holds
+					if (x < 0 || y < 0 || x >= s_WorldMapSize.Value.Item1 || y >= s_WorldMapSize.Value.Item2 || MapEntries().Any(e => X(e.Position) == x && Y(e.Position) == y))
+						return Result(w, c_InvalidArguments);
+					home.Position = ((uint)x << 16) | ((uint)y & 0xFFFF);
 					Push(me, BaseRecord(home, bw => bw.F("Position", home.Position)));
 					PushMaps();
 					return Result(w, c_Success);
+				}
 				case Rpc.UseFuelRod:
 				{
 					short slot = r.Short();
@@ -937,6 +943,19 @@ namespace GameServer
 			}
 			throw new FileNotFoundException("data/Binary/MasterData.bin not found above " + AppContext.BaseDirectory);
 		}
+
+		/// <summary>Width and height of the world map the client loads (data/Binary/USA150.bin, StaticWorldMap's header).</summary>
+		static readonly Lazy<Tuple<int, int>> s_WorldMapSize = new Lazy<Tuple<int, int>>(() =>
+		{
+			for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
+			{
+				string file = Path.Combine(dir, "data", "Binary", "USA150.bin");
+				if (File.Exists(file))
+					using (var reader = new BinaryReader(File.OpenRead(file)))
+						return Tuple.Create(reader.ReadInt32(), reader.ReadInt32());
+			}
+			throw new FileNotFoundException("data/Binary/USA150.bin not found above " + AppContext.BaseDirectory);
+		});
 
 		Res Resource(Player me, EResourceType type)
 		{

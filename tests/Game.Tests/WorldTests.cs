@@ -95,6 +95,21 @@ namespace Game.Tests
 			}
 		}
 
+		// A base moves to a free cell inside the world map (the region map shows it there); a cell
+		// outside the map or one another base holds is refused.
+		[Fact]
+		public void BaseMovesOnlyToAFreeCellInsideTheMap()
+		{
+			using (var c = Player("Mover"))
+			{
+				Assert.NotEqual(0, c.Call(a => c.Master.BeginBaseMove(128, 100, 0, a, null), c.Master.EndBaseMove));
+				Assert.NotEqual(0, c.Call(a => c.Master.BeginBaseMove(100, 100, 0, a, null), c.Master.EndBaseMove));
+				Assert.Equal(0, c.Call(a => c.Master.BeginBaseMove(110, 105, 0, a, null), c.Master.EndBaseMove));
+				var sector = Region(c);
+				Assert.Contains(sector, e => e.Item3 == "Mover" && e.Item4 == (110u << 16 | 105u));
+			}
+		}
+
 		// The defender spectates a running attack on its base (the attacker's setup and state); a
 		// combat that has ended is refused, not answered as a success without a combat state.
 		[Fact]
@@ -135,8 +150,8 @@ namespace Game.Tests
 			return c;
 		}
 
-		/// <summary>The region sector of the start bases (cells 96..111, 96..111), decoded by the client's RegionMapSector: type, id, name.</summary>
-		static List<Tuple<RegionMapSector.ElementType, long, string>> Region(Connection c)
+		/// <summary>The region sector of the start bases (cells 96..111, 96..111), decoded by the client's RegionMapSector: type, id, name, cell.</summary>
+		static List<Tuple<RegionMapSector.ElementType, long, string, uint>> Region(Connection c)
 		{
 			byte[] data = null;
 			c.Master.OnRegionMapUpdate += d => data = d;
@@ -151,17 +166,17 @@ namespace Game.Tests
 				Assert.True(reader.ReadBit());
 				typeof(RegionMapSector).GetMethod("DecodeFullBlock", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sector, new object[] { new RegionMap(), 96, 96, reader });
 			}
-			var result = new List<Tuple<RegionMapSector.ElementType, long, string>>();
+			var result = new List<Tuple<RegionMapSector.ElementType, long, string, uint>>();
 			for (int i = 0; i < 256; i++)
 			{
 				var type = sector.GetElement(i % 16, i / 16, out long id, out string name, out uint state, out long second, out long step);
 				if (type != RegionMapSector.ElementType.None)
-					result.Add(Tuple.Create(type, id, name));
+					result.Add(Tuple.Create(type, id, name, (uint)(96 + i % 16) << 16 | (uint)(96 + i / 16)));
 			}
 			return result;
 		}
 
-		static long Id(List<Tuple<RegionMapSector.ElementType, long, string>> map, RegionMapSector.ElementType type, string name = null)
+		static long Id(List<Tuple<RegionMapSector.ElementType, long, string, uint>> map, RegionMapSector.ElementType type, string name = null)
 		{
 			return map.First(e => e.Item1 == type && (name == null || e.Item3 == name)).Item2;
 		}
