@@ -171,7 +171,8 @@ namespace GameServer
 			public int BurnedFuelRods;
 			public readonly Dictionary<string, Res> Resources = new Dictionary<string, Res>();
 			public readonly Dictionary<int, LevelUpgrade> UpgradeLevels = new Dictionary<int, LevelUpgrade>();
-			public readonly Dictionary<string, string> Config = new Dictionary<string, string>();
+			// A new player's push notifications are on (the options' notification toggles start on; turning them all off asks first).
+			public readonly Dictionary<string, string> Config = s_ConfigKeys.Where(k => k == "PushNotifications" || k != null && k.StartsWith("PN")).ToDictionary(k => k, k => "True");
 			public readonly Dictionary<long, byte> Relations = new Dictionary<long, byte>();
 		}
 
