@@ -117,5 +117,21 @@ namespace Game.Tests
 			Assert.True(VersionManager.SwitchToVersion(VersionManager.GetSupportedVersions()[1]));
 			Assert.Null(Frontend.Data.DataManager.OwnPrimaryBase);
 		}
+
+		// ResearchUpgradeWindow reads every card's Grind cost without a check: each research level of the
+		// shipped master data's units has one, or opening the research window throws.
+		[Fact]
+		public void EveryUnitResearchLevelCostsGrind()
+		{
+			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
+				foreach (MDUnit unit in MDLoader.Load(reader).Units)
+					foreach (MDUnitLevelData level in unit.LevelInformation)
+						Assert.NotNull(level.ResearchResourceRequirements.GetByKey(EResourceType.GrindResource));
+		}
+
+		private static string MasterDataFile([System.Runtime.CompilerServices.CallerFilePath] string source = null)
+		{
+			return Path.Combine(Path.GetDirectoryName(source), "..", "..", "data", "Binary", "MasterData.bin");
+		}
 	}
 }
