@@ -39,8 +39,8 @@ static class Nui
 		bool blank = n.Ref == Blank && !n.Backdrop;        // a control's blank rectangle
 		// A virtual list's row (ButtonLabel, the nodes of every row) is screen-wide, so its rows wrap and its labels show.
 		bool window = top && n.Kind == "Window", screenWide = window || n.Backdrop || top && n.Name == "ButtonLabel";
-		// a canvas: a window whose only node is the group named after it, its content, which the code moves; it fills the screen
-		bool canvas = window && n.Children.Count == 1 && n.Children[0].Name == "grp" + n.Name;
+		// a canvas: a window whose only node is a group (templates.py puts the window's nodes in the group the code moves); it fills the screen
+		bool canvas = window && n.Children.Count == 1 && n.Children[0].Kind == "Group" && n.Children[0].Name.StartsWith("grp");
 		// A text box and a slider have no content that sizes them, so they get a fixed size.
 		float width = n.Kind == "TextBox" ? 200 : n.Kind == "Slider" ? 100 : 0, height = n.Kind == "TextBox" ? 28 : n.Kind == "Slider" ? 16 : 0;
 		float pad = n.Loca != null ? 6 : 0;                // a button's name keeps a margin inside its rectangle
@@ -123,8 +123,8 @@ static class Nui
 		if (n.Kind == "Switch" && n.Children.Count == 0)
 			for (int i = 0; i < 4; i++) n.Children.Add(new N { Kind = "Group", Name = "state" + i });
 		var children = new List<N>(n.Children);
-		// Missing art: a template's window at its start position has a blank backdrop, so it shows over the windows beneath.
-		if (window && !n.Placed)
+		// Missing art: a template's window at its start position has a blank backdrop, so it shows over the windows beneath (a canvas shows only its group).
+		if (window && !n.Placed && !canvas)
 			children.Insert(0, new N { Kind = "Bitmap", Name = "imgBlankBackdrop", Ref = Blank, Backdrop = true });
 		if (control)
 		{

@@ -196,10 +196,11 @@ for win,x,depth_n in depth:
         for i in range(len(chain)): d[chain[:i+1]]='Group'
         d[chain+(k,)]='Group'; d[chain+(k,x)]='Button'
     if not any(p[0]==x and len(p)>1 for p in d): d.pop((x,),None)
-for p in tmpl:  # a group named after its window that the code moves (TranslationX) is the window's content: the window's other nodes go in it
-    g='grp'+os.path.basename(p); d=nodes[p]
-    if (g,) in d and any(re.search(r'GroupProxy>\(Name \+ "\.'+g+r'@"\);\s*\w+\.TranslationX',t) for t in text.values()):
-        for q in [q for q in d if q[0]!=g]: d[(g,)+q]=d.pop(q)
+moved={g for t in text.values() for g in re.findall(r'GroupProxy>\(\s*Name \+ "\.(grp\w+)@"\s*\);\s*\w+\.TranslationX',t)}
+for p in tmpl:  # a window's one top-level group that the code moves (TranslationX) is the window's content: the window's other nodes go in it
+    d=nodes[p]; g=[q[0] for q in d if len(q)==1 and q[0] in moved]
+    if len(g)==1:
+        for q in [q for q in d if q[0]!=g[0]]: d[(g[0],)+q]=d.pop(q)
 def order(d):  # by name, but a switch's children in the order the code names them (a choice steps through them in order)
     idx={p:i for i,p in enumerate(d)}
     return sorted(d.items(),key=lambda kv: tuple((idx[kv[0][:i+1]],'') if i and d.get(kv[0][:i])=='Switch' else (0,kv[0][i]) for i in range(len(kv[0]))))

@@ -130,21 +130,24 @@ namespace Game.Tests
 			}
 		}
 
-		// As ConfirmationContextWindow.UpdatePosition: the group it moves to the building being placed carries the
-		// window's OK button there.
-		[Fact]
-		public void PlacementConfirmationStandsWhereTheCodeMovesIt()
+		// As ConfirmationContextWindow.UpdatePosition and BaseEntityInformationHUD.UpdatePosition: the group the code
+		// moves to the building carries the window's buttons there (the HUD's research button stood outside its group).
+		[Theory]
+		[InlineData("ConfirmationContextWindow", "grpConfirmationContextWindow", "btnOk")]
+		[InlineData("HUDs/DefaultHUD", "grpHUD", "btnResearchIcon")]
+		public void WindowPlacedAtABuildingStandsWhereTheCodeMovesIt(string template, string group, string button)
 		{
-			Window window = OpenTemplate("ConfirmationContextWindow.raw.nui");
+			Window window = OpenTemplate((template + ".raw.nui").Split('/'));
+			string name = Path.GetFileName(template);
 			try
 			{
-				Node ok = NuiManager.Instance.GetNodes("ConfirmationContextWindow.btnOk")[0];
+				Node ok = NuiManager.Instance.GetNodes(name + "@" + button)[0];
 				Vector2 before = Matrix3x2.TransformPoint(ok.GetNodeToScreenMatrix(), ok.LayoutedRect.Min);
 				NuiManager.Instance.SendUpdate(factory =>
 				{
-					var group = factory.Create<Magma.NUI.Proxy.GroupProxy>("ConfirmationContextWindow.grpConfirmationContextWindow@");
-					group.TranslationX = new Measure { Count = 300, Unit = Unit.Pixel };
-					group.TranslationY = new Measure { Count = 200, Unit = Unit.Pixel };
+					var moved = factory.Create<Magma.NUI.Proxy.GroupProxy>(name + "." + group + "@");
+					moved.TranslationX = new Measure { Count = 300, Unit = Unit.Pixel };
+					moved.TranslationY = new Measure { Count = 200, Unit = Unit.Pixel };
 				});
 				NuiManager.Instance.Update();
 				NuiManager.Instance.LayoutForceFullUpdate();
