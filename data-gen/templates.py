@@ -159,12 +159,14 @@ for n,k in (('lblUnreadCount','Label'),('swtUnread','Switch'),('wndMessengerButt
     additem('MessengerListItem',[n],k)
 # The paths in templates_runtime.txt: the window name's longest template prefix owns it; a part after a list (lst*, List*)
 # is an item, whose nodes go to the shared item template.
+row_buttons=set()
 def place(comps,typ):
     win=max((b for b in byname if comps[0]==b or comps[0].startswith(b+'_') or comps[0][len(b):].isdigit() and comps[0].startswith(b)),key=len,default=None)
     if not win: return
     if '*' in comps:
         i=comps.index('*')
         if i+1<len(comps): additem('MessengerListItem' if 'Messenger' in win else 'ListItem',comps[i+1:],typ); item_names[win].update(comps[i+1:]); put(list_items[comps[i-1]],comps[i+1:],typ)
+        elif typ=='Button': row_buttons.add(comps[i-1])  # a list whose rows are buttons
         add(win,comps[1:i],'ListBox' if comps[i-1].startswith('lst') or comps[i-1].startswith('List') else inter(comps[i-1]))
     else: add(win,comps[1:],typ)
 for line in open(os.path.join(HERE,'templates_runtime.txt')):
@@ -222,14 +224,19 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
         for path,ty in order(d):
             o.write('  '*len(path)+ty+' '+path[-1]+choice_ref(d,path,ty)+'\n')
     # A row template of a ListBoxChild takes the row nodes recorded for the lists its files' paths name, or whose row buttons
-    # its files' paths name (a card class given its list's path); one without (and ButtonLabel, the virtual lists' row) the nodes of every row.
+    # its files' paths name (a card class given its list's path), else of the lists the files creating its class name (a button
+    # row where those rows are buttons: TabButton's ButtonTab); one without (and ButtonLabel, the virtual lists' row) the nodes of every row.
     for n in sorted(used):
-        d={}
+        d={}; kind='Group'
         for t in text.values():
             if n!='ButtonLabel' and re.search(r'ListBoxChild\s*\(\s*"'+n+'"',t):
                 for l in list_items:
                     if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t) or any(ty=='Button' and re.search(r'"[^"\n]*@'+q[-1]+r'"',t) for q,ty in list_items[l].items()): d.update(list_items[l])
-        o.write('GUI/Themes/'+n+'.raw.nui Group'+('' if d else '=ListItem')+'\n')
+        for c in [c for t in text.values() if not d and n!='ButtonLabel' and 'ListBoxChild' in t and '"'+n+'"' in t for c in re.findall(r'\bclass\s+(\w+)',t)]:  # else those of the lists its class's creators name
+            for t in [t for t in text.values() if re.search(r'\bnew\s+'+c+r'\s*\(',t)]:
+                for l in list_items:
+                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t): d.update(list_items[l]); kind='Button' if l in row_buttons else kind
+        o.write('GUI/Themes/'+n+'.raw.nui '+kind+('' if d else '=ListItem')+'\n')
         for path,ty in order(d): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
     for n in sorted(set(messenger_items.values())):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
         o.write('GUI/Themes/'+n+'.raw.nui Button\n')
