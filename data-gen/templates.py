@@ -197,10 +197,11 @@ for win,x,depth_n in depth:
         for i in range(len(chain)): d[chain[:i+1]]='Group'
         d[chain+(k,)]='Group'; d[chain+(k,x)]='Button'
     if not any(p[0]==x and len(p)>1 for p in d): d.pop((x,),None)
-for p in tmpl:  # a group named after its window that the code moves (TranslationX) is the window's content: the window's other nodes go in it
-    g='grp'+os.path.basename(p); d=nodes[p]
-    if (g,) in d and any(re.search(r'GroupProxy>\(Name \+ "\.'+g+r'@"\);\s*\w+\.TranslationX',t) for t in text.values()):
-        for q in [q for q in d if q[0]!=g]: d[(g,)+q]=d.pop(q)
+moved={g for t in text.values() for g in re.findall(r'GroupProxy>\(\s*Name \+ "\.(grp\w+)@"\s*\);\s*\w+\.TranslationX',t)}
+for p in tmpl:  # a window's one top-level group that the code moves (TranslationX) is the window's content: the window's other nodes go in it
+    d=nodes[p]; g=[q[0] for q in d if len(q)==1 and q[0] in moved]
+    if len(g)==1:
+        for q in [q for q in d if q[0]!=g[0]]: d[(g[0],)+q]=d.pop(q)
 for d in list(items.values())+list(list_items.values()):  # a row's top-level button or group whose name the row holds deeper is that one, with its children
     for p in [p for p in d if len(p)==1 and d[p] in ('Button','Group') and any(q[-1]==p[0] and len(q)>1 for q in d)]:
         q=min((q for q in d if q[-1]==p[0] and len(q)>1),key=len)
