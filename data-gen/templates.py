@@ -179,6 +179,8 @@ for comps in children: place(comps,'Group')
 # its channel lists' rows are the MessengerChannelListItem the channel list's tap handler compares, the other lists' MessengerListItem.
 used={l for t in text.values() for m in re.finditer(r'new\s+(?:Magma\.NUI\.)?ListBoxChild\s*\(([^,]*),|s_UsedUITemplates\s*=\s*new\s+string\s*\[\s*\]\s*\{([^}]*)\}',t) for l in re.findall(r'"(\w+)"',m.group(1) or m.group(2))}
 messenger_items={'vlbChannelListBox':'MessengerChannelListItem'}
+# Rows tapped as a whole: the messenger's channel rows, and TabButton's tabs (TabBar reads the tab id from the source name).
+tap_items=dict({m:'MessengerListItem' for m in messenger_items.values()},ButtonTab='ListItem')
 def has(win,n,sub=False): return any(n in k[-1] if sub else k[-1]==n for k in nodes[byname[win]]) or n in used or n in messenger_items.values()  # an item template's root is no window node
 named+=[(w,p[-2],'Choice',False) for w in toggles for p in nodes[byname[w]] if len(p)>1 and p[-1]=='swtStates']
 for win,n,k,sub in sorted(named,key=lambda x: x[2]=='Choice'):  # sub: the path need only contain the name
@@ -217,7 +219,7 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
             o.write('  '*len(path)+ty+' '+path[-1]+choice_ref(d,path,ty)+'\n')
     # A row template of a ListBoxChild takes the row nodes recorded for the lists its files' paths name; one without (and
     # ButtonLabel, the virtual lists' row) the nodes of every row.
-    for n in sorted(used):
+    for n in sorted(used-set(tap_items)):
         d={}
         for t in text.values():
             if n!='ButtonLabel' and re.search(r'ListBoxChild\s*\(\s*"'+n+'"',t):
@@ -226,9 +228,9 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
                     if any(re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',u) for u in users): d.update(list_items[l])
         o.write('GUI/Themes/'+n+'.raw.nui Group'+('' if d else '=ListItem')+'\n')
         for path,ty in order(d): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
-    for n in sorted(set(messenger_items.values())):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
+    for n in sorted(tap_items):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
         o.write('GUI/Themes/'+n+'.raw.nui Button\n')
-        d=items['MessengerListItem']
+        d=items[tap_items[n]]
         for path,ty in order(d):
             if not any(d[path[:i+1]] in ('Button','Choice','TextBox','Slider') for i in range(len(path))): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
 # loca_tags.txt: every literal tag the code passes to Localization.(Dynamic)Translate(Format) or translates with the string extension "tag".Translate(Format)()
