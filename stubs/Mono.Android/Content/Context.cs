@@ -362,7 +362,9 @@ namespace Android.Content
 					else root.Add(new XElement("set", new XAttribute("name", v.Key), ((HashSet<string>)v.Value).Select(x => new XElement("string", x))));
 				}
 				Directory.CreateDirectory(Path.GetDirectoryName(m_File));
-				new XDocument(root).Save(m_File);
+				// Written whole, then moved over the old file, as Android commits (a process ending mid-write leaves the old file, not an empty one).
+				new XDocument(root).Save(m_File + ".new");
+				File.Move(m_File + ".new", m_File, true);
 			}
 		}
 
