@@ -180,6 +180,8 @@ for comps in children: place(comps,'Group')
 # its channel lists' rows are the MessengerChannelListItem the channel list's tap handler compares, the other lists' MessengerListItem.
 used={l for t in text.values() for m in re.finditer(r'new\s+(?:Magma\.NUI\.)?ListBoxChild\s*\(([^,]*),|s_UsedUITemplates\s*=\s*new\s+string\s*\[\s*\]\s*\{([^}]*)\}',t) for l in re.findall(r'"(\w+)"',m.group(1) or m.group(2))}
 messenger_items={'vlbChannelListBox':'MessengerChannelListItem'}
+# Rows tapped as a whole: the messenger's channel rows, and TabButton's tabs (TabBar reads the tab id from the source name).
+tap_items={m:'MessengerListItem' for m in messenger_items.values()}
 def has(win,n,sub=False): return any(n in k[-1] if sub else k[-1]==n for k in nodes[byname[win]]) or n in used or n in messenger_items.values()  # an item template's root is no window node
 named+=[(w,p[-2],'Choice',False) for w in toggles for p in nodes[byname[w]] if len(p)>1 and p[-1]=='swtStates']
 for win,n,k,sub in sorted(named,key=lambda x: x[2]=='Choice'):  # sub: the path need only contain the name
@@ -230,7 +232,7 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
     # its files' paths name (a card class given its list's path); one without (and ButtonLabel, the virtual lists' row) the
     # nodes of every row. A template named in a variable (string s = "X") is its file's, whose class the file that makes it
     # (new Class() passes its list path.
-    for n in sorted(used):
+    for n in sorted(used-set(tap_items)):
         d={}; roots=set()
         own=[f for f,t in text.items() if re.search(r'ListBoxChild\s*\(\s*"'+n+'"',t)]
         var=[f for f,t in text.items() if re.search(r'\bstring\s+\w+\s*=\s*"'+n+r'"\s*;[^}]*new\s+ListBoxChild\s*\(',t)]
@@ -240,9 +242,9 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
                     if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t) or any(ty=='Button' and re.search(r'"[^"\n]*@'+q[-1]+r'"',t) for q,ty in list_items[l].items()): d.update(list_items[l]); roots.add(list_roots.get(l,'Group'))
         o.write('GUI/Themes/'+n+'.raw.nui '+(roots.pop() if len(roots)==1 else 'Group')+('' if d else '=ListItem')+'\n')  # the kind its lists' rows agree on
         for path,ty in order(d): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
-    for n in sorted(set(messenger_items.values())):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
+    for n in sorted(tap_items):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
         o.write('GUI/Themes/'+n+'.raw.nui Button\n')
-        d=items['MessengerListItem']
+        d=items[tap_items[n]]
         for path,ty in order(d):
             if not any(d[path[:i+1]] in ('Button','Choice','TextBox','Slider') for i in range(len(path))): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
 # loca_tags.txt: every literal tag the code passes to Localization.(Dynamic)Translate(Format) or translates with the string extension "tag".Translate(Format)()
