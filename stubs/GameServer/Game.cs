@@ -33,7 +33,7 @@ namespace GameServer
 		const short c_FTUEComplete = 10000;                // EFTUEProgress.FTUEComplete
 		const int c_StepMs = 1000;                         // Time.Interval
 		const int c_MDHeadquarters = 1;                    // MDBuilding ids of the start base
-		const int c_MDGrindCollector = 2, c_MDProgressCollector = 3, c_MDCoolantCollector = 4, c_MDOffenseResearch = 5, c_MDNuclearPowerPlant = 6;
+		const int c_MDGrindCollector = 2, c_MDProgressCollector = 3, c_MDCoolantCollector = 4, c_MDOffenseResearch = 5, c_MDNuclearPowerPlant = 6, c_MDDefenseResearch = 7;
 		const byte c_StarterPackABVariation = 2;           // WorldConfig.GlobalStarterPackABVariation: starter packs of groups A and B live
 		/// <summary>The client's master data: costs, times, production, storage, slots, exchange rates.</summary>
 		public readonly MDMain MD = LoadMasterData();
@@ -319,6 +319,7 @@ namespace GameServer
 			AddBuilding(home, c_MDCoolantCollector, 16, 16);
 			AddBuilding(home, c_MDOffenseResearch, 6, 10);
 			AddBuilding(home, c_MDNuclearPowerPlant, 10, 6);
+			AddBuilding(home, c_MDDefenseResearch, 6, 16);
 			m_Players[me.Id] = me;
 			m_Bases[home.Id] = home;
 			UpdateResources(me);
