@@ -78,7 +78,7 @@ static class Nui
 				w.Write(0); w.Write(false); w.Write((byte)0); w.Write(0f);
 				return;
 			case "Bitmap": case "Pie": case "Bevel":
-				w.Write(0); w.Write(!n.Backdrop); w.Write(true); // Visual: hit-test visible (a backdrop lets taps through), visible
+				Visual(w, !n.Backdrop);                        // a backdrop lets taps through
 				w.Write(13); Ref(w, n.Ref); w.Write((byte)0);  // BitmapBase: texture reference, aspect mode
 				if (n.Kind == "Bevel")
 				{
@@ -168,7 +168,7 @@ static class Nui
 
 	static bool HasLabel(N n) { return n.Children.Exists(c => c.Kind == "Label" || HasLabel(c)); }
 
-	static void Visual(BinaryWriter w) { w.Write(0); w.Write(true); w.Write(true); }
+	static void Visual(BinaryWriter w, bool hitTest = true) { w.Write(0); w.Write(hitTest); w.Write(true); } // hit-test visible, visible
 
 	/// <summary>Theme.Deserialize: length, colours, fonts, textures, UI templates, alignments, text alignments, flags, sounds.
 	/// The preload theme holds the font "Default" and the texture Blank (GUI/Themes/Blank.raw.texture).</summary>
