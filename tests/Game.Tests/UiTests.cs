@@ -130,6 +130,18 @@ namespace Game.Tests
 			}
 		}
 
+		// BuildingInformationWindow reads a research building's points storage of each level without a check (the
+		// defence research's info window threw NullReferenceException, crash trap restart).
+		[Fact]
+		public void EveryResearchBuildingLevelHoldsItsPointsStorage()
+		{
+			using (var reader = new BinaryReader(File.OpenRead(Path.Combine(DataFolder(), "Binary", "MasterData.bin"))))
+				foreach (MDBuilding building in MDLoader.Load(reader).Buildings)
+					if (building.IsOffenseResearch() || building.IsDefenseResearch())
+						foreach (MDBuildingLevelData level in building.LevelInformation)
+							Assert.NotNull(level.Aspects.GetByKey(building.IsOffenseResearch() ? EAspectType.CommandPointStorage : EAspectType.SupportPointStorage));
+		}
+
 		// As ConfirmationContextWindow.UpdatePosition and BaseEntityInformationHUD.UpdatePosition: the group the code
 		// moves to the building carries the window's buttons there (the HUD's research button stood outside its group).
 		[Theory]
