@@ -1,4 +1,6 @@
 using System;
+using Magma.NUI;
+using Magma.NUI.Layout;
 using Messenger.Shared;
 using MessengerFrontend.Data;
 using Xunit;
@@ -49,6 +51,26 @@ namespace Game.Tests
 
 			Assert.Equal(140, MessengerConfig.MessageMaxContentLength);
 			Assert.Equal(50, MessengerConfig.ChannelMaxParticipants);
+		}
+
+		// A message row flows its nodes in rows that its link and its texts start (grid weight 1): it
+		// measures as wide as its widest row, so the layout wraps no row further than measured (it took
+		// the last row's width, wrapped the row's buttons at it and laid them over the rows below).
+		[Fact]
+		public void RowWithLineBreaksMeasuresItsWidestRow()
+		{
+			var row = new Group();
+			var flow = new Flow();
+			row.Layouter = flow;
+			// as data-gen writes a row's nodes: grid weight 0, the link's 1
+			foreach (float width in new[] { 120f, 80f, 60f })
+			{
+				var node = new Group { DesiredWidth = new Measure { Count = width, Unit = Unit.Pixel }, DesiredHeight = new Measure { Count = 10, Unit = Unit.Pixel }, GridWeight = width == 60 ? 1 : 0 };
+				node.LayoutValidateMeasure(true);
+				row.ChildAdd(node);
+			}
+
+			Assert.Equal(200f, flow.Measure(row).Width);
 		}
 	}
 }

@@ -141,6 +141,7 @@ namespace Magma.NUI.Layout
             }
 
             float fCurrentLineWidth = 0;
+            float fMaxLineWidth = 0;
             float fNodeHeight = 0;
             float fRectHeight = 0;
             float fSpacing = ConvertHorizontal(Spacing);
@@ -181,6 +182,7 @@ namespace Magma.NUI.Layout
 
                 fNodeHeight = System.Math.Max(fNodeHeight, rectTransformed.Height);
                 fCurrentLineWidth += rectTransformed.Width;
+                fMaxLineWidth = System.Math.Max(fMaxLineWidth, fCurrentLineWidth);
 
                 bFirst = false;
             }//end for each node
@@ -194,8 +196,8 @@ namespace Magma.NUI.Layout
 
 
             BoundingRect rect = BoundingRect.Zero;
-            // The reported width is that of the last row only.
-            GrowRectAroundPivot(ref rect, group.GrowthPivotAnimated, fCurrentLineWidth, fRectHeight);
+            // The reported width is that of the widest row, so Update wraps the rows as measured here.
+            GrowRectAroundPivot(ref rect, group.GrowthPivotAnimated, fMaxLineWidth, fRectHeight);
             return rect;
         }
 
