@@ -56,7 +56,7 @@ static class Nui
 		float anchor = window && n.Placed ? 0.5f : 0;
 		w.Write(0); w.Write(false); w.Write(anchor); w.Write(n.Centred ? 1f : anchor);
 		w.Write(n.Name);
-		w.Write(n.Name == "btnLink" ? 1f : 0f); Anim(w); // grid weight 0: a flow starts a new row only when one is full; a message row's link starts its own row, so it stays on the screen
+		w.Write(n.Name == "btnLink" || n.Name == "grpReportMessage" ? 1f : 0f); Anim(w); // grid weight 0: a flow starts a new row only when one is full; a message row's link starts its own row, and so do its texts (the report's group, then the text, sender and time labels), so they stay on the screen
 		w.Write(screenWide || width > 0);
 		if (screenWide) { w.Write(1f); w.Write((byte)3); } // Unit.Screen: the screen's width
 		else if (width > 0) Measure(w, width);
