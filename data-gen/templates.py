@@ -239,7 +239,7 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
         for t in [text[f] for f in own+var]+[t for t in text.values() for f in var for c in re.findall(r'\bclass\s+(\w+)',text[f]) if 'new '+c+'(' in t]:
             if n!='ButtonLabel':
                 for l in list_items:
-                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t) or any(ty=='Button' and re.search(r'"[^"\n]*@'+q[-1]+r'"',t) for q,ty in list_items[l].items()): d.update(list_items[l]); roots.add(list_roots.get(l,'Group'))
+                    if re.search(r'"(?:[^"\n]*[.@])?'+l+r'\b[^"\n]*"',t) or any(ty=='Button' and re.search(r'(?:"[^"\n]*@|\+\s*")'+q[-1]+r'"',t) for q,ty in list_items[l].items()): d.update(list_items[l]); roots.add(list_roots.get(l,'Group'))
         o.write('GUI/Themes/'+n+'.raw.nui '+(roots.pop() if len(roots)==1 else 'Group')+('' if d else '=ListItem')+'\n')  # the kind its lists' rows agree on
         for path,ty in order(d): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
     for n in sorted(tap_items):  # a row tapped as a whole: the item's nodes but its controls, which would take the tap
