@@ -1,5 +1,6 @@
 // Stand-in for the game's servers: military support. Units (mobile defence units, SupportPointCost)
-// sent from a player's base to an alliance member's base stay there until scrapped; SupportGetInfo
+// sent from a player's base to an alliance member's base (paid in support points and the fuel for the way)
+// stay there until scrapped; SupportGetInfo
 // answers them with the receiver's limit (its headquarters' DefenseHQ aspect in master data),
 // SupportGetSupporters lists their senders, the SupportList/SupportAdded/SupportRemoved events keep the
 // sender's list of supported bases, and a combat on a supported base leaves the supporters a reward at
@@ -8,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameStaticData;
+using SyraLin.Math;
 
 namespace GameServer
 {
@@ -105,6 +107,7 @@ namespace GameServer
 			var units = new List<SupportUnit>();
 			for (int i = 0; i < count; i++)
 				units.Add(new SupportUnit { Id = m_NextId++, SenderPlayerId = me.Id, ReceiverBaseId = baseId, MDUnitId = r.Int() });
+			long limit = r.Long();
 			MDMain md = MasterData();
 			if (!m_Bases.TryGetValue(baseId, out Base receiver) || units.Count == 0 || !MaySupport(me, receiver)
 				|| units.Any(u => md.Units.GetByKey((EUnitType)u.MDUnitId) == null || md.Units.GetByKey((EUnitType)u.MDUnitId).Side != ECombatSide.Defense))
@@ -112,14 +115,20 @@ namespace GameServer
 			int cost = SupportCost(units);
 			if (SupportCost(m_SupportUnits.Where(u => u.ReceiverBaseId == baseId)) + cost > SupportLimit(null, baseId))
 				return SupportInfo(w, me, baseId, c_InvalidArguments);
-			if (!Pay(me, "SupportPoint", cost))
+			// the fuel for the way (SpeedupResource, SupportMenuWindow's send cost), what lacks paid in premium up to the limit
+			Base home = m_Bases[me.MainBase];
+			MDPlayerTechLevel tl = md.PlayerTechLevels.FirstOrDefault(l => l.Id == HqLevel(home));
+			double fuel = IntVector2.GetDistance(new IntVector2((int)home.Position), new IntVector2((int)receiver.Position)) * (tl == null ? 0 : tl.SupportFuelCostsPerField) * cost;
+			var fuelCost = new MDCollection<EResourceType, MDResourceAmount> { new MDResourceAmount { Id = EResourceType.SpeedupResource, Amount = fuel } };
+			if (me.Resources["SupportPoint"].Value(Step) < cost || !Pay(me, fuelCost, HqLevel(home), limit) || !Pay(me, "SupportPoint", cost))
 				return SupportInfo(w, me, baseId, c_NotEnoughResources);
 			bool first = !m_SupportUnits.Any(u => u.ReceiverBaseId == baseId && u.SenderPlayerId == me.Id);
 			foreach (SupportUnit u in units)
 				u.Slot = (byte)m_SupportUnits.Count(x => x.ReceiverBaseId == baseId);
 			m_SupportUnits.AddRange(units);
 			m_MapActions.Add(new MapAction { Id = (int)units[0].Id, Type = 2, Source = m_Bases[me.MainBase].Position, Target = receiver.Position, StartStep = Step, PlayerId = me.Id, AllianceId = me.AllianceId });
-			Push(me, PlayerResources(me, "SupportPoint"));
+			Push(me, PlayerResources(me, s_Resources));
+			PushUser(me);
 			PushSupportUnits(receiver);
 			if (first)
 				Broadcast(new[] { me.Id }, c_SupportAdded, x => x.Write(baseId));
@@ -127,19 +136,19 @@ namespace GameServer
 			return SupportInfo(w, me, baseId, c_Success);
 		}
 
-		[Handles(1957835134)] // SupportScrap (long receiverBaseId, int targetType, long unitId) -> SupportInfoResult
+		[Handles(1957835134)] // SupportScrap (long receiverBaseId, int targetType, long unitId; -1: all the sender's) -> SupportInfoResult
 		bool SupportScrap(Session s, R r, W w)
 		{
 			Player me = s.Player;
 			long baseId = r.Long();
 			r.Int();
 			long unitId = r.Long();
-			SupportUnit unit = m_SupportUnits.FirstOrDefault(u => u.Id == unitId && u.ReceiverBaseId == baseId && u.SenderPlayerId == me.Id);
-			if (unit == null)
+			var units = m_SupportUnits.Where(u => (unitId == -1 || u.Id == unitId) && u.ReceiverBaseId == baseId && u.SenderPlayerId == me.Id).ToList();
+			if (units.Count == 0)
 				return SupportInfo(w, me, baseId, c_InvalidArguments);
-			m_SupportUnits.Remove(unit);
+			m_SupportUnits.RemoveAll(units.Contains);
 			Base receiver = m_Bases[baseId];
-			PushSupportUnits(receiver, unit);
+			PushSupportUnits(receiver, units);
 			if (!m_SupportUnits.Any(u => u.ReceiverBaseId == baseId && u.SenderPlayerId == me.Id))
 				Broadcast(new[] { me.Id }, c_SupportRemoved, x => x.Write(baseId));
 			return SupportInfo(w, me, baseId, c_Success);
@@ -161,19 +170,20 @@ namespace GameServer
 		}
 
 		/// <summary>The receiving base's support units (Base.SupportUnits, by unit id), to its owner and the senders.</summary>
-		void PushSupportUnits(Base receiver, SupportUnit removed = null)
+		void PushSupportUnits(Base receiver, List<SupportUnit> removed = null)
 		{
+			removed = removed ?? new List<SupportUnit>();
 			Action<W> record = BaseRecord(receiver, w => SupportUnitFields(w, receiver, removed));
-			foreach (long player in m_SupportUnits.Where(u => u.ReceiverBaseId == receiver.Id).Select(u => u.SenderPlayerId).Append(receiver.PlayerId).Append(removed == null ? 0 : removed.SenderPlayerId).Distinct())
+			foreach (long player in m_SupportUnits.Where(u => u.ReceiverBaseId == receiver.Id).Select(u => u.SenderPlayerId).Append(receiver.PlayerId).Concat(removed.Select(u => u.SenderPlayerId)).Distinct())
 				if (m_Players.TryGetValue(player, out Player p))
 					Push(p, record);
 		}
 
-		void SupportUnitFields(W w, Base receiver, SupportUnit removed = null)
+		void SupportUnitFields(W w, Base receiver, List<SupportUnit> removed = null)
 		{
-			if (removed != null)
+			foreach (SupportUnit u in removed ?? new List<SupportUnit>())
 			{
-				w.Write(c_RemoveSupportUnits); w.Write((int)removed.Id);
+				w.Write(c_RemoveSupportUnits); w.Write((int)u.Id);
 			}
 			foreach (SupportUnit u in m_SupportUnits.Where(x => x.ReceiverBaseId == receiver.Id))
 			{

@@ -91,7 +91,7 @@ namespace Game.Tests
 				long wolves = Wolves(a, b, 1);
 				Call(b, cb => b.Master.BeginAllianceJoin(wolves, cb), b.Master.EndAllianceJoin);
 				double full = a.Last("SupportPointResourceAmount");
-				Call(a, cb => a.Master.BeginSupportSend(LastLong(a, "MainBase"), LastLong(b, "MainBase"), 1, new[] { (int)GameStaticData.EUnitType.DEFInfVsInfMobile }, 0, cb), a.Master.EndSupportSend);
+				Call(a, cb => a.Master.BeginSupportSend(LastLong(a, "MainBase"), LastLong(b, "MainBase"), 1, new[] { (int)GameStaticData.EUnitType.DEFInfVsInfMobile }, 100, cb), a.Master.EndSupportSend);
 				double spent = a.Last("SupportPointResourceAmount");
 				int points = (int)GameStaticData.EResourceType.SupportPoints;
 

@@ -71,7 +71,8 @@ namespace Game.Tests
 		}
 
 		// Support goes only to an alliance member's base: refused before joining the second
-		// player's alliance, after it the sender shows in the base's supporter list.
+		// player's alliance, after it the sender shows in the base's supporter list; scrapping
+		// all (-1) takes back every unit the sender has there.
 		[Fact]
 		public void SupportSentToAnAllianceMemberShowsInTheSupporterList()
 		{
@@ -92,6 +93,13 @@ namespace Game.Tests
 				c.Master.BeginSupportGetSupporters(rival, c_PlayerBase, a => supporters = c.Master.EndSupportGetSupporters(a), null);
 				c.Pump(() => supporters != null);
 				Assert.Contains(supporters.Supporters, s => s.PlayerName == "Helper");
+
+				Assert.Equal(0, SupportSend(c, own, rival, units));
+				SupportInfoResult scrapped = null;
+				c.Master.BeginSupportScrap(rival, c_PlayerBase, -1, a => scrapped = c.Master.EndSupportScrap(a), null);
+				c.Pump(() => scrapped != null);
+				Assert.Equal(0, scrapped.CommandResult);
+				Assert.Empty(scrapped.MySupportUnits);
 			}
 		}
 
@@ -192,7 +200,7 @@ namespace Game.Tests
 		static int SupportSend(Connection c, long from, long target, int[] units)
 		{
 			SupportInfoResult result = null;
-			c.Master.BeginSupportSend(from, target, c_PlayerBase, units, 0, a => result = c.Master.EndSupportSend(a), null);
+			c.Master.BeginSupportSend(from, target, c_PlayerBase, units, 100, a => result = c.Master.EndSupportSend(a), null);
 			c.Pump(() => result != null);
 			return result.CommandResult;
 		}
