@@ -2,7 +2,7 @@
 // SimulationShared.Combat.CombatSetup reads, format 14) built from the attacker's units and the
 // defender's base; UpdateCombat records the attacker's interactions; FinishCombat and RetreatFromCombat
 // replay them in the project's own SimulationShared.Combat.CombatSimulation (Frontend assembly) for the
-// result, record the report (CombatReportShared) and post its link in each side's combat report channel;
+// result (the loot, the command points the played-out units cost), record the report (CombatReportShared) and post its link in each side's combat report channel;
 // GetReport answers it. SpectateCombat, GetCombatInformation and the CombatProgressUpdate event serve
 // spectators; with GAMESERVER_INCOMING_ATTACK=<seconds> the second player attacks the first player's
 // base that long after the first login, the stand-in playing its units.
@@ -256,6 +256,8 @@ namespace GameServer
 				if (a.DefenderPlayerId != 0)
 					Pay(m_Players[a.DefenderPlayerId], "Grind", loot.Value);
 			}
+			// the command points the played-out units cost (CombatSimulation.Execute; an evacuated unit's back) are spent
+			Pay(attacker, "CommandPoint", sim.Setup.CommandPoints - sim.CommandPoints);
 			if (m_NPCBases.TryGetValue(a.DefenderBaseId, out NPCBase camp))
 			{
 				camp.LastCombatStep = Step;
@@ -277,7 +279,7 @@ namespace GameServer
 			PostReport(attacker, a, sim, 1);
 			if (a.DefenderPlayerId != 0)
 				PostReport(m_Players[a.DefenderPlayerId], a, sim, 2);
-			Push(attacker, PlayerResources(attacker, "Grind"));
+			Push(attacker, PlayerResources(attacker, "Grind", "CommandPoint"));
 			Progress(a, new CombatUserInteraction[0]);
 			PushAttackState(a);
 			return sim;

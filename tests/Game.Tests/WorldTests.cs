@@ -151,7 +151,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The region sector of the start bases (cells 96..111, 96..111), decoded by the client's RegionMapSector: type, id, name, cell.</summary>
-		static List<Tuple<RegionMapSector.ElementType, long, string, uint>> Region(Connection c)
+		internal static List<Tuple<RegionMapSector.ElementType, long, string, uint>> Region(Connection c)
 		{
 			byte[] data = null;
 			c.Master.OnRegionMapUpdate += d => data = d;
@@ -176,7 +176,7 @@ namespace Game.Tests
 			return result;
 		}
 
-		static long Id(List<Tuple<RegionMapSector.ElementType, long, string, uint>> map, RegionMapSector.ElementType type, string name = null)
+		internal static long Id(List<Tuple<RegionMapSector.ElementType, long, string, uint>> map, RegionMapSector.ElementType type, string name = null)
 		{
 			return map.First(e => e.Item1 == type && (name == null || e.Item3 == name)).Item2;
 		}
