@@ -325,6 +325,14 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
 		}
 
 		/// <summary>
+		/// The bar opens with the buttons of the current combat (the base window lays out none).
+		/// </summary>
+		protected override void InitializeLayout()
+		{
+			SetupButtons();
+		}
+
+		/// <summary>
 		/// Fills the unit bar with the attacker's units and tactical weapons of the current combat.
 		/// </summary>
 		protected virtual void SetupButtons()
