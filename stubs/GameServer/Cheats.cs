@@ -54,6 +54,8 @@ namespace GameServer
 						Res res = me.Resources[resource];
 						res.Amount = Math.Max(0, res.Value(step) + delta);
 						res.Step = step;
+						if (resource == "CommandPoint" || resource == "SupportPoint")
+							res.Storage = Math.Min(res.MaxStorage, Math.Max(0, res.Storage + delta));
 					}
 					Push(me, PlayerResources(me, changed.Where(c => c != "Premium").ToArray()));
 					PushUser(me);

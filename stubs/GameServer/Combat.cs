@@ -128,7 +128,7 @@ namespace GameServer
 			w.Write(0); w.Write(0); w.Write(false);      // cheat flags, story, double attack charge
 			w.Write(attacker.AllianceId); w.Write(defender == null ? 0L : defender.AllianceId);
 			Res points = attacker.Resources["CommandPoint"];
-			w.Write((short)points.Value(Step)); w.Write((short)points.Storage);
+			w.Write((short)points.Value(Step)); w.Write((short)points.MaxStorage);
 			w.Write(target == null ? camp.Position : target.Position);
 			w.Write((byte)HqLevel(from));
 			return w.ToArray();
@@ -257,7 +257,7 @@ namespace GameServer
 					Pay(m_Players[a.DefenderPlayerId], "Grind", loot.Value);
 			}
 			// the command points the played-out units cost (CombatSimulation.Execute; an evacuated unit's back) are spent
-			Pay(attacker, "CommandPoint", sim.Setup.CommandPoints - sim.CommandPoints);
+			SpendPoints(attacker, "CommandPoint", sim.Setup.CommandPoints - sim.CommandPoints);
 			if (m_NPCBases.TryGetValue(a.DefenderBaseId, out NPCBase camp))
 			{
 				camp.LastCombatStep = Step;

@@ -129,7 +129,8 @@ namespace GameServer
 
 		public class Res
 		{
-			public double Amount, Storage, Delta;
+			// Storage: what the value refills to; below MaxStorage (the buildings' storage) by the points spent until production buys them back
+			public double Amount, Storage, MaxStorage, Delta;
 			public long Step;
 
 			public double Value(long step)
@@ -864,6 +865,16 @@ namespace GameServer
 			return true;
 		}
 
+		/// <summary>Spends points (units played out, support sent): the storage loses them too, until production buys them back.</summary>
+		bool SpendPoints(Player me, string name, double amount)
+		{
+			if (!Pay(me, name, amount))
+				return false;
+			Res res = me.Resources[name];
+			res.Storage = Math.Min(res.MaxStorage, res.Storage - amount);
+			return true;
+		}
+
 		bool PayPremium(Player me, long amount, long limit)
 		{
 			if (amount > limit || me.Premium < amount)
@@ -1089,7 +1100,9 @@ namespace GameServer
 			{
 				pair.Value.Amount = pair.Value.Value(step);
 				pair.Value.Step = step;
-				pair.Value.Storage = aspect(pair.Key + "Storage");
+				double missing = pair.Value.MaxStorage - pair.Value.Storage;
+				pair.Value.MaxStorage = aspect(pair.Key + "Storage");
+				pair.Value.Storage = pair.Value.MaxStorage - missing;
 				pair.Value.Delta = aspect(pair.Key + "ProductionPerHour") * c_StepMs / 3600000.0;
 			}
 			MDItemAdditionalBuilder pack = MD.Commerce.ItemAdditionalBuilder.GetById(me.BuilderUnlock);
@@ -1196,7 +1209,7 @@ namespace GameServer
 			w.F(name + "ResourceStorage", res.Storage);
 			w.F(name + "ResourceDelta", res.Delta);
 			if (name == "CommandPoint" || name == "SupportPoint")
-				w.F(name + "ResourceMaxStorage", res.Storage);
+				w.F(name + "ResourceMaxStorage", res.MaxStorage);
 		}
 
 		void PlayerFields(W w, Player me)

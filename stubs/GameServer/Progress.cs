@@ -522,8 +522,9 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Production refills the points to their storage for the grind the missing points cost (the grind lacking
-		/// bought with premium within the limit), at the master data's seconds per point (Time to points exchange).
+		/// Production buys back the points spent from the storage (MaxStorage less Storage, as PointsConfirmationWindow
+		/// prices them) for the grind they cost (the grind lacking bought with premium within the limit) and refills the
+		/// points to the storage at the master data's seconds per point (Time to points exchange).
 		/// </summary>
 		[Handles(1671727701)] // StartResourceProduction
 		bool StartResourceProduction(Session s, R r, W w)
@@ -536,7 +537,7 @@ namespace GameServer
 			short level = ResearchLevel(me, type);
 			var exchange = type == EResourceType.CommandPoints ? EExchangeType.CommandPointResource : EExchangeType.SupportPointResource;
 			MDLevelExchangeRate time = MD.Exchange.GetExchangeRate(EExchangeType.Time, exchange, level);
-			double missing = res.Storage - res.Value(step);
+			double missing = res.MaxStorage - res.Storage;
 			if (Progress(me).Producing.Contains(name) || missing <= 0 || time == null || time.Amount <= 0)
 				return Result(w, c_InvalidArguments);
 			var grind = new MDCollection<EResourceType, MDResourceAmount> {
@@ -545,6 +546,7 @@ namespace GameServer
 				return Result(w, c_NotEnoughResources);
 			res.Amount = res.Value(step);
 			res.Step = step;
+			res.Storage = res.MaxStorage;
 			res.Delta = c_StepMs / 1000.0 / time.Amount;
 			Progress(me).Producing.Add(name);
 			Push(me, PlayerResources(me, "Grind", name));

@@ -112,7 +112,7 @@ namespace GameServer
 			int cost = SupportCost(units);
 			if (SupportCost(m_SupportUnits.Where(u => u.ReceiverBaseId == baseId)) + cost > SupportLimit(null, baseId))
 				return SupportInfo(w, me, baseId, c_InvalidArguments);
-			if (!Pay(me, "SupportPoint", cost))
+			if (!SpendPoints(me, "SupportPoint", cost))
 				return SupportInfo(w, me, baseId, c_NotEnoughResources);
 			bool first = !m_SupportUnits.Any(u => u.ReceiverBaseId == baseId && u.SenderPlayerId == me.Id);
 			foreach (SupportUnit u in units)

@@ -99,7 +99,8 @@ namespace Game.Tests
 		}
 
 		// A unit played out in an attack costs its command points (CombatSimulation spends them); after
-		// the retreat the attacker's points stay that much below their full storage.
+		// the retreat the attacker's points and their storage stay that much below full, which the
+		// points production (PointsConfirmationWindow) offers to buy back.
 		[Fact]
 		public void AttackSpendsThePlayedOutUnitsCommandPoints()
 		{
@@ -120,6 +121,7 @@ namespace Game.Tests
 				c.Call(a => c.Master.BeginRetreatFromCombat(setup.CombatIdDb, new byte[0], a, null), a => c.Master.EndRetreatFromCombat(a).CommandResult);
 
 				Assert.Equal(full - setup.AttackerSlots[0].MDUnit.CommandPointCost, c.Last("CommandPointResourceAmount"));
+				Assert.Equal(full - setup.AttackerSlots[0].MDUnit.CommandPointCost, c.Last("CommandPointResourceStorage"));
 			}
 		}
 
