@@ -14,7 +14,7 @@ static class Nui
 	public class N
 	{
 		public string Kind, Name, Ref, Loca;
-		public bool Backdrop, Placed, Centred;
+		public bool Backdrop, Placed, Centred, Row;        // Row: a list row template that is a window (the list shows it; the code never opens it)
 		public List<N> Children = new List<N>();
 	}
 
@@ -38,7 +38,7 @@ static class Nui
 	{
 		bool blank = n.Ref == Blank && !n.Backdrop;        // a control's blank rectangle
 		// A virtual list's row (ButtonLabel, the nodes of every row) is screen-wide, so its rows wrap and its labels show.
-		bool window = top && n.Kind == "Window", screenWide = window || n.Backdrop || top && n.Name == "ButtonLabel";
+		bool window = top && n.Kind == "Window" && !n.Row, screenWide = window || n.Backdrop || top && n.Name == "ButtonLabel";
 		// a canvas: a window whose only node is a group (templates.py puts the window's nodes in the group the code moves); it fills the screen
 		bool canvas = window && n.Children.Count == 1 && n.Children[0].Kind == "Group" && n.Children[0].Name.StartsWith("grp");
 		// A text box and a slider have no content that sizes them, so they get a fixed size.
@@ -153,7 +153,7 @@ static class Nui
 		{
 			// initially open (a window inside another that the code never opens; the code opens the others); start position: TopLeft;
 			// Custom (where its translation puts it) for a window the code places and a window inside another (where the flow puts it)
-			case "Window": w.Write(0); w.Write(n.Ref == "Open"); w.Write(window && !n.Placed ? 0 : 9); w.Write(false); break;
+			case "Window": w.Write(0); w.Write(n.Ref == "Open" || n.Row); w.Write(window && !n.Placed ? 0 : 9); w.Write(false); break;
 			case "AnimationNode": w.Write(0); w.Write(0); break;
 			case "Button": case "Choice": case "TextBox": case "Slider": case "ScrollGroup":
 				w.Write(0); w.Write(true);                 // ControlGroup: enabled
@@ -224,7 +224,7 @@ static class Nui
 				string name = Path.GetFileName(parts[0]).Replace(".raw.nui", "");
 				// "Kind=Other": a template with the nodes of GUI/Themes/Other.raw.nui (an item template under another name)
 				string[] kindBase = (parts.Length > 1 ? parts[1] : "Window").Split('=');
-				var root = new N { Kind = kindBase[0], Name = name };
+				var root = new N { Kind = kindBase[0], Name = name, Row = parts[0].StartsWith("GUI/Themes/") && kindBase[0] == "Window" };
 				if (kindBase.Length > 1)
 					root.Children = result["GUI/Themes/" + kindBase[1] + ".raw.nui"].Children;
 				result[parts[0]] = root;
