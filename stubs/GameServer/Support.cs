@@ -120,7 +120,7 @@ namespace GameServer
 			MDPlayerTechLevel tl = md.PlayerTechLevels.FirstOrDefault(l => l.Id == HqLevel(home));
 			double fuel = IntVector2.GetDistance(new IntVector2((int)home.Position), new IntVector2((int)receiver.Position)) * (tl == null ? 0 : tl.SupportFuelCostsPerField) * cost;
 			var fuelCost = new MDCollection<EResourceType, MDResourceAmount> { new MDResourceAmount { Id = EResourceType.SpeedupResource, Amount = fuel } };
-			if (me.Resources["SupportPoint"].Value(Step) < cost || !Pay(me, fuelCost, HqLevel(home), limit) || !Pay(me, "SupportPoint", cost))
+			if (me.Resources["SupportPoint"].Value(Step) < cost || !Pay(me, fuelCost, HqLevel(home), limit) || !SpendPoints(me, "SupportPoint", cost))
 				return SupportInfo(w, me, baseId, c_NotEnoughResources);
 			bool first = !m_SupportUnits.Any(u => u.ReceiverBaseId == baseId && u.SenderPlayerId == me.Id);
 			foreach (SupportUnit u in units)
