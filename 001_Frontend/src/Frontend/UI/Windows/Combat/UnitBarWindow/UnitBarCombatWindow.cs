@@ -324,6 +324,11 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
 			
 		}
 
+		protected override void InitializeLayout()
+		{
+			SetupButtons();
+		}
+
 		/// <summary>
 		/// Fills the unit bar with the attacker's units and tactical weapons of the current combat.
 		/// </summary>
