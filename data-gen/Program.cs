@@ -35,8 +35,9 @@ static class Program
 			t.Value.Placed = placed.ContainsKey(t.Value.Name);
 			t.Value.Centred = t.Value.Placed && placed[t.Value.Name];
 		}
+		// A list row rooted in a window (GUI/Themes/UnitBarButton) is a window inside its list, not a screen-wide template window.
 		foreach (var t in spec)
-			Binary(Path.Combine(data, t.Key), w => Nui.Write(w, t.Value));
+			Binary(Path.Combine(data, t.Key), w => Nui.Write(w, t.Value, !(t.Key.StartsWith("GUI/Themes/") && t.Value.Kind == "Window")));
 		// The item templates (GUI/Themes/*.raw.nui) belong to the preload theme, the messenger's to its own.
 		string[] items = spec.Keys.Where(k => k.StartsWith("GUI/Themes/")).Select(k => Path.GetFileName(k).Replace(".raw.nui", "")).ToArray();
 		var themes = new Dictionary<string, string[]> {
