@@ -324,9 +324,6 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
 			
 		}
 
-		/// <summary>
-		/// The bar opens with the buttons of the current combat (the base window lays out none).
-		/// </summary>
 		protected override void InitializeLayout()
 		{
 			SetupButtons();
