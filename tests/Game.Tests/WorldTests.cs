@@ -71,8 +71,8 @@ namespace Game.Tests
 		}
 
 		// Support goes only to an alliance member's base: refused before joining the second
-		// player's alliance, after it the sender shows in the base's supporter list; scrapping
-		// all (-1) takes back every unit the sender has there.
+		// player's alliance, after it the sender shows in the base's supporter list and is rewarded
+		// for a combat there; scrapping all (-1) takes back every unit the sender has there.
 		[Fact]
 		public void SupportSentToAnAllianceMemberShowsInTheSupporterList()
 		{
@@ -93,6 +93,18 @@ namespace Game.Tests
 				c.Master.BeginSupportGetSupporters(rival, c_PlayerBase, a => supporters = c.Master.EndSupportGetSupporters(a), null);
 				c.Pump(() => supporters != null);
 				Assert.Contains(supporters.Supporters, s => s.PlayerName == "Helper");
+
+				// a combat on the supported base leaves a reward that SupportRewardCollect pays once
+				Assert.NotEqual(0, c.Call(a => c.Master.BeginSupportRewardCollect(0, a, null), c.Master.EndSupportRewardCollect));
+				using (var raider = Player("Raider", c.Server))
+				{
+					CombatSetup setup = CombatSetup.Deserialize(StartCombat(raider, Id(Region(raider), RegionMapSector.ElementType.Base, "Raider"), rival, c_PlayerBase).CombatSetup);
+					CombatEndResult end = null;
+					raider.Master.BeginFinishCombat(setup.CombatIdDb, new byte[0], 0, a => end = raider.Master.EndFinishCombat(a), null);
+					raider.Pump(() => end != null);
+				}
+				Assert.Equal(0, c.Call(a => c.Master.BeginSupportRewardCollect(0, a, null), c.Master.EndSupportRewardCollect));
+				Assert.NotEqual(0, c.Call(a => c.Master.BeginSupportRewardCollect(0, a, null), c.Master.EndSupportRewardCollect));
 
 				Assert.Equal(0, SupportSend(c, own, rival, units));
 				SupportInfoResult scrapped = null;
