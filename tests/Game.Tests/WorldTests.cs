@@ -70,6 +70,29 @@ namespace Game.Tests
 			}
 		}
 
+		// The attacker's played-out unit, sent by UpdateCombat before the retreat, is in the report
+		// GetReport answers, so the report window offers its replay (CombatReport.ReplayAvailable).
+		[Fact]
+		public void RetreatedAttackReportHoldsThePlayoutForTheReplay()
+		{
+			using (var c = Player("Replayer"))
+			{
+				var map = Region(c);
+				CombatSetup setup = CombatSetup.Deserialize(StartCombat(c, Id(map, RegionMapSector.ElementType.Base, "Replayer"), Id(map, RegionMapSector.ElementType.Base, "Rival"), c_PlayerBase).CombatSetup);
+				var playout = new CombatUnitPlayout { PlayerId = setup.AttackerPlayerId, Step = 5, SlotId = setup.AttackerSlots[0].SlotId, PositionX = 6 * MDMain.Instance.Combat.GridResolution, PositionY = setup.GridHeight - MDMain.Instance.Combat.GridResolution };
+				Assert.Equal(0, c.Call(a => c.Master.BeginUpdateCombat(setup.CombatIdDb, CombatUserInteraction.Serialize(new List<CombatUserInteraction> { playout }), 10, a, null), c.Master.EndUpdateCombat));
+				CombatEndResult end = null;
+				c.Master.BeginRetreatFromCombat(setup.CombatIdDb, new byte[0], a => end = c.Master.EndRetreatFromCombat(a), null);
+				c.Pump(() => end != null);
+				byte[] report = null;
+				c.Master.BeginGetReport(new Guid(end.ReportGuid), a => report = c.Master.EndGetReport(a), null);
+				c.Pump(() => report != null);
+				CombatReport replay = CombatReport.Parse(report);
+				Assert.True(replay.ReplayAvailable);
+				Assert.Equal(4, replay.FirstAttackerInteractionStep);
+			}
+		}
+
 		// Support goes only to an alliance member's base: refused before joining the second
 		// player's alliance, after it the sender shows in the base's supporter list; scrapping
 		// all (-1) takes back every unit the sender has there.
