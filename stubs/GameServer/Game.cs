@@ -946,30 +946,30 @@ namespace GameServer
 		#endregion
 
 		#region Master data rules (GameStaticData on Binary/MasterData.bin, read as the client reads it)
-		/// <summary>The client's master data, through its own loader.</summary>
-		static MDMain LoadMasterData()
+		/// <summary>A file of the client's data (data/Binary/...), found from the program folder up.</summary>
+		static BinaryReader DataFile(string name)
 		{
 			for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
 			{
-				string file = Path.Combine(dir, "data", "Binary", "MasterData.bin");
+				string file = Path.Combine(dir, "data", "Binary", name);
 				if (File.Exists(file))
-					using (var reader = new BinaryReader(File.OpenRead(file)))
-						return MDLoader.Load(reader);
+					return new BinaryReader(File.OpenRead(file));
 			}
-			throw new FileNotFoundException("data/Binary/MasterData.bin not found above " + AppContext.BaseDirectory);
+			throw new FileNotFoundException("data/Binary/" + name + " not found above " + AppContext.BaseDirectory);
+		}
+
+		/// <summary>The client's master data, through its own loader.</summary>
+		static MDMain LoadMasterData()
+		{
+			using (BinaryReader reader = DataFile("MasterData.bin"))
+				return MDLoader.Load(reader);
 		}
 
 		/// <summary>Width and height of the world map the client loads (data/Binary/USA150.bin, StaticWorldMap's header).</summary>
 		static readonly Lazy<Tuple<int, int>> s_WorldMapSize = new Lazy<Tuple<int, int>>(() =>
 		{
-			for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
-			{
-				string file = Path.Combine(dir, "data", "Binary", "USA150.bin");
-				if (File.Exists(file))
-					using (var reader = new BinaryReader(File.OpenRead(file)))
-						return Tuple.Create(reader.ReadInt32(), reader.ReadInt32());
-			}
-			throw new FileNotFoundException("data/Binary/USA150.bin not found above " + AppContext.BaseDirectory);
+			using (BinaryReader reader = DataFile("USA150.bin"))
+				return Tuple.Create(reader.ReadInt32(), reader.ReadInt32());
 		});
 
 		Res Resource(Player me, EResourceType type)
