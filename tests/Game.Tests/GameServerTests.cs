@@ -5,11 +5,9 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using Frontend.Data;
 using GameStateServer;
 using GameStaticData;
 using Newtonsoft.Json.Linq;
-using SimulationShared.Combat;
 using SyraLin.Network;
 using Xunit;
 
@@ -95,33 +93,6 @@ namespace Game.Tests
 				c.Pump(() => c.Connected.Count == 2);
 				long collector = c.BuildingId(16, 10);
 				Assert.Equal(64, c.Call(a => c.Master.BeginBuildingUpgrade(collector, false, 0, a, null), c.Master.EndBuildingUpgrade));
-			}
-		}
-
-		// A unit played out in an attack costs its command points (CombatSimulation spends them); after
-		// the retreat the attacker's points and their storage stay that much below full, which the
-		// points production (PointsConfirmationWindow) offers to buy back.
-		[Fact]
-		public void AttackSpendsThePlayedOutUnitsCommandPoints()
-		{
-			using (var c = new Connection())
-			{
-				Assert.Equal(0, c.CreatePlayer("Attacker"));
-				c.Pump(() => c.Connected.Count == 2);
-				var map = WorldTests.Region(c);
-				double full = c.Last("CommandPointResourceAmount");
-				StartCombatResult start = null;
-				c.Master.BeginStartCombat(WorldTests.Id(map, RegionMapSector.ElementType.Base, "Attacker"), WorldTests.Id(map, RegionMapSector.ElementType.Base, "Rival"), 1, 0, a => start = c.Master.EndStartCombat(a), null);
-				c.Pump(() => start != null);
-				CombatSetup setup = CombatSetup.Deserialize(start.CombatSetup);
-				int grid = c.MD.Combat.GridResolution;
-				var playout = new CombatUnitPlayout { PlayerId = c.Connected[1], Step = 1, SlotId = setup.AttackerSlots[0].SlotId, PositionX = 6 * grid, PositionY = setup.GridHeight - grid };
-
-				Assert.Equal(0, c.Call(a => c.Master.BeginUpdateCombat(setup.CombatIdDb, CombatUserInteraction.Serialize(new List<CombatUserInteraction> { playout }), 10, a, null), c.Master.EndUpdateCombat));
-				c.Call(a => c.Master.BeginRetreatFromCombat(setup.CombatIdDb, new byte[0], a, null), a => c.Master.EndRetreatFromCombat(a).CommandResult);
-
-				Assert.Equal(full - setup.AttackerSlots[0].MDUnit.CommandPointCost, c.Last("CommandPointResourceAmount"));
-				Assert.Equal(full - setup.AttackerSlots[0].MDUnit.CommandPointCost, c.Last("CommandPointResourceStorage"));
 			}
 		}
 

@@ -70,20 +70,25 @@ namespace Game.Tests
 			}
 		}
 
-		// The attacker's played-out unit, sent by UpdateCombat before the retreat, is in the report
-		// GetReport answers, so the report window offers its replay (CombatReport.ReplayAvailable).
+		// The attacker's played-out unit, sent by UpdateCombat before the retreat, costs its command points
+		// (CombatSimulation spends them; the points and their storage stay that much below full, which the
+		// points production offers to buy back) and is in the report GetReport answers, so the report
+		// window offers its replay (CombatReport.ReplayAvailable).
 		[Fact]
 		public void RetreatedAttackReportHoldsThePlayoutForTheReplay()
 		{
 			using (var c = Player("Replayer"))
 			{
 				var map = Region(c);
+				double full = c.Last("CommandPointResourceAmount");
 				CombatSetup setup = CombatSetup.Deserialize(StartCombat(c, Id(map, RegionMapSector.ElementType.Base, "Replayer"), Id(map, RegionMapSector.ElementType.Base, "Rival"), c_PlayerBase).CombatSetup);
 				var playout = new CombatUnitPlayout { PlayerId = setup.AttackerPlayerId, Step = 5, SlotId = setup.AttackerSlots[0].SlotId, PositionX = 6 * MDMain.Instance.Combat.GridResolution, PositionY = setup.GridHeight - MDMain.Instance.Combat.GridResolution };
 				Assert.Equal(0, c.Call(a => c.Master.BeginUpdateCombat(setup.CombatIdDb, CombatUserInteraction.Serialize(new List<CombatUserInteraction> { playout }), 10, a, null), c.Master.EndUpdateCombat));
 				CombatEndResult end = null;
 				c.Master.BeginRetreatFromCombat(setup.CombatIdDb, new byte[0], a => end = c.Master.EndRetreatFromCombat(a), null);
 				c.Pump(() => end != null);
+				Assert.Equal(full - setup.AttackerSlots[0].MDUnit.CommandPointCost, c.Last("CommandPointResourceAmount"));
+				Assert.Equal(full - setup.AttackerSlots[0].MDUnit.CommandPointCost, c.Last("CommandPointResourceStorage"));
 				byte[] report = null;
 				c.Master.BeginGetReport(new Guid(end.ReportGuid), a => report = c.Master.EndGetReport(a), null);
 				c.Pump(() => report != null);
@@ -194,7 +199,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The region sector of the start bases (cells 96..111, 96..111), decoded by the client's RegionMapSector: type, id, name, cell.</summary>
-		internal static List<Tuple<RegionMapSector.ElementType, long, string, uint>> Region(Connection c)
+		static List<Tuple<RegionMapSector.ElementType, long, string, uint>> Region(Connection c)
 		{
 			byte[] data = null;
 			c.Master.OnRegionMapUpdate += d => data = d;
@@ -219,7 +224,7 @@ namespace Game.Tests
 			return result;
 		}
 
-		internal static long Id(List<Tuple<RegionMapSector.ElementType, long, string, uint>> map, RegionMapSector.ElementType type, string name = null)
+		static long Id(List<Tuple<RegionMapSector.ElementType, long, string, uint>> map, RegionMapSector.ElementType type, string name = null)
 		{
 			return map.First(e => e.Item1 == type && (name == null || e.Item3 == name)).Item2;
 		}
