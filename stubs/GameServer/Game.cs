@@ -69,7 +69,7 @@ namespace GameServer
 		#region RPC ids (GameStateMaster, MessengerMaster) and events
 		enum Rpc : uint
 		{
-			GetServerVersions = 3795326707, CheckStatus = 1413620658, SetAuthToken = 1916106014, FetchGameState = 3268974236,
+			GetServerVersions = 3795326707, CheckStatus = 1413620658, SetAuthToken = 1916106014, SetPushToken = 3572172810, FetchGameState = 3268974236,
 			BatchGameStateTracker = 2782975479, BatchOwnerMapTracker = 2460138264, BatchRegionMapTracker = 3295891324,
 			BatchRegionActionMapTracker = 1696475496, BatchContinentMapTracker = 3131600516,
 			CreatePlayer = 3385018645, PlayerSetConfigValue = 1541037147, PlayerNameSuggest = 1941171054, PlayerRemoveIsNewCreatedNotification = 346625051,
@@ -160,7 +160,7 @@ namespace GameServer
 		public class Account
 		{
 			public long Id, PlayerId;
-			public string Identity, AuthToken;
+			public string Identity, AuthToken, PushToken;   // PushToken: "type:token" the client's push service gave it
 		}
 
 		public class Player
@@ -412,6 +412,9 @@ namespace GameServer
 					w.Write((byte)1); w.Write(s.LoggedIn ? c_Success : c_Fail); w.Date(DateTime.UtcNow.AddDays(1));
 					return true;
 				}
+				case Rpc.SetPushToken:
+					s.Account.PushToken = r.Str() + ":" + r.Str();
+					return Result(w, c_Success);
 				case Rpc.FetchGameState:
 					w.Bytes(Node(r.Bytes(), false));
 					return true;

@@ -105,12 +105,15 @@ namespace GameServer
 				m_LinkCodes[line[0]] = new LinkCode { AccountId = long.Parse(line[1]), Expires = new DateTime(long.Parse(line[2]), DateTimeKind.Utc) };
 		}
 
-		/// <summary>Links the device account of the first token to the account of the second: the device plays that account's game from now.</summary>
+		/// <summary>Links the device account of the first token to the account of the second: the device plays that account's game from now
+		/// (an account without a game yet, e.g. a Google account linked first, takes the device's game).</summary>
 		string LinkAccounts(string deviceToken, string otherToken)
 		{
 			Account device = AccountByToken(deviceToken), other = AccountByToken(otherToken);
-			if (device == null || other == null || other.PlayerId == 0)
+			if (device == null || other == null || other.PlayerId == 0 && device.PlayerId == 0)
 				return null;
+			if (other.PlayerId == 0)
+				other.PlayerId = device.PlayerId;
 			device.PlayerId = other.PlayerId;
 			foreach (string code in m_LinkCodes.Where(c => c.Value.AccountId == other.Id).Select(c => c.Key).ToList())
 				m_LinkCodes.Remove(code);

@@ -1,5 +1,13 @@
-// Stand-in for the Xamarin GCM client component (Gcm.Client): a device without Google Play services, so push registration fails.
+// Stand-in for the Xamarin GCM client component (Gcm.Client) on a device with Google Play services
+// (Android.Gms.Common.GooglePlayServicesDevice): registering asks Play services for the app's
+// registration id (made from the device's instance id, the package and the sender ids), which it
+// broadcasts to the app's receiver of the REGISTRATION action (the manifest's) on the main looper;
+// push messages reach the app's receiver of the RECEIVE action the same way (the host's `push` line).
 using System;
+using System.Security.Cryptography;
+using System.Text;
+using Android.App;
+using Android.Gms.Common;
 
 namespace Gcm.Client
 {
@@ -16,17 +24,30 @@ namespace Gcm.Client
 
 	public static class GcmClient
 	{
-		/// <summary>Throws: this device has no Google Play services to deliver push messages.</summary>
+		/// <summary>Throws unless the device has Google Play services to deliver push messages.</summary>
 		public static void CheckDevice(global::Android.Content.Context context)
 		{
-			throw new InvalidOperationException("Device does not have Google Play services (GCM)");
+			if (!GooglePlayServicesDevice.Installed)
+				throw new InvalidOperationException("Device does not have package " + GooglePlayServicesDevice.Package);
 		}
 
-		public static void CheckManifest(global::Android.Content.Context context) { }
+		/// <summary>Throws unless the app's manifest has a receiver for GCM's messages and registrations.</summary>
+		public static void CheckManifest(global::Android.Content.Context context)
+		{
+			foreach (string action in new[] { Constants.INTENT_FROM_GCM_MESSAGE, Constants.INTENT_FROM_GCM_REGISTRATION_CALLBACK })
+				if (!ActivityThread.HasReceiver(action))
+					throw new InvalidOperationException("No receiver allowed to receive " + action);
+		}
 
+		/// <summary>Play services answers with the app's registration id, broadcast to its receiver.</summary>
 		public static void Register(global::Android.Content.Context context, params string[] senderIds)
 		{
 			CheckDevice(context);
+			byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes(GooglePlayServicesDevice.InstanceId + " " + context.PackageName + " " + string.Join(",", senderIds)));
+			string id = "APA91b" + Convert.ToBase64String(hash).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+			var intent = new global::Android.Content.Intent(Constants.INTENT_FROM_GCM_REGISTRATION_CALLBACK).AddCategory(context.PackageName);
+			Console.WriteLine("I/GCM: registered {0} for senders {1}", context.PackageName, string.Join(",", senderIds));
+			ActivityThread.SendBroadcast(intent.PutExtra(Constants.EXTRA_REGISTRATION_ID, id));
 		}
 	}
 

@@ -1,6 +1,7 @@
 // Stand-in for Android.App's Application and Activity with the activity manager's part: an
 // activity stack on the main looper that creates activities by class, drives their lifecycle
-// (OnCreate/OnStart/OnResume/OnPause/OnStop/OnDestroy), delivers results and new intents.
+// (OnCreate/OnStart/OnResume/OnPause/OnStop/OnDestroy), delivers results and new intents, and
+// delivers broadcasts to the receivers the manifest declares.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -166,6 +167,13 @@ namespace Android.App
 		/// ("package/action"); the host fills it with the system apps it stands in for.</summary>
 		public static readonly Dictionary<string, Type> PackageServices = new Dictionary<string, Type>();
 
+		/// <summary>Activities of other packages on the device, by package and intent action
+		/// ("package/action"); the host fills it with the system apps it stands in for.</summary>
+		public static readonly Dictionary<string, Type> PackageActivities = new Dictionary<string, Type>();
+
+		/// <summary>The manifest's broadcast receivers: each intent filter's action and categories (filled by the host).</summary>
+		static readonly List<Tuple<Type, string, string[]>> s_Receivers = new List<Tuple<Type, string, string[]>>();
+
 		/// <summary>Launch modes the manifest gives activity classes (filled by the host).</summary>
 		public static readonly Dictionary<Type, LaunchMode> LaunchModes = new Dictionary<Type, LaunchMode>();
 
@@ -179,7 +187,38 @@ namespace Android.App
 		internal static Type ResolveAction(Intent intent)
 		{
 			Type t;
+			if (intent.Action != null && intent.Package != null && intent.Package != ContextImpl.PackageName)
+				return PackageActivities.TryGetValue(intent.Package + "/" + intent.Action, out t) ? t : null;
 			return intent.Action != null && ActionActivities.TryGetValue(intent.Action, out t) ? t : null;
+		}
+
+		/// <summary>A receiver of the manifest with one of its intent filters (host).</summary>
+		public static void RegisterReceiver(Type receiver, string action, IEnumerable<string> categories)
+		{
+			lock (s_Receivers)
+				s_Receivers.Add(Tuple.Create(receiver, action, categories.ToArray()));
+		}
+
+		static List<Type> Receivers(Intent intent)
+		{
+			lock (s_Receivers)
+				return s_Receivers.Where(r => r.Item2 == intent.Action && intent.Categories.All(r.Item3.Contains)).Select(r => r.Item1).Distinct().ToList();
+		}
+
+		/// <summary>Whether a receiver of the manifest takes the action (with the package's category).</summary>
+		public static bool HasReceiver(string action)
+		{
+			return Receivers(new Intent(action).AddCategory(ContextImpl.PackageName)).Count > 0;
+		}
+
+		/// <summary>Sends a broadcast to the manifest's receivers whose filter matches it (each a new
+		/// receiver object, on the main looper); false when none does.</summary>
+		public static bool SendBroadcast(Intent intent)
+		{
+			List<Type> receivers = Receivers(intent);
+			foreach (Type type in receivers)
+				Post(() => ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(Application.Context, intent));
+			return receivers.Count > 0;
 		}
 
 		/// <summary>Creates the application object and calls its OnCreate (host, main thread).</summary>
