@@ -1,6 +1,8 @@
 // Issue 15: StartActivity's disk check on the Android stand-in, started the way stubs/AndroidHost starts the app.
 // Issue 25: the premium shop's purchases through IAPManager and the Play billing stand-in.
 // Issue 21: a local notification shown by its alarm and opened by a tap.
+// Issue 39: the Play services stand-ins: GCM registration and push through GcmService; the Google
+// Play Games sign-in of the project's identity provider and the account link it allows.
 using System;
 using System.IO;
 using System.Linq;
@@ -13,7 +15,9 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
 using AndroidApp;
+using Newtonsoft.Json.Linq;
 using SyraLin.IAP;
+using Push = SyraLin.Notification;
 using Xunit;
 
 namespace Game.Tests
@@ -166,26 +170,97 @@ namespace Game.Tests
 		[Fact]
 		public void LocalNotificationShowsWhenDueAndItsTapOpensTheTarget()
 		{
-			string root = Path.Combine(Path.GetTempPath(), "android-" + Guid.NewGuid().ToString("N"));
-			System.Environment.SetEnvironmentVariable("ANDROID_DATA", root);
-			StartMainLooper();
-			try {
+			OnDevice(() => {
 				var shade = OnMain(() => {
 					var app = new Android.App.Application();
-					SyraLin.Notification.NotificationManager.Init(app, typeof(NotifiedActivity), new string[0], "Game");
-					SyraLin.Notification.NotificationManager.AddLocalNotification(DateTime.Now.AddSeconds(1), "Upgrade finished", null, false, "wotan:base", 1);
+					Push.NotificationManager.Init(app, typeof(NotifiedActivity), new string[0], "Game");
+					Push.NotificationManager.AddLocalNotification(DateTime.Now.AddSeconds(1), "Upgrade finished", null, false, "wotan:base", 1);
 					return (Android.App.NotificationManager)app.GetSystemService(Context.NotificationService);
 				});
 				Assert.False(OnMain(() => shade.Tap(null)), "shown before its time");
 				WaitUntil(() => OnMain(() => shade.Tap(null)), "the notification is shown when its alarm goes off");
-				WaitUntil(() => NotifiedActivity.s_Target != null, "the tap starts the activity");
-				Assert.Equal("wotan:base", NotifiedActivity.s_Target);
+				WaitUntil(() => NotifiedActivity.s_Target == "wotan:base", "the tap starts the activity with its target");
+			});
+		}
+
+		/// <summary>A device folder for the stand-in (removed after the action), with Play services installed.</summary>
+		static void OnDevice(Action action)
+		{
+			string root = Path.Combine(Path.GetTempPath(), "android-" + Guid.NewGuid().ToString("N"));
+			System.Environment.SetEnvironmentVariable("ANDROID_DATA", root);
+			Android.Gms.Common.GooglePlayServicesDevice.Install();
+			StartMainLooper();
+			try {
+				action();
 			} finally {
 				OnMain(() => { var top = ActivityThread.Top; if (top != null) top.Finish(); return 0; });
 				OnMain(() => { Looper.MainLooper.Quit(); return 0; });
 				System.Environment.SetEnvironmentVariable("ANDROID_DATA", null);
 				if (Directory.Exists(root))
 					Directory.Delete(root, true);
+			}
+		}
+
+		// GCM through the manifest's receiver (registered as AndroidHost does): the registration id
+		// reaches the push token request (DataManager's SetPushToken), a message's extras reach
+		// GcmService, whose notification's tap opens the message's target.
+		[Fact]
+		public void PushTokenAndMessageReachTheGame()
+		{
+			OnDevice(() => {
+				var game = new BillingGame();
+				string token = null;
+				var shade = OnMain(() => {
+					var app = new Android.App.Application();
+					foreach (string action in new[] { Gcm.Client.Constants.INTENT_FROM_GCM_MESSAGE, Gcm.Client.Constants.INTENT_FROM_GCM_REGISTRATION_CALLBACK })
+						ActivityThread.RegisterReceiver(typeof(Push.GcmBroadcastReceiver), action, new[] { app.PackageName });
+					Push.NotificationManager.Init(app, typeof(NotifiedActivity), new[] { "42" }, "Game");
+					Push.NotificationManager.RequestPushToken((type, id) => token = type + " " + id);
+					return (Android.App.NotificationManager)app.GetSystemService(Context.NotificationService);
+				});
+				WaitUntil(() => { game.ExecuteAppActions(false); return token != null; }, "the registration id");
+				Assert.StartsWith("Google APA91b", token);
+
+				var push = new Intent(Gcm.Client.Constants.INTENT_FROM_GCM_MESSAGE).AddCategory(Android.App.Application.Context.PackageName);
+				Assert.True(ActivityThread.SendBroadcast(push.PutExtra("msg", "Base attacked").PutExtra("target", "wotan:region")));
+				WaitUntil(() => OnMain(() => shade.Tap(null)), "the push's notification");
+				WaitUntil(() => NotifiedActivity.s_Target == "wotan:region", "the tap opens the push's target");
+			});
+		}
+
+		// Connect devices with Google: the project's GooglePlayGames provider logs in through Play
+		// Games' sign-in screen and gives the account's token; linked to a device with a game, the
+		// Google account takes that game, and a second device linked to it plays it.
+		[Fact]
+		public void GoogleAccountLinksASecondDevice()
+		{
+			string token = null;
+			OnDevice(() => {
+				var game = new BillingGame();
+				var google = OnMain(() => {
+					SyraLin.Application.Application.SetMainActivity(new BillingActivity());
+					var provider = new SyraLin.Identity.GooglePlayGames();
+					game.ActivityOnCreate();
+					game.ActivityOnStart();
+					return provider;
+				});
+				WaitUntil(() => OnMain(() => google.Status) == SyraLin.Identity.Status.LoggedOut, "not signed in to the game yet");
+				OnMain(() => google.Login());
+				WaitUntil(() => OnMain(() => google.Status) == SyraLin.Identity.Status.LoggedIn, "the sign-in");
+				token = google.Token;
+			});
+			using (var a = new GameServerTests.Connection())
+			using (var b = new GameServerTests.Connection(a.Server))
+			{
+				a.CreatePlayer("Alice");
+				a.Pump(() => a.Connected.Count == 2);
+				string portal = "http://127.0.0.1:" + a.Server.Port;
+				string account = (string)JObject.Parse(SocialTests.Post(portal + "/2/accounts/IDENTITY_CLIENT_ID?clientVersion=68470",
+					"{\"identities\":[{\"provider\":\"googleplaygames\", \"token\":\"" + token + "\"}]}"))["accounts"][0]["auth_token"];
+				SocialTests.Post(portal + "/1/linkaccounts/wotan-prod/" + a.Token + "/" + account, "");
+				SocialTests.Post(portal + "/1/linkaccounts/wotan-prod/" + b.Token + "/" + account, "");
+				using (var again = new GameServerTests.Connection(a.Server, b.Identity))
+					Assert.Equal(a.Connected[1], again.Connected[0]);
 			}
 		}
 

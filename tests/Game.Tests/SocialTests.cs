@@ -195,7 +195,7 @@ namespace Game.Tests
 			return result;
 		}
 
-		static string Post(string url, string body)
+		internal static string Post(string url, string body)
 		{
 			using (var http = new HttpClient())
 				return http.PostAsync(url, new StringContent(body, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result;
