@@ -98,6 +98,30 @@ namespace Game.Tests
 			}
 		}
 
+		// A ground item used in an attack: the client checks its drop with the unit type of the item's
+		// CombatUnitPlacement effect (PlayOutConsumableItem.UpdateUnitType; without one no drop is valid and
+		// no UseItem is sent), and UpdateCombat's CombatItemUse takes it from the stack the next attack lists.
+		[Fact]
+		public void GroundItemUsedInAnAttackIsTakenFromTheStack()
+		{
+			using (var c = Player("Bomber"))
+			{
+				var map = Region(c);
+				long own = Id(map, RegionMapSector.ElementType.Base, "Bomber"), rival = Id(map, RegionMapSector.ElementType.Base, "Rival");
+				CombatSetup setup = CombatSetup.Deserialize(StartCombat(c, own, rival, c_PlayerBase).CombatSetup);
+				MDItem item = MDMain.Instance.Items.First(i => i.Target == EItemTarget.BaseGround && setup.Items.ContainsKey((short)i.Id));
+				var use = new CombatItemUse { PlayerId = setup.AttackerPlayerId, Step = 5, IdMDItem = (short)item.Id, PositionX = 6 * MDMain.Instance.Combat.GridResolution, PositionY = setup.GridHeight - MDMain.Instance.Combat.GridResolution };
+				EUnitType unit = item.Effects.OfType<MDItemEffectCombatUnitPlacement>().First().UnitType;
+				Assert.True(new CombatSimulation(setup, null).SceneManager.CanPlaceUnit(use.PositionX, use.PositionY, (int)unit, false));
+
+				Assert.Equal(0, c.Call(a => c.Master.BeginUpdateCombat(setup.CombatIdDb, CombatUserInteraction.Serialize(new List<CombatUserInteraction> { use }), 10, a, null), c.Master.EndUpdateCombat));
+				CombatEndResult end = null;
+				c.Master.BeginRetreatFromCombat(setup.CombatIdDb, new byte[0], a => end = c.Master.EndRetreatFromCombat(a), null);
+				c.Pump(() => end != null);
+				Assert.Equal(setup.Items[use.IdMDItem] - 1, CombatSetup.Deserialize(StartCombat(c, own, rival, c_PlayerBase).CombatSetup).Items[use.IdMDItem]);
+			}
+		}
+
 		// Support goes only to an alliance member's base: refused before joining the second
 		// player's alliance, after it the sender shows in the base's supporter list and is rewarded
 		// for a combat there; scrapping all (-1) takes back every unit the sender has there.
