@@ -46,6 +46,33 @@ namespace Game.Tests
 			Assert.Equal(new[] { "a", "b" }, log);
 		}
 
+		// The messenger takes the back button once slid in (the end of the slide-in, after its channel selection
+		// closes), and keeps it through a touch, whose CloseAnyOpenToolTip closes the messenger's context menu.
+		[Fact]
+		public void SlidInMessengerKeepsTheBackButton()
+		{
+			var app = (Application)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Application));
+			var queue = new Queue<System.Action>();
+			typeof(Application).GetField("m_ActionQueue", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(app, queue);
+			FieldInfo instance = typeof(Application).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
+			var messenger = new MessengerFrontend.MessengerWindow();
+			typeof(MessengerFrontend.MessengerWindow).GetField("m_bMessengerSlidingIn", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(messenger, true);
+			instance.SetValue(null, app);
+			try
+			{
+				messenger.OnNextFrame(0.25f);
+				while (queue.Count > 0)
+					queue.Dequeue()();
+				messenger.MessengerContextMenuClose();
+				Assert.True(BtnBackController.Instance.HandleBtnBack(null));
+			}
+			finally
+			{
+				instance.SetValue(null, null);
+				BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(messenger);
+			}
+		}
+
 		private class ViewTypeProvider : IAchievementDataProviderCurrentViewType
 		{
 			public MDGuidedAchievementStepConditionCurrentViewType.EViewType ViewType;

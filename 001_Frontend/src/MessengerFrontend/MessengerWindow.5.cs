@@ -808,11 +808,11 @@ namespace MessengerFrontend
 
         public void MessengerContextMenuClose()
         {
-            // Deregistering always happens, even when the menu is not open. The window is hidden
-            // only if it exists and is marked open.
-            BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
+            // Only an open menu deregisters: every touch closes the menu (CloseAnyOpenToolTip),
+            // which must not take the back button from the slid-in messenger.
             if (m_NUIWindowContext != null && m_bContextMenuOpen)
             {
+                BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
                 NuiManager.Instance.HideWindowDeferred(m_NUIWindowContext);
 
                 m_bContextMenuOpen = false;

@@ -615,7 +615,7 @@ namespace MessengerFrontend
                     m_fMessengerXPositionRelative = 1.0f;
                     m_bMessengerSlidingIn = false;
 
-                    Application.Instance.EnqueueAction(() => ChannelSelectionClose());
+                    Application.Instance.EnqueueAction(() => { ChannelSelectionClose(); BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this); });
                 }
 
                 m_fMessengerXPositionPixels = MathTools.Lerp(0, WindowWidth, m_fMessengerXPositionRelative);
