@@ -35,6 +35,25 @@ namespace Game.Tests
 			}
 		}
 
+		// Each language the game offers (a loca file) has its client language: SelectLanguageWindow lists its
+		// NativeName, and a pick of the current one changes nothing only when MDGlobals finds its EnglishName.
+		[Fact]
+		public void EveryLocaFileHasItsClientLanguage()
+		{
+			MDGlobals globals;
+			using (var reader = new BinaryReader(File.OpenRead(Path.Combine(DataFolder(), "Binary", "MasterData.bin"))))
+				globals = MDLoader.Load(reader).Globals;
+			string[] files = Directory.GetFiles(Path.Combine(DataFolder(), "Binary", "Loca"), "loca_*.bin");
+			Assert.Equal(6, files.Length);
+			foreach (string locale in files.Select(f => Path.GetFileNameWithoutExtension(f).Substring(5).Replace("_", "-")))
+			{
+				string name = globals.GetNativeClientLanguageNameByShortName(locale.Substring(0, 2));
+				Assert.False(string.IsNullOrEmpty(name) || name == locale, locale);
+				Assert.Equal(name, globals.GetNativeClientLanguageNameByName(locale));
+				Assert.NotNull(globals.GetEnglishClientLanguageNameByName(locale));
+			}
+		}
+
 		// As NodeTemplate and ThemeTemplate: Node.Load / Theme.Deserialize over the whole file; each
 		// template a theme names is there.
 		[Fact]
