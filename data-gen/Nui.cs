@@ -34,11 +34,12 @@ static class Nui
 	static void Color(BinaryWriter w, int argb) { w.Write(0); w.Write(false); w.Write(argb); }
 	static void Flag(BinaryWriter w) { w.Write(0); w.Write(false); w.Write(false); }
 
-	public static void Write(BinaryWriter w, N n, bool top = true)
+	public static void Write(BinaryWriter w, N n, bool top = true, bool page = false)
 	{
 		bool blank = n.Ref == Blank && !n.Backdrop;        // a control's blank rectangle
-		// A virtual list's row (ButtonLabel, the nodes of every row) is screen-wide, so its rows wrap and its labels show.
-		bool window = top && n.Kind == "Window" && !n.Row, screenWide = window || n.Backdrop || top && n.Name == "ButtonLabel";
+		// A virtual list's row (ButtonLabel, the nodes of every row) is screen-wide, so its rows wrap and its labels show;
+		// so is a list that is a switch's page (a shop tab's cards), so its cards wrap within the screen.
+		bool window = top && n.Kind == "Window" && !n.Row, screenWide = window || n.Backdrop || top && n.Name == "ButtonLabel" || page && n.Kind == "ListBox";
 		// a canvas: a window whose only node is a group (templates.py puts the window's nodes in the group the code moves); it fills the screen
 		bool canvas = window && n.Children.Count == 1 && n.Children[0].Kind == "Group" && n.Children[0].Name.StartsWith("grp");
 		// A text box and a slider have no content that sizes them, so they get a fixed size.
@@ -147,7 +148,7 @@ static class Nui
 				c.Children.Add(new N { Kind = "Label", Name = "lblNodeName", Loca = n.Name });
 				Shown.Add(n.Name);
 			}
-			Write(w, c, false);
+			Write(w, c, false, n.Kind == "Switch");
 		}
 		switch (n.Kind)
 		{

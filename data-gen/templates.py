@@ -87,6 +87,17 @@ def interp(m):  # $"a{x}b" as "a"+x+"b"
 for f in list(text):
     text[f]=fmt(text[f])
     text[f]=re.sub(r'\$"((?:[^"\\]|\\.)*)"',interp,text[f])
+def proxy_paths(args,t,own):  # the node paths (window name first) a proxy's path arguments (or their array) can take in file t
+    args=re.sub(r'^\s*new\s+string\s*\[\s*\]\s*\{(.*)\}\s*$',r'\1',args,flags=re.S); parts=argparts(args)
+    if not parts: return []
+    s=''
+    multi=',' in args
+    for k,v in parts:
+        piece = own if k=='N' else (v if k=='L' else '\x00')
+        if piece is None: piece='\x00'
+        s += ('.' if multi and s else '')+piece
+    s=s.replace('.@','@').replace('@.','@')
+    return [[c for c in re.split(r'[.@]',s) if c] for s in ([s] if '\x00' not in s else [] if multi else expand(args,t,own) or [])]  # a variable part: the names it is given in the file
 cls_base={}; cls_tmpl={}; file_cls={}
 for f,t in text.items():
     cm=re.search(r'\bclass\s+(\w+)(?:<[^>]*>)?\s*:\s*(\w+)',t)
@@ -118,17 +129,7 @@ for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if
     for ptype,args in calls:
         typ=PT.get(ptype)
         if not typ: continue
-        parts=argparts(args)
-        if not parts: continue
-        s=''
-        multi=',' in args
-        for k,v in parts:
-            piece = own if k=='N' else (v if k=='L' else '\x00')
-            if piece is None: piece='\x00'
-            s += ('.' if multi and s else '')+piece
-        s=s.replace('.@','@').replace('@.','@')
-        for s in [s] if '\x00' not in s else [] if multi else expand(args,t,own) or []:  # a variable part: the names it is given in the file
-            comps=[c for c in re.split(r'[.@]',s) if c]
+        for comps in proxy_paths(args,t,own):
             if len(comps)>1: add(comps[0],comps[1:],typ)
     for m in re.finditer(r'(?:GetItem|GetDefaultItem)\s*<\s*(?:[\w.]+\.)?(\w+)\s*>\s*\((?:[^,()]*,)?\s*\$?"([\w.]+)"\s*\)',t):
         typ=PT.get(m.group(1))
@@ -199,6 +200,137 @@ for win,x,depth_n in depth:
         for i in range(len(chain)): d[chain[:i+1]]='Group'
         d[chain+(k,)]='Group'; d[chain+(k,x)]='Button'
     if not any(p[0]==x and len(p)>1 for p in d): d.pop((x,),None)
+# A switch shows one child (Switch.VisibleChildren; the code picks it by index or by child name): the nodes the code
+# shows through a switch stand under it, found three ways. A branch (if, else, case) that sets a switch's index
+# (sw.CurrentIndex = K, or c ? K1 : K2) and then fills nodes: they are its child K (each of the Ks). A switch whose index
+# is a tab id: the window's numbered lists (lstShopItems0, 1, ...) are its children by number. A switch whose children
+# the code names (SetCurrentIndexByChildName) ending with an enum member (grpTabSound, ETab.Sound): the nodes the code
+# reaches only in that member's branches (case E.X, if (v == E.X), and the methods only these call) are that child's.
+# Children the code has no name for are state0, state1, ... up to the highest index the code sets.
+def masked(t):  # t with string literals and comments blanked (same length), so braces match
+    return re.sub(r'"(?:[^"\\\n]|\\.)*"|\'(?:[^\'\\\n]|\\.)*\'|//[^\n]*|/\*.*?\*/|(?m:^[ \t]*#[^\n]*)',lambda m: m.group()[0]+' '*(len(m.group())-2)+m.group()[-1] if m.group()[0] in '"\'' else ' '*len(m.group()),t,flags=re.S)
+def closer(u,b,o='{',c='}'):  # the bracket matching u[b]
+    d=0
+    for j in range(b,len(u)):
+        d+=(u[j]==o)-(u[j]==c)
+        if not d: return j
+    return len(u)
+def opener(u,i,o='{',c='}'):  # the unmatched bracket before i
+    d=0
+    for j in range(i-1,-1,-1):
+        d+=(u[j]==c)-(u[j]==o)
+        if d<0: return j
+    return -1
+def branch(u,i):  # (start, end) of the branch of an if, else or case that holds the statement at i (None: no branch)
+    if u[:i].rstrip()[-1:] not in ('{','}',';',':'): return None  # the body of a braceless if
+    b=opener(u,i); head=u[:b].rstrip()
+    if re.search(r'\belse$|\b(?:case\b[^;{}]*|default\s*):$',head): return b+1,closer(u,b)
+    if not head.endswith(')'): return None
+    kw=re.search(r'(\w+)\s*$',head[:opener(head,len(head)-1,'(',')')])
+    if kw and kw.group(1)=='if': return b+1,closer(u,b)
+    if kw and kw.group(1)=='switch':  # a case section: from its label to the next label of this switch
+        e=closer(u,b); level=lambda j: u[b:j].count('{')-u[b:j].count('}')==1
+        labels=[m for m in re.finditer(r'\b(?:case\b[^;{}:]*|default\s*):',u[:e]) if m.start()>b and level(m.start())]
+        return max((m.end() for m in labels if m.end()<=i),default=b+1),min((m.start() for m in labels if m.start()>i),default=e)
+    return None
+CREATE=r'(?:Create|GetNamedItem)\s*<\s*(?:[\w.]+\.)?(\w+)\s*>\s*\(([^;]*?)\)\s*[;.)=]|SetResourceLabelState\s*\(\s*\w+\s*,([^;,]*),'
+def created(t,own,a,b):  # the node paths (without the window) that the proxies made in t[a:b] address
+    out=[]
+    for m in re.compile(CREATE).finditer(t,a,b):
+        if m.group(3) or PT.get(m.group(1)): out+=[tuple(c[1:]) for c in proxy_paths(m.group(2) or m.group(3),t,own) if len(c)>1 and c[0]==own]
+    return out
+def switch_path(t,own,var,i):
+    c=list(re.finditer(r'\b'+var+r'\s*=\s*\w+\.Create\s*<\s*(?:[\w.]+\.)?SwitchProxy\s*>\s*\(([^;]*?)\)\s*;',t[:i]))
+    p=c and [x for x in proxy_paths(c[-1].group(1),t,own) if len(x)>1 and x[0]==own]
+    return tuple(p[0][1:]) if p and len(p)==1 else None
+shown=collections.defaultdict(lambda: collections.defaultdict(set)); highest=collections.defaultdict(dict); lists={}; tabs=collections.defaultdict(list)
+for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if f in file_cls else [None]) if o in byname]:
+    u=masked(t); sets=list(re.finditer(r'\b(\w+)\.(?:CurrentIndex\s*=\s*([^;]*)|SetCurrentIndexByChildName\s*\()',u))
+    for n,m in enumerate(sets):
+        sw=switch_path(t,own,m.group(1),m.start())
+        if not sw: continue
+        k=re.fullmatch(r'\s*(\d+)\s*|[^?]*\?\s*(\d+)\s*:\s*(\d+)\s*',m.group(2) or '')
+        if not k:
+            if m.group(2) and re.fullmatch(r'\s*\w*[Tt]ab\w*\s*',m.group(2)): lists[(own,sw)]=1
+            continue
+        ks={int(x) for x in k.groups() if x}
+        highest[own][sw]=max(ks|{highest[own].get(sw,0)})
+        r=branch(u,m.start())
+        # a choice of indices (c ? K1 : K2) counts only at the branch's start (after the switches' proxies)
+        if r is None or len(ks)>1 and re.sub(r'SwitchProxy\s+\w+\s*=[^;]*;','',u[r[0]:m.start()]).strip(): continue
+        # up to another switch's index set in this block, or its proxy made for that
+        e=min([r[1]]+[min([x.start()]+[c.start() for c in re.finditer(r'\b'+x.group(1)+r'\s*=\s*\w+\.Create\b',u[:x.start()]) if c.start()>m.end()]) for x in sets[n+1:] if x.group(1)!=m.group(1) and opener(u,x.start())==opener(u,m.start())])
+        for p in created(t,own,m.end(),e): shown[own][p].update((sw,x) for x in ks)
+    for m in re.finditer(r'\b(\w+)\.SetCurrentIndexByChildName\(',u):
+        sw=switch_path(t,own,m.group(1),m.start())
+        if sw: tabs[own].append((sw,f))
+def regions(u,x):  # the branches of enum member x: case E.x sections, if (v == E.x) blocks
+    out=[]
+    for m in re.finditer(r'\bcase\s+\w+\.'+x+r'\s*:|\bif\s*\(\s*[\w.]+\s*==\s*\w+\.'+x+r'\s*\)\s*\{',u):
+        r=branch(u,m.end()+1) if m.group().startswith('case') else (m.end(),closer(u,m.end()-1))
+        if r: out.append(r)
+    return out
+for own,l in tabs.items():
+    d=nodes[byname[own]]
+    for sw,f in l:
+        t=text[f]; u=masked(t); where=collections.defaultdict(set)  # node -> the members whose branches reach it (None: outside them)
+        kids={q[-1]:max((x for x in set(re.findall(r'\b\w+\.(\w+)\s*(?::|\))',u)) if q[-1].endswith(x)),key=len,default=None) for q in d if q[:-1]==sw}
+        if None in kids.values() or len(set(kids.values()))<2: continue
+        reg={x:regions(u,x) for x in kids.values()}
+        while True:  # a method whose every call lies in one member's branches belongs to them
+            grown=False
+            for m in re.finditer(r'\b(?:void|bool|int|string)\s+(\w+)\s*\([^)]*\)\s*\{',u):
+                calls=[c.start() for c in re.finditer(r'(?<![\w.])'+m.group(1)+r'\s*\(',u) if c.start()!=m.start(1)]
+                for x,r in reg.items():
+                    body=(m.end()-1,closer(u,m.end()-1))
+                    if calls and body not in r and all(any(a<=c<b for a,b in r) for c in calls): r.append(body); grown=True
+            if not grown: break
+        for m in list(re.finditer(CREATE,t))+list(re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"|Source(?:Path|Name)\.Contains\(\s*"(\w+)"\s*\)',t)):
+            ps=created(t,own,m.start(),m.end()) if m.re.pattern==CREATE else [(m.group(1) or m.group(2),)]
+            for p in ps:
+                where[p[0]].update([x for x,r in reg.items() if any(a<=m.start()<b for a,b in r)] or [None])
+        for n,xs in where.items():
+            if len(xs)==1 and None not in xs and (n,) in d:
+                child=next(c for c,x in kids.items() if x in xs)
+                shown[own][(n,)].add((sw,child))
+def kid(d,sw,k,top):  # the name of switch sw's child k (the unnamed children are made up to its highest index)
+    if isinstance(k,str): return k
+    kids=[q[-1] for q in d if q[:-1]==sw]
+    for i in range(len(kids),max(k,top)+1): d[sw+('state%d'%i,)]='Group'; kids.append('state%d'%i)
+    return kids[k]
+for own,sw in lists:
+    d=nodes[byname[own]]; num=collections.defaultdict(dict)
+    for q in d:
+        m=re.fullmatch(r'(\w*?)(\d+)',q[0])
+        if len(q)==1 and m and d[q] in ('ListBox','VirtualListBox'): num[m.group(1)][int(m.group(2))]=q[0]
+    for l in [l for l in num.values() if len(l)>1 and sorted(l)==list(range(len(l)))]:
+        if not any(q[:-1]==sw for q in d):
+            for i in range(len(l)):
+                for q in [q for q in d if q[0]==l[i]]: d[sw+q]=d.pop(q)
+for own,m in shown.items():
+    d=nodes[byname[own]]; renames=[]; tops=collections.defaultdict(set); guard={x for w,x,_ in depth if w==own}
+    def loc(p):
+        for a,b in renames:
+            if p[:len(a)]==a: p=b+p[len(a):]
+        return p
+    for p,targets in m.items():
+        for sw,k in targets:
+            c=next((i for i,(a,b) in enumerate(zip(p,sw)) if a!=b),min(len(p),len(sw)))
+            if c<len(sw) and c<len(p): tops[p[:c+1]].add((sw,k))
+    def outer(sw,seen=()):  # the switches a switch stands under
+        return {o for o,_ in tops.get(sw[:1],()) if o not in seen for o in {o}|outer(o,seen+(o,))}
+    for top,targets in sorted(tops.items()):  # a node under two switches stands under the inner one
+        targets={(sw,k) for sw,k in targets if not any(sw in outer(o) for o,_ in targets)}
+        src=loc(top); sub=[q for q in d if q[:len(src)]==src]
+        if os.environ.get('DBG')==own and len({sw for sw,_ in targets})>1: print('skip',top,targets)
+        if len({sw for sw,_ in targets})>1 or not sub or any(x in q for q in sub for x in guard): continue
+        sw=next(iter(targets))[0]
+        if loc(sw)[:len(src)]==src: continue
+        dst=[loc(sw)+(kid(d,loc(sw),k,highest[own].get(sw,0)),src[-1]) for _,k in sorted(targets,key=str)]
+        for q in sub:
+            ty=d.pop(q)
+            for x in dst: d[x+q[len(src):]]=ty
+        renames.append((src,dst[0]))
 moved={g for t in text.values() for g in re.findall(r'GroupProxy>\(\s*(?:""\+)?Name ?\+ ?"\.(grp\w+)@"\s*\);\s*\w+\.TranslationX',t)}
 for p in tmpl:  # a window's one top-level group that the code moves (TranslationX) is the window's content: the window's other nodes go in it
     d=nodes[p]; g=[q[0] for q in d if len(q)==1 and q[0] in moved]
