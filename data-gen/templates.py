@@ -318,11 +318,13 @@ for own,m in shown.items():
             c=next((i for i,(a,b) in enumerate(zip(p,sw)) if a!=b),min(len(p),len(sw)))
             if c<len(sw) and c<len(p): tops[p[:c+1]].add((sw,k))
     def outer(sw,seen=()):  # the switches a switch stands under
-        return {o for o,_ in tops.get(sw[:1],()) if o not in seen for o in {o}|outer(o,seen+(o,))}
+        out=set()
+        for o,_ in tops.get(sw[:1],()):
+            if o not in seen: out|={o}|outer(o,seen+(o,))
+        return out
     for top,targets in sorted(tops.items()):  # a node under two switches stands under the inner one
         targets={(sw,k) for sw,k in targets if not any(sw in outer(o) for o,_ in targets)}
         src=loc(top); sub=[q for q in d if q[:len(src)]==src]
-        if os.environ.get('DBG')==own and len({sw for sw,_ in targets})>1: print('skip',top,targets)
         if len({sw for sw,_ in targets})>1 or not sub or any(x in q for q in sub for x in guard): continue
         sw=next(iter(targets))[0]
         if loc(sw)[:len(src)]==src: continue

@@ -93,6 +93,33 @@ namespace Game.Tests
 			}
 		}
 
+		// A switch draws one child (Switch.VisibleChildren), the one the code picks by index or by child name: what the code
+		// shows through it stands under that child (BuildingInformationWindow: 1 the locked reason, 0 the level-up button;
+		// the shop's content by tab id; the options' tab groups; the crane shop's buy switch at 2, every pack bought).
+		[Theory]
+		[InlineData("Base/BuildingInformationWindow", "swtUpgradeActionArea", "1", "lblLockedUpgradeReason", "btnLevelUpRegular")]
+		[InlineData("Shop/BaseShopWindow", "swtShopContent", "2", "lstShopItems2", "lstShopItems0")]
+		[InlineData("Options/OptionsWindow", "swtTabContent", "grpTabSound", "btnTMusic", "btnTSaveBattery")]
+		[InlineData("Shop/ConstructionCraneShopWindow", "swtShowBuyButton", "2", "btnClose", "btnOk")]
+		public void ASwitchShowsWhatTheCodeShowsThroughIt(string template, string switchName, string child, string shown, string hidden)
+		{
+			var nodes = Descendants(Load(Path.Combine(DataFolder(), "GUI", template + ".raw.nui"))).ToList();
+			var sw = (Magma.NUI.Switch)nodes.First(n => n.Name == switchName);
+			int index;
+			sw.CurrentIndex = int.TryParse(child, out index) ? index : Array.FindIndex(sw.Children, c => c.Name == child);
+			Assert.True(Drawn(nodes.First(n => n.Name == shown)), shown);
+			Assert.False(Drawn(nodes.First(n => n.Name == hidden)), hidden);
+		}
+
+		// Every switch above the node shows the child that holds it.
+		private static bool Drawn(Magma.NUI.Node node)
+		{
+			for (; node.Parent != null; node = node.Parent)
+				if (node.Parent is Magma.NUI.Switch && ((Magma.NUI.Switch)node.Parent).CurrentNode != node)
+					return false;
+			return true;
+		}
+
 		private static Magma.NUI.Node Load(string file)
 		{
 			using (var reader = new BinaryReader(File.OpenRead(file), System.Text.Encoding.UTF8))
