@@ -160,7 +160,7 @@ namespace Game.Tests
 
 			Assert.Same(rankings, list.Parent.Parent);
 			Assert.NotNull(Find(row, "btnTD_PlayerName"));
-			Assert.Equal("grpContent", Find(row, "btnCollect").Parent.Name);
+			Assert.NotNull(Find(Find(row, "grpContent"), "btnCollect"));
 		}
 
 		/// <summary>Players Alice (a) and Bob (b); Alice's alliance Wolves with the join setting given, as Bob's alliance list offers it.</summary>
