@@ -159,13 +159,13 @@ namespace GameServer
 		/// <summary>An identity's account (identity stand-in); PlayerId 0 until it creates its player.</summary>
 		public class Account
 		{
-			public long Id, PlayerId;
+			public long Id, PlayerId, Shard = ServerId;     // Shard: the shard of the account's game (Shards.cs)
 			public string Identity, AuthToken;
 		}
 
 		public class Player
 		{
-			public long Id, AccountId, MainBase, AllianceId, AllianceJoinStep, Premium, TechPower;
+			public long Id, AccountId, MainBase, AllianceId, AllianceJoinStep, Premium, TechPower, Shard = ServerId;
 			public string Name;
 			public bool IsNewCreatedNotification = true;
 			public byte CapacityUnlock, BuilderUnlock, ParallelBuildCountMax;
@@ -244,6 +244,7 @@ namespace GameServer
 				{
 					Account a = NewAccount(line[0], long.Parse(line[1]));
 					a.PlayerId = long.Parse(line[2]);
+					a.Shard = line.Length > 4 ? long.Parse(line[4]) : ServerId;
 					if (a.PlayerId != 0 && !m_Players.ContainsKey(a.PlayerId))   // a linked device's account plays another account's player
 						NewPlayer(a, line[3]);
 				}
@@ -298,15 +299,14 @@ namespace GameServer
 		void SaveAccounts()
 		{
 			if (m_AccountsFile != null)
-				File.WriteAllLines(m_AccountsFile, m_Accounts.Values.Where(a => a.Identity != null).Select(a =>
-					string.Join("\t", a.Identity, a.Id, a.PlayerId, a.PlayerId == 0 ? "" : m_Players[a.PlayerId].Name)));
+				File.WriteAllLines(m_AccountsFile, m_Accounts.Values.Where(a => a.Identity != null).SelectMany(AccountLines));
 		}
 
 		/// <summary>The account's player with its start base: resources, headquarters and collectors.</summary>
 		Player NewPlayer(Account a, string name)
 		{
 			long step = Step;
-			var me = new Player { Id = a.PlayerId != 0 ? a.PlayerId : m_NextId++, AccountId = a.Id, Name = name };
+			var me = new Player { Id = a.PlayerId != 0 ? a.PlayerId : m_NextId++, AccountId = a.Id, Name = name, Shard = a.Shard };
 			var home = new Base { Id = m_NextId++, PlayerId = me.Id, Position = (uint)(100 + 4 * m_Bases.Count) << 16 | 100u };
 			me.MainBase = home.Id;
 			MDGlobals globals = MD.Globals;
@@ -413,7 +413,7 @@ namespace GameServer
 					return true;
 				}
 				case Rpc.FetchGameState:
-					w.Bytes(Node(r.Bytes(), false));
+					w.Bytes(Node(r.Bytes(), false, s));
 					return true;
 				case Rpc.BatchGameStateTracker:
 					w.Write((byte)1); w.Write(0);
@@ -805,7 +805,7 @@ namespace GameServer
 				var w = new W();
 				w.F("Complete", true);
 				w.T("Time"); w.F("Interval", c_StepMs); w.F("ZeroStepTime", m_ZeroStepTime); w.End();
-				w.T("ServerInfo"); ServerInfoFields(w); w.End();
+				w.T("ServerInfo"); ServerInfoFields(w, s); w.End();
 				if (me != null)
 				{
 					w.T("Players"); w.Write(me.Id); PlayerFields(w, me); w.End();
@@ -1330,10 +1330,10 @@ namespace GameServer
 			w.End();
 		}
 
-		void ServerInfoFields(W w)
+		void ServerInfoFields(W w, Session s)
 		{
-			w.F("Name", "Local");
-			w.F("Id", ServerId);
+			w.F("Name", ShardName(SessionShard(s)));
+			w.F("Id", SessionShard(s));
 			w.F("Mode", (byte)0);
 			w.F("StartDate", m_ZeroStepTime);
 			w.F("StartStep", 0L);
@@ -1395,7 +1395,7 @@ namespace GameServer
 		/// The record of a node path ([nodeTag key]... 0): the node alone for FetchGameState, or as a
 		/// world update for a tracker. Null for nodes this world does not have.
 		/// </summary>
-		byte[] Node(byte[] path, bool asUpdate)
+		byte[] Node(byte[] path, bool asUpdate, Session s)
 		{
 			byte[] npc = NPCNode(path, asUpdate);
 			if (npc != null)
@@ -1406,7 +1406,7 @@ namespace GameServer
 			if (asUpdate)
 				w.Write(tag);
 			if (tag == W.Crc("ServerInfo"))
-				ServerInfoFields(w);
+				ServerInfoFields(w, s);
 			else if (tag == W.Crc("WorldConfig"))
 				WorldConfigFields(w);
 			else if (tag == W.Crc("StoryEventHelper"))
@@ -1456,7 +1456,7 @@ namespace GameServer
 				byte[] path = r.Bytes();
 				r.UInt();
 				r.Byte();
-				byte[] node = i < removes ? null : Node(path, true);
+				byte[] node = i < removes ? null : Node(path, true, s);
 				if (node != null)
 					update.Write(node);
 				flags.Add(i < removes || node != null);

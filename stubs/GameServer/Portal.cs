@@ -34,30 +34,34 @@ namespace GameServer
 					return TempCode(body);
 				if (path.Contains("/linkaccounts/") && parts.Length >= 2)
 					return LinkAccounts(Uri.UnescapeDataString(parts[parts.Length - 2]), Uri.UnescapeDataString(parts[parts.Length - 1]));
+				if (path.IndexOf("/prestart/", StringComparison.OrdinalIgnoreCase) >= 0 && parts.Length >= 3)
+					return Prestart(parts[parts.Length - 3], Uri.UnescapeDataString(parts.Last()));
+				if (path.Contains("/shards/"))
+					return WorldBrowser();
 				if (path.Contains("shards/"))
 					return Shards(Uri.UnescapeDataString(parts.Last()));
 				return null;
 			}
 		}
 
-		/// <summary>The game of each account of the tokens (";"-separated): this shard, with the account's player as the portal's meta.</summary>
+		/// <summary>The games of each account of the tokens (";"-separated): one on each shard it plays, with the account's player there as the portal's meta.</summary>
 		string Shards(string tokens)
 		{
 			var shards = new List<string>();
-			foreach (Account a in tokens.Split(';').Select(AccountByToken).Where(a => a != null).Distinct())
+			foreach ((Account a, long shard, Player p) in tokens.Split(';').Select(AccountByToken).Where(a => a != null).Distinct().SelectMany(Games))
 			{
 				string meta = null;
-				if (m_Players.TryGetValue(a.PlayerId, out Player p))
+				if (p != null)
 					meta = JsonSerializer.Serialize(new Dictionary<string, object> { { "name", p.Name }, { "level", (int)HqLevel(m_Bases[p.MainBase]) } });
 				shards.Add(JsonSerializer.Serialize(new Dictionary<string, object>
 				{
-					{ "accountId", a.Id }, { "shardId", ServerId }, { "shard_uri", "ws://127.0.0.1:" + m_Server.Port + "/" }, { "shard_asset_version", AssetVersion },
+					{ "accountId", a.Id }, { "shardId", shard }, { "shard_uri", ShardUri }, { "shard_asset_version", AssetVersion },
 					{ "last_seen", DateTime.UtcNow.ToString("o") }, { "shard_mode", 0 }, { "shard_maintenance", null }, { "shard_hidden", false },
 					{ "shard_online", true }, { "shard_binary_version", BinaryVersion },
-					{ "shard_meta", JsonSerializer.Serialize(new Dictionary<string, object> { { "name", "Local" } }) }, { "meta", meta },
+					{ "shard_meta", JsonSerializer.Serialize(new Dictionary<string, object> { { "name", ShardName(shard) } }) }, { "meta", meta },
 				}));
 			}
-			return "{\"qa_entitled\":false,\"cert_entitled\":false,\"shards\":[" + string.Join(",", shards) + "]}";
+			return "{\"qa_entitled\":" + QaEntitled + ",\"cert_entitled\":false,\"shards\":[" + string.Join(",", shards) + "]}";
 		}
 
 		/// <summary>A code for the account of the identity in the body ({"identity":{"provider","token"}}), valid for two minutes.</summary>

@@ -100,6 +100,8 @@ namespace GameServer
 		void HandleHttp(HttpListenerContext ctx)
 		{
 			string path = ctx.Request.Url.AbsolutePath;
+			if (Environment.GetEnvironmentVariable("GAMESERVER_LOG") == "1")
+				Console.WriteLine("http " + ctx.Request.HttpMethod + " " + path);
 			string body = null;
 			if (path.Contains("/accounts/"))
 			{
