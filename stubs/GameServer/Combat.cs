@@ -39,7 +39,7 @@ namespace GameServer
 		readonly Dictionary<long, Attack> m_Attacks = new Dictionary<long, Attack>();
 		readonly Dictionary<Guid, byte[]> m_Reports = new Dictionary<Guid, byte[]>();
 		System.Threading.Timer m_CombatTimer;
-		bool m_IncomingAttackStarted;
+		bool m_IncomingAttackStarted, m_IncomingAttackBegun;
 		DateTime m_FirstLogin = DateTime.MinValue;
 
 		/// <summary>The game's master data (data/Binary/MasterData.bin, found from the working or program folder up), as MDMain.Instance.</summary>
@@ -282,6 +282,7 @@ namespace GameServer
 			Push(attacker, PlayerResources(attacker, "Grind", "CommandPoint"));
 			Progress(a, new CombatUserInteraction[0]);
 			PushAttackState(a);
+			CounterAttackEnded(a);
 			return sim;
 		}
 
@@ -436,55 +437,62 @@ namespace GameServer
 		}
 		#endregion
 
-		#region The second player's attack
+		#region The attacks the stand-in plays
 		/// <summary>On the setting, the second player attacks the first player's base once the first player is in.</summary>
 		void StartIncomingAttack()
 		{
 			if (s_IncomingAttackSeconds < 0 || m_IncomingAttackStarted)
 				return;
 			m_IncomingAttackStarted = true;
-			m_CombatTimer = new System.Threading.Timer(_ => CombatTick(), null, 500, 500);
+			StartCombatTimer();
 		}
 
-		/// <summary>Every half second: starts the attack, plays one of its units a second and advances it with the clock; ends it at its end.</summary>
+		/// <summary>The clock of the attacks the stand-in plays (the second player's attack, guided counter-attacks).</summary>
+		void StartCombatTimer()
+		{
+			if (m_CombatTimer == null)
+				m_CombatTimer = new System.Threading.Timer(_ => CombatTick(), null, 500, 500);
+		}
+
+		/// <summary>Every half second: starts the second player's attack when it is due and plays the running attacks of the stand-in.</summary>
 		void CombatTick()
 		{
 			lock (m_Lock)
 			{
-				if (m_FirstLogin == DateTime.MinValue || (DateTime.UtcNow - m_FirstLogin).TotalSeconds < s_IncomingAttackSeconds)
-					return;
-				MDMain md = MasterData();
-				Attack a = m_Attacks.Values.FirstOrDefault(x => x.ByServer && x.State != c_Ended);
-				if (a == null)
+				if (m_IncomingAttackStarted && !m_IncomingAttackBegun && m_FirstLogin != DateTime.MinValue && (DateTime.UtcNow - m_FirstLogin).TotalSeconds >= s_IncomingAttackSeconds)
 				{
-					if (m_Attacks.Values.Any(x => x.ByServer))
-					{
-						m_CombatTimer.Dispose();
-						return;
-					}
+					m_IncomingAttackBegun = true;
 					Player rival = m_Players.Values.Skip(1).First(), first = m_Players.Values.First();
-					a = BeginAttack(rival, first.MainBase, c_PlayerBase, true);
+					BeginAttack(rival, first.MainBase, c_PlayerBase, true);
 				}
-				CombatSetup setup = CombatSetup.Deserialize(a.Setup);
-				long step = (long)((DateTime.UtcNow - a.Started).TotalSeconds * md.Combat.StepsPerSecond);
-				var added = new List<CombatUserInteraction>();
-				if (a.Interactions.Count < 4 && step >= 10 * (a.Interactions.Count + 1) && setup.AttackerSlots.Count > 0)
-				{
-					int grid = md.Combat.GridResolution;
-					added.Add(new CombatUnitPlayout { PlayerId = a.AttackerPlayerId, Step = step, SlotId = setup.AttackerSlots[0].SlotId,
-						PositionX = (6 + 3 * a.Interactions.Count) * grid, PositionY = setup.GridHeight - grid });
-					a.Interactions.AddRange(added);
-				}
-				a.CombatStep = step;
-				var sim = new CombatSimulation(setup, null);
-				sim.StartCombat();
-				sim.AddFutureUserInteractions(a.Interactions.ToArray());
-				sim.StepTo(step);
-				if (sim.HasEnded || step >= setup.CombatMaxDurationSteps)
-					Finish(a, false, null);
-				else
-					Progress(a, added);
+				foreach (Attack a in m_Attacks.Values.Where(x => x.ByServer && x.State != c_Ended).ToList())
+					PlayAttack(a);
 			}
+		}
+
+		/// <summary>Plays one of the attack's units a second (four in all) and advances it with the clock; ends it at its end.</summary>
+		void PlayAttack(Attack a)
+		{
+			MDMain md = MasterData();
+			CombatSetup setup = CombatSetup.Deserialize(a.Setup);
+			long step = (long)((DateTime.UtcNow - a.Started).TotalSeconds * md.Combat.StepsPerSecond);
+			var added = new List<CombatUserInteraction>();
+			if (a.Interactions.Count < 4 && step >= 10 * (a.Interactions.Count + 1) && setup.AttackerSlots.Count > 0)
+			{
+				int grid = md.Combat.GridResolution;
+				added.Add(new CombatUnitPlayout { PlayerId = a.AttackerPlayerId, Step = step, SlotId = setup.AttackerSlots[0].SlotId,
+					PositionX = (6 + 3 * a.Interactions.Count) * grid, PositionY = setup.GridHeight - grid });
+				a.Interactions.AddRange(added);
+			}
+			a.CombatStep = step;
+			var sim = new CombatSimulation(setup, null);
+			sim.StartCombat();
+			sim.AddFutureUserInteractions(a.Interactions.ToArray());
+			sim.StepTo(step);
+			if (sim.HasEnded || step >= setup.CombatMaxDurationSteps)
+				Finish(a, false, null);
+			else
+				Progress(a, added);
 		}
 		#endregion
 	}

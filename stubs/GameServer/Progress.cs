@@ -240,6 +240,8 @@ namespace GameServer
 					return name == null || name == "Premium" ? 0 : (long)me.Resources[name].Value(Step);
 				case MDAchievementConditionAchievementState c:
 					return Progress(me).Achievements.TryGetValue((int)c.Achievement, out PlayerAchievement a) ? a.State : 0;
+				case MDAchievementConditionCounterAttackAmount c:
+					return CounterAttacksEnded(me);
 				default:
 					return 0;
 			}
@@ -254,6 +256,7 @@ namespace GameServer
 				case MDAchievementConditionUpgradeLevel c: return Compare(value, c.ComparisonType, c.Level);
 				case MDAchievementConditionPlayerHasItem c: return Compare(value, c.ComparisonType, c.Amount);
 				case MDAchievementConditionResourceStored c: return Compare(value, c.ComparisonType, c.Amount);
+				case MDAchievementConditionCounterAttackAmount c: return Compare(value, c.ComparisonType, c.Amount);
 				case MDAchievementConditionAchievementState c: return value >= (long)c.State;
 				default: return value >= condition.GetMaxProgress() && condition.GetMaxProgress() > 0;
 			}

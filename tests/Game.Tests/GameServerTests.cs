@@ -149,6 +149,8 @@ namespace Game.Tests
 
 			public MDMain MD { get { return Server.Game.MD; } }
 
+			public EdgeClient Edge { get { return m_Edge; } }
+
 			public int CreatePlayer(string name)
 			{
 				return Call(a => Master.BeginCreatePlayer(name, a, null), Master.EndCreatePlayer);

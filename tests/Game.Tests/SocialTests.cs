@@ -149,6 +149,77 @@ namespace Game.Tests
 			}
 		}
 
+		// The alliance window's and the base information window's share: each arrives in the chosen
+		// channel as a link message the messenger reads as the alliance and the base its tap opens.
+		[Fact]
+		public void SharedAllianceAndBaseArriveAsTheirLinks()
+		{
+			using (var a = new Connection())
+			using (var b = new Connection(a.Server))
+			{
+				long wolves = Wolves(a, b, 1), home = LastLong(b, "MainBase");
+				Assert.Equal(0, Call(a, cb => a.Master.BeginCreateLinkMessageAlliance(1, wolves, cb), a.Master.EndCreateLinkMessageAlliance));
+				Assert.Equal(0, Call(a, cb => a.Master.BeginCreateLinkMessagePlayerBase(1, home, cb), a.Master.EndCreateLinkMessagePlayerBase));
+				var messenger = new Messenger.MessengerMaster(a.Edge);
+
+				MessageLinkData[] links = Call(a, cb => messenger.BeginGetAllChannelMessages(1, cb, null), messenger.EndGetAllChannelMessages).Select(m => MessageLinkData.Deserialize(m.Content)).ToArray();
+
+				Assert.Equal(wolves, ((AllianceMessageLinkData)links[0]).AllianceId);
+				Assert.Equal("Bob", ((OpenPlayerBaseMessageLinkData)links[1]).PlayerName);
+				Assert.Equal(home, ((OpenPlayerBaseMessageLinkData)links[1]).PlayerBaseId);
+			}
+		}
+
+		// The transfer window's prestart and PlayerServerMove: the next login plays the player on the
+		// second shard (ServerInfo as the client fetches it); the prestart of a shard where the account
+		// has no game (a new game) has the next login create a player (GameConnected 0).
+		[Fact]
+		public void MovedPlayerPlaysOnTheOtherShardAtTheNextLogin()
+		{
+			using (var a = new Connection())
+			{
+				a.CreatePlayer("Alice");
+				a.Pump(() => a.Connected.Count == 2);
+				string prestart = "http://127.0.0.1:" + a.Server.Port + "/1/activeshards/wotan-prod/{0}/prestart/" + a.Token;
+				Post(string.Format(prestart, 2), "{}");
+				int moved = Call(a, cb => a.Master.BeginPlayerServerMove(2, cb), a.Master.EndPlayerServerMove);
+
+				using (var again = new Connection(a.Server, a.Identity))
+				{
+					byte[] info = Call(again, cb => again.Master.BeginFetchGameState(BitConverter.GetBytes(GameServer.W.Crc("ServerInfo")), false, cb), again.Master.EndFetchGameState);
+					Post(string.Format(prestart, 1), "{}");
+					using (var newGame = new Connection(a.Server, a.Identity))
+					{
+						Assert.Equal(0, moved);
+						Assert.Equal(a.Connected[1], again.Connected[0]);
+						Assert.True(Contains(info, Key(GameServer.W.Crc("Id"), BitConverter.GetBytes(2L))));
+						Assert.Equal(0, newGame.Connected[0]);
+					}
+				}
+			}
+		}
+
+		// A guided achievement's step asks for the counter-attack once its achievement runs (after
+		// the reward it requires is collected): an attack on the player's own base starts.
+		[Fact]
+		public void GuidedStepGetsTheCounterAttackOnItsRunningAchievement()
+		{
+			using (var c = new Connection())
+			{
+				c.CreatePlayer("Alice");
+				c.Pump(() => c.Connected.Count == 2);
+				int guided = (int)GameStaticData.EAchievement.TutCounterAttacks1;
+
+				int early = Call(c, cb => c.Master.BeginTriggerGuidedCounterAttack(guided, cb), c.Master.EndTriggerGuidedCounterAttack);
+				Call(c, cb => c.Master.BeginPlayerCollectAchievementReward((int)GameStaticData.EAchievement.TutUpgradeBase, cb), c.Master.EndPlayerCollectAchievementReward);
+				int started = Call(c, cb => c.Master.BeginTriggerGuidedCounterAttack(guided, cb), c.Master.EndTriggerGuidedCounterAttack);
+
+				Assert.Equal((int)ESimulationErrorCode.InvalidAchievementState, early);
+				Assert.Equal(0, started);
+				Assert.NotEqual(0L, LastLong(c, "IncomingAttackId"));
+			}
+		}
+
 		// A row's tap reaches its handler: a rankings row's ItemN is the path part 3 RankingsWindowBase reads
 		// (its list sits in a group) and the row holds the name cell it handles; an achievement row's
 		// btnCollect lies in grpContent, where AchievementsWindow's collect cuts the source path.
