@@ -1,6 +1,6 @@
 // Stand-in for the game's servers: the guided counter-attack. A guided achievement's step asks for it on
 // entering (MDGuidedAchievementStep.EActionOnEnterStep TriggerGuidedCounterAttack1..3, AchievementStep):
-// TriggerGuidedCounterAttack has another player of the player's shard attack the player's base, the
+// TriggerGuidedCounterAttack has another player (of the player's shard first) attack the player's base, the
 // stand-in playing the attacker's units as it plays the second player's incoming attack (Combat.cs); the
 // attack's end counts for the player's counter-attack achievements (MDAchievementConditionCounterAttackAmount).
 using System.Collections.Generic;
@@ -32,8 +32,8 @@ namespace GameServer
 				return Result(w, c_Success);
 			if (IsUnderAttack(me.MainBase))
 				return Result(w, c_DefenderBusy);
-			// the attacker: another player of the shard, one outside the player's alliance first
-			Player attacker = m_Players.Values.Where(p => p != me && p.Shard == me.Shard).OrderBy(p => me.AllianceId != 0 && p.AllianceId == me.AllianceId).FirstOrDefault();
+			// the attacker: another player, of the player's shard and outside its alliance first (the shards share the one world map)
+			Player attacker = m_Players.Values.Where(p => p != me).OrderBy(p => p.Shard != me.Shard).ThenBy(p => me.AllianceId != 0 && p.AllianceId == me.AllianceId).FirstOrDefault();
 			if (attacker == null)
 				return Result(w, c_Fail);
 			m_CounterAttacks.Add(BeginAttack(attacker, me.MainBase, c_PlayerBase, true).Id);

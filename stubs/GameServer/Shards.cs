@@ -4,7 +4,8 @@
 // prestart of a shard makes that shard the account's game, and PlayerServerMove takes the session's
 // player with its base to another shard. The client's config names one game server (Server/Game), so the
 // account's game decides what its next login plays: its player on that shard (ServerInfo names the
-// shard), or none yet, and the client starts a new player there with the intro story.
+// shard), or none yet, and the client starts a new player there with the intro story. The shards share the
+// stand-in's one world (region map, rankings, alliances).
 using System;
 using System.Collections.Generic;
 using System.Linq;
