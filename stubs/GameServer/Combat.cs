@@ -261,6 +261,8 @@ namespace GameServer
 			if (m_NPCBases.TryGetValue(a.DefenderBaseId, out NPCBase camp))
 			{
 				camp.LastCombatStep = Step;
+				if (sim.CombatResult == CombatSimulation.ECombatResult.HQDestroyed)
+					Progress(attacker).CampsDestroyed.Add(camp);     // achievements count it (NpcDestroyed) at the next tick
 				foreach (NPCUnit u in camp.Units)
 				{
 					// a stationary unit keeps its cell (Position in grid units)

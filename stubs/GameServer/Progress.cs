@@ -65,6 +65,7 @@ namespace GameServer
 			public readonly Dictionary<string, double> Overflow = new Dictionary<string, double>();
 			public DateTime MissionDay;
 			public readonly HashSet<string> Producing = new HashSet<string>();        // the points being produced
+			public readonly List<NPCBase> CampsDestroyed = new List<NPCBase>();       // the NPC bases whose headquarters the player's attacks destroyed
 		}
 
 		readonly Dictionary<long, PlayerProgress> m_Progress = new Dictionary<long, PlayerProgress>();
@@ -240,8 +241,22 @@ namespace GameServer
 					return name == null || name == "Premium" ? 0 : (long)me.Resources[name].Value(Step);
 				case MDAchievementConditionAchievementState c:
 					return Progress(me).Achievements.TryGetValue((int)c.Achievement, out PlayerAchievement a) ? a.State : 0;
+				case MDAchievementConditionNpcDestroyed c:
+					return Progress(me).CampsDestroyed.Count(n => IsNpcType((ENPCBaseType)n.Type, c.NpcType) && Compare(n.Level, c.LevelComparisonType, c.Level));
 				default:
 					return 0;
+			}
+		}
+
+		/// <summary>Whether an NPC base of this type is one a NpcDestroyed condition counts (camps: all but forts and outposts).</summary>
+		static bool IsNpcType(ENPCBaseType type, MDAchievementConditionNpcDestroyed.ENpcType npcType)
+		{
+			switch (npcType)
+			{
+				case MDAchievementConditionNpcDestroyed.ENpcType.Any: return true;
+				case MDAchievementConditionNpcDestroyed.ENpcType.AnyCamp: return type != ENPCBaseType.Fort && type != ENPCBaseType.Outpost;
+				case MDAchievementConditionNpcDestroyed.ENpcType.AnyGrindAndSpeedup: return type == ENPCBaseType.GrindCamp || type == ENPCBaseType.SpeedupCamp;
+				default: return npcType.ToString() == type.ToString();
 			}
 		}
 
@@ -255,6 +270,7 @@ namespace GameServer
 				case MDAchievementConditionPlayerHasItem c: return Compare(value, c.ComparisonType, c.Amount);
 				case MDAchievementConditionResourceStored c: return Compare(value, c.ComparisonType, c.Amount);
 				case MDAchievementConditionAchievementState c: return value >= (long)c.State;
+				case MDAchievementConditionNpcDestroyed c: return Compare(value, c.ComparisonType, c.Amount);
 				default: return value >= condition.GetMaxProgress() && condition.GetMaxProgress() > 0;
 			}
 		}

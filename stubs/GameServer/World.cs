@@ -218,11 +218,12 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>A base tracker for an NPC base id: the camp as an NPCBases record (BaseView reads World.GetNPCBases).</summary>
+		/// <summary>A base tracker for an NPC base id: the camp as an NPCBases record (BaseView reads World.GetNPCBases); an NPCBases fetch (an attack's CombatView) answers it too.</summary>
 		byte[] NPCNode(byte[] path, bool asUpdate)
 		{
 			var r = new R(path, 0);
-			if (r.UInt() != W.Crc("Bases") || !m_NPCBases.TryGetValue(r.Long(), out NPCBase camp))
+			uint tag = r.UInt();
+			if (tag != W.Crc("Bases") && tag != W.Crc("NPCBases") || !m_NPCBases.TryGetValue(r.Long(), out NPCBase camp))
 				return null;
 			var w = new W();
 			if (asUpdate)
