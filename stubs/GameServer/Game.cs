@@ -414,6 +414,8 @@ namespace GameServer
 				}
 				case Rpc.SetPushToken:
 					s.Account.PushToken = r.Str() + ":" + r.Str();
+					if (s_Log)
+						Console.WriteLine("push token of account {0}: {1}", s.Account.Id, s.Account.PushToken);
 					return Result(w, c_Success);
 				case Rpc.FetchGameState:
 					w.Bytes(Node(r.Bytes(), false));

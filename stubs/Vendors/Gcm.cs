@@ -46,7 +46,7 @@ namespace Gcm.Client
 			byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes(GooglePlayServicesDevice.InstanceId + " " + context.PackageName + " " + string.Join(",", senderIds)));
 			string id = "APA91b" + Convert.ToBase64String(hash).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 			var intent = new global::Android.Content.Intent(Constants.INTENT_FROM_GCM_REGISTRATION_CALLBACK).AddCategory(context.PackageName);
-			Console.WriteLine("I/GCM: registered {0} for senders {1}", context.PackageName, string.Join(",", senderIds));
+			Console.WriteLine("I/GCM: registered {0} for senders {1}: {2}", context.PackageName, string.Join(",", senderIds), id);
 			ActivityThread.SendBroadcast(intent.PutExtra(Constants.EXTRA_REGISTRATION_ID, id));
 		}
 	}

@@ -210,12 +210,12 @@ namespace Game.Tests
 			return BitConverter.ToInt64(update, at + 4);
 		}
 
-		static byte[] Key(uint tag, params byte[][] parts)
+		internal static byte[] Key(uint tag, params byte[][] parts)
 		{
 			return BitConverter.GetBytes(tag).Concat(parts.SelectMany(p => p)).ToArray();
 		}
 
-		static bool Contains(byte[] data, byte[] part)
+		internal static bool Contains(byte[] data, byte[] part)
 		{
 			return Enumerable.Range(0, Math.Max(0, data.Length - part.Length + 1)).Any(i => data.Skip(i).Take(part.Length).SequenceEqual(part));
 		}

@@ -98,6 +98,28 @@ namespace Game.Tests
 			}
 		}
 
+		// An attack whose infantry against structures destroys the NPC camp's headquarters completes the tutorial
+		// achievement TutDefeatFirstNPC (NpcDestroyed), the one after which the client asks for its push token.
+		[Fact]
+		public void DestroyingTheCampCompletesTutDefeatFirstNPC()
+		{
+			using (var c = Player("Camper"))
+			{
+				var map = Region(c);
+				CombatSetup setup = CombatSetup.Deserialize(StartCombat(c, Id(map, RegionMapSector.ElementType.Base, "Camper"), Id(map, RegionMapSector.ElementType.NPCCamp), c_NPCBase).CombatSetup);
+				int grid = MDMain.Instance.Combat.GridResolution, slot = setup.AttackerSlots.First(s => s.MDUnit.Id == EUnitType.OFFInfVsStr).SlotId;
+				var playout = new CombatUnitPlayout { PlayerId = setup.AttackerPlayerId, Step = 5, SlotId = slot, PositionX = 9 * grid, PositionY = 14 * grid };
+				Assert.Equal(0, c.Call(a => c.Master.BeginUpdateCombat(setup.CombatIdDb, CombatUserInteraction.Serialize(new List<CombatUserInteraction> { playout }), 10, a, null), c.Master.EndUpdateCombat));
+				CombatEndResult end = null;
+				c.Master.BeginFinishCombat(setup.CombatIdDb, new byte[0], 0, a => end = c.Master.EndFinishCombat(a), null);
+				c.Pump(() => end != null);
+				byte[] id = BitConverter.GetBytes((int)EAchievement.TutDefeatFirstNPC);
+				byte[] completed = SocialTests.Key(0xC913A506u, id, BitConverter.GetBytes(0x54DE2225u), id, BitConverter.GetBytes(0x6252FDFFu), new byte[] { (byte)SimulationShared.EAchievementState.Completed });
+				c.Pump(() => c.Updates.Any(u => SocialTests.Contains(u, completed)));
+				Assert.Contains(c.Updates, u => SocialTests.Contains(u, completed));
+			}
+		}
+
 		// Support goes only to an alliance member's base: refused before joining the second
 		// player's alliance, after it the sender shows in the base's supporter list and is rewarded
 		// for a combat there; scrapping all (-1) takes back every unit the sender has there.
