@@ -456,6 +456,12 @@ namespace GameServer
 				m_CombatTimer = new System.Threading.Timer(_ => CombatTick(), null, 500, 500);
 		}
 
+		/// <summary>The server stops: the attacks it plays stop with it.</summary>
+		public void StopCombatTimer()
+		{
+			m_CombatTimer?.Dispose();
+		}
+
 		/// <summary>Every half second: starts the second player's attack when it is due and plays the running attacks of the stand-in.</summary>
 		void CombatTick()
 		{

@@ -57,6 +57,7 @@ namespace GameServer
 		public void Stop()
 		{
 			m_Timer.Dispose();
+			Game.StopCombatTimer();
 			m_Listener.Close();
 		}
 

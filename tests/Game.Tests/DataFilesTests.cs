@@ -60,6 +60,7 @@ namespace Game.Tests
 		public void GuiFilesLoadWhole()
 		{
 			string gui = Path.Combine(DataFolder(), "GUI");
+			Magma.NUI.NuiManager.Instance.TranslateStringFunc = null;   // the nodes alone, as Load reads them
 			int count = 0;
 			foreach (string file in Directory.GetFiles(gui, "*.raw.nui*", SearchOption.AllDirectories))
 			{
@@ -139,8 +140,11 @@ namespace Game.Tests
 			return true;
 		}
 
-		private static Magma.NUI.Node Load(string file)
+		// The nodes alone: a label's tag is not translated (a game an earlier test started may have set the
+		// translation before any loca was loaded).
+		internal static Magma.NUI.Node Load(string file)
 		{
+			Magma.NUI.NuiManager.Instance.TranslateStringFunc = null;
 			using (var reader = new BinaryReader(File.OpenRead(file), System.Text.Encoding.UTF8))
 				return Magma.NUI.Node.Load(reader);
 		}

@@ -11,6 +11,10 @@ using Newtonsoft.Json.Linq;
 using SyraLin.Network;
 using Xunit;
 
+// The combat and the game data read one MDMain.Instance per process, which the rules tests set to their own
+// records: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Game.Tests
 {
 	public class GameServerTests

@@ -248,8 +248,7 @@ namespace Game.Tests
 
 		static Magma.NUI.Node Gui(string template, [System.Runtime.CompilerServices.CallerFilePath] string source = null)
 		{
-			using (var reader = new BinaryReader(File.OpenRead(Path.Combine(Path.GetDirectoryName(source), "..", "..", "data", "GUI", template + ".raw.nui"))))
-				return Magma.NUI.Node.Load(reader);
+			return DataFilesTests.Load(Path.Combine(Path.GetDirectoryName(source), "..", "..", "data", "GUI", template + ".raw.nui"));
 		}
 
 		static Magma.NUI.Node Find(Magma.NUI.Node node, string name)
