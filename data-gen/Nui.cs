@@ -15,6 +15,7 @@ static class Nui
 	{
 		public string Kind, Name, Ref, Loca;
 		public bool Backdrop, Placed, Centred, Row;        // Row: a list row template that is a window (the list shows it; the code never opens it)
+		public bool Pinned;                                // a distance marker's Button: centred on the point of the screen's edge the code moves it to
 		public List<N> Children = new List<N>();
 	}
 
@@ -39,8 +40,9 @@ static class Nui
 		bool blank = n.Ref == Blank && !n.Backdrop;        // a control's blank rectangle
 		// A virtual list's row (ButtonLabel, the nodes of every row) is screen-wide, so its rows wrap and its labels show.
 		bool window = top && n.Kind == "Window" && !n.Row, screenWide = window || n.Backdrop || top && n.Name == "ButtonLabel";
-		// a canvas: a window whose only node is a group (templates.py puts the window's nodes in the group the code moves); it fills the screen
-		bool canvas = window && n.Children.Count == 1 && n.Children[0].Kind == "Group" && n.Children[0].Name.StartsWith("grp");
+		// a canvas: a window whose only node is a group, or a distance marker's Button (templates.py puts the window's nodes in the node the code moves); it fills the screen
+		bool canvas = window && n.Children.Count == 1 && (n.Children[0].Kind == "Group" && n.Children[0].Name.StartsWith("grp") || n.Children[0].Name == "Button");
+		if (canvas) n.Children[0].Pinned = n.Children[0].Name == "Button";
 		// A text box and a slider have no content that sizes them, so they get a fixed size.
 		float width = n.Kind == "TextBox" ? 200 : n.Kind == "Slider" ? 100 : 0, height = n.Kind == "TextBox" ? 28 : n.Kind == "Slider" ? 16 : 0;
 		float pad = n.Loca != null ? 6 : 0;                // a button's name keeps a margin inside its rectangle
@@ -52,8 +54,8 @@ static class Nui
 		w.Write(1f); w.Write(1f); Anim(w);                 // scale
 		w.Write(0f); Anim(w);                              // rotation
 		Color(w, blank ? unchecked((int)0xFF404850) : n.Backdrop ? unchecked((int)0xE0181C20) : -1); Anim(w); // colour white, a blank rectangle dark grey, a backdrop nearly opaque
-		// alignment anchor: a window the code places is centred on its point, one at a point of the world stands above it
-		float anchor = window && n.Placed ? 0.5f : 0;
+		// alignment anchor: a window the code places (and a marker's Button) is centred on its point, one at a point of the world stands above it
+		float anchor = window && n.Placed || n.Pinned ? 0.5f : 0;
 		w.Write(0); w.Write(false); w.Write(anchor); w.Write(n.Centred ? 1f : anchor);
 		w.Write(n.Name);
 		w.Write(n.Name == "btnLink" || n.Name == "grpReportMessage" ? 1f : 0f); Anim(w); // grid weight 0: a flow starts a new row only when one is full; a message row's link starts its own row, and so do its texts (the report's group, then the text, sender and time labels), so they stay on the screen

@@ -87,6 +87,10 @@ static class Program
 				Meshes.Box(Path.Combine(data, mesh), footprints[mesh], Binary, Texel);
 			else
 				Binary(Path.Combine(data, mesh), w => { w.Write(0); w.Write(2); w.Write(0); w.Write(""); w.Write(0); });
+		// Camera tracks the master data names (...CameraTrack): the plainest track VisCameraDriverTrackingShot reads (version, crc,
+		// one frame a second, no positions, directions or up vectors).
+		foreach (string track in md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>().Where(p => p.Name.EndsWith("CameraTrack")).Select(p => (string)p.Value).Distinct())
+			Binary(Path.Combine(data, track), w => { w.Write(0); w.Write(0u); w.Write(1.0); w.Write(0); w.Write(0); w.Write(0); });
 		// Textures the master data names (...Texture, and the base's Icons): one grey RGBA texel; the preload theme's blank texture, one white texel.
 		foreach (string tex in md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>().Where(p => p.Name.EndsWith("Texture") || (p.Parent?.Parent as Newtonsoft.Json.Linq.JProperty)?.Name == "Icons").Select(p => (string)p.Value).Distinct())
 			Texel(Path.Combine(data, tex + ".raw.texture"), 0xFF808080u);

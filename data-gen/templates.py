@@ -199,8 +199,8 @@ for win,x,depth_n in depth:
         for i in range(len(chain)): d[chain[:i+1]]='Group'
         d[chain+(k,)]='Group'; d[chain+(k,x)]='Button'
     if not any(p[0]==x and len(p)>1 for p in d): d.pop((x,),None)
-moved={g for t in text.values() for g in re.findall(r'GroupProxy>\(\s*(?:""\+)?Name ?\+ ?"\.(grp\w+)@"\s*\);\s*\w+\.TranslationX',t)}
-for p in tmpl:  # a window's one top-level group that the code moves (TranslationX) is the window's content: the window's other nodes go in it
+moved={g for t in text.values() for g in re.findall(r'(?:GroupProxy>\(\s*(?:""\+)?Name ?\+ ?"\.(grp\w+)|ButtonProxy>\(\s*Name ?\+ ?"\.(Button))@"\s*\);\s*\w+\.TranslationX',t) for g in g if g}
+for p in tmpl:  # a window's one top-level group (or a marker's Button) that the code moves (TranslationX) is the window's content: the window's other nodes go in it
     d=nodes[p]; g=[q[0] for q in d if len(q)==1 and q[0] in moved]
     if len(g)==1:
         for q in [q for q in d if q[0]!=g[0]]: d[(g[0],)+q]=d.pop(q)

@@ -116,13 +116,13 @@ namespace GameServer
 			w.Write((short)items.Count);                 // items: the attacker's combat items
 			items.ForEach(i => { w.Write((short)i.Key); w.Write((short)i.Value); });
 			MDNPCLevelData level = camp == null ? null : md.NPCBaseData.TypeData.GetByKey((ENPCBaseType)camp.Type).Levels.GetById(camp.Level);
-			w.Write((level == null ? md.Base.BaseSizeX : level.BaseAreaWidth) * grid);
+			w.Write((level == null ? TerrainWidth(target) : level.BaseAreaWidth) * grid);
 			w.Write((level == null ? md.Base.BaseSizeY : level.BaseAreaHeight) * grid + (md.Base.PreBaseSizeY + md.Base.ReserveSizeY) * grid);
 			w.Write((long)(md.Combat.StandardDurationSeconds * md.Combat.StepsPerSecond));
 			w.Write(attacker.Id); w.Write(HqLevel(from)); w.Write(from.Id);
 			w.Write(defender == null ? 0L : defender.Id); w.Write(defender == null ? 0L : defender.Id);
 			w.Write(target == null ? (short)camp.Level : HqLevel(target)); w.Write(a.DefenderBaseId);
-			w.Write(camp == null ? 1 : (int)camp.Level);  // base area (MDBase.Areas) or NPC level
+			w.Write(camp == null ? TerrainLevel(target) : (int)camp.Level);  // base area (MDBase.Areas) or NPC level
 			w.Write((short)0);                           // defence boost
 			w.Write(camp == null ? (byte)0 : camp.Type);
 			w.Write(0); w.Write(0); w.Write(false);      // cheat flags, story, double attack charge
@@ -184,9 +184,9 @@ namespace GameServer
 			byte targetType = (byte)r.Int();
 			Player me = s.Player;
 			bool known = m_Bases.ContainsKey(defenderBaseId) && defenderBaseId != me.MainBase || m_NPCBases.ContainsKey(defenderBaseId);
-			if (!known || IsUnderAttack(defenderBaseId))
+			if (!known || IsUnderAttack(defenderBaseId) || IsProtected(defenderBaseId))
 			{
-				w.Write((byte)1); w.Write(known ? c_Fail : c_InvalidArguments); w.Bytes(null); w.Str(""); w.Str("");
+				w.Write((byte)1); w.Write(!known ? c_InvalidArguments : IsProtected(defenderBaseId) ? c_NewbieProtection : c_Fail); w.Bytes(null); w.Str(""); w.Str("");
 				return true;
 			}
 			Attack a = BeginAttack(me, defenderBaseId, targetType, false);
@@ -276,6 +276,7 @@ namespace GameServer
 			m_MapActions.RemoveAll(x => x.Id == (int)a.Id);
 			m_MapActions.Add(new MapAction { Id = (int)a.Id, Type = 1, Source = m_Bases[a.AttackerBaseId].Position, Target = TargetPosition(a), StartStep = Step, PlayerId = attacker.Id, AllianceId = attacker.AllianceId });
 			RewardSupporters(a);
+			BossCampDefeated(attacker, a, sim);
 			PostReport(attacker, a, sim, 1);
 			if (a.DefenderPlayerId != 0)
 				PostReport(m_Players[a.DefenderPlayerId], a, sim, 2);
@@ -318,7 +319,7 @@ namespace GameServer
 			w.Write(false); w.Write(false); w.Write(false); w.Write(0L); w.Write(sim.Setup.DefenderTechLevel);
 			w.Write((byte)0); w.Write((byte)100); w.Write((byte)0);
 			w.Write((byte)(sim.CombatResult == CombatSimulation.ECombatResult.AttackerRetreated ? ECombatEndReason.UserRetreated : ECombatEndReason.None));
-			w.Write((short)0);
+			w.Write(BossLoot(a, sim));
 			var rewards = sim.AttackerResourceRewards.Where(l => l.Value > 0).ToList();
 			w.Write((short)rewards.Count);
 			rewards.ForEach(l => { w.Write((byte)l.Key); w.Write(l.Value); });

@@ -186,6 +186,7 @@ namespace GameServer
 			public short FuelRodActiveSlot = -1;
 			public long FuelRodStartStep = -1;
 			public bool FuelRodDouble;
+			public long ProtectionEndStep = -1, MoveCoolDownEndStep;
 		}
 
 		public class Alliance
@@ -324,6 +325,8 @@ namespace GameServer
 			AddBuilding(home, c_MDDefenseResearch, 6, 16);
 			m_Players[me.Id] = me;
 			m_Bases[home.Id] = home;
+			if (a.Identity != null)
+				SpawnBossCamp(me, home);
 			UpdateResources(me);
 			// The points (no start amount in the globals) start full.
 			me.Resources["CommandPoint"].Amount = me.Resources["CommandPoint"].Storage;
@@ -435,6 +438,7 @@ namespace GameServer
 					if (m_Players.Values.Any(p => p.Name == name))
 						return Result(w, c_DuplicateName);
 					s.Player = me = NewPlayer(s.Account, name);
+					Protect(m_Bases[me.MainBase]);
 					SaveAccounts();
 					Push(me, PlayerRecord(me, p => PlayerFields(p, me)));
 					PushUser(me);
@@ -659,8 +663,10 @@ namespace GameServer
 					// inside the world map the client loads, on a cell no base or camp holds
 					if (x < 0 || y < 0 || x >= s_WorldMapSize.Value.Item1 || y >= s_WorldMapSize.Value.Item2 || MapEntries().Any(e => X(e.Position) == x && Y(e.Position) == y))
 						return Result(w, c_InvalidArguments);
+					if (!StartMoveCoolDown(home, x, y))
+						return Result(w, c_CantMoveBecauseOfCoolDown);
 					home.Position = ((uint)x << 16) | ((uint)y & 0xFFFF);
-					Push(me, BaseRecord(home, bw => bw.F("Position", home.Position)));
+					Push(me, BaseRecord(home, bw => { bw.F("Position", home.Position); bw.F("MoveCoolDownEndStep", home.MoveCoolDownEndStep); }));
 					PushMaps();
 					return Result(w, c_Success);
 				}
@@ -894,6 +900,7 @@ namespace GameServer
 			b.SparklingNew = true;
 			b.ResourceStep = Step;
 			UpdateResources(me);
+			PushTerrain(me, b);
 		}
 
 		/// <summary>The burned rod's power goes to Progress (twice with a double charge) and to the tech power; the slot is empty.</summary>
@@ -941,6 +948,7 @@ namespace GameServer
 					}
 					ProgressTick(me, step);
 				}
+				ProtectionTick();
 			}
 		}
 		#endregion
@@ -1225,6 +1233,7 @@ namespace GameServer
 			w.F("ParallelBuildCountMax", me.ParallelBuildCountMax);
 			w.F("ScanItemCampsNormalAmountLeft", (byte)3);
 			FTUEFields(w, me);
+			BossCampFields(w, me);
 			SupportRewardFields(w, me);
 			FuelRodPlayerFields(me)(w);
 			UnlockFields(w, me);
@@ -1277,12 +1286,7 @@ namespace GameServer
 			w.F("Position", home.Position);
 			w.F("Seed", 12345);
 			w.F("Health", 1f);
-			w.F("TerrainLevel", (byte)1);
-			// flat ground, zone 0, for the master data's 20 x 20 base; trailer: width, height
-			byte[] terrain = new byte[20 * 20 + 2];
-			terrain[400] = terrain[401] = 20;
-			w.T("TerrainRawData"); w.Write(terrain.Length); w.Write(terrain);
-			w.F("ProtectionEndStep", -1L);
+			BaseRuleFields(w, home);
 			FuelRodFields(w, home);
 			AttackFields(w, home);
 			SupportUnitFields(w, home);
@@ -1348,10 +1352,10 @@ namespace GameServer
 			w.F("GlobalStarterPackABVariation", c_StarterPackABVariation);
 			w.F("PlayerAttackTerritoryCheckRange", 10);
 			w.F("PlayerBaseFuelRodUseSeconds", MD.Base.FuelRodUseSeconds);
-			w.F("PlayerBaseMoveCoolDownSecondsMax", 3600L);
-			w.F("PlayerBaseMoveCoolDownSecondsMin", 60L);
-			w.F("PlayerBaseMoveCoolDownMinLevel", (short)5);
-			w.F("PlayerBaseMoveCoolDownThresholdDistance", 10.0);
+			w.F("PlayerBaseMoveCoolDownSecondsMax", (long)MD.Base.MoveCoolDownSecondsMax);
+			w.F("PlayerBaseMoveCoolDownSecondsMin", (long)MD.Base.MoveCoolDownSecondsMin);
+			w.F("PlayerBaseMoveCoolDownMinLevel", (short)MD.Base.MoveCoolDownMinLevel);
+			w.F("PlayerBaseMoveCoolDownThresholdDistance", MD.Base.MoveCoolDownThresholdDistance);
 			w.F("StoryEventModifier", 1.0);
 			w.F("StoryEventPriorityFilter", (byte)0);
 		}

@@ -98,6 +98,7 @@ namespace GameServer
 			public long Id, LastCombatStep;
 			public uint Position;
 			public byte Level = 1, Type = c_NPCGrindCamp;
+			public short IdMDItemLoot;
 			public readonly List<NPCUnit> Units = new List<NPCUnit>();
 		}
 
@@ -129,10 +130,7 @@ namespace GameServer
 			m_Channels[c.Id] = c;
 			rival.AllianceId = a.Id;
 			rival.AllianceJoinStep = Step;
-			var camp = new NPCBase { Id = m_NextId++, Position = m_Bases[(first ?? rival).MainBase].Position + 3 };
-			camp.Units.Add(new NPCUnit { Id = m_NextId++, MDUnitId = c_UnitHeadquarters, Position = (9 << 16) | 9 });
-			camp.Units.Add(new NPCUnit { Id = m_NextId++, MDUnitId = c_UnitDefenseTower, Position = (12 << 16) | 12 });
-			m_NPCBases[camp.Id] = camp;
+			AddCamp(m_Bases[(first ?? rival).MainBase].Position + 3, c_NPCGrindCamp, 1);
 			StartIncomingAttack();
 		}
 
@@ -179,7 +177,7 @@ namespace GameServer
 		{
 			w.T("FTUE");
 			w.T("CurrentBubble"); w.Write((sbyte)-1);
-			foreach (NPCBase camp in m_NPCBases.Values)
+			foreach (NPCBase camp in m_NPCBases.Values.Where(c => c.Type == c_NPCGrindCamp))
 			{
 				w.T("PersonalCamps"); w.Write(camp.Id);
 				w.F("Id", camp.Id);
@@ -199,7 +197,8 @@ namespace GameServer
 			w.F("Seed", 4321);
 			w.F("Level", camp.Level);
 			w.F("Health", (float)camp.Units.Average(u => u.HitpointRatio));
-			w.F("Type", camp.Type);
+			w.F("Type", camp.Type == c_NPCBossCamp ? c_CampBoss : c_CampGrind);      // ECampType
+			w.F("IdMDItemLoot", camp.IdMDItemLoot);
 			w.F("LastCombatStep", camp.LastCombatStep);
 			w.F("SpawnStep", 0L);
 			// flat ground, zone 0, as the player bases (BaseTerrain: cells, then width and height)
@@ -218,11 +217,12 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>A base tracker for an NPC base id: the camp as an NPCBases record (BaseView reads World.GetNPCBases).</summary>
+		/// <summary>A base tracker for an NPC base id, or the NPC base node: the camp as an NPCBases record (BaseView reads World.GetNPCBases, the camp's information window GetNPCBasesState).</summary>
 		byte[] NPCNode(byte[] path, bool asUpdate)
 		{
 			var r = new R(path, 0);
-			if (r.UInt() != W.Crc("Bases") || !m_NPCBases.TryGetValue(r.Long(), out NPCBase camp))
+			uint tag = r.UInt();
+			if (tag != W.Crc("Bases") && tag != W.Crc("NPCBases") || !m_NPCBases.TryGetValue(r.Long(), out NPCBase camp))
 				return null;
 			var w = new W();
 			if (asUpdate)
@@ -261,11 +261,11 @@ namespace GameServer
 			{
 				Player p = m_Players[b.PlayerId];
 				// state: level (bits 0-6), under attack (bit 7)
-				yield return new MapEntry { Position = b.Position, Type = 1, Id = b.Id, State = (ushort)(HqLevel(b) | (IsUnderAttack(b.Id) ? 0x80 : 0)),
+				yield return new MapEntry { Position = b.Position, Type = 1, Id = b.Id, State = (ushort)(HqLevel(b) | (IsUnderAttack(b.Id) ? 0x80 : 0) | (IsProtected(b.Id) ? 0x100 : 0)),
 					Alliance = p.AllianceId != 0, OwnerId = p.AllianceId != 0 ? p.AllianceId : p.Id, Name = p.Name };
 			}
-			// state: level (bits 0-6), under attack (bit 7), camp type (bits 10-12)
-			foreach (NPCBase camp in m_NPCBases.Values)
+			// state: level (bits 0-6), under attack (bit 7), camp type (bits 10-12); a boss camp is its player's special camp
+			foreach (NPCBase camp in m_NPCBases.Values.Where(c => c.Type != c_NPCBossCamp))
 				yield return new MapEntry { Position = camp.Position, Type = 2, Id = camp.Id, State = (ushort)(camp.Level | (IsUnderAttack(camp.Id) ? 0x80 : 0) | camp.Type << 10) };
 		}
 
@@ -426,7 +426,7 @@ namespace GameServer
 			w.Write((byte)(camp != null ? camp.Level : HqLevel(target))); w.Write((byte)(target != null ? HqLevel(target) : 0));
 			w.Str(attacker == null ? null : attacker.Name); w.Write(attacker == null ? 0L : attacker.AllianceId);
 			w.Write(attack == null ? 0 : (int)m_Bases[attacker.MainBase].Position); w.Write((int)(target != null ? target.Position : camp.Position));
-			w.Write(false); w.Write(-1L);                                          // not protected
+			w.Write(false); w.Write(target != null ? target.ProtectionEndStep : -1L);   // no level protection; the timed one
 			return true;
 		}
 	}

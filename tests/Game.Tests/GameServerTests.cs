@@ -96,6 +96,25 @@ namespace Game.Tests
 			}
 		}
 
+		// The headquarters' level 2 holds the BaseTerrainLevel aspect: its upgrade (tech level 2 from a burned
+		// fuel rod, the upgrade finished at once) pushes the base's terrain level 2 and the terrain of that
+		// level's area, which the level-up window's expansion loads.
+		[Fact]
+		public void HeadquartersLevelExpandsTheTerrain()
+		{
+			using (var c = new Connection())
+			{
+				Assert.Equal(0, c.CreatePlayer("Expander"));
+				c.Pump(() => c.Connected.Count == 2);
+				Assert.Equal(0, c.Call(a => c.Master.BeginUseFuelRod(3, false, a, null), c.Master.EndUseFuelRod));
+				Assert.Equal(0, c.Call(a => c.Master.BeginUseFuelRodFinish(500, a, null), c.Master.EndUseFuelRodFinish));
+				Assert.Equal(0, c.Call(a => c.Master.BeginBuildingUpgrade(c.BuildingId(10, 10), true, 500, a, null), c.Master.EndBuildingUpgrade));
+				MDBaseArea area = c.MD.Base.Areas.GetById(2);
+				Assert.Equal(2, (byte)c.LastLong("TerrainLevel"));
+				Assert.Equal((area.X1 + area.Width) * c.MD.Base.BaseSizeY + 2, (int)c.LastLong("TerrainRawData"));
+			}
+		}
+
 		/// <summary>A server stand-in (or the one given) and a client logged in with an anonymous identity (a new one unless given).</summary>
 		internal class Connection : IDisposable
 		{
@@ -167,6 +186,12 @@ namespace Game.Tests
 			public double Last(string field)
 			{
 				return BitConverter.ToDouble(LastField(field, out int at), at);
+			}
+
+			/// <summary>The last value pushed for a long shadow field, or the key of a node container's last record.</summary>
+			public long LastLong(string field)
+			{
+				return BitConverter.ToInt64(LastField(field, out int at), at);
 			}
 
 			/// <summary>The update holding the last value pushed for a shadow field (tag, value) and the value's offset.</summary>

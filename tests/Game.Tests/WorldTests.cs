@@ -144,7 +144,8 @@ namespace Game.Tests
 		}
 
 		// A base moves to a free cell inside the world map (the region map shows it there); a cell
-		// outside the map or one another base holds is refused.
+		// outside the map or one another base holds is refused. A move past the threshold distance
+		// starts the cooldown it announces (MoveCoolDownEndStep), which refuses the next such move.
 		[Fact]
 		public void BaseMovesOnlyToAFreeCellInsideTheMap()
 		{
@@ -155,6 +156,51 @@ namespace Game.Tests
 				Assert.Equal(0, c.Call(a => c.Master.BeginBaseMove(110, 105, 0, a, null), c.Master.EndBaseMove));
 				var sector = Region(c);
 				Assert.Contains(sector, e => e.Item3 == "Mover" && e.Item4 == (110u << 16 | 105u));
+				Assert.True(c.LastLong("MoveCoolDownEndStep") > 0);
+				Assert.Equal(73, c.Call(a => c.Master.BeginBaseMove(102, 105, 0, a, null), c.Master.EndBaseMove));
+			}
+		}
+
+		// A new player's base is protected for the master data's duration: the region target info
+		// shows its end, and an attack on it is refused (NewbieProtection).
+		[Fact]
+		public void NewPlayersBaseIsProtected()
+		{
+			using (var d = Player("Newbie"))
+			using (var c = Player("Prowler", d.Server))
+			{
+				var map = Region(c);
+				long newbie = Id(map, RegionMapSector.ElementType.Base, "Newbie");
+				RegiontargetInfoResult info = null;
+				c.Master.BeginGetRegionTargetInfo(newbie, c_PlayerBase, a => info = c.Master.EndGetRegionTargetInfo(a), null);
+				c.Pump(() => info != null);
+				Assert.True(info.ProtectionEndStep > 0);
+				Assert.Equal(51, StartCombat(c, 0, newbie, c_PlayerBase).CommandResult);
+			}
+		}
+
+		// Ten infantry against structures destroy the headquarters of the player's boss camp (its
+		// special camp); the won attack's report loots the camp's item, which the client's boss
+		// unlock window shows.
+		[Fact]
+		public void WonAttackOnTheBossCampLootsItsItem()
+		{
+			using (var c = Player("Hunter"))
+			{
+				CombatSetup setup = CombatSetup.Deserialize(StartCombat(c, 0, c.LastLong("SpecialCamps"), c_NPCBase).CombatSetup);
+				Assert.Equal(6, setup.NpcBaseType);
+				int grid = MDMain.Instance.Combat.GridResolution;
+				var slot = setup.AttackerSlots.First(s => s.MDUnit.Id == EUnitType.OFFInfVsStr);
+				var playouts = Enumerable.Range(0, 10).Select(i => (CombatUserInteraction)new CombatUnitPlayout { PlayerId = setup.AttackerPlayerId, Step = 5 + 10 * i,
+					SlotId = slot.SlotId, PositionX = (6 + i) * grid, PositionY = setup.GridHeight - grid }).ToList();
+				Assert.Equal(0, c.Call(a => c.Master.BeginUpdateCombat(setup.CombatIdDb, CombatUserInteraction.Serialize(playouts), 100, a, null), c.Master.EndUpdateCombat));
+				CombatEndResult end = null;
+				c.Master.BeginFinishCombat(setup.CombatIdDb, new byte[0], 0, a => end = c.Master.EndFinishCombat(a), null);
+				c.Pump(() => end != null);
+				byte[] report = null;
+				c.Master.BeginGetReport(new Guid(end.ReportGuid), a => report = c.Master.EndGetReport(a), null);
+				c.Pump(() => report != null);
+				Assert.Equal(c.MD.BossData.First().LootItem.ReferenceId, CombatReport.Parse(report).SimCombatResult.IdMDItemLoot);
 			}
 		}
 
@@ -163,9 +209,11 @@ namespace Game.Tests
 		[Fact]
 		public void DefenderSpectatesTheRunningAttackOnly()
 		{
-			using (var d = Player("Defender"))
+			using (var d = new Connection())
 			using (var c = Player("Raider", d.Server))
 			{
+				d.MD.Base.ProtectionDurationSeconds = 0;      // a defender the master data gives no protection
+				Assert.Equal(0, d.CreatePlayer("Defender"));
 				var map = Region(c);
 				StartCombatResult start = StartCombat(c, Id(map, RegionMapSector.ElementType.Base, "Raider"), Id(map, RegionMapSector.ElementType.Base, "Defender"), c_PlayerBase);
 				long combat = CombatSetup.Deserialize(start.CombatSetup).CombatIdDb;
