@@ -5,7 +5,7 @@
 // result (the loot, the command points the played-out units cost), record the report (CombatReportShared) and post its link in each side's combat report channel;
 // GetReport answers it. SpectateCombat, GetCombatInformation and the CombatProgressUpdate event serve
 // spectators; with GAMESERVER_INCOMING_ATTACK=<seconds> the second player attacks the first player's
-// base that long after the first login, the stand-in playing its units.
+// base that long after the first login, the stand-in playing its units that fight structures while its command points last.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -276,6 +276,8 @@ namespace GameServer
 			m_MapActions.RemoveAll(x => x.Id == (int)a.Id);
 			m_MapActions.Add(new MapAction { Id = (int)a.Id, Type = 1, Source = m_Bases[a.AttackerBaseId].Position, Target = TargetPosition(a), StartStep = Step, PlayerId = attacker.Id, AllianceId = attacker.AllianceId });
 			RewardSupporters(a);
+			if (sim.CombatResult == CombatSimulation.ECombatResult.HQDestroyed && m_Bases.TryGetValue(a.DefenderBaseId, out Base destroyed))
+				BaseDestroyed(destroyed, a);
 			PostReport(attacker, a, sim, 1);
 			if (a.DefenderPlayerId != 0)
 				PostReport(m_Players[a.DefenderPlayerId], a, sim, 2);
@@ -334,6 +336,15 @@ namespace GameServer
 		/// <summary>The report's link (MessageLinkData: CombatReport) in the player's combat report channel.</summary>
 		void PostReport(Player p, Attack a, CombatSimulation sim, int reportType)
 		{
+			Channel c = ReportChannel(p);
+			string target = a.DefenderPlayerId == 0 ? "" : Name(a.DefenderPlayerId);
+			AddMessage(c, p.Id, string.Join(",", (int)SimulationShared.EMessageLinkType.CombatReport, sim.CombatResult, Name(a.AttackerPlayerId), target, a.ReportGuid,
+				BaseHealthPercent(sim), (CombatSetup.ETargetType)a.TargetType, (SimCombatResult.ECombatReportType)reportType), c_LinkMessage);
+		}
+
+		/// <summary>The player's combat report channel (made on its first report).</summary>
+		Channel ReportChannel(Player p)
+		{
 			Channel c = m_Channels.Values.FirstOrDefault(x => x.Type == c_CombatReportChannel && x.OwnerId == p.Id);
 			if (c == null)
 			{
@@ -341,9 +352,7 @@ namespace GameServer
 				m_Channels[c.Id] = c;
 				Broadcast(c.Participants, c_NewChannel, x => ChannelData(x, c));
 			}
-			string target = a.DefenderPlayerId == 0 ? "" : Name(a.DefenderPlayerId);
-			AddMessage(c, p.Id, string.Join(",", (int)SimulationShared.EMessageLinkType.CombatReport, sim.CombatResult, Name(a.AttackerPlayerId), target, a.ReportGuid,
-				BaseHealthPercent(sim), (CombatSetup.ETargetType)a.TargetType, (SimCombatResult.ECombatReportType)reportType), c_LinkMessage);
+			return c;
 		}
 
 		[Handles(376069850)] // GetReport (Guid) -> byte[]
@@ -468,11 +477,13 @@ namespace GameServer
 				CombatSetup setup = CombatSetup.Deserialize(a.Setup);
 				long step = (long)((DateTime.UtcNow - a.Started).TotalSeconds * md.Combat.StepsPerSecond);
 				var added = new List<CombatUserInteraction>();
-				if (a.Interactions.Count < 4 && step >= 10 * (a.Interactions.Count + 1) && setup.AttackerSlots.Count > 0)
+				// the units that fight structures (a base is structures), else the first; while the command points last
+				var slot = setup.AttackerSlots.FirstOrDefault(x => x.MDUnit.TargetUnitCategory == EUnitCategory.Structure) ?? setup.AttackerSlots.FirstOrDefault();
+				if (slot != null && (a.Interactions.Count + 1) * slot.MDUnit.CommandPointCost <= setup.CommandPoints && step >= 10 * (a.Interactions.Count + 1))
 				{
 					int grid = md.Combat.GridResolution;
-					added.Add(new CombatUnitPlayout { PlayerId = a.AttackerPlayerId, Step = step, SlotId = setup.AttackerSlots[0].SlotId,
-						PositionX = (6 + 3 * a.Interactions.Count) * grid, PositionY = setup.GridHeight - grid });
+					added.Add(new CombatUnitPlayout { PlayerId = a.AttackerPlayerId, Step = step, SlotId = slot.SlotId,
+						PositionX = (6 + 3 * (a.Interactions.Count % 4)) * grid, PositionY = setup.GridHeight - grid });
 					a.Interactions.AddRange(added);
 				}
 				a.CombatStep = step;

@@ -941,6 +941,7 @@ namespace GameServer
 					}
 					ProgressTick(me, step);
 				}
+				RegionTick(step);
 			}
 		}
 		#endregion
@@ -1185,6 +1186,7 @@ namespace GameServer
 				w.End();
 			}
 			AllianceRelationFields(w, a);
+			SuperWeaponFields(w, a);
 		}
 
 		static Action<W> BaseRecord(Base home, Action<W> fields)
@@ -1223,7 +1225,7 @@ namespace GameServer
 			w.F("FTUEProgress", c_FTUEComplete);
 			w.F("IsNewCreatedNotification", me.IsNewCreatedNotification);
 			w.F("ParallelBuildCountMax", me.ParallelBuildCountMax);
-			w.F("ScanItemCampsNormalAmountLeft", (byte)3);
+			RegionPlayerFields(w, me);
 			FTUEFields(w, me);
 			SupportRewardFields(w, me);
 			FuelRodPlayerFields(me)(w);
@@ -1286,6 +1288,7 @@ namespace GameServer
 			FuelRodFields(w, home);
 			AttackFields(w, home);
 			SupportUnitFields(w, home);
+			RegionBaseFields(w, home);
 			foreach (Building b in home.Buildings.Values)
 				BuildingRecord(w, b);
 		}

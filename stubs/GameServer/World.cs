@@ -95,8 +95,9 @@ namespace GameServer
 		/// <summary>An NPC base (camp) on the region map; its stationary defence units are its buildings.</summary>
 		public class NPCBase
 		{
-			public long Id, LastCombatStep;
+			public long Id, LastCombatStep, SpawnStep, PersonalPlayerId;   // PersonalPlayerId: the player a personal camp shows to (0: all)
 			public uint Position;
+			public short IdMDItemLoot;
 			public byte Level = 1, Type = c_NPCGrindCamp;
 			public readonly List<NPCUnit> Units = new List<NPCUnit>();
 		}
@@ -129,10 +130,8 @@ namespace GameServer
 			m_Channels[c.Id] = c;
 			rival.AllianceId = a.Id;
 			rival.AllianceJoinStep = Step;
-			var camp = new NPCBase { Id = m_NextId++, Position = m_Bases[(first ?? rival).MainBase].Position + 3 };
-			camp.Units.Add(new NPCUnit { Id = m_NextId++, MDUnitId = c_UnitHeadquarters, Position = (9 << 16) | 9 });
-			camp.Units.Add(new NPCUnit { Id = m_NextId++, MDUnitId = c_UnitDefenseTower, Position = (12 << 16) | 12 });
-			m_NPCBases[camp.Id] = camp;
+			NewCamp(m_Bases[(first ?? rival).MainBase].Position + 3, c_NPCGrindCamp, 1);
+			MakeRegion(m_Bases[(first ?? rival).MainBase]);
 			StartIncomingAttack();
 		}
 
@@ -199,9 +198,10 @@ namespace GameServer
 			w.F("Seed", 4321);
 			w.F("Level", camp.Level);
 			w.F("Health", (float)camp.Units.Average(u => u.HitpointRatio));
-			w.F("Type", camp.Type);
+			w.F("Type", CampType(camp));
 			w.F("LastCombatStep", camp.LastCombatStep);
-			w.F("SpawnStep", 0L);
+			w.F("SpawnStep", camp.SpawnStep);
+			w.F("IdMDItemLoot", camp.IdMDItemLoot);
 			// flat ground, zone 0, as the player bases (BaseTerrain: cells, then width and height)
 			byte[] terrain = new byte[20 * 20 + 2];
 			terrain[400] = terrain[401] = 20;
@@ -222,7 +222,8 @@ namespace GameServer
 		byte[] NPCNode(byte[] path, bool asUpdate)
 		{
 			var r = new R(path, 0);
-			if (r.UInt() != W.Crc("Bases") || !m_NPCBases.TryGetValue(r.Long(), out NPCBase camp))
+			uint tag = r.UInt();
+			if (tag != W.Crc("Bases") && tag != W.Crc("NPCBases") || !m_NPCBases.TryGetValue(r.Long(), out NPCBase camp))
 				return null;
 			var w = new W();
 			if (asUpdate)
@@ -253,6 +254,7 @@ namespace GameServer
 			public ushort State;
 			public bool Alliance;
 			public string Name;
+			public Action<BitW> Write;      // the object's bits after its type, for the kinds other than bases and camps
 		}
 
 		IEnumerable<MapEntry> MapEntries()
@@ -264,9 +266,10 @@ namespace GameServer
 				yield return new MapEntry { Position = b.Position, Type = 1, Id = b.Id, State = (ushort)(HqLevel(b) | (IsUnderAttack(b.Id) ? 0x80 : 0)),
 					Alliance = p.AllianceId != 0, OwnerId = p.AllianceId != 0 ? p.AllianceId : p.Id, Name = p.Name };
 			}
-			// state: level (bits 0-6), under attack (bit 7), camp type (bits 10-12)
-			foreach (NPCBase camp in m_NPCBases.Values)
-				yield return new MapEntry { Position = camp.Position, Type = 2, Id = camp.Id, State = (ushort)(camp.Level | (IsUnderAttack(camp.Id) ? 0x80 : 0) | camp.Type << 10) };
+			foreach (NPCBase camp in m_NPCBases.Values.Where(c => c.PersonalPlayerId == 0))
+				yield return NPCEntry(camp);
+			foreach (MapEntry e in RegionEntries())
+				yield return e;
 		}
 
 		/// <summary>Owner of a cell (OwnerMapSector.GetOwnerId: type 1 player, 2 alliance, in bits 60-63): the nearest player base within the territory radius.</summary>
@@ -293,6 +296,11 @@ namespace GameServer
 				if (!present)
 					continue;
 				b.Bits(e.Type, 4);
+				if (e.Write != null)
+				{
+					e.Write(b);
+					continue;
+				}
 				b.Var(e.Id, 8);
 				if (e.Type == 1)
 				{
@@ -412,7 +420,7 @@ namespace GameServer
 		{
 			long id = r.Long();
 			if (!Target(id, out Base target, out NPCBase camp))
-				return false;
+				return NukeTargetInfo(w, id);
 			Player owner = target == null ? null : m_Players[target.PlayerId];
 			Alliance alliance = owner != null && owner.AllianceId != 0 ? m_Alliances[owner.AllianceId] : null;
 			Attack attack = m_Attacks.Values.FirstOrDefault(a => a.DefenderBaseId == id);
