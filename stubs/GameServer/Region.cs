@@ -600,15 +600,13 @@ namespace GameServer
 
 		/// <summary>
 		/// The boost of a base on a cell (MDDefenseBoostValues): the share of the fields within RangeMax that its player's
-		/// side (the player, or its alliance) holds with the base there picks the segment's value.
+		/// side (the player, or its alliance) holds picks the segment's value.
 		/// </summary>
 		double DefenseBoost(Base home, int x, int y)
 		{
 			MDDefenseBoostValues v = MD.Globals.DefenseBoostValues;
 			Player me = m_Players[home.PlayerId];
 			long side = me.AllianceId != 0 ? 2L << 60 | me.AllianceId : 1L << 60 | me.Id;
-			uint position = home.Position;
-			home.Position = (uint)x << 16 | (uint)y;
 			int range = (int)v.RangeMax, all = 0, own = 0;
 			for (int dx = -range; dx <= range; dx++)
 				for (int dy = -range; dy <= range; dy++)
@@ -618,7 +616,6 @@ namespace GameServer
 						if (Owner(x + dx, y + dy) == side)
 							own++;
 					}
-			home.Position = position;
 			double percent = 100.0 * own / all;
 			double[] limits = { v.OwnedFieldsLimitPercent1, v.OwnedFieldsLimitPercent2, v.OwnedFieldsLimitPercent3, v.OwnedFieldsLimitPercent4, v.OwnedFieldsLimitPercent5 };
 			double[] values = { v.SegmentBaseValuePercent1, v.SegmentBaseValuePercent2, v.SegmentBaseValuePercent3, v.SegmentBaseValuePercent4, v.SegmentBaseValuePercent5, v.SegmentBaseValuePercent6 };
@@ -647,6 +644,7 @@ namespace GameServer
 		{
 			long id = r.Long();
 			var type = (EPointOfInterestType)r.Byte();
+			ProduceCharges(Step);
 			List<byte> levels = Held(id, type);
 			byte level = levels.DefaultIfEmpty().Max();
 			w.Write((byte)1); w.Write(m_Alliances.ContainsKey(id) ? c_Success : c_InvalidAllianceId);

@@ -182,6 +182,93 @@ namespace Game.Tests
 			}
 		}
 
+		// The POI in a player's territory becomes its alliance's when it makes one: the overview lists it,
+		// the gain/loss info names the alliance, and the alliance produces the POI type's super weapon.
+		[Fact]
+		public void AllianceHoldsThePOIInItsTerritory()
+		{
+			using (var c = Player("Holder"))
+			{
+				Assert.Null(Call(c, a => c.Master.BeginPlayerGetPoiGainLossInfo(2, a, null), c.Master.EndPlayerGetPoiGainLossInfo).PoiAllianceName);
+				Assert.Equal(0, c.Call(a => c.Master.BeginAllianceCreate("Holders", "", false, a, null), c.Master.EndAllianceCreate));
+				PlayerGetPoiGainLossInfoResult info = Call(c, a => c.Master.BeginPlayerGetPoiGainLossInfo(2, a, null), c.Master.EndPlayerGetPoiGainLossInfo);
+				Assert.Equal("Holders", info.PoiAllianceName);
+				Assert.Contains(Call(c, a => c.Master.BeginAllianceGetPOIOverview(info.PoiAllianceId, a, null), c.Master.EndAllianceGetPOIOverview).POIs, p => p.MDPOIId == 2);
+				AllianceGetSuperWeaponInfoResult weapon = Call(c, a => c.Master.BeginAllianceGetSuperWeaponInfo(info.PoiAllianceId, info.PoiType, a, null), c.Master.EndAllianceGetSuperWeaponInfo);
+				Assert.Equal(info.PoiLevel, weapon.CurrentChargeLevel);
+				Assert.True(weapon.CurrentChargeProductionStep > 0);
+			}
+		}
+
+		// A recon scan finds item camps on free cells around the own base; another free scan before the
+		// normal scan's delay is over is not free, and with no premium allowed it is refused.
+		[Fact]
+		public void ScanFindsItemCampsAroundTheBase()
+		{
+			using (var c = Player("Scanner"))
+			{
+				ScanItemCampsResult scan = Call(c, a => c.Master.BeginPlayerScanItemCamps((byte)EScanSetting.Normal, 0, a, null), c.Master.EndPlayerScanItemCamps);
+				Assert.Equal(0, scan.CommandResult);
+				Assert.Equal(2, scan.NewCampIds.Length);
+				Assert.Equal(0, c.Call(a => c.Master.BeginBaseEnsureUnitData(scan.NewCampIds[0], c_NPCBase, a, null), c.Master.EndBaseEnsureUnitData));
+				Assert.Equal(29, Call(c, a => c.Master.BeginPlayerScanItemCamps((byte)EScanSetting.Normal, 0, a, null), c.Master.EndPlayerScanItemCamps).CommandResult);
+			}
+		}
+
+		// The guide's search finds the camp whose loot holds the resource asked for, not one asked for more.
+		[Fact]
+		public void GuideSearchFindsTheCampWithLoot()
+		{
+			using (var c = Player("Guided"))
+			{
+				uint camp = Region(c).First(e => e.Item1 == RegionMapSector.ElementType.NPCCamp).Item4;
+				Func<int, int[]> find = loot => Call(c, a => c.Master.BeginPlayerFindNpcOnRegion(-1, 1, (int)EAvmRegionObjectType.CampGrind, 0, 1, loot, (byte)EResourceType.GrindResource, false, 0, a, null), c.Master.EndPlayerFindNpcOnRegion).FoundNPCs;
+				Assert.Equal(new[] { (int)camp }, find(1));
+				Assert.Empty(find(1000));
+			}
+		}
+
+		// A cell next to the own territory has a defence boost (MDDefenseBoostValues), a cell far off none.
+		[Fact]
+		public void DefenseBoostComesFromTheOwnFieldsAround()
+		{
+			using (var c = Player("Mover"))
+			{
+				Assert.True(Call(c, a => c.Master.BeginCalcDefenseBoost(104, 96, a, null), c.Master.EndCalcDefenseBoost).fResult1 > 0);
+				Assert.Equal(0, Call(c, a => c.Master.BeginCalcDefenseBoost(40, 40, a, null), c.Master.EndCalcDefenseBoost).fResult1);
+			}
+		}
+
+		// A base whose headquarters is destroyed (twenty units against structures) leaves a ruin, its report the
+		// combat's, and respawns on another cell.
+		[Fact]
+		public void DestroyedBaseLeavesARuinAndRespawns()
+		{
+			using (var d = Player("Victim"))
+			using (var c = Player("Raider", d.Server))
+			{
+				var map = Region(c);
+				uint home = map.First(e => e.Item3 == "Victim").Item4;
+				CombatSetup setup = CombatSetup.Deserialize(StartCombat(c, Id(map, RegionMapSector.ElementType.Base, "Raider"), Id(map, RegionMapSector.ElementType.Base, "Victim"), c_PlayerBase).CombatSetup);
+				int grid = MDMain.Instance.Combat.GridResolution, slot = setup.AttackerSlots.First(x => x.MDUnit.Id == EUnitType.OFFInfVsStr).SlotId;
+				var playouts = Enumerable.Range(0, 20).Select(i => (CombatUserInteraction)new CombatUnitPlayout { PlayerId = setup.AttackerPlayerId, Step = 5 + 10 * i, SlotId = slot, PositionX = (6 + 3 * (i % 4)) * grid, PositionY = setup.GridHeight - grid }).ToList();
+				Assert.Equal(0, c.Call(a => c.Master.BeginUpdateCombat(setup.CombatIdDb, CombatUserInteraction.Serialize(playouts), 200, a, null), c.Master.EndUpdateCombat));
+				CombatEndResult end = Call(c, a => c.Master.BeginFinishCombat(setup.CombatIdDb, new byte[0], 0, a, null), c.Master.EndFinishCombat);
+				map = Region(d);
+				Assert.DoesNotContain(map, e => e.Item1 == RegionMapSector.ElementType.Base && e.Item4 == home);
+				long ruin = map.First(e => e.Item1 == RegionMapSector.ElementType.Ruin && e.Item4 == home).Item2;
+				Assert.Equal(end.ReportGuid, Call(d, a => d.Master.BeginGetRuinTargetInfo(ruin, a, null), d.Master.EndGetRuinTargetInfo).ReportGuid);
+			}
+		}
+
+		static T Call<T>(Connection c, Action<AsyncCallback> begin, Func<IAsyncResult, T> end) where T : class
+		{
+			T result = null;
+			begin(a => result = end(a));
+			c.Pump(() => result != null);
+			return result;
+		}
+
 		static SpectateCombatResult Spectate(Connection c, long combat)
 		{
 			SpectateCombatResult result = null;
