@@ -343,7 +343,7 @@ namespace GameServer
 			uint requestId = r.UInt();
 			uint method = r.UInt();
 			if (s_Log)
-				Console.WriteLine("rpc " + (Rpc)method);
+				Console.WriteLine("rpc " + (m_Handlers.TryGetValue(method, out Func<Session, R, W, bool> named) ? named.Method.Name : ((Rpc)method).ToString()));
 			var w = new W();
 			lock (m_Lock)
 			{
