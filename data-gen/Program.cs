@@ -52,7 +52,7 @@ static class Program
 		var tags = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 		var md = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(gen, "masterdata.json")));
 		var mdTexts = md.Descendants().OfType<Newtonsoft.Json.Linq.JProperty>()
-			.Where(p => p.Name.Contains("DisplayName") || p.Name.Contains("Description") || p.Name.Contains("LocaTag") || p.Name == "Name" || p.Name == "Instruction").Select(p => (string)p.Value);
+			.Where(p => p.Name.Contains("DisplayName") || p.Name.Contains("Description") || p.Name.Contains("LocaTag") || p.Name == "Name").Select(p => (string)p.Value);
 		var locaTags = File.ReadAllLines(Path.Combine(gen, "loca_tags.txt")).Concat(mdTexts).Concat(Nui.Shown).Where(tag => tag.Length > 0 && tags.Add(tag)).ToList();
 		string allLoca = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Path.Combine(src, "Frontend/Application.cs")), "s_aAllLoca = \\{([^}]*)\\}").Groups[1].Value;
 		foreach (string loca in allLoca.Split(',').Select(l => l.Trim(' ', '"')))
