@@ -9,8 +9,9 @@
 // guide's searches (PlayerFindNpcOnRegion, PlayerFindSupportableObjectOnRegion) and a cell's defence boost
 // (CalcDefenseBoost, from the share of fields around it that the player's side holds) read the same world. An
 // alliance holding POIs of a super weapon's type produces its charges for the members (AllianceGetSuperWeaponInfo);
-// SuperWeaponUse fires one: the nuke lands after its prepare time, takes resources from the bases it hits and
-// reports to both sides (report links; CreateLinkMessageSuperWeaponReport, CopyMessageToChannel).
+// SuperWeaponUse fires one: the nuke lands after its prepare time, takes resources from the bases it hits, leaves
+// ruins of the camps and outposts it destroys and reports to both sides (report links; CreateLinkMessageSuperWeaponReport,
+// CopyMessageToChannel).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,7 +49,7 @@ namespace GameServer
 		class Nuke
 		{
 			public long Id, PlayerId, Step, ImpactStep = -1;
-			public uint Target;
+			public uint Target, Cell;                      // the cell hit; the free cell nearest to it that shows the nuke
 			public byte Type, Level;
 		}
 
@@ -68,16 +69,16 @@ namespace GameServer
 			public uint RuinCoord;
 		}
 
-		static readonly Dictionary<ENPCBaseType, Tuple<ECampType, EAvmRegionObjectType, int>> s_CampTypes = new Dictionary<ENPCBaseType, Tuple<ECampType, EAvmRegionObjectType, int>>
+		static readonly Dictionary<ENPCBaseType, Tuple<ECampType, EAvmRegionObjectType, int, ERuinType>> s_CampTypes = new Dictionary<ENPCBaseType, Tuple<ECampType, EAvmRegionObjectType, int, ERuinType>>
 		{
-			// the NPCBases record's type, the region search's type, the region map's camp type (ENPCCampType)
-			{ ENPCBaseType.GrindCamp, Tuple.Create(ECampType.GrindCamp, EAvmRegionObjectType.CampGrind, 0) },
-			{ ENPCBaseType.ProgressCamp, Tuple.Create(ECampType.ProgressCamp, EAvmRegionObjectType.CampProgress, 1) },
-			{ ENPCBaseType.SpeedupCamp, Tuple.Create(ECampType.SpeedupCamp, EAvmRegionObjectType.CampSpeedup, 2) },
-			{ ENPCBaseType.Outpost, Tuple.Create(ECampType.Outpost, EAvmRegionObjectType.Outpost, -1) },
-			{ ENPCBaseType.Fort, Tuple.Create(ECampType.Fort, EAvmRegionObjectType.Fort, -1) },
-			{ ENPCBaseType.ItemCamp, Tuple.Create(ECampType.ItemCamp, EAvmRegionObjectType.CampItem, 4) },
-			{ ENPCBaseType.BossCamp, Tuple.Create(ECampType.BossCamp, EAvmRegionObjectType.CampBoss, 5) },
+			// the NPCBases record's type, the region search's type, the region map's camp type (ENPCCampType), its ruin's type
+			{ ENPCBaseType.GrindCamp, Tuple.Create(ECampType.GrindCamp, EAvmRegionObjectType.CampGrind, 0, ERuinType.RuinGrindCamp) },
+			{ ENPCBaseType.ProgressCamp, Tuple.Create(ECampType.ProgressCamp, EAvmRegionObjectType.CampProgress, 1, ERuinType.RuinProgressCamp) },
+			{ ENPCBaseType.SpeedupCamp, Tuple.Create(ECampType.SpeedupCamp, EAvmRegionObjectType.CampSpeedup, 2, ERuinType.RuinSpeedupCamp) },
+			{ ENPCBaseType.Outpost, Tuple.Create(ECampType.Outpost, EAvmRegionObjectType.Outpost, -1, ERuinType.RuinOutpost) },
+			{ ENPCBaseType.Fort, Tuple.Create(ECampType.Fort, EAvmRegionObjectType.Fort, -1, ERuinType.RuinFort) },
+			{ ENPCBaseType.ItemCamp, Tuple.Create(ECampType.ItemCamp, EAvmRegionObjectType.CampItem, 4, ERuinType.RuinItemCamp) },
+			{ ENPCBaseType.BossCamp, Tuple.Create(ECampType.BossCamp, EAvmRegionObjectType.CampBoss, 5, ERuinType.RuinBossCamp) },
 		};
 
 		readonly List<Poi> m_Pois = new List<Poi>();
@@ -287,7 +288,7 @@ namespace GameServer
 			}
 			// state: prepare (1) until it lands, then the crater (2)
 			foreach (Nuke n in m_Nukes)
-				yield return new MapEntry { Position = n.Target, Type = c_MapSuperWeapon, Id = n.Id, Write = b =>
+				yield return new MapEntry { Position = n.Cell, Type = c_MapSuperWeapon, Id = n.Id, Write = b =>
 				{
 					b.Bits(n.ImpactStep < 0 ? 1 : 2, 2);
 					b.Var(n.PlayerId, 8);
@@ -472,7 +473,7 @@ namespace GameServer
 			uint old = target.Position;
 			m_Ruins.Add(new Ruin { Id = m_NextId++, Position = old, Type = (byte)ERuinType.RuinPlayerBase, Level = (byte)HqLevel(target), OwnerPlayerId = owner.Id,
 				OwnerAllianceId = owner.AllianceId, Name = owner.Name, ReportGuid = a.ReportGuid, ReportType = (byte)EReportType.Combat, Step = Step });
-			target.Position = FreeCell(old, target);
+			target.Position = FreeCell(old, target, 2 * c_TerritoryRadius + 1);
 			RegionBase rb = RegionOf(target);
 			rb.IsRespawned = rb.RuinMarker = true;
 			rb.RuinCoord = old;
@@ -480,18 +481,21 @@ namespace GameServer
 			PushMaps();
 		}
 
-		/// <summary>The first free cell inside the map on the rings around a cell, from beyond the territory on, clear of the other bases' territories.</summary>
-		uint FreeCell(uint from, Base moving)
+		/// <summary>
+		/// The first free cell inside the map on the rings around a cell from the ring given on; for a base that moves, one
+		/// clear of the other bases' territories.
+		/// </summary>
+		uint FreeCell(uint from, Base moving, int firstRing)
 		{
 			var taken = new HashSet<uint>(MapEntries().Select(e => e.Position));
-			for (int ring = 2 * c_TerritoryRadius + 1; ring < s_WorldMapSize.Value.Item1; ring++)
+			for (int ring = firstRing; ring < s_WorldMapSize.Value.Item1; ring++)
 				for (int dx = -ring; dx <= ring; dx++)
 					for (int dy = -ring; dy <= ring; dy++)
 					{
 						int x = X(from) + dx, y = Y(from) + dy;
 						uint cell = (uint)x << 16 | (uint)y;
 						if (Math.Max(Math.Abs(dx), Math.Abs(dy)) == ring && x >= 0 && y >= 0 && x < s_WorldMapSize.Value.Item1 && y < s_WorldMapSize.Value.Item2 && !taken.Contains(cell)
-							&& m_Bases.Values.All(b => b == moving || Math.Max(Math.Abs(X(b.Position) - x), Math.Abs(Y(b.Position) - y)) > 2 * c_TerritoryRadius))
+							&& (moving == null || m_Bases.Values.All(b => b == moving || Math.Max(Math.Abs(X(b.Position) - x), Math.Abs(Y(b.Position) - y)) > 2 * c_TerritoryRadius)))
 							return cell;
 					}
 			return from;
@@ -669,7 +673,7 @@ namespace GameServer
 			if (Distance(home, target) > nuke.NukeAttackRange)
 				return Result(w, c_OutOfRange);
 			rp.Charges.Remove(type);
-			m_Nukes.Add(new Nuke { Id = m_NextId++, PlayerId = me.Id, Step = Step, Target = target, Type = type, Level = level });
+			m_Nukes.Add(new Nuke { Id = m_NextId++, PlayerId = me.Id, Step = Step, Target = target, Cell = FreeCell(target, null, 0), Type = type, Level = level });
 			PushPlayer(me, p => ChargeFields(p, rp));
 			PushMaps();
 			return Result(w, c_Success);
@@ -686,7 +690,8 @@ namespace GameServer
 				map = true;
 			}
 			map |= m_Nukes.RemoveAll(n => n.ImpactStep >= 0 && step >= n.ImpactStep + Steps(md.NukeCraterDurationMinutes * 60.0)) > 0;
-			map |= m_Ruins.RemoveAll(x => step >= x.Step + Steps(MD.Globals.RuinPlayerBaseDespawnSeconds)) > 0;
+			map |= m_Ruins.RemoveAll(x => step >= x.Step + Steps(x.Type == (byte)ERuinType.RuinPlayerBase ? MD.Globals.RuinPlayerBaseDespawnSeconds
+				: x.Type == (byte)ERuinType.RuinOutpost ? MD.Globals.RuinOutpostDespawnSeconds : x.Type == (byte)ERuinType.RuinFort ? MD.Globals.RuinFortDespawnSeconds : MD.Globals.RuinNPCCampDespawnSeconds)) > 0;
 			MDNPCBaseTypeData itemCamps = MD.NPCBaseData.TypeData.GetByKey(ENPCBaseType.ItemCamp);
 			foreach (NPCBase camp in m_NPCBases.Values.Where(c => c.PersonalPlayerId != 0 && itemCamps != null && step >= c.SpawnStep + Steps(itemCamps.CampDespawnSeconds)).ToList())
 			{
@@ -735,10 +740,17 @@ namespace GameServer
 			return changed.Count > 0;
 		}
 
+		/// <summary>The nuke's impact at a distance: ImpactAtRadiusOne up to one cell, falling to ImpactAtRadiusMax at the impact radius.</summary>
+		static double ImpactAt(MDSuperWeaponNuke md, double d)
+		{
+			return d <= 1 ? md.ImpactAtRadiusOne : md.ImpactAtRadiusOne + (md.ImpactAtRadiusMax - md.ImpactAtRadiusOne) * (d - 1) / Math.Max(md.ImpactRadius - 1, 1);
+		}
+
 		/// <summary>
 		/// A nuke lands: each base within its impact radius loses of the grind and speedups its owner holds (a tenth,
-		/// the lootable share, times the impact at its distance); the launcher gets the impact report, each player hit
-		/// a hit report.
+		/// the lootable share, times the impact at its distance); the units of the camps and outposts hit lose the
+		/// impact times their damage factor of their hitpoints, and one left with none is a ruin (its report the
+		/// launcher's). The launcher gets the impact report, each player hit a hit report.
 		/// </summary>
 		void Impact(Nuke n, long step)
 		{
@@ -748,8 +760,7 @@ namespace GameServer
 			var own = new short[3];                         // bases of the launcher's side, allied, enemy
 			foreach (Base b in m_Bases.Values.Where(b => Distance(b.Position, n.Target) <= md.ImpactRadius).ToList())
 			{
-				double d = Distance(b.Position, n.Target);
-				double impact = md.DamageFactorBase * (d <= 1 ? md.ImpactAtRadiusOne : md.ImpactAtRadiusOne + (md.ImpactAtRadiusMax - md.ImpactAtRadiusOne) * (d - 1) / Math.Max(md.ImpactRadius - 1, 1));
+				double impact = md.DamageFactorBase * ImpactAt(md, Distance(b.Position, n.Target));
 				Player hit = m_Players[b.PlayerId];
 				long grind = (long)(hit.Resources["Grind"].Value(step) / 10 * impact), speedup = (long)(hit.Resources["Speedup"].Value(step) / 10 * impact);
 				Pay(hit, "Grind", grind);
@@ -764,11 +775,20 @@ namespace GameServer
 				PostNukeReport(hit, n, launcher, EReportType.NukeHit, hitReport.ToArray(), hit.Name);
 			}
 			var near = m_NPCBases.Values.Where(c => c.PersonalPlayerId == 0 && Distance(c.Position, n.Target) <= md.ImpactRadius).ToList();
+			foreach (NPCBase camp in near)
+				foreach (NPCUnit u in camp.Units)
+					u.HitpointRatio = Math.Max(0, u.HitpointRatio - ImpactAt(md, Distance(camp.Position, n.Target)) * (camp.Type == (byte)ENPCBaseType.Outpost ? md.DamageFactorOutpost : md.DamageFactorCamp));
 			short outposts = (short)near.Count(c => c.Type == (byte)ENPCBaseType.Outpost);
 			var report = NukeReportHead(n, launcher);
 			foreach (short count in new short[] { own[0], own[2], own[1], 0, 0, 0, (short)(near.Count - outposts), outposts, 0, 0, 0 })
 				report.Write(count);
-			PostNukeReport(launcher, n, launcher, EReportType.NukeImpact, report.ToArray(), "");
+			string guid = PostNukeReport(launcher, n, launcher, EReportType.NukeImpact, report.ToArray(), "");
+			foreach (NPCBase camp in near.Where(c => c.Units.All(u => u.HitpointRatio <= 0)))
+			{
+				m_NPCBases.Remove(camp.Id);
+				m_Ruins.Add(new Ruin { Id = m_NextId++, Position = camp.Position, Type = (byte)s_CampTypes[(ENPCBaseType)camp.Type].Item4, Level = camp.Level,
+					ReportGuid = guid, ReportType = (byte)EReportType.NukeImpact, Step = step });
+			}
 		}
 
 		/// <summary>SimReportDataNukeImpact's and SimReportDataNukeHit's head: version 1, time, cell, level, type, the launcher and its alliance.</summary>
@@ -782,13 +802,14 @@ namespace GameServer
 		}
 
 		/// <summary>The report, answered by GetReport, and its link (SuperWeaponReport) in the player's report channel.</summary>
-		void PostNukeReport(Player p, Nuke n, Player launcher, EReportType type, byte[] report, string target)
+		string PostNukeReport(Player p, Nuke n, Player launcher, EReportType type, byte[] report, string target)
 		{
 			Guid guid = Guid.NewGuid();
 			m_Reports[guid] = report;
 			m_NukeLinks[guid] = string.Join(",", (int)EMessageLinkType.SuperWeaponReport, guid, (byte)type, DateTime.UtcNow.ToBinary(), n.Level, n.Type,
 				HqLevel(m_Bases[launcher.MainBase]), launcher.Name, target);
 			AddMessage(ReportChannel(p), p.Id, m_NukeLinks[guid], c_LinkMessage);
+			return guid.ToString();
 		}
 
 		[Handles(3461828050)] // CreateLinkMessageSuperWeaponReport (long channelId, Guid report, int type) -> int: the report's link in the channel
