@@ -239,6 +239,28 @@ namespace Game.Tests
 			}
 		}
 
+		// The alliance's nuke, charged a production time (one minute) after the alliance took the POI, fired at the
+		// outpost flies on the free cell nearest it (the outpost keeps its own cell of the region block) and uses the
+		// charge (a second shot is refused); landing after its prepare time it destroys the outpost, which leaves a ruin.
+		[Fact]
+		public void NukeDestroysTheOutpostItIsFiredAt()
+		{
+			using (var c = Player("Launcher"))
+			{
+				Assert.Equal(0, c.Call(a => c.Master.BeginAllianceCreate("Launchers", "", false, a, null), c.Master.EndAllianceCreate));
+				Later(c, 61);
+				uint outpost = Region(c).First(e => e.Item1 == RegionMapSector.ElementType.Outpost).Item4;
+				Func<int> fire = () => c.Call(a => c.Master.BeginSuperWeaponUse((byte)EPointOfInterestType.Nuke, (int)(outpost >> 16), (int)(outpost & 0xffff), a, null), c.Master.EndSuperWeaponUse);
+				Assert.Equal(0, fire());
+				var map = Region(c);
+				Assert.Contains(map, e => e.Item1 == RegionMapSector.ElementType.Outpost && e.Item4 == outpost);
+				Assert.Contains(map, e => e.Item1 == RegionMapSector.ElementType.SuperWeapon && e.Item4 != outpost);
+				Assert.NotEqual(0, fire());
+				Later(c, 61);
+				Assert.Contains(Region(c), e => e.Item1 == RegionMapSector.ElementType.Ruin && e.Item4 == outpost);
+			}
+		}
+
 		// A base whose headquarters is destroyed (twenty units against structures) leaves a ruin, its report the
 		// combat's, and respawns on another cell.
 		[Fact]
@@ -259,6 +281,15 @@ namespace Game.Tests
 				long ruin = map.First(e => e.Item1 == RegionMapSector.ElementType.Ruin && e.Item4 == home).Item2;
 				Assert.Equal(end.ReportGuid, Call(d, a => d.Master.BeginGetRuinTargetInfo(ruin, a, null), d.Master.EndGetRuinTargetInfo).ReportGuid);
 			}
+		}
+
+		/// <summary>The game clock's tick now and <paramref name="seconds"/> later (its zero step that much earlier).</summary>
+		static void Later(Connection c, double seconds)
+		{
+			c.Server.Game.Tick();
+			FieldInfo zero = typeof(GameServer.Game).GetField("m_ZeroStepTime", BindingFlags.NonPublic | BindingFlags.Instance);
+			zero.SetValue(c.Server.Game, ((DateTime)zero.GetValue(c.Server.Game)).AddSeconds(-seconds));
+			c.Server.Game.Tick();
 		}
 
 		static T Call<T>(Connection c, Action<AsyncCallback> begin, Func<IAsyncResult, T> end) where T : class
@@ -285,12 +316,12 @@ namespace Game.Tests
 			return c;
 		}
 
-		/// <summary>The region sector of the start bases (cells 96..111, 96..111), decoded by the client's RegionMapSector: type, id, name, cell.</summary>
+		/// <summary>The region sector of the start bases (cells 96..111, 96..111; dropped and tracked anew, so sent again), decoded by the client's RegionMapSector: type, id, name, cell.</summary>
 		static List<Tuple<RegionMapSector.ElementType, long, string, uint>> Region(Connection c)
 		{
 			byte[] data = null;
 			c.Master.OnRegionMapUpdate += d => data = d;
-			c.Call(a => c.Master.BeginBatchRegionMapTracker(new uint[] { 0x80000000 | 6 << 16 | 6 }, a, null), a => c.Master.EndBatchRegionMapTracker(a).Length);
+			c.Call(a => c.Master.BeginBatchRegionMapTracker(new uint[] { 6 << 16 | 6, 0x80000000 | 6 << 16 | 6 }, a, null), a => c.Master.EndBatchRegionMapTracker(a).Length);
 			c.Pump(() => data != null);
 			var sector = new RegionMapSector();
 			using (var ms = new MemoryStream(data, 2, data.Length - 2))
