@@ -17,16 +17,6 @@ namespace GameServer
 		// Each player's boss camp: player id, NPC base id.
 		readonly Dictionary<long, long> m_BossCamps = new Dictionary<long, long>();
 
-		/// <summary>An NPC camp on the region map, defended by a headquarters and a defence tower.</summary>
-		NPCBase AddCamp(uint position, byte type, byte level)
-		{
-			var camp = new NPCBase { Id = m_NextId++, Position = position, Type = type, Level = level };
-			camp.Units.Add(new NPCUnit { Id = m_NextId++, MDUnitId = c_UnitHeadquarters, Position = (9 << 16) | 9 });
-			camp.Units.Add(new NPCUnit { Id = m_NextId++, MDUnitId = c_UnitDefenseTower, Position = (12 << 16) | 12 });
-			m_NPCBases[camp.Id] = camp;
-			return camp;
-		}
-
 		void SpawnBossCamp(Player me, Base home)
 		{
 			MDBossTableData boss = MD.BossData.OrderBy(b => b.SequenceNumber).FirstOrDefault();
@@ -35,7 +25,7 @@ namespace GameServer
 			uint position = home.Position - ((uint)MD.Combat.BossCampSpawnDistance << 16);
 			while (m_Bases.Values.Any(b => b.Position == position) || m_NPCBases.Values.Any(c => c.Position == position))
 				position -= 1u << 16;
-			NPCBase camp = AddCamp(position, c_NPCBossCamp, (byte)boss.Level);
+			NPCBase camp = NewCamp(position, c_NPCBossCamp, (byte)boss.Level);
 			camp.IdMDItemLoot = (short)boss.LootItem.ReferenceId;
 			m_BossCamps[me.Id] = camp.Id;
 		}

@@ -346,7 +346,7 @@ namespace GameServer
 			uint requestId = r.UInt();
 			uint method = r.UInt();
 			if (s_Log)
-				Console.WriteLine("rpc " + (Rpc)method);
+				Console.WriteLine("rpc " + (m_Handlers.TryGetValue(method, out Func<Session, R, W, bool> named) ? named.Method.Name : ((Rpc)method).ToString()));
 			var w = new W();
 			lock (m_Lock)
 			{
@@ -954,6 +954,7 @@ namespace GameServer
 					ProgressTick(me, step);
 				}
 				ProtectionTick();
+				RegionTick(step);
 			}
 		}
 		#endregion
@@ -1198,6 +1199,7 @@ namespace GameServer
 				w.End();
 			}
 			AllianceRelationFields(w, a);
+			SuperWeaponFields(w, a);
 		}
 
 		static Action<W> BaseRecord(Base home, Action<W> fields)
@@ -1236,7 +1238,7 @@ namespace GameServer
 			w.F("FTUEProgress", c_FTUEComplete);
 			w.F("IsNewCreatedNotification", me.IsNewCreatedNotification);
 			w.F("ParallelBuildCountMax", me.ParallelBuildCountMax);
-			w.F("ScanItemCampsNormalAmountLeft", (byte)3);
+			RegionPlayerFields(w, me);
 			FTUEFields(w, me);
 			BossCampFields(w, me);
 			SupportRewardFields(w, me);
@@ -1295,6 +1297,7 @@ namespace GameServer
 			FuelRodFields(w, home);
 			AttackFields(w, home);
 			SupportUnitFields(w, home);
+			RegionBaseFields(w, home);
 			foreach (Building b in home.Buildings.Values)
 				BuildingRecord(w, b);
 		}

@@ -95,10 +95,10 @@ namespace GameServer
 		/// <summary>An NPC base (camp) on the region map; its stationary defence units are its buildings.</summary>
 		public class NPCBase
 		{
-			public long Id, LastCombatStep;
+			public long Id, LastCombatStep, SpawnStep, PersonalPlayerId;   // PersonalPlayerId: the player a personal camp shows to (0: all)
 			public uint Position;
-			public byte Level = 1, Type = c_NPCGrindCamp;
 			public short IdMDItemLoot;
+			public byte Level = 1, Type = c_NPCGrindCamp;
 			public readonly List<NPCUnit> Units = new List<NPCUnit>();
 		}
 
@@ -130,7 +130,8 @@ namespace GameServer
 			m_Channels[c.Id] = c;
 			rival.AllianceId = a.Id;
 			rival.AllianceJoinStep = Step;
-			AddCamp(m_Bases[(first ?? rival).MainBase].Position + 3, c_NPCGrindCamp, 1);
+			NewCamp(m_Bases[(first ?? rival).MainBase].Position + 3, c_NPCGrindCamp, 1);
+			MakeRegion(m_Bases[(first ?? rival).MainBase]);
 			StartIncomingAttack();
 		}
 
@@ -197,10 +198,10 @@ namespace GameServer
 			w.F("Seed", 4321);
 			w.F("Level", camp.Level);
 			w.F("Health", (float)camp.Units.Average(u => u.HitpointRatio));
-			w.F("Type", camp.Type == c_NPCBossCamp ? c_CampBoss : c_CampGrind);      // ECampType
-			w.F("IdMDItemLoot", camp.IdMDItemLoot);
+			w.F("Type", CampType(camp));
 			w.F("LastCombatStep", camp.LastCombatStep);
-			w.F("SpawnStep", 0L);
+			w.F("SpawnStep", camp.SpawnStep);
+			w.F("IdMDItemLoot", camp.IdMDItemLoot);
 			// flat ground, zone 0, as the player bases (BaseTerrain: cells, then width and height)
 			byte[] terrain = new byte[20 * 20 + 2];
 			terrain[400] = terrain[401] = 20;
@@ -253,6 +254,7 @@ namespace GameServer
 			public ushort State;
 			public bool Alliance;
 			public string Name;
+			public Action<BitW> Write;      // the object's bits after its type, for the kinds other than bases and camps
 		}
 
 		IEnumerable<MapEntry> MapEntries()
@@ -264,9 +266,11 @@ namespace GameServer
 				yield return new MapEntry { Position = b.Position, Type = 1, Id = b.Id, State = (ushort)(HqLevel(b) | (IsUnderAttack(b.Id) ? 0x80 : 0) | (IsProtected(b.Id) ? 0x100 : 0)),
 					Alliance = p.AllianceId != 0, OwnerId = p.AllianceId != 0 ? p.AllianceId : p.Id, Name = p.Name };
 			}
-			// state: level (bits 0-6), under attack (bit 7), camp type (bits 10-12); a boss camp is its player's special camp
-			foreach (NPCBase camp in m_NPCBases.Values.Where(c => c.Type != c_NPCBossCamp))
-				yield return new MapEntry { Position = camp.Position, Type = 2, Id = camp.Id, State = (ushort)(camp.Level | (IsUnderAttack(camp.Id) ? 0x80 : 0) | camp.Type << 10) };
+			// a boss camp is its player's special camp (BossCampFields), a personal camp its player's (SpecialCampRecord)
+			foreach (NPCBase camp in m_NPCBases.Values.Where(c => c.PersonalPlayerId == 0 && c.Type != c_NPCBossCamp))
+				yield return NPCEntry(camp);
+			foreach (MapEntry e in RegionEntries())
+				yield return e;
 		}
 
 		/// <summary>Owner of a cell (OwnerMapSector.GetOwnerId: type 1 player, 2 alliance, in bits 60-63): the nearest player base within the territory radius.</summary>
@@ -293,6 +297,11 @@ namespace GameServer
 				if (!present)
 					continue;
 				b.Bits(e.Type, 4);
+				if (e.Write != null)
+				{
+					e.Write(b);
+					continue;
+				}
 				b.Var(e.Id, 8);
 				if (e.Type == 1)
 				{
@@ -412,7 +421,7 @@ namespace GameServer
 		{
 			long id = r.Long();
 			if (!Target(id, out Base target, out NPCBase camp))
-				return false;
+				return NukeTargetInfo(w, id);
 			Player owner = target == null ? null : m_Players[target.PlayerId];
 			Alliance alliance = owner != null && owner.AllianceId != 0 ? m_Alliances[owner.AllianceId] : null;
 			Attack attack = m_Attacks.Values.FirstOrDefault(a => a.DefenderBaseId == id);
