@@ -16,6 +16,7 @@ static class Nui
 		public string Kind, Name, Ref, Loca;
 		public bool Backdrop, Placed, Centred, Row;        // Row: a list row template that is a window (the list shows it; the code never opens it)
 		public bool Pinned;                                // a distance marker's Button: centred on the point of the screen's edge the code moves it to
+		public bool Opening;                               // a window that opens with an animation (its code waits for the Opened change after the open call)
 		public List<N> Children = new List<N>();
 	}
 
@@ -30,6 +31,8 @@ static class Nui
 	public static readonly HashSet<string> Shown = new HashSet<string>();
 
 	static void Anim(BinaryWriter w) { w.Write(1); w.Write(0); }            // Animation: version, no tracks
+	// Animation, one track: version, Float, from WindowClosed to WindowOpened, no interpolation, one keyframe (0 at 100 ms), so the window opens in 100 ms
+	static void Opening(BinaryWriter w) { w.Write(1); w.Write(1); w.Write(0); w.Write(3); w.Write(1); w.Write(2); w.Write(0); w.Write(1); w.Write(100); w.Write(0f); }
 	static void Measure(BinaryWriter w, float v = 0) { w.Write(v); w.Write((byte)1); } // pixels
 	static void Ref(BinaryWriter w, string name) { w.Write(0); w.Write(name != null); if (name != null) w.Write(name); }
 	static void Color(BinaryWriter w, int argb) { w.Write(0); w.Write(false); w.Write(argb); }
@@ -51,7 +54,8 @@ static class Nui
 		w.Write(s_Types[n.Kind]);
 		// Node
 		w.Write(0);
-		Measure(w); Anim(w); Measure(w); Anim(w);
+		Measure(w); if (window && n.Opening) Opening(w); else Anim(w); // translation X (an opening window's track moves it by 0)
+		Measure(w); Anim(w);
 		w.Write(1f); w.Write(1f); Anim(w);                 // scale
 		w.Write(0f); Anim(w);                              // rotation
 		Color(w, blank ? unchecked((int)0xFF404850) : n.Backdrop ? unchecked((int)0xE0181C20) : -1); Anim(w); // colour white, a blank rectangle dark grey, a backdrop nearly opaque
@@ -210,7 +214,7 @@ static class Nui
 		return result;
 	}
 
-	/// <summary>Reads templates.txt: a line "path.raw.nui [Kind[=Other]]" opens a template, indented "Kind name[=ref]" lines are its nodes.</summary>
+	/// <summary>Reads templates.txt: a line "path.raw.nui [Kind[=Other] [Opening]]" opens a template (Opening: it opens with an animation), indented "Kind name[=ref]" lines are its nodes.</summary>
 	public static Dictionary<string, N> ReadSpec(string file)
 	{
 		var result = new Dictionary<string, N>();
@@ -227,7 +231,7 @@ static class Nui
 				string name = Path.GetFileName(parts[0]).Replace(".raw.nui", "");
 				// "Kind=Other": a template with the nodes of GUI/Themes/Other.raw.nui (an item template under another name)
 				string[] kindBase = (parts.Length > 1 ? parts[1] : "Window").Split('=');
-				var root = new N { Kind = kindBase[0], Name = name, Row = parts[0].StartsWith("GUI/Themes/") && kindBase[0] == "Window" };
+				var root = new N { Kind = kindBase[0], Name = name, Row = parts[0].StartsWith("GUI/Themes/") && kindBase[0] == "Window", Opening = parts.Length > 2 && parts[2] == "Opening" };
 				if (kindBase.Length > 1)
 					root.Children = result["GUI/Themes/" + kindBase[1] + ".raw.nui"].Children;
 				result[parts[0]] = root;

@@ -12,6 +12,10 @@ for t in text.values():
 for n in ["MessengerWindow","MessengerSlideButtonWindow","MessengerBubbleWindow","MessengerDropdown","MessengerToolTipPopup","MessengerFadingErrorTextWindow","MessengerConfirmationWindow","MessengerChannelSelectionWindow"]:
     tmpl.add("GUI/Messenger/"+n)
 byname={os.path.basename(p):p for p in tmpl}
+# The windows the base expansion opens whose code waits for their Opening to Opened change after the open call
+# (BaseExpansionTransitionWindow resets its opened flag after OpenModal; the cinematic's transition closes itself in that
+# change's handler, once Show has finished): they open with an animation, so their templates get an opening track.
+OPENING={'GUI/TransitionWindow','GUI/CinematicTransitionWindow'}
 PT={'LabelProxy':'Label','ButtonProxy':'Button','SwitchProxy':'Switch','SliderProxy':'Slider','BitmapProxy':'Bitmap','ChoiceProxy':'Choice',
  'PieProxy':'Pie','TextBoxProxy':'TextBox','WindowProxy':'Window','AnimationProxy':'AnimationNode','BevelProxy':'Bevel','ScrollGroupProxy':'ScrollGroup',
  'ListBoxProxy':'ListBox','VirtualListBoxProxy':'VirtualListBox','ReferenceProxy':'Group','GroupProxy':'Group','MeshProxy':'Group','ImageItemProxy':'Bitmap',
@@ -351,7 +355,7 @@ def choice_ref(d,path,ty):  # a Choice names the switch it toggles: its state sw
 with open(os.path.join(HERE,'templates.txt'),'w') as o:
     o.write('# GUI/**/*.raw.nui: one block per template; each line: <indent by depth> <NodeKind> <name> (the nodes the window code looks up)\n')
     for p in sorted(tmpl):
-        o.write(p+'.raw.nui\n')
+        o.write(p+'.raw.nui'+(' Window Opening' if p in OPENING else '')+'\n')
         for path,ty in order(nodes[p]):
             # Messenger lists take their theme's item; a game list box none, so each item takes the template its
             # ListBoxChild names; a game virtual list one that SwitchToGame keeps loaded.

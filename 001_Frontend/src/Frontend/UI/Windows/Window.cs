@@ -178,7 +178,6 @@ namespace Frontend.UI.Windows
             if (!IsOpen || !IsHidden || m_NUIWindow == null)
                 return;
 
-            IsHidden = false;
             if (_deferred)
                 NuiManager.Instance.ShowWindowDeferred(m_NUIWindow, _modal);
             else
@@ -187,6 +186,8 @@ namespace Frontend.UI.Windows
             // A modal window is also brought to the front by name.
             if (_modal)
                 BringToFront();
+
+            IsHidden = false;
         }
 
         protected void Hide(bool _deferred = false)

@@ -42,10 +42,10 @@ namespace Frontend.UI.Windows.Base
 
         public void Open(GameStaticData.MDBaseGroundVisuals _mdBaseGroundVisuals)
         {
-            // Reset first: the opened flag is set only by the Opening to Opened state change,
-            // which a window without an opening animation makes within this call.
-            m_bIsOpened = false;
             OpenModal(false);
+            // Reset because the opened flag is set only by the Opening to Opened state change,
+            // which follows this call.
+            m_bIsOpened = false;
             m_StartTime = Application.Instance.Timer.Time;
             m_bLoadingCirleShown = false;
 
