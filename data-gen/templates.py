@@ -386,5 +386,5 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
         for path,ty in order(d):
             if not any(d[path[:i+1]] in ('Button','Choice','TextBox','Slider') for i in range(len(path))): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
 # loca_tags.txt: every literal tag the code passes to Localization.(Dynamic)Translate(Format) or translates with the string extension "tag".Translate(Format)()
-tags=sorted({m.group(1) or m.group(2) for t in text.values() for m in re.finditer(r'Localization\.(?:Dynamic)?Translate(?:Format)?\(\s*"([^"]+)"|"([^"]+)"\.Translate(?:Format)?\(',t)}|{'World','premium_small','premium_large','StarterPackA','StarterPackB'})  # and the default region filter, which reaches Translate in a variable, and the shop catalog's display name tags
+tags=sorted({m.group(1) or m.group(2) for t in text.values() for m in re.finditer(r'Localization\.(?:Dynamic)?Translate(?:Format)?\(\s*"([^"]+)"|"([^"]+)"\.Translate(?:Format)?\(',t)}|{'World','premium_small','premium_large','StarterPackA','StarterPackB','Messenger_OpenNpcBaseLinkMessage_Outpost'})  # and the default region filter, which reaches Translate in a variable, the shop catalog's display name tags, and the outpost link's text (its tag ends in the camp type)
 open(os.path.join(HERE,'loca_tags.txt'),'w').write('\n'.join(tags)+'\n')
