@@ -1,5 +1,6 @@
 // Stand-in for the game's servers: a player base's terrain, protection and move cooldown. Its terrain level is the
-// BaseTerrainLevel aspect of its headquarters' level, its terrain (BaseTerrain: flat cells of zone 0, then width
+// BaseTerrainLevel aspect of its headquarters' level, its terrain (BaseTerrain: flat cells of zone 0 but a row of
+// Progress resource field around the start Progress collector, then width
 // and height) covers that level's area (MDBase.Areas: X1 + Width by BaseSizeY); a new player's base is protected
 // for the master data's ProtectionDurationSeconds, and an attack on it is refused; a move past the world config's
 // threshold distance, from the headquarters level it names on, starts the cooldown MoveBase.UpdateMoveCosts
@@ -12,6 +13,10 @@ namespace GameServer
 	public partial class Game
 	{
 		const int c_NewbieProtection = 51, c_CantMoveBecauseOfCoolDown = 73;
+		// The Progress resource field (BaseTerrain.ETerrainType.ResourceProgress, zone 0): the row of cells the start
+		// base's Progress collector stands on (10, 16), where the client places Progress collectors only.
+		const int c_ProgressFieldX = 8, c_ProgressFieldY = 16, c_ProgressFieldCells = 5;
+		const byte c_TerrainResourceProgress = 1;
 
 		int TerrainLevel(Base home)
 		{
@@ -33,6 +38,8 @@ namespace GameServer
 			byte[] terrain = new byte[width * height + 2];
 			terrain[width * height] = (byte)width;
 			terrain[width * height + 1] = (byte)height;
+			for (int x = c_ProgressFieldX; x < c_ProgressFieldX + c_ProgressFieldCells; x++)
+				terrain[c_ProgressFieldY * width + x] = c_TerrainResourceProgress;
 			w.F("TerrainLevel", (byte)TerrainLevel(home));
 			w.T("TerrainRawData"); w.Write(terrain.Length); w.Write(terrain);
 			w.F("ProtectionEndStep", home.ProtectionEndStep);
