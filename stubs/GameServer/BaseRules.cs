@@ -86,7 +86,7 @@ namespace GameServer
 		/// </summary>
 		bool StartMoveCoolDown(Base home, int x, int y)
 		{
-			double distance = Math.Sqrt(Math.Pow(X(home.Position) - x, 2) + Math.Pow(Y(home.Position) - y, 2));
+			double distance = Distance(home.Position, (uint)x << 16 | (uint)y);
 			if (distance <= MD.Base.MoveCoolDownThresholdDistance || HqLevel(home) < MD.Base.MoveCoolDownMinLevel)
 				return true;
 			if (home.MoveCoolDownEndStep > Step)

@@ -53,7 +53,7 @@ namespace GameServer
 			new ShopOffer("StarterPackB", "starter_pack_b", ShopItem.EVisibilityGroup.B, Tuple.Create(EGameItemType.Currency, "premium", 800),
 				Tuple.Create(EGameItemType.ResourceBuildingStorageItem, "1", 1), Tuple.Create(EGameItemType.AdditionalBuilderUnlock, "1", 1)) };
 
-		static readonly bool s_Log = Environment.GetEnvironmentVariable("GAMESERVER_LOG") == "1";
+		internal static readonly bool s_Log = Environment.GetEnvironmentVariable("GAMESERVER_LOG") == "1";
 		// SimulationShared.EClientConfigKey by value (1..26); the ClientConfig shadow tag is the CRC-32 of the name.
 		static readonly string[] s_ConfigKeys = { null, "PreferredLocale", "PushNotifications", "PNSound", "PNVibration", "PNMessengerNewConversation",
 			"PNMessengerConversationChannelDefault", "PNMessengerNewGroupChat", "PNMessengerGroupChatChannelDefault", null, "AchievementLastVisitedDate",
@@ -666,7 +666,7 @@ namespace GameServer
 				{
 					int x = r.Int(), y = r.Int();
 					// inside the world map the client loads, on a cell no base or camp holds
-					if (x < 0 || y < 0 || x >= s_WorldMapSize.Value.Item1 || y >= s_WorldMapSize.Value.Item2 || MapEntries().Any(e => X(e.Position) == x && Y(e.Position) == y))
+					if (!InMap(x, y) || MapEntries().Any(e => X(e.Position) == x && Y(e.Position) == y))
 						return Result(w, c_InvalidArguments);
 					if (!StartMoveCoolDown(home, x, y))
 						return Result(w, c_CantMoveBecauseOfCoolDown);

@@ -6,9 +6,9 @@ namespace GameServer
 	public partial class Game
 	{
 		/// <summary>The channel a player shares into: one the player takes part in (null: none).</summary>
-		Channel ShareChannel(Session s, long id)
+		Channel ShareChannel(Player me, long id)
 		{
-			return m_Channels.TryGetValue(id, out Channel c) && c.Participants.Contains(s.Player.Id) ? c : null;
+			return m_Channels.TryGetValue(id, out Channel c) && c.Participants.Contains(me.Id) ? c : null;
 		}
 
 		/// <summary>A name inside a link's comma-separated content: its commas as "|" (MessageLinkData.ReplaceEscapedDelimiter).</summary>
@@ -20,7 +20,7 @@ namespace GameServer
 		[Handles(2055388606)] // CreateLinkMessageAlliance (long channelId, long allianceId) -> int
 		bool CreateLinkMessageAlliance(Session s, R r, W w)
 		{
-			Channel c = ShareChannel(s, r.Long());
+			Channel c = ShareChannel(s.Player, r.Long());
 			if (c == null)
 				return Result(w, c_InvalidArguments);
 			if (!m_Alliances.TryGetValue(r.Long(), out Alliance a))
@@ -32,7 +32,7 @@ namespace GameServer
 		[Handles(2907562709)] // CreateLinkMessagePlayerBase (long channelId, long baseId) -> int
 		bool CreateLinkMessagePlayerBase(Session s, R r, W w)
 		{
-			Channel c = ShareChannel(s, r.Long());
+			Channel c = ShareChannel(s.Player, r.Long());
 			if (c == null || !m_Bases.TryGetValue(r.Long(), out Base home))
 				return Result(w, c_InvalidArguments);
 			AddMessage(c, s.Player.Id, string.Join(",", (int)SimulationShared.EMessageLinkType.OpenPlayerBase, home.Id, LinkText(m_Players[home.PlayerId].Name), HqLevel(home)), c_LinkMessage);

@@ -101,7 +101,7 @@ namespace GameServer
 		void HandleHttp(HttpListenerContext ctx)
 		{
 			string path = ctx.Request.Url.AbsolutePath;
-			if (Environment.GetEnvironmentVariable("GAMESERVER_LOG") == "1")
+			if (Game.s_Log)
 				Console.WriteLine("http " + ctx.Request.HttpMethod + " " + path);
 			string body = null;
 			if (path.Contains("/accounts/"))

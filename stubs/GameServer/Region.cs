@@ -188,6 +188,12 @@ namespace GameServer
 		{
 			return Math.Sqrt(Math.Pow(X(a) - X(b), 2) + Math.Pow(Y(a) - Y(b), 2));
 		}
+
+		/// <summary>Whether a cell lies inside the world map the client loads.</summary>
+		static bool InMap(int x, int y)
+		{
+			return x >= 0 && y >= 0 && x < s_WorldMapSize.Value.Item1 && y < s_WorldMapSize.Value.Item2;
+		}
 		#endregion
 
 		#region Records and map entries
@@ -359,7 +365,8 @@ namespace GameServer
 		/// <summary>A link message in a channel of the player's (false: none such).</summary>
 		bool PostLink(Player me, long channelId, params object[] content)
 		{
-			if (!m_Channels.TryGetValue(channelId, out Channel c) || !c.Participants.Contains(me.Id))
+			Channel c = ShareChannel(me, channelId);
+			if (c == null)
 				return false;
 			AddMessage(c, me.Id, string.Join(",", content), c_LinkMessage);
 			return true;
@@ -371,7 +378,7 @@ namespace GameServer
 			long channel = r.Long();
 			short mdId = r.Short();
 			Poi p = m_Pois.FirstOrDefault(x => x.MD.Id == mdId);
-			return Result(w, p != null && PostLink(s.Player, channel, (int)EMessageLinkType.OpenPoi, p.MD.Id, p.MD.Name.Replace(",", "|"), p.Level, (byte)p.Type) ? c_Success : c_InvalidArguments);
+			return Result(w, p != null && PostLink(s.Player, channel, (int)EMessageLinkType.OpenPoi, p.MD.Id, LinkText(p.MD.Name), p.Level, (byte)p.Type) ? c_Success : c_InvalidArguments);
 		}
 
 		[Handles(649826283)] // CreateLinkMessageNpcBase (long channelId, long baseId) -> int: OpenNpcBase link (id, level, camp type)
@@ -386,8 +393,9 @@ namespace GameServer
 		bool CopyMessageToChannel(Session s, R r, W w)
 		{
 			long id = r.Long(), from = r.Long(), to = r.Long();
-			Message m = m_Channels.TryGetValue(from, out Channel source) && source.Participants.Contains(s.Player.Id) ? source.Messages.FirstOrDefault(x => x.Id == id) : null;
-			if (m == null || !m_Channels.TryGetValue(to, out Channel target) || !target.Participants.Contains(s.Player.Id))
+			Message m = ShareChannel(s.Player, from)?.Messages.FirstOrDefault(x => x.Id == id);
+			Channel target = ShareChannel(s.Player, to);
+			if (m == null || target == null)
 				return Result(w, c_Fail);
 			AddMessage(target, s.Player.Id, m.Content, m.Type);
 			return Result(w, c_Success);
@@ -448,8 +456,7 @@ namespace GameServer
 			var cells = new List<uint>();
 			for (int dx = -c_ScanRange; dx <= c_ScanRange; dx++)
 				for (int dy = -c_ScanRange; dy <= c_ScanRange; dy++)
-					if (Math.Max(Math.Abs(dx), Math.Abs(dy)) >= 2 && dx * dx + dy * dy <= c_ScanRange * c_ScanRange && X(home) + dx >= 0 && Y(home) + dy >= 0
-						&& X(home) + dx < s_WorldMapSize.Value.Item1 && Y(home) + dy < s_WorldMapSize.Value.Item2)
+					if (Math.Max(Math.Abs(dx), Math.Abs(dy)) >= 2 && dx * dx + dy * dy <= c_ScanRange * c_ScanRange && InMap(X(home) + dx, Y(home) + dy))
 						cells.Add((uint)(X(home) + dx) << 16 | (uint)(Y(home) + dy));
 			var found = new List<NPCBase>();
 			// the cells in an order of their own (a hash of cell, player and scan), so that each scan finds others
@@ -494,7 +501,7 @@ namespace GameServer
 					{
 						int x = X(from) + dx, y = Y(from) + dy;
 						uint cell = (uint)x << 16 | (uint)y;
-						if (Math.Max(Math.Abs(dx), Math.Abs(dy)) == ring && x >= 0 && y >= 0 && x < s_WorldMapSize.Value.Item1 && y < s_WorldMapSize.Value.Item2 && !taken.Contains(cell)
+						if (Math.Max(Math.Abs(dx), Math.Abs(dy)) == ring && InMap(x, y) && !taken.Contains(cell)
 							&& (moving == null || m_Bases.Values.All(b => b == moving || Math.Max(Math.Abs(X(b.Position) - x), Math.Abs(Y(b.Position) - y)) > 2 * c_TerritoryRadius)))
 							return cell;
 					}
@@ -668,7 +675,7 @@ namespace GameServer
 			uint home = m_Bases[me.MainBase].Position, target = (uint)x << 16 | (uint)y;
 			if (!rp.Charges.TryGetValue(type, out byte level) || nuke == null || MD.PointOfInterestTypes.GetByKey((EPointOfInterestType)type)?.SuperWeaponType != ESuperWeaponType.Nuke)
 				return Result(w, c_InvalidArguments);
-			if (x < 0 || y < 0 || x >= s_WorldMapSize.Value.Item1 || y >= s_WorldMapSize.Value.Item2)
+			if (!InMap(x, y))
 				return Result(w, c_InvalidPosition);
 			if (Distance(home, target) > nuke.NukeAttackRange)
 				return Result(w, c_OutOfRange);
