@@ -205,11 +205,13 @@ for win,x,depth_n in depth:
         d[chain+(k,)]='Group'; d[chain+(k,x)]='Button'
     if not any(p[0]==x and len(p)>1 for p in d): d.pop((x,),None)
 # A switch shows one child (Switch.VisibleChildren; the code picks it by index or by child name): the nodes the code
-# shows through a switch stand under it, found three ways. A branch (if, else, case) that sets a switch's index
+# shows through a switch stand under it, found four ways. A branch (if, else, case) that sets a switch's index
 # (sw.CurrentIndex = K, or c ? K1 : K2) and then fills nodes: they are its child K (each of the Ks). A switch whose index
 # is a tab id: the window's numbered lists (lstShopItems0, 1, ...) are its children by number. A switch whose children
 # the code names (SetCurrentIndexByChildName) ending with an enum member (grpTabSound, ETab.Sound): the nodes the code
 # reaches only in that member's branches (case E.X, if (v == E.X), and the methods only these call) are that child's.
+# A choice by an enum member (v == E.M ? K1 : K2) between the window's buttons named after the switch and a variant
+# (swtLeaderBoardButton: btnLeaderBoardGooglePlay, btnLeaderBoardGameCenter): the one whose variant is part of M is child K1, the others K2.
 # Children the code has no name for are state0, state1, ... up to the highest index the code sets.
 def masked(t):  # t with string literals and comments blanked (same length), so braces match
     return re.sub(r'"(?:[^"\\\n]|\\.)*"|\'(?:[^\'\\\n]|\\.)*\'|//[^\n]*|/\*.*?\*/|(?m:^[ \t]*#[^\n]*)',lambda m: m.group()[0]+' '*(len(m.group())-2)+m.group()[-1] if m.group()[0] in '"\'' else ' '*len(m.group()),t,flags=re.S)
@@ -243,6 +245,7 @@ def created(t,own,a,b):  # the node paths (without the window) that the proxies 
     for m in re.compile(CREATE).finditer(t,a,b):
         if m.group(3) or PT.get(m.group(1)): out+=[tuple(c[1:]) for c in proxy_paths(m.group(2) or m.group(3),t,own) if len(c)>1 and c[0]==own]
     return out
+def words(n): return re.findall(r'[A-Z][a-z0-9]*',n)
 def switch_path(t,own,var,i):
     c=list(re.finditer(r'\b'+var+r'\s*=\s*\w+\.Create\s*<\s*(?:[\w.]+\.)?SwitchProxy\s*>\s*\(([^;]*?)\)\s*;',t[:i]))
     p=c and [x for x in proxy_paths(c[-1].group(1),t,own) if len(x)>1 and x[0]==own]
@@ -259,6 +262,10 @@ for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if
             continue
         ks={int(x) for x in k.groups() if x}
         highest[own][sw]=max(ks|{highest[own].get(sw,0)})
+        c=re.fullmatch(r'[^?]*==\s*[\w.]*\.(\w+)\s*\)?\s*\?\s*(\d+)\s*:\s*(\d+)\s*',m.group(2) or '')
+        d=nodes[byname[own]]; alt={p:len(os.path.commonprefix([words(p[0]),words(sw[-1])])) for p in d if c and len(p)==1 and d[p]=='Button'}
+        for p in [p for p,n in alt.items() if n and ''.join(words(p[0])[n:]) and ''.join(words(p[0])[n:]) in c.group(1)]:
+            for q in [q for q in alt if words(q[0])[:alt[q]]==words(p[0])[:alt[p]] and len(words(q[0]))>alt[q]]: shown[own][q].add((sw,int(c.group(2 if q==p else 3))))
         r=branch(u,m.start())
         # a choice of indices (c ? K1 : K2) counts only at the branch's start (after the switches' proxies)
         if r is None or len(ks)>1 and re.sub(r'SwitchProxy\s+\w+\s*=[^;]*;','',u[r[0]:m.start()]).strip(): continue

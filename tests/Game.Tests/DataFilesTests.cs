@@ -115,12 +115,14 @@ namespace Game.Tests
 
 		// A switch draws one child (Switch.VisibleChildren), the one the code picks by index or by child name: what the code
 		// shows through it stands under that child (BuildingInformationWindow: 1 the locked reason, 0 the level-up button;
-		// the shop's content by tab id; the options' tab groups; the crane shop's buy switch at 2, every pack bought).
+		// the shop's content by tab id; the options' tab groups; the crane shop's buy switch at 2, every pack bought; the
+		// player rankings' leaderboard button at 1 for Google Play Games, without Game Center's).
 		[Theory]
 		[InlineData("Base/BuildingInformationWindow", "swtUpgradeActionArea", "1", "lblLockedUpgradeReason", "btnLevelUpRegular")]
 		[InlineData("Shop/BaseShopWindow", "swtShopContent", "2", "lstShopItems2", "lstShopItems0")]
 		[InlineData("Options/OptionsWindow", "swtTabContent", "grpTabSound", "btnTMusic", "btnTSaveBattery")]
 		[InlineData("Shop/ConstructionCraneShopWindow", "swtShowBuyButton", "2", "btnClose", "btnOk")]
+		[InlineData("Rankings/PlayerRankingsWindow", "swtLeaderBoardButton", "1", "btnLeaderBoardGooglePlay", "btnLeaderBoardGameCenter")]
 		public void ASwitchShowsWhatTheCodeShowsThroughIt(string template, string switchName, string child, string shown, string hidden)
 		{
 			var nodes = Descendants(Load(Path.Combine(DataFolder(), "GUI", template + ".raw.nui"))).ToList();

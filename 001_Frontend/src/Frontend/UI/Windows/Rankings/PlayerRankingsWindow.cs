@@ -50,6 +50,7 @@ namespace Frontend.UI.Windows.Rankings
             // Recomputed on every open so a login or logout since the last open changes the button
             // and click behaviour.
             m_bAccountConnected = false;
+            m_eIdentityType = IdentityControl.PrimaryIdentityType;
 
             // Unknown identity never counts as connected, so the leaderboard click falls through
             // to the login path.
