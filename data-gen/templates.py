@@ -28,7 +28,7 @@ def inter(n):
     return 'Group'
 items={'ListItem':{},'MessengerListItem':{}}
 list_items=collections.defaultdict(dict); list_roots={}  # list name -> the nodes of its rows; the kind of its rows
-named=[]; children=[]; depth=set(); toggles=set(); item_names=collections.defaultdict(set)  # (window, name, kind, contained); path; (window, name, part index); window -> item node names
+named=[]; children=[]; depth=set(); toggles=set(); whole=set(); item_names=collections.defaultdict(set)  # (window, name, kind, contained); path; (window, name, part index); window -> item node names
 resource_labels=[]
 LEAF=('Label','Bitmap','Bevel','Pie')  # kinds without children: one that has children found under it becomes a group
 def put(d,comps,typ):
@@ -149,6 +149,9 @@ for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if
             toggles.add(own)
             for d in re.finditer(r'void\s+'+h.group(1)+r'\s*\(',t):
                 named.extend((own,m.group(1) or m.group(2),'Choice',False) for m in re.finditer(r'(?i:SourceName)\s*==\s*"(\w+)"|Source(?:Path|Name)\.Contains\(\s*"\.?(\w+)\.?"\s*\)',body(t,d.end())))
+        # a ControlClicked handler that acts without reading the event's source or data (a button's tag) takes a tap anywhere on its window
+        for h in re.finditer(r'EventHandlers\[\s*(?:[\w.]+\.)?EventType\.ControlClicked\s*\]\s*=\s*(\w+)\s*;',t):
+            if any(re.search(r'\w',b[1:-1]) and not re.search(r'Source|\.Data\b',b) for b in [body(t,d.end()) for d in re.finditer(r'void\s+'+h.group(1)+r'\s*\(',t)]): whole.add(own)
         # a switch's children that the code shows by name: a literal, or the literals a variable is given in the file
         for m in re.finditer(r'(\w+)\.SetCurrentIndexByChildName\(\s*((?:"\w+"|[^;+"])*?)\s*\)\s*;',t):
             c=[x for x in re.finditer(r'\b'+m.group(1)+r'\s*=\s*\w+\.Create\s*<\s*(?:[\w.]+\.)?SwitchProxy\s*>\s*\(([^;]*?)\)\s*;',t[:m.start()])]
@@ -342,6 +345,11 @@ for p in tmpl:  # a window's one top-level group (or a marker's Button) that the
     d=nodes[p]; g=[q[0] for q in d if len(q)==1 and q[0] in moved]
     if len(g)==1:
         for q in [q for q in d if q[0]!=g[0]]: d[(g[0],)+q]=d.pop(q)
+for p in [byname[w] for w in whole if w in byname]:  # a window tapped as a whole that holds no control: its nodes stand in one button, in a group that flows them
+    d=nodes[p]; b=('btn'+os.path.basename(p),'grp'+os.path.basename(p))
+    if not any(ty in ('Button','Choice','TextBox','Slider') for ty in d.values()):
+        for q in list(d): d[b+q]=d.pop(q)
+        d[b[:1]]='Button'; d[b]='Group'
 for d in list(items.values())+list(list_items.values()):  # a row's top-level button or group whose name the row holds deeper is that one, with its children
     for p in [p for p in d if len(p)==1 and d[p] in ('Button','Group') and any(q[-1]==p[0] and len(q)>1 for q in d)]:
         q=min((q for q in d if q[-1]==p[0] and len(q)>1),key=len)

@@ -131,6 +131,17 @@ namespace Game.Tests
 			Assert.False(Drawn(nodes.First(n => n.Name == hidden)), hidden);
 		}
 
+		// Only a button raises ControlClicked (Button.FireClickEvent): the achievement guide, whose handler takes any tap
+		// (the next instruction text, then the reward), holds its text in one.
+		[Fact]
+		public void TheGuidesTextStandsInAButton()
+		{
+			Magma.NUI.Node node = Descendants(Load(Path.Combine(DataFolder(), "GUI", "Achievements", "AchievementGuideWindow.raw.nui"))).First(n => n.Name == "lblInstruction");
+			while (node != null && !(node is Magma.NUI.Button))
+				node = node.Parent;
+			Assert.NotNull(node);
+		}
+
 		// Every switch above the node shows the child that holds it.
 		private static bool Drawn(Magma.NUI.Node node)
 		{
