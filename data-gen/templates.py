@@ -31,6 +31,7 @@ list_items=collections.defaultdict(dict); list_roots={}  # list name -> the node
 named=[]; children=[]; depth=set(); toggles=set(); whole=set(); item_names=collections.defaultdict(set)  # (window, name, kind, contained); path; (window, name, part index); window -> item node names
 resource_labels=[]
 LEAF=('Label','Bitmap','Bevel','Pie')  # kinds without children: one that has children found under it becomes a group
+CONTROLS=('Button','Choice','TextBox','Slider')  # kinds that take input
 def put(d,comps,typ):
     for i in range(len(comps)):
         p=tuple(comps[:i+1]); ty=typ if i==len(comps)-1 else inter(comps[i])
@@ -265,10 +266,14 @@ for f,t,own in [(f,t,o) for f,t in text.items() for o in (owners(file_cls[f]) if
             continue
         ks={int(x) for x in k.groups() if x}
         highest[own][sw]=max(ks|{highest[own].get(sw,0)})
-        c=re.fullmatch(r'[^?]*==\s*[\w.]*\.(\w+)\s*\)?\s*\?\s*(\d+)\s*:\s*(\d+)\s*',m.group(2) or '')
-        d=nodes[byname[own]]; alt={p:len(os.path.commonprefix([words(p[0]),words(sw[-1])])) for p in d if c and len(p)==1 and d[p]=='Button'}
-        for p in [p for p,n in alt.items() if n and ''.join(words(p[0])[n:]) and ''.join(words(p[0])[n:]) in c.group(1)]:
-            for q in [q for q in alt if words(q[0])[:alt[q]]==words(p[0])[:alt[p]] and len(words(q[0]))>alt[q]]: shown[own][q].add((sw,int(c.group(2 if q==p else 3))))
+        c=k.group(2) and re.match(r'[^?]*==\s*[\w.]*\.(\w+)\s*\)?\s*\?',m.group(2))
+        if c:  # a choice by an enum member: the window's buttons named after the switch (its name's first words) and a variant
+            variants=collections.defaultdict(dict); d=nodes[byname[own]]
+            for p in [p for p in d if len(p)==1 and d[p]=='Button']:
+                w=words(p[0]); n=len(os.path.commonprefix([w,words(sw[-1])]))
+                if n and w[n:]: variants[tuple(w[:n])][p]=''.join(w[n:])
+            for vs in [vs for vs in variants.values() if any(v in c.group(1) for v in vs.values())]:
+                for p,v in vs.items(): shown[own][p].add((sw,int(k.group(2 if v in c.group(1) else 3))))
         r=branch(u,m.start())
         # a choice of indices (c ? K1 : K2) counts only at the branch's start (after the switches' proxies)
         if r is None or len(ks)>1 and re.sub(r'SwitchProxy\s+\w+\s*=[^;]*;','',u[r[0]:m.start()]).strip(): continue
@@ -354,7 +359,7 @@ for p in tmpl:  # a window's one top-level group (or a marker's Button) that the
         for q in [q for q in d if q[0]!=g[0]]: d[(g[0],)+q]=d.pop(q)
 for p in [byname[w] for w in whole if w in byname]:  # a window tapped as a whole that holds no control: its nodes stand in one button, in a group that flows them
     d=nodes[p]; b=('btn'+os.path.basename(p),'grp'+os.path.basename(p))
-    if not any(ty in ('Button','Choice','TextBox','Slider') for ty in d.values()):
+    if not any(ty in CONTROLS for ty in d.values()):
         for q in list(d): d[b+q]=d.pop(q)
         d[b[:1]]='Button'; d[b]='Group'
 for d in list(items.values())+list(list_items.values()):  # a row's top-level button or group whose name the row holds deeper is that one, with its children
@@ -399,7 +404,7 @@ with open(os.path.join(HERE,'templates.txt'),'w') as o:
         o.write('GUI/Themes/'+n+'.raw.nui Button\n')
         d=items[tap_items[n]]
         for path,ty in order(d):
-            if not any(d[path[:i+1]] in ('Button','Choice','TextBox','Slider') for i in range(len(path))): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
+            if not any(d[path[:i+1]] in CONTROLS for i in range(len(path))): o.write('  '*len(path)+ty+' '+path[-1]+'\n')
 # loca_tags.txt: every literal tag the code passes to Localization.(Dynamic)Translate(Format) or translates with the string extension "tag".Translate(Format)()
 tags=sorted({m.group(1) or m.group(2) for t in text.values() for m in re.finditer(r'Localization\.(?:Dynamic)?Translate(?:Format)?\s*\(\s*"([^"]+)"|"([^"]+)"\.Translate(?:Format)?\s*\(',t)}|{'World','premium_small','premium_large','StarterPackA','StarterPackB','Messenger_OpenNpcBaseLinkMessage_Outpost'})  # and the default region filter, which reaches Translate in a variable, the shop catalog's display name tags, and the outpost link's text (its tag ends in the camp type)
 open(os.path.join(HERE,'loca_tags.txt'),'w').write('\n'.join(tags)+'\n')
