@@ -758,6 +758,7 @@ namespace GameServer
 					a.ChannelId = c.Id;
 					Push(me, AllianceRecord(a, x => AllianceFields(x, a)), PlayerRecord(me, x => PlayerAllianceFields(x, me)));
 					Broadcast(c.Participants, c_NewChannel, x => ChannelData(x, c));
+					PushMaps();
 					return Result(w, c_Success);
 				}
 				case Rpc.AllianceLeave:
@@ -778,6 +779,7 @@ namespace GameServer
 							m_Channels.Remove(c.Id);
 						Broadcast(new[] { me.Id }, c_LeftChannel, x => x.Write(c.Id));
 					}
+					PushMaps();
 					return Result(w, c_Success);
 				}
 				case Rpc.AllianceSetName: case Rpc.AllianceSetDescription: case Rpc.AllianceSetJoinMinLevel:

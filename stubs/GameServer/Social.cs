@@ -226,6 +226,7 @@ namespace GameServer
 				Broadcast(chat.Participants.Where(p => p != me.Id), c_NewParticipant, x => { x.Write(chat.Id); x.ArrayHead(1); ParticipantData(x, chat, me.Id); });
 				Broadcast(new[] { me.Id }, c_NewChannel, x => ChannelData(x, chat));
 			}
+			PushMaps();
 			return Result(w, c_Success);
 		}
 

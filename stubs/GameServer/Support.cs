@@ -228,14 +228,14 @@ namespace GameServer
 				}
 		}
 
-		[Handles(3792787587)] // SupportRewardCollect (int coord; 0: all) -> int
+		[Handles(3792787587)] // SupportRewardCollect (int coord; -1: all) -> int
 		bool SupportRewardCollect(Session s, R r, W w)
 		{
 			Player me = s.Player;
 			int coord = r.Int();
 			if (!m_SupportRewards.TryGetValue(me.Id, out Dictionary<int, int> rewards))
 				return Result(w, c_InvalidArguments);
-			var collected = rewards.Keys.Where(k => coord == 0 || k == coord).ToList();
+			var collected = rewards.Keys.Where(k => coord == -1 || k == coord).ToList();
 			if (collected.Count == 0)
 				return Result(w, c_InvalidArguments);
 			foreach (int k in collected)
