@@ -169,7 +169,7 @@ namespace Game.Tests
 				Assert.Contains(supporters.Supporters, s => s.PlayerName == "Helper");
 
 				// a combat on the supported base leaves a reward that SupportRewardCollect pays once
-				Assert.NotEqual(0, c.Call(a => c.Master.BeginSupportRewardCollect(0, a, null), c.Master.EndSupportRewardCollect));
+				Assert.NotEqual(0, c.Call(a => c.Master.BeginSupportRewardCollect(-1, a, null), c.Master.EndSupportRewardCollect));
 				using (var raider = Player("Raider", c.Server))
 				{
 					CombatSetup setup = CombatSetup.Deserialize(StartCombat(raider, Id(Region(raider), RegionMapSector.ElementType.Base, "Raider"), rival, c_PlayerBase).CombatSetup);
@@ -177,8 +177,8 @@ namespace Game.Tests
 					raider.Master.BeginFinishCombat(setup.CombatIdDb, new byte[0], 0, a => end = raider.Master.EndFinishCombat(a), null);
 					raider.Pump(() => end != null);
 				}
-				Assert.Equal(0, c.Call(a => c.Master.BeginSupportRewardCollect(0, a, null), c.Master.EndSupportRewardCollect));
-				Assert.NotEqual(0, c.Call(a => c.Master.BeginSupportRewardCollect(0, a, null), c.Master.EndSupportRewardCollect));
+				Assert.Equal(0, c.Call(a => c.Master.BeginSupportRewardCollect(-1, a, null), c.Master.EndSupportRewardCollect));
+				Assert.NotEqual(0, c.Call(a => c.Master.BeginSupportRewardCollect(-1, a, null), c.Master.EndSupportRewardCollect));
 
 				Assert.Equal(0, SupportSend(c, own, rival, units));
 				SupportInfoResult scrapped = null;
