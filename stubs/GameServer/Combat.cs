@@ -12,6 +12,7 @@ using System.IO;
 using System.Linq;
 using GameStaticData;
 using SimulationShared.Combat;
+using SyraLin.Math;
 
 namespace GameServer
 {
@@ -182,6 +183,7 @@ namespace GameServer
 			r.Long();
 			long defenderBaseId = r.Long();
 			byte targetType = (byte)r.Int();
+			long limit = r.Long();
 			Player me = s.Player;
 			bool known = m_Bases.ContainsKey(defenderBaseId) && defenderBaseId != me.MainBase || m_NPCBases.ContainsKey(defenderBaseId);
 			if (!known || IsUnderAttack(defenderBaseId) || IsProtected(defenderBaseId))
@@ -189,6 +191,21 @@ namespace GameServer
 				w.Write((byte)1); w.Write(!known ? c_InvalidArguments : IsProtected(defenderBaseId) ? c_NewbieProtection : c_Fail); w.Bytes(null); w.Str(""); w.Str("");
 				return true;
 			}
+			// the speedups for the way (PlayerExtensions.GetAttackCost, the attack button's cost): the tech level's cost per field by the
+			// target's level (a base's HQ, a camp's level), over the distance; what lacks paid in premium up to the limit
+			Base home = m_Bases[me.MainBase];
+			int hq = HqLevel(home), level = m_Bases.TryGetValue(defenderBaseId, out Base target) ? HqLevel(target) : m_NPCBases[defenderBaseId].Level;
+			double perField = (MD.PlayerTechLevels.FirstOrDefault(l => l.Id == hq)?.AttackSpeedUpCostPerField ?? 0)
+				* (target != null ? (level <= hq + 1 ? 3 + hq - level : 1) : level > hq - 4 ? (level - hq + 6f) / 6 : 1d / 3d);
+			var cost = new MDCollection<EResourceType, MDResourceAmount> { new MDResourceAmount { Id = EResourceType.SpeedupResource,
+				Amount = IntVector2.GetDistance(new IntVector2((int)home.Position), new IntVector2((int)(target != null ? target.Position : m_NPCBases[defenderBaseId].Position))) * perField } };
+			if (!Pay(me, cost, hq, limit))
+			{
+				w.Write((byte)1); w.Write(c_NotEnoughResources); w.Bytes(null); w.Str(""); w.Str("");
+				return true;
+			}
+			Push(me, PlayerResources(me, s_Resources));
+			PushUser(me);
 			Attack a = BeginAttack(me, defenderBaseId, targetType, false);
 			string defender = a.DefenderPlayerId == 0 ? "" : m_Players[a.DefenderPlayerId].Name;
 			w.Write((byte)1); w.Write(c_Success); w.Bytes(a.Setup); w.Str(defender); w.Str(defender);

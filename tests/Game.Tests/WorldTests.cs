@@ -446,7 +446,7 @@ namespace Game.Tests
 		static StartCombatResult StartCombat(Connection c, long from, long target, int type)
 		{
 			StartCombatResult result = null;
-			c.Master.BeginStartCombat(from, target, type, 0, a => result = c.Master.EndStartCombat(a), null);
+			c.Master.BeginStartCombat(from, target, type, 100, a => result = c.Master.EndStartCombat(a), null);
 			c.Pump(() => result != null);
 			return result;
 		}
