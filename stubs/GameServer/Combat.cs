@@ -142,14 +142,28 @@ namespace GameServer
 				a.DefenderPlayerId = target.PlayerId;
 			a.Setup = CombatSetupData(a);
 			m_Attacks[a.Id] = a;
-			m_MapActions.Add(new MapAction { Id = (int)a.Id, Type = 0, Source = m_Bases[a.AttackerBaseId].Position, Target = TargetPosition(a), StartStep = Step, PlayerId = attacker.Id, AllianceId = attacker.AllianceId });
+			m_MapActions.Add(new MapAction { Id = (int)a.Id, Type = 0, Source = m_Bases[a.AttackerBaseId].Position, Target = TargetPosition(a.DefenderBaseId), StartStep = Step, PlayerId = attacker.Id, AllianceId = attacker.AllianceId });
 			PushAttackState(a);
 			return a;
 		}
 
-		uint TargetPosition(Attack a)
+		uint TargetPosition(long defenderBaseId)
 		{
-			return m_Bases.TryGetValue(a.DefenderBaseId, out Base target) ? target.Position : m_NPCBases[a.DefenderBaseId].Position;
+			return m_Bases.TryGetValue(defenderBaseId, out Base target) ? target.Position : m_NPCBases[defenderBaseId].Position;
+		}
+
+		/// <summary>
+		/// The speedups for the way, as PlayerExtensions.GetAttackCost (the attack button's cost): the tech level's cost per field
+		/// by the target's level (a base's HQ, a camp's level), over the distance.
+		/// </summary>
+		MDCollection<EResourceType, MDResourceAmount> AttackCost(Player me, long defenderBaseId)
+		{
+			Base home = m_Bases[me.MainBase];
+			int hq = HqLevel(home), level = m_Bases.TryGetValue(defenderBaseId, out Base target) ? HqLevel(target) : m_NPCBases[defenderBaseId].Level;
+			double perField = (MD.PlayerTechLevels.FirstOrDefault(l => l.Id == hq)?.AttackSpeedUpCostPerField ?? 0)
+				* (target != null ? (level <= hq + 1 ? 3 + hq - level : 1) : level > hq - 4 ? (level - hq + 6f) / 6 : 1d / 3d);
+			double distance = IntVector2.GetDistance(new IntVector2((int)home.Position), new IntVector2((int)TargetPosition(defenderBaseId)));
+			return new MDCollection<EResourceType, MDResourceAmount> { new MDResourceAmount { Id = EResourceType.SpeedupResource, Amount = distance * perField } };
 		}
 
 		/// <summary>The defending base's incoming attack (Base.IncomingAttack*, NPCBase.IncomingAttackId) to both sides, and the map.</summary>
@@ -186,22 +200,11 @@ namespace GameServer
 			long limit = r.Long();
 			Player me = s.Player;
 			bool known = m_Bases.ContainsKey(defenderBaseId) && defenderBaseId != me.MainBase || m_NPCBases.ContainsKey(defenderBaseId);
-			if (!known || IsUnderAttack(defenderBaseId) || IsProtected(defenderBaseId))
+			int refused = !known ? c_InvalidArguments : IsProtected(defenderBaseId) ? c_NewbieProtection : IsUnderAttack(defenderBaseId) ? c_Fail
+				: !Pay(me, AttackCost(me, defenderBaseId), HqLevel(m_Bases[me.MainBase]), limit) ? c_NotEnoughResources : c_Success;
+			if (refused != c_Success)
 			{
-				w.Write((byte)1); w.Write(!known ? c_InvalidArguments : IsProtected(defenderBaseId) ? c_NewbieProtection : c_Fail); w.Bytes(null); w.Str(""); w.Str("");
-				return true;
-			}
-			// the speedups for the way (PlayerExtensions.GetAttackCost, the attack button's cost): the tech level's cost per field by the
-			// target's level (a base's HQ, a camp's level), over the distance; what lacks paid in premium up to the limit
-			Base home = m_Bases[me.MainBase];
-			int hq = HqLevel(home), level = m_Bases.TryGetValue(defenderBaseId, out Base target) ? HqLevel(target) : m_NPCBases[defenderBaseId].Level;
-			double perField = (MD.PlayerTechLevels.FirstOrDefault(l => l.Id == hq)?.AttackSpeedUpCostPerField ?? 0)
-				* (target != null ? (level <= hq + 1 ? 3 + hq - level : 1) : level > hq - 4 ? (level - hq + 6f) / 6 : 1d / 3d);
-			var cost = new MDCollection<EResourceType, MDResourceAmount> { new MDResourceAmount { Id = EResourceType.SpeedupResource,
-				Amount = IntVector2.GetDistance(new IntVector2((int)home.Position), new IntVector2((int)(target != null ? target.Position : m_NPCBases[defenderBaseId].Position))) * perField } };
-			if (!Pay(me, cost, hq, limit))
-			{
-				w.Write((byte)1); w.Write(c_NotEnoughResources); w.Bytes(null); w.Str(""); w.Str("");
+				w.Write((byte)1); w.Write(refused); w.Bytes(null); w.Str(""); w.Str("");
 				return true;
 			}
 			Push(me, PlayerResources(me, s_Resources));
@@ -293,7 +296,7 @@ namespace GameServer
 			a.ReportGuid = guid.ToString();
 			m_Reports[guid] = ReportData(a, sim, trace);
 			m_MapActions.RemoveAll(x => x.Id == (int)a.Id);
-			m_MapActions.Add(new MapAction { Id = (int)a.Id, Type = 1, Source = m_Bases[a.AttackerBaseId].Position, Target = TargetPosition(a), StartStep = Step, PlayerId = attacker.Id, AllianceId = attacker.AllianceId });
+			m_MapActions.Add(new MapAction { Id = (int)a.Id, Type = 1, Source = m_Bases[a.AttackerBaseId].Position, Target = TargetPosition(a.DefenderBaseId), StartStep = Step, PlayerId = attacker.Id, AllianceId = attacker.AllianceId });
 			RewardSupporters(a);
 			BossCampDefeated(attacker, a, sim);
 			if (sim.CombatResult == CombatSimulation.ECombatResult.HQDestroyed && m_Bases.TryGetValue(a.DefenderBaseId, out Base destroyed))
