@@ -525,7 +525,7 @@ namespace Magma.NUI
             {
                 node = node.Parent;
             }
-            while (node != null && !(node is T) && node.Name != _sName);
+            while (node != null && !(node is T && node.Name == _sName));
 
             return node as T;
         }
@@ -1613,8 +1613,8 @@ namespace Magma.NUI
                     LayoutBoundingBoxUpdateAll(RootWindow);
                     m_bRelayoutAll = false;
 
-                    // Reallocate HashSets after full layout update because it probably contains a lot of previous but unneeded (empty) buckets
-                    m_InvalidatedMeasureNodes = new HashSet<Node>(m_InvalidatedMeasureNodes);
+                    // Shrink HashSets after full layout update because it probably contains a lot of previous but unneeded (empty) buckets
+                    m_InvalidatedMeasureNodes.TrimExcess();
                     m_InvalidatedLayoutNodes = new HashSet<Node>(m_InvalidatedLayoutNodes);
                     m_InvalidatedBoundingBoxNodes = new HashSet<Node>(m_InvalidatedBoundingBoxNodes);
 
@@ -1702,10 +1702,10 @@ namespace Magma.NUI
                     }
                 }
 
-                // Reallocate HashSets if partially large because it probably contains a lot of empty buckets
+                // Shrink HashSets if partially large because it probably contains a lot of empty buckets
                 if (hasLargeMeasureNodes)
                 {
-                    m_InvalidatedMeasureNodes = new HashSet<Node>(m_InvalidatedMeasureNodes);
+                    m_InvalidatedMeasureNodes.TrimExcess();
                 }
                 if (hasLargeLayoutNodes)
                 {
