@@ -1189,7 +1189,9 @@ namespace Magma.NUI
             // The copy gets its own reference, flag and pool, and UpdateData gives it a fresh
             // template. This means no nodes are shared with the source.
             var target = (VirtualListBox)base.DeepCopy();
+            target.ItemNodeRef.OnUpdate -= target.NodeRef_OnUpdate;
             target.ItemNodeRef = ItemNodeRef.DeepCopy();
+            target.ItemNodeRef.OnUpdate += target.NodeRef_OnUpdate;
             target.ItemNodeRef.Owner = target;
             target.ReverseOrder = ReverseOrder.DeepCopy();
             target.ReverseOrder.Owner = target;
@@ -1203,6 +1205,7 @@ namespace Magma.NUI
             base.CloneConstructor();
             // Each clone gets its own reference node and an empty pool.
             ItemNodeRef = ItemNodeRef.ReferenceClone();
+            ItemNodeRef.OnUpdate += NodeRef_OnUpdate;
             ItemNodeRef.Owner = this;
             m_ItemReferencePool = new List<Node>();
         }
