@@ -30,7 +30,7 @@ namespace FMOD
 
         public override int GetHashCode()
         {
-            return rawPtr.ToInt32();
+            return rawPtr.GetHashCode();
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace FMOD.Studio
 
         public override int GetHashCode()
         {
-            return rawPtr.ToInt32();
+            return rawPtr.GetHashCode();
         }
 
         public static bool operator ==(HandleBase a, HandleBase b)
