@@ -109,6 +109,43 @@ namespace Game.Tests
 			}
 		}
 
+		private class BuildingStateProvider : IAchievementDataProviderBaseBuildingConstructionState
+		{
+			public MDGuidedAchievementStepConditionBaseBuildingConstructionState GetBaseBuildingConstructionState()
+			{
+				return new MDGuidedAchievementStepConditionBaseBuildingConstructionState { MDBuildingId = 9001, Level = 1 };
+			}
+		}
+
+		// A step asking for at most one building of a kind stays open while the base holds two: the
+		// whole count is compared, not the count after the first building.
+		[Fact]
+		public void AtMostOneBuildingStepStaysOpenWithTwo()
+		{
+			var group = new MDGuidedAchievementStepConditionGroup();
+			group.Steps.Add(new MDGuidedAchievementStepConditionBaseBuildingConstructionState { MDBuildingId = 9001,
+				Selection = MDGuidedAchievementStepConditionBaseBuildingConstructionState.EBuildingSelection.Amount,
+				AmountComparisonType = ENumericComparisonType.LessOrEqual, Amount = 1 });
+			var mdStep = new MDGuidedAchievementStep();
+			mdStep.StepCompletionConditions.Add(group);
+			var step = new AchievementStep(mdStep, null);
+			var first = new BuildingStateProvider();
+			var second = new BuildingStateProvider();
+			AchievementController.Instance.RegisterDataProvider(first);
+			try
+			{
+				bool bAsync;
+				Assert.True(step.CheckCompletedContitionsTrue(out bAsync));
+				AchievementController.Instance.RegisterDataProvider(second);
+				Assert.False(step.CheckCompletedContitionsTrue(out bAsync));
+			}
+			finally
+			{
+				AchievementController.Instance.DeregisterDataProvider(first);
+				AchievementController.Instance.DeregisterDataProvider(second);
+			}
+		}
+
 		// An update that inserts an item into the player (ItemsInserted, then the item's MDItemId and
 		// Amount) puts it into the player's items, as the inventory lists them.
 		[Fact]

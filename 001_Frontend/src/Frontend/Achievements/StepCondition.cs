@@ -445,14 +445,9 @@ namespace Frontend.Achievements
 							foundAmount++;
 						}
 					
-						// The count is compared after every building, so "Less" or "LessOrEqual"
-						// comparisons can succeed early, before later matches would push the count
-						// past Amount.
-						if(CompareNumber(condition.AmountComparisonType, foundAmount, condition.Amount))
-						{
-							resultall = true;
-							break;
-						}
+						// The count is compared after every building, and the last comparison,
+						// made with the full count, decides the result.
+						resultall = CompareNumber(condition.AmountComparisonType, foundAmount, condition.Amount);
 					}						
 										
 				}				
