@@ -473,6 +473,15 @@ namespace Frontend
 		/// </summary>
 		public override void Dispose()
 		{
+			DataManager.OnGameServerConnectionChanged -= DataManager_OnGameServerConnectionChanged;
+			InputManager.OnEvent -= InputManagerOnEvent;
+			InputManager.OnUserInteraction -= OnUserInteraction;
+			IAPManager.OnInventoryChanged -= HandleIAPInventory;
+			if (m_Device != null)
+			{
+				m_Device.OnBeforeReset -= DeviceOnBeforeReset;
+			}
+
 			if (m_ResManager != null)
 			{
 				m_ResManager.Dispose();
@@ -1765,7 +1774,7 @@ namespace Frontend
 
 				renderer.AddStep(new SetTargetStep(m_ResManager, "@Backbuffer", 0, 0));
 				renderer.AddStep(new SetDepthStencilStep(m_ResManager, "@Depthbuffer", 0));
-				renderer.AddStep(new ViewportStep(0f, 0f, _swapChain.Width >> 1, _swapChain.Height >> 1, 0f, 1f));
+				renderer.AddStep(new ViewportStep(0f, 0f, _swapChain.Width, _swapChain.Height, 0f, 1f));
 				renderer.AddStep(new ClearStep(new Vector4(0f, 0f, 0f, 1f)));
 				IPostComposition composition = (IPostComposition)m_Device.CreatePipelineConfiguration("PostComposition");
 				composition.SourceMap = m_PostFXBackbuffer;
