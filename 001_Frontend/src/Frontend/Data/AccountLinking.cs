@@ -156,14 +156,16 @@ namespace Frontend.Data
 		private static void LinkAccounts () {
 			Account[] accounts = DataManager.Accounts;
 			// Linking needs the device account plus at least one provider account; with fewer than
-			// two accounts, or no anonymous account, this returns without calling
-			// ProcessOnboardStepDone, so Status stays Busy.
+			// two accounts, or no anonymous account, this finishes the onboarding step without
+			// linking.
 			if (accounts == null || accounts.Length < 2) {
+				ProcessOnboardStepDone();
 				return;
 			}
 			
 			Account anonymousAccount = DataManager.GetAnonymousAccount();
 			if (anonymousAccount == null) {
+				ProcessOnboardStepDone();
 				return;
 			}
 
@@ -333,7 +335,7 @@ namespace Frontend.Data
 				string url = string.Format("{0}/1/activeshards/{1}/{2}/Prestart/{3}", SyraLin.Config.ConfigManager.GetValue<string>("Server", "Portal", "https://portal.example/Portal/Service.svc"), "wotan-prod", iServerId, anonymousAccountToken);
 				CommunicationManager.SendRequest(url, Encoding.UTF8.GetBytes(requestDataJson), (result, error) =>
 				{
-					// On failure only the onboarding step is reset; Status stays Busy.
+					// On failure the onboarding step is reset and Status returns to Idle.
 					if (result != null && error == null)
 					{
 						// switch to next
@@ -345,6 +347,7 @@ namespace Frontend.Data
 					else
 					{
 						DataManager.SetOnboardStatus(OnboardStep.Start);
+						Reset();
 					}
 				});
 			}
@@ -959,7 +962,7 @@ namespace Frontend.Data
 										s_iNumPendingAccountLinkRequests -= 1;
 										if (s_iNumPendingAccountLinkRequests <= 0) {
 											Status = AccountLinking.ELinkingStatus.Idle;
-											_callback (eError, null);
+											_callback (s_iNumFailedAccountLinkRequests > 0 ? EError.LinkAccountsServerRequestFailed : eError, null);
 										}
 									});
 								}
@@ -971,8 +974,8 @@ namespace Frontend.Data
 				}
 
 				// eError is captured by the link callbacks too, but it is only ever None when
-				// requests were sent, so those callbacks always report success even when some link
-				// requests failed.
+				// requests were sent, so those callbacks report failure from the failed request
+				// count instead.
 				if (eError != EError.None) {
 					if (requestAccountsException != null) {
 						_callback (eError, requestAccountsException.Message);
