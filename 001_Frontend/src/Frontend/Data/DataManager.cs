@@ -2093,8 +2093,7 @@ namespace Frontend.Data
         public static GameState.Tracker CreateAllianceTracker(long _iAllianceId, GameState.Tracker.TrackerMethod _trackerMethod = null)
         {
             // The same alliance only reports success. Id 0 or less disables the current tracker
-            // but keeps the old id, so rejoining that same alliance later does not create a new
-            // tracker.
+            // and clears the id, so rejoining that same alliance later creates a new tracker.
             if (_iAllianceId == s_iOwnAllianceId)
             {
                 if (_trackerMethod != null)
@@ -2126,6 +2125,7 @@ namespace Frontend.Data
                     {
                         s_OwnAllianceTracker.Disable();
                     }
+                    s_iOwnAllianceId = 0;
                 }
             }
             return s_OwnAllianceTracker;
@@ -2368,6 +2368,11 @@ namespace Frontend.Data
             s_UserServer = null;
             s_User = null;
             s_OwnPlayer = null;
+            if (s_OwnBase != null)
+            {
+                s_OwnBase.OnChange -= OnPlayerBaseChange;
+            }
+            s_OwnBase = null;
             s_OwnAllianceTracker = null;
             s_iOwnAllianceId = 0;
 
@@ -2411,9 +2416,8 @@ namespace Frontend.Data
         internal static void VersionChangeReset()
         {
             Shutdown();
-            // Shutdown leaves the own base and the missions tracker flag of the run: the next run
-            // waits for its own base and sets its own tracker.
-            s_OwnBase = null;
+            // Shutdown leaves the missions tracker flag of the run: the next run sets its own
+            // tracker.
             m_bMissionsTrackerSet = false;
         }
 
