@@ -266,9 +266,9 @@ namespace Frontend.Data
                         // are skipped.
                         if (nC.StartStep > serverStep)
                         {
-                            // The step difference is used as seconds directly, unlike the other
-                            // triggers, which convert steps with GetSecondsForSteps.
-                            int seconds = (int)(nC.StartStep - serverStep);
+                            // The step difference is converted to seconds with GetSecondsForSteps,
+                            // like the other triggers.
+                            int seconds = (int)DataManager.GetSecondsForSteps(nC.StartStep - serverStep);
                             AddLocalNotification(DateTime.UtcNow + new TimeSpan(0, 0, seconds), nC.PushNotificationText, "wotan:messenger/story", 1);
                         }
                     }
