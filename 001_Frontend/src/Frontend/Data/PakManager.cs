@@ -1335,6 +1335,14 @@ namespace Frontend.Data
                         {
                             current = pair.Value;
 
+                            if (current.Name.EndsWith(".bank"))
+                            {
+                                while ((resultStream.Position % 32) != 0)
+                                {
+                                    resultStream.WriteByte(0);
+                                }
+                            }
+
                             deltaStream.Seek(current.offset, SeekOrigin.Begin);
 
                             current.offset = resultStream.Position;
