@@ -143,7 +143,7 @@ namespace Frontend.Data
                             if (!m_LookupItems.ContainsKey(iItemId))
                             {
                                 bChanged = true;
-                                m_LookupItems[iItemId] = kvp.Value;
+                                m_LookupItems[iItemId] = kvp.Value - iUsed;
                                 if (ItemAdded != null)
                                 {
                                     ItemAdded(iItemId);
