@@ -224,6 +224,19 @@ namespace Frontend.Data
                         index = reader.ReadLSB(8);
                         if (m_Types[index] != ElementType.None) 
                         {
+                            switch (m_Types[index])
+                            {
+                                case ElementType.Base:
+                                case ElementType.NPCCamp:
+                                case ElementType.Fort:
+                                case ElementType.Outpost:
+                                    uint x = (uint)(offsetX + index % 16);
+                                    uint y = (uint)(offsetY + index / 16);
+                                    uint pos = (x << 16) | y;
+                                    map.RemovePositionId(m_Ids[index], pos);
+                                    break;
+                            }
+
                             m_UpdateStep[index] = DataManager.GetCurrentServerStep();
                             m_Types[index] = ElementType.None;
                         }
@@ -233,7 +246,7 @@ namespace Frontend.Data
                         m_States[index] = 0;
                         m_SecondId[index] = 0;
                         // Unlike the full-block path, a reset here also clears the extended data,
-                        // and it does not remove the tile's id from the position map.
+                        // and, like it, removes the tile's id from the position map.
                         m_ExtendedData[index] = null;
                         break;
 
