@@ -838,8 +838,9 @@ namespace Frontend.Data.Story
                     {
                         if (Achievements.AchievementController.Instance.CurrentActiveAchievement != null)
                         {
-                            if ((Achievements.AchievementController.Instance.CurrentActiveAchievement.MDGAvm.Id == GameStaticData.EAchievement.TutDefeatFirstNPC) || 
-                                (Achievements.AchievementController.Instance.CurrentActiveAchievement.MDGAvm.Id == GameStaticData.EAchievement.TutRefillCP))
+                            if (((Achievements.AchievementController.Instance.CurrentActiveAchievement.MDGAvm.Id == GameStaticData.EAchievement.TutDefeatFirstNPC) || 
+                                (Achievements.AchievementController.Instance.CurrentActiveAchievement.MDGAvm.Id == GameStaticData.EAchievement.TutRefillCP)) &&
+                                storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0)
                             {                            
                                 m_DeferredStoryEvent = storyEvent;
                                 app.ViewChanged += SwitchToNewsRoomOnViewChanged;
@@ -854,11 +855,12 @@ namespace Frontend.Data.Story
                             }
                         }
                         // Opening the news view uses NewsClips[0] right away. It does not wait for
-                        // translation, and it assumes the event has at least one clip.
-                        app.SwitchToView(Frontend.View.EViewType.News, new View.NewsViewParameter(
-                            storyEvent.NewsClips[0], Frontend.View.EViewType.Region, app.RegionView.Parameter));                        
+                        // translation, and it is skipped when the event has no clip.
+                        if (storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0)
+                            app.SwitchToView(Frontend.View.EViewType.News, new View.NewsViewParameter(
+                                storyEvent.NewsClips[0], Frontend.View.EViewType.Region, app.RegionView.Parameter));                        
                     }
-                    else
+                    else if (storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0)
                     {
                         app.SwitchToView(Frontend.View.EViewType.News, new View.NewsViewParameter(
                             storyEvent.NewsClips[0], app.CurrentViewType, app.CurrentView.Parameter));
@@ -1167,7 +1169,7 @@ namespace Frontend.Data.Story
                 if (app.CurrentViewType == Frontend.View.EViewType.Combat)
                 {
                     var activeAchievement = Achievements.AchievementController.Instance.CurrentActiveAchievement;
-                    deferToViewChange = activeAchievement != null &&
+                    deferToViewChange = activeAchievement != null && storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0 &&
                         (activeAchievement.MDGAvm.Id == GameStaticData.EAchievement.TutDefeatFirstNPC ||
                          activeAchievement.MDGAvm.Id == GameStaticData.EAchievement.TutRefillCP);
                 }
@@ -1179,10 +1181,11 @@ namespace Frontend.Data.Story
                 }
                 else if (app.CurrentViewType == Frontend.View.EViewType.Combat)
                 {
-                    app.SwitchToView(Frontend.View.EViewType.News, new View.NewsViewParameter(
-                        storyEvent.NewsClips[0], Frontend.View.EViewType.Region, app.RegionView.Parameter));
+                    if (storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0)
+                        app.SwitchToView(Frontend.View.EViewType.News, new View.NewsViewParameter(
+                            storyEvent.NewsClips[0], Frontend.View.EViewType.Region, app.RegionView.Parameter));
                 }
-                else
+                else if (storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0)
                 {
                     app.SwitchToView(Frontend.View.EViewType.News, new View.NewsViewParameter(
                         storyEvent.NewsClips[0], app.CurrentViewType, app.CurrentView.Parameter));
