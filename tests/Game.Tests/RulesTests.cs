@@ -212,5 +212,35 @@ namespace Game.Tests
 			Assert.Equal(3, RequirementMapper.GetTotalAmountMax(EFTUEProgress.S1_AfterIntroduceCP));
 			Assert.Equal(5, RequirementMapper.GetTotalAmountMax(EFTUEProgress.S2_AfterDefeatFirstNPC));
 		}
+
+		// A tactical weapon not researched yet offers the offense research building's level (as a unit
+		// does), so its first research is open with the building at level 1.
+		[Fact]
+		public void FirstTacticalWeaponResearchIsOpenAtTheResearchBuildingsLevel()
+		{
+			SetUpBase();
+			var lab = new MDBuilding { Id = 4 };
+			lab.Aspects.Add(new MDAspect { Id = EAspectType.OffenseResearch, Value = 1 });
+			MDMain.Instance.Buildings.Add(lab);
+			var weapon = new MDTacticalWeapon { Id = ETacticalWeapon.TWDamageSmall };
+			weapon.BuildingRequirements.Add(new MDBuildingRequirement { Id = EAspectType.Headquarters, Level = 1 });
+			weapon.LevelInformation.Add(new MDTacticalWeaponLevelData { Id = 1 });
+			weapon.LevelInformation.Add(new MDTacticalWeaponLevelData { Id = 2 });
+			MDMain.Instance.TacticalWeapons.Add(weapon);
+			var buildings = new List<IBuilding> { Stub<IBuilding>(new Dictionary<string, object> { { "MDBuildingId", 4 }, { "UpgradeLevel", (short)1 } }) };
+			IBase ownBase = Stub<IBase>(new Dictionary<string, object> { { "AllBuildings", buildings }, { "PlayerHqLevel", (byte)1 } });
+			FieldInfo ownPlayer = typeof(Frontend.Data.DataManager).GetField("s_OwnPlayer", BindingFlags.NonPublic | BindingFlags.Static);
+			ownPlayer.SetValue(null, new GameState.Shadow.Player().ClientObject);
+			try
+			{
+				short level, unlockLevel;
+				Assert.Equal(EUnitLevelUpStatus.Ok, ownBase.GetTacticalWeaponNextResearchableLevel((int)ETacticalWeapon.TWDamageSmall, out level, out unlockLevel));
+				Assert.Equal(1, level);
+			}
+			finally
+			{
+				ownPlayer.SetValue(null, null);
+			}
+		}
 	}
 }

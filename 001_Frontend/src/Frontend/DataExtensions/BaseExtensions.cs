@@ -1109,8 +1109,8 @@ namespace Frontend.DataExtensions
 		}
 
 		/// <summary>
-		/// Cancels running research: the entry is removed locally and the cost of the level the
-		/// checks now report as next is refunded. _fProgressRefund is not read.
+		/// Cancels running research: the cost of the level being researched is refunded and the
+		/// entry is removed locally. _fProgressRefund is not read.
 		/// </summary>
 		public static void LevelUpgradeCancel(this IBase _base, LevelUpgradeId _researchId, double _fProgressRefund = 0, Action<ESimulationErrorCode> _callback = null)
 		{
@@ -1121,10 +1121,6 @@ namespace Frontend.DataExtensions
 				ILevelUpgrade upgradeLevel = DataManager.OwnPlayer.AllUpgradeLevels.FirstOrDefault(q => q.UpgradeIdAndType == _researchId.RawId && q.ResearchStartStep != -1);
 				if(upgradeLevel != null)
 				{
-					// Removal happens before the refund lookup, so the level checks see no
-					// research entry for this id.
-					DataManager.OwnPlayer.Changeable.RemoveUpgradeLevels(upgradeLevel.UpgradeIdAndType);
-
                     short iLevel = 0;
                     short iNextUpgradeLevel = 0;
                     MDCollection<EResourceType, MDResourceAmount> costs = null;
@@ -1142,6 +1138,10 @@ namespace Frontend.DataExtensions
                             costs = _base.GetTacticalWeaponLevelUpCosts(_researchId.MDBId, iNextUpgradeLevel, out iResearchTime);
                             break;
                     }
+
+					// Removal happens after the refund lookup, so the level checks still see the
+					// research entry for this id.
+					DataManager.OwnPlayer.Changeable.RemoveUpgradeLevels(upgradeLevel.UpgradeIdAndType);
 
 					DataManager.OwnPlayer.AddResources(costs, false);
 
@@ -1244,10 +1244,9 @@ namespace Frontend.DataExtensions
 			}
 
 			ILevelUpgrade upgradeLevel = player.GetUpgradeLevels(LevelUpgradeId.GetIdByMDBIdAndType(GameStaticData.EUpgradeType.TacticalWeapon, _iMDTWId));
-			// Without a research entry, the next level is one above the offense research
-			// building's level. Example: building level 4 and no entry give 5, which then fails
-			// the building level check.
-			if(upgradeLevel == null) { _iLevel = offenseResearchBuilding.UpgradeLevel; }
+			// Without a research entry, the next level is the offense research building's level.
+			// Example: building level 4 and no entry give 4.
+			if(upgradeLevel == null) { _iLevel = (short)(offenseResearchBuilding.UpgradeLevel - 1); }
 			else
 			{
 				_iLevel = upgradeLevel.UpgradeLevel;
