@@ -322,16 +322,16 @@ namespace Frontend.DataExtensions
             }
 
             long lCurrentStep = DataManager.GetCurrentServerStep();
-            // Health climbs linearly from the stored ratio by 1/MaxRepairTimeSeconds per step
+            // Health climbs linearly from the stored ratio by 1/MaxRepairTimeSeconds per second
             // since the last combat, and is capped at 1. For example, with 0.4 stored, a repair
-            // time of 100 and 30 steps elapsed, the result is 0.4 + 0.3 = 0.7. The step count is
-            // used directly as if it were seconds.
+            // time of 100 and 30 seconds elapsed, the result is 0.4 + 0.3 = 0.7. The step count is
+            // converted to seconds first.
             long lStepDelta = lCurrentStep - _iLastCombatStep;
 
             return Math.Min(
                         1.0,
                         _building.HitpointRatio
-                        + (1.0 / (double)MDMain.Instance.Base.MaxRepairTimeSeconds * (double)lStepDelta));
+                        + (1.0 / (double)MDMain.Instance.Base.MaxRepairTimeSeconds * (double)DataManager.GetSecondsForSteps(lStepDelta)));
         }
 
         public static EBuildingCollectResourceState GetBuildingCollectResourceState(this IBuilding _building, IPlayer _ownPlayer, long _iLastCollectionTime, bool _bIgnoreCollectionTimeDelay = false)
