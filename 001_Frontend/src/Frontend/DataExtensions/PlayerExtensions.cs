@@ -1938,8 +1938,8 @@ namespace Frontend.DataExtensions
             // still lies ahead of the current server step.
             bool isProtected = _base.IsProtected || _base.ProtectionEndStep > DataManager.GetCurrentServerStep();
             // For player bases both owner ids stay 0, so the ownership checks in the general
-            // overload compare the own ids against 0. A player without an alliance (AllianceId 0)
-            // is therefore also flagged AllianceOwnsTarget here.
+            // overload compare the own ids against 0. An alliance id of 0 never counts as
+            // ownership, so a player without an alliance is not flagged AllianceOwnsTarget here.
             long iTargetAllianceId = 0;
             long iTargetOwnerPlayerId = 0;
             // Position packs two 16-bit halves. The high half becomes X and the low half becomes Y
@@ -2011,7 +2011,7 @@ namespace Frontend.DataExtensions
                 validation |= EPlayerAttackValidation.PlayerOwnsTarget;
             }
 
-            if ((_player.AllianceId == _iTargetOwnerAllianceId))
+            if (_player.AllianceId > 0 && _player.AllianceId == _iTargetOwnerAllianceId)
             {
                 validation |= EPlayerAttackValidation.AllianceOwnsTarget;
             }
