@@ -275,10 +275,13 @@ namespace Frontend.UI
                 m_AchievementGuideWindow.Open(m_GuideWindowOpenInfo.Step, m_GuideWindowOpenInfo.CollectReward);
                 m_GuideWindowOpenInfo.AwaitingOpen = false;
             }
-            m_GuideWindowOpenInfo = new GuideWindowOpenInfo2
+            if (m_GuideWindowOpenInfo == null || !m_GuideWindowOpenInfo.AwaitingOpen)
             {
-                AwaitingOpen = false
-            };
+                m_GuideWindowOpenInfo = new GuideWindowOpenInfo2
+                {
+                    AwaitingOpen = false
+                };
+            }
         }
 
         public override void OnUIUpdateTick()
