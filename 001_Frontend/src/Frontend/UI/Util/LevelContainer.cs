@@ -206,9 +206,10 @@ namespace Frontend.UI.Util
 
                     if (Frontend.Data.DataManager.OwnPlayer != null)
                     {
-                        // The popup state is only cleared once the main base level matches the
-                        // cached one. GetMainBase is not null-checked here.
-                        if (m_iCurrentHqLevel == Frontend.Data.DataManager.OwnPlayer.GetMainBase().PlayerHqLevel)
+                        // The popup state is only cleared once a main base exists and its level
+                        // matches the cached one.
+                        GameState.IBase hq = Frontend.Data.DataManager.OwnPlayer.GetMainBase();
+                        if (hq != null && m_iCurrentHqLevel == hq.PlayerHqLevel)
                         {
                             m_fTargetPower = Frontend.Data.DataManager.OwnPlayer.CalculateTechProgress(m_iCurrentHqLevel);
                             m_bCanCheckUpdatePower = false;
