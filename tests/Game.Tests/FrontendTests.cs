@@ -73,6 +73,30 @@ namespace Game.Tests
 			}
 		}
 
+		// The account-link conflict's dialog cannot be closed (AccountLinking opens it so): the back button
+		// leaves it up, still holding the back button, until the player chooses.
+		[Fact]
+		public void BackButtonLeavesTheNonCloseableAccountLinkDialogUp()
+		{
+			var dialog = (Frontend.UI.Windows.AccountLinking.AccountLinkConfirmationWindow)System.Runtime.CompilerServices.RuntimeHelpers
+				.GetUninitializedObject(typeof(Frontend.UI.Windows.AccountLinking.AccountLinkConfirmationWindow));
+			var answers = new List<bool>();
+			typeof(Frontend.UI.Windows.AccountLinking.AccountLinkConfirmationWindow).GetField("m_Context", BindingFlags.NonPublic | BindingFlags.Instance)
+				.SetValue(dialog, new Frontend.UI.Windows.AccountLinking.AccountLinkConfirmationContext(answers.Add, "Link device?", "", "Confirm link", "Decline link", false));
+			var ctrl = BtnBackController.Instance;
+			ctrl.RegisterBtnBackBehaviourWindow(dialog);
+			try
+			{
+				Assert.True(ctrl.HandleBtnBack(null));
+				Assert.True(ctrl.HandleBtnBack(null));
+				Assert.Empty(answers);
+			}
+			finally
+			{
+				ctrl.DeregisterBtnBackBehaviourWindow(dialog);
+			}
+		}
+
 		private class ViewTypeProvider : IAchievementDataProviderCurrentViewType
 		{
 			public MDGuidedAchievementStepConditionCurrentViewType.EViewType ViewType;

@@ -50,7 +50,10 @@ namespace Frontend.UI.Windows.AccountLinking
 
         void IBtnBackBehaviour.OnBtnBackPressed()
         {
-            Close();
+            if (m_Context.WindowCloseable)
+            {
+                Close();
+            }
         }
 
         private void OnControlClicked(EventProperties _eventProperties)
@@ -112,7 +115,7 @@ namespace Frontend.UI.Windows.AccountLinking
                     swtButtons.CurrentIndex = 1;
                 }
                 
-                SwitchProxy swtCloseButton = factory.Create<SwitchProxy>(Name + "@.swtCloseButton");
+                SwitchProxy swtCloseButton = factory.Create<SwitchProxy>(Name + "@swtCloseButton");
                 // Index 0 is used when the window can be closed and index 1 when it cannot.
                 swtCloseButton.CurrentIndex = m_Context.WindowCloseable ? 0 : 1;
             });
