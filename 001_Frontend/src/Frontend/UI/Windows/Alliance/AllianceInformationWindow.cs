@@ -118,6 +118,11 @@ namespace Frontend.UI.Windows.Alliance
 				this.m_Alliance.OnChange -= new Change(this.OnAllianceChange);
 				this.m_Alliance = null;
 			}
+			if (this.m_AllianceTracker != null)
+			{
+				this.m_AllianceTracker.Disable(true);
+				this.m_AllianceTracker = null;
+			}
 			this.m_AllianceId = _allianceId;
 			this.m_BackBtnCallback = backBtnCallback;
 			this.CreateWindowObjects();
@@ -181,6 +186,7 @@ namespace Frontend.UI.Windows.Alliance
 			if (this.m_AllianceTracker != null)
 			{
 				this.m_AllianceTracker.Disable(true);
+				this.m_AllianceTracker = null;
 			}
 		}
 
