@@ -97,6 +97,19 @@ namespace Game.Tests
 			}
 		}
 
+		// A sort button tapped in the alliance's POI list before its first overview arrived is kept for that
+		// result, as the window's sort does for later ones.
+		[Fact]
+		public void POIListSortTappedBeforeTheOverviewIsKept()
+		{
+			var list = (Frontend.UI.Windows.Alliance.AlliancePOIListWindow)System.Runtime.CompilerServices.RuntimeHelpers
+				.GetUninitializedObject(typeof(Frontend.UI.Windows.Alliance.AlliancePOIListWindow));
+			typeof(Frontend.UI.Windows.Alliance.AlliancePOIListWindow).GetMethod("OnButtonClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(list, new object[] { new Magma.NUI.Events.EventProperties { SourceName = "btnSortByName", SourcePath = "AlliancePOIListWindow.btnSortByName" } });
+			Assert.Equal("Name", typeof(Frontend.UI.Windows.Alliance.AlliancePOIListWindow)
+				.GetField("m_eCurrentSortBy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list).ToString());
+		}
+
 		private class ViewTypeProvider : IAchievementDataProviderCurrentViewType
 		{
 			public MDGuidedAchievementStepConditionCurrentViewType.EViewType ViewType;

@@ -278,6 +278,10 @@ namespace Frontend.UI.Windows.Alliance
 
     private void OnVisibleItemsChanged( EventProperties _eventProperties )
     {
+      if ( m_aCurrentPOIs == null )
+      {
+        return;
+      }
       NuiManager.Instance.SendUpdate(
         delegate( ProxyFactory factory )
         {
@@ -347,6 +351,10 @@ namespace Frontend.UI.Windows.Alliance
     private void UpdateAndSortListBy( ESortBy _eSortBy )
     {
       m_eCurrentSortBy = _eSortBy;
+      if ( m_aCurrentPOIs == null )
+      {
+        return;
+      }
       switch ( _eSortBy )
       {
         case ESortBy.Type:
