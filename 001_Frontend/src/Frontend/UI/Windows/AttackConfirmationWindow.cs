@@ -363,10 +363,9 @@ namespace Frontend.UI.Windows
 
                 double iMaxGrindNecessaryForRestore = (long)Math.Floor(MDMain.Instance.Exchange.GetExchangeAmount(EResourceType.CommandPoints, EResourceType.GrindResource, iCommandPointMaxStorage, iResearchLevel));
 
-                // Missing grind is measured against a full restore from zero, not against the
-                // current shortfall.
-                double iMaxGrindPossibleWithCurrentAmount = Math.Min(iGrindAmount, iMaxGrindNecessaryForRestore);
-                double iAmountGrindMissing = iMaxGrindNecessaryForRestore - iMaxGrindPossibleWithCurrentAmount;
+                // Missing grind is measured against the current shortfall.
+                double iMaxGrindPossibleWithCurrentAmount = Math.Min(iGrindAmount, iCurrentRestoreCosts);
+                double iAmountGrindMissing = iCurrentRestoreCosts - iMaxGrindPossibleWithCurrentAmount;
                 m_fPremiumCostsForMissingGrind = 0;
                 
                 // Get premium for the missing grind
