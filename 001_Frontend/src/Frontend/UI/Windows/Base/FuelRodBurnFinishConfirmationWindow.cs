@@ -62,8 +62,8 @@ namespace Frontend.UI.Windows.Base
 
         #region FunctionCalls
         /// <summary>
-        /// Back-button and click handlers are registered before the layout is built, so they stay
-        /// registered even when CreateWindowLayout returns false and the window never opens.
+        /// Back-button and click handlers are registered before the layout is built, and are
+        /// removed again when CreateWindowLayout returns false and the window never opens.
         /// </summary>
         public void Open(Action<bool, long> _callback)
         {
@@ -77,6 +77,11 @@ namespace Frontend.UI.Windows.Base
             if (CreateWindowLayout())
             {
                 Open(false);
+            }
+            else
+            {
+                BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
+                EventHandlers[EventType.ControlClicked] = null;
             }
         }
 
