@@ -90,6 +90,7 @@ namespace Frontend.UI.Windows.Base
                 //Prevent overlapping of BuildingInformationHUD and FuelRodBuernProgressBar
                 UI.ShowBuildingInformationHUD(m_VisBuilding);
 
+                m_VisBuilding.SetHealthbarVisibility(true);
                 m_VisBuilding.PositionWorldChanged -= OnPositionWorldChanged;
             }
             Close(false);
