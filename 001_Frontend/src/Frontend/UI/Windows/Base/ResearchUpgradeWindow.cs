@@ -474,7 +474,7 @@ namespace Frontend.UI.Windows.Base
                         case MDGuidedAchievementHighlightUIElement.EUIElement.ResearchGrenadier:
                             researchList = m_LookupUnitCards.Keys.Where(el => el.MDBId == 11).ToList();
                             break;
-                        // Affordable means the player has every resource in the unit level-up cost
+                        // Affordable means the player has every resource in the card's level-up cost
                         // for the next researchable level, checked with HasResourcesDetailed.
                         case MDGuidedAchievementHighlightUIElement.EUIElement.ResearchAllAffordable:
                             researchList = new List<LevelUpgradeId>();
@@ -484,9 +484,18 @@ namespace Frontend.UI.Windows.Base
                                 short targetLevel = 0;
                                 int iMDId = kvp.Key.MDBId;
                                 MDUnit currentUnit = GameStaticData.MDMain.Instance.Units.GetByKey((EUnitType)(short)iMDId);
-                                currentBase.GetUnitNextResearchableLevel(iMDId, out targetLevel, out currentLevel);
                                 int iResearchDuration = 0;
-                                MDCollection<EResourceType, MDResourceAmount> costs = currentBase.GetUnitLevelUpCosts(iMDId, targetLevel, out iResearchDuration);
+                                MDCollection<EResourceType, MDResourceAmount> costs;
+                                if (kvp.Key.UpgradeType == EUpgradeType.TacticalWeapon)
+                                {
+                                    currentBase.GetTacticalWeaponNextResearchableLevel(iMDId, out targetLevel, out currentLevel);
+                                    costs = currentBase.GetTacticalWeaponLevelUpCosts(iMDId, targetLevel, out iResearchDuration);
+                                }
+                                else
+                                {
+                                    currentBase.GetUnitNextResearchableLevel(iMDId, out targetLevel, out currentLevel);
+                                    costs = currentBase.GetUnitLevelUpCosts(iMDId, targetLevel, out iResearchDuration);
+                                }
 
                                 if (DataManager.OwnPlayer.HasResourcesDetailed(costs) == EResourceCheckResult.HasResources)
                                 {
