@@ -71,6 +71,7 @@ namespace Frontend.UI.Windows.Base
 			if( m_VisBuilding != null )
 			{
 				m_VisBuilding.PositionWorldChanged -= OnPositionWorldChanged;
+				m_VisBuilding.SetHealthbarVisibility( true );
 			}
 			Close( false );
 
