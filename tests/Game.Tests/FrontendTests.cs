@@ -110,6 +110,17 @@ namespace Game.Tests
 				.GetField("m_eCurrentSortBy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list).ToString());
 		}
 
+		// The cheat console's load of a pasted report dump: clipboard text that is no dump loads nothing
+		// instead of throwing out of the tap.
+		[Fact]
+		public void PastedTextThatIsNoReportDumpLoadsNothing()
+		{
+			var cheats = (CheatWindow)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(CheatWindow));
+			typeof(CheatWindow).GetField("m_sReportDump", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cheats, "hello world");
+			typeof(CheatWindow).GetMethod("TabMiscOnButtonClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(cheats, new object[] { new Magma.NUI.Events.EventProperties { SourceName = "btnLoadReportDump", SourcePath = "CheatWindow.btnLoadReportDump" } });
+		}
+
 		private class ViewTypeProvider : IAchievementDataProviderCurrentViewType
 		{
 			public MDGuidedAchievementStepConditionCurrentViewType.EViewType ViewType;

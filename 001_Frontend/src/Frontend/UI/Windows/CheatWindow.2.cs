@@ -161,11 +161,22 @@ namespace Frontend.UI.Windows
                         using (MemoryStream output = new MemoryStream())
                         {
                             // The dump is Base64 text holding a raw deflate stream.
-                            // Convert.FromBase64String throws FormatException on malformed text,
-                            // and nothing in this method catches it.
-                            using (DeflateStream deflate = new DeflateStream(new MemoryStream(Convert.FromBase64String(m_sReportDump)), CompressionMode.Decompress))
+                            // Malformed text or data that is not a deflate stream is ignored and
+                            // nothing is loaded.
+                            try
                             {
-                                deflate.CopyTo(output);
+                                using (DeflateStream deflate = new DeflateStream(new MemoryStream(Convert.FromBase64String(m_sReportDump)), CompressionMode.Decompress))
+                                {
+                                    deflate.CopyTo(output);
+                                }
+                            }
+                            catch (FormatException)
+                            {
+                                break;
+                            }
+                            catch (InvalidDataException)
+                            {
+                                break;
                             }
 
                             // The stream must be fully copied and the DeflateStream disposed
