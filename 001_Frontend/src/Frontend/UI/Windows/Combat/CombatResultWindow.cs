@@ -303,7 +303,7 @@ namespace Frontend.UI.Windows.Combat
 
 						if (baseData != null && baseData.IncomingAttackId > 0)
 						{
-							app.SwitchToView(EViewType.Combat, new CombatViewParameter(ECombatMode.Spectate, baseData.Id, CombatSetup.ETargetType.NPCBase));
+							app.SwitchToView(EViewType.Combat, new CombatViewParameter(ECombatMode.Spectate, baseData.Id, CombatSetup.ETargetType.PlayerBase));
 						}
 						else if (npcBaseData != null && npcBaseData.IncomingAttackId > 0)
 						{
