@@ -90,7 +90,7 @@ namespace Frontend.UI.Windows.Combat
 
                 // Auto-consume items show an unlock image and others show an inventory slot; the
                 // two need different child windows for the tooltip anchor.
-                if (m_iRewardItemMDId > 0)
+                if (m_iRewardItemMDId > 0 && !_bCompactMode)
                 {
                     bShowRewardIcon = true;
                     GameStaticData.MDItem mdItem = GameStaticData.MDMain.Instance.Items.GetById(m_iRewardItemMDId);
