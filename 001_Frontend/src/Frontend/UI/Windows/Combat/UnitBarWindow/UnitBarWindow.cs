@@ -1272,9 +1272,8 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
                 // first bar is filled from slot 5 downwards, the others from slot 0 upwards
                 bool bFirstBar = (iBarIndex == 0);
                 int iStep = bFirstBar ? -1 : 1;
-                // For bars after the first, the stop value of 5 means the loop covers slots 0–4
-                // only, so slot 5 is never filled there.
-                int iStop = bFirstBar ? -1 : 5;
+                // For bars after the first, the stop value of 6 means the loop covers slots 0–5.
+                int iStop = bFirstBar ? -1 : 6;
                 for (int iPos = bFirstBar ? 5 : 0; iPos != iStop; iPos += iStep)
                 {
                     if (s_BarButtonSetup[iBarIndex][iPos].eType == EUnitBarButtonItemType.ReorderButtonFrame)
