@@ -39,6 +39,7 @@ namespace Frontend.UI.Windows
         {
             BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this);
             EventHandlers[EventType.ControlClicked] = OnButtonClicked;
+            if (m_IPositionWorld != null) m_IPositionWorld.PositionWorldChanged -= OnPositionWorldChanged;
             m_IPositionWorld = _iPositionWorld;
             m_PositionOffset = _positionOffset;
             m_Callback = _callback;
@@ -53,8 +54,7 @@ namespace Frontend.UI.Windows
             // Positions the popup before it opens so it does not appear for a frame at the old
             // place.
             OnPositionWorldChanged();
-            // This subscription is never removed in this class, so the tracked object keeps
-            // calling UpdatePosition after Close.
+            // This subscription is removed again when the popup closes.
             m_IPositionWorld.PositionWorldChanged += OnPositionWorldChanged;
             Open(false);
         }
@@ -62,6 +62,7 @@ namespace Frontend.UI.Windows
         public void Close()
         {
             EventHandlers[EventType.ControlClicked] = null;
+            if (m_IPositionWorld != null) m_IPositionWorld.PositionWorldChanged -= OnPositionWorldChanged;
             BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
             // Close(false) here, while closes from buttons or back use Close(true).
             Close(false);
@@ -111,6 +112,7 @@ namespace Frontend.UI.Windows
         {
             if (m_Callback(false))
             {
+                m_IPositionWorld.PositionWorldChanged -= OnPositionWorldChanged;
                 BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
                 Close(true);
             }
@@ -125,6 +127,7 @@ namespace Frontend.UI.Windows
                     {
                         if (m_Callback(true))
                         {
+                            m_IPositionWorld.PositionWorldChanged -= OnPositionWorldChanged;
                             BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
                             Close(true);
                         }
@@ -137,6 +140,7 @@ namespace Frontend.UI.Windows
                 case "btnCancel":
                     if (m_Callback(false))
                     {
+                        m_IPositionWorld.PositionWorldChanged -= OnPositionWorldChanged;
                         BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
                         Close(true);
                     }
