@@ -89,9 +89,10 @@ namespace Frontend.UI.Windows
 
         public void OpenIcon(Vector3 _worldPosition, string _iconTexture)
         {
-            // m_TargetScreenPosition is not cleared here; a screen position left from an earlier
-            // Open(Vector2) still takes priority over this world position.
+            // m_TargetScreenPosition is cleared here so a screen position left from an earlier
+            // Open(Vector2) does not take priority over this world position.
             m_WorldPosition = _worldPosition;
+            m_TargetScreenPosition = null;
             m_bShowDistance = false;
 
             NuiManager.Instance.SendUpdate(proxyFactory =>
