@@ -100,6 +100,7 @@ namespace Frontend.UI.Windows.Intro
 						{
 							EnableFinalSubmitButton(true);
 							ShowLoadingState(false);
+							NuiManager.Instance.SendUpdate(_factory => _factory.Create<SwitchProxy>(Name + "@swtLoadingSpinner").CurrentIndex = 0);
 							EnableTextBoxClick(true);
 							switch (code)
 							{
@@ -116,6 +117,7 @@ namespace Frontend.UI.Windows.Intro
 				{
 					// update UI (to let the user know that this name is taken!
 					UpdateUI(EPSetPlayerNameState.NameAlreadyTaken);
+					NuiManager.Instance.SendUpdate(_factory => _factory.Create<SwitchProxy>(Name + "@swtLoadingSpinner").CurrentIndex = 0);
 					// The suggestion is stored after the box is shown; UpdateUI above queued its
 					// text from the previous m_sNameSuggestion.
 					SetEditMode();
