@@ -267,7 +267,7 @@ namespace Frontend.UI.Windows.Main
 
                     if (ownMainBase != null && ownMainBase.IncomingAttackId > 0L)
                     {
-                        application.SwitchToView(View.EViewType.Combat, new View.CombatViewParameter(View.ECombatMode.Spectate, ownMainBaseId, m_CombatReport.TargetType));
+                        application.SwitchToView(View.EViewType.Combat, new View.CombatViewParameter(View.ECombatMode.Spectate, ownMainBaseId, CombatSetup.ETargetType.PlayerBase));
                     }
                     else
                     {
