@@ -239,6 +239,8 @@ namespace Frontend.UI.Windows.Region
 
         private void OnAllRewardsCollected(ESimulationErrorCode _eSimulationErrorCode)
         {
+            if (_eSimulationErrorCode != ESimulationErrorCode.Success)
+                return;
             if (Version.UseOldVersion){OnAllRewardsCollectedLegacy(_eSimulationErrorCode);return;}
             ISupportReward collectedReward;
 
