@@ -251,6 +251,13 @@ namespace Frontend.UI.Windows.Region
         public void Close()
         {
             Frontend.Helper.BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
+            ReleaseEntityAndRequests();
+            m_Base = null;
+            base.Close(true);
+        }
+
+        private void ReleaseEntityAndRequests()
+        {
             // The entity handler is removed so map updates no longer reach a closed window.
             if (m_VisEntity != null)
             {
@@ -269,8 +276,6 @@ namespace Frontend.UI.Windows.Region
                 m_CommandGetNPCData.Cancel();
                 m_CommandGetNPCData = null;
             }
-            m_Base = null;
-            base.Close(true);
         }
 
         public override void OnNextFrame(float _deltaTime)
@@ -1227,6 +1232,7 @@ namespace Frontend.UI.Windows.Region
             // The window is deregistered before closing so the back key does not reach it again;
             // the callback is cleared so it runs once.
             Frontend.Helper.BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
+            ReleaseEntityAndRequests();
             Close(false);
             if (m_BackBtnCallback != null)
             {
@@ -1331,6 +1337,7 @@ namespace Frontend.UI.Windows.Region
             else if (_eventProperties.SourceName == "btnBack")
             {
                 Frontend.Helper.BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
+                ReleaseEntityAndRequests();
                 Close(false);
                 if (m_BackBtnCallback != null)
                 {
@@ -1345,6 +1352,7 @@ namespace Frontend.UI.Windows.Region
                 if (m_Base != null && m_Base.OwnerPlayerId > 0)
                 {
                     Frontend.Helper.BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
+                    ReleaseEntityAndRequests();
                     Close(false);
                     Application.Instance.RegionView.UI.OpenBaseInformationFromPlayer(m_Base.OwnerPlayerId, null);
                 }
