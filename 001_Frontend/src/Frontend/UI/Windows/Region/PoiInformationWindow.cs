@@ -375,11 +375,11 @@ namespace Frontend.UI.Windows.Region
                         lblPOISecondaryDescription.Text = Localization.Translate("GainAchievementPOIDescription");
 
                         LabelProxy lblStatusText = factory.Create<LabelProxy>(Name + ".lblAchievementPOIStatus@");
-                        lblStatusText.Text = "AchievementPOINotConquered";
+                        lblStatusText.Text = Localization.Translate("AchievementPOINotConquered");
 
                         if (m_AllianceOfViewingPlayer != null && m_AllianceOfViewingPlayer.Id == m_PoiInfo.PoiAllianceId)
                         {
-                            lblStatusText.Text = "AchievementPOIConquered";
+                            lblStatusText.Text = Localization.Translate("AchievementPOIConquered");
                         }
                     }
                     else if (m_PoiInfo.PoiType == (int)EPointOfInterestType.Nuke)
