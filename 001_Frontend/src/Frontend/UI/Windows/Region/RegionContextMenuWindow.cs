@@ -1709,7 +1709,7 @@ namespace Frontend.UI.Windows.Region
                         // has no timer.
                         if (m_RegionTargetResult.ProtectionEndStep >= currentServerStep)
                         {
-                            UpdateProtectedTimer(m_RegionTargetResult.ProtectionEndStep - currentServerStep, factory);
+                            UpdateProtectedTimer((long)DataManager.GetSecondsForSteps(m_RegionTargetResult.ProtectionEndStep - currentServerStep), factory);
                         }
                     }
                     //update timer for itemCamp
@@ -1959,7 +1959,7 @@ namespace Frontend.UI.Windows.Region
                                 // For your own ruin, or one owned by your alliance, the report is
                                 // opened from the defender's side. Otherwise it is opened from the
                                 // attacker's side.
-                                if (m_RuinTargetInfo.OwnerPlayerId == DataManager.OwnPlayer.PlayerId || m_RuinTargetInfo.OwnerAllianceId == DataManager.OwnPlayer.AllianceId)
+                                if (m_RuinTargetInfo.OwnerPlayerId == DataManager.OwnPlayer.PlayerId || (m_RuinTargetInfo.OwnerAllianceId != 0 && m_RuinTargetInfo.OwnerAllianceId == DataManager.OwnPlayer.AllianceId))
                                 {
                                     // Player own or alliance
                                     Application.Instance.MainUI.ShowCombatReportWindow(new Guid(m_RuinTargetInfo.ReportGuid), SimCombatResult.ECombatReportType.Defense);
@@ -2257,7 +2257,7 @@ namespace Frontend.UI.Windows.Region
                     swtBoostOrProtection.CurrentIndex = 1;
                     //show the remaining protection time
                     LabelProxy lblProtection = factory.Create<LabelProxy>(Name + "@lblProtection");
-                    lblProtection.Text = Localization.TranslateFormat("ProtectedFromAttacksForX", Time.FormatSeconds(_regionTargetResult.ProtectionEndStep - currentServerStep));
+                    lblProtection.Text = Localization.TranslateFormat("ProtectedFromAttacksForX", Time.FormatSeconds(DataManager.GetSecondsForSteps(_regionTargetResult.ProtectionEndStep - currentServerStep)));
                 }
                 else if (_iHPBoost > 0)
                 {
@@ -2356,9 +2356,10 @@ namespace Frontend.UI.Windows.Region
             NuiManager.Instance.SendUpdate(factory =>
             {
                 UpdateAttackMoveElements(factory);
-                // This sends SUPPORT_BASE to F1 for every non-camp entity, including POIs and
-                // ruins, with no check of m_bPlayerCanSupport.
-                if (m_VisEntity.Type != EEntityType.NPCCamp)
+                // As in OnUIUpdateTick, SUPPORT_BASE goes to F1 only when support is available and
+                // not for camps, POIs, ruins and outposts, whose F1 holds another action.
+                if (m_VisEntity.Type != EEntityType.NPCCamp && m_VisEntity.Type != EEntityType.POI
+                    && m_VisEntity.Type != EEntityType.Ruin && m_VisEntity.Type != EEntityType.Outpost && m_bPlayerCanSupport)
                 {
                     UpdateButton(factory, EMainButton.F1, EMainButtonAction.SUPPORT_BASE);
                 }
