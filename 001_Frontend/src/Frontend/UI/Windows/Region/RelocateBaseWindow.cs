@@ -84,6 +84,11 @@ namespace Frontend.UI.Windows.Region
                         //response received
                         m_bRespawnCommandSent = false;
                     }
+                    else
+                    {
+                        //error response received
+                        m_bRespawnCommandSent = false;
+                    }
                 });
             }
         }
