@@ -181,7 +181,7 @@ namespace Frontend.UI.Windows.Region
                 //check if penalty finished
                 if(m_bHasPenalty && m_Info.JoinPenaltyStep > 0)
                 {
-                    long steps = m_Info.JoinPenaltyStep - Data.DataManager.GetCurrentServerStep();
+                    long steps = Math.Max(0, m_Info.JoinPenaltyStep - Data.DataManager.GetCurrentServerStep());
                     if(steps >= 0)
                     {
                         long seconds = Data.DataManager.GetSecondsForSteps(steps);
@@ -225,7 +225,7 @@ namespace Frontend.UI.Windows.Region
                 //check if current charge has finished
                 if(m_bHasNextCharge)
                 {
-                    long steps = m_Info.CurrentChargeProductionStep - Data.DataManager.GetCurrentServerStep();
+                    long steps = Math.Max(0, m_Info.CurrentChargeProductionStep - Data.DataManager.GetCurrentServerStep());
                     if(steps >= 0)
                     {
                         long seconds = Data.DataManager.GetSecondsForSteps(steps);
