@@ -263,7 +263,7 @@ namespace Frontend.UI.Windows.Shop
 					m_TabBar.SetActiveTab( tabIndexWithMaxBuildableBuildings );
 
 					// since agraph does not show the buildings correctly in the new tab we have to show them manually
-					List< UnitCardEntry > cardList = GetCardListByTabId( (int)activeTab );
+					List< UnitCardEntry > cardList = GetCardListByTabId( tabIndexWithMaxBuildableBuildings );
 
 					foreach( UnitCardEntry card in cardList )
 					{
