@@ -271,8 +271,8 @@ namespace Frontend.UI.Windows.Shop
                     if (sortedItems[i].Id == iPlayerStorageItemId)
                     {
                         // If the player's tier is the last one, or the next needs a higher HQ
-                        // level, nothing is selected here and the fallback picks the smallest
-                        // tier.
+                        // level, the player's own tier stays selected.
+                        m_iCurrentSelectedStorageItemId = iPlayerStorageItemId;
                         if (i < iCount - 1)
                         {
                             if (sortedItems[i + 1].LevelRequirement <= iHeadquartersLevel)
