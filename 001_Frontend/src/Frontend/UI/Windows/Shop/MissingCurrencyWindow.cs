@@ -227,14 +227,16 @@ namespace Frontend.UI.Windows.Shop
 		}
 
 		/// <summary>
-		/// This overload takes no callback, so m_Callback keeps whatever value an earlier open left
-		/// in it.
+		/// This overload takes no callback, so m_Callback is cleared and no earlier callback is
+		/// invoked.
 		/// </summary>
 		public void Open(string _title, string _message, GameStaticData.MDCollection<GameStaticData.EResourceType, GameStaticData.MDResourceAmount> _costs)
 		{
 			BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this);
 
 			EventHandlers[EventType.ControlClicked] = OnButtonClicked;
+
+			m_Callback = null;
 
 			GameState.IPlayer ownPlayer = DataManager.OwnPlayer;
 			if(ownPlayer == null)
