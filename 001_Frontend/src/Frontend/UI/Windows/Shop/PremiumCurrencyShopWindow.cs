@@ -176,9 +176,9 @@ namespace Frontend.UI.Windows.Shop
                 BitmapProxy bmpShopItemImageDisabled = _factory.Create<BitmapProxy>( NodeFullPath + "@bmpShopItemImageDisabled" );
                 bmpShopItemImageDisabled.Texture = sIconDisabled;
 
-                // shopItem is dereferenced here without the null check used above, so this
-                // requires the catalog to still contain m_sShopId.
-                if( shopItem.IsStarterPack() )
+                // isStarterPack stays false when the catalog no longer contains m_sShopId, so
+                // such a card falls back to the regular layout.
+                if( isStarterPack )
                 {
                     LabelProxy lblShopCraneTotal = _factory.Create<LabelProxy>( NodeFullPath + "@lblShopCraneTotal" );
                     // The total counts one crane the player is taken to already have, e.g. 2 extra
