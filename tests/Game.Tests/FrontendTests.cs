@@ -121,6 +121,33 @@ namespace Game.Tests
 				.Invoke(cheats, new object[] { new Magma.NUI.Events.EventProperties { SourceName = "btnLoadReportDump", SourcePath = "CheatWindow.btnLoadReportDump" } });
 		}
 
+		// IntroView opens its system message again on every UI tick while the state lasts (no network: the
+		// retry message); the message's close gives the input flags back as they were before it, not forced on.
+		[Fact]
+		public void SystemMessageOpenedEachTickGivesTheInputBackOnClose()
+		{
+			var app = (Application)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Application));
+			typeof(Application).GetField("m_NUIManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(app, Magma.NUI.NuiManager.Instance);
+			FieldInfo instance = typeof(Application).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
+			var window = (SystemMessageWindow<Frontend.UI.IntroUI>)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(SystemMessageWindow<Frontend.UI.IntroUI>));
+			typeof(Window<Frontend.UI.IntroUI>).GetField("m_NUIWindow", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, new Magma.NUI.Window());
+			instance.SetValue(null, app);
+			try
+			{
+				for (int tick = 0; tick < 2; tick++)
+					window.Open("SystemMessageNoNetworkTitle", "SystemMessageNoNetworkMessage", "SystemMessageNoNetworkButton", (bool _reload) => { });
+				Assert.True(app.InputEventsEnabled);
+				window.Close();
+				Assert.False(app.InputEventsEnabled);
+				Assert.False(app.NUIInputEventsEnabled);
+			}
+			finally
+			{
+				instance.SetValue(null, null);
+				Magma.NUI.NuiManager.Reset();
+			}
+		}
+
 		private class ViewTypeProvider : IAchievementDataProviderCurrentViewType
 		{
 			public MDGuidedAchievementStepConditionCurrentViewType.EViewType ViewType;

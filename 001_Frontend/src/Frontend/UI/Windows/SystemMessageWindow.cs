@@ -18,6 +18,7 @@ namespace Frontend.UI.Windows
 
 	    private bool m_InputEventsEnabled;
 	    private bool m_NUIInputEventsEnabled;
+	    private bool m_InputFlagsSaved;
 
         public SystemMessageWindow(T _UI)
             : base(_UI, "GUI/SystemMessageWindow.raw.nui", EWindowLayer.SystemInformation, "", true)
@@ -81,6 +82,7 @@ namespace Frontend.UI.Windows
 
 			Application.Instance.        NUIInputEventsEnabled = m_NUIInputEventsEnabled;
 			Application.Instance.InputEventsEnabled           = m_InputEventsEnabled;
+			m_InputFlagsSaved = false;
 
             m_Callback = null;
             m_CallbackConfirmed = null;
@@ -100,8 +102,12 @@ namespace Frontend.UI.Windows
             UpdateUI(_title, _message, _buttonText);
 
 			// Capture the current flags before forcing them on, so Close can put them back.
-			m_InputEventsEnabled    = Application.Instance.        InputEventsEnabled;
-			m_NUIInputEventsEnabled = Application.Instance.        NUIInputEventsEnabled;
+			if (!m_InputFlagsSaved)
+			{
+				m_InputEventsEnabled    = Application.Instance.        InputEventsEnabled;
+				m_NUIInputEventsEnabled = Application.Instance.        NUIInputEventsEnabled;
+				m_InputFlagsSaved = true;
+			}
 
 			Application.Instance.        InputEventsEnabled = true;
 			Application.Instance.        NUIInputEventsEnabled = true;
