@@ -121,6 +121,8 @@ namespace Frontend.View.Base.Effects
 
             Application.Instance.MainUI.CinematicWindow.TransitionOpened -= OnCinematicWindowOpened;
             Application.Instance.MainUI.CinematicWindow.TransitionClosed -= OnCinematicWindowClosed;
+            View.UI.BaseExpansionTransitionWindow.LoadingFinished -= OnBaseExpansionTransitionWindowLoadingFinished;
+            View.ViewLoaded -= OnViewLoaded;
 
             // The track may already be gone, because OnCameraTrackDisposed clears this field.
             if (m_VisCameraDriverTrackingShot != null) {
