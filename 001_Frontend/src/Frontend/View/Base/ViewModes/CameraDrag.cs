@@ -160,11 +160,15 @@ namespace Frontend.View.Base.ViewModes
 
             Vector3 smoothingDelta = Vector3.Zero;
 
-            // Each move applies the step until the remaining amount is exactly zero.
+            // Each move applies the step until the remaining amount is used up.
             if (m_CameraDragPositionDeltaAmount != Vector3.Zero)
             {
                 smoothingDelta = m_CameraDragPositionDelta;
                 m_CameraDragPositionDeltaAmount -= m_CameraDragPositionDelta;
+                if (Vector3.Length(m_CameraDragPositionDeltaAmount) < 0.5f * Vector3.Length(m_CameraDragPositionDelta))
+                {
+                    m_CameraDragPositionDeltaAmount = Vector3.Zero;
+                }
             }
 
             View.Camera.Position += (delta + smoothingDelta);
