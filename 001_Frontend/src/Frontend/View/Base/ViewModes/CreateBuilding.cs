@@ -141,7 +141,7 @@ namespace Frontend.View.Base.ViewModes
                 m_Effect.Start((m_CurrentBuildingGridPosition + new Vector3(m_ShapeOffset.X, 0, -m_ShapeOffset.Z) / 2) * View.GridResolution);
                 m_Effect.Stop();
                 
-                VisResource _resource       = View.GetResourceOnGridCoord((int)m_CurrentBuildingGridPosition.X, (int)-m_CurrentBuildingGridPosition.Y);
+                VisResource _resource       = View.GetResourceOnGridCoord((int)m_CurrentBuildingGridPosition.X, (int)-m_CurrentBuildingGridPosition.Z);
                 if (_resource != null)
                 {
                     _resource.Detach();
@@ -216,7 +216,7 @@ namespace Frontend.View.Base.ViewModes
                 m_Effect.Start((m_CurrentBuildingGridPosition + new Vector3(m_ShapeOffset.X, 0, -m_ShapeOffset.Z) / 2) * View.GridResolution);
                 m_Effect.Stop();
                 
-                VisResource _resource       = View.GetResourceOnGridCoord((int)m_CurrentBuildingGridPosition.X, (int)-m_CurrentBuildingGridPosition.Y);
+                VisResource _resource       = View.GetResourceOnGridCoord((int)m_CurrentBuildingGridPosition.X, (int)-m_CurrentBuildingGridPosition.Z);
                 if (_resource != null)
                 {
                     _resource.Detach();
@@ -260,7 +260,7 @@ namespace Frontend.View.Base.ViewModes
                 {
                     m_Effect.Stop();
                     
-                    VisResource _resource = View.GetResourceOnGridCoord((int)m_CurrentBuildingGridPosition.X, (int)-m_CurrentBuildingGridPosition.Y);
+                    VisResource _resource = View.GetResourceOnGridCoord((int)m_CurrentBuildingGridPosition.X, (int)-m_CurrentBuildingGridPosition.Z);
                     if (_resource != null)
                     {
                         _resource.Detach();
@@ -303,7 +303,7 @@ namespace Frontend.View.Base.ViewModes
                 // finger.
                 m_CurrentGridPositionOffset      = m_CurrentBuildingGridPosition - View.ConvertToGridPosition(_pointCamera).ToVector3X0Y();
 
-                VisResource _resource = View.GetResourceOnGridCoord((int)m_CurrentBuildingGridPosition.X, (int)-m_CurrentBuildingGridPosition.Y);
+                VisResource _resource = View.GetResourceOnGridCoord((int)m_CurrentBuildingGridPosition.X, (int)-m_CurrentBuildingGridPosition.Z);
                 if (_resource != null)
                 {
                     _resource.Attach();
@@ -407,6 +407,7 @@ namespace Frontend.View.Base.ViewModes
                 }
                 else
                 {
+                    m_LastMousePositionBeforAutoScroll = new Vector2(_e.X, _e.Y);
                     m_CameraDriverPanning.Velocity     = new Vector3(0.95f, 0, 0.95f) * _autoScrollScale;
                     m_CameraDriverPanning.Direction    = _scrollDirection;
                 }
@@ -519,7 +520,7 @@ namespace Frontend.View.Base.ViewModes
             }
             else
             {
-                VisResource _resource = View.GetResourceOnGridCoord((int)m_CurrentBuildingGridPosition.X, (int)-m_CurrentBuildingGridPosition.Y);
+                VisResource _resource = View.GetResourceOnGridCoord((int)m_CurrentBuildingGridPosition.X, (int)-m_CurrentBuildingGridPosition.Z);
                 if (_resource != null)
                 {
                     _resource.Attach();
@@ -559,7 +560,7 @@ namespace Frontend.View.Base.ViewModes
             }
             else
             {
-                VisResource _resource = View.GetResourceOnGridCoord((int)m_CurrentBuildingGridPosition.X, (int)-m_CurrentBuildingGridPosition.Y);
+                VisResource _resource = View.GetResourceOnGridCoord((int)m_CurrentBuildingGridPosition.X, (int)-m_CurrentBuildingGridPosition.Z);
                 if (_resource != null)
                 {
                     _resource.Attach();
