@@ -350,7 +350,7 @@ namespace Frontend.View.Base.ViewModes
 			{
 				if (m_CameraDriverPanning == null)
 				{
-					// The finger position is stored only when scrolling starts. Camera updates
+					// The finger position is stored on every move in an edge band. Camera updates
 					// re-place the building from this point until scrolling stops.
 					m_LastMousePositionBeforAutoScroll = new Vector2(_e.X, _e.Y);
 					m_CameraDriverPanning = new VisCameraDriverScrolling(direction, new Vector3(0.95f, 0f, 0.95f) * num);
@@ -360,6 +360,7 @@ namespace Frontend.View.Base.ViewModes
 				}
 				else
 				{
+					m_LastMousePositionBeforAutoScroll = new Vector2(_e.X, _e.Y);
 					m_CameraDriverPanning.Velocity = new Vector3(0.95f, 0f, 0.95f) * num;
 					m_CameraDriverPanning.Direction = direction;
 				}
