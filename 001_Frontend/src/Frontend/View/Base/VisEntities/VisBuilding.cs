@@ -519,6 +519,7 @@ namespace Frontend.View.Base.VisEntities
       {
         UnitObject.OnChange -= OnUnitChanged;
         UnitObject = test;
+        UnitObject.OnChange += OnUnitChanged;
       }
 
       if (UnitObject.Position != PositionGrid.ToInt())
