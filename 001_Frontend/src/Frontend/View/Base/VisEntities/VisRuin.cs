@@ -71,7 +71,7 @@ namespace Frontend.View.Base.VisEntities
 				this.SetMesh(data.Asset.Mesh);
 			}
 
-			if (string.IsNullOrEmpty(data.Decal) == false)
+			if (data != null && string.IsNullOrEmpty(data.Decal) == false)
 			{
 				m_GroundDecal = new TerrainDecalSystem.TerrainDecal(this.View.MainDecalSystem, this.View, this.MeshNode, data.Decal, TerrainDecalSystem.TerrainDecalSortOrder.Ground);
 				// The decal spans the footprint centred on the node: half a cell in each direction
