@@ -311,7 +311,7 @@ namespace Frontend.View
                         {
                             MDBuildingEffectPaths buildingEffectPath = MDMain.Instance.Base.BuildingEffects.GetByKey(EBuildingShape.Square_2x2);
                             // Only the first placed building with the headquarters id is marked.
-                            VisBuilding HQ = m_PlacedBuildings.FirstOrDefault(m => m.BuildingObject.IsHeadquarters());
+                            VisBuilding HQ = m_PlacedBuildings.FirstOrDefault(m => m.BuildingObject != null && m.BuildingObject.IsHeadquarters());
                             if (HQ != null)
                             {
                                 dDesiredHighlightsPerWorldPosition.Add(HQ.PositionWorld, new CachedAvmHighlight()
@@ -426,11 +426,11 @@ namespace Frontend.View
                                     break;
                                 case MDGuidedAchievementStepConditionBaseBuildingConstructionState.EBuildingConstructionState.Complete:
                                     {
-                                        // Unlike the Any case, this lambda and the two below read
-                                        // BuildingObject without a null check. It uses the same
+                                        // Unlike the Any case, this lambda and the two below skip
+                                        // entries without a BuildingObject. It uses the same
                                         // started-and-at-level rule as Complete above, but does
                                         // not check IsConstructionRunning.
-                                        var matchingVisBuildings = m_PlacedBuildings.Where(b => (b.BuildingObject.BuildStartStep != -1 && b.BuildingObject.UpgradeLevel == worldHighlight.Level && b.BuildingObject.MDBuildingId == worldHighlight.BuildingMDBuildingId));
+                                        var matchingVisBuildings = m_PlacedBuildings.Where(b => (b.BuildingObject != null && b.BuildingObject.BuildStartStep != -1 && b.BuildingObject.UpgradeLevel == worldHighlight.Level && b.BuildingObject.MDBuildingId == worldHighlight.BuildingMDBuildingId));
                                         foreach (VisBuilding visBuilding in matchingVisBuildings)
                                         {
                                             MDBuildingEffectPaths buildingEffectPath = MDMain.Instance.Base.BuildingEffects.GetByKey(visBuilding.Shape);
@@ -450,7 +450,7 @@ namespace Frontend.View
                                         // construction is not running. InConstruction below
                                         // differs only by requiring the construction to be
                                         // running.
-                                        var matchingVisBuildings = m_PlacedBuildings.Where(b => (b.BuildingObject.BuildStartStep > -1 && b.BuildingObject.MDBuildingId == worldHighlight.BuildingMDBuildingId && !b.BuildingObject.IsConstructionRunning));
+                                        var matchingVisBuildings = m_PlacedBuildings.Where(b => (b.BuildingObject != null && b.BuildingObject.BuildStartStep > -1 && b.BuildingObject.MDBuildingId == worldHighlight.BuildingMDBuildingId && !b.BuildingObject.IsConstructionRunning));
                                         foreach (VisBuilding visBuilding in matchingVisBuildings)
                                         {
                                             MDBuildingEffectPaths buildingEffectPath = MDMain.Instance.Base.BuildingEffects.GetByKey(visBuilding.Shape);
@@ -466,7 +466,7 @@ namespace Frontend.View
                                     break;
                                 case MDGuidedAchievementStepConditionBaseBuildingConstructionState.EBuildingConstructionState.InConstruction:
                                     {
-                                        var matchingVisBuildings = m_PlacedBuildings.Where(b => (b.BuildingObject.BuildStartStep > -1 && b.BuildingObject.MDBuildingId == worldHighlight.BuildingMDBuildingId && b.BuildingObject.IsConstructionRunning));
+                                        var matchingVisBuildings = m_PlacedBuildings.Where(b => (b.BuildingObject != null && b.BuildingObject.BuildStartStep > -1 && b.BuildingObject.MDBuildingId == worldHighlight.BuildingMDBuildingId && b.BuildingObject.IsConstructionRunning));
                                         foreach (VisBuilding visBuilding in matchingVisBuildings)
                                         {
                                             MDBuildingEffectPaths buildingEffectPath = MDMain.Instance.Base.BuildingEffects.GetByKey(visBuilding.Shape);
