@@ -559,6 +559,8 @@ namespace Frontend.View.Camera
 			m_HeightMin = _minHeight * m_Scale;
 			m_HeightMax = _maxHeight * m_Scale;
 
+			CalculateGroundOffset();
+
 			SetZoomFactor(m_ZoomFactor, true);
 		}
 
