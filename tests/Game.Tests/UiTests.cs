@@ -101,6 +101,17 @@ namespace Game.Tests
 			Assert.Equal(-0.7071f, camera.Direction.Y, 3);
 		}
 
+		// As the cheat window's movie camera queues its free-mode moves: a queue disposed (the camera's drivers
+		// cleared) while such a move still waits, never initialised, disposes it without a camera to reset.
+		[Fact]
+		public void CameraQueueDisposesAWaitingFreeModeMove()
+		{
+			var queue = new VisCameraDriverQueue();
+			queue.AddCameraDriver(new VisCameraDriverMove(Vector3.Zero, Vector3.One, 1f, 0f, 0f, true));
+			queue.Dispose();
+			Assert.True(queue.IsDisposed);
+		}
+
 		// As VisBuilding.GetMesh: every building of the shipped master data has a mesh in its unit's asset set, a
 		// file with a vertex stream (so it shows, and UpdateMesh makes its picking box).
 		[Fact]

@@ -122,7 +122,7 @@ namespace Frontend.View.Camera
 
         public override void Dispose()
         {
-            if (m_FreeMode)
+            if (m_FreeMode && this.VisCamera != null)
             {
                 this.VisCamera.FreeMode = false;
             }
@@ -210,13 +210,16 @@ namespace Frontend.View.Camera
         /// </summary>
         protected override bool InitInternal()
         {
-            if (this.m_DriverQueue.Count > 0)
+            while (this.m_DriverQueue.Count > 0)
             {
                 m_CurrentDriver = m_DriverQueue.Dequeue();
-                // The Init result is ignored, so a driver that refuses to start still becomes
-                // current, and its Update then runs.
-                m_CurrentDriver.Init(View, this.VisCamera);
-                return true;
+                // A driver that refuses to start is disposed and the next one is tried.
+                if (m_CurrentDriver.Init(View, this.VisCamera))
+                {
+                    return true;
+                }
+                m_CurrentDriver.Dispose();
+                m_CurrentDriver = null;
             }
             return false;
         }
@@ -246,10 +249,8 @@ namespace Frontend.View.Camera
                 {
                     this.m_CurrentDriver.Dispose();
                     this.m_CurrentDriver = null;
-                    if (this.m_DriverQueue.Count > 0)
+                    if (this.InitInternal())
                     {
-                        this.m_CurrentDriver = m_DriverQueue.Dequeue();
-                        this.m_CurrentDriver.Init(View, this.VisCamera);
                         return true;
                     }
                 }
