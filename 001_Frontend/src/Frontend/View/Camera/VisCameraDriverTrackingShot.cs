@@ -110,7 +110,7 @@ namespace Frontend.View.Camera
         Vector3 GetNextValue(float _ratio, List<Vector3> _positions)
         {
             // special case for closed
-            if (_ratio == 1)
+            if (_ratio == 1 || _positions.Count == 1)
                 return _positions[_positions.Count - 1];
 
             // find prev value
