@@ -56,7 +56,7 @@ namespace Frontend.View.Camera
                     vCurrPos.Y = y;
                     IntVector2 vNewPos = vGridPositionCenter + vCurrPos;
 
-                    if (vNewPos.X >= 0 && vNewPos.Y >= 0 && vNewPos.X <= DataManager.StaticWorldMap.Width && vNewPos.Y <= DataManager.StaticWorldMap.Height)
+                    if (vNewPos.X >= 0 && vNewPos.Y >= 0 && vNewPos.X < DataManager.StaticWorldMap.Width && vNewPos.Y < DataManager.StaticWorldMap.Height)
                     {
                         float fDistance = Vector2.Distance(vWorldPos.XZ, m_View.ConvertGridPositionToWorldPosition(vNewPos).XZ);
                         // Linear falloff. Example: radius 3 and grid resolution 2 reach 6 world
