@@ -121,10 +121,11 @@ namespace Frontend.View.Combat.Effects
                         decal.AddEffect(new FadeEffect(0.3f, 1.0f, 1f, float.MinValue, uint.MaxValue));
                         m_Decals.Add(decal);
 
-                        // This decal never sets Size. Its texture cycles through the three EMP
-                        // images every 0.25 s.
+                        // Same extent as the other layer. Its texture cycles through the three
+                        // EMP images every 0.25 s.
                         decal = new TerrainDecal(_view.MainDecalSystem, _view, m_Node, GameStaticData.MDMain.Instance.Combat.Icons.TacticalWeaponEMP1, TerrainDecalSortOrder.Bottom, false);
                         decal.SetInstanceData(TerrainDecal.InstanceDataNoShadow);
+                        decal.Size = size;
                         decal.Color = color;
                         decal.AddEffect(new FadeEffect(0.3f, 0.6f, 1f, float.MinValue, uint.MaxValue));
                         decal.AddEffect(new TextureEffect(new string[] { GameStaticData.MDMain.Instance.Combat.Icons.TacticalWeaponEMP1, GameStaticData.MDMain.Instance.Combat.Icons.TacticalWeaponEMP2, GameStaticData.MDMain.Instance.Combat.Icons.TacticalWeaponEMP3 }, 0.25f, float.MinValue, uint.MaxValue));
@@ -152,6 +153,8 @@ namespace Frontend.View.Combat.Effects
                 m_Node.RemoveFromScene();
                 m_Node = null;
             }
+
+            base.Dispose();
 		}
 
 		/// <summary>
