@@ -73,6 +73,10 @@ namespace Frontend.View.Combat.Effects.TacticalWeapons
                 // run by the null check on m_Projectiles.
                 t.Item1.PlayPhase(CRCs.Effect.PhaseImpact, 0, 0, delegate(bool _bIsRollback)
                 {
+                    if (m_Projectiles != null && _callback != null)
+                    {
+                        _callback();
+                    }
                     Dispose();  
                 });
             
