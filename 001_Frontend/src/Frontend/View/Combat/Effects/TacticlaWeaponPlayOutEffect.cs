@@ -133,7 +133,8 @@ namespace Frontend.View.Combat.Effects
           
           TerrainDecal d10 = new TerrainDecal(View.MainDecalSystem, View, m_Node, MDMain.Instance.Combat.Icons.TacticalWeaponEMP1, TerrainDecalSortOrder.Bottom, false);
           d10.SetInstanceData(TerrainDecal.InstanceDataNoShadow);
-          // Size is never set, so this decal keeps the decal system's default extent.
+          // Same extent as the other layer.
+          d10.Size = size;
           d10.Color = color4;
           d10.AddEffect(new FadeEffect(0.3f, 0.6f, 1f));
           // Cycles the three EMP textures every 0.25 seconds, repeating until the decal is
