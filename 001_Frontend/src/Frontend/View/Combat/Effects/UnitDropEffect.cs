@@ -260,7 +260,7 @@ namespace Frontend.View.Combat.Effects
             // valid segment.
             if (_blockedAreas.Length == 0)
             {
-                var valid = new Tuple<float, float, bool>(-m_BaseOffset.Z, m_GridPosition.Z, true);
+                var valid = new Tuple<float, float, bool>(-m_BaseOffset.Z, -m_GridPosition.Z, true);
                 result.Add(valid);
             }
             else
