@@ -150,11 +150,19 @@ namespace Frontend.View.Combat.ViewModes
 			// the finger and the ground stays under it.
 			Vector3 deltaAmount = Vector3.Subtract(CurrentWorldPosition.Value, worldPosition);
 			Vector3 delta = Vector3.Zero;
-			// An exact zero is only reached when the remaining amount ends up exactly at zero.
+			// The last step takes only what remains, so the remaining amount ends up at zero.
 			if (m_CameraDragPositionDeltaAmount != Vector3.Zero)
 			{
-				delta = m_CameraDragPositionDelta;
-				m_CameraDragPositionDeltaAmount -= m_CameraDragPositionDelta;
+				if (Vector3.Length(m_CameraDragPositionDeltaAmount) <= Vector3.Length(m_CameraDragPositionDelta))
+				{
+					delta = m_CameraDragPositionDeltaAmount;
+					m_CameraDragPositionDeltaAmount = Vector3.Zero;
+				}
+				else
+				{
+					delta = m_CameraDragPositionDelta;
+					m_CameraDragPositionDeltaAmount -= m_CameraDragPositionDelta;
+				}
 			}
 
 			View.Camera.Position = View.Camera.Position + deltaAmount+delta;
