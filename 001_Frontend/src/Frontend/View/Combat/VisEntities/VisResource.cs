@@ -41,7 +41,10 @@ namespace Frontend.View.Combat.VisEntities
 		{
 			base.DisposeVisuals();
 			if (m_Effect != null)
+			{
 				m_Effect.Dispose();
+				m_Effect = null;
+			}
 			
 			if (m_Decal != null)
 				m_Decal.Dispose();
