@@ -208,11 +208,20 @@ namespace Frontend.View.Combat.VisEntities
 		}
 
 		/// <summary>
-		/// The entity is cleared first, so DisposeVisuals called later skips unsubscribing from its
-		/// events.
+		/// The entity's events are released and the entity is cleared first, so DisposeVisuals
+		/// called later skips unsubscribing from its events.
 		/// </summary>
 		public override void Dispose()
 		{
+			if (this.m_CombatEntity != null)
+			{
+				this.m_CombatEntity.HitpointsChanged -= new SimulationShared.Combat.CombatEntity.EntityChangeHandler(this.OnHitpointsChanged);
+				this.m_CombatEntity.StateChanged -= new SimulationShared.Combat.CombatEntity.EntityChangeHandler(this.OnStateChanged);
+				this.m_CombatEntity.Firing -= new SimulationShared.Combat.CombatEntity.EntityChangeHandler(this.OnFiring);
+				this.m_CombatEntity.SpeedChanged -= new SimulationShared.Combat.CombatEntity.EntityChangeHandler(this.OnSpeedChanged);
+				this.m_CombatEntity.LootDispended -= new SimulationShared.Combat.CombatEntity.EntityLootDispensationHandler(this.OnLootDispended);
+				this.m_CombatEntity.DestructionRewardDispended -= new SimulationShared.Combat.CombatEntity.EntityLootDispensationHandler(this.OnDestructionRewardDispended);
+			}
 			this.m_CombatEntity = null;
 			this.DisposeMoveSoundNode();
 			foreach (VisUnitFormation.FormationUnitInfo current in this.m_Units)
