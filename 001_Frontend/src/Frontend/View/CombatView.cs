@@ -2273,7 +2273,7 @@ namespace Frontend.View
 				{
 					// Uses the stored amount now plus loot gathered so far to decide whether this
 					// loot fits in storage, overflows, or partly overflows.
-					double currentAmount = resourceInfo.Value.GetValue(DataManager.GetCurrentServerStep()) + m_LootResources[_type].AmountCollected;
+					double currentAmount = resourceInfo.Value.GetValue(DataManager.GetCurrentServerStep()) + m_LootResources[_type].AmountCollected - _amount;
 
 					if (currentAmount + _amount <= resourceInfo.Value.Storage)
 					{
