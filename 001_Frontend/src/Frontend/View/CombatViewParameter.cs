@@ -33,8 +33,10 @@ namespace Frontend.View
 
 		public override bool Equals(object obj)
 		{
-			// Casts without a type check, so a non-null object of another type throws.
-			CombatViewParameter _other = (CombatViewParameter)obj;
+			// Anything that is not a CombatViewParameter, including null, is never equal.
+			CombatViewParameter _other = obj as CombatViewParameter;
+			if (_other == null)
+				return false;
 			if (_other.Mode != Mode)
 				return false;
 
