@@ -52,7 +52,9 @@ namespace Frontend.View.Region.Effects.Actions {
             // target coincide, the distance is 0 and the result is Infinity or NaN, which the Min
             // keeps at or below 1 only for Infinity.
             m_Progress = System.Math.Min(m_MovedDistance / m_Distance, 1f);
-            m_Mesh.PositionWorld = Vector3.Lerp(m_SourcePosition, m_TargetPosition, m_Progress);
+            if (m_Mesh != null) {
+                m_Mesh.PositionWorld = Vector3.Lerp(m_SourcePosition, m_TargetPosition, m_Progress);
+            }
             // Self-disposes once it arrives, so the owner does not need to track arrival.
             if (m_Progress >= 1f) { Dispose(); }
         }
