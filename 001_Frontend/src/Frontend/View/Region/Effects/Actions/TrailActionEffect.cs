@@ -142,8 +142,8 @@ namespace Frontend.View.Region.Effects.Actions {
                 else { DisposeTarget(); }
             }
             else {
-                if (m_EffectSource != null) { m_EffectSource.PlayPhase(CRCs.Effect.PhaseImpact, 0f, 0f, _bIsRollback => DisposeSource()); }
-                else { DisposeSource(); }
+                if (m_EffectSource != null) { m_EffectSource.PlayPhase(CRCs.Effect.PhaseImpact, 0f, 0f, _bIsRollback => { DisposeSource(); DisposeTarget(); }); }
+                else { DisposeSource(); DisposeTarget(); }
             }
             base.Dispose();
         }
