@@ -355,6 +355,24 @@ namespace Game.Tests
 			}
 		}
 
+		// VisSuperWeaponNukeSide looks up the impact marker of its cell by type: a support reward marker on that
+		// cell is not one (it came back as a null entry, so a second impact marker was made).
+		[Fact]
+		public void NukeImpactMarkerLookupSkipsTheSupportRewardMarkerOfItsCell()
+		{
+			var cell = new SyraLin.Math.IntVector2(100, 100);
+			var manager = new Frontend.View.Region.MarkerManager(null);
+			var markers = (List<Frontend.View.Region.Markers.Marker>)typeof(Frontend.View.Region.MarkerManager).GetField("m_Marker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+			foreach (var (type, kind) in new[] { (typeof(Frontend.View.Region.Markers.SupportRewardMarker), Frontend.View.Region.Markers.EMarkerType.SupportReward), (typeof(Frontend.View.Region.Markers.SuperWeaponNukeImpactMarker), Frontend.View.Region.Markers.EMarkerType.SuperWeaponNukeImpact) })
+			{
+				var marker = (Frontend.View.Region.Markers.Marker)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+				typeof(Frontend.View.Region.Markers.Marker).GetField("<Type>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(marker, kind);
+				typeof(Frontend.View.Region.Markers.Marker).GetField("m_PositionGrid", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(marker, cell);
+				markers.Add(marker);
+			}
+			Assert.NotNull(Assert.Single(manager.GetMarkerAtGirdPositionByType<Frontend.View.Region.Markers.SuperWeaponNukeImpactMarker>(cell, Frontend.View.Region.Markers.EMarkerType.SuperWeaponNukeImpact)));
+		}
+
 		// A base whose headquarters is destroyed (twenty units against structures) leaves a ruin, its report the
 		// combat's, and respawns on another cell.
 		[Fact]

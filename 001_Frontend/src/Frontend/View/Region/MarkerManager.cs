@@ -62,13 +62,12 @@ namespace Frontend.View.Region {
     }
 
     public System.Collections.Generic.IEnumerable<Marker> GetMarkerAtGirdPositionByType( IntVector2 _positionGrid, EMarkerType _type ) {
-      // The type argument may combine several flags; a marker matches when its own type is one of
-      // them.
-      return m_Marker.Where( m => m.PositionGrid == _positionGrid && _type.HasFlag( m.Type ) ).ToList();
+      // The marker types are single values, not flags, so only markers of exactly this type match.
+      return m_Marker.Where( m => m.PositionGrid == _positionGrid && m.Type == _type ).ToList();
     }
 
     public System.Collections.Generic.IEnumerable<T> GetMarkerAtGirdPositionByType<T> ( IntVector2 _positionGrid, EMarkerType _type ) where T : Marker {
-      return m_Marker.Where( m => m.PositionGrid == _positionGrid && _type.HasFlag( m.Type ) ).Select( m => m as T ).ToList();
+      return m_Marker.Where( m => m.PositionGrid == _positionGrid && m.Type == _type ).Select( m => m as T ).ToList();
     }
 
     public void AddSector( int _sectorId ) {
