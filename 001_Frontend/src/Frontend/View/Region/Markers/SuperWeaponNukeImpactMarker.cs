@@ -84,7 +84,7 @@ namespace Frontend.View.Region.Markers {
 
         // Clamped at zero so a late frame never yields a negative countdown.
         var steps = Math.Max( 0, endstep - DataManager.GetCurrentServerStep() );
-        var seconds = DataManager.GetStepsForSeconds( steps );
+        var seconds = (long)Math.Ceiling( (double)steps / DataManager.GetStepsForSeconds( 1 ) );
         // The counter sound plays once per second change in the last three seconds, e.g. at 3, 2
         // and 1.
         if ( m_fSeconds != seconds && seconds <= 3 && seconds >= 1 ) {
