@@ -167,10 +167,10 @@ namespace Frontend.View.Region.ViewModes
 
             if (m_CameraDragPositionDeltaAmount != SyraLin.Math.Vector3.Zero)
             {
-                deltaExtra = m_CameraDragPositionDelta;
-                // The leftover amount only reaches exactly zero if the float subtractions land on
-                // it, so this check can keep adding the step past forty moves.
-                m_CameraDragPositionDeltaAmount -= m_CameraDragPositionDelta;
+                deltaExtra = SyraLin.Math.Vector3.Length(m_CameraDragPositionDeltaAmount) > SyraLin.Math.Vector3.Length(m_CameraDragPositionDelta) ? m_CameraDragPositionDelta : m_CameraDragPositionDeltaAmount;
+                // The last step takes whatever is left, so the leftover amount ends at exactly
+                // zero and this check stops adding the step.
+                m_CameraDragPositionDeltaAmount -= deltaExtra;
             }
 
             // Subtracting new from old moves the camera against the finger, which keeps the
