@@ -296,6 +296,7 @@ namespace Frontend.View.Region.ViewModes
             Application.Instance.NUIInputEventsEnabled = false;
             m_fHPBoost = null;
             m_iTargetFieldLevel = 0;
+            UpdateHPBoost();
 
             Ray ray = View.GetScreenToWorldRay(_e.X, _e.Y);
             // A drag starts only when the press hits the move mesh's picking box. Other presses
