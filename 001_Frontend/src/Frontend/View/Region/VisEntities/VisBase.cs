@@ -280,8 +280,9 @@ namespace Frontend.View.Region.VisEntities
             if (NewbieProtected)
                 NewState = EntityState.NewbieProtected;
 
-            // Meshes and effects are only rebuilt when the combined state changes, so repeated
-            // updates with the same flags cost nothing and do not restart effects.
+            // Effects are only rebuilt when the combined state changes (the mesh also follows a
+            // level change, in Level), so repeated updates with the same flags do not restart
+            // effects.
             if (m_StateEffectState != NewState)
             {
                 m_StateEffectState = NewState;
@@ -502,6 +503,12 @@ namespace Frontend.View.Region.VisEntities
                     return;
 
                 m_Level = value;
+
+                MDMeshInfo oLevelMeshInfo = GetMesh();
+                if (oLevelMeshInfo != null)
+                {
+                    SetMesh(oLevelMeshInfo);
+                }
 
                 if (m_LevelLabel != null)
                 {
