@@ -306,8 +306,11 @@ namespace Frontend.View
                     m_EffectSetAction = null;
                 }
 
-                MeshNode.RemoveFromScene();
-                MeshNode = null;
+                if (MeshNode != null)
+                {
+                    MeshNode.RemoveFromScene();
+                    MeshNode = null;
+                }
             }
 
             // SetMesh may have just created a MeshNode that is attached to the scene. Setting the
