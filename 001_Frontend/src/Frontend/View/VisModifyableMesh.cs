@@ -173,7 +173,7 @@ namespace Frontend.View
 		{
 			// The box rests on the position: for size (2,4,2) at origin it spans (-1,0,-1) to
 			// (1,4,1).
-			Vector3 center = this.PositionWorld + new Vector3(0f, _size.Y / 2f, 0f);
+			Vector3 center = new Vector3(0f, _size.Y / 2f, 0f);
 			Vector3 halfSize = _size / 2f;
 			this.PickingBoxVolume = new PickingBoxVolume();
 			this.PickingBoxVolume.Add(new BoundingBox(center - halfSize, center + halfSize));
