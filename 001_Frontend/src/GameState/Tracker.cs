@@ -84,7 +84,10 @@ namespace GameState
             }
             m_Active = false;
             s_Trackers.Remove(this);
-            s_RemoveCache.Add(this);
+            if (!s_AddCache.Remove(this))
+            {
+                s_RemoveCache.Add(this);
+            }
             // With cacheRequest false, the removal is sent right away together with anything else
             // still pending.
             if (!cacheRequest)
