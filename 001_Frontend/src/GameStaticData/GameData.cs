@@ -24,19 +24,19 @@ namespace GameStaticData
 
 		/// <summary>
 		/// DefaultValue tells XmlSerializer to skip writing the field when it equals 25; it does
-		/// not set the field, which starts at 0 unless set elsewhere.
+		/// not set the field, so the initializer gives it that same value.
 		/// </summary>
 		[DefaultValue(25)]
-		public int SelectFromTopValidPositionsPercent;
+		public int SelectFromTopValidPositionsPercent = 25;
 
 		[DefaultValue(180)]
-		public int CampDespawnAttackedSeconds;
+		public int CampDespawnAttackedSeconds = 180;
 
 		[DefaultValue(75)]
-		public int CampDespawnDamagePercent;
+		public int CampDespawnDamagePercent = 75;
 
 		[DefaultValue(3600)]
-		public int CampDespawnSeconds;
+		public int CampDespawnSeconds = 3600;
 
 		public MDCollection<EHotspotType, MDHotspot> Hotspots;
 
