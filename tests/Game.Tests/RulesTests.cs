@@ -242,5 +242,16 @@ namespace Game.Tests
 				ownPlayer.SetValue(null, null);
 			}
 		}
+
+		// A base area wider than every ground of the master data finds no ground, and the search
+		// ends.
+		[Fact]
+		public async System.Threading.Tasks.Task AreaWiderThanEveryGroundFindsNone()
+		{
+			MDMain.Instance = new MDMain { Base = new MDBase { Ground = new[] { new MDBaseGround { BaseWidth = 20, BaseHeight = 20 } } } };
+			var search = System.Threading.Tasks.Task.Run(() => MDMain.Instance.Base.GetBaseGround(24, 20));
+			Assert.Same(search, await System.Threading.Tasks.Task.WhenAny(search, System.Threading.Tasks.Task.Delay(10000)));
+			Assert.Null(await search);
+		}
 	}
 }

@@ -282,8 +282,8 @@ namespace GameStaticData
 		public MDBaseGround GetBaseGround(int width, int height)
 		{
 			MDBaseGround result;
-			// The loop repeats the same search whenever nothing fits, so a size larger than every
-			// ground never returns.
+			// The search runs once; a size larger than every ground, or an empty ground list,
+			// returns null.
 			do
 			{
 				result = null;
@@ -301,7 +301,7 @@ namespace GameStaticData
 					}
 				}
 			}
-			while (result == null);
+			while (false);
 			return result;
 		}
 
