@@ -294,10 +294,10 @@ namespace GameStaticData
         [XmlAttribute] public EExchangeType To;
 
         /// <summary>
-        /// The 0.5 applies only to XML loading; an object built in code starts at 0.
+        /// The 0.5 applies both to XML loading without the element and to an object built in code.
         /// </summary>
         [DefaultValue(0.5)]
-        public Double RecoverFactor;
+        public Double RecoverFactor = 0.5;
 
         public MDCollection<Int32, MDLevelExchangeRate> Rates;
 
