@@ -103,11 +103,11 @@ namespace GameStaticData
         public Int32 BaseMoveCost;
 
         /// <summary>
-        /// Serialization default 4 has no matching initializer, so an object built in code starts
-        /// at 0 while omitted XML also stays 0 and writes are skipped only at 4.
+        /// Serialization default 4 is matched by the initializer, so an object built in code and
+        /// omitted XML both start at 4 and writes are skipped only at 4.
         /// </summary>
         [DefaultValue(4)]
-        public Int32 BuildingOrUnitInfoLevelAvailable;
+        public Int32 BuildingOrUnitInfoLevelAvailable = 4;
 
         /// <summary>
         /// These progress thresholds have initializers but no DefaultValue, so they are always
