@@ -8,7 +8,7 @@ public class MDMissionRequirementFTUEStep : MDMissionRequirement
     public EFTUEProgress	        FTUEProgress;
     
     [global::System.ComponentModel.DefaultValueAttribute(ENumericComparisonType.Equal)]
-    public ENumericComparisonType	ComparisonType = ENumericComparisonType.GreaterOrEqual;
+    public ENumericComparisonType	ComparisonType = ENumericComparisonType.Equal;
     
     
     public MDMissionRequirementFTUEStep() : 
