@@ -8,7 +8,7 @@ public class MDMissionRequirementTechLevel : MDMissionRequirement
     public int                      Level = 1;
     
     [global::System.ComponentModel.DefaultValueAttribute(ENumericComparisonType.Equal)]
-    public ENumericComparisonType	ComparisonType = ENumericComparisonType.GreaterOrEqual;
+    public ENumericComparisonType	ComparisonType = ENumericComparisonType.Equal;
     
     public MDMissionRequirementTechLevel() : 
             base(EMissionRequirement.TechLevel)
