@@ -253,5 +253,19 @@ namespace Game.Tests
 			Assert.Same(search, await System.Threading.Tasks.Task.WhenAny(search, System.Threading.Tasks.Task.Delay(10000)));
 			Assert.Null(await search);
 		}
+
+		// The building information window shows a storage building's capacity: its level's and its
+		// own storage aspects added up, the same each time it is asked.
+		[Fact]
+		public void StorageOfLevelAndBuildingAddsUpTheSameEachTime()
+		{
+			var depot = new MDBuilding { Id = 4 };
+			depot.Aspects.Add(new MDAspect { Id = EAspectType.GrindStorage, Value = 500 });
+			depot.LevelInformation.Add(Level(1, new MDAspect { Id = EAspectType.GrindStorage, Value = 1000 }));
+			List<double> amounts;
+			depot.GetResourceGlobalStorage(1, out amounts);
+			Assert.Equal(new[] { EResourceType.GrindResource }, depot.GetResourceGlobalStorage(1, out amounts));
+			Assert.Equal(new[] { 1500d }, amounts);
+		}
 	}
 }

@@ -484,7 +484,10 @@ namespace GameStaticData
                             }
                             else
                             {
-                                _storageAspects[aspect.Id].Value += aspect.Value;
+                                MDAspect _sum = new MDAspect();
+                                _sum.Id = aspect.Id;
+                                _sum.Value = _storageAspects[aspect.Id].Value + aspect.Value;
+                                _storageAspects[aspect.Id] = _sum;
                             }
                             break;
                     }
