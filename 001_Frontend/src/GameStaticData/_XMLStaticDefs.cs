@@ -584,26 +584,26 @@ namespace GameStaticData
 		}
 
 		[DefaultValue(1)]
-		public long TechPowerNeeded;
+		public long TechPowerNeeded = 1;
 		[DefaultValue(1d)]
-		public double BaseMoveSpeedUpCostPerField;
+		public double BaseMoveSpeedUpCostPerField = 1d;
 		[DefaultValue(1)]
-		public double AttackSpeedUpCostPerField;
+		public double AttackSpeedUpCostPerField = 1;
 		[DefaultValue(1d)]
-		public double SupportFuelCostsPerField;
+		public double SupportFuelCostsPerField = 1d;
 		[DefaultValue(0.5)]
-		public double AdditionalCampsPlayerBase;
+		public double AdditionalCampsPlayerBase = 0.5;
 		[DefaultValue(0.5)]
-		public double AdditionalCampsFort;
+		public double AdditionalCampsFort = 0.5;
 
 		[DefaultValue(5.5)]
-		public double CampSpawnRange;
+		public double CampSpawnRange = 5.5;
 		[DefaultValue(4.5)]
-		public double CampTypeCheckRange;
+		public double CampTypeCheckRange = 4.5;
 		[DefaultValue(1.0)]
-		public double CampLevelModifierMax;
+		public double CampLevelModifierMax = 1.0;
 		[DefaultValue(-1.0)]
-		public double CampLevelModifierMin;
+		public double CampLevelModifierMin = -1.0;
 
 		public double LootContingentGrind;
 		public double LootContingentSpeedup;
