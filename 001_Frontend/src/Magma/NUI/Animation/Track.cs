@@ -68,9 +68,10 @@ namespace Magma.NUI.Animation
 			foreach (KeyValuePair<int, T> keyframe in Keyframes)
 			{
 				// We have already found the 4 keyframes we need to be used for interpolation :)
-				if (found1)
+				if (found2)
 				{
 					keyframeNext2 = keyframe;
+					found1 = true;
 					break;
 				}
 				else if (keyframe.Key <= seekTime)
@@ -82,7 +83,6 @@ namespace Magma.NUI.Animation
 				{
 					keyframeNext = keyframe;
 					found2 = true;
-					found1 = true;
 				}
 			}
 			// not found and seekTime is bigger than the biggest keyframeNext
