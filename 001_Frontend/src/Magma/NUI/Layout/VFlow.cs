@@ -121,6 +121,7 @@ namespace Magma.NUI.Layout
             float fSpacing = ConvertVertical(Spacing);
             float fLineSpacing = ConvertVertical(LineSpacing);
             int iLineCount = 0;
+            float fMaxLineHeight = 0;
 
             bool bFirst = true;
             foreach (Node child in group.VisibleChildren)
@@ -150,6 +151,7 @@ namespace Magma.NUI.Layout
                             fRectWidth += fSpacing;
                         fRectWidth += fNodeWidth;
 
+                        fMaxLineHeight = System.Math.Max(fMaxLineHeight, fCurrentLineHeight - fLineSpacing);
                         fCurrentLineHeight = 0;
                         fNodeWidth = 0;
 
@@ -173,9 +175,9 @@ namespace Magma.NUI.Layout
 
 
             BoundingRect rect = BoundingRect.Zero;
-            // The height reported is that of the last column only, measured including its line
+            // The height reported is that of the tallest column, measured including its line
             // spacing.
-            GrowRectAroundPivot(ref rect, group.GrowthPivotAnimated, fRectWidth, fCurrentLineHeight);
+            GrowRectAroundPivot(ref rect, group.GrowthPivotAnimated, fRectWidth, System.Math.Max(fMaxLineHeight, fCurrentLineHeight));
             return rect;
         }
 
