@@ -244,7 +244,9 @@ namespace Magma.NUI
         {
             ListBox	clone			= (ListBox)base.DeepCopy();
             // The copied NodeRef is rebound to the clone so its owner is not this list box.
+            clone.NodeRef.OnUpdate	-= clone.NodeRef_OnUpdate;
             clone.NodeRef			= NodeRef.DeepCopy();
+            clone.NodeRef.OnUpdate	+= clone.NodeRef_OnUpdate;
             clone.NodeRef.Owner		= clone;
             clone.ReferenceTemplate	= (Reference)ReferenceTemplate.DeepCopy();
             return clone;
@@ -255,6 +257,7 @@ namespace Magma.NUI
             base.CloneConstructor();
             // Each clone gets its own NodeRef, owned by the clone.
             NodeRef       = NodeRef.ReferenceClone();
+            NodeRef.OnUpdate += NodeRef_OnUpdate;
             NodeRef.Owner = this;
         }
 
