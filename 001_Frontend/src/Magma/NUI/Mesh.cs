@@ -100,6 +100,7 @@ namespace Magma.NUI
 			target.m_CameraDirection = m_CameraDirection;
 			target.m_CameraUp = m_CameraUp;
 			target.m_fCameraFov = m_fCameraFov;
+			target.m_bClipToBounds = m_bClipToBounds;
 			target.m_DiffuseLightDirection = m_DiffuseLightDirection;
 		}
 
