@@ -2133,7 +2133,9 @@ namespace Magma.NUI
             }
             if (SoundTemplate != null)
             {
-                SoundTemplate = SoundTemplate;
+                string sSoundTemplate = SoundTemplate;
+                ThemeRefSound = new ThemeReferenceSound();
+                ThemeRefSound.LookupName = sSoundTemplate;
             }
         }
 
