@@ -87,11 +87,12 @@ namespace Magma.NUI
                 }
             }
 
-            // Drops cached misses so those paths are searched again.
+            // Drops cached misses and paths of removed entries so those paths are searched again.
             foreach (var kvPair in m_UniqueNodeByString.ToArray())
             {
-                // If there is no entry for the path, remove the string key
-                if (kvPair.Value == null) m_UniqueNodeByString.Remove(kvPair.Key);
+                // If there is no live entry for the path, remove the string key
+                if (kvPair.Value == null || !m_UniqueNodeByNode.ContainsKey(kvPair.Value.m_UniqueNode))
+                    m_UniqueNodeByString.Remove(kvPair.Key);
             }
         }
 
