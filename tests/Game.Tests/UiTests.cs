@@ -66,6 +66,23 @@ namespace Game.Tests
 			Assert.Equal(1, child.Draws);
 		}
 
+		// A switch draws the child it shows; once its children are removed (as a proxy's Children list does) it shows
+		// none (it kept drawing the removed child).
+		[Fact]
+		public void SwitchDrawsNoRemovedChild()
+		{
+			var child = new CountingNode();
+			var group = new Switch { Color = new Magma.NUI.Theme.ThemeReferenceColor { Value = System.Drawing.Color.White } };
+			group.ChildAdd(child);
+			group.Initialize();
+			group.ChildRemoveAt(0);
+			Matrix3x2 identity = Matrix3x2.Identity, clipMatrix = Matrix3x2.Identity, screen = Matrix3x2.Identity;
+			Vector4 color = Vector4.One, additive = Vector4.Zero;
+			var clip = new BoundingRect(new Vector2(-1, -1), new Vector2(1281, 721));
+			group.Draw(ref screen, ref color, ref additive, ref identity, ref clipMatrix, ref clip, null);
+			Assert.Equal(0, child.Draws);
+		}
+
 		// As Application sets up the interface (a 1280 x 720 screen, the root window's origin at its centre) and
 		// Window<T> opens MainWindow's template: the window lies at the top left of the screen, as wide as the screen.
 		[Fact]

@@ -149,6 +149,7 @@ namespace Magma.NUI
         {
             if (Children.Length == 0)
             {
+                CurrentNode = null;
                 return;
             }
 
