@@ -197,7 +197,7 @@ namespace Magma.NUI
                     {
                         fontString = new FontString(onFontLoaded);
                         fontString.Font = font;
-                        fontStringCount++;
+                        if (font != null) fontStringCount++;
                     }
                         fontStack.Push(font);
                 }
@@ -220,7 +220,7 @@ namespace Magma.NUI
                         {
                             fontString = new FontString(onFontLoaded);
                             fontString.Font = font;
-                            fontStringCount++;
+                            if (font != null) fontStringCount++;
                         }
                     }
                 }
