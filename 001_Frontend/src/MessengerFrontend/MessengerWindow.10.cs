@@ -121,8 +121,8 @@ namespace MessengerFrontend
         private void NewConversationScrollRecentEvent(EventProperties _eventProperties)
         {
             var eventData = (ListBoxVisibleItemsEventData)_eventProperties.Data;
-            // The source check names vlbRecipients, but the list that gets refreshed is vlbRecent.
-            if (_eventProperties.SourceName == "vlbRecipients")
+            // The source check names vlbRecent, the same list that gets refreshed.
+            if (_eventProperties.SourceName == "vlbRecent")
             {
                 NuiManager.Instance.SendUpdate((_factory) =>
                 {
