@@ -435,11 +435,11 @@ namespace MessengerFrontend
 
 				if (playerToCreateCount > 0)
 				{
-					// Selected players plus current participants must stay below
+					// Selected players plus current participants may reach at most
 					// ChannelMaxParticipants - 1, leaving room for the own player. Example: with a
-					// limit of 10 and 3 participants, at most 5 more can be chosen, since 3 + 6 =
-					// 9 fails the test.
-					if (playerToCreateCount + participantNum < MessengerConfig.ChannelMaxParticipants-1) // -1 for own player
+					// limit of 10 and 3 participants, at most 6 more can be chosen, since 3 + 7 =
+					// 10 fails the test.
+					if (playerToCreateCount + participantNum <= MessengerConfig.ChannelMaxParticipants-1) // -1 for own player
 					{
 						long[] dbIds = m_NewConversationSelectedPlayer.Select(item => item.Item1).ToArray();
 
