@@ -728,13 +728,18 @@ namespace MessengerFrontend
             }
         }
 
+        private DateTime m_BubbleShownDate = DateTime.UtcNow;
+
         private void AddBubbleMessage(Message _message)
         {
             if (m_BubbleQueue.Count == 20)
                 return;
 
             if (m_BubbleQueue.Count == 0)
+            {
                 ShowMessageBubble(_message);
+                m_BubbleShownDate = DateTime.UtcNow;
+            }
 
             m_BubbleQueue.Enqueue(new KeyValuePair<DateTime, Message>(DateTime.UtcNow, _message));
         }
@@ -749,7 +754,7 @@ namespace MessengerFrontend
                 if (rnnmMsg.Value.Content.Length > 10)
                     iSecondsVisible = 6;
 
-                if (rnnmMsg.Key.AddSeconds(iSecondsVisible) <= DateTime.UtcNow)
+                if (m_BubbleShownDate.AddSeconds(iSecondsVisible) <= DateTime.UtcNow)
                 {
                     m_BubbleQueue.Dequeue();
 
@@ -757,6 +762,7 @@ namespace MessengerFrontend
                     {
                         KeyValuePair<DateTime, Message> nextMsg = m_BubbleQueue.Peek();
                         ShowMessageBubble(nextMsg.Value);
+                        m_BubbleShownDate = DateTime.UtcNow;
                         BlinkMessageBubble();
                     }
                     else
