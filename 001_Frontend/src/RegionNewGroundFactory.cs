@@ -406,7 +406,7 @@ public class RegionNewGroundFactory : PipelineConfig.Factory
 				"	vWaterCoords.zw = (vec2 (pos.x, pos.z) + waterTextureScaleAndOffset2.xy) * waterTextureScaleAndOffset2.zw;\r\n" +
 				"\r\n" +
 				"#if	VSGROUNDTEXTURE == 1\r\n" +
-				"	vec2 texSize = vec2 (1.0 / 4.0, 1.0 / 4.0);\r\n" +
+				"	vec2 texSize = vec2 (1.0 / 16.0, 1.0 / 16.0);\r\n" +
 				"	vec2 tex = TEXCOORDS * texSize;\r\n" +
 				"\r\n" +
 				"	vGroundTextureCoords01.xy = tex + vec2 (mod (GROUNDTYPE.x, 16.0), floor (GROUNDTYPE.x * 1.0 / 16.0)) * texSize;\r\n" +
