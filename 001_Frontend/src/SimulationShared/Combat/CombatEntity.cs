@@ -605,11 +605,11 @@ namespace SimulationShared.Combat
 				}
 
 				// A blocking unit overrides only a non-preferred new target, and only when this
-				// weapon can hit it. newTarget must not be null here when a blocker was found.
-				if(pathBlockingTarget != null && ValidTargetCategories.Contains(pathBlockingTarget.MDUnit.UnitCategory) && newTarget.MDUnit.UnitCategory != MDUnit.TargetUnitCategory && newTarget.SceneId != pathBlockingTarget.SceneId) {
+				// weapon can hit it. A null new target is left as it is.
+				if(pathBlockingTarget != null && newTarget != null && ValidTargetCategories.Contains(pathBlockingTarget.MDUnit.UnitCategory) && newTarget.MDUnit.UnitCategory != MDUnit.TargetUnitCategory && newTarget.SceneId != pathBlockingTarget.SceneId) {
 
 					//Only overwrite target if the path blocking unit is within aiming angle (if any)
-					if(MDUnit.Weapon.IntAimingAngle < 0 || System.Math.Abs(this.GetAngle(pathBlockingTarget) * 2) <= MDUnit.Weapon.IntAimingAngle) {
+					if(MDUnit.Weapon.IntAimingAngle <= 0 || System.Math.Abs(this.GetAngle(pathBlockingTarget) * 2) <= MDUnit.Weapon.IntAimingAngle) {
 						newTarget = pathBlockingTarget;
 					}
 				}				
@@ -1689,7 +1689,7 @@ namespace SimulationShared.Combat
 			if(MDUnit.IntMovementDeceleration > 0) {
 				_iDeceleration = System.Math.Min(_iDeceleration, MDUnit.IntMovementDeceleration);
 				iResult = System.Math.Max(0, iResult - _iDeceleration);
-			} else if(_iDeceleration < 0) {
+			} else if(_iDeceleration <= 0) {
 				iResult = 0;
 			} else { 
 				iResult = System.Math.Max(0, iResult - _iDeceleration);
