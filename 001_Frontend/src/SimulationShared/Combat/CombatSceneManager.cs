@@ -395,10 +395,10 @@ namespace SimulationShared.Combat
 			CombatEntity placedEntity;
 			// One dummy entity is cached per ShapeKey and moved for each query. It never joins the
 			// scene lists or the grid.
-			if (!CollisionTestDummies.TryGetValue (mdUnit.ShapeKey, out placedEntity))
+			if (!CollisionTestDummies.TryGetValue (mdUnit.ShapeKey, out placedEntity) || placedEntity.MDUnit != mdUnit)
 			{
 				placedEntity = new CombatEntity (null, mdUnit, new FixedPointVector2 (_posX, _posY), CombatEntity.EUnitState.Active, null);
-				CollisionTestDummies.Add (mdUnit.ShapeKey, placedEntity);
+				CollisionTestDummies[mdUnit.ShapeKey] = placedEntity;
 			}
 			else
 			{
