@@ -91,10 +91,10 @@ namespace SimulationShared.Combat
             {
                 case GameStaticData.ETacticalWeaponType.Heal:
                     var healWeapon = TacticalWeapon as GameStaticData.MDTacticalWeaponHeal;
-                    // A new pulse is scheduled until AmountHealPulses × PulseIntervalInSteps steps
+                    // A new pulse is scheduled until (AmountHealPulses - 1) × PulseIntervalInSteps steps
                     // have passed since the first impact. When none is scheduled, DoStep removes
                     // the effect.
-                    if (_iCurrentStep - FirstImpactStep.Value < healWeapon.AmountHealPulses * healWeapon.PulseIntervalInSteps)
+                    if (_iCurrentStep - FirstImpactStep.Value < (healWeapon.AmountHealPulses - 1) * healWeapon.PulseIntervalInSteps)
                         ImpactStep = _iCurrentStep + healWeapon.PulseIntervalInSteps;
                     break;
             }
