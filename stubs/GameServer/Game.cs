@@ -665,12 +665,24 @@ namespace GameServer
 				case Rpc.BaseMove:
 				{
 					int x = r.Int(), y = r.Int();
+					long limit = r.Long(), coolDownEndStep = home.MoveCoolDownEndStep;
 					// inside the world map the client loads, on a cell no base or camp holds
 					if (!InMap(x, y) || MapEntries().Any(e => X(e.Position) == x && Y(e.Position) == y))
 						return Result(w, c_InvalidArguments);
 					if (!StartMoveCoolDown(home, x, y))
 						return Result(w, c_CantMoveBecauseOfCoolDown);
+					// the speedups for the way, as MoveBase.UpdateMoveCosts reckons them: the HQ level's cost per field over the distance
+					double perField = MD.PlayerTechLevels.FirstOrDefault(l => l.Id == HqLevel(home))?.BaseMoveSpeedUpCostPerField ?? 0;
+					var cost = new MDCollection<EResourceType, MDResourceAmount> { new MDResourceAmount { Id = EResourceType.SpeedupResource,
+						Amount = SimCalculation.CalculateBaseMoveCost(perField, Distance(home.Position, (uint)x << 16 | (uint)y)) } };
+					if (!Pay(me, cost, HqLevel(home), limit))
+					{
+						home.MoveCoolDownEndStep = coolDownEndStep;
+						return Result(w, c_SpendingLimitReached);
+					}
 					home.Position = ((uint)x << 16) | ((uint)y & 0xFFFF);
+					Push(me, PlayerResources(me, s_Resources));
+					PushUser(me);
 					Push(me, BaseRecord(home, bw => { bw.F("Position", home.Position); bw.F("MoveCoolDownEndStep", home.MoveCoolDownEndStep); }));
 					PushMaps();
 					return Result(w, c_Success);

@@ -267,5 +267,14 @@ namespace Game.Tests
 			Assert.Equal(new[] { EResourceType.GrindResource }, depot.GetResourceGlobalStorage(1, out amounts));
 			Assert.Equal(new[] { 1500d }, amounts);
 		}
+
+		// The region's move menu shows a base move's speedup cost: the tech level's rate for each
+		// field, where the master data holds no cost reductions.
+		[Fact]
+		public void BaseMoveCostsTheRateForEachField()
+		{
+			MDMain.Instance = new MDMain { Base = new MDBase { MoveCostReductions = new MDBaseMoveCostReduction[0] } };
+			Assert.Equal(5d, SimulationShared.SimCalculation.CalculateBaseMoveCost(1, 5));
+		}
 	}
 }

@@ -189,7 +189,8 @@ namespace Game.Tests
 			}
 		}
 
-		// A base moves to a free cell inside the world map (the region map shows it there); a cell
+		// A base moves to a free cell inside the world map (the region map shows it there), the way's
+		// speedups paid (in premium up to the limit sent, as a new player holds none); a cell
 		// outside the map or one another base holds is refused. A move past the threshold distance
 		// starts the cooldown it announces (MoveCoolDownEndStep), which refuses the next such move.
 		[Fact]
@@ -199,7 +200,7 @@ namespace Game.Tests
 			{
 				Assert.NotEqual(0, c.Call(a => c.Master.BeginBaseMove(128, 100, 0, a, null), c.Master.EndBaseMove));
 				Assert.NotEqual(0, c.Call(a => c.Master.BeginBaseMove(100, 100, 0, a, null), c.Master.EndBaseMove));
-				Assert.Equal(0, c.Call(a => c.Master.BeginBaseMove(110, 105, 0, a, null), c.Master.EndBaseMove));
+				Assert.Equal(0, c.Call(a => c.Master.BeginBaseMove(110, 105, 100, a, null), c.Master.EndBaseMove));
 				var sector = Region(c);
 				Assert.Contains(sector, e => e.Item3 == "Mover" && e.Item4 == (110u << 16 | 105u));
 				Assert.True(c.LastLong("MoveCoolDownEndStep") > 0);

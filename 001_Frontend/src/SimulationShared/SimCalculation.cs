@@ -28,6 +28,7 @@ namespace SimulationShared {
                         fCost += fPartialDistance * _fBaseCostPerField * (1 - MoveCostReduction.ReductionPercent / 100.0);
                     }
                 }
+                fCost += fEffectiveDistance * _fBaseCostPerField;
             }
             return fCost;
         }
