@@ -88,10 +88,10 @@ namespace SimulationShared {
                     var fCheckedIndex = 0;
                     var i = 0;
                     foreach (var sWord in words) {
-                        // Searching from one past the previous word start finds the position of a
+                        // Searching from just past the end of the previous word finds the position of a
                         // repeated word in order.
                         wordsIndice[i] = sText.IndexOf(sWord, fCheckedIndex);
-                        fCheckedIndex = wordsIndice[i] + 1;
+                        fCheckedIndex = wordsIndice[i] + sWord.Length;
                         ++i;
                     }
                 }
