@@ -62,11 +62,25 @@ namespace SyraLin.Config
 
         public static void AddContainer(string name, IConfigStorage storage)
         {
-            // Re-adding a name replaces the dictionary entry, but the old storage stays in the
-            // lookup order and keeps its event handler.
+            // Re-adding a name replaces the dictionary entry and puts the new storage in the
+            // old storage's place in the lookup order; the old storage loses its event handler.
+            IConfigStorage old;
+            int index = -1;
+            if (m_Container.TryGetValue(name, out old))
+            {
+                index = m_ContainerOrder.IndexOf(old);
+                old.OnExternalChange -= OnExternalChange;
+            }
             m_Container.Remove(name);
             m_Container.Add(name, storage);
-            m_ContainerOrder.Add(storage);
+            if (index >= 0)
+            {
+                m_ContainerOrder[index] = storage;
+            }
+            else
+            {
+                m_ContainerOrder.Add(storage);
+            }
             storage.OnExternalChange += OnExternalChange;
         }
 
