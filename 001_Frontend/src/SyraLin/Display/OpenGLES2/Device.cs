@@ -351,7 +351,7 @@ namespace SyraLin.Display.OpenGLES2
                 try
                 {
                     // The probe compiles a minimal program that declares gl_Position invariant. A
-                    // nonzero program id sets the flag, and any exception clears it.
+                    // successfully linked program sets the flag, and any exception clears it.
                     int programId = CreateProgramm(
                         "attribute vec4 POSITION;\n\r"+
                         "invariant gl_Position;\n\r"+
@@ -369,8 +369,10 @@ namespace SyraLin.Display.OpenGLES2
                     {
                         // The probe program is only needed for the check, so it is deleted
                         // straight away.
+                        int linked = 0;
+                        GL.GetProgram(programId, All.LinkStatus, out linked);
                         GL.DeleteProgram(programId);
-                        m_SupportsPositionInvariance = true;
+                        m_SupportsPositionInvariance = linked != 0;
                     }
                 }
                 catch (Exception )
@@ -1123,6 +1125,11 @@ namespace SyraLin.Display.OpenGLES2
                 // binds.
                 m_TextureSlots[i] = -1;
             }
+
+            // The new context holds its own bindings, so the cached ones are discarded.
+            m_CurrentArrayBuffer = -1;
+            m_CurrentElementArrayBuffer = -1;
+            m_CurrentActiveTexture = -1;
         }
 
         /// <summary>
