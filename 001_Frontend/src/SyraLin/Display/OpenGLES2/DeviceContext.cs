@@ -278,6 +278,8 @@ namespace SyraLin.Display.OpenGLES2
 					{
 						m_Device.BindBuffer(buf.BufferType, buf.Id);
 						memory = GL.Oes.MapBuffer(buf.BufferType, All.WriteOnlyOes);
+						if (memory != IntPtr.Zero)
+							memory = memory + offset;
 					}
 					break;
 			}
