@@ -603,7 +603,7 @@ namespace SyraLin.Display.OpenGLES2
     {
       get
       {
-        if ((this.DisableRoads == false && (this.Factory.Device.MaxTextureCount > 8))) {
+        if ((this.RoadsMap != null && this.DisableRoads == false && (this.Factory.Device.MaxTextureCount > 8))) {
           return 1;
         }
         return 0;
@@ -662,7 +662,7 @@ namespace SyraLin.Display.OpenGLES2
     {
       get
       {
-        if ((this.DisableRoads == false && (this.Factory.Device.MaxTextureCount > 8))) {
+        if ((this.RoadsMap != null && this.DisableRoads == false && (this.Factory.Device.MaxTextureCount > 8))) {
           return 1;
         }
         return 0;
