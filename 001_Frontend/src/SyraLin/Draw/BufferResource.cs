@@ -65,7 +65,7 @@ namespace SyraLin.Draw
                 DataSignatureElement[] element = new DataSignatureElement[1];
                 element[0].Name = "Index";
                 element[0].Offset = 0;
-                element[0].Format = m_Type == 1 ? Format.R32_UInt : Format.R32G32B32A32_UInt;
+                element[0].Format = m_Type == 1 ? Format.R16_UInt : Format.R32_UInt;
 
                 // The stride passed here follows the same 2-or-4 rule as the byte width above.
                 IDataSignature signature = device.CreateDataSignature(element, m_Type == 1 ? 2 : 4);
