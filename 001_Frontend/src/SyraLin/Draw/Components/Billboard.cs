@@ -601,9 +601,9 @@ namespace SyraLin.Draw.Components
                     m_iCurrentFrame = iTotalSprites > 1 ? LocalInitialFrame % ((iTotalSprites - 1) * 2) : 0;
 
                     // Maps the descending half back onto the sheet; with 4 sprites, index 4
-                    // becomes 2*4-4-1 = 3.
+                    // becomes 2*4-4-2 = 2.
                     if (m_iCurrentFrame >= iTotalSprites)
-                        m_iCurrentFrame = (2 * iTotalSprites) - m_iCurrentFrame - 1;
+                        m_iCurrentFrame = (2 * iTotalSprites) - m_iCurrentFrame - 2;
                     break;
 
                 case EAnimationMode.Clamp:
@@ -614,7 +614,7 @@ namespace SyraLin.Draw.Components
                     // A new random frame is picked only when the elapsed frame count advances, so
                     // the shuffled frame holds for one frame duration instead of changing every
                     // draw.
-                    if (LocalInitialFrame != m_iPreviousFrame)
+                    if (LocalInitialFrame != m_iPreviousFrame || m_iCurrentFrame == -1)
                         m_iCurrentFrame = m_Random.Next(iTotalSprites);
                     break;
             }
