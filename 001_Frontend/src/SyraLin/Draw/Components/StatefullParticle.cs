@@ -479,8 +479,8 @@ namespace SyraLin.Draw.Components
                     break;
                   case global::SyraLin.Draw.Components.StatefullParticle.EAnimationMode.Mirror:
                     // Ping-pong over a period of 2*(n-1). With 4 frames the sequence runs
-                    // 0,1,2,3,2,1,0. A sheet with a single frame makes this a modulo by zero.
-                    particlesPtr[particleIdx].CurrentFrame = (Byte)(initialFrame % ((maxFrame - 1) * 2));
+                    // 0,1,2,3,2,1,0. A sheet with a single frame uses a period of 1 and stays on frame 0.
+                    particlesPtr[particleIdx].CurrentFrame = (Byte)(initialFrame % System.Math.Max(1, (maxFrame - 1) * 2));
                     if (p->CurrentFrame >= (maxFrame - 1))
                       p->CurrentFrame = (Byte)(2 * (maxFrame - 1) - p->CurrentFrame);
                     break;
