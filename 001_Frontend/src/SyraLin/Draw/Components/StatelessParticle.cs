@@ -587,14 +587,14 @@ namespace SyraLin.Draw.Components
 		{
 			set
 			{
-				m_iParticleCount = value;
+				m_iParticleCount = System.Math.Min(value, s_iMaxParticles);
 				// Each instance draws a contiguous window of m_iParticleCount particles from the
 				// shared buffer, starting at a seed-dependent particle. Random.Next(n) returns a
 				// value from 0 to n-1. For example, with 100 particles the start is 0..923, so the
 				// window ends by particle 1022. With the count equal to the maximum, Next(0)
 				// returns 0.
 				m_iStartIndex = new Random(m_iSeed).Next(s_iMaxParticles - m_iParticleCount);
-				m_Material.ParticleCount = value;
+				m_Material.ParticleCount = m_iParticleCount;
 			}
 		}
 
