@@ -2919,7 +2919,12 @@ namespace SyraLin.Draw.FX
 						{
 							ControlPointTargetAxis = reader.ReadInt32();
 						}
-						else if (propertyTag != Crc32.FromString("ControlPointSourceHeight") && propertyTag != Crc32.FromString("ControlPointTargetHeight"))
+						else if (propertyTag == Crc32.FromString("ControlPointSourceHeight") || propertyTag == Crc32.FromString("ControlPointTargetHeight"))
+						{
+							// The height value is read to keep the stream aligned; the action does not use it.
+							reader.ReadSingle();
+						}
+						else
 						{
 							throw new ArgumentException("Unsupported property!");
 						}
