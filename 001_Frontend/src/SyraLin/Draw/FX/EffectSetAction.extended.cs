@@ -105,7 +105,7 @@ namespace SyraLin.Draw.FX
                 return;
 
             // The set data has not arrived yet; a later call tries again.
-            if (m_Data == null)
+            if (m_Data == null || m_Node == null)
                 return;
 
             m_bLoading = true;
