@@ -161,7 +161,7 @@ namespace SyraLin.Draw.FX
         {
             m_CurrentPhaseTag = tag;
             m_DestoryMode = DestoryMode.None;
-            if (m_Effect != null)
+            if (m_Effect != null && m_Phases != null)
             {
                 int slot = m_Effect.GetPhaseByTag(m_CurrentPhaseTag);
                 if (slot != -1)
@@ -271,7 +271,7 @@ namespace SyraLin.Draw.FX
             }
             float curTime = Scene.Timer.Time;
             float factor = (curTime - m_ReferenceTime) / m_CurrentPhase.Duration;
-            m_ReferenceTime = m_CurrentPhase.Duration * factor - curTime;
+            m_ReferenceTime = curTime - m_CurrentPhase.Duration * (1.0f - factor);
         }
 
         public void AddToNode(SyraLin.Scene.Node node)
