@@ -78,8 +78,7 @@ namespace SyraLin.Draw.FX
         public void AddToNode(Node node)
         {
             m_RangeNode = new RangeNode(this, node.Scene, new DefaultNodeLink(node));
-            // The endpoints are optional here, though Execute still reads m_Source without a
-            // check.
+            // The endpoints are optional here; without a source Execute leaves the node as it is.
             if (m_Source != null)
             {
                 m_Source.AddAttachment(this);
@@ -112,6 +111,10 @@ namespace SyraLin.Draw.FX
 
         public ActionResult Execute(Node node)
         {
+            if (m_Source == null)
+            {
+                return ActionResult.None;
+            }
             Vector3 start = m_Source.WorldCoordinates.Base;
             // With no target, or with coinciding endpoints, the node is just placed at the source
             // without rotation.
