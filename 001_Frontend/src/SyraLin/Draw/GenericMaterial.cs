@@ -34,7 +34,7 @@ namespace SyraLin.Draw
             // With a texture count of zero the arrays stay null, so SetTexture would then throw.
             if (m_Config.m_TextureCount > 0)
             {
-                m_Textures = new ITexture2D[m_Config.m_TextureCount];
+                m_Textures = new ITexture[m_Config.m_TextureCount];
                 m_TexturePaths = new string[m_Config.m_TextureCount];
             }
 
