@@ -398,7 +398,9 @@ namespace Magma.NUI
                 bool bFontsAreLoaded = true;
                 foreach (var fontString in fontStrings)
                 {
-                    bFontsAreLoaded &= NuiManager.Instance.DrawContext.IsFontLoaded(fontString.DrawFont);
+                    // A string without a font (an unknown font tag) loads none; the layouter skips it.
+                    if (fontString.Font != null)
+                        bFontsAreLoaded &= NuiManager.Instance.DrawContext.IsFontLoaded(fontString.DrawFont);
                 }
                 if (bFontsAreLoaded)
                 {
