@@ -24,10 +24,10 @@ namespace Frontend.DataExtensions
 
 			// balancing: if unit is damaged and can be repaired, virtually return a higher health ratio
 			long stepsSinceCombat = DataManager.GetCurrentServerStep() - _base.LastCombatStep;
-			// Adds one MaxRepairTimeSeconds-th of full health per step since the last combat,
-			// capped at 1. With a max repair time of 100, a unit at 0.4 that is 30 steps past
+			// Adds one MaxRepairTimeSeconds-th of full health per second since the last combat,
+			// capped at 1. With a max repair time of 100, a unit at 0.4 that is 30 seconds past
 			// combat reports 0.7.
-			return Math.Min(1, _unit.HitpointRatio + (1.0/MDMain.Instance.Base.MaxRepairTimeSeconds) * stepsSinceCombat );
+			return Math.Min(1, _unit.HitpointRatio + (1.0/MDMain.Instance.Base.MaxRepairTimeSeconds) * DataManager.GetSecondsForSteps( stepsSinceCombat ) );
 		}
 
 		public static bool CanRepair( this INPCBase _npcBase )
