@@ -268,11 +268,10 @@ namespace MessengerFrontend
 				
 				if (iNewCount > 0)
 				{
-					// Both counts must stay under ChannelMaxParticipants - 1 together. With a
-					// limit of 10, an existing channel of 5 plus 4 picks gives 9, which is not
-					// below 9 and is rejected, so the real ceiling is one lower than the comment
-					// alone suggests.
-					if (iNewCount + iOldCount < MessengerConfig.ChannelMaxParticipants - 1) // -1 because of local player
+					// Both counts together may reach at most ChannelMaxParticipants - 1. With a
+					// limit of 10, an existing channel of 5 plus 4 picks gives 9, which is
+					// accepted, as the selection check allows it.
+					if (iNewCount + iOldCount <= MessengerConfig.ChannelMaxParticipants - 1) // -1 because of local player
 					{
 						// Only ids are sent. The names in Item2 are used just for labels in this
 						// window.
@@ -417,10 +416,10 @@ namespace MessengerFrontend
 						}
 						else
 						{
-							// This is the same strict limit as the create button, but iNewCount
-							// was taken before this pick is added. A player can be added only
-							// while existing plus selected is at most ChannelMaxParticipants - 3,
-							// so the button check still passes after the add.
+							// iNewCount was taken before this pick is added. A player can be
+							// added only while existing plus selected is at most
+							// ChannelMaxParticipants - 2, so the button check still passes after
+							// the add.
 							if (iNewCount < MessengerConfig.ChannelMaxParticipants - 1) // -1 because of local player
 							{
 								m_NewConversationSelectedPlayer.Add(new Tuple<long, string>(m_NewConversationRecentInteractionData[iIndex].OtherPlayerId,
