@@ -414,7 +414,7 @@ namespace Frontend.UI.Windows
 			SwitchProxy switchBottomButtons = _factory.Create<SwitchProxy>(Name + ".swtBottomButtons@");
 			switchBottomButtons.SetCurrentIndexByChildName(sBottomButtonsToShow);
 
-			SwitchProxy swtCloseBtn = _factory.Create<SwitchProxy>(Name + "@.swtCloseButton");
+			SwitchProxy swtCloseBtn = _factory.Create<SwitchProxy>(Name + "@swtCloseButton");
 			swtCloseBtn.CurrentIndex = m_eOpeningContext == EOpeningContext.AccountLinking ? 1 : 0;
 			ButtonProxy btnClose = _factory.Create<ButtonProxy>(Name + "@btnClose");
 			btnClose.Enabled = !(m_eOpeningContext == EOpeningContext.AccountLinking);
