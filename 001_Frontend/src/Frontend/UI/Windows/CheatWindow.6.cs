@@ -296,12 +296,23 @@ namespace Frontend.UI.Windows
                     // in memory before parsing starts.
                     using (MemoryStream stream = new MemoryStream())
                     {
-                        // The pasted text is Base64 that wraps a raw Deflate stream.
-                        // Convert.FromBase64String throws on text that is not valid Base64, and
-                        // nothing here catches that.
-                        using (DeflateStream stream2 = new DeflateStream(new MemoryStream(Convert.FromBase64String(this.m_sReportDump)), CompressionMode.Decompress))
+                        // The pasted text is Base64 that wraps a raw Deflate stream. Text that is
+                        // not Base64, or data that is not a Deflate stream, leaves the buffer empty,
+                        // so nothing is loaded.
+                        try
                         {
-                            stream2.CopyTo(stream);
+                            using (DeflateStream stream2 = new DeflateStream(new MemoryStream(Convert.FromBase64String(this.m_sReportDump)), CompressionMode.Decompress))
+                            {
+                                stream2.CopyTo(stream);
+                            }
+                        }
+                        catch (FormatException)
+                        {
+                            stream.SetLength(0);
+                        }
+                        catch (InvalidDataException)
+                        {
+                            stream.SetLength(0);
                         }
                         byte[] buffer = stream.ToArray();
                         if ((buffer != null) && (buffer.Length > 0))
