@@ -183,11 +183,11 @@ namespace Frontend.UI.Windows.Region
 
 			// Ticks only for the timed newbie protection (ProtectionEndStep still ahead and
 			// IsProtected false). Level-based protection has no countdown. The difference in
-			// server steps is passed as seconds.
+			// server steps is converted to seconds.
 			if (m_Base != null && m_Player != null && m_Base.ProtectionEndStep >= currentServerStep && !m_Base.IsProtected)
 			{
 				// Base has no HP Boost but it is newbie protected so update the timer.
-				NuiManager.Instance.SendUpdate(factory => UpdateProtectedTimer(m_Base.ProtectionEndStep - currentServerStep, factory));
+				NuiManager.Instance.SendUpdate(factory => UpdateProtectedTimer(DataManager.GetSecondsForSteps(m_Base.ProtectionEndStep - currentServerStep), factory));
 			}
 		}
 
@@ -310,7 +310,7 @@ namespace Frontend.UI.Windows.Region
 					swtHpBoostOrProtection.CurrentIndex = 1;
 
 					LabelProxy		lblInfo = _factory.Create<LabelProxy>(Name + "@lblProtection");
-					lblInfo.Text = Localization.TranslateFormat("ProtectedFromAttacksForX", new object[] { Time.FormatSeconds(m_Base.ProtectionEndStep - serverStepNow, false, false) });
+					lblInfo.Text = Localization.TranslateFormat("ProtectedFromAttacksForX", new object[] { Time.FormatSeconds(DataManager.GetSecondsForSteps(m_Base.ProtectionEndStep - serverStepNow), false, false) });
 				}
 				else if (boost > 0)
 				{
