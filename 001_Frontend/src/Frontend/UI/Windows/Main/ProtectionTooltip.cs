@@ -34,9 +34,9 @@ namespace Frontend.UI.Windows.Main{
             m_bCenter = _bCenter;
             m_bProtected = _bProtected;
             m_iProtectionEndStep = _iProtectionEndStep;
-            // Steps are used directly as seconds here; e.g. end step 1000 at server step 940 shows
-            // 60 seconds.
-            long secondsRemaining = m_iProtectionEndStep - DataManager.GetCurrentServerStep();
+            // The steps left are converted to seconds; e.g. end step 1000 at server step 940 with
+            // 1000 ms steps shows 60 seconds.
+            long secondsRemaining = DataManager.GetSecondsForSteps(m_iProtectionEndStep - DataManager.GetCurrentServerStep());
 
             // Nothing opens when the timed protection has already expired, unless the player has
             // level-bound protection.
@@ -65,7 +65,7 @@ namespace Frontend.UI.Windows.Main{
         }
 
         public override void OnUIUpdateTick() {
-            long secondsRemaining = m_iProtectionEndStep - DataManager.GetCurrentServerStep();
+            long secondsRemaining = DataManager.GetSecondsForSteps(m_iProtectionEndStep - DataManager.GetCurrentServerStep());
 
            // Level-bound protection keeps the tooltip open after the countdown reaches zero; only
            // timed protection closes it.
