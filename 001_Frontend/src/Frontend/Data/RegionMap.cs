@@ -162,31 +162,7 @@ namespace Frontend.Data
             {
                 if (!reader.ReadBit())
                 {
-                    // The change step is only stamped when a tile actually goes from occupied to
-                    // empty, so repeated empty tiles keep their original step.
-                    if (m_Types[i] != ElementType.None)
-                    {
-                        switch (m_Types[i])
-                        {
-                            case ElementType.Base:
-                            case ElementType.NPCCamp:
-                            case ElementType.Fort:
-                            case ElementType.Outpost:
-                                uint x = (uint)(offsetX + i % 16);
-                                uint y = (uint)(offsetY + i / 16);
-                                uint pos = (x << 16) | y;
-                                map.RemovePositionId(m_Ids[i], pos);
-                                break;
-                        }
-
-                        m_UpdateStep[i] = DataManager.GetCurrentServerStep();
-                        m_Types[i] = ElementType.None;
-                    }
-
-                    m_Ids[i] = 0;
-                    m_Names[i] = null;
-                    m_States[i] = 0;
-                    m_SecondId[i] = 0;
+                    ClearTile(map, offsetX, offsetY, i);
                     continue;
                 }
 
@@ -222,31 +198,8 @@ namespace Frontend.Data
                     //Reset
                     case 1:
                         index = reader.ReadLSB(8);
-                        if (m_Types[index] != ElementType.None) 
-                        {
-                            switch (m_Types[index])
-                            {
-                                case ElementType.Base:
-                                case ElementType.NPCCamp:
-                                case ElementType.Fort:
-                                case ElementType.Outpost:
-                                    uint x = (uint)(offsetX + index % 16);
-                                    uint y = (uint)(offsetY + index / 16);
-                                    uint pos = (x << 16) | y;
-                                    map.RemovePositionId(m_Ids[index], pos);
-                                    break;
-                            }
-
-                            m_UpdateStep[index] = DataManager.GetCurrentServerStep();
-                            m_Types[index] = ElementType.None;
-                        }
-
-                        m_Ids[index] = 0;
-                        m_Names[index] = null;
-                        m_States[index] = 0;
-                        m_SecondId[index] = 0;
-                        // Unlike the full-block path, a reset here also clears the extended data,
-                        // and, like it, removes the tile's id from the position map.
+                        ClearTile(map, offsetX, offsetY, index);
+                        // Unlike the full-block path, a reset here also clears the extended data.
                         m_ExtendedData[index] = null;
                         break;
 
@@ -257,6 +210,39 @@ namespace Frontend.Data
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// Empties a tile, as a full block's clear bit or a delta block's reset does: an object
+        /// the position map holds is removed from it.
+        /// </summary>
+        private void ClearTile(RegionMap map, int offsetX, int offsetY, int i)
+        {
+            // The change step is only stamped when a tile actually goes from occupied to
+            // empty, so repeated empty tiles keep their original step.
+            if (m_Types[i] != ElementType.None)
+            {
+                switch (m_Types[i])
+                {
+                    case ElementType.Base:
+                    case ElementType.NPCCamp:
+                    case ElementType.Fort:
+                    case ElementType.Outpost:
+                        uint x = (uint)(offsetX + i % 16);
+                        uint y = (uint)(offsetY + i / 16);
+                        uint pos = (x << 16) | y;
+                        map.RemovePositionId(m_Ids[i], pos);
+                        break;
+                }
+
+                m_UpdateStep[i] = DataManager.GetCurrentServerStep();
+                m_Types[i] = ElementType.None;
+            }
+
+            m_Ids[i] = 0;
+            m_Names[i] = null;
+            m_States[i] = 0;
+            m_SecondId[i] = 0;
         }
 
         /// <summary>
