@@ -830,6 +830,7 @@ namespace Frontend.Data.Story
                         });
 
                     Application app = Application.Instance;
+                    bool bHasClip = storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0;
 
                     // In combat during the two early tutorial achievements, the news is held back
                     // instead of switching views. Otherwise combat returns to the region view
@@ -839,8 +840,7 @@ namespace Frontend.Data.Story
                         if (Achievements.AchievementController.Instance.CurrentActiveAchievement != null)
                         {
                             if (((Achievements.AchievementController.Instance.CurrentActiveAchievement.MDGAvm.Id == GameStaticData.EAchievement.TutDefeatFirstNPC) || 
-                                (Achievements.AchievementController.Instance.CurrentActiveAchievement.MDGAvm.Id == GameStaticData.EAchievement.TutRefillCP)) &&
-                                storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0)
+                                (Achievements.AchievementController.Instance.CurrentActiveAchievement.MDGAvm.Id == GameStaticData.EAchievement.TutRefillCP)) && bHasClip)
                             {                            
                                 m_DeferredStoryEvent = storyEvent;
                                 app.ViewChanged += SwitchToNewsRoomOnViewChanged;
@@ -856,11 +856,11 @@ namespace Frontend.Data.Story
                         }
                         // Opening the news view uses NewsClips[0] right away. It does not wait for
                         // translation, and it is skipped when the event has no clip.
-                        if (storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0)
+                        if (bHasClip)
                             app.SwitchToView(Frontend.View.EViewType.News, new View.NewsViewParameter(
                                 storyEvent.NewsClips[0], Frontend.View.EViewType.Region, app.RegionView.Parameter));                        
                     }
-                    else if (storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0)
+                    else if (bHasClip)
                     {
                         app.SwitchToView(Frontend.View.EViewType.News, new View.NewsViewParameter(
                             storyEvent.NewsClips[0], app.CurrentViewType, app.CurrentView.Parameter));
@@ -1164,12 +1164,13 @@ namespace Frontend.Data.Story
                     });
 
                 Application app = Application.Instance;
+                bool bHasClip = storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0;
 
                 bool deferToViewChange = false;
                 if (app.CurrentViewType == Frontend.View.EViewType.Combat)
                 {
                     var activeAchievement = Achievements.AchievementController.Instance.CurrentActiveAchievement;
-                    deferToViewChange = activeAchievement != null && storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0 &&
+                    deferToViewChange = activeAchievement != null && bHasClip &&
                         (activeAchievement.MDGAvm.Id == GameStaticData.EAchievement.TutDefeatFirstNPC ||
                          activeAchievement.MDGAvm.Id == GameStaticData.EAchievement.TutRefillCP);
                 }
@@ -1181,11 +1182,11 @@ namespace Frontend.Data.Story
                 }
                 else if (app.CurrentViewType == Frontend.View.EViewType.Combat)
                 {
-                    if (storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0)
+                    if (bHasClip)
                         app.SwitchToView(Frontend.View.EViewType.News, new View.NewsViewParameter(
                             storyEvent.NewsClips[0], Frontend.View.EViewType.Region, app.RegionView.Parameter));
                 }
-                else if (storyEvent.NewsClips != null && storyEvent.NewsClips.Count > 0)
+                else if (bHasClip)
                 {
                     app.SwitchToView(Frontend.View.EViewType.News, new View.NewsViewParameter(
                         storyEvent.NewsClips[0], app.CurrentViewType, app.CurrentView.Parameter));
