@@ -1691,14 +1691,9 @@ namespace Frontend.UI.Windows.Region
                 NuiManager.Instance.SendUpdate(factory =>
                 {
                     UpdateAttackMoveElements(factory);
-                    if(m_VisEntity.Type != EEntityType.NPCCamp && m_VisEntity.Type != EEntityType.POI
-                       && m_VisEntity.Type != EEntityType.Ruin && m_VisEntity.Type != EEntityType.Outpost && DataManager.OwnPlayer != null)
+                    if(IsSupportOnF1() && DataManager.OwnPlayer != null)
                     {
-                        if(m_bPlayerCanSupport)
-                        {
-                            UpdateButton(factory, EMainButton.F1, EMainButtonAction.SUPPORT_BASE, !m_bTargetDataRetrieved);
-                        }
-
+                        UpdateButton(factory, EMainButton.F1, EMainButtonAction.SUPPORT_BASE, !m_bTargetDataRetrieved);
                     }
 
                     //update the protected timer, only if the target is not permanently protected
@@ -1709,7 +1704,7 @@ namespace Frontend.UI.Windows.Region
                         // has no timer.
                         if (m_RegionTargetResult.ProtectionEndStep >= currentServerStep)
                         {
-                            UpdateProtectedTimer((long)DataManager.GetSecondsForSteps(m_RegionTargetResult.ProtectionEndStep - currentServerStep), factory);
+                            UpdateProtectedTimer(DataManager.GetSecondsForSteps(m_RegionTargetResult.ProtectionEndStep - currentServerStep), factory);
                         }
                     }
                     //update timer for itemCamp
@@ -2356,14 +2351,21 @@ namespace Frontend.UI.Windows.Region
             NuiManager.Instance.SendUpdate(factory =>
             {
                 UpdateAttackMoveElements(factory);
-                // As in OnUIUpdateTick, SUPPORT_BASE goes to F1 only when support is available and
-                // not for camps, POIs, ruins and outposts, whose F1 holds another action.
-                if (m_VisEntity.Type != EEntityType.NPCCamp && m_VisEntity.Type != EEntityType.POI
-                    && m_VisEntity.Type != EEntityType.Ruin && m_VisEntity.Type != EEntityType.Outpost && m_bPlayerCanSupport)
+                if (IsSupportOnF1())
                 {
                     UpdateButton(factory, EMainButton.F1, EMainButtonAction.SUPPORT_BASE);
                 }
             });
+        }
+
+        /// <summary>
+        /// SUPPORT_BASE goes to F1 only when support is available and not for camps, POIs, ruins
+        /// and outposts, whose F1 holds another action.
+        /// </summary>
+        private bool IsSupportOnF1()
+        {
+            return m_VisEntity.Type != EEntityType.NPCCamp && m_VisEntity.Type != EEntityType.POI
+                && m_VisEntity.Type != EEntityType.Ruin && m_VisEntity.Type != EEntityType.Outpost && m_bPlayerCanSupport;
         }
 
         private string GetMainButtonLayoutName(EMainButton _eButton)
