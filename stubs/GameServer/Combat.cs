@@ -160,7 +160,7 @@ namespace GameServer
 		{
 			Base home = m_Bases[me.MainBase];
 			int hq = HqLevel(home), level = m_Bases.TryGetValue(defenderBaseId, out Base target) ? HqLevel(target) : m_NPCBases[defenderBaseId].Level;
-			double perField = (MD.PlayerTechLevels.FirstOrDefault(l => l.Id == hq)?.AttackSpeedUpCostPerField ?? 0)
+			double perField = (TechLevel(home)?.AttackSpeedUpCostPerField ?? 0)
 				* (target != null ? (level <= hq + 1 ? 3 + hq - level : 1) : level > hq - 4 ? (level - hq + 6f) / 6 : 1d / 3d);
 			double distance = IntVector2.GetDistance(new IntVector2((int)home.Position), new IntVector2((int)TargetPosition(defenderBaseId)));
 			return new MDCollection<EResourceType, MDResourceAmount> { new MDResourceAmount { Id = EResourceType.SpeedupResource, Amount = distance * perField } };

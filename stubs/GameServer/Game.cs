@@ -260,6 +260,13 @@ namespace GameServer
 			return home.Buildings.Values.Where(b => b.MDBuildingId == c_MDHeadquarters).Select(b => b.UpgradeLevel).DefaultIfEmpty((short)1).Max();
 		}
 
+		/// <summary>The tech level of the base's HQ level (PlayerExtensions.GetMDTechLevel): its costs per field; null past the master data's levels.</summary>
+		MDPlayerTechLevel TechLevel(Base home)
+		{
+			short hq = HqLevel(home);
+			return MD.PlayerTechLevels.FirstOrDefault(l => l.Id == hq);
+		}
+
 		Building AddBuilding(Base home, int md, int x, int y)
 		{
 			var b = new Building { Id = m_NextId++, MDBuildingId = md, Coord = (x << 16) | (y & 0xFFFF), ResourceStep = Step };
@@ -672,7 +679,7 @@ namespace GameServer
 					if (!StartMoveCoolDown(home, x, y))
 						return Result(w, c_CantMoveBecauseOfCoolDown);
 					// the speedups for the way, as MoveBase.UpdateMoveCosts reckons them: the HQ level's cost per field over the distance
-					double perField = MD.PlayerTechLevels.FirstOrDefault(l => l.Id == HqLevel(home))?.BaseMoveSpeedUpCostPerField ?? 0;
+					double perField = TechLevel(home)?.BaseMoveSpeedUpCostPerField ?? 0;
 					var cost = new MDCollection<EResourceType, MDResourceAmount> { new MDResourceAmount { Id = EResourceType.SpeedupResource,
 						Amount = SimCalculation.CalculateBaseMoveCost(perField, Distance(home.Position, (uint)x << 16 | (uint)y)) } };
 					if (!Pay(me, cost, HqLevel(home), limit))

@@ -117,7 +117,7 @@ namespace GameServer
 				return SupportInfo(w, me, baseId, c_InvalidArguments);
 			// the fuel for the way (SpeedupResource, SupportMenuWindow's send cost), what lacks paid in premium up to the limit
 			Base home = m_Bases[me.MainBase];
-			MDPlayerTechLevel tl = md.PlayerTechLevels.FirstOrDefault(l => l.Id == HqLevel(home));
+			MDPlayerTechLevel tl = TechLevel(home);
 			double fuel = IntVector2.GetDistance(new IntVector2((int)home.Position), new IntVector2((int)receiver.Position)) * (tl == null ? 0 : tl.SupportFuelCostsPerField) * cost;
 			var fuelCost = new MDCollection<EResourceType, MDResourceAmount> { new MDResourceAmount { Id = EResourceType.SpeedupResource, Amount = fuel } };
 			if (me.Resources["SupportPoint"].Value(Step) < cost || !Pay(me, fuelCost, HqLevel(home), limit) || !SpendPoints(me, "SupportPoint", cost))
