@@ -170,9 +170,13 @@ namespace SyraLin.Draw
 
             if (includeChilds && m_Childs != null)
             {
-                foreach (Node child in m_Childs)
+                for (int i = 0; i < m_Childs.Count; ++i)
                 {
-                    child.EnableRenderPass(pass, true);
+                    Node child = m_Childs[i] as Node;
+                    if (child != null)
+                    {
+                        child.EnableRenderPass(pass, true);
+                    }
                 }
             }
         }
@@ -183,9 +187,13 @@ namespace SyraLin.Draw
 
             if (includeChilds && m_Childs != null)
             {
-                foreach (Node child in m_Childs)
+                for (int i = 0; i < m_Childs.Count; ++i)
                 {
-                    child.DisableRenderPass(pass, true);
+                    Node child = m_Childs[i] as Node;
+                    if (child != null)
+                    {
+                        child.DisableRenderPass(pass, true);
+                    }
                 }
             }
         }
