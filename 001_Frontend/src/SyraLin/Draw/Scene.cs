@@ -82,6 +82,7 @@ namespace SyraLin.Draw
             }
 
             m_AlwaysUpdateNodes.Clear();
+            m_AlwaysUpdateNodesDirty = true;
             m_AlwaysVisibleNodes.Clear();
             m_Sensors.Clear();
         }
