@@ -36,9 +36,11 @@ namespace SyraLin.Draw
                             {
                                 m_Resource.CreatePlaceholder();
                             }
+                            m_Data.Dispose();
                             return;
                     }
 
+                using (m_Data)
                 using (BinaryReader reader = new BinaryReader(m_Data.GetStream()))
                 {
                     // Mip data is uploaded straight from this pointer at byte offsets, not read
@@ -69,13 +71,13 @@ namespace SyraLin.Draw
                     // Each mip/slice entry in the table is 3 ints of 4 bytes, and the table must
                     // fit in the buffer.
                     if (mipmaps < 1 || slices < 1 ||
-                        reader.BaseStream.Position + (long)mipmaps * 3 * 4 > dataLength)
+                        reader.BaseStream.Position + (long)mipmaps * slices * 3 * 4 > dataLength)
                     {
                         return; // malformed header
                     }
 
                     // skip meta data
-                    int metaDataLength = mipmaps * 3 * 4;
+                    int metaDataLength = mipmaps * slices * 3 * 4;
 
                     if (mipmaps > 1 && m_SkipMipmap > 0)
                     {
@@ -201,8 +203,7 @@ namespace SyraLin.Draw
                 }
 
                 // This point is reached only on success; the early returns skip it, leaving the
-                // data undisposed and the state at Loading.
-                m_Data.Dispose();
+                // state at Loading.
                 m_Resource.m_State = DataState.Loaded;
                 m_Resource.UpdateAllUsers();
 
