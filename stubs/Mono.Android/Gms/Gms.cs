@@ -221,6 +221,8 @@ namespace Android.Gms.Auth
 	public class UserRecoverableAuthException : GoogleAuthException
 	{
 		public UserRecoverableAuthException(string message) : base(message) { }
+		/// <summary>The consent screen that resolves the error (null here: no consent screen).</summary>
+		public Android.Content.Intent Intent { get; set; }
 	}
 
 	public static class GoogleAuthUtil

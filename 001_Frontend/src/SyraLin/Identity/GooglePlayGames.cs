@@ -120,9 +120,12 @@ namespace SyraLin.Identity
                 //failed
                 return null;
             }
-            catch(UserRecoverableAuthException)
+            catch(UserRecoverableAuthException e)
     		{
     		    token = null;
+    		    m_ResolutionIntentInProgress = true;
+    		    var activity = SyraLin.Application.Application.Current.MainActivity;
+    		    activity.RunOnUiThread(() => activity.StartActivityForResult(e.Intent, m_ActivityResultSlot));
     		}
             catch(GoogleAuthException) 
             { 
@@ -176,6 +179,8 @@ namespace SyraLin.Identity
         }
         public void Show (string leaderboardId)
         {
+            if(!m_Gac.IsConnected)
+                return;
             var intent = Android.Gms.Games.GamesClass.Leaderboards.GetLeaderboardIntent (m_Gac, leaderboardId);
             SyraLin.Application.Application.Current.MainActivity.StartActivityForResult(intent, 9000);
         }
@@ -298,6 +303,10 @@ namespace SyraLin.Identity
                 if (!m_Gac.IsConnecting && !m_Gac.IsConnected)
                 {
                     m_Gac.Connect();
+                }
+                else if (m_Gac.IsConnected && m_Token == null)
+                {
+                    ThreadPool.UnsafeQueueUserWorkItem(delegate { m_Token = GetIdentityToken (); }, null);
                 }
             }
             else
