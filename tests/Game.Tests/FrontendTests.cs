@@ -97,6 +97,28 @@ namespace Game.Tests
 			}
 		}
 
+		// A hardware keyboard's 1 (Android key code 8) reaches the game as the digit, not as key data 0x08,
+		// which the back button controller and the views take for the back button.
+		[Fact]
+		public void HardwareDigitKeyIsNotTheBackButton()
+		{
+			var keyboard = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(SyraLin.Input.Android.Keyboard));
+			var data = new List<int>();
+			SyraLin.Input.EventHandler handler = e => { if (e.Source == SyraLin.Input.InputType.Keyboard) data.Add(e.Data); };
+			SyraLin.Input.InputManager.OnEvent += handler;
+			try
+			{
+				typeof(SyraLin.Input.Android.Keyboard).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(keyboard, new object[] { Android.Views.Keycode.Num1, new Android.Views.KeyEvent(Android.Views.KeyEventActions.Up, Android.Views.Keycode.Num1) });
+				SyraLin.Input.InputManager.DispatchAll();
+				Assert.Equal(new[] { (int)'1' }, data);
+			}
+			finally
+			{
+				SyraLin.Input.InputManager.OnEvent -= handler;
+			}
+		}
+
 		// A sort button tapped in the alliance's POI list before its first overview arrived is kept for that
 		// result, as the window's sort does for later ones.
 		[Fact]

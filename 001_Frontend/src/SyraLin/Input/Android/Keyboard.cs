@@ -153,6 +153,28 @@ namespace SyraLin.Input.Android
 				return Keys.Z;
 			case Keycode.Space:
 				return Keys.Space;
+			case Keycode.Enter:
+				return Keys.Enter;
+			case Keycode.Num0:
+				return Keys.D0;
+			case Keycode.Num1:
+				return Keys.D1;
+			case Keycode.Num2:
+				return Keys.D2;
+			case Keycode.Num3:
+				return Keys.D3;
+			case Keycode.Num4:
+				return Keys.D4;
+			case Keycode.Num5:
+				return Keys.D5;
+			case Keycode.Num6:
+				return Keys.D6;
+			case Keycode.Num7:
+				return Keys.D7;
+			case Keycode.Num8:
+				return Keys.D8;
+			case Keycode.Num9:
+				return Keys.D9;
             }
 
             // Keys without a case are passed through as their raw Android Keycode value, so they
