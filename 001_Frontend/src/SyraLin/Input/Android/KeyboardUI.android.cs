@@ -132,6 +132,7 @@ namespace SyraLin.Input.Android
 				{
 					// Opening again while open first cancels the previous request, so each
 					// callback gets exactly one OnInput.
+					RemoveEditButtonAndCounter();
 					var text = s_EditView.Text;
 					var callback = s_LastEditResultCallback;
 					s_LastEditResultCallback = null;
@@ -313,6 +314,11 @@ namespace SyraLin.Input.Android
 			// IsOpen reads this value, so zero means closed.
 			s_InputLineheight = 0;
 			s_Container.RemoveView(s_EditView);
+			RemoveEditButtonAndCounter();
+		}
+
+		static void RemoveEditButtonAndCounter()
+		{
 			if (s_EditDoneButton != null)
 			{
 				s_Container.RemoveView(s_EditDoneButton);
