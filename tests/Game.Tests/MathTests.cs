@@ -64,5 +64,16 @@ namespace Game.Tests
 			IntVector2 cell = new IntVector2(1234, 4321);
 			Assert.Equal(cell, new IntVector2(cell.ToInt()));
 		}
+
+		[Fact]
+		public void CubicColorKeysBlendPerChannelWithinRange()
+		{
+			// A cubic colour track (UI animation) from black to white: half way is mid grey, and an
+			// overshoot stays at the channel's bound.
+			Interpolation.IInterpolator<System.Drawing.Color> colors = Interpolation.Create<System.Drawing.Color>();
+			System.Drawing.Color black = System.Drawing.Color.Black, white = System.Drawing.Color.White;
+			Assert.Equal(System.Drawing.Color.FromArgb(255, 127, 127, 127), colors.Cubic(black, black, white, white, 0.5f));
+			Assert.Equal(System.Drawing.Color.FromArgb(255, 0, 0, 0), colors.Cubic(white, black, black, white, 0.5f));
+		}
 	}
 }

@@ -146,7 +146,7 @@ namespace SyraLin.Math
             /// This is a Catmull-Rom segment that runs from p1 at t = 0 to p2 at t = 1. p0 and p3
             /// only shape the tangents. At t = 1, a + b + c + d sums to exactly p2.
             /// </summary>
-            public T Cubic(T p0, T p1, T p2, T p3, float t)
+            public virtual T Cubic(T p0, T p1, T p2, T p3, float t)
             {
                 float t2 = t*t;
                 T a = Add(Subtract(Add(Scale(p0, -0.5f), Scale(p1, 1.5f)), Scale(p2, 1.5f)), Scale(p3, 0.5f));
@@ -307,6 +307,22 @@ namespace SyraLin.Math
             public override Color Subtract(Color left, Color right)
             {
                 return Color.FromArgb(left.A - right.A, left.R - right.R, left.G - right.G, left.B - right.B);
+            }
+
+            private static readonly FloatInterpolator s_channelInterpolator = new FloatInterpolator();
+
+            public override Color Cubic(Color p0, Color p1, Color p2, Color p3, float t)
+            {
+                return Color.FromArgb(CubicChannel(p0.A, p1.A, p2.A, p3.A, t),
+                    CubicChannel(p0.R, p1.R, p2.R, p3.R, t),
+                    CubicChannel(p0.G, p1.G, p2.G, p3.G, t),
+                    CubicChannel(p0.B, p1.B, p2.B, p3.B, t));
+            }
+
+            private static int CubicChannel(int c0, int c1, int c2, int c3, float t)
+            {
+                float v = s_channelInterpolator.Cubic(c0, c1, c2, c3, t);
+                return (int) System.Math.Max(0f, System.Math.Min(255f, v));
             }
         }
     }
