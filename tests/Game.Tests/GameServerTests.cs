@@ -119,6 +119,37 @@ namespace Game.Tests
 			}
 		}
 
+		// A string of 254 or 65535 UTF-8 bytes (a chat message of 127 Cyrillic letters is 254) reads back
+		// whole as EdgeClient.ParseString and the stand-in read it: its length is no null marker (0xFE)
+		// and no escape (0xFFFF), and the field after it stays in step.
+		[Theory]
+		[InlineData(254)]
+		[InlineData(65535)]
+		public void StringOfEveryLengthReadsBack(int length)
+		{
+			var channel = new SentChannel();
+			var message = new EdgeClient.Message(new EdgeClient(channel), false);
+			string text = new string('a', length);
+			message.Append(text);
+			message.Append(7);
+			message.Send(null, null);
+
+			int offset = 5; // flags, request id
+			Assert.Equal(text, EdgeClient.ParseString(channel.Sent, ref offset));
+			Assert.Equal(7, BitConverter.ToInt32(channel.Sent, offset));
+			var server = new GameServer.R(channel.Sent, 5);
+			Assert.Equal(text, server.Str());
+			Assert.Equal(7, server.Int());
+		}
+
+		class SentChannel : IClientChannel
+		{
+			public byte[] Sent;
+			public void Send(byte[] message) { Sent = message; }
+			public void Close() { }
+			public event RecieveMessage OnRecieve { add { } remove { } }
+		}
+
 		/// <summary>A server stand-in (or the one given) and a client logged in with an anonymous identity (a new one unless given).</summary>
 		internal class Connection : IDisposable
 		{

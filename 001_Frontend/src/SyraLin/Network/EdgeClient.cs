@@ -462,13 +462,13 @@ namespace SyraLin.Network
 				{
 					byte[] temp = Encoding.UTF8.GetBytes((string)value);
 
-					if (temp.Length > 65535)
+					if (temp.Length >= 65535)
 					{
 						m_Writer.Write((byte)0xFF);
 						m_Writer.Write((UInt16)65535);
 						m_Writer.Write(temp.Length);
 					}
-					else if (temp.Length > 254)
+					else if (temp.Length >= 254)
 					{
 						m_Writer.Write((byte)0xFF);
 						m_Writer.Write((UInt16)temp.Length);
