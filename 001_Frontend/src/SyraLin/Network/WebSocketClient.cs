@@ -202,7 +202,7 @@ namespace SyraLin.Network
 		int m_NextInputId;
 		int m_AckInputId;
 		int m_NextSendId;
-		int m_AckSendId;
+		int m_AckSendId = -1;
 		int m_NextOutputId;
 
 		byte[] m_SmallMsg = new byte[1];
