@@ -71,7 +71,9 @@ namespace SyraLin.Notification
 				target = intent.GetStringExtra("target");
 				group = intent.GetStringExtra("group");
 				style = intent.GetStringExtra("style");
-				badge = intent.GetIntExtra("badge", -1);
+				str = intent.GetStringExtra("badge");
+				if (!Int32.TryParse(str, out badge))
+					badge = intent.GetIntExtra("badge", -1);
 				command = intent.GetStringExtra("command");
 			}
 
@@ -86,8 +88,6 @@ namespace SyraLin.Notification
 			{
 				NotificationManager.DispatchPushCommand(command);
 			}
-
-			StopSelf ();
 		}
 
 		protected override bool OnRecoverableError (Context context, string errorId)
