@@ -318,7 +318,7 @@ namespace SyraLin.Notification
                 }
                 else
                 {
-                    builder.SetSound(Android.Net.Uri.Parse("android.resource://" + context.PackageName + sound));
+                    builder.SetSound(Android.Net.Uri.Parse("android.resource://" + context.PackageName + "/raw/" + sound));
                 }
 
                 s_SoundLastPlayed[sound] = now;
@@ -396,7 +396,7 @@ namespace SyraLin.Notification
             if (sound == "default")
                 builder.SetSound(Android.Provider.Settings.System.DefaultNotificationUri);
             else if (!string.IsNullOrEmpty(sound))
-                builder.SetSound(Android.Net.Uri.Parse("android.resource://" + context.PackageName + sound));
+                builder.SetSound(Android.Net.Uri.Parse("android.resource://" + context.PackageName + "/raw/" + sound));
 
             if (vibrate)
                 builder.SetVibrate(new long[] { 0, 200, 200, 200 });
