@@ -16,8 +16,7 @@ namespace SyraLin.Render
             m_Viewport.TopLeftY = topLeftY;
             m_Viewport.Width = width;
             m_Viewport.Height = height;
-            // This line writes MaxDepth; the next line then overwrites it.
-            m_Viewport.MaxDepth = minDepth;
+            m_Viewport.MinDepth = minDepth;
             m_Viewport.MaxDepth = maxDepth;
         }
 
