@@ -76,7 +76,7 @@ namespace SyraLin.Scene
                 // A cell's box spans its grid square in X/Z, starting at Y 0. The top comes from
                 // the element, and UpdateHeight raises it later.
                 var nodeBox = new BoundingBox(new Vector3(DescaleX((nodeData.m_X << nl)), 0, DescaleZ((nodeData.m_Z << nl))),
-                    new Vector3(DescaleX(((nodeData.m_X + 1) << nl)), System.Math.Max(box.Min.Y, 0), DescaleZ(((nodeData.m_Z + 1) << nl))));
+                    new Vector3(DescaleX(((nodeData.m_X + 1) << nl)), System.Math.Max(box.Max.Y, 0), DescaleZ(((nodeData.m_Z + 1) << nl))));
 
                 //need to create a new cell
                 var n = new DAQNode(nodeBox);
