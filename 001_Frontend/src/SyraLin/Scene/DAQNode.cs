@@ -87,9 +87,6 @@ namespace SyraLin.Scene
 
         public bool UpdateHeight(float height)
         {
-            //debug only
-            height = 1000;
-
             if (m_Box.Max.Y < height)
             {
                 m_Box.Max.Y = height;
