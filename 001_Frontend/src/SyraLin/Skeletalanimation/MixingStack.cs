@@ -108,8 +108,9 @@ namespace SyraLin.Skeletalanimation
 			for (int j1 = numData * 3 * 4; j1 < (src.OutputBegin + src.OutputLength) * 4; ++j1)
 				dst.Array[j1] = src.Array[j1];
 			// The result covers the union of both ranges.
+			int outputEnd = System.Math.Max(src.OutputBegin + src.OutputLength, dst.OutputBegin + dst.OutputLength);
 			dst.OutputBegin = System.Math.Min(src.OutputBegin, dst.OutputBegin);
-			dst.OutputLength = System.Math.Max(src.OutputBegin + src.OutputLength, dst.OutputBegin + dst.OutputLength) - dst.OutputBegin;
+			dst.OutputLength = outputEnd - dst.OutputBegin;
 			--m_StackPosition;
 		}
 
