@@ -139,9 +139,11 @@ namespace SyraLin.Skeletalanimation
 						time = 1f;
 					break;
 				case Animation.AddressMode.Repeat:
-					// The C# remainder keeps the sign, so negative times stay negative here;
-					// NewKeyframe covers that case through its wraparound branch.
+					// The C# remainder keeps the sign, so a negative result is shifted up by one
+					// to bring it back into the clip's range.
 					time %= 1f;
+					if (time < 0)
+						time += 1f;
 					break;
 			}
 			for (int i = 0; i < m_NumSegments; i++)
