@@ -290,6 +290,31 @@ namespace Game.Tests
 						Assert.NotNull(level.ResearchResourceRequirements.GetByKey(EResourceType.GrindResource));
 		}
 
+		// A sound load cancelled while it waits in the queue (a sound node disposed before its turn) has
+		// unloaded its sample data when its turn comes; the loads queued after it still finish.
+		[Fact]
+		public void SoundLoadCancelledInTheQueueLetsTheNextLoadFinish()
+		{
+			FMOD.Studio.System system;
+			FMOD.Studio.System.create(out system);
+			system.initialize(128, FMOD.Studio.INITFLAGS.NORMAL, FMOD.INITFLAGS.NORMAL, System.IntPtr.Zero);
+			System.Guid a = System.Guid.NewGuid(), b = System.Guid.NewGuid(), c = System.Guid.NewGuid();
+			FMOD.Studio.Bank bank;
+			system.loadBankMemory(System.Text.Encoding.UTF8.GetBytes(a + " event:/a\n" + b + " event:/b\n" + c + " event:/c\n"), FMOD.Studio.LOAD_BANK_FLAGS.NORMAL, out bank);
+			var provider = new SyraLin.Sound.EventProvider(system);
+			var loaded = new System.Threading.ManualResetEventSlim();
+			// The queue's lock held here keeps the first load active until b is queued and cancelled.
+			lock (typeof(SyraLin.Sound.EventProvider).GetField("s_QueueLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+			{
+				provider.Load(new SyraLin.Sound.Identifier("a", a));
+				SyraLin.Sound.EventProvider.Handle handle = provider.Load(new SyraLin.Sound.Identifier("b", b), _success => { });
+				Assert.True(provider.Cancel(ref handle));
+			}
+			provider.Load(new SyraLin.Sound.Identifier("c", c), _success => loaded.Set());
+			Assert.True(loaded.Wait(5000));
+			system.release();
+		}
+
 		private static string MasterDataFile([System.Runtime.CompilerServices.CallerFilePath] string source = null)
 		{
 			return Path.Combine(Path.GetDirectoryName(source), "..", "..", "data", "Binary", "MasterData.bin");

@@ -394,10 +394,11 @@ namespace SyraLin.Sound
                         m_Active.Remove(jobItem);
                     }
                     jobItem.Dispatch(false);
+                    HandleQueue();
                     return;
                 }
             }
-            while (loadingState != LOADING_STATE.LOADED);
+            while (loadingState != LOADING_STATE.LOADED && loadingState != LOADING_STATE.ERROR && loadingState != LOADING_STATE.UNLOADED);
 
             lock (s_QueueLock)
             {
@@ -405,7 +406,7 @@ namespace SyraLin.Sound
             }
             // The job has already left m_Active, so a Load made from a callback for the same id
             // queues a fresh job.
-            jobItem.Dispatch(true);
+            jobItem.Dispatch(loadingState == LOADING_STATE.LOADED);
 
             HandleQueue();
         }
