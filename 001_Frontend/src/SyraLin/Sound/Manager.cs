@@ -69,7 +69,7 @@ namespace SyraLin.Sound
         private static Manager m_Instance;
 
         /// <summary>
-        /// The Studio system is released before the low-level system that was obtained from it.
+        /// The Studio system is released, which also frees the low-level system that was obtained from it.
         /// Clearing m_Instance lets the next Instance access build a fresh engine.
         /// </summary>
         public static void Shutdown()
@@ -79,6 +79,7 @@ namespace SyraLin.Sound
                 if (m_Instance.m_System != null)
                 {
                     m_Instance.m_System.release();
+                    m_Instance.m_LowSystem = null;
                 }
                 if (m_Instance.m_LowSystem != null)
                 {
