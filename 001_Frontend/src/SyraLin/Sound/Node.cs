@@ -335,12 +335,10 @@ namespace SyraLin.Sound
                     return;
                 }
                 m_Velocity = value;
-                // Velocity is scaled by the current frame delta, not sent raw. For example, 10
-                // units/s at dt 0.02 gives 0.2 per frame.
-                float dt = Manager.Instance.DeltaTime;
-                m_3DAttributes.velocity.x = m_Velocity._X * dt;
-                m_3DAttributes.velocity.y = m_Velocity._Y * dt;
-                m_3DAttributes.velocity.z = m_Velocity._Z * dt;
+                // Velocity is sent raw in units per second, independent of the frame delta.
+                m_3DAttributes.velocity.x = m_Velocity._X;
+                m_3DAttributes.velocity.y = m_Velocity._Y;
+                m_3DAttributes.velocity.z = m_Velocity._Z;
                 if (EventInstance == null)
                 {
                     return;
@@ -434,8 +432,9 @@ namespace SyraLin.Sound
             StopMode = _stopMode;
             StoppedBehavior = _stoppedBehavior;
             // Up defaults to +Y, since FMOD needs forward and up vectors that are not zero.
-            // Forward still starts at zero here.
+            // Forward starts at +Z here.
             Up = new Vector3(0f, 1f, 0f);
+            Forward = new Vector3(0f, 0f, 1f);
             UpdatePositionAndVolume();
 
             Manager.Instance.OnNodeCreated(this);
@@ -563,14 +562,15 @@ namespace SyraLin.Sound
                 }
                 m_bDisposed = true;
             }
-            // While loading is still pending, only the request is cancelled. Scene removal, event
-            // clearing and OnDisposed are skipped in this path.
+            // While loading is still pending, the request is cancelled and the manager is told.
+            // Scene removal, event clearing and OnDisposed are skipped in this path.
             if (EventInstance == null)
             {
                 if (m_EventProviderHandle != EventProvider.Handle.Invalid)
                 {
                     Manager.Instance.EventProvider.Cancel(ref m_EventProviderHandle);
                 }
+                Manager.Instance.OnNodeDisposed(this);
                 return;
             }
             Stop(_bImmediate ? EStopMode.Immediate : StopMode);
