@@ -85,9 +85,9 @@ namespace SyraLin.StatefullParticle
 				{
 					this.m_Particles[i].Next = (short)(i + 1);
 				}
-				// The end of the free list is short.MaxValue. Pools are assumed to be no larger
+				// The end of the free list is -1. Pools are assumed to be no larger
 				// than a short can index.
-				this.m_Particles[this.m_Particles.Length - 1].Next = short.MaxValue;
+				this.m_Particles[this.m_Particles.Length - 1].Next = -1;
 			}
 		}
 
