@@ -139,9 +139,10 @@ namespace SyraLin.Storage
                 while (size > 0)
                 {
                     int actualBlockSize = System.Math.Min(size, bb.Length);
-                    // The Read count is not checked; a short read still writes a full block,
-                    // leaving stale bytes.
-                    input.Read(bb, 0, actualBlockSize);
+                    // Only the bytes actually read are written; the copy stops at end of input.
+                    actualBlockSize = input.Read(bb, 0, actualBlockSize);
+                    if (actualBlockSize <= 0)
+                        break;
                     writeTo.Write(bb, 0, actualBlockSize);
                     size -= actualBlockSize;
                 }
