@@ -513,7 +513,7 @@ namespace SyraLin.Storage
 						size = (int)fileInfo.Length;
 					}
 					
-					mmf = MemoryMappedFile.CreateFromFile(path, FileMode.Open, System.IO.Path.GetFileNameWithoutExtension(path), 0, MemoryMappedFileAccess.Read);
+					mmf = MemoryMappedFile.CreateFromFile(path, FileMode.Open, null, 0, MemoryMappedFileAccess.Read);
 					int fileIndex = provider.m_Files.Count;
 					
 					// The footer's last 8 bytes give the header offset relative to the pak start.
@@ -527,7 +527,7 @@ namespace SyraLin.Storage
 					
 					// The file is registered before its header is read so fileIndex matches the
 					// entries ReadHeader creates.
-					provider.m_Files.Add(new PakFileMemoryMapped(mmf, offset, headerOffset - offset + 1));
+					provider.m_Files.Add(new PakFileMemoryMapped(mmf, offset, headerOffset + 1));
 					
 					using (MemoryMappedViewStream vs = mmf.CreateViewStream(offset + headerOffset, size - headerOffset, MemoryMappedFileAccess.Read))
 					{
