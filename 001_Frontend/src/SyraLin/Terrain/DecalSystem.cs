@@ -123,7 +123,7 @@ namespace SyraLin.Terrain
 		public void Draw(uint renderPassKey, IDeviceContext deviceContext, IInstanceData[] instanceData, CoordinateSystem position)
 		{
 			// nothing to do if no decals were rendered.
-			if (m_ActiveStaticDecals.Count == 0 && m_ActiveDynamicDecals.Count == 0)
+			if (m_ActiveStaticDecals.Count == 0)
 			{
 				// Both lists are cleared every frame, so decals must be re-added before each draw.
 				m_ActiveStaticDecals.Clear();
