@@ -140,9 +140,9 @@ namespace SyraLin.Terrain
 
 				if (m_TextureTiles != null)
 				{
-					for (int y = 0; y < th; ++y)
+					for (int y = tsy; y < tsy + th; ++y)
 					{
-						for (int x = 0; x < tw; ++x)
+						for (int x = tsx; x < tsx + tw; ++x)
 						{
 							// Tile code: bits 0-7 are the atlas column and bits 8-15 the atlas
 							// row. For example, 0x0302 gives U 0.125..0.1875 and V 0.1875..0.25 in
@@ -231,9 +231,9 @@ namespace SyraLin.Terrain
 				}
 				else
 				{
-					for (int y = 0; y < th; ++y)
+					for (int y = tsy; y < tsy + th; ++y)
 					{
-						for (int x = 0; x < tw; ++x)
+						for (int x = tsx; x < tsx + tw; ++x)
 						{
 							shadPos[0] = new Vector2((m_XPos[x] - m_XPos[0]) / xRange, (m_YPos[y] - m_YPos[0]) / yRange);
 							shadPos[1] = new Vector2((m_XPos[x + 1] - m_XPos[0]) / xRange, (m_YPos[y] - m_YPos[0]) / yRange);
@@ -292,8 +292,8 @@ namespace SyraLin.Terrain
 			int ii = 0;
 			int ssx = 0;
 			
-			for(int y = 0; y < th; ++y)
-				for(int x = 0; x < tw; ++x)
+			for(int y = tsy; y < tsy + th; ++y)
+				for(int x = tsx; x < tsx + tw; ++x)
 				{
 					// int.MaxValue is used when there are no tile codes, so no cell is skipped.
 					// Skipped cells must match the vertex loop exactly, or ssx would point at the
