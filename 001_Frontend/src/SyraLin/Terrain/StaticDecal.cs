@@ -68,7 +68,8 @@ namespace SyraLin.Terrain
 				if (m_TexturePath == null)
 					return;
 					
-				((SyraLin.Draw.Scene)m_Scene).ResourceManager.LoadTexture(m_TexturePath, TextureLoaded);
+				string path = m_TexturePath;
+				((SyraLin.Draw.Scene)m_Scene).ResourceManager.LoadTexture(m_TexturePath, (t, c) => { if (m_TexturePath == path) TextureLoaded(t, c); });
 			}
 		}
 
