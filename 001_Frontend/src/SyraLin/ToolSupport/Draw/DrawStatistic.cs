@@ -15,7 +15,7 @@ namespace SyraLin.ToolSupport.Draw
 		int m_iVertexCount;
 		int m_iIndexCount;
 		int m_iDrawCalls;
-		List<int> m_lDrawCallVertices;
+		List<int> m_lDrawCallVertices = new List<int>();
 
 		internal int VertexCount { set { if (m_iVertexCount == value) return; m_iVertexCount = value; RaisePropertyChanged("VertexCount"); } }
 		internal int IndexCount { set { if (m_iIndexCount == value) return; m_iIndexCount = value; RaisePropertyChanged("IndexCount"); } }
