@@ -136,10 +136,16 @@ namespace SyraLin.UI
                     }
                     else
                     {
+                        Action<bool> users = null;
                         lock (m_FontCache)
                         {
                             m_FontCache.Remove(path);
+                            if (m_FontUsers.TryGetValue(path, out users))
+                                m_FontUsers.Remove(path);
                         }
+
+                        if (users != null)
+                            users(false);
 
                         if (onComplete != null)
                             onComplete(false);
@@ -256,8 +262,8 @@ namespace SyraLin.UI
                 glyph.hBearingY = (float)System.Math.Floor(glyph.hBearingY * baseToCurrentKoef);
                 glyph.width = (float)System.Math.Floor(glyph.width * baseToCurrentKoef);
                 glyph.height = (float)System.Math.Floor(glyph.height * baseToCurrentKoef);
-                return new Font.RawGlyphData((int)(metrics.Width >> 6) / (1 << fontPower), 
-                    (int)(metrics.Height >> 6) / (1 << fontPower), font, charIndex, 0, 0);
+                return new Font.RawGlyphData((int)System.Math.Ceiling((int)(metrics.Width >> 6) / 1.0f / (1 << fontPower)), 
+                    (int)System.Math.Ceiling((int)(metrics.Height >> 6) / 1.0f / (1 << fontPower)), font, charIndex, 0, 0);
             }
             else
                 return new Font.RawGlyphData((int)glyph.width, (int)glyph.height, font, charIndex, 0, 0);
@@ -538,24 +544,41 @@ namespace SyraLin.UI
             FaceEntry fontEntry;
             if (m_FontFaces.TryGetValue(font, out fontEntry))
             {
-                fontEntry.m_Size.Activate();
-                return fontEntry.m_Face;
+                Face loadedFace = null;
+                if (fontEntry.m_IsFallback)
+                {
+                    lock (m_FontCache)
+                        m_FontCache.TryGetValue(font.Path, out loadedFace);
+                }
+
+                if (loadedFace == null)
+                {
+                    fontEntry.m_Size.Activate();
+                    return fontEntry.m_Face;
+                }
+
+                fontEntry.m_Size.Dispose();
+                m_FontFaces.Remove(font);
             }
 
             Face fontFace = null;
+            bool isFallback = false;
 
             lock (m_FontCache)
             {
-                // Falls back to the first cached face when the path is missing or still loading.
-                // This throws if the cache is empty, and the first value itself may be a null
-                // placeholder.
+                // Falls back to the first loaded face when the path is missing or still loading,
+                // and is replaced once the real face has loaded. This throws if no face has loaded.
                 if (!m_FontCache.TryGetValue(font.Path, out fontFace) || fontFace == null)
-                    fontFace = m_FontCache.Values.First();
+                {
+                    fontFace = m_FontCache.Values.First(f => f != null);
+                    isFallback = true;
+                }
             }
 
             fontEntry = new FaceEntry();
 
             fontEntry.m_Face = fontFace;
+            fontEntry.m_IsFallback = isFallback;
             fontEntry.m_Size = new FTSize(fontFace);
             fontEntry.m_Size.Activate();
 
@@ -579,6 +602,7 @@ namespace SyraLin.UI
         {
             public Face m_Face;
             public FTSize m_Size;
+            public bool m_IsFallback;
         }
     }
 }
