@@ -106,13 +106,13 @@ namespace SyraLin.UI
 
             /// <summary>
             /// Parses the container header, picks one mip level and uploads only that level. It
-            /// returns early, without notifying users or disposing the data, on a bad header or
-            /// unknown format.
+            /// returns early, without notifying users, on a bad header or unknown format.
             /// </summary>
             public void Execute(ImageCache cache, IDevice device)
             {
                 UITexture texture = cache.GetTexture(m_Path);
 
+                using (m_Data)
                 using (BinaryReader br = new BinaryReader(m_Data.GetStream()))
                 {
                     var dataPtr = m_Data.Pointer;
@@ -131,7 +131,7 @@ namespace SyraLin.UI
 
                     long dataLength = br.BaseStream.Length;
                     if (mipmapCount < 0 || arraySize < 0 ||
-                        br.BaseStream.Position + (long)mipmapCount * 12 > dataLength)
+                        br.BaseStream.Position + (long)mipmapCount * arraySize * 12 > dataLength)
                         return;
 
                     int width = firstWidth;
@@ -142,13 +142,13 @@ namespace SyraLin.UI
                     int resultMipMapLevel = 0;
                     int skipMipMaps = System.Math.Max(0, cache.SkipMipMaps + skipMm);
 
-                    // A single-level file cannot be skipped, though it may still be halved below
-                    // for device limits.
+                    // A single-level file cannot be skipped, and no level past the last one stored
+                    // is chosen.
                     if (mipmapCount == 1)
                         skipMipMaps = 0;
 
                     //Downscale as much as we can
-                    while (skipMipMaps > 0 || (width > maxSize || height > maxSize))
+                    while (resultMipMapLevel < mipmapCount - 1 && (skipMipMaps > 0 || (width > maxSize || height > maxSize)))
                     {
                         width >>= 1;
                         height >>= 1;
@@ -202,9 +202,9 @@ namespace SyraLin.UI
                     else
                         ((ITexture2D)texture.Texture).Reset(description);
 
-                    // Mip data starts after mipmapCount*12 bytes of descriptors (width, height,
-                    // size). The descriptors are walked from the last level down to 0.
-                    int bufferOffset = (int)br.BaseStream.Position + mipmapCount * 12;
+                    // Mip data starts after mipmapCount*arraySize*12 bytes of descriptors (width,
+                    // height, size). The descriptors are walked from the last level down to 0.
+                    int bufferOffset = (int)br.BaseStream.Position + mipmapCount * arraySize * 12;
                     int baseOffset = bufferOffset;
 
                     if (texture.Texture != null)
@@ -265,8 +265,6 @@ namespace SyraLin.UI
 
                     m_Entry.UpdateAllUsers();
                 }
-
-                m_Data.Dispose();
             }
         }
 
