@@ -159,6 +159,7 @@ namespace SyraLin.UI
 			// needs the node.
 			if (m_AnimationAction != null)
 			{
+				m_AnimationAction.OnAnimationLoaded -= OnAnimationLoaded;
 				m_MeshNode.RemoveAction(m_AnimationAction);
 				m_AnimationAction = null;
 			}
