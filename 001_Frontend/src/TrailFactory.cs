@@ -380,7 +380,7 @@ vec2 GetTexCoord(vec2 uv, out float alpha)
 	}
 	else
 	{
-		result.x = TrailWidth - (result.x * TrailWidth);
+		result.x = 1.0 - (TrailWidth - (result.x * TrailWidth));
 	}
 
 	if (uv.y > TextureSplits.y && uv.y < 1.0 - TextureSplits.w)
