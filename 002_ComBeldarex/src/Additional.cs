@@ -72,5 +72,9 @@ namespace Com.Beldarex {
 		}
 
 		int p0;
+
+		public int P0 {
+			get { return p0; }
+		}
 	}
 }
