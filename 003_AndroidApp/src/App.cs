@@ -390,22 +390,26 @@ namespace AndroidApp
 		
 		private void BackgroundTick(object state)
 		{
-			bool needsMore = false;
-			// This runs on a thread pool thread, not the UI thread.
-			if( m_CurrentVersion != null )
+			// The whole tick holds the lock, so OnResume waits for a running tick to finish,
+			// and a tick that starts after OnResume stopped the timer does nothing.
+			lock( this )
 			{
-				needsMore = m_CurrentVersion.BackgroundTick();
-			}
-			
-			if( !needsMore )
-			{
-				lock( this )
+				if( m_BackgroundTimer == null )
 				{
-					if( m_BackgroundTimer != null )
-					{
-						m_BackgroundTimer.Dispose();
-						m_BackgroundTimer = null;
-					}
+					return;
+				}
+				
+				bool needsMore = false;
+				// This runs on a thread pool thread, not the UI thread.
+				if( m_CurrentVersion != null )
+				{
+					needsMore = m_CurrentVersion.BackgroundTick();
+				}
+				
+				if( !needsMore )
+				{
+					m_BackgroundTimer.Dispose();
+					m_BackgroundTimer = null;
 				}
 			}
 		}
