@@ -46,7 +46,7 @@ namespace AndroidApp
 		{
 			// Both the delayed retry and the dialog's Retry button call Run, so this guard stops a
 			// second launch of the game screen once one has started.
-			if (m_Started) {
+			if (m_Started || IsFinishing) {
 				return;
 			}
 			

@@ -109,6 +109,7 @@ namespace Android.App
 		}
 
 		public void Finish() { ActivityThread.Finish(this); }
+		public bool IsFinishing { get { return m_Finishing; } }
 		public void SetResult(Result resultCode, Intent data) { m_ResultCode = resultCode; m_ResultData = data; }
 		public bool MoveTaskToBack(bool nonRoot) { ActivityThread.Background(); return true; }
 
