@@ -4,7 +4,7 @@ using FMOD.Studio;
 namespace SyraLin.Sound
 {
     /// <summary>
-    /// Copies position, scaled velocity and orientation into FMOD Studio's listener on each Update.
+    /// Copies position, velocity per second and orientation into FMOD Studio's listener on each Update.
     /// </summary>
     public class Listener
     {
@@ -34,11 +34,12 @@ namespace SyraLin.Sound
             m_3DAttributes.position.y = Position._Y;
             m_3DAttributes.position.z = Position._Z;
 
-            // Velocity is multiplied by the frame time before it is passed on, e.g. 10 units/s at
-            // 0.016 s gives 0.16.
-            m_3DAttributes.velocity.x = Velocity._X * _fDeltaTime;
-            m_3DAttributes.velocity.y = Velocity._Y * _fDeltaTime;
-            m_3DAttributes.velocity.z = Velocity._Z * _fDeltaTime;
+            // Velocity holds the move since the last update; it is divided by the frame time, so
+            // FMOD gets units per second, e.g. 0.16 over 0.016 s gives 10 units/s.
+            float perSecond = _fDeltaTime > 0f ? 1f / _fDeltaTime : 0f;
+            m_3DAttributes.velocity.x = Velocity._X * perSecond;
+            m_3DAttributes.velocity.y = Velocity._Y * perSecond;
+            m_3DAttributes.velocity.z = Velocity._Z * perSecond;
 
             m_3DAttributes.forward.x = Forward._X;
             m_3DAttributes.forward.y = Forward._Y;
