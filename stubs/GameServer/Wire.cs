@@ -46,7 +46,7 @@ namespace GameServer
 				Write(v);
 		}
 
-		/// <summary>EdgeClient string: 0xFE null, len(1) below 255, else 0xFF len(u16) [len(i32)], UTF-8.</summary>
+		/// <summary>EdgeClient string: 0xFE null, len(1) below 254, else 0xFF len(u16) [len(i32)], UTF-8.</summary>
 		public void Str(string v)
 		{
 			if (v == null)
@@ -55,13 +55,13 @@ namespace GameServer
 				return;
 			}
 			byte[] b = Encoding.UTF8.GetBytes(v);
-			if (b.Length > 65535)
+			if (b.Length >= 65535)
 			{
 				Write((byte)0xFF);
 				Write((ushort)65535);
 				Write(b.Length);
 			}
-			else if (b.Length > 254)
+			else if (b.Length >= 254)
 			{
 				Write((byte)0xFF);
 				Write((ushort)b.Length);
