@@ -59,10 +59,7 @@ namespace Game.Tests
 			var group = new Group { Color = new Magma.NUI.Theme.ThemeReferenceColor { Value = System.Drawing.Color.White } };
 			group.ChildAdd(child);
 			group.Initialize();
-			Matrix3x2 identity = Matrix3x2.Identity, clipMatrix = Matrix3x2.Identity, screen = Matrix3x2.Identity;
-			Vector4 color = Vector4.One, additive = Vector4.Zero;
-			var clip = new BoundingRect(new Vector2(-1, -1), new Vector2(1281, 721));
-			Assert.True(group.Draw(ref screen, ref color, ref additive, ref identity, ref clipMatrix, ref clip, null));
+			Assert.True(DrawOnScreen(group));
 			Assert.Equal(1, child.Draws);
 		}
 
@@ -76,11 +73,17 @@ namespace Game.Tests
 			group.ChildAdd(child);
 			group.Initialize();
 			group.ChildRemoveAt(0);
+			DrawOnScreen(group);
+			Assert.Equal(0, child.Draws);
+		}
+
+		// Draws a node on the 1280 x 720 screen, from the top left, opaque white.
+		static bool DrawOnScreen(Group group)
+		{
 			Matrix3x2 identity = Matrix3x2.Identity, clipMatrix = Matrix3x2.Identity, screen = Matrix3x2.Identity;
 			Vector4 color = Vector4.One, additive = Vector4.Zero;
 			var clip = new BoundingRect(new Vector2(-1, -1), new Vector2(1281, 721));
-			group.Draw(ref screen, ref color, ref additive, ref identity, ref clipMatrix, ref clip, null);
-			Assert.Equal(0, child.Draws);
+			return group.Draw(ref screen, ref color, ref additive, ref identity, ref clipMatrix, ref clip, null);
 		}
 
 		// As Application sets up the interface (a 1280 x 720 screen, the root window's origin at its centre) and
