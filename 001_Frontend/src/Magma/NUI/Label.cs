@@ -24,65 +24,65 @@ namespace Magma.NUI
             FontColor = fontColor;
         }
 
-        private Matrix3x2 hcp;
+        private Matrix3x2 location;
 
         public Matrix3x2 Location
         {
-            get { return hcp; }
-            private set { hcp = value; }
+            get { return location; }
+            private set { location = value; }
         }
 
-        private float hcq;
+        private float x;
 
         public float X
         {
-            get { return hcq; }
-            private set { hcq = value; }
+            get { return x; }
+            private set { x = value; }
         }
 
-        private float hcr;
+        private float y;
 
         public float Y
         {
-            get { return hcr; }
-            private set { hcr = value; }
+            get { return y; }
+            private set { y = value; }
         }
 
-        private float hcs;
+        private float width;
 
         public float Width
         {
-            get { return hcs; }
-            private set { hcs = value; }
+            get { return width; }
+            private set { width = value; }
         }
 
-        private float hct;
+        private float height;
 
         public float Height
         {
-            get { return hct; }
-            private set { hct = value; }
+            get { return height; }
+            private set { height = value; }
         }
 
-        private string hcu;
+        private string fontFace;
 
         private string FontFace
         {
-            set { hcu = value; }
+            set { fontFace = value; }
         }
 
-        private float hcv;
+        private float fontSize;
 
         private float FontSize
         {
-            set { hcv = value; }
+            set { fontSize = value; }
         }
 
-        private Color hcw;
+        private Color fontColor;
 
         private Color FontColor
         {
-            set { hcw = value; }
+            set { fontColor = value; }
         }
     }
 
