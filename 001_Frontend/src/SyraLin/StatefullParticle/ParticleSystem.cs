@@ -69,8 +69,7 @@ namespace SyraLin.StatefullParticle
 		{
 			set
 			{
-				bool flag = this.m_MaxParticles == value;
-				if (flag)
+				if (this.m_MaxParticles == value)
 				{
 					return;
 				}
@@ -163,34 +162,30 @@ namespace SyraLin.StatefullParticle
 		{
 			// Time is turned into whole 1/30 s steps. When the step count has not changed, nothing
 			// happens.
-			int num = (int)(time / this.m_TimePerStep);
-			bool flag = this.m_CurrentStep == num;
-			if (!flag)
+			int targetStep = (int)(time / this.m_TimePerStep);
+			if (this.m_CurrentStep != targetStep)
 			{
 				// After a gap of more than 120 steps, 120 steps are skipped without simulation.
-				bool flag2 = num - this.m_CurrentStep > this.m_MaxStepGap;
-				if (flag2)
+				if (targetStep - this.m_CurrentStep > this.m_MaxStepGap)
 				{
 					this.m_CurrentStep += this.m_MaxStepGap;
 				}
 				// At most 2 steps are simulated per call, so falling behind is caught up over
 				// later frames.
-				int num2 = this.m_MaxStepsPerUpdate;
-				while (this.m_CurrentStep < num)
+				int stepsLeft = this.m_MaxStepsPerUpdate;
+				while (this.m_CurrentStep < targetStep)
 				{
 					this.m_CurrentStep++;
 					this.UpdateActiveParticles();
-					bool flag3 = (long)this.m_ActiveParticleCount < (long)((ulong)this.m_MaxParticles);
-					if (flag3)
+					if (this.m_ActiveParticleCount < this.m_MaxParticles)
 					{
 						for (int i = 0; i < this.m_Emitters.Count; i++)
 						{
 							this.m_Emitters[i].Update(time);
 						}
 					}
-					num2--;
-					bool flag4 = num2 == 0;
-					if (flag4)
+					stepsLeft--;
+					if (stepsLeft == 0)
 					{
 						break;
 					}
@@ -200,17 +195,16 @@ namespace SyraLin.StatefullParticle
 
 		internal bool CanEmit()
 		{
-			return (long)this.m_ActiveParticleCount < (long)((ulong)this.m_MaxParticles);
+			return this.m_ActiveParticleCount < this.m_MaxParticles;
 		}
 
 		public int AllocateParticleSlot()
 		{
 			int nextFreeParticle = this.m_NextFreeParticle;
 			// Returns -1 only when the free list holds -1.
-			bool flag = this.m_NextFreeParticle != -1;
-			if (flag)
+			if (this.m_NextFreeParticle != -1)
 			{
-				this.m_NextFreeParticle = (int)this.m_Particles[this.m_NextFreeParticle].Next;
+				this.m_NextFreeParticle = this.m_Particles[this.m_NextFreeParticle].Next;
 				this.m_ActiveParticleCount++;
 				this.m_LastUsedParticle = System.Math.Max(nextFreeParticle, this.m_LastUsedParticle);
 			}
@@ -219,36 +213,31 @@ namespace SyraLin.StatefullParticle
 
 		protected void UpdateActiveParticles()
 		{
-			bool flag = this.m_ActiveParticleCount == 0;
-			if (!flag)
+			if (this.m_ActiveParticleCount != 0)
 			{
-				int num = 0;
-				int num2 = this.m_LastUsedParticle;
-				float num3 = 3.40282347E+38f;
-				float num4 = 3.40282347E+38f;
-				float num5 = 3.40282347E+38f;
-				float num6 = -3.40282347E+38f;
-				float num7 = -3.40282347E+38f;
-				float num8 = -3.40282347E+38f;
-				float num9 = 0f;
+				int lastUsedParticle = this.m_LastUsedParticle;
+				float minX = float.MaxValue;
+				float minY = float.MaxValue;
+				float minZ = float.MaxValue;
+				float maxX = float.MinValue;
+				float maxY = float.MinValue;
+				float maxZ = float.MinValue;
+				float maxInitialSize = 0f;
 				// Every slot up to the highest ever used is scanned. Free slots have State 0 and
 				// are skipped.
-				for (int i = num; i <= num2; i++)
+				for (int i = 0; i <= lastUsedParticle; i++)
 				{
-					bool flag2 = this.m_Particles[i].State == 0;
-					if (!flag2)
+					if (this.m_Particles[i].State != 0)
 					{
 						this.UpdateParticle(ref this.m_Particles[i], this.m_TimePerStep);
-						bool flag3 = this.m_Particles[i].Age > this.m_Particles[i].LifeTime;
-						if (flag3)
+						if (this.m_Particles[i].Age > this.m_Particles[i].LifeTime)
 						{
 							// An expired particle goes to the head of the free list.
 							this.m_Particles[i].Next = (short)this.m_NextFreeParticle;
 							this.m_Particles[i].State = 0;
 							this.m_NextFreeParticle = i;
 							this.m_ActiveParticleCount--;
-							bool flag4 = this.m_ActiveParticleCount == 0;
-							if (flag4)
+							if (this.m_ActiveParticleCount == 0)
 							{
 								this.m_LastUsedParticle = 0;
 								return;
@@ -256,55 +245,48 @@ namespace SyraLin.StatefullParticle
 						}
 						else
 						{
-							bool flag5 = this.m_Particles[i].InitialSize > num9;
-							if (flag5)
+							if (this.m_Particles[i].InitialSize > maxInitialSize)
 							{
-								num9 = this.m_Particles[i].InitialSize;
+								maxInitialSize = this.m_Particles[i].InitialSize;
 							}
 							float x = this.m_Particles[i].Position.X;
-							bool flag6 = x > num6;
-							if (flag6)
+							if (x > maxX)
 							{
-								num6 = x;
+								maxX = x;
 							}
-							bool flag7 = x < num3;
-							if (flag7)
+							if (x < minX)
 							{
-								num3 = x;
+								minX = x;
 							}
 							float y = this.m_Particles[i].Position.Y;
-							bool flag8 = y > num7;
-							if (flag8)
+							if (y > maxY)
 							{
-								num7 = y;
+								maxY = y;
 							}
-							bool flag9 = y < num4;
-							if (flag9)
+							if (y < minY)
 							{
-								num4 = y;
+								minY = y;
 							}
 							float z = this.m_Particles[i].Position.Z;
-							bool flag10 = z > num8;
-							if (flag10)
+							if (z > maxZ)
 							{
-								num8 = z;
+								maxZ = z;
 							}
-							bool flag11 = z < num5;
-							if (flag11)
+							if (z < minZ)
 							{
-								num5 = z;
+								minZ = z;
 							}
 						}
 					}
 				}
 				// The box is grown by the largest starting size on each side.
-				num3 = System.Math.Min(num3 + num9, num3 - num9);
-				num4 = System.Math.Min(num4 + num9, num4 - num9);
-				num5 = System.Math.Min(num5 + num9, num5 - num9);
-				num6 = System.Math.Max(num6 + num9, num6 - num9);
-				num7 = System.Math.Max(num7 + num9, num7 - num9);
-				num8 = System.Math.Max(num8 + num9, num8 - num9);
-				this.m_Box = new BoundingBox(new Vector3(num3, num4, num5), new Vector3(num6, num7, num8));
+				minX = System.Math.Min(minX + maxInitialSize, minX - maxInitialSize);
+				minY = System.Math.Min(minY + maxInitialSize, minY - maxInitialSize);
+				minZ = System.Math.Min(minZ + maxInitialSize, minZ - maxInitialSize);
+				maxX = System.Math.Max(maxX + maxInitialSize, maxX - maxInitialSize);
+				maxY = System.Math.Max(maxY + maxInitialSize, maxY - maxInitialSize);
+				maxZ = System.Math.Max(maxZ + maxInitialSize, maxZ - maxInitialSize);
+				this.m_Box = new BoundingBox(new Vector3(minX, minY, minZ), new Vector3(maxX, maxY, maxZ));
 			}
 		}
 
@@ -313,17 +295,16 @@ namespace SyraLin.StatefullParticle
 			particle.Age += _fTimePerStep;
 			// Damping scales with 1/Mass. For example, mass 2 and damping 0.1 keeps 0.95 of the
 			// speed per step.
-			float num = 1f - 1f / particle.Mass * this.m_Dampening;
+			float dampingFactor = 1f - 1f / particle.Mass * this.m_Dampening;
 			// Gravity is taken off the velocity once per call, whatever the step length.
 			particle.Direction.Y += -this.m_Gravity;
-			particle.Direction.Multiply(num);
+			particle.Direction.Multiply(dampingFactor);
 			particle.Position.Add(particle.Direction * _fTimePerStep);
 			// Rotation is kept in [0, 2π).
-			particle.Rotation = (particle.Rotation + particle.RotationVelocity * _fTimePerStep) % 6.28318548f;
-			bool flag = particle.Rotation < 0f;
-			if (flag)
+			particle.Rotation = (particle.Rotation + particle.RotationVelocity * _fTimePerStep) % MathTools.TWO_PI;
+			if (particle.Rotation < 0f)
 			{
-				particle.Rotation = 6.28318548f + particle.Rotation;
+				particle.Rotation = MathTools.TWO_PI + particle.Rotation;
 			}
 		}
 
@@ -344,9 +325,8 @@ namespace SyraLin.StatefullParticle
 
 		private T GetAnimationValue<T>(float _fNormalizedAge, T[] _aValues, T _defaultValue)
 		{
-			bool flag = _aValues == null;
 			T result;
-			if (flag)
+			if (_aValues == null)
 			{
 				result = _defaultValue;
 			}
@@ -354,16 +334,15 @@ namespace SyraLin.StatefullParticle
 			{
 				// The age is mapped to a sample index. For example, an age of 0.5 over 8 samples
 				// gives index 4. Ages at or above 1, or below 0, give the default.
-				float num = _fNormalizedAge * (float)_aValues.Length;
-				int num2 = (int)num;
-				bool flag2 = num2 >= _aValues.Length || num2 < 0;
-				if (flag2)
+				float position = _fNormalizedAge * _aValues.Length;
+				int index = (int)position;
+				if (index >= _aValues.Length || index < 0)
 				{
 					result = _defaultValue;
 				}
 				else
 				{
-					result = _aValues[num2];
+					result = _aValues[index];
 				}
 			}
 			return result;
