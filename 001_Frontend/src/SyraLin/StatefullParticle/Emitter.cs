@@ -108,8 +108,7 @@ namespace SyraLin.StatefullParticle
 			set
 			{
 				this.m_Active = value;
-				bool flag = !this.m_Active;
-				if (flag)
+				if (!this.m_Active)
 				{
 					// Going inactive marks the emitter dirty. Distance mode then restarts from the
 					// current pose, so the gap moved while off is not filled with particles.
@@ -333,8 +332,7 @@ namespace SyraLin.StatefullParticle
 		{
 			set
 			{
-				bool flag = value < 0;
-				if (flag)
+				if (value < 0)
 				{
 					this.m_iSeed = -1;
 				}
@@ -352,17 +350,14 @@ namespace SyraLin.StatefullParticle
 			{
 				// Moving the emitter takes it off the old system before adding it to the new one,
 				// so it is never listed twice.
-				bool flag = this.mSystem == value;
-				if (!flag)
+				if (this.mSystem != value)
 				{
-					bool flag2 = this.mSystem != null;
-					if (flag2)
+					if (this.mSystem != null)
 					{
 						this.mSystem.RemoveEmitter(this);
 					}
 					this.mSystem = value;
-					bool flag3 = this.mSystem != null;
-					if (flag3)
+					if (this.mSystem != null)
 					{
 						this.mSystem.AddEmitter(this);
 					}
@@ -385,8 +380,7 @@ namespace SyraLin.StatefullParticle
 		/// </summary>
 		internal void Update(float time)
 		{
-			bool flag = this.m_Active;
-			if (flag)
+			if (this.m_Active)
 			{
 				this.BeginEmit();
 				while (this.mSystem.CanEmit() && this.ShouldEmit())
@@ -426,8 +420,7 @@ namespace SyraLin.StatefullParticle
 			case EEmissionUnit.Meters:
 			{
 				Matrix.Decompose(this.m_Coordinates, out this.m_CurrentEmitScale, out this.m_CurrentEmitRotation, out this.m_CurrentEmitPosition);
-				bool bDirty = this.m_bDirty;
-				if (bDirty)
+				if (this.m_bDirty)
 				{
 					// When dirty, the last pose is set to the current one, so no trail is drawn
 					// from an old position.
@@ -444,14 +437,13 @@ namespace SyraLin.StatefullParticle
 					// The number of spacings between the last emit and now. For example, 1.0 m at
 					// 0.25 gives 4, and each emit then moves one quarter meter.
 					this.m_fEmitCount = Vector3.Distance(this.m_LastEmitPosition, this.m_CurrentEmitPosition) / this.m_InvEmitRate;
-					int num = (int)(Vector3.Distance(this.m_LastEmitPosition, this.m_CurrentEmitPosition) / this.m_InvEmitRate);
-					bool flag = num != 0;
-					if (flag)
+					int wholeSpacings = (int)(Vector3.Distance(this.m_LastEmitPosition, this.m_CurrentEmitPosition) / this.m_InvEmitRate);
+					if (wholeSpacings != 0)
 					{
 						this.m_DeltaEmitPosition = Vector3.Normalize(this.m_CurrentEmitPosition - this.m_LastEmitPosition) * this.m_InvEmitRate;
 						// The rotation step is spread over the whole number of spacings, but the
 						// scale step uses the fractional count.
-						this.m_DeltaEmitRotation = Quaternion.Lerp(this.m_LastEmitRotation, this.m_CurrentEmitRotation, 1f / (float)num) - this.m_LastEmitRotation;
+						this.m_DeltaEmitRotation = Quaternion.Lerp(this.m_LastEmitRotation, this.m_CurrentEmitRotation, 1f / wholeSpacings) - this.m_LastEmitRotation;
 						this.m_DeltaEmitScale = (this.m_CurrentEmitScale - this.m_LastEmitScale) / this.m_fEmitCount;
 					}
 					else
@@ -469,22 +461,19 @@ namespace SyraLin.StatefullParticle
 
 		private void DoEmit()
 		{
-			bool flag = false;
+			bool useEmitterIndex = false;
 			// With a quota N, every Nth emit uses EmitterEmitterIndex and the rest use 0.
-			bool flag2 = this.m_EmitterEmitterQuota > 0;
-			if (flag2)
+			if (this.m_EmitterEmitterQuota > 0)
 			{
 				this.m_EmitterEmitterCounter++;
-				bool flag3 = this.m_EmitterEmitterCounter >= this.m_EmitterEmitterQuota;
-				if (flag3)
+				if (this.m_EmitterEmitterCounter >= this.m_EmitterEmitterQuota)
 				{
 					this.m_EmitterEmitterCounter = 0;
-					flag = true;
+					useEmitterIndex = true;
 				}
 			}
 			Matrix matrix = this.m_Coordinates;
-			bool flag4 = this.m_EmissionUnit == EEmissionUnit.Meters;
-			if (flag4)
+			if (this.m_EmissionUnit == EEmissionUnit.Meters)
 			{
 				// The pose is stepped along the path before building the matrix, so particles are
 				// spread over the path and not piled at the end.
@@ -494,8 +483,7 @@ namespace SyraLin.StatefullParticle
 				matrix = Matrix.FromScaleQuaternionTranslation(this.m_LastEmitScale, this.m_LastEmitRotation.Normalized, this.m_LastEmitPosition);
 			}
 			this.m_bEmitted = true;
-			bool flag5 = flag;
-			if (flag5)
+			if (useEmitterIndex)
 			{
 				this.m_bEmitted = this.Emit(matrix, this.m_EmitterEmitterIndex);
 			}
@@ -503,12 +491,9 @@ namespace SyraLin.StatefullParticle
 			{
 				this.m_bEmitted = this.Emit(matrix, 0);
 			}
-			EEmissionUnit emissionUnit = this.m_EmissionUnit;
-			bool flag6 = emissionUnit == EEmissionUnit.Seconds;
-			if (flag6)
+			if (this.m_EmissionUnit == EEmissionUnit.Seconds)
 			{
-				bool flag7 = !this.m_bEmitted;
-				if (flag7)
+				if (!this.m_bEmitted)
 				{
 					// If a slot could not be had, the rest of the budget is dropped, so this step
 					// does not loop on a full pool.
@@ -526,8 +511,7 @@ namespace SyraLin.StatefullParticle
 			case EEmissionUnit.Seconds:
 				// Unused positive budget is thrown away. Only the negative debt is carried over as
 				// TimeToNextEmit.
-				bool flag = this.m_fDeltaEmit > 0f;
-				if (flag)
+				if (this.m_fDeltaEmit > 0f)
 				{
 					this.m_fDeltaEmit = 0f;
 				}
@@ -544,18 +528,16 @@ namespace SyraLin.StatefullParticle
 
 		private bool Emit(Matrix position, int emitterId)
 		{
-			bool flag = this.m_EmitterType == EEmitterType.EmittedEmitterTemplate;
 			bool result;
-			if (flag)
+			if (this.m_EmitterType == EEmitterType.EmittedEmitterTemplate)
 			{
 				// A template emitter never spawns particles itself.
 				result = false;
 			}
 			else
 			{
-				int num = this.mSystem.AllocateParticleSlot();
-				bool flag2 = num == -1;
-				if (flag2)
+				int slot = this.mSystem.AllocateParticleSlot();
+				if (slot == -1)
 				{
 					result = false;
 				}
@@ -565,25 +547,21 @@ namespace SyraLin.StatefullParticle
 					Vector3 normalized = new Vector3(0f, 1f, 0f);
 					// Non-point shapes place the start point on a sphere, solid sphere or ring. A
 					// point shape uses a random offset in the unit cube.
-					bool flag3 = this.m_EmitterShape != EEmitterShape.Point;
-					if (flag3)
+					if (this.m_EmitterShape != EEmitterShape.Point)
 					{
 						float angle = (float)this.m_Random.NextDouble() * this.m_EmitterShapeAngleH;
 						Matrix matrix = Matrix.FromRotationX(angle);
-						bool flag4 = this.m_EmitterShape != EEmitterShape.Ring;
-						if (flag4)
+						if (this.m_EmitterShape != EEmitterShape.Ring)
 						{
 							float angle2 = (float)this.m_Random.NextDouble() * this.m_EmitterShapeAngleV;
 							matrix *= Matrix.FromRotationY(angle2);
 						}
-						float num2 = 1f;
-						bool flag5 = this.m_EmitterShape == EEmitterShape.SolidSphere;
-						if (flag5)
+						float radius = 1f;
+						if (this.m_EmitterShape == EEmitterShape.SolidSphere)
 						{
-							num2 = (float)this.m_Random.NextDouble();
+							radius = (float)this.m_Random.NextDouble();
 						}
-						bool flag6 = this.m_EmitterShape == EEmitterShape.Ring;
-						if (flag6)
+						if (this.m_EmitterShape == EEmitterShape.Ring)
 						{
 							// A ring keeps only the first angle, about Y, for a point on the unit
 							// circle. It then adds a random offset up to Thickness, turned about
@@ -591,26 +569,26 @@ namespace SyraLin.StatefullParticle
 							matrix = Matrix.FromRotationY(angle);
 							right = Vector3.Transform(new Vector3(1f, 0f, 0f), matrix);
 							float angle3 = (float)this.m_Random.NextDouble() * 2f * (float)System.Math.PI;
-							Matrix matrix2 = matrix * Matrix.FromRotationZ(angle3);
-							right += Vector3.Transform(new Vector3(0f, this.m_Thickness * (float)this.m_Random.NextDouble(), 0f), matrix2);
+							Matrix thicknessRotation = matrix * Matrix.FromRotationZ(angle3);
+							right += Vector3.Transform(new Vector3(0f, this.m_Thickness * (float)this.m_Random.NextDouble(), 0f), thicknessRotation);
 						}
 						else
 						{
-							right += Vector3.Transform(new Vector3(0f, num2, 0f), matrix);
+							right += Vector3.Transform(new Vector3(0f, radius, 0f), matrix);
 						}
 					}
 					else
 					{
 						right = new Vector3((float)this.m_Random.NextDouble(), (float)this.m_Random.NextDouble(), (float)this.m_Random.NextDouble());
 					}
-					Particle particle = this.mSystem.Particles[num];
+					Particle particle = this.mSystem.Particles[slot];
 					right *= this.m_EmitterScale;
 					particle.State |= 128;
 					particle.Position = Vector3.Transform(right, position);
 					float angle4 = ((float)this.m_Random.NextDouble() - 0.5f) * this.m_OpeningAngleH;
 					float angle5 = ((float)this.m_Random.NextDouble() - 0.5f) * this.m_OpeningAngleV;
-					Matrix matrix3 = Matrix.FromRotationX(angle4) * Matrix.FromRotationY(angle5);
-					Vector3 u = Vector3.Transform(normalized, matrix3);
+					Matrix openingRotation = Matrix.FromRotationX(angle4) * Matrix.FromRotationY(angle5);
+					Vector3 u = Vector3.Transform(normalized, openingRotation);
 					// The direction is the offset, tilted within the opening angles, taken through
 					// the emit matrix. So it picks up that matrix's rotation and scale.
 					Vector3 v = right + u;
@@ -628,15 +606,14 @@ namespace SyraLin.StatefullParticle
 					particle.Rotation = this.m_StartRotation + this.m_StartRotationVariation * (2f * (float)this.m_Random.NextDouble() - 1f);
 					// The end rotation is spread over the lifetime as a rate per second.
 					particle.RotationVelocity = (this.m_EndRotation + this.m_EndRotationVariation * (2f * (float)this.m_Random.NextDouble() - 1f)) * particle.InvLifeTime;
-					bool flag7 = this.OnEmit != null;
-					if (flag7)
+					if (this.OnEmit != null)
 					{
 						particle = this.OnEmit(particle);
 					}
 					// The new particle is advanced by the time left before the next emit, to make
 					// up for timing within the step.
 					this.mSystem.UpdateParticle(ref particle, this.m_TimeToNextEmit);
-					this.mSystem.Particles[num] = particle;
+					this.mSystem.Particles[slot] = particle;
 					result = true;
 				}
 			}
