@@ -24,20 +24,17 @@ namespace SyraLin.Storage
 			this.m_CachePath = cachePath;
 			this.m_SourceProvider = sourceProvider;
 			char directorySeparatorChar = Path.DirectorySeparatorChar;
-			bool flag = cachePath[cachePath.Length - 1] != directorySeparatorChar;
-			if (flag)
+			if (cachePath[cachePath.Length - 1] != directorySeparatorChar)
 			{
 				cachePath += directorySeparatorChar;
 			}
 			// The cache folder is made before the separator is added. Later paths are built by
 			// plain string joining, so the separator has to be there.
-			bool flag2 = !Directory.Exists(this.m_CachePath);
-			if (flag2)
+			if (!Directory.Exists(this.m_CachePath))
 			{
 				Directory.CreateDirectory(this.m_CachePath);
 			}
-			bool flag3 = this.m_CachePath[this.m_CachePath.Length - 1] != directorySeparatorChar;
-			if (flag3)
+			if (this.m_CachePath[this.m_CachePath.Length - 1] != directorySeparatorChar)
 			{
 				this.m_CachePath += directorySeparatorChar;
 			}
@@ -45,30 +42,26 @@ namespace SyraLin.Storage
 
 		public bool LoadData(string path, DataLoaded loaded)
 		{
-			bool flag = loaded == null;
-			if (flag)
+			if (loaded == null)
 			{
 				return false;
 			}
 			lock (this.m_OutstandingRequets)
 			{
-				List<DataLoaded> list;
+				List<DataLoaded> callbacks;
 				// A fetch is already running for this path. This callback joins it.
-				bool flag3 = this.m_OutstandingRequets.TryGetValue(path, out list);
-				if (flag3)
+				if (this.m_OutstandingRequets.TryGetValue(path, out callbacks))
 				{
-					list.Add(loaded);
+					callbacks.Add(loaded);
 					return true;
 				}
 			}
 			string fullPath = this.GetCacheFilePath(path);
-			bool flag4 = fullPath == null;
-			if (flag4)
+			if (fullPath == null)
 			{
 				return false;
 			}
-			bool flag5 = File.Exists(fullPath);
-			if (flag5)
+			if (File.Exists(fullPath))
 			{
 				int startT = Environment.TickCount;
 				Stream inputStream = new System.IO.FileStream(fullPath, FileMode.Open, FileAccess.Read);
@@ -76,8 +69,7 @@ namespace SyraLin.Storage
 				inputStream.BeginRead(buffer, 0, buffer.Length, delegate(IAsyncResult ar)
 				{
 					// A short read is reported as null data.
-					bool flag6 = inputStream.EndRead(ar) == buffer.Length;
-					if (flag6)
+					if (inputStream.EndRead(ar) == buffer.Length)
 					{
 						int endT = Environment.TickCount;
 						Interlocked.Add(ref this.total, endT - startT);
@@ -95,27 +87,24 @@ namespace SyraLin.Storage
 			// fetch after the first check.
 			lock (this.m_OutstandingRequets)
 			{
-				List<DataLoaded> list2;
-				bool flag7 = this.m_OutstandingRequets.TryGetValue(path, out list2);
-				if (flag7)
+				List<DataLoaded> callbacks;
+				if (this.m_OutstandingRequets.TryGetValue(path, out callbacks))
 				{
-					list2.Add(loaded);
+					callbacks.Add(loaded);
 					return true;
 				}
-				list2 = new List<DataLoaded>();
-				this.m_OutstandingRequets.Add(path, list2);
-				list2.Add(loaded);
+				callbacks = new List<DataLoaded>();
+				this.m_OutstandingRequets.Add(path, callbacks);
+				callbacks.Add(loaded);
 			}
-			bool flag8 = this.m_SourceProvider.LoadData(path, delegate(string sourcePath, byte[] data)
+			bool accepted = this.m_SourceProvider.LoadData(path, delegate(string sourcePath, byte[] data)
 			{
-				bool flag10 = data != null;
-				if (flag10)
+				if (data != null)
 				{
 					try
 					{
 						string directory = Path.GetDirectoryName(fullPath);
-						bool flag11 = !Directory.Exists(directory);
-						if (flag11)
+						if (!Directory.Exists(directory))
 						{
 							Directory.CreateDirectory(directory);
 						}
@@ -135,36 +124,32 @@ namespace SyraLin.Storage
 				{
 					// The waiting list is taken out under the lock, but the callbacks run outside
 					// it, so a callback may call LoadData again.
-					bool flag13 = this.m_OutstandingRequets.TryGetValue(path, out loadeds);
-					if (flag13)
+					if (this.m_OutstandingRequets.TryGetValue(path, out loadeds))
 					{
 						this.m_OutstandingRequets.Remove(path);
 					}
 				}
-				bool flag14 = loadeds != null;
-				if (flag14)
+				if (loadeds != null)
 				{
-					foreach (DataLoaded current in loadeds)
+					foreach (DataLoaded callback in loadeds)
 					{
-						current(sourcePath, data);
+						callback(sourcePath, data);
 					}
 				}
 			});
-			bool flag15 = flag8;
-			if (flag15)
+			if (accepted)
 			{
-				return flag8;
+				return accepted;
 			}
 			// If the source refused, every caller waiting on this path gets null.
 			lock (this.m_OutstandingRequets)
 			{
-				List<DataLoaded> list3;
-				bool flag17 = this.m_OutstandingRequets.TryGetValue(path, out list3);
-				if (flag17)
+				List<DataLoaded> callbacks;
+				if (this.m_OutstandingRequets.TryGetValue(path, out callbacks))
 				{
-					foreach (DataLoaded current2 in list3)
+					foreach (DataLoaded callback in callbacks)
 					{
-						current2(path, null);
+						callback(path, null);
 					}
 				}
 				this.m_OutstandingRequets.Remove(path);
@@ -197,8 +182,7 @@ namespace SyraLin.Storage
 		{
 			return this.LoadData(path, delegate(string p, byte[] d)
 			{
-				bool flag = d != null;
-				if (flag)
+				if (d != null)
 				{
 					MemoryBlockStorageMemoryView view = new MemoryBlockStorageMemoryView(d);
 					opened(path, view);
@@ -212,9 +196,8 @@ namespace SyraLin.Storage
 
 		public bool Load(string path, MemoryBlockLoaded loaded)
 		{
-			bool flag = loaded == null;
 			bool result;
-			if (flag)
+			if (loaded == null)
 			{
 				result = false;
 			}
@@ -222,8 +205,7 @@ namespace SyraLin.Storage
 			{
 				result = this.LoadData(path, delegate(string url, byte[] data)
 				{
-					bool flag2 = data == null;
-					if (flag2)
+					if (data == null)
 					{
 						loaded(url, null);
 					}
