@@ -20,16 +20,14 @@ namespace SyraLin.Sound
 		{
 			get
 			{
-				bool flag = this.m_Bus != null;
 				Bus result;
-				if (flag)
+				if (this.m_Bus != null)
 				{
 					result = this.m_Bus;
 				}
 				else
 				{
-					bool flag2 = !Manager.IsResultOk(this.m_System.getBusByID(this.m_Id, out this.m_Bus));
-					if (flag2)
+					if (!Manager.IsResultOk(this.m_System.getBusByID(this.m_Id, out this.m_Bus)))
 					{
 						throw new Exception("Couldn't find FMOD bus");
 					}

@@ -37,8 +37,7 @@ namespace SyraLin.Sound
 			}
 			set
 			{
-				bool flag = this.m_bForce2d != value;
-				if (flag)
+				if (this.m_bForce2d != value)
 				{
 					this.m_bForce2d = value;
 					// Each sound node is told the new mode. Setting the same value again does
@@ -50,8 +49,7 @@ namespace SyraLin.Sound
 					for (int i = list.Count - 1; i >= 0; i--)
 					{
 						SyraLin.Sound.Node node = list[i] as SyraLin.Sound.Node;
-						bool flag2 = node != null;
-						if (flag2)
+						if (node != null)
 						{
 							node.Force2d = this.m_bForce2d;
 						}
@@ -73,8 +71,7 @@ namespace SyraLin.Sound
 			for (int i = list.Count - 1; i >= 0; i--)
 			{
 				SyraLin.Sound.Node node = list[i] as SyraLin.Sound.Node;
-				bool flag = node != null;
-				if (flag)
+				if (node != null)
 				{
 					// Only sound nodes are disposed here, before the base clear drops them from
 					// the tree.
