@@ -37,14 +37,14 @@ namespace SyraLin.Math
 			Vector3 v = new Vector3(m_Matrix.M11, m_Matrix.M12, m_Matrix.M13);
 			Vector3 v2 = new Vector3(m_Matrix.M21, m_Matrix.M22, m_Matrix.M23);
 			Vector3 v3 = new Vector3(m_Matrix.M31, m_Matrix.M32, m_Matrix.M33);
-			float num = v.LengthSquared();
-			float num2 = 0f;
-			if (num != 0f)
+			float lengthSquared = v.LengthSquared();
+			float invLengthSquared = 0f;
+			if (lengthSquared != 0f)
 			{
-				num2 = 1f / num;
+				invLengthSquared = 1f / lengthSquared;
 			}
-			return new Vector3(Vector3.Dot(direction, v) * num2, Vector3.Dot(direction, v2) * num2,
-				Vector3.Dot(direction, v3) * num2);
+			return new Vector3(Vector3.Dot(direction, v) * invLengthSquared, Vector3.Dot(direction, v2) * invLengthSquared,
+				Vector3.Dot(direction, v3) * invLengthSquared);
 		}
 
 		public static CoordinateSystem Origin => s_Origin;
