@@ -64,10 +64,8 @@ public class GroundShadowFactory : SyraLin.Display.OpenGLES2.PipelineConfig.Fact
 
 	public override int GetTextureSlot(string name)
 	{
-		string text = name;
-		string text2 = text;
 		// A null name falls through to -1, the same as an unknown name.
-		if (text != null && text2 == "DecalMap")
+		if (name != null && name == "DecalMap")
 		{
 			return 0;
 		}
@@ -76,9 +74,7 @@ public class GroundShadowFactory : SyraLin.Display.OpenGLES2.PipelineConfig.Fact
 
 	public override int GetParameterSlot(string name)
 	{
-		string text = name;
-		string text2 = text;
-		if (text != null && text2 == "WorldToClip")
+		if (name != null && name == "WorldToClip")
 		{
 			return 0;
 		}
@@ -186,9 +182,8 @@ public class GroundShadowInstance : SyraLin.Display.OpenGLES2.PipelineConfig.Ins
 
 	public override void SetParameter(int slot, object value)
 	{
-		int num = slot;
 		// Only slot 0 (WorldToClip) exists here. Other slots are ignored without any cast.
-		if (num != 0)
+		if (slot != 0)
 		{
 			return;
 		}
