@@ -60,34 +60,34 @@ namespace SyraLin.UI
 					this.m_Theme = new Magma.NUI.Theme.Theme();
 					this.m_Theme.Deserialize(binaryReader);
 					this.m_Theme.BasePath = this.m_DataBasePath;
-					string text = this.m_DataPath;
+					string templatePathPrefix = this.m_DataPath;
 					// Templates resolve relative to the theme file's folder, e.g. "ui/main.theme"
 					// with "menu" gives "ui/menu.raw.nui".
-					int num = this.m_DataPath.LastIndexOf('/');
-					if (num != -1)
+					int lastSlash = this.m_DataPath.LastIndexOf('/');
+					if (lastSlash != -1)
 					{
-						text = text.Substring(0, num + 1);
+						templatePathPrefix = templatePathPrefix.Substring(0, lastSlash + 1);
 					}
-					foreach (KeyValuePair<string, string> current in this.m_Theme.UITemplates)
+					foreach (KeyValuePair<string, string> uiTemplate in this.m_Theme.UITemplates)
 					{
-						NodeTemplate nodeTemplate = new NodeTemplate(this.m_PreloadTracker, text + current.Value + ".raw.nui", this.m_Theme);
-						nodeTemplate.InternalPath = current.Value;
+						NodeTemplate nodeTemplate = new NodeTemplate(this.m_PreloadTracker, templatePathPrefix + uiTemplate.Value + ".raw.nui", this.m_Theme);
+						nodeTemplate.InternalPath = uiTemplate.Value;
 						this.m_NodeTemplates.Add(nodeTemplate);
 						nodeTemplate.LoadNode();
 					}
-					foreach (KeyValuePair<string, string> current2 in this.m_Theme.TexturePaths)
+					foreach (KeyValuePair<string, string> texturePath in this.m_Theme.TexturePaths)
 					{
 						// Textures are keyed by the last path segment only, so two paths ending in
 						// the same name map to one key and the later one wins.
-						string key = current2.Key.Split(new char[]
+						string key = texturePath.Key.Split(new char[]
 						{
 							'/'
 						}).Last<string>();
-						this.m_Theme.TextureTemplates[key] = current2.Value;
+						this.m_Theme.TextureTemplates[key] = texturePath.Value;
 					}
-					foreach (Magma.NUI.Font current3 in this.m_Theme.Fonts.Values)
+					foreach (Magma.NUI.Font font in this.m_Theme.Fonts.Values)
 					{
-						current3.Load();
+						font.Load();
 					}
 					// Set only after every node, texture and font load has been started, so
 					// progress stays 0 until then.
@@ -105,54 +105,54 @@ namespace SyraLin.UI
 			{
 				return 0f;
 			}
-			float num = 1f;
+			float nodeProgress = 1f;
 			if (this.m_Theme.UITemplateNodes.Count != this.m_Theme.UITemplates.Count)
 			{
 				// Finished templates are gathered first and removed afterwards, because removing
 				// from m_NodeTemplates inside its foreach would throw.
 				List<NodeTemplate> list = new List<NodeTemplate>();
-				foreach (NodeTemplate current in this.m_NodeTemplates)
+				foreach (NodeTemplate nodeTemplate in this.m_NodeTemplates)
 				{
-					if (current.GetNodeLoadProgress() == 1f)
+					if (nodeTemplate.GetNodeLoadProgress() == 1f)
 					{
-						list.Add(current);
-						current.LoadedNode.HasOwnerTheme = true;
-						this.m_Theme.UITemplateNodes[current.InternalPath] = current.LoadedNode;
+						list.Add(nodeTemplate);
+						nodeTemplate.LoadedNode.HasOwnerTheme = true;
+						this.m_Theme.UITemplateNodes[nodeTemplate.InternalPath] = nodeTemplate.LoadedNode;
 					}
 				}
-				using (List<NodeTemplate>.Enumerator enumerator2 = list.GetEnumerator())
+				using (List<NodeTemplate>.Enumerator enumerator = list.GetEnumerator())
 				{
-					while (enumerator2.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						NodeTemplate current2 = enumerator2.Current;
-						this.m_NodeTemplates.Remove(current2);
+						NodeTemplate nodeTemplate = enumerator.Current;
+						this.m_NodeTemplates.Remove(nodeTemplate);
 					}
 				}
-				num = (float)this.m_Theme.UITemplateNodes.Count / (float)this.m_Theme.UITemplates.Count;
+				nodeProgress = (float)this.m_Theme.UITemplateNodes.Count / this.m_Theme.UITemplates.Count;
 			}
-			float num2 = 1f;
-			int num3 = 0;
-			foreach (Magma.NUI.Font current3 in this.m_Theme.Fonts.Values)
+			float fontProgress = 1f;
+			int readyFonts = 0;
+			foreach (Magma.NUI.Font font in this.m_Theme.Fonts.Values)
 			{
-				if (current3.IsReady)
+				if (font.IsReady)
 				{
-					num3++;
+					readyFonts++;
 				}
 				else
 				{
 					// A font counts as ready when any one of its fallbacks is ready.
-					foreach (FontFallback current4 in current3.Fallbacks)
+					foreach (FontFallback fallback in font.Fallbacks)
 					{
-						if (current4.IsReady)
+						if (fallback.IsReady)
 						{
-							num3++;
+							readyFonts++;
 							break;
 						}
 					}
 				}
 			}
-			num2 = ((this.m_Theme.Fonts.Count == 0) ? 1f : ((float)num3 / (float)this.m_Theme.Fonts.Count));
-			return num * num2;
+			fontProgress = ((this.m_Theme.Fonts.Count == 0) ? 1f : ((float)readyFonts / this.m_Theme.Fonts.Count));
+			return nodeProgress * fontProgress;
 		}
 		public void Apply()
 		{
@@ -174,9 +174,9 @@ namespace SyraLin.UI
 		}
 		public void LoadSounds()
 		{
-			foreach (Magma.NUI.Sound current in this.m_Theme.Sounds.Values)
+			foreach (Magma.NUI.Sound sound in this.m_Theme.Sounds.Values)
 			{
-				current.Load(null);
+				sound.Load(null);
 			}
 		}
 		private void LoadOldVersionTheme()
