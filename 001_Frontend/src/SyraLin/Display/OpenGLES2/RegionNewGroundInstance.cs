@@ -242,7 +242,7 @@ namespace SyraLin.Display.OpenGLES2
     /// Equals uint.MaxValue, a value no program variant is expected to match. A new instance
     /// therefore selects its program on the first Update.
     /// </summary>
-    internal uint m_CurrentProgrammVariant = 4294967295u;
+    internal uint m_CurrentProgrammVariant = uint.MaxValue;
 
     public SyraLin.Math.Matrix ObjectToWorld
     {

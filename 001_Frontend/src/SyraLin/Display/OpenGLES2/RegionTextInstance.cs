@@ -61,7 +61,7 @@ namespace SyraLin.Display.OpenGLES2
     /// Equals uint.MaxValue, which never matches variant 0. The first Update therefore always looks
     /// up a program.
     /// </summary>
-    internal uint m_CurrentProgrammVariant = 4294967295u;
+    internal uint m_CurrentProgrammVariant = uint.MaxValue;
 
     public SyraLin.Math.Matrix ObjectToWorld
     {
