@@ -168,14 +168,14 @@ namespace SyraLin.Draw.Components
       {
         // Four vertices of 48 bytes per particle, so 100 particles need 100 * 48 * 4 = 19200
         // bytes. The product is formed in long before narrowing to int.
-        int num = (int) (this.m_ParticleByteSize * (long) value * 4L);
-        if (this.m_MaxParticles == value && s_VertexData != null && s_VertexData.Length >= num)
+        int vertexByteCount = (int) (this.m_ParticleByteSize * (long) value * 4L);
+        if (this.m_MaxParticles == value && s_VertexData != null && s_VertexData.Length >= vertexByteCount)
           return;
         this.m_MaxParticles = value;
         // The vertex buffer is static and shared by every instance, so it only grows and is never
         // shrunk. It must fit the largest MaxParticles set on any instance.
-        if (s_VertexData == null || s_VertexData.Length < num)
-          s_VertexData = new byte[num];
+        if (s_VertexData == null || s_VertexData.Length < vertexByteCount)
+          s_VertexData = new byte[vertexByteCount];
         this.m_System.MaxParticles = this.m_MaxParticles;
         // The sort indices start as the identity permutation, so unsorted drawing walks particles
         // in storage order.
@@ -260,7 +260,7 @@ namespace SyraLin.Draw.Components
     [DisplayName("Play animation")]
     public bool PlayAnimation { internal get; set; }
 
-    [IntegerRange(0, 2147483647)]
+    [IntegerRange(0, int.MaxValue)]
     [Category("Texture coordinates")]
     [DisplayName("Initial frame")]
     [CanAnimate]
@@ -275,13 +275,13 @@ namespace SyraLin.Draw.Components
     public StatefullParticle.EAnimationMode AnimationMode { internal get; set; }
 
     [DisplayName("Sprite rows")]
-    [IntegerRange(1, 2147483647)]
+    [IntegerRange(1, int.MaxValue)]
     [DefaultValue(1)]
     [Category("Texture coordinates")]
     public int SpriteRows { internal get; set; }
 
     [Category("Texture coordinates")]
-    [IntegerRange(1, 2147483647)]
+    [IntegerRange(1, int.MaxValue)]
     [DisplayName("Sprite columns")]
     [DefaultValue(1)]
     public int SpriteColumns { internal get; set; }
@@ -538,7 +538,7 @@ namespace SyraLin.Draw.Components
               vertexPtr->p1c = 0;
               vertexPtr->p1d = 0;
               vertexPtr->dc = (UInt32)particleColor;
-              vertexPtr->ec = (UInt32)emissiveGlow;
+              vertexPtr->ec = emissiveGlow;
               vertexPtr->tu = texOffset.X;
               vertexPtr->tv = texOffset.Y;
               vertexPtr->p2w = particleSize;
@@ -554,7 +554,7 @@ namespace SyraLin.Draw.Components
               vertexPtr->p1c = 0;
               vertexPtr->p1d = 0;
               vertexPtr->dc = (UInt32)particleColor;
-              vertexPtr->ec = (UInt32)emissiveGlow;
+              vertexPtr->ec = emissiveGlow;
               vertexPtr->tu = texOffset.X + step.X * signu;
               vertexPtr->tv = texOffset.Y;
               vertexPtr->p2w = particleSize;
@@ -569,7 +569,7 @@ namespace SyraLin.Draw.Components
               vertexPtr->p1c = 0;
               vertexPtr->p1d = 0;
               vertexPtr->dc = (UInt32)particleColor;
-              vertexPtr->ec = (UInt32)emissiveGlow;
+              vertexPtr->ec = emissiveGlow;
               vertexPtr->tu = texOffset.X + step.X * signu;
               vertexPtr->tv = texOffset.Y + step.Y * signv;
               vertexPtr->p2w = particleSize;
@@ -584,7 +584,7 @@ namespace SyraLin.Draw.Components
               vertexPtr->p1c = 0;
               vertexPtr->p1d = 0;
               vertexPtr->dc = (UInt32)particleColor;
-              vertexPtr->ec = (UInt32)emissiveGlow;
+              vertexPtr->ec = emissiveGlow;
               vertexPtr->tu = texOffset.X;
               vertexPtr->tv = texOffset.Y + step.Y * signv;
               vertexPtr->p2w = particleSize;
@@ -626,15 +626,15 @@ namespace SyraLin.Draw.Components
 			emitDirection.Y = 0f;
 			// The fallback of -pi/2 is used when the emit direction has no XZ component, since the
 			// angle would be undefined there.
-			float num = -1.57079637f;
+			float yaw = -MathHelper.PiOver2;
 			if (emitDirection.Length() != 0f)
 			{
 				emitDirection.Normalize();
-				num = (float)(-System.Math.Atan2((double)emitDirection.Z, (double)emitDirection.X));
+				yaw = (float)(-System.Math.Atan2(emitDirection.Z, emitDirection.X));
 			}
 			// The yaw of the emit direction in the XZ plane is shifted by -pi/2 and added to the
 			// particle's own rotation.
-			vData->p2x = num - 1.57079637f + particle->Rotation;
+			vData->p2x = yaw - MathHelper.PiOver2 + particle->Rotation;
 			vData->p2y = 0f;
 			vData->p2z = 0f;
 			break;
