@@ -405,10 +405,10 @@ namespace SyraLin.Input.Android
 				return;
 			}
 			var w = e.Right - e.Left;
-			var b2 = e.Bottom - e.Top;
+			var h = e.Bottom - e.Top;
 			// A collapsed container (width or height of 0 or 1) gives no usable area, so it is
 			// ignored.
-			if (w <= 1 || b2 <= 1)
+			if (w <= 1 || h <= 1)
 			{
 				return;
 			}
@@ -421,11 +421,11 @@ namespace SyraLin.Input.Android
 			// Only a real size change restarts the settle timer; each change moves
 			// s_LastSizeChange forward, so the check below waits until no change has happened for
 			// over 200 ms.
-			if (s_LastWidth != w || s_LastHeight != b2)
+			if (s_LastWidth != w || s_LastHeight != h)
 			{
 				s_LastSizeChange = System.Environment.TickCount;
 				s_LastWidth = w;
-				s_LastHeight = b2;
+				s_LastHeight = h;
 				s_Container.Handler.PostDelayed(delegate
 				{
 					CheckResizeChange();
