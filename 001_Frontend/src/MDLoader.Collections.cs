@@ -23,22 +23,20 @@ public static partial class MDLoader {
             // The new object is not added to references. A later back-reference in the stream can
             // point at it only if the caller keeps the array in step on its own.
             GameStaticData.MDBuildingLevelInfromation value = new GameStaticData.MDBuildingLevelInfromation();
-            // The (Int32) casts here and below change nothing, since ReadInt32 already returns
-            // Int32. Each ReadInt32 takes 4 little-endian bytes, so a time of 3600 is stored as 10
-            // 0E 00 00.
-            value.BuildTimeSeconds = ( Int32 )reader.ReadInt32();
-            value.UpgradeTimeSeconds = ( Int32 )reader.ReadInt32();
+            // Each ReadInt32 takes 4 little-endian bytes, so a time of 3600 is stored as 10 0E 00 00.
+            value.BuildTimeSeconds = reader.ReadInt32();
+            value.UpgradeTimeSeconds = reader.ReadInt32();
             // Build and upgrade requirements are two separate collections read back to back. Each
             // one carries its own tag byte, so either can be null or a back-reference on its own.
             value.BuildResourceRequirements = LoadMDCollection_2_EResourceType_MDResourceAmount( reader, references );
             value.UpgradeResourceRequirements = LoadMDCollection_2_EResourceType_MDResourceAmount( reader, references );
             // Id comes after both requirement collections, not first. The writer must emit it in
             // this same place.
-            value.Id = ( Int32 )reader.ReadInt32();
+            value.Id = reader.ReadInt32();
             // Nullable strings carry a presence byte. 0 means null and nothing further is read.
             // Any other value is followed by a BinaryReader string: a 7-bit encoded byte length,
             // then the text in UTF-8. "Ab" is 01 02 41 62, and a present empty string is 01 00.
-            value.IdString = reader.ReadByte() == 0 ? null : ( String )reader.ReadString();
+            value.IdString = reader.ReadByte() == 0 ? null : reader.ReadString();
             return value;
         }
     }
@@ -52,8 +50,8 @@ public static partial class MDLoader {
         case 1: return ( GameStaticData.MDBuildingRequirement )references [ reader.ReadInt32() ];
         default:
             GameStaticData.MDBuildingRequirement value = new GameStaticData.MDBuildingRequirement();
-            value.Level = ( Int32 )reader.ReadInt32();
-            value.Amount = ( Int32 )reader.ReadInt32();
+            value.Level = reader.ReadInt32();
+            value.Amount = reader.ReadInt32();
             // Only one byte is stored for the aspect type. Enum values are therefore limited to
             // 0–255 in the stream, and any byte is cast even if the enum has no member for it.
             value.Id = ( GameStaticData.EAspectType )reader.ReadByte();
@@ -71,14 +69,14 @@ public static partial class MDLoader {
         case 1: return ( GameStaticData.MDBuildingVisuals )references [ reader.ReadInt32() ];
         default:
             GameStaticData.MDBuildingVisuals value = new GameStaticData.MDBuildingVisuals();
-            value.DisplayName = reader.ReadByte() == 0 ? null : ( String )reader.ReadString();
-            value.DescriptionShort = reader.ReadByte() == 0 ? null : ( String )reader.ReadString();
-            value.Description = reader.ReadByte() == 0 ? null : ( String )reader.ReadString();
-            value.Icon = reader.ReadByte() == 0 ? null : ( String )reader.ReadString();
-            value.IconDisabled = reader.ReadByte() == 0 ? null : ( String )reader.ReadString();
+            value.DisplayName = reader.ReadByte() == 0 ? null : reader.ReadString();
+            value.DescriptionShort = reader.ReadByte() == 0 ? null : reader.ReadString();
+            value.Description = reader.ReadByte() == 0 ? null : reader.ReadString();
+            value.Icon = reader.ReadByte() == 0 ? null : reader.ReadString();
+            value.IconDisabled = reader.ReadByte() == 0 ? null : reader.ReadString();
             // UIOrder sits between the strings and the asset sets. Moving it would misalign the
             // asset-set tag byte.
-            value.UIOrder = ( Int32 )reader.ReadInt32();
+            value.UIOrder = reader.ReadInt32();
             // The nested list begins with its own tag byte, so it can be null or shared with
             // another entry through a back-reference.
             value.AssetSets = LoadList_1_MDLevelAssetReferenceArray( reader, references );
@@ -96,10 +94,10 @@ public static partial class MDLoader {
         case 1: return ( GameStaticData.MDClientLanguage )references [ reader.ReadInt32() ];
         default:
             GameStaticData.MDClientLanguage value = new GameStaticData.MDClientLanguage();
-            value.Locale = reader.ReadByte() == 0 ? null : ( String )reader.ReadString();
-            value.ShortName = reader.ReadByte() == 0 ? null : ( String )reader.ReadString();
-            value.EnglishName = reader.ReadByte() == 0 ? null : ( String )reader.ReadString();
-            value.NativeName = reader.ReadByte() == 0 ? null : ( String )reader.ReadString();
+            value.Locale = reader.ReadByte() == 0 ? null : reader.ReadString();
+            value.ShortName = reader.ReadByte() == 0 ? null : reader.ReadString();
+            value.EnglishName = reader.ReadByte() == 0 ? null : reader.ReadString();
+            value.NativeName = reader.ReadByte() == 0 ? null : reader.ReadString();
             return value;
         }
     }
