@@ -567,9 +567,9 @@ public static partial class MDLoader
             default:
                 // The count is an Int32 that is not validated, so a large count allocates that
                 // many slots before any element is read.
-                int num = reader.ReadInt32();
-                GameStaticData.MDLevelAssetReference[] value = new GameStaticData.MDLevelAssetReference[num];
-                for (int i = 0; i < num; i++)
+                int count = reader.ReadInt32();
+                GameStaticData.MDLevelAssetReference[] value = new GameStaticData.MDLevelAssetReference[count];
+                for (int i = 0; i < count; i++)
                 {
                     // Each element carries its own marker, which means individual slots may be
                     // null.
@@ -611,9 +611,9 @@ public static partial class MDLoader
             case 1:
                 return (GameStaticData.MDLevelAssetReferenceCombat[])references[reader.ReadInt32()];
             default:
-                int num = reader.ReadInt32();
-                GameStaticData.MDLevelAssetReferenceCombat[] value = new GameStaticData.MDLevelAssetReferenceCombat[num];
-                for (int i = 0; i < num; i++)
+                int count = reader.ReadInt32();
+                GameStaticData.MDLevelAssetReferenceCombat[] value = new GameStaticData.MDLevelAssetReferenceCombat[count];
+                for (int i = 0; i < count; i++)
                 {
                     value[i] = LoadMDLevelAssetReferenceCombat(reader, references);
                 }

@@ -580,8 +580,8 @@ public static partial class MDLoader
 			List<ETacticalWeapon> list = new List<ETacticalWeapon>();
 			// A negative count skips the loop and yields an empty list, while a very large count
 			// makes the loop read past the end of the stream and throw EndOfStreamException.
-			int num = reader.ReadInt32();
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			for (int i = 0; i < count; i++)
 			{
 				ETacticalWeapon item = LoadETacticalWeapon(reader, references);
 				list.Add(item);
@@ -608,121 +608,121 @@ public static partial class MDLoader
 		default:
 		{
 			List<MDAchievementCondition> list = new List<MDAchievementCondition>();
-			int num = reader.ReadInt32();
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			for (int i = 0; i < count; i++)
 			{
-				MDAchievementCondition mDAchievementCondition = null;
+				MDAchievementCondition condition = null;
 				// Each element is prefixed by the full type name of its concrete condition class,
 				// which selects the loader. Renaming or moving a condition class changes this
 				// string, so this table and the writer must be updated together.
-				string text = reader.ReadString();
+				string typeName = reader.ReadString();
 				// ReadString never returns null, so this check always passes. A list element is
 				// therefore null only if the selected loader returns null for its own tag 0.
-				if (text != null)
+				if (typeName != null)
 				{
-					switch (text)
+					switch (typeName)
 					{
 					case "GameStaticData.MDAchievementConditionCounterAttackDefendedAmount":
-						mDAchievementCondition = LoadMDAchievementConditionCounterAttackDefendedAmount(reader, references);
+						condition = LoadMDAchievementConditionCounterAttackDefendedAmount(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionTutorialDefenseAmount":
-						mDAchievementCondition = LoadMDAchievementConditionTutorialDefenseAmount(reader, references);
+						condition = LoadMDAchievementConditionTutorialDefenseAmount(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionBaseMoved":
-						mDAchievementCondition = LoadMDAchievementConditionBaseMoved(reader, references);
+						condition = LoadMDAchievementConditionBaseMoved(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionTacticalWeaponUsed":
-						mDAchievementCondition = LoadMDAchievementConditionTacticalWeaponUsed(reader, references);
+						condition = LoadMDAchievementConditionTacticalWeaponUsed(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionAllianceJoined":
-						mDAchievementCondition = LoadMDAchievementConditionAllianceJoined(reader, references);
+						condition = LoadMDAchievementConditionAllianceJoined(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionFuelRodUsed":
-						mDAchievementCondition = LoadMDAchievementConditionFuelRodUsed(reader, references);
+						condition = LoadMDAchievementConditionFuelRodUsed(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionDistanceMovedToWashington":
-						mDAchievementCondition = LoadMDAchievementConditionDistanceMovedToWashington(reader, references);
+						condition = LoadMDAchievementConditionDistanceMovedToWashington(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionDistanceFromWashington":
-						mDAchievementCondition = LoadMDAchievementConditionDistanceFromWashington(reader, references);
+						condition = LoadMDAchievementConditionDistanceFromWashington(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionCounterAttackAmount":
-						mDAchievementCondition = LoadMDAchievementConditionCounterAttackAmount(reader, references);
+						condition = LoadMDAchievementConditionCounterAttackAmount(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionPlayerBasesDestroyed":
-						mDAchievementCondition = LoadMDAchievementConditionPlayerBasesDestroyed(reader, references);
+						condition = LoadMDAchievementConditionPlayerBasesDestroyed(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionPlayerHasItem":
-						mDAchievementCondition = LoadMDAchievementConditionPlayerHasItem(reader, references);
+						condition = LoadMDAchievementConditionPlayerHasItem(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionItemCampsDestroyed":
-						mDAchievementCondition = LoadMDAchievementConditionItemCampsDestroyed(reader, references);
+						condition = LoadMDAchievementConditionItemCampsDestroyed(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionBossCampsDestroyed":
-						mDAchievementCondition = LoadMDAchievementConditionBossCampsDestroyed(reader, references);
+						condition = LoadMDAchievementConditionBossCampsDestroyed(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionFuelRodPlundered":
-						mDAchievementCondition = LoadMDAchievementConditionFuelRodPlundered(reader, references);
+						condition = LoadMDAchievementConditionFuelRodPlundered(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionTutorialFuelRodInUse":
-						mDAchievementCondition = LoadMDAchievementConditionTutorialFuelRodInUse(reader, references);
+						condition = LoadMDAchievementConditionTutorialFuelRodInUse(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionTutorialBuildingUpgradeAvailable":
-						mDAchievementCondition = LoadMDAchievementConditionTutorialBuildingUpgradeAvailable(reader, references);
+						condition = LoadMDAchievementConditionTutorialBuildingUpgradeAvailable(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionTutorialResearchUpgradeAvailable":
-						mDAchievementCondition = LoadMDAchievementConditionTutorialResearchUpgradeAvailable(reader, references);
+						condition = LoadMDAchievementConditionTutorialResearchUpgradeAvailable(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionTutorialFullResource":
-						mDAchievementCondition = LoadMDAchievementConditionTutorialFullResource(reader, references);
+						condition = LoadMDAchievementConditionTutorialFullResource(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionResourceStored":
-						mDAchievementCondition = LoadMDAchievementConditionResourceStored(reader, references);
+						condition = LoadMDAchievementConditionResourceStored(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionSentSupportPoints":
-						mDAchievementCondition = LoadMDAchievementConditionSentSupportPoints(reader, references);
+						condition = LoadMDAchievementConditionSentSupportPoints(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionTutorialHaveSelfSupport":
-						mDAchievementCondition = LoadMDAchievementConditionTutorialHaveSelfSupport(reader, references);
+						condition = LoadMDAchievementConditionTutorialHaveSelfSupport(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionNpcDestroyed":
-						mDAchievementCondition = LoadMDAchievementConditionNpcDestroyed(reader, references);
+						condition = LoadMDAchievementConditionNpcDestroyed(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionTutorialBaseOnOwnTerritory":
-						mDAchievementCondition = LoadMDAchievementConditionTutorialBaseOnOwnTerritory(reader, references);
+						condition = LoadMDAchievementConditionTutorialBaseOnOwnTerritory(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionMoveFields":
-						mDAchievementCondition = LoadMDAchievementConditionMoveFields(reader, references);
+						condition = LoadMDAchievementConditionMoveFields(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionFTUEProgress":
-						mDAchievementCondition = LoadMDAchievementConditionFTUEProgress(reader, references);
+						condition = LoadMDAchievementConditionFTUEProgress(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionFortsOwned":
-						mDAchievementCondition = LoadMDAchievementConditionFortsOwned(reader, references);
+						condition = LoadMDAchievementConditionFortsOwned(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionNpcConquered":
-						mDAchievementCondition = LoadMDAchievementConditionNpcConquered(reader, references);
+						condition = LoadMDAchievementConditionNpcConquered(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionCounterAttackGhostedAmount":
-						mDAchievementCondition = LoadMDAchievementConditionCounterAttackGhostedAmount(reader, references);
+						condition = LoadMDAchievementConditionCounterAttackGhostedAmount(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionBuildingAmount":
-						mDAchievementCondition = LoadMDAchievementConditionBuildingAmount(reader, references);
+						condition = LoadMDAchievementConditionBuildingAmount(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionMultipleBuildingsAmount":
-						mDAchievementCondition = LoadMDAchievementConditionMultipleBuildingsAmount(reader, references);
+						condition = LoadMDAchievementConditionMultipleBuildingsAmount(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionTechLevel":
-						mDAchievementCondition = LoadMDAchievementConditionTechLevel(reader, references);
+						condition = LoadMDAchievementConditionTechLevel(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionAchievementState":
-						mDAchievementCondition = LoadMDAchievementConditionAchievementState(reader, references);
+						condition = LoadMDAchievementConditionAchievementState(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionResourcePlundered":
-						mDAchievementCondition = LoadMDAchievementConditionResourcePlundered(reader, references);
+						condition = LoadMDAchievementConditionResourcePlundered(reader, references);
 						break;
 					case "GameStaticData.MDAchievementConditionUpgradeLevel":
-						mDAchievementCondition = LoadMDAchievementConditionUpgradeLevel(reader, references);
+						condition = LoadMDAchievementConditionUpgradeLevel(reader, references);
 						break;
 					// An unknown type name throws instead of skipping, since the element length is
 					// unknown and the stream could not be resynchronised.
@@ -732,7 +732,7 @@ public static partial class MDLoader
 				}
 				// The element is added even when its loader returned null, so list positions match
 				// the order in the file.
-				list.Add(mDAchievementCondition);
+				list.Add(condition);
 			}
 			return list;
 		}
@@ -750,8 +750,8 @@ public static partial class MDLoader
 		default:
 		{
 			List<MDAchievementConditionGroup> list = new List<MDAchievementConditionGroup>();
-			int num = reader.ReadInt32();
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			for (int i = 0; i < count; i++)
 			{
 				// Element loaders read their own tag byte. A list may therefore contain null
 				// entries or entries shared with other lists through the reference table.
@@ -774,8 +774,8 @@ public static partial class MDLoader
 		default:
 		{
 			List<MDAssetProjectileBurst> list = new List<MDAssetProjectileBurst>();
-			int num = reader.ReadInt32();
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			for (int i = 0; i < count; i++)
 			{
 				MDAssetProjectileBurst item = LoadMDAssetProjectileBurst(reader, references);
 				list.Add(item);
@@ -796,8 +796,8 @@ public static partial class MDLoader
 		default:
 		{
 			List<MDBackgroundDecoObject> list = new List<MDBackgroundDecoObject>();
-			int num = reader.ReadInt32();
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			for (int i = 0; i < count; i++)
 			{
 				MDBackgroundDecoObject item = LoadMDBackgroundDecoObject(reader, references);
 				list.Add(item);
@@ -818,8 +818,8 @@ public static partial class MDLoader
 		default:
 		{
 			List<MDClientLanguage> list = new List<MDClientLanguage>();
-			int num = reader.ReadInt32();
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			for (int i = 0; i < count; i++)
 			{
 				MDClientLanguage item = LoadMDClientLanguage(reader, references);
 				list.Add(item);
@@ -840,8 +840,8 @@ public static partial class MDLoader
 		default:
 		{
 			List<MDConqueredTimePriorityItem> list = new List<MDConqueredTimePriorityItem>();
-			int num = reader.ReadInt32();
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			for (int i = 0; i < count; i++)
 			{
 				MDConqueredTimePriorityItem item = LoadMDConqueredTimePriorityItem(reader, references);
 				list.Add(item);
@@ -862,8 +862,8 @@ public static partial class MDLoader
 		default:
 		{
 			List<MDCounterAttackArmyVariation> list = new List<MDCounterAttackArmyVariation>();
-			int num = reader.ReadInt32();
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			for (int i = 0; i < count; i++)
 			{
 				MDCounterAttackArmyVariation item = LoadMDCounterAttackArmyVariation(reader, references);
 				list.Add(item);
@@ -884,8 +884,8 @@ public static partial class MDLoader
 		default:
 		{
 			List<MDCounterAttacksPerHourItem> list = new List<MDCounterAttacksPerHourItem>();
-			int num = reader.ReadInt32();
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			for (int i = 0; i < count; i++)
 			{
 				MDCounterAttacksPerHourItem item = LoadMDCounterAttacksPerHourItem(reader, references);
 				list.Add(item);
@@ -906,8 +906,8 @@ public static partial class MDLoader
 		default:
 		{
 			List<MDFortsPerPlayerPriorityItem> list = new List<MDFortsPerPlayerPriorityItem>();
-			int num = reader.ReadInt32();
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			for (int i = 0; i < count; i++)
 			{
 				MDFortsPerPlayerPriorityItem item = LoadMDFortsPerPlayerPriorityItem(reader, references);
 				list.Add(item);

@@ -30,21 +30,22 @@ public static partial class MDLoader
 		reader.ReadUInt32();
 		// A negative count makes the array allocation throw an OverflowException. A count of zero
 		// is valid and simply leaves no shared objects for tag-1 lookups to use.
-		int num = reader.ReadInt32();
-		object[] array = new object[num];
+		int referenceCount = reader.ReadInt32();
+		object[] references = new object[referenceCount];
 		// The shared table must be fully built before LoadMDMain runs, because any tag-1 read
-		// there indexes into this array. An index at or past num throws IndexOutOfRangeException.
-		for (int i = 0; i < array.Length; i++)
+		// there indexes into this array. An index at or past referenceCount throws
+		// IndexOutOfRangeException.
+		for (int i = 0; i < references.Length; i++)
 		{
-			array[i] = LoadReferenceObject(reader);
+			references[i] = LoadReferenceObject(reader);
 		}
 		// The same array is passed down through every nested loader. Objects read by index are the
 		// very instances held in the table, so several owners can point at one object.
-		GameStaticData.MDMain mDMain = LoadMDMain(reader, array);
+		GameStaticData.MDMain main = LoadMDMain(reader, references);
 		// Preload data follows the main object directly in the stream and is read by MDMain
 		// itself.
-		mDMain.LoadPreload(reader);
-		return mDMain;
+		main.LoadPreload(reader);
+		return main;
 	}
 
 	/// <summary>
@@ -63,9 +64,8 @@ public static partial class MDLoader
 	/// </summary>
 	private static object LoadReferenceObject(System.IO.BinaryReader reader)
 	{
-		int num = reader.ReadInt32();
-		int num2 = num;
-		switch (num2)
+		int typeCode = reader.ReadInt32();
+		switch (typeCode)
 		{
 		case 3:
 			return LoadMDBuildingLevelInformationSet(reader, null);
@@ -148,9 +148,9 @@ public static partial class MDLoader
 			return (GameStaticData.EBaseGroundType[])references[reader.ReadInt32()];
 		default:
 		{
-			int num = reader.ReadInt32();
-			GameStaticData.EBaseGroundType[] array = new GameStaticData.EBaseGroundType[num];
-			for (int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			GameStaticData.EBaseGroundType[] array = new GameStaticData.EBaseGroundType[count];
+			for (int i = 0; i < count; i++)
 			{
 				array[i] = LoadEBaseGroundType(reader, references);
 			}
