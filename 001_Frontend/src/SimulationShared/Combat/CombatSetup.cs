@@ -265,26 +265,26 @@ namespace SimulationShared.Combat
 				// the origin and is sized from the NPC level data.
 				if (DefenderPlayerId <= 0L)
 				{
-					GameStaticData.MDNPCBaseTypeData byKey = GameStaticData.MDMain.Instance.NPCBaseData.TypeData.GetByKey((GameStaticData.ENPCBaseType)NpcBaseType);
-					GameStaticData.MDNPCLevelData mDNPCLevelData = byKey.Levels.GetById(DefenderBaseAreaId);
-					if (mDNPCLevelData == null)
+					GameStaticData.MDNPCBaseTypeData typeData = GameStaticData.MDMain.Instance.NPCBaseData.TypeData.GetByKey((GameStaticData.ENPCBaseType)NpcBaseType);
+					GameStaticData.MDNPCLevelData levelData = typeData.Levels.GetById(DefenderBaseAreaId);
+					if (levelData == null)
 					{
 						// An unknown area id falls back to the last level of the NPC base type.
-						mDNPCLevelData = System.Linq.Enumerable.Last(byKey.Levels);
+						levelData = System.Linq.Enumerable.Last(typeData.Levels);
 					}
 					// The height in cells adds the pre-base and reserve rows to the level's base
 					// height, and both sides are then scaled by the grid resolution. Example: 10 +
 					// 2 + 3 = 15 cells at resolution 4 gives a height of 60.
-					int height = mDNPCLevelData.BaseAreaHeight + GameStaticData.MDMain.Instance.Base.PreBaseSizeY + GameStaticData.MDMain.Instance.Base.ReserveSizeY;
-					int width = mDNPCLevelData.BaseAreaWidth;
+					int height = levelData.BaseAreaHeight + GameStaticData.MDMain.Instance.Base.PreBaseSizeY + GameStaticData.MDMain.Instance.Base.ReserveSizeY;
+					int width = levelData.BaseAreaWidth;
 					BaseArea = new SimulationShared.Combat.Math.Rectangle(0, 0, width * GameStaticData.MDMain.Instance.Combat.GridResolution, height * GameStaticData.MDMain.Instance.Combat.GridResolution);
 				}
 				else
 				{
-					GameStaticData.MDBaseArea byId = GameStaticData.MDMain.Instance.Base.Areas.GetById(DefenderBaseAreaId);
-					int x = byId.X1 * GameStaticData.MDMain.Instance.Combat.GridResolution;
-					int y = byId.Y1 * GameStaticData.MDMain.Instance.Combat.GridResolution;
-					int width = byId.Width * GameStaticData.MDMain.Instance.Combat.GridResolution;
+					GameStaticData.MDBaseArea area = GameStaticData.MDMain.Instance.Base.Areas.GetById(DefenderBaseAreaId);
+					int x = area.X1 * GameStaticData.MDMain.Instance.Combat.GridResolution;
+					int y = area.Y1 * GameStaticData.MDMain.Instance.Combat.GridResolution;
+					int width = area.Width * GameStaticData.MDMain.Instance.Combat.GridResolution;
 					// The player base area reaches from its scaled top edge down to GridHeight, so
 					// GridHeight must already be read for the value to be meaningful. Example: Y1
 					// 3 at resolution 4 with GridHeight 100 gives y 12 and height 88.
@@ -342,60 +342,60 @@ namespace SimulationShared.Combat
 				ReadBinaryStreamOldVersion(_reader);
 				return;
 			}
-			byte b = _reader.ReadByte();
+			byte version = _reader.ReadByte();
 			// A format byte outside 1 to 14 leaves every field at its current value and returns
 			// without reading further, so callers get an object with empty lists rather than an
 			// exception.
-			if (b < 1 || b > 14)
+			if (version < 1 || version > 14)
 			{
 				return;
 			}
 			CombatIdDb = _reader.ReadInt64();
-			int num = _reader.ReadInt32();
+			int attackerCount = _reader.ReadInt32();
 			AttackerSlots.Clear();
-			ReserveCapacity(AttackerSlots, num, _reader);
-			for (int i = 0; i < num; i++)
+			ReserveCapacity(AttackerSlots, attackerCount, _reader);
+			for (int i = 0; i < attackerCount; i++)
 			{
 				// Unit slots receive the format byte so they can read their own fields by format;
 				// the older path reads them without it.
-				CombatUnitSlot item = new CombatUnitSlot(_reader, b);
+				CombatUnitSlot item = new CombatUnitSlot(_reader, version);
 				AttackerSlots.Add(item);
 			}
-			int num2 = _reader.ReadInt32();
+			int defenderCount = _reader.ReadInt32();
 			DefenderEntities.Clear();
-			ReserveCapacity(DefenderEntities, num2, _reader);
-			for (int j = 0; j < num2; j++)
+			ReserveCapacity(DefenderEntities, defenderCount, _reader);
+			for (int j = 0; j < defenderCount; j++)
 			{
 				CombatDefender combatDefender = new CombatDefender();
 				combatDefender.ReadBinaryStream(_reader);
 				DefenderEntities.Add(combatDefender);
 			}
-			int num3 = _reader.ReadInt32();
+			int supporterCount = _reader.ReadInt32();
 			Supporters.Clear();
-			ReserveCapacity(Supporters, num3, _reader);
-			for (int k = 0; k < num3; k++)
+			ReserveCapacity(Supporters, supporterCount, _reader);
+			for (int k = 0; k < supporterCount; k++)
 			{
-				CombatUnitSlot item2 = new CombatUnitSlot(_reader, b);
-				Supporters.Add(item2);
+				CombatUnitSlot supporter = new CombatUnitSlot(_reader, version);
+				Supporters.Add(supporter);
 			}
-			int num4 = _reader.ReadInt32();
+			int tacticalWeaponCount = _reader.ReadInt32();
 			TacticalWeapons.Clear();
-			ReserveCapacity(TacticalWeapons, num4, _reader);
-			for (int l = 0; l < num4; l++)
+			ReserveCapacity(TacticalWeapons, tacticalWeaponCount, _reader);
+			for (int l = 0; l < tacticalWeaponCount; l++)
 			{
 				CombatTacticalWeaponSlot combatTacticalWeaponSlot = new CombatTacticalWeaponSlot();
 				combatTacticalWeaponSlot.ReadBinaryStream(_reader);
 				TacticalWeapons.Add(combatTacticalWeaponSlot);
 			}
-			if (b >= 12)
+			if (version >= 12)
 			{
-				short num5 = _reader.ReadInt16();
+				short itemCount = _reader.ReadInt16();
 				// When the count is zero or negative, Items is not replaced and keeps its previous
 				// value, which may be null.
-				if (num5 > 0)
+				if (itemCount > 0)
 				{
-					Items = new System.Collections.Generic.Dictionary<short, short>(num5);
-					for (short num6 = 0; num6 < num5; num6 = (short)(num6 + 1))
+					Items = new System.Collections.Generic.Dictionary<short, short>(itemCount);
+					for (short i = 0; i < itemCount; i++)
 					{
 						// The key is read before the value, since C# evaluates arguments left to
 						// right. A repeated key throws from Dictionary.Add.
@@ -412,55 +412,55 @@ namespace SimulationShared.Combat
 			DefenderPlayerId = _reader.ReadInt64();
 			// Every field after the lists is read in a fixed order, and each optional field is
 			// gated by the format that added it; reordering these reads shifts every later field.
-			if (b >= 5)
+			if (version >= 5)
 			{
 				DefenderOwnerPlayerId = _reader.ReadInt64();
 			}
 			DefenderTechLevel = _reader.ReadInt16();
 			DefenderBaseId = _reader.ReadInt64();
 			DefenderBaseAreaId = _reader.ReadInt32();
-			if (b >= 4)
+			if (version >= 4)
 			{
 				DefenderBoostPercent = _reader.ReadInt16();
 			}
 			NpcBaseType = _reader.ReadByte();
-			if (b >= 3)
+			if (version >= 3)
 			{
 				CheatFlags = (ECheatFlag)_reader.ReadInt32();
 			}
-			if (b >= 6)
+			if (version >= 6)
 			{
 				ActiveStoryId = _reader.ReadInt32();
 			}
-			if (b >= 7)
+			if (version >= 7)
 			{
 				HasDoubleAttackCharge = _reader.ReadBoolean();
 			}
-			if (b >= 8)
+			if (version >= 8)
 			{
 				AttackerAllianceId = _reader.ReadInt64();
 				DefenderAllianceId = _reader.ReadInt64();
 				// Formats 8 and 9 carry two extra bytes after the alliance ids that are read and
 				// discarded so the following fields stay aligned.
-				if (b < 10)
+				if (version < 10)
 				{
 					_reader.ReadByte();
 					_reader.ReadByte();
 				}
 			}
-			if (b >= 9)
+			if (version >= 9)
 			{
 				CommandPoints = _reader.ReadInt16();
 			}
-			if (b >= 10)
+			if (version >= 10)
 			{
 				CommandPointsMax = _reader.ReadInt16();
 			}
-			if (b >= 11)
+			if (version >= 11)
 			{
 				CombatLocation = _reader.ReadUInt32();
 			}
-			if (b >= 13)
+			if (version >= 13)
 			{
 				OffenseHQLevel = _reader.ReadByte();
 			}
@@ -468,56 +468,56 @@ namespace SimulationShared.Combat
 
 		public void ReadBinaryStreamOldVersion(System.IO.BinaryReader _reader)
 		{
-			byte b = _reader.ReadByte();
+			byte version = _reader.ReadByte();
 			// The older format only accepts format bytes 1 to 13; 14 is rejected here.
-			if (b < 1 || b > 13)
+			if (version < 1 || version > 13)
 			{
 				return;
 			}
 			CombatIdDb = _reader.ReadInt64();
-			int num = _reader.ReadInt32();
+			int attackerCount = _reader.ReadInt32();
 			AttackerSlots.Clear();
-			ReserveCapacity(AttackerSlots, num, _reader);
-			for (int i = 0; i < num; i++)
+			ReserveCapacity(AttackerSlots, attackerCount, _reader);
+			for (int i = 0; i < attackerCount; i++)
 			{
 				CombatUnitSlot item = new CombatUnitSlot();
 				item.ReadBinaryStream(_reader);
 				AttackerSlots.Add(item);
 			}
-			int num2 = _reader.ReadInt32();
+			int defenderCount = _reader.ReadInt32();
 			DefenderEntities.Clear();
-			ReserveCapacity(DefenderEntities, num2, _reader);
-			for (int j = 0; j < num2; j++)
+			ReserveCapacity(DefenderEntities, defenderCount, _reader);
+			for (int j = 0; j < defenderCount; j++)
 			{
 				CombatDefender combatDefender = new CombatDefender();
 				combatDefender.ReadBinaryStream(_reader);
 				DefenderEntities.Add(combatDefender);
 			}
-			int num3 = _reader.ReadInt32();
+			int supporterCount = _reader.ReadInt32();
 			Supporters.Clear();
-			ReserveCapacity(Supporters, num3, _reader);
-			for (int k = 0; k < num3; k++)
+			ReserveCapacity(Supporters, supporterCount, _reader);
+			for (int k = 0; k < supporterCount; k++)
 			{
-				CombatUnitSlot item2 = new CombatUnitSlot();
-				item2.ReadBinaryStream(_reader);
-				Supporters.Add(item2);
+				CombatUnitSlot supporter = new CombatUnitSlot();
+				supporter.ReadBinaryStream(_reader);
+				Supporters.Add(supporter);
 			}
-			int num4 = _reader.ReadInt32();
+			int tacticalWeaponCount = _reader.ReadInt32();
 			TacticalWeapons.Clear();
-			ReserveCapacity(TacticalWeapons, num4, _reader);
-			for (int l = 0; l < num4; l++)
+			ReserveCapacity(TacticalWeapons, tacticalWeaponCount, _reader);
+			for (int l = 0; l < tacticalWeaponCount; l++)
 			{
 				CombatTacticalWeaponSlot combatTacticalWeaponSlot = new CombatTacticalWeaponSlot();
 				combatTacticalWeaponSlot.ReadBinaryStream(_reader);
 				TacticalWeapons.Add(combatTacticalWeaponSlot);
 			}
-			if (b >= 12)
+			if (version >= 12)
 			{
-				short num5 = _reader.ReadInt16();
-				if (num5 > 0)
+				short itemCount = _reader.ReadInt16();
+				if (itemCount > 0)
 				{
-					Items = new System.Collections.Generic.Dictionary<short, short>(num5);
-					for (short num6 = 0; num6 < num5; num6 = (short)(num6 + 1))
+					Items = new System.Collections.Generic.Dictionary<short, short>(itemCount);
+					for (short i = 0; i < itemCount; i++)
 					{
 						Items.Add(_reader.ReadInt16(), _reader.ReadInt16());
 					}
@@ -530,55 +530,55 @@ namespace SimulationShared.Combat
 			AttackerTechLevel = _reader.ReadInt16();
 			AttackerBaseId = _reader.ReadInt64();
 			DefenderPlayerId = _reader.ReadInt64();
-			if (b >= 5)
+			if (version >= 5)
 			{
 				DefenderOwnerPlayerId = _reader.ReadInt64();
 			}
 			DefenderTechLevel = _reader.ReadInt16();
 			DefenderBaseId = _reader.ReadInt64();
 			DefenderBaseAreaId = _reader.ReadInt32();
-			if (b >= 4)
+			if (version >= 4)
 			{
 				DefenderBoostPercent = _reader.ReadInt16();
 			}
 			NpcBaseType = _reader.ReadByte();
-			if (b >= 3)
+			if (version >= 3)
 			{
 				CheatFlags = (ECheatFlag)_reader.ReadInt32();
 			}
-			if (b >= 6)
+			if (version >= 6)
 			{
 				ActiveStoryId = _reader.ReadInt32();
 			}
-			if (b >= 7)
+			if (version >= 7)
 			{
 				HasDoubleAttackCharge = _reader.ReadBoolean();
 			}
-			if (b >= 8)
+			if (version >= 8)
 			{
 				AttackerAllianceId = _reader.ReadInt64();
 				DefenderAllianceId = _reader.ReadInt64();
 				// Formats 8 and 9 carry two extra bytes after the alliance ids that are read and
 				// discarded so the following fields stay aligned.
-				if (b < 10)
+				if (version < 10)
 				{
 					_reader.ReadByte();
 					_reader.ReadByte();
 				}
 			}
-			if (b >= 9)
+			if (version >= 9)
 			{
 				CommandPoints = _reader.ReadInt16();
 			}
-			if (b >= 10)
+			if (version >= 10)
 			{
 				CommandPointsMax = _reader.ReadInt16();
 			}
-			if (b >= 11)
+			if (version >= 11)
 			{
 				CombatLocation = _reader.ReadUInt32();
 			}
-			if (b >= 13)
+			if (version >= 13)
 			{
 				OffenseHQLevel = _reader.ReadByte();
 			}
