@@ -308,31 +308,31 @@ namespace GameState
                 // Removals are placed before additions, and the server's reply flags are matched
                 // to trackers by this same position.
                 var all = new Tracker[s_RemoveCache.Count + s_AddCache.Count];
-                int num = 0;
-                int num2 = 0;
+                int totalKeyLength = 0;
+                int offset = 0;
                 foreach (var tracker in s_RemoveCache)
                 {
-                    all[num2++] = tracker;
-                    num += tracker.m_Key.Length;
+                    all[offset++] = tracker;
+                    totalKeyLength += tracker.m_Key.Length;
                 }
                 foreach (var tracker in s_AddCache)
                 {
-                    all[num2++] = tracker;
-                    num += tracker.m_Key.Length;
+                    all[offset++] = tracker;
+                    totalKeyLength += tracker.m_Key.Length;
                 }
                 // The request is two int counts followed by all the keys joined together. For
                 // example, 1 removal and 2 additions of 25-byte keys give 8 + 75 = 83 bytes.
-                var request = new byte[8 + num];
-                num2 = 0;
+                var request = new byte[8 + totalKeyLength];
+                offset = 0;
                 // BitConverter writes the counts in the machine's byte order.
-                Array.Copy(BitConverter.GetBytes(s_RemoveCache.Count), 0, request, num2, 4);
-                num2 += 4;
-                Array.Copy(BitConverter.GetBytes(s_AddCache.Count), 0, request, num2, 4);
-                num2 += 4;
+                Array.Copy(BitConverter.GetBytes(s_RemoveCache.Count), 0, request, offset, 4);
+                offset += 4;
+                Array.Copy(BitConverter.GetBytes(s_AddCache.Count), 0, request, offset, 4);
+                offset += 4;
                 foreach (var tracker in all)
                 {
-                    Array.Copy(tracker.m_Key, 0, request, num2, tracker.m_Key.Length);
-                    num2 += tracker.m_Key.Length;
+                    Array.Copy(tracker.m_Key, 0, request, offset, tracker.m_Key.Length);
+                    offset += tracker.m_Key.Length;
                 }
                 Frontend.Data.DataManager.GameStateChannel.BeginBatchGameStateTracker(request, delegate(IAsyncResult asyncResult)
                 {

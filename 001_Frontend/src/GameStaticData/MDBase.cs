@@ -287,15 +287,15 @@ namespace GameStaticData
 			do
 			{
 				result = null;
-				int num = int.MaxValue;
+				int smallestArea = int.MaxValue;
 				foreach (var current in MDMain.Instance.Base.Ground)
 				{
 					if (current.BaseWidth >= width && current.BaseHeight >= height)
 					{
-						int num2 = current.BaseWidth * current.BaseHeight;
-						if (num2 < num)
+						int area = current.BaseWidth * current.BaseHeight;
+						if (area < smallestArea)
 						{
-							num = num2;
+							smallestArea = area;
 							result = current;
 						}
 					}
