@@ -799,8 +799,8 @@ namespace SimulationShared.Combat
 				if(CurrentTarget == null) {
 					desiredAngle = 0;
 				} else {
-					var asdf = ProjectedPosition + CenterOffsets[0];
-					FixedPointVector2 direction = CurrentTarget.Center - asdf;
+					var projectedCenter = ProjectedPosition + CenterOffsets[0];
+					FixedPointVector2 direction = CurrentTarget.Center - projectedCenter;
 					if(direction.IsZero()) {
 						desiredAngle = this.AimingAngle;
 					} else {
