@@ -343,173 +343,139 @@ public static partial class MDLoader {
 				string str = reader.ReadString();
 				switch (str) {
 					case "GameStaticData.MDAchievementConditionFortsOwned": {
-						GameStaticData.MDAchievementConditionFortsOwned item = MDLoader.LoadMDAchievementConditionFortsOwned(reader, references);
-						achievementCondition = item;
+						achievementCondition = MDLoader.LoadMDAchievementConditionFortsOwned(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionFTUEProgress": {
-						GameStaticData.MDAchievementConditionFTUEProgress item2 = MDLoader.LoadMDAchievementConditionFTUEProgress(reader, references);
-						achievementCondition = item2;
+						achievementCondition = MDLoader.LoadMDAchievementConditionFTUEProgress(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionPlayerHasItem": {
-						GameStaticData.MDAchievementConditionPlayerHasItem item3 = MDLoader.LoadMDAchievementConditionPlayerHasItem(reader, references);
-						achievementCondition = item3;
+						achievementCondition = MDLoader.LoadMDAchievementConditionPlayerHasItem(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionDistanceFromWashington": {
-						GameStaticData.MDAchievementConditionDistanceFromWashington item4 = MDLoader.LoadMDAchievementConditionDistanceFromWashington(reader, references);
-						achievementCondition = item4;
+						achievementCondition = MDLoader.LoadMDAchievementConditionDistanceFromWashington(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionBossCampsDestroyed": {
-						GameStaticData.MDAchievementConditionBossCampsDestroyed item5 = MDLoader.LoadMDAchievementConditionBossCampsDestroyed(reader, references);
-						achievementCondition = item5;
+						achievementCondition = MDLoader.LoadMDAchievementConditionBossCampsDestroyed(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionFuelRodPlundered": {
-						GameStaticData.MDAchievementConditionFuelRodPlundered item6 = MDLoader.LoadMDAchievementConditionFuelRodPlundered(reader, references);
-						achievementCondition = item6;
+						achievementCondition = MDLoader.LoadMDAchievementConditionFuelRodPlundered(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionTutorialFuelRodInUse": {
-						GameStaticData.MDAchievementConditionTutorialFuelRodInUse item7 = MDLoader.LoadMDAchievementConditionTutorialFuelRodInUse(reader, references);
-						achievementCondition = item7;
+						achievementCondition = MDLoader.LoadMDAchievementConditionTutorialFuelRodInUse(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionTutorialBuildingUpgradeAvailable": {
-						GameStaticData.MDAchievementConditionTutorialBuildingUpgradeAvailable item8 = MDLoader.LoadMDAchievementConditionTutorialBuildingUpgradeAvailable(reader, references);
-						achievementCondition = item8;
+						achievementCondition = MDLoader.LoadMDAchievementConditionTutorialBuildingUpgradeAvailable(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionTutorialResearchUpgradeAvailable": {
-						GameStaticData.MDAchievementConditionTutorialResearchUpgradeAvailable item9 = MDLoader.LoadMDAchievementConditionTutorialResearchUpgradeAvailable(reader, references);
-						achievementCondition = item9;
+						achievementCondition = MDLoader.LoadMDAchievementConditionTutorialResearchUpgradeAvailable(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionTutorialFullResource": {
-						GameStaticData.MDAchievementConditionTutorialFullResource item10 = MDLoader.LoadMDAchievementConditionTutorialFullResource(reader, references);
-						achievementCondition = item10;
+						achievementCondition = MDLoader.LoadMDAchievementConditionTutorialFullResource(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionResourceStored": {
-						GameStaticData.MDAchievementConditionResourceStored item11 = MDLoader.LoadMDAchievementConditionResourceStored(reader, references);
-						achievementCondition = item11;
+						achievementCondition = MDLoader.LoadMDAchievementConditionResourceStored(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionSentSupportPoints": {
-						GameStaticData.MDAchievementConditionSentSupportPoints item12 = MDLoader.LoadMDAchievementConditionSentSupportPoints(reader, references);
-						achievementCondition = item12;
+						achievementCondition = MDLoader.LoadMDAchievementConditionSentSupportPoints(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionTutorialHaveSelfSupport": {
-						GameStaticData.MDAchievementConditionTutorialHaveSelfSupport item13 = MDLoader.LoadMDAchievementConditionTutorialHaveSelfSupport(reader, references);
-						achievementCondition = item13;
+						achievementCondition = MDLoader.LoadMDAchievementConditionTutorialHaveSelfSupport(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionCounterAttackAmount": {
-						GameStaticData.MDAchievementConditionCounterAttackAmount item14 = MDLoader.LoadMDAchievementConditionCounterAttackAmount(reader, references);
-						achievementCondition = item14;
+						achievementCondition = MDLoader.LoadMDAchievementConditionCounterAttackAmount(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionCounterAttackDefendedAmount": {
-						GameStaticData.MDAchievementConditionCounterAttackDefendedAmount item15 = MDLoader.LoadMDAchievementConditionCounterAttackDefendedAmount(reader, references);
-						achievementCondition = item15;
+						achievementCondition = MDLoader.LoadMDAchievementConditionCounterAttackDefendedAmount(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionCounterAttackGhostedAmount": {
-						GameStaticData.MDAchievementConditionCounterAttackGhostedAmount item16 = MDLoader.LoadMDAchievementConditionCounterAttackGhostedAmount(reader, references);
-						achievementCondition = item16;
+						achievementCondition = MDLoader.LoadMDAchievementConditionCounterAttackGhostedAmount(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionTutorialDefenseAmount": {
-						GameStaticData.MDAchievementConditionTutorialDefenseAmount item17 = MDLoader.LoadMDAchievementConditionTutorialDefenseAmount(reader, references);
-						achievementCondition = item17;
+						achievementCondition = MDLoader.LoadMDAchievementConditionTutorialDefenseAmount(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionTutorialBaseOnOwnTerritory": {
-						GameStaticData.MDAchievementConditionTutorialBaseOnOwnTerritory item18 = MDLoader.LoadMDAchievementConditionTutorialBaseOnOwnTerritory(reader, references);
-						achievementCondition = item18;
+						achievementCondition = MDLoader.LoadMDAchievementConditionTutorialBaseOnOwnTerritory(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionMoveFields": {
-						GameStaticData.MDAchievementConditionMoveFields item19 = MDLoader.LoadMDAchievementConditionMoveFields(reader, references);
-						achievementCondition = item19;
+						achievementCondition = MDLoader.LoadMDAchievementConditionMoveFields(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionItemCampsDestroyed": {
-						GameStaticData.MDAchievementConditionItemCampsDestroyed item20 = MDLoader.LoadMDAchievementConditionItemCampsDestroyed(reader, references);
-						achievementCondition = item20;
+						achievementCondition = MDLoader.LoadMDAchievementConditionItemCampsDestroyed(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionPlayerBasesDestroyed": {
-						GameStaticData.MDAchievementConditionPlayerBasesDestroyed item21 = MDLoader.LoadMDAchievementConditionPlayerBasesDestroyed(reader, references);
-						achievementCondition = item21;
+						achievementCondition = MDLoader.LoadMDAchievementConditionPlayerBasesDestroyed(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionBuildingAmount": {
-						GameStaticData.MDAchievementConditionBuildingAmount item22 = MDLoader.LoadMDAchievementConditionBuildingAmount(reader, references);
-						achievementCondition = item22;
+						achievementCondition = MDLoader.LoadMDAchievementConditionBuildingAmount(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionMultipleBuildingsAmount": {
-						GameStaticData.MDAchievementConditionMultipleBuildingsAmount item23 = MDLoader.LoadMDAchievementConditionMultipleBuildingsAmount(reader, references);
-						achievementCondition = item23;
+						achievementCondition = MDLoader.LoadMDAchievementConditionMultipleBuildingsAmount(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionTechLevel": {
-						GameStaticData.MDAchievementConditionTechLevel item24 = MDLoader.LoadMDAchievementConditionTechLevel(reader, references);
-						achievementCondition = item24;
+						achievementCondition = MDLoader.LoadMDAchievementConditionTechLevel(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionAchievementState": {
-						GameStaticData.MDAchievementConditionAchievementState item25 = MDLoader.LoadMDAchievementConditionAchievementState(reader, references);
-						achievementCondition = item25;
+						achievementCondition = MDLoader.LoadMDAchievementConditionAchievementState(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionResourcePlundered": {
-						GameStaticData.MDAchievementConditionResourcePlundered item26 = MDLoader.LoadMDAchievementConditionResourcePlundered(reader, references);
-						achievementCondition = item26;
+						achievementCondition = MDLoader.LoadMDAchievementConditionResourcePlundered(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionUpgradeLevel": {
-						GameStaticData.MDAchievementConditionUpgradeLevel item27 = MDLoader.LoadMDAchievementConditionUpgradeLevel(reader, references);
-						achievementCondition = item27;
+						achievementCondition = MDLoader.LoadMDAchievementConditionUpgradeLevel(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionNpcDestroyed": {
-						GameStaticData.MDAchievementConditionNpcDestroyed item28 = MDLoader.LoadMDAchievementConditionNpcDestroyed(reader, references);
-						achievementCondition = item28;
+						achievementCondition = MDLoader.LoadMDAchievementConditionNpcDestroyed(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionNpcConquered": {
-						GameStaticData.MDAchievementConditionNpcConquered item29 = MDLoader.LoadMDAchievementConditionNpcConquered(reader, references);
-						achievementCondition = item29;
+						achievementCondition = MDLoader.LoadMDAchievementConditionNpcConquered(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionBaseMoved": {
-						GameStaticData.MDAchievementConditionBaseMoved item30 = MDLoader.LoadMDAchievementConditionBaseMoved(reader, references);
-						achievementCondition = item30;
+						achievementCondition = MDLoader.LoadMDAchievementConditionBaseMoved(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionTacticalWeaponUsed": {
-						GameStaticData.MDAchievementConditionTacticalWeaponUsed item31 = MDLoader.LoadMDAchievementConditionTacticalWeaponUsed(reader, references);
-						achievementCondition = item31;
+						achievementCondition = MDLoader.LoadMDAchievementConditionTacticalWeaponUsed(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionAllianceJoined": {
-						GameStaticData.MDAchievementConditionAllianceJoined item32 = MDLoader.LoadMDAchievementConditionAllianceJoined(reader, references);
-						achievementCondition = item32;
+						achievementCondition = MDLoader.LoadMDAchievementConditionAllianceJoined(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionFuelRodUsed": {
-						GameStaticData.MDAchievementConditionFuelRodUsed item33 = MDLoader.LoadMDAchievementConditionFuelRodUsed(reader, references);
-						achievementCondition = item33;
+						achievementCondition = MDLoader.LoadMDAchievementConditionFuelRodUsed(reader, references);
 						break;
 					}
 					case "GameStaticData.MDAchievementConditionDistanceMovedToWashington": {
-						GameStaticData.MDAchievementConditionDistanceMovedToWashington item34 = MDLoader.LoadMDAchievementConditionDistanceMovedToWashington(reader, references);
-						achievementCondition = item34;
+						achievementCondition = MDLoader.LoadMDAchievementConditionDistanceMovedToWashington(reader, references);
 						break;
 					}
 					// An unknown type name aborts the whole load. The record length is not stored,
@@ -553,143 +519,115 @@ public static partial class MDLoader {
 				string str = reader.ReadString();
 				switch (str) {
 					case "GameStaticData.MDGuidedAchievementStepConditionBaseFuelRodUseCount": {
-						GameStaticData.MDGuidedAchievementStepConditionBaseFuelRodUseCount item = MDLoader.LoadMDGuidedAchievementStepConditionBaseFuelRodUseCount(reader, references);
-						guidedAchievementStepCondition = item;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionBaseFuelRodUseCount(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionRegionMoveBase": {
-						GameStaticData.MDGuidedAchievementStepConditionRegionMoveBase item2 = MDLoader.LoadMDGuidedAchievementStepConditionRegionMoveBase(reader, references);
-						guidedAchievementStepCondition = item2;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionRegionMoveBase(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionCombatState": {
-						GameStaticData.MDGuidedAchievementStepConditionCombatState item3 = MDLoader.LoadMDGuidedAchievementStepConditionCombatState(reader, references);
-						guidedAchievementStepCondition = item3;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionCombatState(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionCombatTWState": {
-						GameStaticData.MDGuidedAchievementStepConditionCombatTWState item4 = MDLoader.LoadMDGuidedAchievementStepConditionCombatTWState(reader, references);
-						guidedAchievementStepCondition = item4;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionCombatTWState(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionCollectReward": {
-						GameStaticData.MDGuidedAchievementStepConditionCollectReward item5 = MDLoader.LoadMDGuidedAchievementStepConditionCollectReward(reader, references);
-						guidedAchievementStepCondition = item5;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionCollectReward(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionBaseFuelRodCount": {
-						GameStaticData.MDGuidedAchievementStepConditionBaseFuelRodCount item6 = MDLoader.LoadMDGuidedAchievementStepConditionBaseFuelRodCount(reader, references);
-						guidedAchievementStepCondition = item6;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionBaseFuelRodCount(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionPlayerHasResources": {
-						GameStaticData.MDGuidedAchievementStepConditionPlayerHasResources item7 = MDLoader.LoadMDGuidedAchievementStepConditionPlayerHasResources(reader, references);
-						guidedAchievementStepCondition = item7;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionPlayerHasResources(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionPlayerHasItem": {
-						GameStaticData.MDGuidedAchievementStepConditionPlayerHasItem item8 = MDLoader.LoadMDGuidedAchievementStepConditionPlayerHasItem(reader, references);
-						guidedAchievementStepCondition = item8;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionPlayerHasItem(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionPlayerSupportSent": {
-						GameStaticData.MDGuidedAchievementStepConditionPlayerSupportSent item9 = MDLoader.LoadMDGuidedAchievementStepConditionPlayerSupportSent(reader, references);
-						guidedAchievementStepCondition = item9;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionPlayerSupportSent(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionAchievementState": {
-						GameStaticData.MDGuidedAchievementStepConditionAchievementState item10 = MDLoader.LoadMDGuidedAchievementStepConditionAchievementState(reader, references);
-						guidedAchievementStepCondition = item10;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionAchievementState(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionLetGoHack": {
-						GameStaticData.MDGuidedAchievementStepConditionLetGoHack item11 = MDLoader.LoadMDGuidedAchievementStepConditionLetGoHack(reader, references);
-						guidedAchievementStepCondition = item11;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionLetGoHack(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionCurrentViewMode": {
-						GameStaticData.MDGuidedAchievementStepConditionCurrentViewMode item12 = MDLoader.LoadMDGuidedAchievementStepConditionCurrentViewMode(reader, references);
-						guidedAchievementStepCondition = item12;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionCurrentViewMode(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionUIWindowOpen": {
-						GameStaticData.MDGuidedAchievementStepConditionUIWindowOpen item13 = MDLoader.LoadMDGuidedAchievementStepConditionUIWindowOpen(reader, references);
-						guidedAchievementStepCondition = item13;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionUIWindowOpen(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionRegionCurrentSelection": {
-						GameStaticData.MDGuidedAchievementStepConditionRegionCurrentSelection item14 = MDLoader.LoadMDGuidedAchievementStepConditionRegionCurrentSelection(reader, references);
-						guidedAchievementStepCondition = item14;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionRegionCurrentSelection(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionCombatPlayedOut": {
-						GameStaticData.MDGuidedAchievementStepConditionCombatPlayedOut item15 = MDLoader.LoadMDGuidedAchievementStepConditionCombatPlayedOut(reader, references);
-						guidedAchievementStepCondition = item15;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionCombatPlayedOut(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionCombatCanPlayOut": {
-						GameStaticData.MDGuidedAchievementStepConditionCombatCanPlayOut item16 = MDLoader.LoadMDGuidedAchievementStepConditionCombatCanPlayOut(reader, references);
-						guidedAchievementStepCondition = item16;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionCombatCanPlayOut(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionCombatPlayOutSelection": {
-						GameStaticData.MDGuidedAchievementStepConditionCombatPlayOutSelection item17 = MDLoader.LoadMDGuidedAchievementStepConditionCombatPlayOutSelection(reader, references);
-						guidedAchievementStepCondition = item17;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionCombatPlayOutSelection(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionCombatResult": {
-						GameStaticData.MDGuidedAchievementStepConditionCombatResult item18 = MDLoader.LoadMDGuidedAchievementStepConditionCombatResult(reader, references);
-						guidedAchievementStepCondition = item18;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionCombatResult(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionCurrentViewType": {
-						GameStaticData.MDGuidedAchievementStepConditionCurrentViewType item19 = MDLoader.LoadMDGuidedAchievementStepConditionCurrentViewType(reader, references);
-						guidedAchievementStepCondition = item19;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionCurrentViewType(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionBaseTechLevel": {
-						GameStaticData.MDGuidedAchievementStepConditionBaseTechLevel item20 = MDLoader.LoadMDGuidedAchievementStepConditionBaseTechLevel(reader, references);
-						guidedAchievementStepCondition = item20;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionBaseTechLevel(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionBaseBuildingConstructionState": {
-						GameStaticData.MDGuidedAchievementStepConditionBaseBuildingConstructionState item21 = MDLoader.LoadMDGuidedAchievementStepConditionBaseBuildingConstructionState(reader, references);
-						guidedAchievementStepCondition = item21;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionBaseBuildingConstructionState(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionBaseBuildingPlacementState": {
-						GameStaticData.MDGuidedAchievementStepConditionBaseBuildingPlacementState item22 = MDLoader.LoadMDGuidedAchievementStepConditionBaseBuildingPlacementState(reader, references);
-						guidedAchievementStepCondition = item22;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionBaseBuildingPlacementState(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionBaseCurrentSelection": {
-						GameStaticData.MDGuidedAchievementStepConditionBaseCurrentSelection item23 = MDLoader.LoadMDGuidedAchievementStepConditionBaseCurrentSelection(reader, references);
-						guidedAchievementStepCondition = item23;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionBaseCurrentSelection(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionCombatPointsState": {
-						GameStaticData.MDGuidedAchievementStepConditionCombatPointsState item24 = MDLoader.LoadMDGuidedAchievementStepConditionCombatPointsState(reader, references);
-						guidedAchievementStepCondition = item24;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionCombatPointsState(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionBaseResearchState": {
-						GameStaticData.MDGuidedAchievementStepConditionBaseResearchState item25 = MDLoader.LoadMDGuidedAchievementStepConditionBaseResearchState(reader, references);
-						guidedAchievementStepCondition = item25;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionBaseResearchState(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionRecruitmentRebuildArmyAvailable": {
-						GameStaticData.MDGuidedAchievementStepConditionRecruitmentRebuildArmyAvailable item26 = MDLoader.LoadMDGuidedAchievementStepConditionRecruitmentRebuildArmyAvailable(reader, references);
-						guidedAchievementStepCondition = item26;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionRecruitmentRebuildArmyAvailable(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionRegionObjectInRange": {
-						GameStaticData.MDGuidedAchievementStepConditionRegionObjectInRange item27 = MDLoader.LoadMDGuidedAchievementStepConditionRegionObjectInRange(reader, references);
-						guidedAchievementStepCondition = item27;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionRegionObjectInRange(reader, references);
 						break;
 					}
 					case "GameStaticData.MDGuidedAchievementStepConditionRegionSupportableObjectInRange": {
-						GameStaticData.MDGuidedAchievementStepConditionRegionSupportableObjectInRange item28 = MDLoader.LoadMDGuidedAchievementStepConditionRegionSupportableObjectInRange(reader, references);
-						guidedAchievementStepCondition = item28;
+						guidedAchievementStepCondition = MDLoader.LoadMDGuidedAchievementStepConditionRegionSupportableObjectInRange(reader, references);
 						break;
 					}
 					// An unrecognised name throws and ends loading. The element length is unknown,
