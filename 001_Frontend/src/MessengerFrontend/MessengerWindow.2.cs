@@ -23,7 +23,7 @@ namespace MessengerFrontend
 		/// <summary>
 		/// The height can only be set; there is no getter.
 		/// </summary>
-		private float WindowHeight { set { giz = value; } }
+		private float WindowHeight { set { m_fWindowHeight = value; } }
 
 		public bool IsOpen {
 			get { return m_bIsOpen; }
@@ -35,31 +35,31 @@ namespace MessengerFrontend
 					return;
 
 				m_bIsOpen = value;
-				if (giq != null)
-					giq();
+				if (m_IsOpenChanged != null)
+					m_IsOpenChanged();
 			}
 		}
 
 		public event Action<EClientConfigKey, bool> PlayerConfigSet {
-			add { giu += value; }
-			remove { giu -= value; }
+			add { m_PlayerConfigSet += value; }
+			remove { m_PlayerConfigSet -= value; }
 		}
 		public event Action<string, object> LocalConfigSet {
-			add { giv += value; }
-			remove { giv -= value; }
+			add { m_LocalConfigSet += value; }
+			remove { m_LocalConfigSet -= value; }
 		}
 		public event Action AllianceJoinCreateButtonClicked {
-			add { giw += value; }
-			remove { giw -= value; }
+			add { m_AllianceJoinCreateButtonClicked += value; }
+			remove { m_AllianceJoinCreateButtonClicked -= value; }
 		}
 
 		public event Action MessageSend {
-			add { gix += value; }
-			remove { gix -= value; }
+			add { m_MessageSend += value; }
+			remove { m_MessageSend -= value; }
 		}
 		public event Action MessageReceived {
-			add { giy += value; }
-			remove { giy -= value; }
+			add { m_MessageReceived += value; }
+			remove { m_MessageReceived -= value; }
 		}
 
 		public bool NotificationsEnabled {
@@ -72,8 +72,8 @@ namespace MessengerFrontend
 					return;
 
 				m_bNotificationsEnabled = value;
-				if (giu != null)
-					giu(EClientConfigKey.MessengerPushNotifications, value);
+				if (m_PlayerConfigSet != null)
+					m_PlayerConfigSet(EClientConfigKey.MessengerPushNotifications, value);
 			}
 		}
 
@@ -85,8 +85,8 @@ namespace MessengerFrontend
 					return;
 
 				m_bNotificationsAddedToNewConversationEnabled = value;
-				if (giu != null)
-					giu(EClientConfigKey.PNMessengerNewConversation, value);
+				if (m_PlayerConfigSet != null)
+					m_PlayerConfigSet(EClientConfigKey.PNMessengerNewConversation, value);
 			}
 		}
 
@@ -98,8 +98,8 @@ namespace MessengerFrontend
 					return;
 
 				m_bNotificationsAddedToNewGroupChannelEnabled = value;
-				if (giu != null)
-					giu(EClientConfigKey.PNMessengerNewGroupChat, value);
+				if (m_PlayerConfigSet != null)
+					m_PlayerConfigSet(EClientConfigKey.PNMessengerNewGroupChat, value);
 			}
 		}
 
@@ -111,8 +111,8 @@ namespace MessengerFrontend
 					return;
 
 				m_bNotificationsNewConversationDefaultEnabled = value;
-				if (giu != null)
-					giu(EClientConfigKey.PNMessengerConversationChannelDefault, value);
+				if (m_PlayerConfigSet != null)
+					m_PlayerConfigSet(EClientConfigKey.PNMessengerConversationChannelDefault, value);
 			}
 		}
 
@@ -124,8 +124,8 @@ namespace MessengerFrontend
 					return;
 
 				m_bNotificationsNewGroupChannelDefaultEnabled = value;
-				if (giu != null)
-					giu(EClientConfigKey.PNMessengerGroupChatChannelDefault, value);
+				if (m_PlayerConfigSet != null)
+					m_PlayerConfigSet(EClientConfigKey.PNMessengerGroupChatChannelDefault, value);
 			}
 		}
 
@@ -137,8 +137,8 @@ namespace MessengerFrontend
 					return;
 
 				m_bBlockStrangers = value;
-				if (giu != null)
-					giu(EClientConfigKey.MessengerBlockStrangers, value);
+				if (m_PlayerConfigSet != null)
+					m_PlayerConfigSet(EClientConfigKey.MessengerBlockStrangers, value);
 			}
 		}
 
@@ -154,8 +154,8 @@ namespace MessengerFrontend
 					return;
 
 				m_bProfanityFilterEnabled = value;
-				if (giu != null)
-					giu(EClientConfigKey.MessengerProfanityFilterEnabled, m_bProfanityFilterEnabled);
+				if (m_PlayerConfigSet != null)
+					m_PlayerConfigSet(EClientConfigKey.MessengerProfanityFilterEnabled, m_bProfanityFilterEnabled);
 
 				// The filter flag is static, so it affects every user of MessengerProfanityFilter,
 				// not just this window.
@@ -401,8 +401,8 @@ namespace MessengerFrontend
 						var message = CurrentChannel.Messages[messageIndex];
 						// Only link messages trigger the link callback, and only when a handler is
 						// registered.
-						if (message.MessageType == EMessageType.LinkMessage && git != null)
-							git(message.Id, message.ChannelId, ((MessageLink)message).LinkData);
+						if (message.MessageType == EMessageType.LinkMessage && m_LinkClicked != null)
+							m_LinkClicked(message.Id, message.ChannelId, ((MessageLink)message).LinkData);
 					}
 					return true;
 				}

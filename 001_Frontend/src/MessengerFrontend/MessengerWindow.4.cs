@@ -370,8 +370,8 @@ namespace MessengerFrontend
             }
             if (_eventProperties.SourceName == "btnAllianceJoinCreate")
             {
-                if(giw != null)
-                    giw.Invoke();
+                if(m_AllianceJoinCreateButtonClicked != null)
+                    m_AllianceJoinCreateButtonClicked.Invoke();
                 
                 return true;
             }

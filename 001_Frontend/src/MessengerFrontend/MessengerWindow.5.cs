@@ -552,20 +552,20 @@ namespace MessengerFrontend
             }
             else if (_eventProperties.SourceName == "btnInitiator")
             {
-                if (gis != null)
+                if (m_PlayerClicked != null)
                 {
-                    gis(CurrentChannel.OwnerId, EMessengerContextAction.PlayerInfo);
+                    m_PlayerClicked(CurrentChannel.OwnerId, EMessengerContextAction.PlayerInfo);
                 }
             }
             else if (_eventProperties.SourceName == "MessengerButtonPlayer")
             {
                 int iIndex = 0;
                 // The tag holds the index into m_OptionsViewRecipients written by
-                // OptionsViewSetRecipientInfo. Nothing happens if the tag does not parse or gis is
+                // OptionsViewSetRecipientInfo. Nothing happens if the tag does not parse or m_PlayerClicked is
                 // null.
-                if (int.TryParse(_eventData.Tag, out iIndex) && gis != null)
+                if (int.TryParse(_eventData.Tag, out iIndex) && m_PlayerClicked != null)
                 {
-                    gis(m_OptionsViewRecipients[iIndex].Item1, EMessengerContextAction.PlayerInfo);
+                    m_PlayerClicked(m_OptionsViewRecipients[iIndex].Item1, EMessengerContextAction.PlayerInfo);
                 }
                 return true;
             }

@@ -551,9 +551,9 @@ namespace MessengerFrontend
 
         if (_eventProperties.SourceName == "btnInitiator")
         {
-          if (gis != null)
+          if (m_PlayerClicked != null)
           {
-            gis(CurrentChannel.OwnerId, EMessengerContextAction.PlayerInfo);
+            m_PlayerClicked(CurrentChannel.OwnerId, EMessengerContextAction.PlayerInfo);
           }
         }
         else if (_eventProperties.SourceName == "MessengerButtonPlayer")
@@ -561,9 +561,9 @@ namespace MessengerFrontend
           int index;
           // The Tag holds the recipient index written when the row was filled; a tag that does not
           // parse is ignored.
-          if (int.TryParse(buttonData.Tag, out index) && gis != null)
+          if (int.TryParse(buttonData.Tag, out index) && m_PlayerClicked != null)
           {
-            gis(m_OptionsViewRecipients[index].Item1, EMessengerContextAction.PlayerInfo);
+            m_PlayerClicked(m_OptionsViewRecipients[index].Item1, EMessengerContextAction.PlayerInfo);
           }
           return true;
         }

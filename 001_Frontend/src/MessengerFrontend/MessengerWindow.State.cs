@@ -79,7 +79,7 @@ namespace MessengerFrontend
 
         private float m_fViewportWidth;
         private float m_fViewportHeight;
-        private float giz;
+        private float m_fWindowHeight;
         public BoundingRect WindowButtonRect { get; private set; }
 
         // settings
@@ -95,14 +95,14 @@ namespace MessengerFrontend
         private bool m_bCanShowOtherPlayers = true;
 
         // events (backing delegates)
-        private Action giq;
-        private Action<long, EMessengerContextAction> gis;
-        private Action<long, long, MessageLinkData> git;
-        private Action<EClientConfigKey, bool> giu;
-        private Action<string, object> giv;
-        private Action giw;
-        private Action gix;
-        private Action giy;
+        private Action m_IsOpenChanged;
+        private Action<long, EMessengerContextAction> m_PlayerClicked;
+        private Action<long, long, MessageLinkData> m_LinkClicked;
+        private Action<EClientConfigKey, bool> m_PlayerConfigSet;
+        private Action<string, object> m_LocalConfigSet;
+        private Action m_AllianceJoinCreateButtonClicked;
+        private Action m_MessageSend;
+        private Action m_MessageReceived;
         private Action m_UnreadMessageCountChanged;
         private Action m_WindowRectChanged;
         private Action m_WindowButtonRectChanged;
@@ -173,16 +173,16 @@ namespace MessengerFrontend
 
         #region public API
 
-        public event Action<long, long, MessageLinkData> LinkClicked { add { git += value; } remove { git -= value; } }
-        public event Action<long, EMessengerContextAction> PlayerClicked { add { gis += value; } remove { gis -= value; } }
-        public event Action IsOpenChanged { add { giq += value; } remove { giq -= value; } }
+        public event Action<long, long, MessageLinkData> LinkClicked { add { m_LinkClicked += value; } remove { m_LinkClicked -= value; } }
+        public event Action<long, EMessengerContextAction> PlayerClicked { add { m_PlayerClicked += value; } remove { m_PlayerClicked -= value; } }
+        public event Action IsOpenChanged { add { m_IsOpenChanged += value; } remove { m_IsOpenChanged -= value; } }
         public event Action UnreadMessageCountChanged { add { m_UnreadMessageCountChanged += value; } remove { m_UnreadMessageCountChanged -= value; } }
         public event Action WindowRectChanged { add { m_WindowRectChanged += value; } remove { m_WindowRectChanged -= value; } }
         public event Action WindowButtonRectChanged { add { m_WindowButtonRectChanged += value; } remove { m_WindowButtonRectChanged -= value; } }
 
-        private Action<long, long, MessageLinkData> OnLinkMessageClicked { get { return git; } }
-        private Action<long, EMessengerContextAction> OnShowPlayerInformation { get { return gis; } }
-        private Action<long, EMessengerContextAction> ViewContextMenuOpenedHandler { get { return gis; } }
+        private Action<long, long, MessageLinkData> OnLinkMessageClicked { get { return m_LinkClicked; } }
+        private Action<long, EMessengerContextAction> OnShowPlayerInformation { get { return m_PlayerClicked; } }
+        private Action<long, EMessengerContextAction> ViewContextMenuOpenedHandler { get { return m_PlayerClicked; } }
 
         private long CurrentChannelId { get { return CurrentChannel != null ? CurrentChannel.Id : -1; } }
 
@@ -454,8 +454,8 @@ namespace MessengerFrontend
                     SwitchToView(EView.GeneralOptions);
                     break;
                 case "btnAllianceJoinCreate":
-                    if (giw != null)
-                        giw();
+                    if (m_AllianceJoinCreateButtonClicked != null)
+                        m_AllianceJoinCreateButtonClicked();
                     break;
             }
         }
@@ -648,8 +648,8 @@ namespace MessengerFrontend
             if (IsOpen && m_eCurrentView == EView.ChannelList)
                 ChannelListViewUpdate();
 
-            if (_message.SenderId != OwnPlayerId && giy != null)
-                giy();
+            if (_message.SenderId != OwnPlayerId && m_MessageReceived != null)
+                m_MessageReceived();
         }
 
         private void OnChannelChanged(IChannel _channel)

@@ -386,14 +386,14 @@ namespace MessengerFrontend
             {
                 case EMessengerContextAction.PlayerInfo:
                     {
-                        if (gis != null)
-                            gis(_iPlayerId, EMessengerContextAction.PlayerInfo);
+                        if (m_PlayerClicked != null)
+                            m_PlayerClicked(_iPlayerId, EMessengerContextAction.PlayerInfo);
                         break;
                     }
                 case EMessengerContextAction.Show:
                     {
-                        if (gis != null)
-                            gis(_iPlayerId, EMessengerContextAction.Show);
+                        if (m_PlayerClicked != null)
+                            m_PlayerClicked(_iPlayerId, EMessengerContextAction.Show);
                         break;
                     }
                 case EMessengerContextAction.AddFriend:
