@@ -405,10 +405,10 @@ namespace Messenger
 		/// bound, and an element that runs past the buffer can still fail later inside its own
 		/// constructor.
 		/// </summary>
-		private static void CheckArrayLength(byte[] data, int offset, int num)
+		private static void CheckArrayLength(byte[] data, int offset, int count)
 		{
 			// every element takes at least its one-byte presence flag
-			if (num < 0 || num > data.Length - offset)
+			if (count < 0 || count > data.Length - offset)
 			{
 				throw new IndexOutOfRangeException();
 			}
@@ -454,22 +454,22 @@ namespace Messenger
 				offset += 4;
 				// BitConverter uses the machine's byte order, which on Android devices is
 				// little-endian.
-				int num = BitConverter.ToInt32(data, offset);
+				int count = BitConverter.ToInt32(data, offset);
 				offset += 4;
 				// The count comes from the wire, so it is checked against the bytes left before
 				// allocating. With 100 bytes after the count, a count of 150 or -1 throws, while
 				// 100 passes, since each element needs at least its flag byte.
-				MessengerMaster.CheckArrayLength(data, offset, num);
-				ParticipantData[] array = new ParticipantData[num];
+				MessengerMaster.CheckArrayLength(data, offset, count);
+				ParticipantData[] participants = new ParticipantData[count];
 
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < count; i++)
 				{
 					// Each element has its own presence byte, so individual entries in the
 					// returned array can be null.
-					array[i] = MessengerMaster.ParseMessenger_ParticipantData(data, ref offset);
+					participants[i] = MessengerMaster.ParseMessenger_ParticipantData(data, ref offset);
 				}
 
-				return array;
+				return participants;
 			}
 		}
 		internal static ParticipantData ParseMessenger_ParticipantData(byte[] data, ref int offset)
@@ -492,17 +492,17 @@ namespace Messenger
 			else
 			{
 				offset += 4;
-				int num = BitConverter.ToInt32(data, offset);
+				int count = BitConverter.ToInt32(data, offset);
 				offset += 4;
-				MessengerMaster.CheckArrayLength(data, offset, num);
-				ChannelData[] array = new ChannelData[num];
+				MessengerMaster.CheckArrayLength(data, offset, count);
+				ChannelData[] channels = new ChannelData[count];
 
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < count; i++)
 				{
-					array[i] = MessengerMaster.ParseMessenger_ChannelData(data, ref offset);
+					channels[i] = MessengerMaster.ParseMessenger_ChannelData(data, ref offset);
 				}
 
-				return array;
+				return channels;
 			}
 		}
 		internal static PlayerRelationData[] ParsePlayerRelationDataArray(byte[] data, ref int offset)
@@ -514,17 +514,17 @@ namespace Messenger
 			else
 			{
 				offset += 4;
-				int num = BitConverter.ToInt32(data, offset);
+				int count = BitConverter.ToInt32(data, offset);
 				offset += 4;
-				MessengerMaster.CheckArrayLength(data, offset, num);
-				PlayerRelationData[] array = new PlayerRelationData[num];
+				MessengerMaster.CheckArrayLength(data, offset, count);
+				PlayerRelationData[] relations = new PlayerRelationData[count];
 
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < count; i++)
 				{
-					array[i] = MessengerMaster.ParseMessenger_PlayerRelationData(data, ref offset);
+					relations[i] = MessengerMaster.ParseMessenger_PlayerRelationData(data, ref offset);
 				}
 
-				return array;
+				return relations;
 			}
 		}
 		internal static InteractionData ParseMessenger_InteractionData(byte[] data, ref int offset)
@@ -558,17 +558,17 @@ namespace Messenger
 			else
 			{
 				offset += 4;
-				int num = BitConverter.ToInt32(data, offset);
+				int count = BitConverter.ToInt32(data, offset);
 				offset += 4;
-				MessengerMaster.CheckArrayLength(data, offset, num);
-				InteractionData[] array = new InteractionData[num];
+				MessengerMaster.CheckArrayLength(data, offset, count);
+				InteractionData[] interactions = new InteractionData[count];
 
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < count; i++)
 				{
-					array[i] = MessengerMaster.ParseMessenger_InteractionData(data, ref offset);
+					interactions[i] = MessengerMaster.ParseMessenger_InteractionData(data, ref offset);
 				}
 
-				return array;
+				return interactions;
 			}
 		}
 		internal static MessageData[] ParseMessageDataArray(byte[] data, ref int offset)
@@ -580,17 +580,17 @@ namespace Messenger
 			else
 			{
 				offset += 4;
-				int num = BitConverter.ToInt32(data, offset);
+				int count = BitConverter.ToInt32(data, offset);
 				offset += 4;
-				MessengerMaster.CheckArrayLength(data, offset, num);
-				MessageData[] array = new MessageData[num];
+				MessengerMaster.CheckArrayLength(data, offset, count);
+				MessageData[] messages = new MessageData[count];
 
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < count; i++)
 				{
-					array[i] = MessengerMaster.ParseMessenger_MessageData(data, ref offset);
+					messages[i] = MessengerMaster.ParseMessenger_MessageData(data, ref offset);
 				}
 
-				return array;
+				return messages;
 			}
 		}
 		internal static CreateChannelResult ParseMessenger_CreateChannelResult(byte[] data, ref int offset)
