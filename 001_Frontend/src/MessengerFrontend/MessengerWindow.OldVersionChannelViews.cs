@@ -329,8 +329,8 @@ namespace MessengerFrontend
                 case "vlbMessages":
                     NuiManager.Instance.SendUpdate(_factory =>
                         {
-                            ScrollGroupProxy at = _factory.Create<ScrollGroupProxy>("MessengerWindow.grpChannel.scrMessages@");
-                            ChannelViewOnScrollStateChanged(at, CurrentChannel.Messages.Count);
+                            ScrollGroupProxy scroll = _factory.Create<ScrollGroupProxy>("MessengerWindow.grpChannel.scrMessages@");
+                            ChannelViewOnScrollStateChanged(scroll, CurrentChannel.Messages.Count);
 
                             // When the visible end is within tolerance of the last message, the
                             // view is at the bottom. The scroll position is reset and the stored
@@ -339,7 +339,7 @@ namespace MessengerFrontend
                             // rows.
                             if (System.Math.Abs(CurrentChannel.Messages.Count - (data.StartIndex + data.Count)) <= 1)
                             {
-                                at.ScrollToEnd();
+                                scroll.ScrollToEnd();
                             }
                             else
                             {
@@ -473,9 +473,9 @@ namespace MessengerFrontend
                     // fewer, index 0 is shown.
                     swtChannelList.CurrentIndex = m_ChannelListSortedChannels.Count > 3 ? 1 : 0;
 
-                    VirtualListBoxProxy at = factory.Create<VirtualListBoxProxy>("MessengerWindow.grpChannelList@vlbChannelListBox");
-                    at.ItemCount = m_ChannelListSortedChannels.Count;
-                    ChannelListUpdateChannels(at, 0, m_ChannelListSortedChannels.Count);
+                    VirtualListBoxProxy vlb = factory.Create<VirtualListBoxProxy>("MessengerWindow.grpChannelList@vlbChannelListBox");
+                    vlb.ItemCount = m_ChannelListSortedChannels.Count;
+                    ChannelListUpdateChannels(vlb, 0, m_ChannelListSortedChannels.Count);
                 });
         }
 
@@ -496,8 +496,8 @@ namespace MessengerFrontend
                 NuiManager.Instance.SendUpdate(_factory =>
                     {
                         ListBoxVisibleItemsEventData data = (ListBoxVisibleItemsEventData)_eventProperties.Data;
-                        ScrollGroupProxy at = _factory.Create<ScrollGroupProxy>("MessengerWindow.grpChannelList.scrMessages@");
-                        ChannelViewOnScrollStateChanged(at, m_ChannelListSortedChannels.Count);
+                        ScrollGroupProxy scroll = _factory.Create<ScrollGroupProxy>("MessengerWindow.grpChannelList.scrMessages@");
+                        ChannelViewOnScrollStateChanged(scroll, m_ChannelListSortedChannels.Count);
                     });
             }
         }
@@ -515,9 +515,9 @@ namespace MessengerFrontend
                     // An empty selection list shows index 0 instead of the list box.
                     swtChannelList.CurrentIndex = m_ChannelSelectionSortedChannels.Count > 0 ? 1 : 0;
 
-                    VirtualListBoxProxy at = factory.Create<VirtualListBoxProxy>("MessengerChannelSelectionWindow@vlbChannelListBox");
-                    at.ItemCount = m_ChannelSelectionSortedChannels.Count;
-                    ChannelSelectionUpdateChannels(at, 0, m_ChannelSelectionSortedChannels.Count);
+                    VirtualListBoxProxy vlb = factory.Create<VirtualListBoxProxy>("MessengerChannelSelectionWindow@vlbChannelListBox");
+                    vlb.ItemCount = m_ChannelSelectionSortedChannels.Count;
+                    ChannelSelectionUpdateChannels(vlb, 0, m_ChannelSelectionSortedChannels.Count);
                 });
         }
 
