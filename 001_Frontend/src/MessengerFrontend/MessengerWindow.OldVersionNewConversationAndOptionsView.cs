@@ -437,7 +437,7 @@ namespace MessengerFrontend
     /// The old build's answer to "start a new conversation" on a local-only channel: the new
     /// conversation starts with the channel's other participants selected.
     /// </summary>
-    private void RenameChannel_600_4_000(bool _result)
+    private void StartNewConversationFromFakeChannel_600_4_000(bool _result)
     {
       if (_result)
       {
@@ -477,7 +477,7 @@ namespace MessengerFrontend
           Localization.Translate("Messenger_LeaveConversation_Title"),
           Localization.Translate("Messenger_ConfirmLeaveConversation"),
           Localization.Translate("Messenger_OK"),
-          ChannelViewPasswordOptionsTextConfirmed);
+          LeaveChannelConfirmed);
         return true;
       }
 
@@ -509,7 +509,7 @@ namespace MessengerFrontend
             Localization.Translate("Messenger_P2PChannelWillBeDeleted_Title"),
             Localization.Translate("Messenger_P2PChannelWillBeDeleted_Message"),
             Localization.Translate("Messenger_P2PChannelWillBedDleted_Button"),
-            RenameChannel_600_4_000);
+            StartNewConversationFromFakeChannel_600_4_000);
         }
         else
         {

@@ -228,7 +228,7 @@ namespace MessengerFrontend
                         // "X.lstItems.Item3.btn" becomes "lstItems.Item3.btn". The first segment
                         // containing "Item" is then picked, which here is "lstItems", not "Item3".
                         var item = _eventProperties.SourcePath.Substring(_eventProperties.SourcePath.IndexOf(".Item") + 1);
-                        string value = item.Split('.').FirstOrDefault(ChannelBlockedUserIdPredicate);
+                        string value = item.Split('.').FirstOrDefault(IsItemPathSegment);
                         if (value != null)
                         {
                             // Skips the 4 characters of "Item", so "Item3" yields index 3 into
@@ -791,7 +791,7 @@ namespace MessengerFrontend
             renameSwitch.CurrentIndex = 0;
         }
 
-        private void ChannelViewPasswordOptionsTextConfirmed(bool result)
+        private void LeaveChannelConfirmed(bool result)
         {
             if (result)
             {
@@ -807,7 +807,7 @@ namespace MessengerFrontend
 
         #region Popups
 
-        private static bool ChannelBlockedUserIdPredicate(string s)
+        private static bool IsItemPathSegment(string s)
         {
             return s.Contains("Item");
         }

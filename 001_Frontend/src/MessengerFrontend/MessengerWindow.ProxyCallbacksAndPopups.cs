@@ -59,7 +59,7 @@ namespace MessengerFrontend
 
         private static void SendSlideButtonSizeChanged()
         {
-            NuiManager.Instance.SendUpdate(UpdateOtherAllianceChannel);
+            NuiManager.Instance.SendUpdate(SendSlideButtonWindowSizeChangedEvent);
         }
 
         private static void SendSlideButtonSizeChangedOnPropertyChanged()
@@ -67,7 +67,7 @@ namespace MessengerFrontend
             NuiManager.Instance.SendUpdate(OnPropertyChangedSlideButtonWindow);
         }
 
-        private static void UpdateOtherAllianceChannel(ProxyFactory _factory)
+        private static void SendSlideButtonWindowSizeChangedEvent(ProxyFactory _factory)
         {
             WindowProxy wndMessengerSlideButtonWindow = _factory.Create<WindowProxy>("MessengerSlideButtonWindow@wndMessengerButtonRestriction");
             wndMessengerSlideButtonWindow.SendSizeChangedEvent();
@@ -360,7 +360,7 @@ namespace MessengerFrontend
             return e.Item1;
         }
 
-        private void ContactClicked(long channelId)
+        private void OpenCreatedChannel(long channelId)
         {
             m_NewConversationSelectedPlayer.Clear();
             // An unknown id leaves the view unchanged, but the selection has already been cleared.
@@ -451,11 +451,11 @@ namespace MessengerFrontend
             swtButton.CurrentIndex = 0;
         }
 
-        private void RenameChannel(bool _result)
+        private void StartNewConversationFromFakeChannel(bool _result)
         {
             if (Frontend.Version.UseOldVersion)
             {
-                RenameChannel_600_4_000(_result);
+                StartNewConversationFromFakeChannel_600_4_000(_result);
                 return;
             }
             if (_result)

@@ -689,7 +689,7 @@ namespace MessengerFrontend
 
         private void OnChannelCreatedCallback(long _iChannelId)
         {
-            ContactClicked(_iChannelId);
+            OpenCreatedChannel(_iChannelId);
         }
 
         private void RemoveFakeChannel(IChannel _channel)
