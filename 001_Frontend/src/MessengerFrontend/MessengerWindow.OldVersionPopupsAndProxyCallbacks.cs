@@ -407,13 +407,13 @@ namespace MessengerFrontend
                     // whatever rect the template defines.
                     if (Settings.ProfileGUIAssetVariant.Equals("KingdomsRising") || Settings.ProfileGUIAssetVariant.Equals("KingdomsRisingSuperGang"))
                     {
-                        var imgIcon1 = _factory.Create<BitmapProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentChannel@btnCode.imgIcon");
-                        imgIcon1.TextureUvRect = "0|0|70|70";
+                        var imgIcon = _factory.Create<BitmapProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentChannel@btnCode.imgIcon");
+                        imgIcon.TextureUvRect = "0|0|70|70";
                     }
                     else if (Settings.ProfileGUIAssetVariant.Equals("Royals"))
                     {
-                        var imgIcon1 = _factory.Create<BitmapProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentChannel@btnCode.imgIcon");
-                        imgIcon1.TextureUvRect = "0|0|84|84";
+                        var imgIcon = _factory.Create<BitmapProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentChannel@btnCode.imgIcon");
+                        imgIcon.TextureUvRect = "0|0|84|84";
                     }
 
                     contentChannel.IsOpened = true;
@@ -432,10 +432,10 @@ namespace MessengerFrontend
                 {
                     TimeContent content = (TimeContent)_content;
                     
-                    var content1Time = _factory.Create<WindowProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentTime@");
+                    var contentTime = _factory.Create<WindowProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentTime@");
 
                     _factory.Create<LabelProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentTime@lblTime").Text = content.Date_local;
-                    content1Time.IsOpened = true;
+                    contentTime.IsOpened = true;
                     
                     _factory.Create<LabelProxy>("MessengerTooltip.pnlTooltip.grpContentSwitch.ContentWindows.ContentTime@grpZoneTime.lblTime").Text = content.Date_server;
                 }
