@@ -45,8 +45,8 @@ namespace MessengerFrontend
                 bool isReport                                   = false;
                 bool isSharedReport                             = false;
                 string playerName                               = "";
-                string header                                   = "";
-                string text                                     = "";
+                string headerColor                              = "";
+                string textColor                                = "";
                 int    backgroundOffset                         = 0;
                 string secondaryText                            = "";
                 string techLevel                                = "";
@@ -156,22 +156,22 @@ namespace MessengerFrontend
                         switch (combatReport.CombatState)
                         {
                             case MessageCombatReport.EReportCombatState.Neutral:
-                                header                      = "MsgrCombatReportNeutral";
-                                text                        = "MsgrCombatReportNeutral";
+                                headerColor                 = "MsgrCombatReportNeutral";
+                                textColor                   = "MsgrCombatReportNeutral";
                                 // Shared reports skip the background offset because their
                                 // background is forced to index 3 below.
                                 if (isSharedReport) break;
                                 backgroundOffset            = 0;
                                 break;
                             case MessageCombatReport.EReportCombatState.Success:
-                                header                      = "MsgrCombatReportSuccess";
-                                text                        = "MsgrCombatReportSuccess";
+                                headerColor                 = "MsgrCombatReportSuccess";
+                                textColor                   = "MsgrCombatReportSuccess";
                                 if (isSharedReport) break;
                                 backgroundOffset            = 1;
                                 break;
                             case MessageCombatReport.EReportCombatState.Defeat:
-                                header                      = "MsgrCombatReportHeaderDefeat";
-                                text                        = "MsgrCombatReportDefeat";
+                                headerColor                 = "MsgrCombatReportHeaderDefeat";
+                                textColor                   = "MsgrCombatReportDefeat";
                                 if (isSharedReport) break;
                                 backgroundOffset            = 2;
                                 break;
@@ -185,8 +185,8 @@ namespace MessengerFrontend
                         var msgSuperWeaponReportOldLinkData = msgSuperWeaponReportOld.LinkData as SuperWeaponReportOldMessageLinkData;
                         playerName                          = msgSuperWeaponReportOldLinkData.AttackerPlayerName;
                         secondaryText                       = msgSuperWeaponReportOld.Content;
-                        header                              = "MsgrCombatReportNeutral";
-                        text                                = "MsgrCombatReportNeutral";
+                        headerColor                         = "MsgrCombatReportNeutral";
+                        textColor                           = "MsgrCombatReportNeutral";
                         techLevel                           = msgSuperWeaponReportOldLinkData.AttackerPlayerLevel.ToString();
                         targetBaseLevel                     = msgSuperWeaponReportOldLinkData.Level.ToString();
                         iconTexture                         = "IconSuperweaponNuke";
@@ -203,8 +203,8 @@ namespace MessengerFrontend
                         var msgSuperWeaponReportLinkData    = superWeaponReport.LinkData as SuperWeaponReportMessageLinkData;
                         playerName                          = msgSuperWeaponReportLinkData.SourcePlayerName;
                         secondaryText                       = superWeaponReport.Content;
-                        header                              = "MsgrCombatReportNeutral";
-                        text                                = "MsgrCombatReportNeutral";
+                        headerColor                         = "MsgrCombatReportNeutral";
+                        textColor                           = "MsgrCombatReportNeutral";
                         techLevel                           = msgSuperWeaponReportLinkData.SourcePlayerLevel.ToString();
                         targetBaseLevel                     = msgSuperWeaponReportLinkData.NukeLevel.ToString();
                         iconTexture                         = "IconSuperweaponNuke";
@@ -260,7 +260,7 @@ namespace MessengerFrontend
                         swtReportBg.CurrentIndex = 3;
                     }
 
-                    headlineLabel.TextColor = header;
+                    headlineLabel.TextColor = headerColor;
 
                     lblMessage = _vlb.GetItem<LabelProxy>(i, "grpReportMessage.lblNewMessage");
                     // Unread messages are assumed to be the first NumUnreadMessages entries of the
@@ -269,10 +269,10 @@ namespace MessengerFrontend
                         Localization.Translate("MessengerNewMessage") : "";
                     lblMessage = _vlb.GetItem<LabelProxy>(i, "grpReportMessage.lblPlayerName");
                     lblMessage.Text = playerName;
-                    lblMessage.TextColor = text;
+                    lblMessage.TextColor = textColor;
                     lblMessage = _vlb.GetItem<LabelProxy>(i, "grpReportMessage.lblSecondaryText");
                     lblMessage.Text = secondaryText;
-                    lblMessage.TextColor = text;
+                    lblMessage.TextColor = textColor;
 
                     lblMessage = _vlb.GetItem<LabelProxy>(i, "grpReportMessage.lblTechLevel");
                     lblMessage.Text = techLevel;
@@ -302,7 +302,7 @@ namespace MessengerFrontend
                             lblMessage.Text                     = itemName;
                         }
 
-                        lblMessage.TextColor                    = text;
+                        lblMessage.TextColor                    = textColor;
                         bmp                                     = _vlb.GetItem<BitmapProxy>(i, "grpReportMessage.bmpLootResource");
                         bmp.Texture                             = lootIconTexture;
                     }
