@@ -45,10 +45,10 @@ namespace Frontend.View
             return 500 + this.GetSortOrderBase(_x, _y) + (int)_effectSortOrder;
         }
 
-        private Changed fay;
-        private SelectionChanged<VisEntity> faz;
-        private Changed fba;
-        private Changed<GameStateServer.SupportInfoResult> fbb;
+        private Changed m_ViewLoaded;
+        private SelectionChanged<VisEntity> m_SelectedEntityChanged;
+        private Changed m_ModeChanged;
+        private Changed<GameStateServer.SupportInfoResult> m_SupportInfoChanged;
 
         /// <summary>
         /// The ViewLoaded event will be raised as soon as all Views were setup.
@@ -56,8 +56,8 @@ namespace Frontend.View
         /// </summary>
         public override event Changed ViewLoaded
         {
-            add { fay += value; }
-            remove { fay -= value; }
+            add { m_ViewLoaded += value; }
+            remove { m_ViewLoaded -= value; }
         }
 
         /// <summary>
@@ -65,8 +65,8 @@ namespace Frontend.View
         /// </summary>
         public event SelectionChanged<VisEntity> SelectedEntityChanged
         {
-            add { faz += value; }
-            remove { faz -= value; }
+            add { m_SelectedEntityChanged += value; }
+            remove { m_SelectedEntityChanged -= value; }
         }
 
         /// <summary>
@@ -74,8 +74,8 @@ namespace Frontend.View
         /// </summary>
         public event Changed ModeChanged
         {
-            add { fba += value; }
-            remove { fba -= value; }
+            add { m_ModeChanged += value; }
+            remove { m_ModeChanged -= value; }
         }
 
         /// <summary>
@@ -83,8 +83,8 @@ namespace Frontend.View
         /// </summary>
         public event Changed<GameStateServer.SupportInfoResult> SupportInfoChanged
         {
-            add { fbb += value; }
-            remove { fbb -= value; }
+            add { m_SupportInfoChanged += value; }
+            remove { m_SupportInfoChanged -= value; }
         }
 
         public Vector3 AmbientLightColor {get;set;}

@@ -425,7 +425,7 @@ namespace Frontend.View
                 }
 
                 m_BaseViewMode = value;
-                if (fba != null) fba();
+                if (m_ModeChanged != null) m_ModeChanged();
             }
         }
 
@@ -748,8 +748,8 @@ namespace Frontend.View
                     var old = m_SelectedEntity;
                     m_SelectedEntity = value;
 
-                    if (faz != null)
-                        faz(old, m_SelectedEntity);
+                    if (m_SelectedEntityChanged != null)
+                        m_SelectedEntityChanged(old, m_SelectedEntity);
                 }
             }
         }

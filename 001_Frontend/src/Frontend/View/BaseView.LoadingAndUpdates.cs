@@ -430,8 +430,8 @@ namespace Frontend.View
                     m_iShowUIDefBoostWarningValueOnBaseCreated = 0;
                 }
 
-                if ( fay != null )
-                    fay ();
+                if ( m_ViewLoaded != null )
+                    m_ViewLoaded ();
             }
         }
 
@@ -444,8 +444,8 @@ namespace Frontend.View
                 UpdateSupportUnits();
             }
 
-            if ( fbb != null )
-                fbb ( _supportResult );
+            if ( m_SupportInfoChanged != null )
+                m_SupportInfoChanged ( _supportResult );
         }
 
         public override void OnNextFrame ( float _deltaTime )
