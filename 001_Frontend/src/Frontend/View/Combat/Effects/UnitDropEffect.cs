@@ -105,7 +105,7 @@ namespace Frontend.View.Combat.Effects
         {
             if (Version.UseOldVersion)
             {
-                fpa(_screenPosition);
+                MoveOldVersion(_screenPosition);
                 return;
             }
 
@@ -316,7 +316,7 @@ namespace Frontend.View.Combat.Effects
 
 
         #region VersionStuff
-        public void fpa(Vector2 _screenPosition)
+        public void MoveOldVersion(Vector2 _screenPosition)
         {
             var ray = m_View.GetScreenToWorldRay(_screenPosition);
             var pos = m_View.GetWorldPositionFromRay(ray);
@@ -348,11 +348,11 @@ namespace Frontend.View.Combat.Effects
             m_NodeArrows.SetWorldCoordinates(new SyraLin.Math.CoordinateSystem(SyraLin.Math.Matrix.FromTranslation(m_GridPosition * m_View.GridResolution + new Vector3(m_View.GridResolutionHalf2D.X, 0, 0))));
         }
 
-        public static void fpb()
+        public static void ReleaseStaticData()
         {
         }
 
-        public static void fpc()
+        public static void ResetStaticData()
         {
             ValidColor = new Vector4(0, 1, 0, 1);
             InvalidColor = new Vector4(1, 0, 0, 1);
@@ -361,7 +361,7 @@ namespace Frontend.View.Combat.Effects
         [System.Runtime.CompilerServices.MethodImplAttribute(
             System.Runtime.CompilerServices.MethodImplOptions.NoInlining
             | System.Runtime.CompilerServices.MethodImplOptions.NoOptimization)]
-        public static void fpd()
+        public static void IncrementResetCounter()
         {
             VersionManager.ResetCounter++;
         }
@@ -369,17 +369,17 @@ namespace Frontend.View.Combat.Effects
 
         internal static void VersionChangeReset()
         {
-            fpb();
+            ReleaseStaticData();
         }
 
         internal static void VersionChangeRestart()
         {
-            fpc();
+            ResetStaticData();
         }
 
         internal static void VersionChangeInit()
         {
-            fpd();
+            IncrementResetCounter();
         }
     }
 }
