@@ -503,7 +503,7 @@ namespace Frontend.View.Combat.VisEntities
 			VisUnit result = null;
 			// Starts at float.MaxValue so the first figure always wins; returns null when there
 			// are no figures.
-			float num = 3.40282347E+38f;
+			float num = float.MaxValue;
 			foreach (VisUnitFormation.FormationUnitInfo current in this.m_Units)
 			{
 				float num2 = Vector3.DistanceSquared(_sourcePosition, current.VisUnit.PositionWorld);

@@ -51,7 +51,7 @@ namespace Frontend.View.Combat.VisEntities
 					this.m_ResourceFieldEffect = new VisEffect(this.View.Scene, this.View.SoundScene, mDTerrainObject.Effect, this.Node, 0, false);
 					// Scheduled with int.MaxValue so the field effect keeps running until
 					// disposed.
-					this.m_ResourceFieldEffect.SchedulePhase(CRCs.Effect.PhasePrepare, 2147483647, 0f, 0f, null);
+					this.m_ResourceFieldEffect.SchedulePhase(CRCs.Effect.PhasePrepare, int.MaxValue, 0f, 0f, null);
 				}
 				if (!string.IsNullOrEmpty(mDTerrainObject.Decal))
 				{
@@ -179,7 +179,7 @@ namespace Frontend.View.Combat.VisEntities
 				{
 					// Shakes the camera for each building destroyed while the headquarters still
 					// stands.
-					this.View.Camera.AddDriver(new VisCameraDriverShake(0.5f, 0.5f, 0.02f), -3.40282347E+38f);
+					this.View.Camera.AddDriver(new VisCameraDriverShake(0.5f, 0.5f, 0.02f), float.MinValue);
 				}
 			}
 		}

@@ -25,11 +25,11 @@ namespace Frontend.View.Combat.VisEntities
 			// Rises while doing steamroller damage and drops back when it stops.
 			if (_entity.IsDoingSteamrollerDamage)
 			{
-				this.PlayAnimationOnce(CRCs.Animation.Up, 0f, null, -3.40282347E+38f);
+				this.PlayAnimationOnce(CRCs.Animation.Up, 0f, null, float.MinValue);
 			}
 			else
 			{
-				this.PlayAnimationOnce(CRCs.Animation.Down, 0f, null, -3.40282347E+38f);
+				this.PlayAnimationOnce(CRCs.Animation.Down, 0f, null, float.MinValue);
 			}
 		}
 	}
