@@ -301,13 +301,13 @@ namespace Frontend.View.Combat.VisEntities
 				return;
 			}
 			// Stays true only when every figure has played its attack, which ends the volley.
-			bool flag = true;
+			bool allAttacksPlayed = true;
 			foreach (VisUnitFormation.FormationUnitInfo current in this.m_Units)
 			{
 				current.VisUnit.OnNextFrame(_deltaTime);
 				if (this.m_FiringStartTime > 0f)
 				{
-					flag &= current.AttackAnimationPlayed;
+					allAttacksPlayed &= current.AttackAnimationPlayed;
 					if (!current.AttackAnimationPlayed && this.m_FiringStartTime + current.TimeOffset <= this.View.Scene.Timer.Time)
 					{
 						current.VisUnit.PlayAttackAnimationOnce();
@@ -315,7 +315,7 @@ namespace Frontend.View.Combat.VisEntities
 					}
 				}
 			}
-			if (flag)
+			if (allAttacksPlayed)
 			{
 				this.m_FiringStartTime = -1f;
 			}
@@ -424,9 +424,9 @@ namespace Frontend.View.Combat.VisEntities
 				}
 				else if (this.CombatEntity.MDUnit.PlacementLayer == GameStaticData.EPlacementLayer.HighAir)
 				{
-					foreach (VisUnitFormation.FormationUnitInfo current2 in this.m_Units)
+					foreach (VisUnitFormation.FormationUnitInfo current in this.m_Units)
 					{
-						this.View.AddViewEffect(new EvacuationAirHighEffect(this.View, current2.VisUnit), 0f);
+						this.View.AddViewEffect(new EvacuationAirHighEffect(this.View, current.VisUnit), 0f);
 					}
 				}
 				break;
@@ -451,11 +451,11 @@ namespace Frontend.View.Combat.VisEntities
 		{
 			// One random figure fires at once, the rest wait up to a quarter of the weapon's
 			// seconds per shot; for 2 seconds per shot that is up to 0.5 s.
-			int num = this.View.RND.Next(this.m_Units.Count);
+			int firstFiringIndex = this.View.RND.Next(this.m_Units.Count);
 			for (int i = 0; i < this.m_Units.Count; i++)
 			{
 				VisUnitFormation.FormationUnitInfo formationUnitInfo = this.m_Units[i];
-				if (i == num)
+				if (i == firstFiringIndex)
 				{
 					formationUnitInfo.TimeOffset = 0f;
 					formationUnitInfo.AttackAnimationPlayed = true;
@@ -503,13 +503,13 @@ namespace Frontend.View.Combat.VisEntities
 			VisUnit result = null;
 			// Starts at float.MaxValue so the first figure always wins; returns null when there
 			// are no figures.
-			float num = float.MaxValue;
+			float nearestDistanceSquared = float.MaxValue;
 			foreach (VisUnitFormation.FormationUnitInfo current in this.m_Units)
 			{
-				float num2 = Vector3.DistanceSquared(_sourcePosition, current.VisUnit.PositionWorld);
-				if (num2 < num)
+				float distanceSquared = Vector3.DistanceSquared(_sourcePosition, current.VisUnit.PositionWorld);
+				if (distanceSquared < nearestDistanceSquared)
 				{
-					num = num2;
+					nearestDistanceSquared = distanceSquared;
 					result = current.VisUnit;
 				}
 			}
@@ -535,10 +535,10 @@ namespace Frontend.View.Combat.VisEntities
 			foreach (VisUnitFormation.FormationUnitInfo current in this.m_Units)
 			{
 				List<VisProjectile> projectileBurst = current.VisUnit.GetProjectileBurst();
-				foreach (VisProjectile current2 in projectileBurst)
+				foreach (VisProjectile projectile in projectileBurst)
 				{
-					current2.Start(_combatProjectile, current.TimeOffset);
-					list.Add(current2);
+					projectile.Start(_combatProjectile, current.TimeOffset);
+					list.Add(projectile);
 				}
 			}
 			return list;
@@ -584,8 +584,8 @@ namespace Frontend.View.Combat.VisEntities
 		{
 			if (this.m_EffectHeal == null)
 			{
-				GameStaticData.MDCombatShapeEffects byKey = GameStaticData.MDMain.Instance.Combat.EffectsShape.GetByKey(this.Shape);
-				this.m_EffectHeal = new VisEffect(this.View.Scene, this.View.SoundScene, byKey.Heal, new List<SyraLin.Scene.Node>
+				GameStaticData.MDCombatShapeEffects shapeEffects = GameStaticData.MDMain.Instance.Combat.EffectsShape.GetByKey(this.Shape);
+				this.m_EffectHeal = new VisEffect(this.View.Scene, this.View.SoundScene, shapeEffects.Heal, new List<SyraLin.Scene.Node>
 				{
 					this.GridNode
 				}, this.GetSortOrderBaseEffect(ECombatEffectSortOrder.Explosion), false);

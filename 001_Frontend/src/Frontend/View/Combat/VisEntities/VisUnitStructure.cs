@@ -145,10 +145,10 @@ namespace Frontend.View.Combat.VisEntities
 			}
 			else
 			{
-				GameStaticData.MDCombatShapeEffects byKey = GameStaticData.MDMain.Instance.Combat.EffectsShape.GetByKey(this.Shape);
-				string[] array = this.View.IsHeadquartersDestroyed ? byKey.ExplosionsLow : byKey.Explosions;
-				int num = this.RND.Next(0, array.Length);
-				effectName = array[num];
+				GameStaticData.MDCombatShapeEffects shapeEffects = GameStaticData.MDMain.Instance.Combat.EffectsShape.GetByKey(this.Shape);
+				string[] explosions = this.View.IsHeadquartersDestroyed ? shapeEffects.ExplosionsLow : shapeEffects.Explosions;
+				int explosionIndex = this.RND.Next(0, explosions.Length);
+				effectName = explosions[explosionIndex];
 			}
 			this.m_ExplosionEffect = new VisEffect(this.View.Scene, this.View.SoundScene, effectName, new List<SyraLin.Scene.Node>
 			{
@@ -187,10 +187,10 @@ namespace Frontend.View.Combat.VisEntities
 		protected override void OnHitpointsChanged(SimulationShared.Combat.CombatEntity _entity)
 		{
 			base.OnHitpointsChanged(_entity);
-			float num = (float)this.CombatEntity.HitpointsCurrent / (float)this.CombatEntity.HitpointsMax;
+			float hitpointRatio = (float)this.CombatEntity.HitpointsCurrent / (float)this.CombatEntity.HitpointsMax;
 			// Below 30 percent health each change has a one-in-five chance of a small fire at a
 			// random impact locator, at most one per locator.
-			if ((double)num < 0.3 && this.CombatEntity.State != SimulationShared.Combat.CombatEntity.EUnitState.Destroyed)
+			if ((double)hitpointRatio < 0.3 && this.CombatEntity.State != SimulationShared.Combat.CombatEntity.EUnitState.Destroyed)
 			{
 				List<uint> impact = this.MDMeshInfo.Locators.Impact;
 				if (impact.Count > 0)
