@@ -703,12 +703,11 @@ namespace Frontend.UI.Windows
 			else
 			{
 				GameStaticData.EUpgradeType eSelectedUpgradeType = this.m_eSelectedUpgradeType;
-				GameStaticData.EUpgradeType tw = eSelectedUpgradeType;
 				// Only TacticalWeapon and UnitLevel have a specific selection. For any other type
 				// the method returns without storing anything and without updating the label.
-				if (tw != GameStaticData.EUpgradeType.TacticalWeapon)
+				if (eSelectedUpgradeType != GameStaticData.EUpgradeType.TacticalWeapon)
 				{
-					if (tw == GameStaticData.EUpgradeType.UnitLevel)
+					if (eSelectedUpgradeType == GameStaticData.EUpgradeType.UnitLevel)
 					{
 						// The text must be an exact EUnitType name. The selection is stored as the
 						// enum's integer value, and the label shows the translated display name.
@@ -758,10 +757,9 @@ namespace Frontend.UI.Windows
 		private void OnSelectUpgradeCB()
 		{
 			GameStaticData.EUpgradeType eSelectedUpgradeType = this.m_eSelectedUpgradeType;
-			GameStaticData.EUpgradeType tw = eSelectedUpgradeType;
-			if (tw != GameStaticData.EUpgradeType.UnitLevel)
+			if (eSelectedUpgradeType != GameStaticData.EUpgradeType.UnitLevel)
 			{
-				if (tw == GameStaticData.EUpgradeType.TacticalWeapon)
+				if (eSelectedUpgradeType == GameStaticData.EUpgradeType.TacticalWeapon)
 				{
 					// The query is lazy. It is run once for Count and again in the foreach inside
 					// the UI update, so both runs must see the same static data for the row count
