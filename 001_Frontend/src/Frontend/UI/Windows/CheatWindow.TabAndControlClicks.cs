@@ -162,55 +162,55 @@ namespace Frontend.UI.Windows
             }
             else
             {
-                bool flag = _eventProperties.SourcePath.Contains("Grinding");
-                bool flag2 = _eventProperties.SourcePath.Contains("Progression");
-                bool flag3 = _eventProperties.SourcePath.Contains("Speedup");
-                bool flag4 = _eventProperties.SourcePath.Contains("Currency");
-                bool flag5 = _eventProperties.SourcePath.Contains("Coolant");
-                bool flag6 = _eventProperties.SourcePath.Contains("CommandPoints");
-                bool flag7 = _eventProperties.SourcePath.Contains("SupportPoints");
+                bool isGrinding = _eventProperties.SourcePath.Contains("Grinding");
+                bool isProgression = _eventProperties.SourcePath.Contains("Progression");
+                bool isSpeedup = _eventProperties.SourcePath.Contains("Speedup");
+                bool isCurrency = _eventProperties.SourcePath.Contains("Currency");
+                bool isCoolant = _eventProperties.SourcePath.Contains("Coolant");
+                bool isCommandPoints = _eventProperties.SourcePath.Contains("CommandPoints");
+                bool isSupportPoints = _eventProperties.SourcePath.Contains("SupportPoints");
                 int resourceDelta = 0;
                 // If the name has neither prefix, or the suffix is not a number, the delta stays
                 // 0. An all-zero AddResources command is still sent.
                 if (_eventProperties.SourceName.StartsWith("btnAdd"))
                 {
-                    int num;
-                    if (int.TryParse(_eventProperties.SourceName.Substring(6), out num))
+                    int amount;
+                    if (int.TryParse(_eventProperties.SourceName.Substring(6), out amount))
                     {
-                        resourceDelta = num;
+                        resourceDelta = amount;
                     }
                 }
                 else if (_eventProperties.SourceName.StartsWith("btnDel"))
                 {
-                    int num2;
-                    if (int.TryParse(_eventProperties.SourceName.Substring(6), out num2))
+                    int amount;
+                    if (int.TryParse(_eventProperties.SourceName.Substring(6), out amount))
                     {
-                        resourceDelta = -num2;
+                        resourceDelta = -amount;
                     }
                 }
                 // The seven slots are, in order: coolant, grind, progress, speedup, premium
                 // currency, command points and support points. This is the same order as the
                 // storage-limit command above.
-                int[] numArray = new int[7];
+                int[] resourceDeltas = new int[7];
                 // Only the first matching path word fills a slot. Coolant is tested before the
                 // others, so a path naming two resources changes only one of them.
-                if (flag5)
+                if (isCoolant)
                 {
-                    numArray[0] = resourceDelta;
+                    resourceDeltas[0] = resourceDelta;
                 }
-                else if (flag)
+                else if (isGrinding)
                 {
-                    numArray[1] = resourceDelta;
+                    resourceDeltas[1] = resourceDelta;
                 }
-                else if (flag2)
+                else if (isProgression)
                 {
-                    numArray[2] = resourceDelta;
+                    resourceDeltas[2] = resourceDelta;
                 }
-                else if (flag3)
+                else if (isSpeedup)
                 {
-                    numArray[3] = resourceDelta;
+                    resourceDeltas[3] = resourceDelta;
                 }
-                else if (flag4)
+                else if (isCurrency)
                 {
                     // A removal is capped at the spendable premium currency, so the balance goes
                     // down to zero rather than below it. For example, with 30 spendable,
@@ -219,17 +219,17 @@ namespace Frontend.UI.Windows
                     {
                         resourceDelta = ((int) Data.DataManager.User.Inventory.GetSpendablePremiumCurrency()) * -1;
                     }
-                    numArray[4] = resourceDelta;
+                    resourceDeltas[4] = resourceDelta;
                 }
-                else if (flag6)
+                else if (isCommandPoints)
                 {
-                    numArray[5] = resourceDelta;
+                    resourceDeltas[5] = resourceDelta;
                 }
-                else if (flag7)
+                else if (isSupportPoints)
                 {
-                    numArray[6] = resourceDelta;
+                    resourceDeltas[6] = resourceDelta;
                 }
-                this.SendCheatCommand(string.Format("Cheat AddResources {0} {1} {2} {3} {4} {5} {6}", new object[] { numArray[0], numArray[1], numArray[2], numArray[3], numArray[4], numArray[5], numArray[6] }), null);
+                this.SendCheatCommand(string.Format("Cheat AddResources {0} {1} {2} {3} {4} {5} {6}", new object[] { resourceDeltas[0], resourceDeltas[1], resourceDeltas[2], resourceDeltas[3], resourceDeltas[4], resourceDeltas[5], resourceDeltas[6] }), null);
             }
         }
 
@@ -362,10 +362,10 @@ namespace Frontend.UI.Windows
             else if (_eventProperties.SourceName == "btnGoToPOI")
             {
                 // An unknown POI id returns null and the camera does not move.
-                GameStaticData.MDPointOfInterest byId = GameStaticData.MDMain.Instance.PointsOfInterestsStatic.GetById(this.m_iSelectedPOIId);
-                if (byId != null)
+                GameStaticData.MDPointOfInterest pointOfInterest = GameStaticData.MDMain.Instance.PointsOfInterestsStatic.GetById(this.m_iSelectedPOIId);
+                if (pointOfInterest != null)
                 {
-                    IntVector2 target = new IntVector2(byId.X, byId.Y);
+                    IntVector2 target = new IntVector2(pointOfInterest.X, pointOfInterest.Y);
                     application.RegionView.FocusGridPosition(target, true);
                 }
             }
@@ -381,15 +381,15 @@ namespace Frontend.UI.Windows
                 this.Close(true);
                 if (application.CheatIsEnabled(ECheat.HideUI))
                 {
-                    bool flag = false;
+                    bool replayResumed = false;
                     // A paused replay is resumed at normal speed instead of showing the double-tap
                     // hint.
                     if (((application.CurrentViewType == EViewType.Combat) && (application.CombatView.CombatMode == Frontend.View.ECombatMode.Replay)) && application.CombatView.CombatPaused)
                     {
                         application.CombatView.SetCombatSpeed(CombatUI.ESpectateSpeed.Normal);
-                        flag = true;
+                        replayResumed = true;
                     }
-                    if (!flag)
+                    if (!replayResumed)
                     {
                         application.MainUI.ShowFadingErrorText("Double tap to re-enable UI", "FactionColorNPC");
                     }
@@ -487,8 +487,8 @@ namespace Frontend.UI.Windows
                     int result = 0;
                     if (int.TryParse(eventData.Tag, out result))
                     {
-                        GameStaticData.MDItem byId = GameStaticData.MDMain.Instance.Items.GetById(result);
-                        if (byId != null)
+                        GameStaticData.MDItem mdItem = GameStaticData.MDMain.Instance.Items.GetById(result);
+                        if (mdItem != null)
                         {
                             // The item camp flag is cleared on the first item tap, whether or not
                             // the dialog is confirmed. Each camp spawn therefore needs its own
@@ -496,11 +496,11 @@ namespace Frontend.UI.Windows
                             if (this.m_bCheatItemCamp)
                             {
                                 this.m_bCheatItemCamp = false;
-                                this.UI.OpenMessageConfirmationWindow("Confirm?", "Do you want to cheat the Item camp level " + this.m_sSelectedLevel + " with item " + byId.DisplayName + "?", delegate (bool _proceed) {
+                                this.UI.OpenMessageConfirmationWindow("Confirm?", "Do you want to cheat the Item camp level " + this.m_sSelectedLevel + " with item " + mdItem.DisplayName + "?", delegate (bool _proceed) {
                                     if (_proceed)
                                     {
                                         string requestId = string.Format("spawninjectable 103 1 {0} 101", this.m_sSelectedLevel);
-                                        string additionalCommand = string.Format("spawninjectable {0} 1 {1} {2} 102", 8, this.m_sSelectedLevel, byId.Id);
+                                        string additionalCommand = string.Format("spawninjectable {0} 1 {1} {2} 102", 8, this.m_sSelectedLevel, mdItem.Id);
                                         // The item command is sent only after the camp spawn
                                         // returns a non-empty reply. An empty or null reply stops
                                         // the chain.
@@ -515,10 +515,10 @@ namespace Frontend.UI.Windows
                             }
                             else
                             {
-                                this.UI.OpenMessageConfirmationWindow("Confirm?", "Add item " + byId.DisplayName + "?", delegate (bool _proceed) {
+                                this.UI.OpenMessageConfirmationWindow("Confirm?", "Add item " + mdItem.DisplayName + "?", delegate (bool _proceed) {
                                     if (_proceed)
                                     {
-                                        this.SendCheatCommand(string.Format("spawninjectable {0} 1 {1} {2}", 8, this.m_sSelectedLevel, byId.Id), null);
+                                        this.SendCheatCommand(string.Format("spawninjectable {0} 1 {1} {2}", 8, this.m_sSelectedLevel, mdItem.Id), null);
                                     }
                                 });
                             }
@@ -660,7 +660,7 @@ namespace Frontend.UI.Windows
                 {
                     if ((application.RegionView.SelectedEntity.Type == Frontend.View.Region.VisEntities.EEntityType.NPCCamp) || (application.RegionView.SelectedEntity.Type == Frontend.View.Region.VisEntities.EEntityType.Fort) || (application.RegionView.SelectedEntity.Type == Frontend.View.Region.VisEntities.EEntityType.Outpost))
                     {
-                        long num = 0L;
+                        long entityId = 0L;
                         Frontend.View.Region.VisEntities.EEntityType type = application.RegionView.SelectedEntity.Type;
                         // The id is read from the concrete type for NPC camps, forts or outposts.
                         // An id of 0 or less sends nothing, and the method returns without showing
@@ -669,20 +669,20 @@ namespace Frontend.UI.Windows
                         {
                             if (type == Frontend.View.Region.VisEntities.EEntityType.Fort)
                             {
-                                num = (application.RegionView.SelectedEntity as Frontend.View.Region.VisEntities.VisFort).Id;
+                                entityId = (application.RegionView.SelectedEntity as Frontend.View.Region.VisEntities.VisFort).Id;
                             }
                             else if (type == Frontend.View.Region.VisEntities.EEntityType.Outpost)
                             {
-                                num = (application.RegionView.SelectedEntity as Frontend.View.Region.VisEntities.VisOutpost).Id;
+                                entityId = (application.RegionView.SelectedEntity as Frontend.View.Region.VisEntities.VisOutpost).Id;
                             }
                         }
                         else
                         {
-                            num = (application.RegionView.SelectedEntity as Frontend.View.Region.VisEntities.VisNPCCamp).Id;
+                            entityId = (application.RegionView.SelectedEntity as Frontend.View.Region.VisEntities.VisNPCCamp).Id;
                         }
-                        if (num > 0L)
+                        if (entityId > 0L)
                         {
-                            this.SendCheatCommand(string.Format("Cheat NPCBaseSetDefenseBoostDeclineDone {0}", num), new Action<string>(ShowResultForUserToast));
+                            this.SendCheatCommand(string.Format("Cheat NPCBaseSetDefenseBoostDeclineDone {0}", entityId), new Action<string>(ShowResultForUserToast));
                         }
                         return;
                     }

@@ -578,18 +578,18 @@ namespace Frontend.UI.Windows
 			{
 				VirtualListBoxProxy virtualListBoxProxy = factory.Create<VirtualListBoxProxy>(Name + "@vlbFTUEButtons");
 				virtualListBoxProxy.ItemCount = GameStaticData.MDMain.Instance.FTUE.Phases.Count;
-				int num = 0;
+				int row = 0;
 				foreach (MDFTUEPhaseData current in GameStaticData.MDMain.Instance.FTUE.Phases)
 				{
-					LabelProxy item = virtualListBoxProxy.GetItem<LabelProxy>(num, "lblText");
-					item.Text = current.Id.ToString();
-					ButtonProxy item2 = virtualListBoxProxy.GetItem<ButtonProxy>(num, "button");
-					item2.Tag = current.Id.ToString();
+					LabelProxy label = virtualListBoxProxy.GetItem<LabelProxy>(row, "lblText");
+					label.Text = current.Id.ToString();
+					ButtonProxy button = virtualListBoxProxy.GetItem<ButtonProxy>(row, "button");
+					button.Tag = current.Id.ToString();
 					// The phase the player is currently on is shown but disabled, so it can't be
 					// picked again. The cast to short matches the type of FTUEProgress for the
 					// comparison.
-					item2.Enabled = (DataManager.OwnPlayer.FTUEProgress != (short)current.Id);
-					num++;
+					button.Enabled = (DataManager.OwnPlayer.FTUEProgress != (short)current.Id);
+					row++;
 				}
 			});
 		}
@@ -600,14 +600,14 @@ namespace Frontend.UI.Windows
 			{
 				VirtualListBoxProxy virtualListBoxProxy = factory.Create<VirtualListBoxProxy>(Name + "@vlbItemButtons");
 				virtualListBoxProxy.ItemCount = GameStaticData.MDMain.Instance.Items.Count;
-				int num = 0;
+				int row = 0;
 				foreach (MDItem current in GameStaticData.MDMain.Instance.Items)
 				{
-					LabelProxy item = virtualListBoxProxy.GetItem<LabelProxy>(num, "lblText");
-					item.Text = current.DisplayName + " (" + current.Id + ")";
-					ButtonProxy item2 = virtualListBoxProxy.GetItem<ButtonProxy>(num, "button");
-					item2.Tag = current.Id.ToString();
-					num++;
+					LabelProxy label = virtualListBoxProxy.GetItem<LabelProxy>(row, "lblText");
+					label.Text = current.DisplayName + " (" + current.Id + ")";
+					ButtonProxy button = virtualListBoxProxy.GetItem<ButtonProxy>(row, "button");
+					button.Tag = current.Id.ToString();
+					row++;
 				}
 			});
 		}
@@ -618,18 +618,18 @@ namespace Frontend.UI.Windows
 			{
 				VirtualListBoxProxy virtualListBoxProxy = factory.Create<VirtualListBoxProxy>(Name + "@vlbBossButtons");
 				virtualListBoxProxy.ItemCount = GameStaticData.MDMain.Instance.BossData.Count;
-				int num = 0;
+				int row = 0;
 				foreach (MDBossTableData current in GameStaticData.MDMain.Instance.BossData)
 				{
-					LabelProxy item = virtualListBoxProxy.GetItem<LabelProxy>(num, "lblText");
+					LabelProxy label = virtualListBoxProxy.GetItem<LabelProxy>(row, "lblText");
 					// Every boss row looks up its loot item by reference id. The label reads
-					// byId.DisplayName, so the lookup has to return an item for each boss.
-					MDItem byId = GameStaticData.MDMain.Instance.Items.GetById(current.LootItem.ReferenceId);
-					item.Text = "Boss " + current.SequenceNumber + " (" + byId.DisplayName + ")";
-					ButtonProxy item2 = virtualListBoxProxy.GetItem<ButtonProxy>(num, "button");
+					// lootItem.DisplayName, so the lookup has to return an item for each boss.
+					MDItem lootItem = GameStaticData.MDMain.Instance.Items.GetById(current.LootItem.ReferenceId);
+					label.Text = "Boss " + current.SequenceNumber + " (" + lootItem.DisplayName + ")";
+					ButtonProxy button = virtualListBoxProxy.GetItem<ButtonProxy>(row, "button");
 					// The tag is the boss sequence number, not an item id, unlike the item list.
-					item2.Tag = current.SequenceNumber.ToString();
-					num++;
+					button.Tag = current.SequenceNumber.ToString();
+					row++;
 				}
 			});
 		}
@@ -639,33 +639,33 @@ namespace Frontend.UI.Windows
 			NuiManager.Instance.SendUpdate(delegate(ProxyFactory _factory)
 			{
 				List<ListBoxChild> list = new List<ListBoxChild>();
-				ListBoxProxy item = _factory.Create<ListBoxProxy>(Name + ".lstChoices@");
-				item.Children = list;
+				ListBoxProxy listBox = _factory.Create<ListBoxProxy>(Name + ".lstChoices@");
+				listBox.Children = list;
 				using (IEnumerator<GameStaticData.EUpgradeType> enumerator = ((IEnumerable<GameStaticData.EUpgradeType>)Enum.GetValues(typeof(GameStaticData.EUpgradeType))).GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
-						GameStaticData.EUpgradeType item2 = enumerator.Current;
+						GameStaticData.EUpgradeType upgradeType = enumerator.Current;
 						// None is skipped so it is never offered as a choice.
-						if (item2 != GameStaticData.EUpgradeType.None)
+						if (upgradeType != GameStaticData.EUpgradeType.None)
 						{
-							list.Add(new ListBoxChild("ButtonLabel", item2.ToString()));
+							list.Add(new ListBoxChild("ButtonLabel", upgradeType.ToString()));
 							// The button and label paths are built from the enum name. The entry
 							// added to the list just above must use that same name so the proxies
 							// target the child that was just added.
-							ButtonProxy buttonProxy = _factory.Create<ButtonProxy>(Name + ".lstChoices@" + item2.ToString());
+							ButtonProxy buttonProxy = _factory.Create<ButtonProxy>(Name + ".lstChoices@" + upgradeType.ToString());
 							// The "type:" prefix lets the click handling tell upgrade-type buttons
 							// apart from the "achievement:", "tw:" and "u:" tags used by the other
 							// lists, which share the same list control.
-							buttonProxy.Tag = "type:" + item2;
+							buttonProxy.Tag = "type:" + upgradeType;
 							LabelProxy labelProxy = _factory.Create<LabelProxy>(string.Concat(new string[]
 							{
 								Name,
 								".lstChoices.",
-								item2.ToString(),
+								upgradeType.ToString(),
 								"@lblText"
 							}));
-							labelProxy.Text = item2.ToString();
+							labelProxy.Text = upgradeType.ToString();
 						}
 					}
 				}
@@ -713,8 +713,8 @@ namespace Frontend.UI.Windows
 						// enum's integer value, and the label shows the translated display name.
 						GameStaticData.EUnitType eUnitType = (GameStaticData.EUnitType)Enum.Parse(typeof(GameStaticData.EUnitType), _sUpgrade);
 						this.m_iSelectedUpgrade = (Int32)eUnitType;
-						GameStaticData.MDUnit byKey = GameStaticData.MDMain.Instance.Units.GetByKey(eUnitType);
-						_sUpgrade = Localization.DynamicTranslate(byKey.Visuals.DisplayName);
+						GameStaticData.MDUnit mdUnit = GameStaticData.MDMain.Instance.Units.GetByKey(eUnitType);
+						_sUpgrade = Localization.DynamicTranslate(mdUnit.Visuals.DisplayName);
 					}
 					else
 					{
@@ -727,8 +727,8 @@ namespace Frontend.UI.Windows
 					// localisation tag.
 					GameStaticData.ETacticalWeapon eTacticalWeapon = (GameStaticData.ETacticalWeapon)Enum.Parse(typeof(GameStaticData.ETacticalWeapon), _sUpgrade);
 					this.m_iSelectedUpgrade = (Int32)eTacticalWeapon;
-					GameStaticData.MDTacticalWeapon byKey2 = GameStaticData.MDMain.Instance.TacticalWeapons.GetByKey(eTacticalWeapon);
-					_sUpgrade = Localization.DynamicTranslate(byKey2.Visuals.DisplayNameLocaTag);
+					GameStaticData.MDTacticalWeapon mdTacticalWeapon = GameStaticData.MDMain.Instance.TacticalWeapons.GetByKey(eTacticalWeapon);
+					_sUpgrade = Localization.DynamicTranslate(mdTacticalWeapon.Visuals.DisplayNameLocaTag);
 				}
 			}
 			NuiManager.Instance.SendUpdate(delegate(ProxyFactory factory)
@@ -771,16 +771,16 @@ namespace Frontend.UI.Windows
 					{
 						VirtualListBoxProxy virtualListBoxProxy = factory.Create<VirtualListBoxProxy>(Name + "@vlbUpgradeButtons");
 						virtualListBoxProxy.ItemCount = mdTws.Count<MDTacticalWeapon>();
-						int num = 0;
+						int row = 0;
 						foreach (MDTacticalWeapon current in mdTws)
 						{
-							LabelProxy item = virtualListBoxProxy.GetItem<LabelProxy>(num, "lblText");
-							item.Text = Localization.DynamicTranslate(current.Visuals.DisplayNameLocaTag);
-							ButtonProxy item2 = virtualListBoxProxy.GetItem<ButtonProxy>(num, "button");
+							LabelProxy label = virtualListBoxProxy.GetItem<LabelProxy>(row, "lblText");
+							label.Text = Localization.DynamicTranslate(current.Visuals.DisplayNameLocaTag);
+							ButtonProxy button = virtualListBoxProxy.GetItem<ButtonProxy>(row, "button");
 							// The "tw:" prefix marks tactical-weapon rows, and "u:" below marks
 							// unit rows.
-							item2.Tag = "tw:" + current.IdString;
-							num++;
+							button.Tag = "tw:" + current.IdString;
+							row++;
 						}
 					});
 				}
@@ -794,14 +794,14 @@ namespace Frontend.UI.Windows
 				{
 					VirtualListBoxProxy virtualListBoxProxy = factory.Create<VirtualListBoxProxy>(Name + "@vlbUpgradeButtons");
 					virtualListBoxProxy.ItemCount = mdUnits.Count<MDUnit>();
-					int num = 0;
+					int row = 0;
 					foreach (MDUnit current in mdUnits)
 					{
-						LabelProxy item = virtualListBoxProxy.GetItem<LabelProxy>(num, "lblText");
-						item.Text = Localization.DynamicTranslate(current.Visuals.DisplayName);
-						ButtonProxy item2 = virtualListBoxProxy.GetItem<ButtonProxy>(num, "button");
-						item2.Tag = "u:" + current.IdString;
-						num++;
+						LabelProxy label = virtualListBoxProxy.GetItem<LabelProxy>(row, "lblText");
+						label.Text = Localization.DynamicTranslate(current.Visuals.DisplayName);
+						ButtonProxy button = virtualListBoxProxy.GetItem<ButtonProxy>(row, "button");
+						button.Tag = "u:" + current.IdString;
+						row++;
 					}
 				});
 			}
@@ -812,29 +812,29 @@ namespace Frontend.UI.Windows
 			NuiManager.Instance.SendUpdate(delegate(ProxyFactory _factory)
 			{
 				List<ListBoxChild> list = new List<ListBoxChild>();
-				ListBoxProxy item = _factory.Create<ListBoxProxy>(Name + ".lstChoices@");
-				item.Children = list;
+				ListBoxProxy listBox = _factory.Create<ListBoxProxy>(Name + ".lstChoices@");
+				listBox.Children = list;
 				using (IEnumerator<GameStaticData.EAchievement> enumerator = ((IEnumerable<GameStaticData.EAchievement>)Enum.GetValues(typeof(GameStaticData.EAchievement))).GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
-						GameStaticData.EAchievement item2 = enumerator.Current;
+						GameStaticData.EAchievement achievement = enumerator.Current;
 						// None is never offered, the same as for upgrade types.
-						if (item2 != GameStaticData.EAchievement.None)
+						if (achievement != GameStaticData.EAchievement.None)
 						{
-							list.Add(new ListBoxChild("ButtonLabel", item2.ToString()));
-							ButtonProxy buttonProxy = _factory.Create<ButtonProxy>(Name + ".lstChoices@" + item2.ToString());
+							list.Add(new ListBoxChild("ButtonLabel", achievement.ToString()));
+							ButtonProxy buttonProxy = _factory.Create<ButtonProxy>(Name + ".lstChoices@" + achievement.ToString());
 							// The "achievement:" prefix separates these buttons from upgrade-type
 							// buttons in the shared list.
-							buttonProxy.Tag = "achievement:" + item2;
+							buttonProxy.Tag = "achievement:" + achievement;
 							LabelProxy labelProxy = _factory.Create<LabelProxy>(string.Concat(new string[]
 							{
 								Name,
 								".lstChoices.",
-								item2.ToString(),
+								achievement.ToString(),
 								"@lblText"
 							}));
-							labelProxy.Text = item2.ToString();
+							labelProxy.Text = achievement.ToString();
 						}
 					}
 				}
