@@ -2293,7 +2293,7 @@ namespace Frontend.View
             {
                 if(DataManager.OwnPlayer.AllSupportRewardsKeys.Contains(0))
                 {
-                    UI.CollectSupportRewardMarkerController.CollectSingleReward((int)0);
+                    UI.CollectSupportRewardMarkerController.CollectSingleReward(0);
                 }
                 else
                 {

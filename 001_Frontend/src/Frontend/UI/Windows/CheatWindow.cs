@@ -493,7 +493,7 @@ namespace Frontend.UI.Windows
                             // enum name, so the list items must be named to match.
                             foreach (ECheat flag in Enum.GetValues(typeof(ECheat)))
                             {
-                                SwitchProxy swtFlag = (SwitchProxy)_factory.Create<SwitchProxy>(Name + ".grpTabFlags.lstCheatFlags." + flag + "@swtStates");
+                                SwitchProxy swtFlag = _factory.Create<SwitchProxy>(Name + ".grpTabFlags.lstCheatFlags." + flag + "@swtStates");
                                 // Switch index 0 means the cheat is enabled, and index 1 means it
                                 // is disabled.
                                 swtFlag.CurrentIndex = Application.Instance.CheatIsEnabled(flag) ? 0 : 1;

@@ -468,7 +468,7 @@ namespace Frontend.View.Region
 
 			float speed = 5;
 			UpdateCloudPosition(
-				(float)(1.44) * m_View.Scene.Timer.Time * speed,
+				1.44f * m_View.Scene.Timer.Time * speed,
 				m_View.Scene.Timer.Time * speed);
 			UpdateWaterPosition();
 

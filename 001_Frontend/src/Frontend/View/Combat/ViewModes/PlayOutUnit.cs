@@ -224,7 +224,7 @@ namespace Frontend.View.Combat.ViewModes
         /// </summary>
         public virtual void OnNextFrameBase(float _fDeltaTime)
         {
-			if( m_ePlacementMode == EPlacementMode.NormalMode && m_bDown && View.Scene.Timer.Time - m_fTimeLastRegisteredMovementEvent > (float)0.3 )
+			if( m_ePlacementMode == EPlacementMode.NormalMode && m_bDown && View.Scene.Timer.Time - m_fTimeLastRegisteredMovementEvent > 0.3f )
 			{
 				m_ePlacementMode = EPlacementMode.FreeMode;
 				m_eFreeModeInitiator = EFreeModeInitiator.GameWorldLongTap;

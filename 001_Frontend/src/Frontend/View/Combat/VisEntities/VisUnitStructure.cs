@@ -190,7 +190,7 @@ namespace Frontend.View.Combat.VisEntities
 			float hitpointRatio = (float)this.CombatEntity.HitpointsCurrent / (float)this.CombatEntity.HitpointsMax;
 			// Below 30 percent health each change has a one-in-five chance of a small fire at a
 			// random impact locator, at most one per locator.
-			if ((double)hitpointRatio < 0.3 && this.CombatEntity.State != SimulationShared.Combat.CombatEntity.EUnitState.Destroyed)
+			if (hitpointRatio < 0.3 && this.CombatEntity.State != SimulationShared.Combat.CombatEntity.EUnitState.Destroyed)
 			{
 				List<uint> impact = this.MDMeshInfo.Locators.Impact;
 				if (impact.Count > 0)

@@ -516,7 +516,7 @@ namespace Frontend.View.Region.VisEntities
 			// Only camps whose decoded ItemID is positive get an icon; other camp types are reset
 			// to -1 on each state update.
 			if( ItemID > 0 ) {
-				float fSize = (float)(14) * Magma.NUI.NuiManager.Instance.PointScaleFactor;
+				float fSize = 14f * Magma.NUI.NuiManager.Instance.PointScaleFactor;
 				CoordinateSystem positionZero = new CoordinateSystem(
 					Matrix.FromTranslation(1.5f, 0, 2.2f)
 				);
