@@ -196,11 +196,11 @@ namespace Frontend.View
                                 if (player != null)
                                 {
                                     m_iPlayerAllianceId = player.AllianceId;
-                                    bool bTargetIsFriendlyToOwnPlayer2 = Frontend.DataExtensions.PlayerExtensions.IsTargetConsideredFriendly(Frontend.Data.DataManager.OwnPlayer, player.AllianceId);
-                                    UI.OpenCombatInfoWindow(m_Base.Id, player.Name, m_Base.PlayerHqLevel, m_Base.GetDefenseBoostInfo().GetValue(Frontend.Data.DataManager.GetCurrentServerStep()), m_Base.DefenseBoostMin, CurrentBaseType, m_Base.IsProtected, m_Base.ProtectionEndStep, bTargetIsFriendlyToOwnPlayer2);
+                                    bool bTargetIsFriendlyToOwnPlayer = Frontend.DataExtensions.PlayerExtensions.IsTargetConsideredFriendly(Frontend.Data.DataManager.OwnPlayer, player.AllianceId);
+                                    UI.OpenCombatInfoWindow(m_Base.Id, player.Name, m_Base.PlayerHqLevel, m_Base.GetDefenseBoostInfo().GetValue(Frontend.Data.DataManager.GetCurrentServerStep()), m_Base.DefenseBoostMin, CurrentBaseType, m_Base.IsProtected, m_Base.ProtectionEndStep, bTargetIsFriendlyToOwnPlayer);
                                     fBoostInfo = m_Base.GetDefenseBoostInfo().GetValue(Frontend.Data.DataManager.GetCurrentServerStep());
                                     Application.Instance.MainUI.UpdateDefender(player.Name, player.AllianceName, (short)m_Base.PlayerHqLevel, fBoostInfo, m_Base.DefenseBoostMin, m_Base.IsProtected, m_Base.ProtectionEndStep);
-                                    if (fBoostInfo > 0.0 && !bTargetIsFriendlyToOwnPlayer2)
+                                    if (fBoostInfo > 0.0 && !bTargetIsFriendlyToOwnPlayer)
                                     {
                                         m_iShowUIDefBoostWarningValueOnBaseCreated = (int)Math.Round(fBoostInfo);
                                     }
@@ -240,33 +240,33 @@ namespace Frontend.View
                 m_bNPCUpToDate = true;
                 if (m_NpcBase != null)
                 {
-                    string text = null;
+                    string defenderName = null;
                     // An owner id of 0 or less means nobody owns the fort. Only a fort owned by
                     // the own player is named after that player. Every other fort uses its
                     // translated display name.
                     if (m_NpcBase.OwnerPlayerId > 0 && m_NpcBase.OwnerPlayerId == Frontend.Data.DataManager.OwnPlayer.PlayerId)
                     {
-                        text = SyraLin.Localization.Localization.TranslateFormat("XsFort", Frontend.Data.DataManager.OwnPlayer.Name);
+                        defenderName = SyraLin.Localization.Localization.TranslateFormat("XsFort", Frontend.Data.DataManager.OwnPlayer.Name);
                     }
                     else
                     {
-                        text = m_NpcBase.GetTranslatedDisplayName();
+                        defenderName = m_NpcBase.GetTranslatedDisplayName();
                     }
                     fBoostInfo = new ResourceInfoCapped(m_NpcBase.DefenseBoostStep, m_NpcBase.DefenseBoostBase, m_NpcBase.DefenseBoostDelta, 72057594037927936.0, m_NpcBase.DefenseBoostMin).GetValue(Frontend.Data.DataManager.GetCurrentServerStep());
-                    bool bTargetIsFriendlyToOwnPlayer3;
+                    bool bTargetIsFriendlyToOwnPlayer;
                     // A fort owned by the own player always counts as friendly, whatever its
                     // alliance.
                     if (m_NpcBase.OwnerPlayerId == Frontend.Data.DataManager.OwnPlayer.PlayerId)
                     {
-                        bTargetIsFriendlyToOwnPlayer3 = true;
+                        bTargetIsFriendlyToOwnPlayer = true;
                     }
                     else
                     {
-                        bTargetIsFriendlyToOwnPlayer3 = Frontend.DataExtensions.PlayerExtensions.IsTargetConsideredFriendly(Frontend.Data.DataManager.OwnPlayer, m_NpcBase.OwnerAllianceId);
+                        bTargetIsFriendlyToOwnPlayer = Frontend.DataExtensions.PlayerExtensions.IsTargetConsideredFriendly(Frontend.Data.DataManager.OwnPlayer, m_NpcBase.OwnerAllianceId);
                     }
-                    UI.OpenCombatInfoWindow(m_NpcBase.Id, text, m_NpcBase.Level, fBoostInfo, m_NpcBase.DefenseBoostMin, CurrentBaseType, false, 0L, bTargetIsFriendlyToOwnPlayer3);
-                    Application.Instance.MainUI.UpdateDefender(text, string.Empty, (short)m_NpcBase.Level, fBoostInfo, m_NpcBase.DefenseBoostMin, false, 0L);
-                    if (fBoostInfo > 0.0 && !bTargetIsFriendlyToOwnPlayer3)
+                    UI.OpenCombatInfoWindow(m_NpcBase.Id, defenderName, m_NpcBase.Level, fBoostInfo, m_NpcBase.DefenseBoostMin, CurrentBaseType, false, 0L, bTargetIsFriendlyToOwnPlayer);
+                    Application.Instance.MainUI.UpdateDefender(defenderName, string.Empty, (short)m_NpcBase.Level, fBoostInfo, m_NpcBase.DefenseBoostMin, false, 0L);
+                    if (fBoostInfo > 0.0 && !bTargetIsFriendlyToOwnPlayer)
                     {
                         m_iShowUIDefBoostWarningValueOnBaseCreated = (int)Math.Round(fBoostInfo);
                     }
@@ -316,16 +316,16 @@ namespace Frontend.View
                             // A DefenseBoostStep of 0 means no boost is active. Otherwise the
                             // boost grows from its base value by the delta per step elapsed,
                             // capped from above and never below the minimum.
-                            double num = 0.0;
+                            double defenseBoost = 0.0;
                             if (m_NpcBase.DefenseBoostStep != 0)
                             {
-                                num = new ResourceInfoCapped(m_NpcBase.DefenseBoostStep, m_NpcBase.DefenseBoostBase, m_NpcBase.DefenseBoostDelta, 72057594037927936.0, m_NpcBase.DefenseBoostMin).GetValue(Frontend.Data.DataManager.GetCurrentServerStep());
-                                m_iShowUIDefBoostWarningValueOnBaseCreated = (int)Math.Round(num);
+                                defenseBoost = new ResourceInfoCapped(m_NpcBase.DefenseBoostStep, m_NpcBase.DefenseBoostBase, m_NpcBase.DefenseBoostDelta, 72057594037927936.0, m_NpcBase.DefenseBoostMin).GetValue(Frontend.Data.DataManager.GetCurrentServerStep());
+                                m_iShowUIDefBoostWarningValueOnBaseCreated = (int)Math.Round(defenseBoost);
                             }
                             double minBoost = m_NpcBase.DefenseBoostStep != 0 ? m_NpcBase.DefenseBoostMin : 0.0;
                             Magma.NUI.NuiManager.Instance.SendUpdate(delegate(Magma.NUI.Proxy.ProxyFactory factory)
                             {
-                                UI.CombatInfoWindowUpdateDefender(factory, num, minBoost, false, 0L);
+                                UI.CombatInfoWindowUpdateDefender(factory, defenseBoost, minBoost, false, 0L);
                             });
                         }
                     }
