@@ -313,18 +313,18 @@ namespace Frontend.View.Base.ViewModes
 		{
 			float viewportWidth = Application.Instance.ViewportWidth;
 			float viewportHeight = Application.Instance.ViewportHeight;
-			float num = 1f;
+			float scrollScale = 1f;
 			Vector3 direction = Vector3.Zero;
 			if (_e.X < 80f)
 			{
 				// The left and top zones invert the scale. Example: X 60 gives 1 - (60 - 40) / 40
 				// = 0.5. X at 40 or below gives 1.
-				num = 1f - CalculateAutoScrollScale(_e.X, 40f, 80f);
+				scrollScale = 1f - CalculateAutoScrollScale(_e.X, 40f, 80f);
 				direction.X = -1f;
 			}
 			else if (_e.X > viewportWidth - 80f)
 			{
-				num = CalculateAutoScrollScale(_e.X, viewportWidth - 80f, viewportWidth - 40f);
+				scrollScale = CalculateAutoScrollScale(_e.X, viewportWidth - 80f, viewportWidth - 40f);
 				direction.X = 1f;
 			}
 			else
@@ -333,13 +333,13 @@ namespace Frontend.View.Base.ViewModes
 			}
 			if (_e.Y < 80f)
 			{
-				num = 1f - CalculateAutoScrollScale(_e.Y, 40f, 80f);
+				scrollScale = 1f - CalculateAutoScrollScale(_e.Y, 40f, 80f);
 				// Screen Y grows downward while world Z grows upward, so the top edge scrolls +Z.
 				direction.Z = 1f;
 			}
 			else if (_e.Y > viewportHeight - 80f)
 			{
-				num = CalculateAutoScrollScale(_e.Y, viewportHeight - 80f, viewportHeight - 40f);
+				scrollScale = CalculateAutoScrollScale(_e.Y, viewportHeight - 80f, viewportHeight - 40f);
 				direction.Z = -1f;
 			}
 			else
@@ -353,7 +353,7 @@ namespace Frontend.View.Base.ViewModes
 					// The finger position is stored on every move in an edge band. Camera updates
 					// re-place the building from this point until scrolling stops.
 					m_LastMousePositionBeforAutoScroll = new Vector2(_e.X, _e.Y);
-					m_CameraDriverPanning = new VisCameraDriverScrolling(direction, new Vector3(0.95f, 0f, 0.95f) * num);
+					m_CameraDriverPanning = new VisCameraDriverScrolling(direction, new Vector3(0.95f, 0f, 0.95f) * scrollScale);
 					base.View.Camera.PositionChanged += OnCameraPositionChanged;
 					// float.MinValue is passed as the driver's priority.
 					base.View.Camera.AddDriver(m_CameraDriverPanning, float.MinValue);
@@ -361,7 +361,7 @@ namespace Frontend.View.Base.ViewModes
 				else
 				{
 					m_LastMousePositionBeforAutoScroll = new Vector2(_e.X, _e.Y);
-					m_CameraDriverPanning.Velocity = new Vector3(0.95f, 0f, 0.95f) * num;
+					m_CameraDriverPanning.Velocity = new Vector3(0.95f, 0f, 0.95f) * scrollScale;
 					m_CameraDriverPanning.Direction = direction;
 				}
 			}

@@ -103,13 +103,13 @@ namespace Frontend.View.Base.ViewModes {
                     // closest to the ray axis is picked, not the first one hit.
                     list.Sort((Comparison<VisEntity>)((el1, el2) => {
                         Vector3 vector3 = Vector3.Cross(el1.PickingBoxVolume.Center - worldRay.Origin, worldRay.Direction);
-                        double num = (double)vector3.LengthSquared();
+                        double firstLengthSquared = (double)vector3.LengthSquared();
                         double lengthSquared = (double)Vector3.Cross(el2.PickingBoxVolume.Center - worldRay.Origin, worldRay.Direction).LengthSquared();
-                        return num.CompareTo(lengthSquared);
+                        return firstLengthSquared.CompareTo(lengthSquared);
                     }));
                     visEntity = list[0];
                 }
-                bool flag = false;
+                bool countTap = false;
                 if (visEntity is VisBuilding) {
                     VisBuilding visBuilding = visEntity as VisBuilding;
                     // Only finished buildings (BuildStartStep -1) can be collected. Resource
@@ -117,7 +117,7 @@ namespace Frontend.View.Base.ViewModes {
                     // resources.
                     if (visBuilding.BuildingObject.BuildStartStep == -1L && (visBuilding.BuildingObject.IsResourceBuilding() || visBuilding.BuildingObject.IsNuclearPowerPlant() && visBuilding.BuildingObject.ResourceAmount > 0.0)) {
                         if(visBuilding.BuildingObject.MDBuildingId == 3) {
-                            flag = true;
+                            countTap = true;
                         }
                         switch (visBuilding.BuildingObject.GetBuildingCollectResourceState(DataManager.OwnPlayer, visBuilding.LastCollectionTime, visBuilding.IgnoreCollectionCooldown)) {
                             case EBuildingCollectResourceState.NotCollectable:
@@ -135,7 +135,7 @@ namespace Frontend.View.Base.ViewModes {
                 this.View.SelectedEntity = visEntity;
                 // Counts consecutive taps on MDBuildingId 3 that reach this point. Any other tap
                 // resets the count, and 50 in a row shows a fading text.
-                if (flag) {
+                if (countTap) {
                     m_iClkCnt++;
                 }
                 else {
