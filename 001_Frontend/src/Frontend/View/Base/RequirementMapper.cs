@@ -35,7 +35,6 @@ namespace Frontend.View.Base
             // Rebuilt from scratch on every call, so stale aspect links never survive a switch to
             // the game.
             MDCollection<MDBuilding> buildings = MDMain.Instance.Buildings;
-            // result from #110569
             foreach (MDBuilding building in buildings)
             {
                 // A building whose slot aspect is None and that has no match in the branch below
@@ -61,7 +60,6 @@ namespace Frontend.View.Base
 
                     // now we have to loop over the buildings again, to find the first building with the aspectType
                     // this way we get the display for Farm3-1 (not the one with "none") in LabelHUDFood
-                    // #111578
                     foreach (MDBuilding tempBuilding in buildings)
                     {
                         // Stops at the first building (in collection order) whose levels mention
