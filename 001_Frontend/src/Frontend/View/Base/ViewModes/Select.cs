@@ -50,7 +50,7 @@ namespace Frontend.View.Base.ViewModes {
                     foreach (VisResource entity in View.PlacedRessources.Values) {
                         // A resource on the same grid cell as an already hit building is skipped,
                         // so the building wins the pick.
-                        if (entity.PickingBoxVolume.Intersects(worldRay) && !list.Any<VisEntity>((Func<VisEntity, bool>)(e => e.PositionGrid == entity.PositionGrid)))
+                        if (entity.PickingBoxVolume.Intersects(worldRay) && !list.Any<VisEntity>(e => e.PositionGrid == entity.PositionGrid))
                             list.Add(entity);
                     }
                     foreach (VisTerrainObject terrainObject in View.PlacedTerrainObjects.Values) {
@@ -85,28 +85,28 @@ namespace Frontend.View.Base.ViewModes {
                         list.Add(visBuilding);
                 }
                 foreach (VisResource entity in this.View.PlacedRessources.Values) {
-                    if (entity.PickingBoxVolume.Intersects(worldRay) && !list.Any<VisEntity>((Func<VisEntity, bool>)(e => e.PositionGrid == entity.PositionGrid)))
-                        list.Add((VisEntity)entity);
+                    if (entity.PickingBoxVolume.Intersects(worldRay) && !list.Any<VisEntity>(e => e.PositionGrid == entity.PositionGrid))
+                        list.Add(entity);
                 }
                 foreach (VisTerrainObject terrainObject in this.View.PlacedTerrainObjects.Values) {
                     if (terrainObject.PickingBoxVolume.Intersects(worldRay))
-                        list.Add((VisEntity)terrainObject);
+                        list.Add(terrainObject);
                 }
                 foreach (VisSpawner spawner in this.View.PlacedSpawners) {
                     if (spawner.PickingBoxVolume.Intersects(worldRay))
-                        list.Add((VisEntity)spawner);
+                        list.Add(spawner);
                 }
-                VisEntity visEntity = list.Count > 0 ? list[0] : (VisEntity)null;
+                VisEntity visEntity = list.Count > 0 ? list[0] : null;
                 if (list.Count > 1) {
                     // Sorts by squared distance from each box center to the ray line. Cross(center
                     // - origin, dir) has length equal to that distance times |dir|. The object
                     // closest to the ray axis is picked, not the first one hit.
-                    list.Sort((Comparison<VisEntity>)((el1, el2) => {
+                    list.Sort((el1, el2) => {
                         Vector3 vector3 = Vector3.Cross(el1.PickingBoxVolume.Center - worldRay.Origin, worldRay.Direction);
-                        double firstLengthSquared = (double)vector3.LengthSquared();
-                        double lengthSquared = (double)Vector3.Cross(el2.PickingBoxVolume.Center - worldRay.Origin, worldRay.Direction).LengthSquared();
+                        double firstLengthSquared = vector3.LengthSquared();
+                        double lengthSquared = Vector3.Cross(el2.PickingBoxVolume.Center - worldRay.Origin, worldRay.Direction).LengthSquared();
                         return firstLengthSquared.CompareTo(lengthSquared);
-                    }));
+                    });
                     visEntity = list[0];
                 }
                 bool countTap = false;
