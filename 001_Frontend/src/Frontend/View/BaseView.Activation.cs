@@ -48,7 +48,7 @@ namespace Frontend.View
                 if (meshInfo == null)
                     continue;
 
-                Application.Instance.ResManager.LoadMesh("DATA:" + meshInfo.FileName, OnBuildingUIMeshLoaded, (object)null, s_ResourceSet);
+                Application.Instance.ResManager.LoadMesh("DATA:" + meshInfo.FileName, OnBuildingUIMeshLoaded, null, s_ResourceSet);
                 if (!string.IsNullOrEmpty(meshInfo.SkeletonFileName))
                 {
                     Application.Instance.ResManager.LoadAnimation("DATA:" + meshInfo.SkeletonFileName, OnBuildingUIAnimationLoaded, null);
@@ -78,7 +78,7 @@ namespace Frontend.View
                 if (meshInfo == null)
                     continue;
 
-                Application.Instance.ResManager.LoadMesh("DATA:" + meshInfo.FileName, OnUnitUIMeshLoaded, (object)null, s_ResourceSet);
+                Application.Instance.ResManager.LoadMesh("DATA:" + meshInfo.FileName, OnUnitUIMeshLoaded, null, s_ResourceSet);
                 if (!string.IsNullOrEmpty(meshInfo.SkeletonFileName))
                 {
                     Application.Instance.ResManager.LoadAnimation("DATA:" + meshInfo.SkeletonFileName, OnUnitUIAnimationLoaded, null);

@@ -576,7 +576,7 @@ namespace Frontend.View
             base.Activate(_parameter);
             m_bMoveGuideMoveConfirmed = false;
             RegionViewParameter parameter = _parameter as RegionViewParameter;
-            if (parameter != (RegionViewParameter)null)
+            if (parameter != null)
             {
                 // Jumping happens before the first frame, so the sectors around the target are
                 // created at once.
@@ -1015,7 +1015,7 @@ namespace Frontend.View
             if (loadedSectors == m_VisibleSectors.Count)
             {
                 RegionViewParameter p = Parameter as RegionViewParameter;
-                if (p != (RegionViewParameter)null && p.SelectEntityOnGridPosition)
+                if (p != null && p.SelectEntityOnGridPosition)
                 {
                     p.SelectEntityOnGridPosition = false;
                     if (ViewMode.Type == ViewModes.EModeType.Select)
