@@ -386,22 +386,22 @@ namespace Frontend.View.Base.ViewModes
 		{
 			Ray screenToWorldRay = base.View.GetScreenToWorldRay(_x, _y, false);
 			Vector3 worldPositionFromRay = base.View.GetWorldPositionFromRay(screenToWorldRay, 0f);
-			Vector3 vector = base.View.ConvertToGridPosition(worldPositionFromRay).ToVector3X0Y();
-			Vector3 vector2 = vector + m_CurrentGridPositionOffset;
+			Vector3 cursorGridPosition = base.View.ConvertToGridPosition(worldPositionFromRay).ToVector3X0Y();
+			Vector3 buildingGridPosition = cursorGridPosition + m_CurrentGridPositionOffset;
 			// Clamps so the whole footprint stays inside the build area. Example: Min.X 0, Max.X
 			// 40, width 3 gives X in [0, 36].
-			vector2.X = MathTools.Clamp(vector2.X, base.View.CurrentBuildAreaRect.Min.X, base.View.CurrentBuildAreaRect.Max.X - 1f - (float)(VisBuilding.ShapeWidth - 1));
+			buildingGridPosition.X = MathTools.Clamp(buildingGridPosition.X, base.View.CurrentBuildAreaRect.Min.X, base.View.CurrentBuildAreaRect.Max.X - 1f - (float)(VisBuilding.ShapeWidth - 1));
 			// Z is negated around the clamp because the rect works in positive grid rows.
-			vector2.Z = 0f - MathTools.Clamp(0f - vector2.Z, base.View.CurrentBuildAreaRect.Min.Y, base.View.CurrentBuildAreaRect.Max.Y - 1f - (float)(VisBuilding.ShapeHeight - 1));
+			buildingGridPosition.Z = 0f - MathTools.Clamp(0f - buildingGridPosition.Z, base.View.CurrentBuildAreaRect.Min.Y, base.View.CurrentBuildAreaRect.Max.Y - 1f - (float)(VisBuilding.ShapeHeight - 1));
 			// Decal and placement checks run only when the cell actually changes.
-			if (vector2 != m_CurrentBuildingGridPosition)
+			if (buildingGridPosition != m_CurrentBuildingGridPosition)
 			{
-				m_CurrentBuildingGridPosition = vector2;
+				m_CurrentBuildingGridPosition = buildingGridPosition;
 				// The effect is placed at the footprint's center. Example: cell (4, 0, -6) with a
 				// 2x2 shape and resolution 1 gives (5, 0, -7).
-				Vector3 position = (vector2 + new Vector3(VisBuilding.ShapeWidth, 0f, -VisBuilding.ShapeHeight) / 2f) * base.View.GridResolution;
+				Vector3 position = (buildingGridPosition + new Vector3(VisBuilding.ShapeWidth, 0f, -VisBuilding.ShapeHeight) / 2f) * base.View.GridResolution;
 				m_MoveEffect.SetPosition(position);
-                    if (base.View.CanPlaceBuilding(new IntVector2((int)vector2.X, (int)(0f - vector2.Z)), VisBuilding.Shape, VisBuilding.BuildingObject.Id, VisBuilding.BuildingObject.MDBuildingId))
+                    if (base.View.CanPlaceBuilding(new IntVector2((int)buildingGridPosition.X, (int)(0f - buildingGridPosition.Z)), VisBuilding.Shape, VisBuilding.BuildingObject.Id, VisBuilding.BuildingObject.MDBuildingId))
                     {
                         m_MoveEffect.SetValidDecal(true);
                     }
