@@ -1,7 +1,7 @@
-// Issue 15: StartActivity's disk check on the Android stand-in, started the way stubs/AndroidHost starts the app.
-// Issue 25: the premium shop's purchases through IAPManager and the Play billing stand-in.
-// Issue 21: a local notification shown by its alarm and opened by a tap.
-// Issue 39: the Play services stand-ins: GCM registration and push through GcmService; the Google
+// StartActivity's disk check on the Android stand-in, started the way stubs/AndroidHost starts the app.
+// The premium shop's purchases through IAPManager and the Play billing stand-in.
+// A local notification shown by its alarm and opened by a tap.
+// The Play services stand-ins: GCM registration and push through GcmService; the Google
 // Play Games sign-in of the project's identity provider and the account link it allows.
 using System;
 using System.IO;

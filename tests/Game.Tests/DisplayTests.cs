@@ -1,4 +1,4 @@
-// Issue 4: the SyraLin GLES2 display (Adapter, Device, SwapChain, GLView) on the stand-ins: Mesa's
+// The SyraLin GLES2 display (Adapter, Device, SwapChain, GLView) on the stand-ins: Mesa's
 // libGLESv2/libEGL, surfaceless, a pbuffer as window surface.
 using System;
 using System.Runtime.InteropServices;

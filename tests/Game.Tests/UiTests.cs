@@ -1,4 +1,4 @@
-// Issue 19: the UI draws what the windows hold, the base shows its buildings; issue 27: the base camera looks down.
+// The UI draws what the windows hold, the base shows its buildings; the base camera looks down.
 using System.IO;
 using System.Runtime.CompilerServices;
 using Frontend.View.Camera;

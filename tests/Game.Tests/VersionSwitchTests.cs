@@ -1,4 +1,4 @@
-// Issue 11: a build switch through Frontend.VersionManager puts back static state a run changed.
+// A build switch through Frontend.VersionManager puts back static state a run changed.
 using Frontend;
 using Magma.NUI;
 using Xunit;
