@@ -142,12 +142,11 @@ namespace Frontend.UI
 		public void OpenVersionMismatchMessage()
 		{
 			this.m_Blocking = true;
-			string text = Localization.Translate("SystemMessageVersionMismatchButton");
+			string buttonText = Localization.Translate("SystemMessageVersionMismatchButton");
 			Localization.Translate("SystemMessageVersionMismatchButtonIOS");
-			string text2 = Localization.Translate("SystemMessageVersionMismatchButtonAndroid");
 			// The Android label replaces the generic one, and the button opens the store page.
-			text = text2;
-			this.m_SystemMessageWindow.Open(Localization.Translate("SystemMessageVersionMismatchTitle"), Localization.Translate("SystemMessageVersionMismatchMessage"), text, delegate()
+			buttonText = Localization.Translate("SystemMessageVersionMismatchButtonAndroid");
+			this.m_SystemMessageWindow.Open(Localization.Translate("SystemMessageVersionMismatchTitle"), Localization.Translate("SystemMessageVersionMismatchMessage"), buttonText, delegate()
 			{
 				SyraLin.Application.Application.Current.OpenUrl("market://details?id=com.example.game", null);
 			});
@@ -174,12 +173,7 @@ namespace Frontend.UI
 		public void OpenMobileDataDownLoadConfirmation(double _MB, Action<bool> _confirmCallback)
 		{
 			this.m_Blocking = true;
-			SystemMessageWindow<IntroUI> systemMessageWindow = this.m_SystemMessageWindow;
-			string title = Localization.Translate("SystemMessageMobileDataDownloadTitle");
-			string messageKey = "SystemMessageMobileDataDownload";
-			object[] array = new object[1];
-			array[0] = _MB.ToString("0.00");
-			systemMessageWindow.Open(title, Localization.TranslateFormat(messageKey, array), Localization.Translate("SystemMessageMobileDataDownloadButton"), _confirmCallback);
+			this.m_SystemMessageWindow.Open(Localization.Translate("SystemMessageMobileDataDownloadTitle"), Localization.TranslateFormat("SystemMessageMobileDataDownload", new object[] { _MB.ToString("0.00") }), Localization.Translate("SystemMessageMobileDataDownloadButton"), _confirmCallback);
 			this.m_SystemMessageWindow.BringToFront();
 		}
 
@@ -188,15 +182,15 @@ namespace Frontend.UI
 			this.m_Blocking = true;
 			// Byte counts become MiB. For need = 3145728 and free = 1048576 the message shows
 			// 3.00, 1.00 and a shortfall of 2.00.
-			double num = free / 1048576.0;
-			double num2 = need / 1048576.0;
-			double num3 = num2 - num;
+			double freeMiB = free / 1048576.0;
+			double needMiB = need / 1048576.0;
+			double missingMiB = needMiB - freeMiB;
 			// Shown without a button, so the window stays up until CloseSystemMessage is called.
 			this.m_SystemMessageWindow.OpenMessageOnly(Localization.Translate("SystemMessageNoFreeDiskTitle"), Localization.TranslateFormat("SystemMessageNoFreeDisk", new object[]
 			{
-				num2.ToString("0.00"),
-				num.ToString("0.00"),
-				num3.ToString("0.00")
+				needMiB.ToString("0.00"),
+				freeMiB.ToString("0.00"),
+				missingMiB.ToString("0.00")
 			}));
 			this.m_SystemMessageWindow.BringToFront();
 		}

@@ -57,10 +57,10 @@ namespace Frontend.UI.Windows.Intro
     {
       base.OnNextFrame(_deltaTime);
       // Bars move at most 0.25 per second; from 0 to 1 takes four seconds.
-      float num1 = 0.25f * _deltaTime;
+      float overallStep = 0.25f * _deltaTime;
       if (this.m_CurrentOverallProgress < this.m_NextOverallProgress)
       {
-        this.m_CurrentOverallProgress = Math.Min(this.m_CurrentOverallProgress + num1, this.m_NextOverallProgress);
+        this.m_CurrentOverallProgress = Math.Min(this.m_CurrentOverallProgress + overallStep, this.m_NextOverallProgress);
         NuiManager.Instance.SendUpdate(factory => this.SetOverallProgresBar(factory, this.m_CurrentOverallProgress));
       }
       else if (this.m_CurrentOverallProgress > this.m_NextOverallProgress)
@@ -71,8 +71,8 @@ namespace Frontend.UI.Windows.Intro
       if (!this.m_bShowDownload)
         return;
       // The download bar only climbs toward its target; a drop is handled in SetProgress.
-      float num2 = 0.25f * _deltaTime;
-      this.m_CurrentDownloadProgress = Math.Min(this.m_CurrentDownloadProgress + num2, this.m_NextDownloadProgress);
+      float downloadStep = 0.25f * _deltaTime;
+      this.m_CurrentDownloadProgress = Math.Min(this.m_CurrentDownloadProgress + downloadStep, this.m_NextDownloadProgress);
       NuiManager.Instance.SendUpdate(factory => this.SetDownloadProgresBar(factory, this.m_CurrentDownloadProgress));
     }
 
