@@ -380,14 +380,14 @@ namespace Frontend.UI.Windows.Base
 						// A stored build number above zero means the player has rated before, so
 						// the new-version wording is used.
 						int value = ConfigManager.GetValue<int>("ratemyapp", sClientConfigPrefix + "_ratedversion", 0);
-						string text = Localization.Translate("RateMyAppWindow_Title");
-						string text2 = Localization.Translate("RateMyAppWindow_Message");
+						string title = Localization.Translate("RateMyAppWindow_Title");
+						string message = Localization.Translate("RateMyAppWindow_Message");
 						if (value > 0)
 						{
-							text = Localization.Translate("RateMyAppWindowNewVersion_Title");
-							text2 = Localization.Translate("RateMyAppWindowNewVersion_Message");
+							title = Localization.Translate("RateMyAppWindowNewVersion_Title");
+							message = Localization.Translate("RateMyAppWindowNewVersion_Message");
 						}
-						Application.Instance.MainUI.OpenRateMyAppWindow(text, text2, delegate(bool rated)
+						Application.Instance.MainUI.OpenRateMyAppWindow(title, message, delegate(bool rated)
 						{
 							if (rated)
 							{
@@ -430,7 +430,7 @@ namespace Frontend.UI.Windows.Base
 		{
 			if (m_Base != null)
 			{
-				List<int> list = new List<int>
+				List<int> slotPowers = new List<int>
 				{
 					m_Base.FuelRodSlot0,
 					m_Base.FuelRodSlot1,
@@ -441,20 +441,20 @@ namespace Frontend.UI.Windows.Base
 				// first. Full rods therefore fill the leftmost layout slots and empty ones trail.
 				// For example, powers {0, 50, 0, 80} become (80,3), (50,1), (0,0), (0,2). Layout
 				// slot 0 then shows server slot 3.
-				List<KeyValuePair<int, int>> list2 = (from x in list.Select((int x, int i) => new KeyValuePair<int, int>(x, i))
+				List<KeyValuePair<int, int>> sortedSlots = (from x in slotPowers.Select((int x, int i) => new KeyValuePair<int, int>(x, i))
 					orderby x.Key descending
 					select x).ToList();
-				for (int i = 0; i < list2.Count; i++)
+				for (int i = 0; i < sortedSlots.Count; i++)
 				{
-					KeyValuePair<int, int> keyValuePair = list2[i];
-					short num = (short)keyValuePair.Value;
+					KeyValuePair<int, int> keyValuePair = sortedSlots[i];
+					short slotId = (short)keyValuePair.Value;
 					int key = keyValuePair.Key;
 					// The layout position i and the server slot id are different numbers after
 					// sorting. FuelRodSlotId holds the server index that burn requests and
 					// FuelRodActiveSlot use.
 					FuelRodSlotItem fuelRodSlotItem = m_LookupFuelRodSlotItem[i];
 					fuelRodSlotItem.PowerValue = key;
-					fuelRodSlotItem.FuelRodSlotId = num;
+					fuelRodSlotItem.FuelRodSlotId = slotId;
 					// Layout positions at or beyond the unlocked count are locked, whatever power
 					// the server slot holds. With m_iNumUnlockedSlots still -1, every position is
 					// locked.
@@ -669,9 +669,9 @@ namespace Frontend.UI.Windows.Base
 					ButtonEventData buttonEventData = (ButtonEventData)_eventProperties.Data;
 					// Tooltip coordinates are relative to the window centre, taken from the last
 					// SizeChanged event.
-					float num = (float)buttonEventData.X - m_Rect.Center.X;
-					float num2 = (float)buttonEventData.Y - m_Rect.Center.Y;
-					Application.Instance.MainUI.OpenBasicToolTip(EBasicToolTipType.Description, num, num2, Localization.Translate("TT Empty fuel rod Title"), Localization.Translate("TT Empty fuel rod Description"), EBasicToolTipPosition.Top);
+					float x = buttonEventData.X - m_Rect.Center.X;
+					float y = buttonEventData.Y - m_Rect.Center.Y;
+					Application.Instance.MainUI.OpenBasicToolTip(EBasicToolTipType.Description, x, y, Localization.Translate("TT Empty fuel rod Title"), Localization.Translate("TT Empty fuel rod Description"), EBasicToolTipPosition.Top);
 				}
 				return;
 			}
@@ -876,14 +876,14 @@ namespace Frontend.UI.Windows.Base
 				});
 				// This runs only once per window instance. The unlock levels and the first
 				// double-charge level are therefore not read again later.
-				List<int> list = new List<int>();
+				List<int> unlockLevels = new List<int>();
 				IBuilding nuclearPowerPlantBuilding = m_Base.GetNuclearPowerPlantBuilding();
 				if (nuclearPowerPlantBuilding != null)
 				{
 					MDBuilding byId = MDMain.Instance.Buildings.GetById(nuclearPowerPlantBuilding.MDBuildingId);
 					// Walks the power plant levels 1 through 30 and looks at what each level-up
 					// adds. The first level that adds double charges is remembered. Each added max
-					// slot records its level once per slot, so list[k] is the level that unlocks
+					// slot records its level once per slot, so unlockLevels[k] is the level that unlocks
 					// the (k+1)th slot.
 					for (int i = 1; i <= 30; i++)
 					{
@@ -898,24 +898,23 @@ namespace Frontend.UI.Windows.Base
 							{
 								// The aspect value is a double count of slots added at this level.
 								// A value of 2 at level 5 appends 5 twice.
-								for (int j = 0; (double)j < item.Value; j++)
+								for (int j = 0; j < item.Value; j++)
 								{
-									list.Add(i);
+									unlockLevels.Add(i);
 								}
 							}
 						}
 					}
 				}
 				m_LookupFuelRodSlotItem = new Dictionary<int, FuelRodSlotItem>();
-				int num;
-				for (num = 0; num < 4; num++)
+				for (int slot = 0; slot < 4; slot++)
 				{
-					FuelRodSlotItem fuelRodSlotItem = new FuelRodSlotItem(num, this);
+					FuelRodSlotItem fuelRodSlotItem = new FuelRodSlotItem(slot, this);
 					// This needs at least four slot unlocks across the 30 levels. It also needs a
-					// power plant building, because list stays empty when there is none. Without
-					// them, indexing list throws.
-					fuelRodSlotItem.UnlockLevel = list[num];
-					m_LookupFuelRodSlotItem[num] = fuelRodSlotItem;
+					// power plant building, because unlockLevels stays empty when there is none. Without
+					// them, indexing unlockLevels throws.
+					fuelRodSlotItem.UnlockLevel = unlockLevels[slot];
+					m_LookupFuelRodSlotItem[slot] = fuelRodSlotItem;
 				}
 				m_bInitialized = true;
 			}
@@ -996,9 +995,9 @@ namespace Frontend.UI.Windows.Base
 				else if (fuelRodSlotItemFromEvent.State == EFuelRodSlotState.Empty)
 				{
 					ButtonEventData buttonEventData = (ButtonEventData)_eventProperties.Data;
-					float num = (float)buttonEventData.X - m_Rect.Center.X;
-					float num2 = (float)buttonEventData.Y - m_Rect.Center.Y;
-					Application.Instance.MainUI.OpenBasicToolTip(EBasicToolTipType.Description, num, num2, Localization.Translate("TT Empty fuel rod Title"), Localization.Translate("TT Empty fuel rod Description"), EBasicToolTipPosition.Top);
+					float x = buttonEventData.X - m_Rect.Center.X;
+					float y = buttonEventData.Y - m_Rect.Center.Y;
+					Application.Instance.MainUI.OpenBasicToolTip(EBasicToolTipType.Description, x, y, Localization.Translate("TT Empty fuel rod Title"), Localization.Translate("TT Empty fuel rod Description"), EBasicToolTipPosition.Top);
 				}
 				return;
 			}
