@@ -1185,10 +1185,10 @@ namespace Frontend.Data
 
                     foreach (var entry in filesToMerge)
                     {
-                        string text = Path.GetFileNameWithoutExtension(entry.Key);
-                        if (text[0] == 'D') // is a delta
+                        string name = Path.GetFileNameWithoutExtension(entry.Key);
+                        if (name[0] == 'D') // is a delta
                         {
-                            string[] values = text.Split('_');
+                            string[] values = name.Split('_');
                             // This takes the delta's second name part (its source version) and
                             // looks for that full pak, which is the base the delta applies to.
                             long to = long.Parse(values[2]);
