@@ -499,7 +499,7 @@ namespace Frontend.UI.Windows.Region
                 {
                     // Runs after the player picks a channel. A channel id of 0 or less means
                     // nothing was picked, and the window stays open.
-                    Action<long> emh = delegate(long _channelId)
+                    Action<long> onChannelSelected = delegate(long _channelId)
                     {
                         if (_channelId > 0)
                         {
@@ -558,7 +558,7 @@ namespace Frontend.UI.Windows.Region
                         }
                     };
 
-                    Application.Instance.Messenger.OpenChannelSelection(emh);
+                    Application.Instance.Messenger.OpenChannelSelection(onChannelSelected);
                 }
                 break;
 

@@ -701,19 +701,19 @@ namespace Frontend.UI.Windows.Combat.UnitBarWindow
 			List<int> twIds = new List<int>();
 			if (uiHighlightsThatShouldHaveAnimation != null && uiHighlightsThatShouldHaveAnimation.Count > 0)
 			{
-				foreach (var uuc in uiHighlightsThatShouldHaveAnimation)
+				foreach (var highlight in uiHighlightsThatShouldHaveAnimation)
 				{
-					if (uuc.HighlightCondition == GameStaticData.MDGuidedAchievementHighlight.EHighlightCondition.CampVariation)
+					if (highlight.HighlightCondition == GameStaticData.MDGuidedAchievementHighlight.EHighlightCondition.CampVariation)
 					{
 						// A camp-variation highlight applies only when its variation matches the
 						// current camp.
 						GameStaticData.ENPCCampUnitVariation iCurrentCampIndex = ((CombatUI)UI).View.FTUENPCCampUnitVariation;
-						if (uuc.NPCCampUnitVariation != iCurrentCampIndex)
+						if (highlight.NPCCampUnitVariation != iCurrentCampIndex)
 						{
 							continue;
 						}
 					}
-					switch (uuc.UIElement)
+					switch (highlight.UIElement)
 					{
 						case GameStaticData.MDGuidedAchievementHighlightUIElement.EUIElement.CombatUnitBarAssaultSquad:
 							unitIds.Add(1);
