@@ -1170,10 +1170,10 @@ namespace Frontend.DataExtensions
 			MDTacticalWeapon mdtw = GameStaticData.MDMain.Instance.TacticalWeapons.GetByKey((GameStaticData.ETacticalWeapon)_iTWId);
 			if (mdtw != null)
 			{
-				MDTacticalWeaponLevelData mdul = mdtw.LevelInformation.GetById(_iUpgradeLevel);
-				if (mdul != null)
+				MDTacticalWeaponLevelData mdtwl = mdtw.LevelInformation.GetById(_iUpgradeLevel);
+				if (mdtwl != null)
 				{
-					collection2 = mdul.ResearchResourceRequirements;
+					collection2 = mdtwl.ResearchResourceRequirements;
 
 					foreach (MDResourceAmount cost in collection2)
 					{
@@ -1188,7 +1188,7 @@ namespace Frontend.DataExtensions
 						}
 					}
 
-					_iResearchTimeSeconds = mdul.ResearchTimeSeconds;
+					_iResearchTimeSeconds = mdtwl.ResearchTimeSeconds;
 				}
 			}
 
@@ -1337,13 +1337,13 @@ namespace Frontend.DataExtensions
 
 			if (_base != null)
 			{
-				MDTacticalWeapon mdu = GameStaticData.MDMain.Instance.TacticalWeapons.GetByKey((GameStaticData.ETacticalWeapon)_iMDTacticalWeaponId);
-				if (mdu != null)
+				MDTacticalWeapon mdtw = GameStaticData.MDMain.Instance.TacticalWeapons.GetByKey((GameStaticData.ETacticalWeapon)_iMDTacticalWeaponId);
+				if (mdtw != null)
 				{
-					MDTacticalWeaponLevelData mdul = mdu.LevelInformation.GetById(_iUpgradeLevel);
-					if (mdul != null)
+					MDTacticalWeaponLevelData mdtwl = mdtw.LevelInformation.GetById(_iUpgradeLevel);
+					if (mdtwl != null)
 					{
-						iResearchTimeInSeconds = mdul.ResearchTimeSeconds;
+						iResearchTimeInSeconds = mdtwl.ResearchTimeSeconds;
 					}
 				}
 			}
