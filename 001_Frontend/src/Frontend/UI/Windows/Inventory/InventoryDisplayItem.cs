@@ -178,7 +178,7 @@ namespace Frontend.UI.Windows.Inventory
 		}
 
 		/// <summary>
-		/// Gets/sets the amount okf owned instances of this item.
+		/// Gets/sets the amount of owned instances of this item.
 		/// </summary>
 		public int AmountOwned
 		{
