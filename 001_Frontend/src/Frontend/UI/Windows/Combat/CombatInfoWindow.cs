@@ -46,11 +46,11 @@ namespace Frontend.UI.Windows.Combat
             // The defender is shown as "You" only for a real player id that matches the own
             // player; otherwise the fort owner's name is used, and with neither id positive the
             // NPC base name is used.
-            bool flag = _combatController.DefenderPlayerId == Frontend.Data.DataManager.OwnPlayer.PlayerId;
+            bool bDefenderIsOwnPlayer = _combatController.DefenderPlayerId == Frontend.Data.DataManager.OwnPlayer.PlayerId;
             string sPlayerNameDefender = "";
             if (_combatController.DefenderPlayerId > 0L)
             {
-                sPlayerNameDefender = flag ? Localization.Translate("You") : _combatController.DefenderPlayerName;
+                sPlayerNameDefender = bDefenderIsOwnPlayer ? Localization.Translate("You") : _combatController.DefenderPlayerName;
             }
             else if (_combatController.DefenderOwnerPlayerId > 0L)
             {

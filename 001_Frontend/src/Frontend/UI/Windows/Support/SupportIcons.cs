@@ -11,7 +11,7 @@ namespace Frontend.UI.Windows.Support
         {
             // Strength is given in percent, and the thresholds use fractions. For example, 150
             // becomes 1.5.
-            float num = _fSupportStrength / 100f;
+            float fStrength = _fSupportStrength / 100f;
             MDRegionDisplaySupportData[] displaySupportData = MDMain.Instance.Region.DisplaySupportData;
             int length = displaySupportData.Length;
             for (int i = 0; i < length; i++)
@@ -19,7 +19,7 @@ namespace Frontend.UI.Windows.Support
                 // The first group whose MinThreshold is at least the value wins, so thresholds are
                 // expected in ascending order. A value equal to a threshold lands in that group.
                 // For example, with thresholds 0, 0.5, 1, 1.5, a value of 1.5 falls into group 3.
-                if (!(num > displaySupportData[i].MinThreshold))
+                if (!(fStrength > displaySupportData[i].MinThreshold))
                 {
                     return GetButtonTextureBySupportGroup(i, _bPlayerHasSentSupport);
                 }
