@@ -493,8 +493,7 @@ namespace Frontend.UI.Windows.Base
             str = source.FirstOrDefault(s => s.Contains("Item"));
             if (str != null)
             {
-                int num = Convert.ToInt32(str.Substring(4));
-                return num;
+                return Convert.ToInt32(str.Substring(4));
             }
             return -1;
         }
