@@ -236,39 +236,39 @@ namespace Frontend.UI.Windows.Alliance
 				this.m_lgDescription = new LoadedGroupController(LoadedGroupController.ELoadedGroupControllerType.Label, factory, this.Name + "@lgDescription", this.Name + "@lblDescription");
 				this.m_lgLeftButton = new LoadedGroupController(LoadedGroupController.ELoadedGroupControllerType.Custom, factory, this.Name + "@lgLeftButton", null);
 				this.m_lgPOIListButton = new LoadedGroupController(LoadedGroupController.ELoadedGroupControllerType.Custom, factory, this.Name + "@lgPOIListButton", null);
-				SwitchProxy switchProxy = factory.Create<SwitchProxy>(this.Name + "@swtBackButton");
-				SwitchProxy switchProxy2 = factory.Create<SwitchProxy>(this.Name + "@swtDiplomacy");
-				SwitchProxy switchProxy3 = factory.Create<SwitchProxy>(this.Name + "@swtEditTitle");
-				SwitchProxy switchProxy4 = factory.Create<SwitchProxy>(this.Name + "@swtEditJoinRequirements");
-				SwitchProxy switchProxy5 = factory.Create<SwitchProxy>(this.Name + "@swtEditDiplomacy");
-				SwitchProxy switchProxy6 = factory.Create<SwitchProxy>(this.Name + "@swtEditDescription");
+				SwitchProxy swtBackButton = factory.Create<SwitchProxy>(this.Name + "@swtBackButton");
+				SwitchProxy swtDiplomacy = factory.Create<SwitchProxy>(this.Name + "@swtDiplomacy");
+				SwitchProxy swtEditTitle = factory.Create<SwitchProxy>(this.Name + "@swtEditTitle");
+				SwitchProxy swtEditJoinRequirements = factory.Create<SwitchProxy>(this.Name + "@swtEditJoinRequirements");
+				SwitchProxy swtEditDiplomacy = factory.Create<SwitchProxy>(this.Name + "@swtEditDiplomacy");
+				SwitchProxy swtEditDescription = factory.Create<SwitchProxy>(this.Name + "@swtEditDescription");
 				ButtonProxy buttonProxy = factory.Create<ButtonProxy>(this.Name + "@btnMemberList");
-				SwitchProxy switchProxy7 = factory.Create<SwitchProxy>(this.Name + "@swtAllianceFound");
+				SwitchProxy swtAllianceFound = factory.Create<SwitchProxy>(this.Name + "@swtAllianceFound");
 				// Index 1 shows the back button, and it only makes sense when a callback exists to
 				// return to.
-				switchProxy.CurrentIndex = ((this.m_BackBtnCallback == null) ? 0 : 1);
+				swtBackButton.CurrentIndex = ((this.m_BackBtnCallback == null) ? 0 : 1);
 				// Index 0 is used when viewing the player's own alliance.
-				switchProxy2.CurrentIndex = ((this.m_AllianceId == DataManager.OwnPlayer.AllianceId) ? 0 : 1);
-				switchProxy3.CurrentIndex = 0;
-				switchProxy4.CurrentIndex = 0;
-				switchProxy5.CurrentIndex = 0;
-				switchProxy6.CurrentIndex = 0;
+				swtDiplomacy.CurrentIndex = ((this.m_AllianceId == DataManager.OwnPlayer.AllianceId) ? 0 : 1);
+				swtEditTitle.CurrentIndex = 0;
+				swtEditJoinRequirements.CurrentIndex = 0;
+				swtEditDiplomacy.CurrentIndex = 0;
+				swtEditDescription.CurrentIndex = 0;
 				// The member list stays disabled until UpdateAllianceData has a loaded alliance to
 				// pass to the roster.
 				buttonProxy.Enabled = false;
-				switchProxy7.CurrentIndex = 0;
-				TextBoxProxy textBoxProxy = factory.Create<TextBoxProxy>(this.Name + "@winPopup.txtTitle");
-				TextBoxProxy textBoxProxy2 = factory.Create<TextBoxProxy>(this.Name + "@txtDescription");
-				textBoxProxy.ActionButtonType = KeyboardActionButtonType.Send;
-				textBoxProxy.ActionButtonText = Localization.Translate("Send");
-				textBoxProxy.KeyboardType = KeyboardType.Default;
+				swtAllianceFound.CurrentIndex = 0;
+				TextBoxProxy txtTitle = factory.Create<TextBoxProxy>(this.Name + "@winPopup.txtTitle");
+				TextBoxProxy txtDescription = factory.Create<TextBoxProxy>(this.Name + "@txtDescription");
+				txtTitle.ActionButtonType = KeyboardActionButtonType.Send;
+				txtTitle.ActionButtonText = Localization.Translate("Send");
+				txtTitle.KeyboardType = KeyboardType.Default;
 				// The 18 here must match the truncation in OnTextChanged and the counters in the
 				// title edit handlers. 400 below does the same job for the description.
-				textBoxProxy.MaxTextLength = 18;
-				textBoxProxy2.ActionButtonType = KeyboardActionButtonType.Send;
-				textBoxProxy2.ActionButtonText = Localization.Translate("Send");
-				textBoxProxy2.KeyboardType = KeyboardType.Default;
-				textBoxProxy2.MaxTextLength = 400;
+				txtTitle.MaxTextLength = 18;
+				txtDescription.ActionButtonType = KeyboardActionButtonType.Send;
+				txtDescription.ActionButtonText = Localization.Translate("Send");
+				txtDescription.KeyboardType = KeyboardType.Default;
+				txtDescription.MaxTextLength = 400;
 			});
 		}
 
@@ -370,24 +370,24 @@ namespace Frontend.UI.Windows.Alliance
 
 		private void ResetDescriptionField(ProxyFactory _factory)
 		{
-			SwitchProxy switchProxy = _factory.Create<SwitchProxy>(this.Name + "@swtEditDescription");
-			SwitchProxy switchProxy2 = _factory.Create<SwitchProxy>(this.Name + "@swtDescription");
-			TextBoxProxy textBoxProxy = _factory.Create<TextBoxProxy>(this.Name + "@txtDescription");
+			SwitchProxy swtEditDescription = _factory.Create<SwitchProxy>(this.Name + "@swtEditDescription");
+			SwitchProxy swtDescription = _factory.Create<SwitchProxy>(this.Name + "@swtDescription");
+			TextBoxProxy txtDescription = _factory.Create<TextBoxProxy>(this.Name + "@txtDescription");
 			// Index 1 on the edit switch brings back the edit button, and index 0 on the content
 			// switch brings back the read-only label.
-			switchProxy.CurrentIndex = 1;
-			switchProxy2.CurrentIndex = 0;
-			textBoxProxy.StopEdit();
+			swtEditDescription.CurrentIndex = 1;
+			swtDescription.CurrentIndex = 0;
+			txtDescription.StopEdit();
 		}
 
 		private void ResetNameField(ProxyFactory _factory)
 		{
-			SwitchProxy switchProxy = _factory.Create<SwitchProxy>(this.Name + "@winPopup.swtEditTitle");
-			SwitchProxy switchProxy2 = _factory.Create<SwitchProxy>(this.Name + "@winPopup.swtTitle");
-			TextBoxProxy textBoxProxy = _factory.Create<TextBoxProxy>(this.Name + "@winPopup.txtTitle");
-			switchProxy.CurrentIndex = 1;
-			switchProxy2.CurrentIndex = 0;
-			textBoxProxy.StopEdit();
+			SwitchProxy swtEditTitle = _factory.Create<SwitchProxy>(this.Name + "@winPopup.swtEditTitle");
+			SwitchProxy swtTitle = _factory.Create<SwitchProxy>(this.Name + "@winPopup.swtTitle");
+			TextBoxProxy txtTitle = _factory.Create<TextBoxProxy>(this.Name + "@winPopup.txtTitle");
+			swtEditTitle.CurrentIndex = 1;
+			swtTitle.CurrentIndex = 0;
+			txtTitle.StopEdit();
 		}
 
 		private void UpdateAllianceData()
@@ -396,25 +396,25 @@ namespace Frontend.UI.Windows.Alliance
 			{
 				int memberCount = 0;
 				IAllianceMember allianceMember = null;
-				SwitchProxy switchProxy = factory.Create<SwitchProxy>(this.Name + "@swtMembersCount");
-				SwitchProxy switchProxy2 = factory.Create<SwitchProxy>(this.Name + "@swtEditTitle");
-				SwitchProxy switchProxy3 = factory.Create<SwitchProxy>(this.Name + "@swtEditJoinRequirements");
-				SwitchProxy switchProxy4 = factory.Create<SwitchProxy>(this.Name + "@swtEditDiplomacy");
-				SwitchProxy switchProxy5 = factory.Create<SwitchProxy>(this.Name + "@swtEditDescription");
-				SwitchProxy switchProxy6 = factory.Create<SwitchProxy>(this.Name + "@swtLeftButton");
-				SwitchProxy switchProxy7 = factory.Create<SwitchProxy>(this.Name + "@winPopup.swtTitle");
-				SwitchProxy switchProxy8 = factory.Create<SwitchProxy>(this.Name + "@swtDescription");
-				SwitchProxy switchProxy9 = factory.Create<SwitchProxy>(this.Name + "@swtAllianceFound");
+				SwitchProxy swtMembersCount = factory.Create<SwitchProxy>(this.Name + "@swtMembersCount");
+				SwitchProxy swtEditTitle = factory.Create<SwitchProxy>(this.Name + "@swtEditTitle");
+				SwitchProxy swtEditJoinRequirements = factory.Create<SwitchProxy>(this.Name + "@swtEditJoinRequirements");
+				SwitchProxy swtEditDiplomacy = factory.Create<SwitchProxy>(this.Name + "@swtEditDiplomacy");
+				SwitchProxy swtEditDescription = factory.Create<SwitchProxy>(this.Name + "@swtEditDescription");
+				SwitchProxy swtLeftButton = factory.Create<SwitchProxy>(this.Name + "@swtLeftButton");
+				SwitchProxy swtTitle = factory.Create<SwitchProxy>(this.Name + "@winPopup.swtTitle");
+				SwitchProxy swtDescription = factory.Create<SwitchProxy>(this.Name + "@swtDescription");
+				SwitchProxy swtAllianceFound = factory.Create<SwitchProxy>(this.Name + "@swtAllianceFound");
 				ButtonProxy memberListButton = factory.Create<ButtonProxy>(this.Name + "@btnMemberList");
 				if (this.m_Alliance == null)
 				{
 					this.m_lgAllianceName.SetText(Localization.Translate("AllianceNotFoundTitle"), factory);
-					switchProxy9.CurrentIndex = 1;
-					switchProxy2.CurrentIndex = 0;
+					swtAllianceFound.CurrentIndex = 1;
+					swtEditTitle.CurrentIndex = 0;
 				}
 				else
 				{
-					switchProxy9.CurrentIndex = 0;
+					swtAllianceFound.CurrentIndex = 0;
 					this.m_lgLeftButton.ShowLoadingState(false, factory);
 					this.m_lgPOIListButton.ShowLoadingState(false, factory);
 					memberListButton.Enabled = true;
@@ -444,7 +444,7 @@ namespace Frontend.UI.Windows.Alliance
 							Numbers.Format(memberCount),
 							Numbers.Format(MDMain.Instance.Globals.AllianceMemberLimit)
 						}), factory);
-						switchProxy.CurrentIndex = 0;
+						swtMembersCount.CurrentIndex = 0;
 					}
 					else
 					{
@@ -453,7 +453,7 @@ namespace Frontend.UI.Windows.Alliance
 							Numbers.Format(memberCount),
 							Numbers.Format(MDMain.Instance.Globals.AllianceMemberLimit)
 						}), factory);
-						switchProxy.CurrentIndex = 1;
+						swtMembersCount.CurrentIndex = 1;
 					}
 					// A JoinMinLevel of 0 means invite only and 1 means no requirement. Any other
 					// value is the HQ level required, so 12 shows "RequiresLevelX" with 12.
@@ -487,35 +487,35 @@ namespace Frontend.UI.Windows.Alliance
 						// UpdateAllianceRelation.
 						if (allianceMember.Role == 3)
 						{
-							switchProxy2.CurrentIndex = 1;
-							switchProxy3.CurrentIndex = 1;
-							switchProxy5.CurrentIndex = 1;
+							swtEditTitle.CurrentIndex = 1;
+							swtEditJoinRequirements.CurrentIndex = 1;
+							swtEditDescription.CurrentIndex = 1;
 						}
 						else
 						{
-							switchProxy2.CurrentIndex = 0;
-							switchProxy3.CurrentIndex = 0;
-							switchProxy5.CurrentIndex = 0;
+							swtEditTitle.CurrentIndex = 0;
+							swtEditJoinRequirements.CurrentIndex = 0;
+							swtEditDescription.CurrentIndex = 0;
 						}
 						// Index 1 on the left button shows the leave button to members.
 						// Non-members get join, whose enabled state CheckJoinAlliance sets.
-						switchProxy6.CurrentIndex = 1;
-						SwitchProxy switchProxy10 = factory.Create<SwitchProxy>(this.Name + "@swtLeaveLoading");
+						swtLeftButton.CurrentIndex = 1;
+						SwitchProxy swtLeaveLoading = factory.Create<SwitchProxy>(this.Name + "@swtLeaveLoading");
 						ButtonProxy buttonProxy = factory.Create<ButtonProxy>(this.Name + "@btnLeave");
-						switchProxy10.CurrentIndex = 0;
+						swtLeaveLoading.CurrentIndex = 0;
 						buttonProxy.Enabled = true;
 					}
 					else
 					{
-						switchProxy2.CurrentIndex = 0;
-						switchProxy3.CurrentIndex = 0;
-						switchProxy5.CurrentIndex = 0;
-						switchProxy6.CurrentIndex = 0;
+						swtEditTitle.CurrentIndex = 0;
+						swtEditJoinRequirements.CurrentIndex = 0;
+						swtEditDescription.CurrentIndex = 0;
+						swtLeftButton.CurrentIndex = 0;
 						this.CheckJoinAlliance(factory);
 					}
-					switchProxy8.CurrentIndex = 0;
+					swtDescription.CurrentIndex = 0;
 				}
-				switchProxy7.CurrentIndex = 0;
+				swtTitle.CurrentIndex = 0;
 			});
 			// This runs outside the SendUpdate above, so the relation is redrawn on every data
 			// refresh.
@@ -526,8 +526,8 @@ namespace Frontend.UI.Windows.Alliance
 		{
 			NuiManager.Instance.SendUpdate(delegate(ProxyFactory factory)
 			{
-				SwitchProxy switchProxy = factory.Create<SwitchProxy>(this.Name + "@swtEditDiplomacy");
-				SwitchProxy switchProxy2 = factory.Create<SwitchProxy>(this.Name + "@swtDiplomacyFlags");
+				SwitchProxy swtEditDiplomacy = factory.Create<SwitchProxy>(this.Name + "@swtEditDiplomacy");
+				SwitchProxy swtDiplomacyFlags = factory.Create<SwitchProxy>(this.Name + "@swtDiplomacyFlags");
 				if (DataManager.World != null && DataManager.OwnPlayer != null && DataManager.OwnPlayer.AllianceId > 0L)
 				{
 					// While the diplomacy popup is pending, the label keeps its loading state and
@@ -582,17 +582,17 @@ namespace Frontend.UI.Windows.Alliance
 									// the viewer's membership in their own alliance.
 									if (current2.Role == 3 || current2.Role == 2)
 									{
-										switchProxy.CurrentIndex = 1;
+										swtEditDiplomacy.CurrentIndex = 1;
 									}
 									else
 									{
-										switchProxy.CurrentIndex = 0;
+										swtEditDiplomacy.CurrentIndex = 0;
 									}
 								}
 							}
 							// The relation byte selects the flag variant directly, so switch
 							// indices 0 to 3 have to line up with the relation values.
-							switchProxy2.CurrentIndex = relation;
+							swtDiplomacyFlags.CurrentIndex = relation;
 						}
 					}
 				}
@@ -601,8 +601,8 @@ namespace Frontend.UI.Windows.Alliance
 					// A player without an alliance has no diplomacy, so the label shows "NA" and
 					// editing is hidden.
 					this.m_lgDiplomacy.SetText(Localization.Translate("NA"), factory);
-					switchProxy.CurrentIndex = 0;
-					switchProxy2.CurrentIndex = 0;
+					swtEditDiplomacy.CurrentIndex = 0;
+					swtDiplomacyFlags.CurrentIndex = 0;
 				}
 			});
 		}
@@ -738,25 +738,25 @@ namespace Frontend.UI.Windows.Alliance
 						}
 						else
 						{
-							SwitchProxy switchProxy = factory.Create<SwitchProxy>(this.Name + "@winPopup.swtEditTitle");
-							SwitchProxy switchProxy2 = factory.Create<SwitchProxy>(this.Name + "@winPopup.swtTitle");
-							TextBoxProxy textBoxProxy = factory.Create<TextBoxProxy>(this.Name + "@winPopup.txtTitle");
+							SwitchProxy swtEditTitle = factory.Create<SwitchProxy>(this.Name + "@winPopup.swtEditTitle");
+							SwitchProxy swtTitle = factory.Create<SwitchProxy>(this.Name + "@winPopup.swtTitle");
+							TextBoxProxy txtTitle = factory.Create<TextBoxProxy>(this.Name + "@winPopup.txtTitle");
 							LabelProxy labelProxy = factory.Create<LabelProxy>(this.Name + "@grpSaveButton.lblTitleCharactersLeft");
-							switchProxy2.CurrentIndex = 1;
+							swtTitle.CurrentIndex = 1;
 							// A draft that was not saved is reused. Otherwise the current name is
 							// cut to 18 characters to fit the box limit.
 							if (string.IsNullOrEmpty(this.m_sUserInputName))
 							{
 								string sUserInputName = this.m_Alliance.Name.Substring(0, System.Math.Min(this.m_Alliance.Name.Length, 18));
-								textBoxProxy.Text = sUserInputName;
+								txtTitle.Text = sUserInputName;
 								this.m_sUserInputName = sUserInputName;
 							}
 							else
 							{
-								textBoxProxy.Text = this.m_sUserInputName;
+								txtTitle.Text = this.m_sUserInputName;
 							}
 							labelProxy.Text = Numbers.Format(18 - this.m_sUserInputName.Length);
-							textBoxProxy.StartEdit();
+							txtTitle.StartEdit();
 						}
 					});
 					break;
@@ -766,23 +766,23 @@ namespace Frontend.UI.Windows.Alliance
 				case "btnEditDescription":
 					NuiManager.Instance.SendUpdate(delegate(ProxyFactory factory)
 					{
-						SwitchProxy switchProxy = factory.Create<SwitchProxy>(this.Name + "@swtEditDescription");
-						SwitchProxy switchProxy2 = factory.Create<SwitchProxy>(this.Name + "@swtDescription");
-						TextBoxProxy textBoxProxy = factory.Create<TextBoxProxy>(this.Name + "@txtDescription");
+						SwitchProxy swtEditDescription = factory.Create<SwitchProxy>(this.Name + "@swtEditDescription");
+						SwitchProxy swtDescription = factory.Create<SwitchProxy>(this.Name + "@swtDescription");
+						TextBoxProxy txtDescription = factory.Create<TextBoxProxy>(this.Name + "@txtDescription");
 						LabelProxy labelProxy = factory.Create<LabelProxy>(this.Name + "@grpSaveButton.lblDescriptionCharactersLeft");
-						switchProxy.CurrentIndex = 0;
-						switchProxy2.CurrentIndex = 1;
+						swtEditDescription.CurrentIndex = 0;
+						swtDescription.CurrentIndex = 1;
 						if (string.IsNullOrEmpty(this.m_sUserInputDescription))
 						{
-							textBoxProxy.Text = this.m_Alliance.Description;
+							txtDescription.Text = this.m_Alliance.Description;
 							this.m_sUserInputDescription = this.m_Alliance.Description;
 						}
 						else
 						{
-							textBoxProxy.Text = this.m_sUserInputDescription;
+							txtDescription.Text = this.m_sUserInputDescription;
 						}
 						labelProxy.Text = Numbers.Format(400 - this.m_sUserInputDescription.Length);
-						textBoxProxy.StartEdit();
+						txtDescription.StartEdit();
 					});
 					break;
 				case "btnSaveDescription":
@@ -959,9 +959,9 @@ namespace Frontend.UI.Windows.Alliance
 		{
 			NuiManager.Instance.SendUpdate(delegate(ProxyFactory factory)
 			{
-				SwitchProxy switchProxy = factory.Create<SwitchProxy>(this.Name + "@swtLeaveLoading");
+				SwitchProxy swtLeaveLoading = factory.Create<SwitchProxy>(this.Name + "@swtLeaveLoading");
 				ButtonProxy buttonProxy = factory.Create<ButtonProxy>(this.Name + "@btnLeave");
-				switchProxy.CurrentIndex = (_bLoading ? 1 : 0);
+				swtLeaveLoading.CurrentIndex = (_bLoading ? 1 : 0);
 				buttonProxy.Enabled = !_bLoading;
 				if (_bLoading)
 				{
@@ -1165,8 +1165,8 @@ namespace Frontend.UI.Windows.Alliance
 					labelProxy.Text = Numbers.Format(18 - this.m_sUserInputName.Length);
 					if (this.m_sUserInputName.Length < sNewText.Length)
 					{
-						TextBoxProxy textBoxProxy = factory.Create<TextBoxProxy>(this.Name + "@winPopup.txtTitle");
-						textBoxProxy.Text = this.m_sUserInputName;
+						TextBoxProxy txtTitle = factory.Create<TextBoxProxy>(this.Name + "@winPopup.txtTitle");
+						txtTitle.Text = this.m_sUserInputName;
 					}
 					// A change that was not confirmed closes the editor but keeps the draft, and
 					// it arms m_bKeyboardJustClosed so the next close tap is swallowed.
@@ -1193,8 +1193,8 @@ namespace Frontend.UI.Windows.Alliance
 					labelProxy.Text = Numbers.Format(400 - this.m_sUserInputDescription.Length);
 					if (this.m_sUserInputDescription.Length < sNewText.Length)
 					{
-						TextBoxProxy textBoxProxy = factory.Create<TextBoxProxy>(this.Name + "@txtDescription");
-						textBoxProxy.Text = this.m_sUserInputDescription;
+						TextBoxProxy txtDescription = factory.Create<TextBoxProxy>(this.Name + "@txtDescription");
+						txtDescription.Text = this.m_sUserInputDescription;
 					}
 					if (!eventData.TextConfirmed)
 					{
@@ -1273,23 +1273,23 @@ namespace Frontend.UI.Windows.Alliance
 			case "btnEditDescription":
 				NuiManager.Instance.SendUpdate(delegate(ProxyFactory factory)
 				{
-					SwitchProxy switchProxy = factory.Create<SwitchProxy>(this.Name + "@swtEditDescription");
-					SwitchProxy switchProxy2 = factory.Create<SwitchProxy>(this.Name + "@swtDescription");
-					TextBoxProxy textBoxProxy = factory.Create<TextBoxProxy>(this.Name + "@txtDescription");
+					SwitchProxy swtEditDescription = factory.Create<SwitchProxy>(this.Name + "@swtEditDescription");
+					SwitchProxy swtDescription = factory.Create<SwitchProxy>(this.Name + "@swtDescription");
+					TextBoxProxy txtDescription = factory.Create<TextBoxProxy>(this.Name + "@txtDescription");
 					LabelProxy labelProxy = factory.Create<LabelProxy>(this.Name + "@grpSaveButton.lblDescriptionCharactersLeft");
-					switchProxy.CurrentIndex = 0;
-					switchProxy2.CurrentIndex = 1;
+					swtEditDescription.CurrentIndex = 0;
+					swtDescription.CurrentIndex = 1;
 					if (!string.IsNullOrEmpty(this.m_sUserInputDescription))
 					{
-						textBoxProxy.Text = this.m_sUserInputDescription;
+						txtDescription.Text = this.m_sUserInputDescription;
 					}
 					else
 					{
-						textBoxProxy.Text = this.m_Alliance.Description;
+						txtDescription.Text = this.m_Alliance.Description;
 						this.m_sUserInputDescription = this.m_Alliance.Description;
 					}
 					labelProxy.Text = Numbers.Format(400 - this.m_sUserInputDescription.Length);
-					textBoxProxy.StartEdit();
+					txtDescription.StartEdit();
 				});
 				break;
 			case "btnSaveDescription":
@@ -1418,24 +1418,24 @@ namespace Frontend.UI.Windows.Alliance
 
 		private void UseOldVersion_AllianceNameEdit(ProxyFactory factory)
 		{
-			SwitchProxy switchProxy = factory.Create<SwitchProxy>(this.Name + "@winPopup.swtEditTitle");
-			SwitchProxy switchProxy2 = factory.Create<SwitchProxy>(this.Name + "@winPopup.swtTitle");
-			TextBoxProxy textBoxProxy = factory.Create<TextBoxProxy>(this.Name + "@winPopup.txtTitle");
+			SwitchProxy swtEditTitle = factory.Create<SwitchProxy>(this.Name + "@winPopup.swtEditTitle");
+			SwitchProxy swtTitle = factory.Create<SwitchProxy>(this.Name + "@winPopup.swtTitle");
+			TextBoxProxy txtTitle = factory.Create<TextBoxProxy>(this.Name + "@winPopup.txtTitle");
 			LabelProxy labelProxy = factory.Create<LabelProxy>(this.Name + "@grpSaveButton.lblTitleCharactersLeft");
-			switchProxy2.CurrentIndex = 1;
+			swtTitle.CurrentIndex = 1;
 			// Unlike the newer path, the current name is not cut to 18 characters here, so a
 			// longer name would make the counter go negative.
 			if (!string.IsNullOrEmpty(this.m_sUserInputName))
 			{
-				textBoxProxy.Text = this.m_sUserInputName;
+				txtTitle.Text = this.m_sUserInputName;
 			}
 			else
 			{
-				textBoxProxy.Text = this.m_Alliance.Name;
+				txtTitle.Text = this.m_Alliance.Name;
 				this.m_sUserInputName = this.m_Alliance.Name;
 			}
 			labelProxy.Text = Numbers.Format(18 - this.m_sUserInputName.Length);
-			textBoxProxy.StartEdit();
+			txtTitle.StartEdit();
 		}
 
 		/// <summary>
