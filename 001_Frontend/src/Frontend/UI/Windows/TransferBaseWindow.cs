@@ -657,11 +657,11 @@ namespace Frontend.UI.Windows
             }
             else
             {
-                MDClientLanguage mDClientLanguage = MDMain.Instance.Globals.ClientLanguages.FirstOrDefault((MDClientLanguage el) => el.NativeName == _sLanguageName);
+                MDClientLanguage clientLanguage = MDMain.Instance.Globals.ClientLanguages.FirstOrDefault((MDClientLanguage el) => el.NativeName == _sLanguageName);
                 // An unknown native name leaves the previous filter unchanged.
-                if (mDClientLanguage != null)
+                if (clientLanguage != null)
                 {
-                    this.m_sLanguageFilter = mDClientLanguage.ShortName;
+                    this.m_sLanguageFilter = clientLanguage.ShortName;
                 }
             }
 

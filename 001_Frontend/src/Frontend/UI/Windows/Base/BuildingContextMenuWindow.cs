@@ -1868,10 +1868,10 @@ namespace Frontend.UI.Windows.Base
 							}
 							break;
 						case EUpgradeType.UnitLevel:
-							MDUnit mDUnit = units.GetByKey((EUnitType)(short)levelUpgradeId.MDBId);
-							if (mDUnit != null)
+							MDUnit mdUnit = units.GetByKey((EUnitType)(short)levelUpgradeId.MDBId);
+							if (mdUnit != null)
 							{
-								if ((mDUnit.Side == ECombatSide.Offense && _eUnitLevelUpResearchType == ELevelUpResearchType.Offense) || (mDUnit.IsMobileDefense && _eUnitLevelUpResearchType == ELevelUpResearchType.Defense))
+								if ((mdUnit.Side == ECombatSide.Offense && _eUnitLevelUpResearchType == ELevelUpResearchType.Offense) || (mdUnit.IsMobileDefense && _eUnitLevelUpResearchType == ELevelUpResearchType.Defense))
 								{
 									listenForChange = true;
 								}

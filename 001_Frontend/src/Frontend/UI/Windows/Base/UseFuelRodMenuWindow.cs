@@ -416,12 +416,12 @@ namespace Frontend.UI.Windows.Base
 		private void Update()
 		{
 			IBuilding nuclearPowerPlantBuilding = m_Base.GetNuclearPowerPlantBuilding();
-			MDBuilding byId = MDMain.Instance.Buildings.GetById(nuclearPowerPlantBuilding.MDBuildingId);
-			MDBuildingLevelData byId2 = byId.LevelInformation.GetById(nuclearPowerPlantBuilding.UpgradeLevel);
-			MDAspect byKey = byId2.Aspects.GetByKey(EAspectType.FuelRodSlotsMax);
-			if (byKey != null)
+			MDBuilding mdBuilding = MDMain.Instance.Buildings.GetById(nuclearPowerPlantBuilding.MDBuildingId);
+			MDBuildingLevelData levelData = mdBuilding.LevelInformation.GetById(nuclearPowerPlantBuilding.UpgradeLevel);
+			MDAspect slotsMax = levelData.Aspects.GetByKey(EAspectType.FuelRodSlotsMax);
+			if (slotsMax != null)
 			{
-				m_iNumUnlockedSlots = (int)byKey.Value;
+				m_iNumUnlockedSlots = (int)slotsMax.Value;
 			}
 			UpdateSortIndices();
 		}
@@ -880,14 +880,14 @@ namespace Frontend.UI.Windows.Base
 				IBuilding nuclearPowerPlantBuilding = m_Base.GetNuclearPowerPlantBuilding();
 				if (nuclearPowerPlantBuilding != null)
 				{
-					MDBuilding byId = MDMain.Instance.Buildings.GetById(nuclearPowerPlantBuilding.MDBuildingId);
+					MDBuilding mdBuilding = MDMain.Instance.Buildings.GetById(nuclearPowerPlantBuilding.MDBuildingId);
 					// Walks the power plant levels 1 through 30 and looks at what each level-up
 					// adds. The first level that adds double charges is remembered. Each added max
 					// slot records its level once per slot, so unlockLevels[k] is the level that unlocks
 					// the (k+1)th slot.
 					for (int i = 1; i <= 30; i++)
 					{
-						Dictionary<EAspectType, double> aspectDiff = byId.GetAspectDiff(i - 1, i, false);
+						Dictionary<EAspectType, double> aspectDiff = mdBuilding.GetAspectDiff(i - 1, i, false);
 						foreach (KeyValuePair<EAspectType, double> item in aspectDiff)
 						{
 							if (item.Key == EAspectType.FuelRodDoubleCharges && m_iFirstDoubleChargeUnlockLevel < 0)
