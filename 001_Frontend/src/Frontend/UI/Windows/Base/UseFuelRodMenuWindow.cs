@@ -565,27 +565,27 @@ namespace Frontend.UI.Windows.Base
 			}
 			NuiManager.Instance.SendUpdate(delegate(ProxyFactory factory)
 			{
-				SwitchProxy switchProxy = factory.Create<SwitchProxy>($"{Name}@swtDoubleCharge");
-				switchProxy.SetCurrentIndexByChildName(sSwtDoubleChargeChildName);
-				SwitchProxy switchProxy2 = factory.Create<SwitchProxy>($"{Name}.swtInfo@");
-				switchProxy2.SetCurrentIndexByChildName(sSwtInfoChildName);
-				SwitchProxy switchProxy3 = factory.Create<SwitchProxy>($"{Name}@swtBottom");
-				switchProxy3.SetCurrentIndexByChildName(sSwtBottomChildName);
-				SwitchProxy switchProxy4 = factory.Create<SwitchProxy>($"{Name}@swtDoubleChargeAmount");
-				switchProxy4.CurrentIndex = ((!bShowDoubleChargeAmountBubble) ? 1 : 0);
-				SwitchProxy switchProxy5 = factory.Create<SwitchProxy>($"{Name}@swtDCHighlight");
-				switchProxy5.CurrentIndex = (bShowDoubleChargeHighlight ? 1 : 0);
-				LabelProxy labelProxy = factory.Create<LabelProxy>($"{Name}@lblAmountCharge");
-				labelProxy.Text = Numbers.Format(iDisplayAmountPower);
-				labelProxy.Visible = bShowChargeAmount;
-				LabelProxy labelProxy2 = factory.Create<LabelProxy>($"{Name}@lblBurnThis");
-				labelProxy2.Text = sLblBurnThis;
-				LabelProxy labelProxy3 = factory.Create<LabelProxy>($"{Name}@lblUseADoubleChargeLeft");
-				labelProxy3.Text = sUseADoubleChargeLeft;
-				LabelProxy labelProxy4 = factory.Create<LabelProxy>($"{Name}@lblUseADoubleChargeRight");
-				labelProxy4.Text = sUseADoubleChargeRight;
-				LabelProxy labelProxy5 = factory.Create<LabelProxy>($"{Name}@lblDoubleChargeAmount");
-				labelProxy5.Text = iDoubleChargesAvailable.ToString();
+				SwitchProxy swtDoubleCharge = factory.Create<SwitchProxy>($"{Name}@swtDoubleCharge");
+				swtDoubleCharge.SetCurrentIndexByChildName(sSwtDoubleChargeChildName);
+				SwitchProxy swtInfo = factory.Create<SwitchProxy>($"{Name}.swtInfo@");
+				swtInfo.SetCurrentIndexByChildName(sSwtInfoChildName);
+				SwitchProxy swtBottom = factory.Create<SwitchProxy>($"{Name}@swtBottom");
+				swtBottom.SetCurrentIndexByChildName(sSwtBottomChildName);
+				SwitchProxy swtDoubleChargeAmount = factory.Create<SwitchProxy>($"{Name}@swtDoubleChargeAmount");
+				swtDoubleChargeAmount.CurrentIndex = ((!bShowDoubleChargeAmountBubble) ? 1 : 0);
+				SwitchProxy swtDCHighlight = factory.Create<SwitchProxy>($"{Name}@swtDCHighlight");
+				swtDCHighlight.CurrentIndex = (bShowDoubleChargeHighlight ? 1 : 0);
+				LabelProxy lblAmountCharge = factory.Create<LabelProxy>($"{Name}@lblAmountCharge");
+				lblAmountCharge.Text = Numbers.Format(iDisplayAmountPower);
+				lblAmountCharge.Visible = bShowChargeAmount;
+				LabelProxy lblBurnThis = factory.Create<LabelProxy>($"{Name}@lblBurnThis");
+				lblBurnThis.Text = sLblBurnThis;
+				LabelProxy lblUseADoubleChargeLeft = factory.Create<LabelProxy>($"{Name}@lblUseADoubleChargeLeft");
+				lblUseADoubleChargeLeft.Text = sUseADoubleChargeLeft;
+				LabelProxy lblUseADoubleChargeRight = factory.Create<LabelProxy>($"{Name}@lblUseADoubleChargeRight");
+				lblUseADoubleChargeRight.Text = sUseADoubleChargeRight;
+				LabelProxy lblDoubleChargeAmount = factory.Create<LabelProxy>($"{Name}@lblDoubleChargeAmount");
+				lblDoubleChargeAmount.Text = iDoubleChargesAvailable.ToString();
 				NUIHelper.SetFuelRodLabelState(factory, $"{Name}.UseFuelRodPopupWindow.grpContent.grpInfo.swtBottom.grpBurnCostsandButton.grpButtons.grpResourceCosts.resRods", 1);
 				NUIHelper.SetResourceLabelState(factory, $"{Name}.UseFuelRodPopupWindow.grpContent.grpInfo.swtBottom.grpBurnCostsandButton.grpButtons.grpResourceCosts.resWater", new MDResourceAmount
 				{
@@ -598,8 +598,8 @@ namespace Frontend.UI.Windows.Base
 				{
 					m_LookupFuelRodSlotItem[i].Active = (m_Base.FuelRodActiveSlot == m_LookupFuelRodSlotItem[i].FuelRodSlotId);
 				}
-				SwitchProxy switchProxy6 = factory.Create<SwitchProxy>($"{Name}@cbToggleDoubleCharge.swtStates");
-				switchProxy6.SetCurrentIndexByChildName(UseDoubleCharge ? "grpOn" : "grpOff");
+				SwitchProxy swtToggleDoubleChargeStates = factory.Create<SwitchProxy>($"{Name}@cbToggleDoubleCharge.swtStates");
+				swtToggleDoubleChargeStates.SetCurrentIndexByChildName(UseDoubleCharge ? "grpOn" : "grpOff");
 			});
 			// Both run after UI state is queued, so the button and timer reflect the new
 			// selection.
@@ -861,16 +861,16 @@ namespace Frontend.UI.Windows.Base
 					}
 					else
 					{
-						LabelProxy labelProxy = factory.Create<LabelProxy>(Name + "@lblTitle");
-						labelProxy.Text = Localization.Translate("UseFuelRodWindowTitle");
-						BitmapProxy bitmapProxy = factory.Create<BitmapProxy>(Name + ".btnBurnFuelRod@imgIcon");
-						bitmapProxy.Texture = "IconClock";
-						LabelProxy labelProxy2 = factory.Create<LabelProxy>(Name + ".btnBurnFuelRod@lblText");
-						labelProxy2.Text = Time.FormatSeconds(DataManager.World.WorldConfig.PlayerBaseFuelRodUseSeconds);
+						LabelProxy lblTitle = factory.Create<LabelProxy>(Name + "@lblTitle");
+						lblTitle.Text = Localization.Translate("UseFuelRodWindowTitle");
+						BitmapProxy imgBurnIcon = factory.Create<BitmapProxy>(Name + ".btnBurnFuelRod@imgIcon");
+						imgBurnIcon.Texture = "IconClock";
+						LabelProxy lblBurnTime = factory.Create<LabelProxy>(Name + ".btnBurnFuelRod@lblText");
+						lblBurnTime.Text = Time.FormatSeconds(DataManager.World.WorldConfig.PlayerBaseFuelRodUseSeconds);
 						for (int i = 0; i < 4; i++)
 						{
-							LabelProxy labelProxy3 = factory.Create<LabelProxy>($"{Name}@lblFuelRodNumber{i}");
-							labelProxy3.Text = (i + 1).ToString();
+							LabelProxy lblFuelRodNumber = factory.Create<LabelProxy>($"{Name}@lblFuelRodNumber{i}");
+							lblFuelRodNumber.Text = (i + 1).ToString();
 						}
 					}
 				});
@@ -1014,14 +1014,14 @@ namespace Frontend.UI.Windows.Base
 
 		private void CheckInitializedLegacy(ProxyFactory factory)
 		{
-			LabelProxy labelProxy = factory.Create<LabelProxy>(Name + "@lblTitle");
-			labelProxy.Text = Localization.Translate("UseFuelRodWindowTitle");
-			LabelProxy labelProxy2 = factory.Create<LabelProxy>(Name + "@lblBurnTime");
-			labelProxy2.Text = Time.FormatSeconds(DataManager.World.WorldConfig.PlayerBaseFuelRodUseSeconds);
+			LabelProxy lblTitle = factory.Create<LabelProxy>(Name + "@lblTitle");
+			lblTitle.Text = Localization.Translate("UseFuelRodWindowTitle");
+			LabelProxy lblBurnTime = factory.Create<LabelProxy>(Name + "@lblBurnTime");
+			lblBurnTime.Text = Time.FormatSeconds(DataManager.World.WorldConfig.PlayerBaseFuelRodUseSeconds);
 			for (int i = 0; i < 4; i++)
 			{
-				LabelProxy labelProxy3 = factory.Create<LabelProxy>($"{Name}@lblFuelRodNumber{i}");
-				labelProxy3.Text = (i + 1).ToString();
+				LabelProxy lblFuelRodNumber = factory.Create<LabelProxy>($"{Name}@lblFuelRodNumber{i}");
+				lblFuelRodNumber.Text = (i + 1).ToString();
 			}
 		}
 
