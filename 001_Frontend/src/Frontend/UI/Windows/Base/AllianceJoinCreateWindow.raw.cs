@@ -35,14 +35,14 @@ namespace Frontend.UI.Windows.Base
 			base.Open( false);
 			// While this window is registered, GetUIWindowOpen reports it to the achievement step
 			// conditions as open.
-			Frontend.Achievements.AchievementController.Instance.RegisterDataProvider( (Frontend.Achievements.StepConditions.IAchievementDataProviderUIWindowOpen)this);
+			Frontend.Achievements.AchievementController.Instance.RegisterDataProvider( this);
 			Frontend.Achievements.AchievementController.Instance.UpdateCurrentAchievement(false);
 		}
 		public void Close(bool _bDeffered=true, bool _bSilent=false)
 		{
 			Frontend.Helper.BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
 			base.Close(_bDeffered);
-			Frontend.Achievements.AchievementController.Instance.DeregisterDataProvider( (Frontend.Achievements.StepConditions.IAchievementDataProviderUIWindowOpen)this);
+			Frontend.Achievements.AchievementController.Instance.DeregisterDataProvider( this);
 			// A silent close skips the achievement refresh.
 			if(_bSilent==false)
 			{

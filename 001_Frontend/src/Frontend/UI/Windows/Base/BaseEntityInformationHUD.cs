@@ -258,7 +258,7 @@ namespace Frontend.UI.Windows.Base
 
 					string strMessage = Localization.Localization.TranslateFormat("GlobalStorageFullUpgradeStorageName", sResourceType);
 
-					Application.Instance.MainUI.ShowFadingErrorText((string)strMessage, "CodeRed");
+					Application.Instance.MainUI.ShowFadingErrorText(strMessage, "CodeRed");
 				}
 
 				m_iTransparencyStep = DataManager.GetCurrentServerStep();

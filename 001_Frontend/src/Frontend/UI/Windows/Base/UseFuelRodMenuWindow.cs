@@ -306,7 +306,7 @@ namespace Frontend.UI.Windows.Base
 
 		public void Open()
 		{
-			BtnBackController.Instance.RegisterBtnBackBehaviourWindow((IBtnBackBehaviour)this);
+			BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this);
 			m_Base = DataManager.World.GetBases(DataManager.OwnPlayer.MainBase);
 			CheckInitialized();
 			if (m_Base != null)
@@ -319,7 +319,7 @@ namespace Frontend.UI.Windows.Base
 				Update();
 				UpdateUI();
 				base.Open(false);
-				AchievementController.Instance.RegisterDataProvider((IAchievementDataProviderUIWindowOpen)this);
+				AchievementController.Instance.RegisterDataProvider(this);
 				AchievementController.Instance.UpdateCurrentAchievement();
 			}
 			// Input handlers are attached only while open, and Close clears them. They are
@@ -333,13 +333,13 @@ namespace Frontend.UI.Windows.Base
 
 		public void Close()
 		{
-			BtnBackController.Instance.DeregisterBtnBackBehaviourWindow((IBtnBackBehaviour)this);
+			BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(this);
 			if (m_Base != null)
 			{
 				m_Base.OnChange -= OnBaseChange;
 			}
 			base.Close(true);
-			AchievementController.Instance.DeregisterDataProvider((IAchievementDataProviderUIWindowOpen)this);
+			AchievementController.Instance.DeregisterDataProvider(this);
 			AchievementController.Instance.UpdateCurrentAchievement();
 			base.EventHandlers[EventType.ControlClicked] = null;
 			base.EventHandlers[EventType.ChoiceChanged] = null;
