@@ -449,7 +449,7 @@ namespace Frontend.Data
                 // compressed payload of 16 bytes.
                 int iLength = ((data[iOffset + 1]) | ((data[iOffset] << 8)));
                 iOffset += 2;
-                if ((iLength & unchecked((int)0x8000)) != 0)
+                if ((iLength & 0x8000) != 0)
                 {
                     iLength &= 32767;
                     if (data.Length - iOffset < 2)
