@@ -86,6 +86,41 @@ namespace Game.Tests
 			return group.Draw(ref screen, ref color, ref additive, ref identity, ref clipMatrix, ref clip, null);
 		}
 
+		// A window whose open and close tracks play for 50 ms.
+		class TransitionWindow : Window
+		{
+			public override int GetLastDrawAnimationKeyframe(Magma.NUI.Animation.AnimationState from, Magma.NUI.Animation.AnimationState to)
+			{
+				return 50;
+			}
+		}
+
+		// A listener that hides the window when it has opened (shows it when it has closed) starts the window's next
+		// transition (it stayed Opened, then Closed, the transition it started lost).
+		[Fact]
+		public void WindowReversedWhenItsTransitionEndsTakesTheNewTransition()
+		{
+			var window = new TransitionWindow();
+			window.EventHandlers[Magma.NUI.Events.EventType.WindowOpened] = e => window.Hide();
+			window.EventHandlers[Magma.NUI.Events.EventType.WindowClosed] = e => window.Show();
+			try
+			{
+				NuiManager.Instance.Update();
+				window.Show();
+				System.Threading.Thread.Sleep(100);
+				NuiManager.Instance.Update();
+				Assert.True(window.IsClosing());
+				System.Threading.Thread.Sleep(100);
+				NuiManager.Instance.Update();
+				Assert.True(window.IsOpeningState());
+			}
+			finally
+			{
+				window.Dispose();
+				NuiManager.Reset();
+			}
+		}
+
 		// As Application sets up the interface (a 1280 x 720 screen, the root window's origin at its centre) and
 		// Window<T> opens MainWindow's template: the window lies at the top left of the screen, as wide as the screen.
 		[Fact]

@@ -548,17 +548,17 @@ namespace Magma.NUI
 
             if (WindowState == WindowStates.Opening)
             {
-                // The opened event fires before the state changes, so its listeners still see
-                // Opening.
-                NuiManager.Instance.FireEvent(this, EventType.WindowOpened, EventPropagation.Bubble);
+                // The state changes before the opened event fires, so a listener that hides the
+                // window again starts a transition that stands.
                 WindowState = WindowStates.Opened;
                 animationDuration = 0;
+                NuiManager.Instance.FireEvent(this, EventType.WindowOpened, EventPropagation.Bubble);
             }
             else if (WindowState == WindowStates.Closing)
             {
-                NuiManager.Instance.FireEvent(this, EventType.WindowClosed, EventPropagation.Bubble);
                 WindowState = WindowStates.Closed;
                 animationDuration = 0;
+                NuiManager.Instance.FireEvent(this, EventType.WindowClosed, EventPropagation.Bubble);
             }
         }
 
