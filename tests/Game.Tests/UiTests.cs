@@ -1,9 +1,11 @@
 // The UI draws what the windows hold, the base shows its buildings; the base camera looks down.
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Frontend.View.Camera;
 using GameStaticData;
 using Magma.NUI;
+using Magma.NUI.Events;
 using SyraLin.Math;
 using Xunit;
 
@@ -101,8 +103,8 @@ namespace Game.Tests
 		public void WindowReversedWhenItsTransitionEndsTakesTheNewTransition()
 		{
 			var window = new TransitionWindow();
-			window.EventHandlers[Magma.NUI.Events.EventType.WindowOpened] = e => window.Hide();
-			window.EventHandlers[Magma.NUI.Events.EventType.WindowClosed] = e => window.Show();
+			window.EventHandlers[EventType.WindowOpened] = e => window.Hide();
+			window.EventHandlers[EventType.WindowClosed] = e => window.Show();
 			try
 			{
 				NuiManager.Instance.Update();
@@ -117,6 +119,34 @@ namespace Game.Tests
 			finally
 			{
 				window.Dispose();
+				NuiManager.Reset();
+			}
+		}
+
+		// A control gaining and losing focus fires the events of its state: an enabled one ControlFocus and ControlBlur
+		// (its blur fired ControlDisabledBlur), a disabled one ControlDisabledFocus and ControlDisabledBlur (it fired
+		// ControlFocus, and ControlDisabledFocus on its blur).
+		[Fact]
+		public void ControlFocusAndBlurFireTheEventsOfItsState()
+		{
+			var focusEvents = new[] { EventType.ControlFocus, EventType.ControlBlur, EventType.ControlDisabledFocus, EventType.ControlDisabledBlur };
+			var fired = new List<EventType>();
+			var window = new Window();
+			var slider = new Slider();
+			window.ChildAdd(slider);
+			foreach (EventType type in focusEvents)
+				window.EventHandlers[type] = e => fired.Add(e.EventType);
+			try
+			{
+				NuiManager.Instance.FocusedControlGroup = slider;
+				NuiManager.Instance.FocusedControlGroup = null;
+				slider.Enabled = false;
+				NuiManager.Instance.FocusedControlGroup = slider;
+				NuiManager.Instance.FocusedControlGroup = null;
+				Assert.Equal(focusEvents, fired);
+			}
+			finally
+			{
 				NuiManager.Reset();
 			}
 		}

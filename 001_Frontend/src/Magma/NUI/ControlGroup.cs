@@ -110,7 +110,7 @@ namespace Magma.NUI
                 }
                 else
                 {
-                    NuiManager.Instance.FireEvent(this, EventType.ControlFocus, EventPropagation.Both, new MouseEventData { Index = -1, X = -1, Y = -1 }, null);
+                    NuiManager.Instance.FireEvent(this, EventType.ControlDisabledFocus, EventPropagation.Both, new MouseEventData { Index = -1, X = -1, Y = -1 }, null);
                 }
             }
         }
@@ -126,11 +126,11 @@ namespace Magma.NUI
 
                 if ((States & ControlStates.Disabled) == 0)
                 {
-                    NuiManager.Instance.FireEvent(this, EventType.ControlDisabledBlur, EventPropagation.Both, new MouseEventData { Index = -1, X = -1, Y = -1 }, null);
+                    NuiManager.Instance.FireEvent(this, EventType.ControlBlur, EventPropagation.Both, new MouseEventData { Index = -1, X = -1, Y = -1 }, null);
                 }
                 else
                 {
-                    NuiManager.Instance.FireEvent(this, EventType.ControlDisabledFocus, EventPropagation.Both, new MouseEventData { Index = -1, X = -1, Y = -1 }, null);
+                    NuiManager.Instance.FireEvent(this, EventType.ControlDisabledBlur, EventPropagation.Both, new MouseEventData { Index = -1, X = -1, Y = -1 }, null);
                 }
             }
         }
