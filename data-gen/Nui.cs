@@ -164,7 +164,7 @@ static class Nui
 			case "AnimationNode": w.Write(0); w.Write(0); break;
 			case "Button": case "Choice": case "TextBox": case "Slider": case "ScrollGroup":
 				w.Write(0); w.Write(true);                 // ControlGroup: enabled
-				if (n.Kind == "Slider") { w.Write(0); w.Write(""); w.Write(""); w.Write(""); w.Write(0); w.Write(100); w.Write(0); w.Write(1); break; }
+				if (n.Kind == "Slider") { w.Write(0); w.Write(""); w.Write(""); w.Write(""); w.Write(0); w.Write(100); w.Write(0); w.Write(1f); break; }
 				if (n.Kind == "ScrollGroup") { w.Write(18); w.Write(1); Flag(w); w.Write(0); w.Write(0); w.Write(""); break; }
 				w.Write(0);                                // Button
 				if (n.Kind == "Choice") { w.Write(0); w.Write(n.Ref ?? ""); }   // Choice: the switch it toggles (its ref in templates.txt)

@@ -151,6 +151,40 @@ namespace Game.Tests
 			}
 		}
 
+		// A slider record of a template (as data-gen writes one, without children) with a knob a fifth of its track
+		// keeps that knob size (it read the knob size as an Int32 and came to 1, the knob filling the track).
+		[Fact]
+		public void SliderLoadsAFractionalKnobSize()
+		{
+			var stream = new MemoryStream();
+			var w = new BinaryWriter(stream);
+			System.Action anim = () => { w.Write(1); w.Write(0); };            // an animation without tracks
+			System.Action<float> measure = v => { w.Write(v); w.Write((byte)1); };
+			System.Action<int> color = argb => { w.Write(0); w.Write(false); w.Write(argb); };
+			w.Write(0); w.Write((int)NodeType.Slider); w.Write(0);
+			measure(0); anim(); measure(0); anim();                              // translation
+			w.Write(1f); w.Write(1f); anim(); w.Write(0f); anim();               // scale, rotation
+			color(-1); anim(); w.Write(0); w.Write(false); w.Write(0f); w.Write(0f); // colour, alignment anchor
+			w.Write("sldKnob"); w.Write(0f); anim(); w.Write(false); w.Write(false); // name, grid weight, no desired size
+			for (int i = 0; i < 4; i++) measure(0);                              // margins
+			w.Write(0f); w.Write(0f); anim(); anim(); w.Write(false); w.Write(false); w.Write(false);
+			color(0); anim(); w.Write(false); w.Write("");
+			w.Write(18); w.Write(true); w.Write(5); w.Write(0); w.Write(false); w.Write(0); // group: stacked, no children
+			w.Write(0); w.Write(true);                                           // control: enabled
+			w.Write(0); w.Write(""); w.Write(""); w.Write(""); w.Write(0); w.Write(100); w.Write(40); w.Write(0.2f);
+			stream.Position = 0;
+			try
+			{
+				var slider = (Slider)Node.Load(new BinaryReader(stream));
+				Assert.Equal(40, slider.Value);
+				Assert.Equal(0.2f, slider.KnobSize);
+			}
+			finally
+			{
+				NuiManager.Reset();
+			}
+		}
+
 		// As Application sets up the interface (a 1280 x 720 screen, the root window's origin at its centre) and
 		// Window<T> opens MainWindow's template: the window lies at the top left of the screen, as wide as the screen.
 		[Fact]

@@ -446,8 +446,8 @@ namespace Magma.NUI
             Minimum = reader.ReadInt32();
             Maximum = reader.ReadInt32();
             Value = reader.ReadInt32();
-            // KnobSize is stored as an Int32, so only whole values survive serialization.
-            KnobSize = reader.ReadInt32();
+            // KnobSize is stored as a Single, so a fraction such as 0.2 survives serialization.
+            KnobSize = reader.ReadSingle();
         }
 
         #endregion
