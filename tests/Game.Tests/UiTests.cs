@@ -185,6 +185,33 @@ namespace Game.Tests
 			}
 		}
 
+		const string SystemFontPath = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
+
+		// A UI render with DejaVu Sans loaded as a system font, as Application loads DroidSans.ttf (its glyphs come
+		// from FreeType; nothing is drawn).
+		static SyraLin.UI.UIRender SystemFontRender()
+		{
+			SyraLin.Display.Main.CookieResetPreDocument();
+			var render = new SyraLin.UI.UIRender(SyraLin.Display.Main.PrimaryAdapter.CreateDevice(), false);
+			render.SetFontResolution(160, 160);
+			render.LoadSystemFont(SystemFontPath, null);
+			return render;
+		}
+
+		// As TextRenderer asks for a system font (by its name, without the "sys:" the render keeps it under) for each
+		// text: a second request for the same font, size and effect gets the font made for the first (each request made
+		// a new font, with glyphs of its own).
+		[Fact]
+		public void SystemFontAskedForTwiceIsMadeOnce()
+		{
+			SyraLin.UI.UIRender render = SystemFontRender();
+			SyraLin.UI.IFont first = null, second = null;
+			render.CreateFont(true, SystemFontPath, 12, new SyraLin.UI.FontEffect(), font => first = font);
+			render.CreateFont(true, SystemFontPath, 12, new SyraLin.UI.FontEffect(), font => second = font);
+			Assert.NotNull(first);
+			Assert.Same(first, second);
+		}
+
 		// As Application sets up the interface (a 1280 x 720 screen, the root window's origin at its centre) and
 		// Window<T> opens MainWindow's template: the window lies at the top left of the screen, as wide as the screen.
 		[Fact]

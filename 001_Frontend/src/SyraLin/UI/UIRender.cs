@@ -494,6 +494,8 @@ namespace SyraLin.UI
         public void CreateFont(bool systemFont, string path, float size, FontEffect effect, Action<IFont> onLoaded)
         {
             size = (float)System.Math.Round(size);
+            if (systemFont)
+                path = "sys:" + path;
             lock (m_Fonts)
             {
                 foreach (var f in m_Fonts)
@@ -505,9 +507,6 @@ namespace SyraLin.UI
                         return;
                     }
                 }
-
-                if (systemFont)
-                    path = "sys:" + path;
 
                 var font = new Font(this, path, size, effect);
                 font.Height = m_RasterGlyphEngine.GetFontHeight(font);
