@@ -212,6 +212,31 @@ namespace Game.Tests
 			Assert.Same(first, second);
 		}
 
+		// Text with a character outside the basic plane (U+1F468, which the font draws as its missing-glyph box, as it
+		// draws U+E000), a variation selector or a zero-width joiner wraps at every width as the same glyphs written
+		// in basic-plane characters alone (the layouter's text kept both chars of the pair, the selector and the
+		// joiner, so its wraps tested the wrong characters for spaces).
+		[Theory]
+		[InlineData("\uE000", "\U0001F468")]
+		[InlineData("\u2764", "\u2764\uFE0F")]
+		[InlineData("\u2764\u2764", "\u2764\u200D\u2764")]
+		public void TextWrapsAsTheGlyphsItShows(string glyphs, string text)
+		{
+			SyraLin.UI.UIRender render = SystemFontRender();
+			SyraLin.UI.IFont font = null;
+			render.CreateFont(true, SystemFontPath, 12, new SyraLin.UI.FontEffect(), f => font = f);
+			System.Func<string, float, float> height = (words, width) =>
+			{
+				var layouter = new SyraLin.UI.TextLayouter(render);
+				layouter.AddText(font, words + " aa bb cc dd ee ff", Vector4.One, Vector4.One);
+				layouter.Finish();
+				var box = new BoundingRect(Vector2.Zero, new Vector2(width, 1000));
+				return ((ILayoutedText)layouter.Layout(box, ETextAlignment.Left, 0, true)).Height;
+			};
+			for (float width = 20; width < 300; width++)
+				Assert.Equal(height(glyphs, width), height(text, width));
+		}
+
 		// As Application sets up the interface (a 1280 x 720 screen, the root window's origin at its centre) and
 		// Window<T> opens MainWindow's template: the window lies at the top left of the screen, as wide as the screen.
 		[Fact]

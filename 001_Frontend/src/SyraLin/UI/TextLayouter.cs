@@ -184,16 +184,18 @@ public class TextLayouter : Magma.NUI.ITextLayouter
 			uint unicode = aUnicode[i];
 			
             // UInt32.MaxValue entries are skipped before the glyph lookup, so they add nothing to
-            // m_Glyphs or m_GlyphsPerTexture.
+            // m_Glyphs or m_GlyphsPerTexture, and their char leaves m_Text.
             if (unicode != UInt32.MaxValue)
 			{
 				// "fancy shit" chars 
 				if (unicode >= 0xFE00 && unicode <= 0xFE0F) {
 					// Variation selectors
+					m_Text.Remove(m_Glyphs.Count, 1);
 					continue;
 				}
 				if (unicode >= 0xE0100 && unicode <= 0xE01EF) {
 					// Variation selectors suppliment
+					m_Text.Remove(m_Glyphs.Count, 2);
 					continue;
 				}
 
@@ -219,6 +221,9 @@ public class TextLayouter : Magma.NUI.ITextLayouter
 					else
 					{
 						m_Glyphs.Add(glyphInfo);
+						// A character outside the basic plane keeps one of its two chars in m_Text.
+						if (unicode > 0xFFFF)
+							m_Text.Remove(m_Glyphs.Count, 1);
 					}
 	
 					int count;
@@ -240,12 +245,18 @@ public class TextLayouter : Magma.NUI.ITextLayouter
 					if (i < iUnicode) { 
 						// m_Text must stay index-aligned with m_Glyphs, which layout relies on
 						// when testing m_Text[iIndex] for spaces. A character with no glyph is
-						// removed at the position it would have taken, m_Glyphs.Count. The
-						// ellipsis was never counted, so it is not removed.
-						m_Text.Remove(m_Glyphs.Count, 1);
+						// removed (both chars of one outside the basic plane) at the position it
+						// would have taken, m_Glyphs.Count. The ellipsis was never counted, so it
+						// is not removed.
+						m_Text.Remove(m_Glyphs.Count, unicode > 0xFFFF ? 2 : 1);
 					}
 				}	
 			}	
+			else
+			{
+				// the zero-width joiner
+				m_Text.Remove(m_Glyphs.Count, 1);
+			}
 		}
 		
 		// A style covers glyphs from iGlyphStart up to the next style's StartIndex. Layout applies
