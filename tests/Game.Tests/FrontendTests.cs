@@ -315,6 +315,47 @@ namespace Game.Tests
 			system.release();
 		}
 
+		private class ScoutedUnit : GameState.INPCUnit
+		{
+			public long Id { get { return 1; } }
+			public int MDUnitId { get; set; }
+			public int Position { get { return 0; } }
+			public short UpgradeLevel { get { return 2; } }
+			public double HitpointRatio { get { return 1; } }
+			public event SyraLin.Network.Change OnChange { add { } remove { } }
+		}
+
+		// A scouted base's defence unit that no building of the shipped master data lists (its VisBuilding has
+		// no MDBuilding) fills the scout panel, in both layouts, instead of throwing out of every UI tick.
+		[Fact]
+		public void ScoutPanelOfAUnitNoBuildingListsFills()
+		{
+			MDMain md = MDMain.Instance;
+			bool bOldVersion = Frontend.Version.UseOldVersion;
+			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
+				MDMain.Instance = MDLoader.Load(reader);
+			try
+			{
+				MDUnit unit = MDMain.Instance.Units.First(u => !MDMain.Instance.Buildings.Any(b => b.Unit == u.Id));
+				var visBuilding = (Frontend.View.Base.VisEntities.VisBuilding)System.Runtime.CompilerServices.RuntimeHelpers
+					.GetUninitializedObject(typeof(Frontend.View.Base.VisEntities.VisBuilding));
+				visBuilding.UnitObject = new ScoutedUnit { MDUnitId = (int)unit.Id };
+				var window = (Frontend.UI.Windows.Base.BuildingInformationScoutWindow)System.Runtime.CompilerServices.RuntimeHelpers
+					.GetUninitializedObject(typeof(Frontend.UI.Windows.Base.BuildingInformationScoutWindow));
+				MethodInfo update = typeof(Frontend.UI.Windows.Base.BuildingInformationScoutWindow).GetMethod("UpdateBuilding", BindingFlags.NonPublic | BindingFlags.Instance);
+				foreach (bool bOld in new[] { false, true })
+				{
+					Frontend.Version.UseOldVersion = bOld;
+					update.Invoke(window, new object[] { visBuilding });
+				}
+			}
+			finally
+			{
+				Frontend.Version.UseOldVersion = bOldVersion;
+				MDMain.Instance = md;
+			}
+		}
+
 		private static string MasterDataFile([System.Runtime.CompilerServices.CallerFilePath] string source = null)
 		{
 			return Path.Combine(Path.GetDirectoryName(source), "..", "..", "data", "Binary", "MasterData.bin");

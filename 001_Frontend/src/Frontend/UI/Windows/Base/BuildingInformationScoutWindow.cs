@@ -188,9 +188,12 @@ namespace Frontend.UI.Windows.Base
                                 }
 
                                 LabelProxy lblBuildingShortDescription = factory.Create<LabelProxy>(this.Name + "@lblBuildingShortDescription");
-                                // Unlike the name, this line reads mdBuilding without a null
-                                // check.
-                                lblBuildingShortDescription.Text = Localization.DynamicTranslate(mdBuilding.Visuals.DescriptionShort);
+                                // Like the name, the description is left unchanged when no
+                                // building lists the unit.
+                                if (mdBuilding != null)
+                                {
+                                    lblBuildingShortDescription.Text = Localization.DynamicTranslate(mdBuilding.Visuals.DescriptionShort);
+                                }
                             }
                         }
                     }
@@ -228,8 +231,8 @@ namespace Frontend.UI.Windows.Base
 
                                 // Besides a positive level, the row is shown only when the
                                 // building defines more than one level, so single-level buildings
-                                // show no "1".
-                                if (level > 0 && mdBuilding.LevelInformation.Count > 1)
+                                // show no "1"; a unit no building lists shows no level row.
+                                if (level > 0 && mdBuilding != null && mdBuilding.LevelInformation.Count > 1)
                                 {
                                     swtShowLevel.CurrentIndex = 0;
                                     string levelString = Numbers.Format(level);
@@ -242,7 +245,10 @@ namespace Frontend.UI.Windows.Base
                                 }
 
                                 LabelProxy lblBuildingShortDescription = factory.Create<LabelProxy>(this.Name + "@lblBuildingShortDescription");
-                                lblBuildingShortDescription.Text = Localization.DynamicTranslate(mdBuilding.Visuals.DescriptionShort);
+                                if (mdBuilding != null)
+                                {
+                                    lblBuildingShortDescription.Text = Localization.DynamicTranslate(mdBuilding.Visuals.DescriptionShort);
+                                }
                             }
                         }
 
