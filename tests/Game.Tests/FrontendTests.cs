@@ -356,6 +356,35 @@ namespace Game.Tests
 			}
 		}
 
+		// A tap on such a unit in a scouted base picks its selection sound by type (the MDBuilding is null)
+		// instead of reading the building type of the null MDBuilding.
+		[Fact]
+		public void TapOnAUnitNoBuildingListsPlaysItsSound()
+		{
+			MDMain md = MDMain.Instance;
+			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
+				MDMain.Instance = MDLoader.Load(reader);
+			var app = (Application)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Application));
+			FieldInfo instance = typeof(Application).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
+			instance.SetValue(null, app);
+			try
+			{
+				MDUnit unit = MDMain.Instance.Units.First(u => !MDMain.Instance.Buildings.Any(b => b.Unit == u.Id));
+				var visBuilding = (Frontend.View.Base.VisEntities.VisBuilding)System.Runtime.CompilerServices.RuntimeHelpers
+					.GetUninitializedObject(typeof(Frontend.View.Base.VisEntities.VisBuilding));
+				visBuilding.UnitObject = new ScoutedUnit { MDUnitId = (int)unit.Id };
+				typeof(Frontend.View.Base.VisEntities.VisEntity).GetProperty("Type").SetValue(visBuilding, Frontend.View.Base.VisEntities.EEntityType.Building);
+				var view = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Frontend.View.BaseView));
+				typeof(Application).GetField("m_CurrentView", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(app, view);
+				typeof(Frontend.View.BaseView).GetMethod("ClickedEntity", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { visBuilding });
+			}
+			finally
+			{
+				instance.SetValue(null, null);
+				MDMain.Instance = md;
+			}
+		}
+
 		private static string MasterDataFile([System.Runtime.CompilerServices.CallerFilePath] string source = null)
 		{
 			return Path.Combine(Path.GetDirectoryName(source), "..", "..", "data", "Binary", "MasterData.bin");

@@ -375,7 +375,7 @@ namespace Frontend.View
             // The MD data is read only for buildings. For every other entity type it stays null,
             // and the switch below picks the sound by type instead.
             MDBuilding mdbuilding = ((_selectedEntity.Type == EEntityType.Building) ? ((VisBuilding)_selectedEntity).MDBuilding : null);
-            if (_selectedEntity.Type == EEntityType.SpawnHatch || (_selectedEntity.Type == EEntityType.Building && mdbuilding.BuildingType == EBuildingType.Military))
+            if (_selectedEntity.Type == EEntityType.SpawnHatch || (_selectedEntity.Type == EEntityType.Building && mdbuilding != null && mdbuilding.BuildingType == EBuildingType.Military))
             {
                 Application.Instance.PlaySoundOnce(AudioEvents.ui_building_select_military);
                 return;
