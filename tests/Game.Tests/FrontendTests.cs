@@ -46,6 +46,31 @@ namespace Game.Tests
 			Assert.Equal(new[] { "a", "b" }, log);
 		}
 
+		// A building confirmation that needs no window (here an unknown building id, which builds at once) does
+		// not take the back button: a later back press is not consumed and answers the build no second time.
+		[Fact]
+		public void BuildingConfirmationThatNeverOpensLeavesTheBackButton()
+		{
+			MDMain md = MDMain.Instance;
+			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
+				MDMain.Instance = MDLoader.Load(reader);
+			var window = (Frontend.UI.Windows.Base.BuildingCreateConfirmationWindow)System.Runtime.CompilerServices.RuntimeHelpers
+				.GetUninitializedObject(typeof(Frontend.UI.Windows.Base.BuildingCreateConfirmationWindow));
+			typeof(Window<Frontend.UI.BaseUI>).GetField("m_NUIWindow", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, new Magma.NUI.Window());
+			var answers = new List<bool>();
+			try
+			{
+				window.Open(-1, (bool _result, long _premium) => answers.Add(_result));
+				Assert.False(BtnBackController.Instance.HandleBtnBack(null));
+				Assert.Equal(new[] { true }, answers);
+			}
+			finally
+			{
+				BtnBackController.Instance.DeregisterBtnBackBehaviourWindow(window);
+				MDMain.Instance = md;
+			}
+		}
+
 		// The messenger takes the back button once slid in (the end of the slide-in, after its channel selection
 		// closes), and keeps it through a touch, whose CloseAnyOpenToolTip closes the messenger's context menu.
 		[Fact]

@@ -51,7 +51,6 @@ namespace Frontend.UI.Windows.Base
 		{
 			// the building is buildable when the cost checking process was skipped or all non-special resources can be afforded or payed with premium currency
 			
-			BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this);
 			EventHandlers[EventType.ControlClicked] = OnButtonClicked;
 			m_Callback = _callback;
 			
@@ -64,14 +63,15 @@ namespace Frontend.UI.Windows.Base
 				MDCollection<EResourceType, MDResourceAmount> costs = mdBuilding.GetCompleteBuildResourceRequirements((int)player.GetMainBase().PlayerHqLevel);
 				
 				// When the player can already afford the costs, the callback fires at once with no
-				// premium spend and the window never opens. An unknown building id also goes
-				// straight to the callback with success.
+				// premium spend and the window never opens, so it takes no back button. An unknown
+				// building id also goes straight to the callback with success.
 				if (player.HasResources(costs, false))
 				{
 					m_Callback(true, 0);
 				}
 				else
 				{
+					BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this);
 					CreateWindowLayout(mdBuilding, costs);
 					OpenModal(false);
 				}
