@@ -163,11 +163,6 @@ namespace Frontend.UI.Windows.Support
 		/// </summary>
 		public void Open(VisEntity _entity)
 		{
-			EventHandlers[EventType.ControlClicked] = OnButtonClicked;
-			EventHandlers[EventType.SizeChanged] = OnSizeChanged;
-			EventHandlers[EventType.ControlDisabledClicked] = OnControlDisabledClicked;
-			BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this);
-
 			// Clear runs before m_VisEntity is set, because Clear nulls m_VisEntity.
 			Clear();
 			m_VisEntity = _entity;
@@ -186,25 +181,30 @@ namespace Frontend.UI.Windows.Support
 				// This must run before the under-attack test below, because it fills
 				// m_bTargetUnderAttack from the entity.
 				UpdateFromVisEntity();
-				m_VisEntity.StateUpdated += OnStateUpdated;
-				m_VisEntity.Disposed += OnEntityDisposed;
 
+				// Only a window that opens registers; Close, which releases these, returns early
+				// for a window that never opened.
 				if (!m_bTargetUnderAttack)
 				{
+					EventHandlers[EventType.ControlClicked] = OnButtonClicked;
+					EventHandlers[EventType.SizeChanged] = OnSizeChanged;
+					EventHandlers[EventType.ControlDisabledClicked] = OnControlDisabledClicked;
+					BtnBackController.Instance.RegisterBtnBackBehaviourWindow(this);
+					m_VisEntity.StateUpdated += OnStateUpdated;
+					m_VisEntity.Disposed += OnEntityDisposed;
+					m_ownBase.OnChange += OnOwnBaseChanged;
+					m_ownPlayer.OnChange += OnOwnPlayerChanged;
 					WindowStateChanged += OnWindowStateChanged;
 					Open();
 					UpdateWindow();
+					Frontend.Achievements.AchievementController.Instance.RegisterDataProvider(this);
+					Frontend.Achievements.AchievementController.Instance.UpdateCurrentAchievement();
 				}
 				else
 				{
-					m_ownBase.OnChange += OnOwnBaseChanged;
-					m_ownPlayer.OnChange += OnOwnPlayerChanged;
-
 					Application.Instance.MainUI.ShowFadingErrorText(Localization.Translate("SupportErrorTargetIsUnderAttack"), "CodeRed");
 				}
 			}
-			Frontend.Achievements.AchievementController.Instance.RegisterDataProvider(this);
-			Frontend.Achievements.AchievementController.Instance.UpdateCurrentAchievement();
 		}
 
 		/// <summary>
