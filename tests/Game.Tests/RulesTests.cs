@@ -243,6 +243,36 @@ namespace Game.Tests
 			}
 		}
 
+		// A guide whose achievement has left the player's list (a reload of the list) takes a change
+		// of that achievement while it is the running guide, and stays where it was.
+		[Fact]
+		public void GuideTakesAChangeOfItsAchievementGoneFromTheList()
+		{
+			FieldInfo ownPlayer = typeof(Frontend.Data.DataManager).GetField("s_OwnPlayer", BindingFlags.NonPublic | BindingFlags.Static);
+			FieldInfo running = typeof(Frontend.Achievements.AchievementController).GetField("m_CurrentAchievement", BindingFlags.NonPublic | BindingFlags.Instance);
+			GameState.Player player = new GameState.Shadow.Player().ClientObject;
+			ownPlayer.SetValue(null, player);
+			try
+			{
+				PlayerAchievement achievement = new GameState.Shadow.PlayerAchievement().ClientObject;
+				typeof(PlayerAchievement).GetMethod("SetAchievementId", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(achievement, new object[] { (int)EAchievement.TutCounterAttacks1 });
+				var list = (AchievementsList)((IPlayer)player).AchievementsList;
+				typeof(AchievementsList).GetMethod("InsertAchievements", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { 1, achievement });
+				var guide = new Frontend.Achievements.GuidedAchievement(new MDGuidedAchievement { Id = EAchievement.TutCounterAttacks1 }, achievement);
+				running.SetValue(Frontend.Achievements.AchievementController.Instance, guide);
+				typeof(AchievementsList).GetMethod("RemoveAchievements", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { 1 });
+
+				((ISync)achievement).FireChange(ChangeReason.ServerUpdate);
+
+				Assert.Null(guide.CurrentStep);
+			}
+			finally
+			{
+				running.SetValue(Frontend.Achievements.AchievementController.Instance, null);
+				ownPlayer.SetValue(null, null);
+			}
+		}
+
 		// A base area wider than every ground of the master data finds no ground, and the search
 		// ends.
 		[Fact]

@@ -87,7 +87,7 @@ namespace Frontend.Achievements
                 ctrl.CheckStartNextAvailableGuidedAchievement(false);
             }
             // m_AchievementObject can be null here if the lookup above found nothing.
-            if (ctrl.CurrentActiveAchievement != null && m_AchievementObject.AchievementId == (int)ctrl.CurrentActiveAchievement.AchievementId && m_AchievementObject.State == (int)SimulationShared.EAchievementState.Completed)
+            if (ctrl.CurrentActiveAchievement != null && m_AchievementObject != null && m_AchievementObject.AchievementId == (int)ctrl.CurrentActiveAchievement.AchievementId && m_AchievementObject.State == (int)SimulationShared.EAchievementState.Completed)
             {
                 // activate last step
                 if (m_CurrentStep != null)
