@@ -32,12 +32,7 @@ namespace GameStateServer
 		public event GameConnected					OnGameConnected;
 		public event GameStateUpdate				OnGameStateUpdate;
 		public event UserUpdate						OnUserUpdate;
-		/// <summary>
-		/// Unlike its neighbours this is a plain private delegate field, not a public event, so
-		/// nothing outside this class can subscribe to it, and ParseRegionUpdate raises it only if
-		/// it is set from inside the class.
-		/// </summary>
-		private RegionUpdate						OnRegionUpdate;
+		public event RegionUpdate					OnRegionUpdate;
 		public event CombatProgressUpdate			OnCombatProgressUpdate;
 		public event ForceDisconnect				OnForceDisconnect;
 		public event OwnerMapUpdate					OnOwnerMapUpdate;
