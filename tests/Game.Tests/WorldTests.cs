@@ -398,6 +398,48 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>The data provider of a non-file Server/Data, its retry wait shortened.</summary>
+		sealed class QuickRetryStorage : SyraLin.Storage.HTTPStorageProvider
+		{
+			public QuickRetryStorage(string host) : base(host) { m_RetryDelay = 10; }
+		}
+
+		// A data server that answers every request with an error: the download is tried again a few
+		// times, then its requester gets null data, as for a missing file.
+		[Fact]
+		public void DataDownloadGivesUpOnAPersistentServerError()
+		{
+			var server = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			server.Start();
+			int requests = 0;
+			new System.Threading.Thread(() => {
+				try {
+					while (true)
+						using (var client = server.AcceptTcpClient())
+						using (var stream = client.GetStream())
+						using (var reader = new StreamReader(stream))
+						{
+							while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+							System.Threading.Interlocked.Increment(ref requests);
+							byte[] answer = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 500 Internal Server Error\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+							stream.Write(answer, 0, answer.Length);
+						}
+				} catch (System.Net.Sockets.SocketException) { } catch (ObjectDisposedException) { }
+			}) { IsBackground = true }.Start();
+			try {
+				using (var answered = new System.Threading.ManualResetEventSlim())
+				{
+					byte[] data = new byte[0];
+					new QuickRetryStorage("http://127.0.0.1:" + ((System.Net.IPEndPoint)server.LocalEndpoint).Port + "/").LoadData("Binary/MasterData.bin", (path, d) => { data = d; answered.Set(); });
+					Assert.True(answered.Wait(10000), "the requester hears back");
+					Assert.Null(data);
+					Assert.Equal(5, requests);
+				}
+			} finally {
+				server.Stop();
+			}
+		}
+
 		/// <summary>The game clock's tick now and <paramref name="seconds"/> later (its zero step that much earlier).</summary>
 		static void Later(Connection c, double seconds)
 		{

@@ -26,6 +26,13 @@ namespace SyraLin.Storage
         protected int m_MaxOnFly = 4;
 
         /// <summary>
+        /// A failed download is tried again after m_RetryDelay ms, the wait doubling with each
+        /// further failure, up to m_MaxAttempts tries in all.
+        /// </summary>
+        protected int m_MaxAttempts = 5;
+        protected int m_RetryDelay = 1000;
+
+        /// <summary>
         /// One download shared by every caller that asked for the same URI; all of them get the
         /// same result in Dispatch.
         /// </summary>
@@ -34,6 +41,7 @@ namespace SyraLin.Storage
             protected string m_Path;
             protected List<DataLoaded> m_RequesterList = new List<DataLoaded>();
             protected List<MemoryBlockLoaded> m_MemRequesterList = new List<MemoryBlockLoaded>();
+            protected int m_iFailures;
 
 
             public LoadRequest(string path)
@@ -44,6 +52,12 @@ namespace SyraLin.Storage
             public string Path
             {
                 get { return m_Path; }
+            }
+
+            public int Failures
+            {
+                get { return m_iFailures; }
+                set { m_iFailures = value; }
             }
 
             public void AddRequester(DataLoaded loaded)
@@ -205,8 +219,8 @@ namespace SyraLin.Storage
                 System.Console.WriteLine("http ex {0}", ex.Status.ToString());
                 resultData = null;
 
-                // Network failures and HTTP errors are retried; a 404 is final and is dispatched
-                // as null data.
+                // Network failures and HTTP errors are retried up to m_MaxAttempts tries; a 404 is
+                // final and is dispatched as null data.
                 if (ex.Status != WebExceptionStatus.Success)
                 {
                     failed = true;
@@ -227,8 +241,17 @@ namespace SyraLin.Storage
                 System.Console.WriteLine(ex.ToString());
             }
 
-            // On failure the job goes back to the end of the queue with its requesters kept, so it
-            // is retried with no limit and callers only hear back after a success or a 404.
+            // On failure the job waits (1 s, 2 s, 4 s, 8 s) and goes back to the end of the queue with
+            // its requesters kept; it stays in m_ActiveTransfers while it waits, so later requests
+            // for the same path still attach to it. After m_MaxAttempts failures its requesters get
+            // null data, as for a 404.
+            if (failed)
+            {
+                if (++loadJob.Failures < m_MaxAttempts)
+                    Thread.Sleep(m_RetryDelay << (loadJob.Failures - 1));
+                else
+                    failed = false;
+            }
             lock (this)
             {
                 m_ActiveTransfers.Remove(loadJob);
