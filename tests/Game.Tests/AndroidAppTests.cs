@@ -228,6 +228,35 @@ namespace Game.Tests
 			});
 		}
 
+		// Inbox-style pushes of one group list the group's messages in one notification, repeats
+		// included; after a restart of the process (Init restores the saved groups) the next push
+		// adds its line to the same list, in order.
+		[Fact]
+		public void InboxGroupKeepsItsLinesAcrossARestart()
+		{
+			var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+			var groups = (System.Collections.IDictionary)typeof(Push.NotificationManager).GetField("s_InboxGroups", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			OnDevice(() => {
+				var app = OnMain(() => new Android.App.Application());
+				Action<string> push = msg => OnMain(() => { Push.NotificationManager.ShowPushNotification(app, msg, null, false, null, -1, "chat", "inbox"); return 0; });
+				try {
+					OnMain(() => { Push.NotificationManager.Init(app, typeof(NotifiedActivity), new string[0], "Game"); return 0; });
+					push("Base attacked");
+					push("Unit ready");
+					push("Base attacked");
+					groups.Clear();   // a new process: only what Init restores
+					OnMain(() => { Push.NotificationManager.Init(app, typeof(NotifiedActivity), new string[0], "Game"); return 0; });
+					push("Unit ready");
+					var shade = (Android.App.NotificationManager)app.GetSystemService(Context.NotificationService);
+					var shown = (System.Collections.IDictionary)shade.GetType().GetField("m_Shown", flags).GetValue(shade);
+					var notification = shown[shade.GetType().GetField("m_Last", flags).GetValue(shade)];
+					Assert.Equal(new[] { "Base attacked", "Unit ready", "Base attacked", "Unit ready" }, (System.Collections.Generic.IList<string>)notification.GetType().GetField("Lines", flags).GetValue(notification));
+				} finally {
+					groups.Clear();
+				}
+			});
+		}
+
 		// Connect devices with Google: the project's GooglePlayGames provider logs in through Play
 		// Games' sign-in screen and gives the account's token; linked to a device with a game, the
 		// Google account takes that game, and a second device linked to it plays it.

@@ -299,6 +299,7 @@ namespace Android.Content
 		ISharedPreferencesEditor Edit();
 		bool GetBoolean(string key, bool defValue);
 		int GetInt(string key, int defValue);
+		string GetString(string key, string defValue);
 		ICollection<string> GetStringSet(string key, ICollection<string> defValues);
 	}
 
@@ -307,11 +308,12 @@ namespace Android.Content
 		bool Commit();
 		ISharedPreferencesEditor PutBoolean(string key, bool value);
 		ISharedPreferencesEditor PutInt(string key, int value);
+		ISharedPreferencesEditor PutString(string key, string value);
 		ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values);
 		ISharedPreferencesEditor Remove(string key);
 	}
 
-	/// <summary>Preferences in an XML file (the shared_prefs layout): boolean, int and set entries.</summary>
+	/// <summary>Preferences in an XML file (the shared_prefs layout): boolean, int, string and set entries.</summary>
 	internal sealed class SharedPreferences : Java.Lang.Object, ISharedPreferences
 	{
 		readonly string m_File;
@@ -327,6 +329,7 @@ namespace Android.Content
 				switch (e.Name.LocalName) {
 				case "boolean": m_Values[key] = (bool)e.Attribute("value"); break;
 				case "int": m_Values[key] = (int)e.Attribute("value"); break;
+				case "string": m_Values[key] = e.Value; break;
 				case "set": m_Values[key] = new HashSet<string>(e.Elements("string").Select(x => x.Value)); break;
 				}
 			}
@@ -342,6 +345,7 @@ namespace Android.Content
 
 		public bool GetBoolean(string key, bool defValue) { return Get(key, defValue); }
 		public int GetInt(string key, int defValue) { return Get(key, defValue); }
+		public string GetString(string key, string defValue) { return Get(key, defValue); }
 		public ICollection<string> GetStringSet(string key, ICollection<string> defValues)
 		{
 			var s = Get<HashSet<string>>(key, null);
@@ -359,6 +363,7 @@ namespace Android.Content
 				foreach (var v in m_Values) {
 					if (v.Value is bool) root.Add(new XElement("boolean", new XAttribute("name", v.Key), new XAttribute("value", (bool)v.Value ? "true" : "false")));
 					else if (v.Value is int) root.Add(new XElement("int", new XAttribute("name", v.Key), new XAttribute("value", v.Value)));
+					else if (v.Value is string) root.Add(new XElement("string", new XAttribute("name", v.Key), (string)v.Value));
 					else root.Add(new XElement("set", new XAttribute("name", v.Key), ((HashSet<string>)v.Value).Select(x => new XElement("string", x))));
 				}
 				Directory.CreateDirectory(Path.GetDirectoryName(m_File));
@@ -376,6 +381,7 @@ namespace Android.Content
 
 			public ISharedPreferencesEditor PutBoolean(string key, bool value) { m_Changes[key] = value; return this; }
 			public ISharedPreferencesEditor PutInt(string key, int value) { m_Changes[key] = value; return this; }
+			public ISharedPreferencesEditor PutString(string key, string value) { m_Changes[key] = value; return this; }
 			public ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values) { m_Changes[key] = values == null ? null : new HashSet<string>(values); return this; }
 			public ISharedPreferencesEditor Remove(string key) { m_Changes[key] = null; return this; }
 			public bool Commit() { m_Owner.Apply(m_Changes); m_Changes.Clear(); return true; }

@@ -51,9 +51,16 @@ namespace SyraLin.Notification
                 {
                     foreach (var group in inboxGroupSet)
                     {
-                        // A group listed without its own entry set is not restored.
+                        // The entries are stored in order, repeats included, as a JSON list; a set
+                        // saved by an earlier version (unordered, repeats merged) is read when there
+                        // is no list. A group listed without its own entries is not restored.
+                        var inboxList = nc.GetString("InboxEntries/" + group, null);
                         var inboxSet = nc.GetStringSet("Inbox/" + group, null);
-                        if (inboxSet != null)
+                        if (inboxList != null)
+                        {
+                            s_InboxGroups[group] = Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(inboxList);
+                        }
+                        else if (inboxSet != null)
                         {
                             var inboxEntries = new List<string>(inboxSet);
                             s_InboxGroups[group] = inboxEntries;
@@ -213,6 +220,7 @@ namespace SyraLin.Notification
                 foreach (var group in s_InboxGroups.Keys)
                 {
                     editor.Remove("Inbox/" + group);
+                    editor.Remove("InboxEntries/" + group);
                 }
 
                 editor.Commit();
@@ -494,14 +502,12 @@ namespace SyraLin.Notification
                     var groupsArray = new String[s_InboxGroups.Count];
                     s_InboxGroups.Keys.CopyTo(groupsArray, 0);
 
-                    var inboxArray = inboxEntries.ToArray();
-
                     var editor = preferences.Edit();
 
                     // The group list and that group's entries are saved together so Init can
                     // rebuild s_InboxGroups after a restart.
                     editor.PutStringSet("InboxGroups", groupsArray);
-                    editor.PutStringSet("Inbox/" + group, inboxArray);
+                    editor.PutString("InboxEntries/" + group, Newtonsoft.Json.JsonConvert.SerializeObject(inboxEntries));
 
                     editor.Commit();
                 }
