@@ -40,6 +40,39 @@ namespace Game.Tests
 		[Fact]
 		public void DeviceCompilesShadersAndClearsAFrame()
 		{
+			SyraLin.Display.OpenGLES2.Device device = null;
+			ISwapChain swapChain = null;
+			int goodStatus = -1, badStatus = -1, linkStatus = -1, program = 0;
+			var pixel = new byte[4];
+			OnGLFrame((dev, sc, context) => {
+				device = dev;
+				swapChain = sc;
+				int vs = device.CreateShader(All.VertexShader, "attribute vec4 p; void main() { gl_Position = p; }");
+				int fs = device.CreateShader(All.FragmentShader, "precision mediump float; void main() { gl_FragColor = vec4(1.0); }");
+				int bad = device.CreateShader(All.FragmentShader, "void main() { gl_FragColor = undefined; }");
+				GL.GetShader(vs, All.CompileStatus, out goodStatus);
+				GL.GetShader(bad, All.CompileStatus, out badStatus);
+				program = device.CreateProgramm(vs, fs);
+				GL.GetProgram(program, All.LinkStatus, out linkStatus);
+				context.SetRenderTarget(0, sc.BackBufferTexture, 0);
+				context.SetDepthStencil(sc.DepthStencilTexture, 0);
+				context.ClearBackbuffer(0f, 1f, 0f, 1f);
+				glReadPixels(10, 10, 1, 1, (int)All.Rgba, (int)All.UnsignedByte, pixel);
+			});
+			Assert.Equal(64, swapChain.Width);
+			Assert.StartsWith("OpenGL ES 3", device.DriverInfo);
+			Assert.EndsWith("/ES3_0", device.DriverInfo);
+			Assert.Equal(1, goodStatus);
+			Assert.Equal(0, badStatus);
+			Assert.Equal(1, linkStatus);
+			Assert.NotEqual(0, program);
+			Assert.Equal(new byte[] { 0, 255, 0, 255 }, pixel);
+		}
+
+		/// <summary>Runs one frame on the GL thread of a new device (64 x 32) and fails on any
+		/// exception of it.</summary>
+		static void OnGLFrame(Action<SyraLin.Display.OpenGLES2.Device, ISwapChain, IDeviceContext> frame)
+		{
 			using (var ready = new ManualResetEventSlim()) {
 				new Thread(() => { Looper.PrepareMainLooper(); ready.Set(); Looper.Loop(); }) { IsBackground = true, Name = "main" }.Start();
 				ready.Wait();
@@ -51,8 +84,6 @@ namespace Game.Tests
 			var activity = new Activity();
 			var device = (SyraLin.Display.OpenGLES2.Device)Main.PrimaryAdapter.CreateDevice();
 			ISwapChain swapChain = device.CreateSwapChain(new SwapChainDescription { Parent = activity, Width = 64, Height = 32 });
-			int goodStatus = -1, badStatus = -1, linkStatus = -1, program = 0;
-			var pixel = new byte[4];
 			Exception error = null;
 			EventHandler<Android.Runtime.RaiseThrowableEventArgs> raiser = (s, e) => { error = error ?? e.Exception; e.Handled = true; };
 			Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += raiser;
@@ -61,17 +92,7 @@ namespace Game.Tests
 					if (done.IsSet)
 						return;
 					try {
-						int vs = device.CreateShader(All.VertexShader, "attribute vec4 p; void main() { gl_Position = p; }");
-						int fs = device.CreateShader(All.FragmentShader, "precision mediump float; void main() { gl_FragColor = vec4(1.0); }");
-						int bad = device.CreateShader(All.FragmentShader, "void main() { gl_FragColor = undefined; }");
-						GL.GetShader(vs, All.CompileStatus, out goodStatus);
-						GL.GetShader(bad, All.CompileStatus, out badStatus);
-						program = device.CreateProgramm(vs, fs);
-						GL.GetProgram(program, All.LinkStatus, out linkStatus);
-						context.SetRenderTarget(0, sc.BackBufferTexture, 0);
-						context.SetDepthStencil(sc.DepthStencilTexture, 0);
-						context.ClearBackbuffer(0f, 1f, 0f, 1f);
-						glReadPixels(10, 10, 1, 1, (int)All.Rgba, (int)All.UnsignedByte, pixel);
+						frame(device, sc, context);
 					} catch (Exception e) {
 						error = e;
 					}
@@ -86,14 +107,60 @@ namespace Game.Tests
 				Assert.Null(error);
 				Assert.True(drawn, "no frame drawn");
 			}
-			Assert.Equal(64, swapChain.Width);
-			Assert.StartsWith("OpenGL ES 3", device.DriverInfo);
-			Assert.EndsWith("/ES3_0", device.DriverInfo);
-			Assert.Equal(1, goodStatus);
-			Assert.Equal(0, badStatus);
-			Assert.Equal(1, linkStatus);
-			Assert.NotEqual(0, program);
-			Assert.Equal(new byte[] { 0, 255, 0, 255 }, pixel);
+		}
+
+		/// <summary>A render target texture of the post FX passes, filled with rgba rows, the first at v = 0.</summary>
+		static ITexture2D PostFXTexture(SyraLin.Display.OpenGLES2.Device device, IDeviceContext context, int width, int height, byte[] rgba)
+		{
+			ITexture2D texture = device.CreateTexture2D(new Texture2DDescription { Width = width, Height = height, MipLevels = 1, ArraySize = 1,
+				Format = Format.R8G8B8A8_UNorm, Usage = Usage.Default, BindFlags = Bind.ShaderResource | Bind.RenderTarget });
+			if (rgba != null)
+				context.UpdateResource(texture, 0, rgba.Length, rgba);
+			return texture;
+		}
+
+		static byte[] ReadPixels(int width, int height)
+		{
+			var pixels = new byte[width * height * 4];
+			glReadPixels(0, 0, width, height, (int)All.Rgba, (int)All.UnsignedByte, pixels);
+			return pixels;
+		}
+
+		// The frontend's post FX renderer: "PostDownfilter" draws a quarter-size copy of the
+		// scene, averaging four taps PixelOffset (2 source pixels) around each pixel. A source
+		// 16 wide, black left of x = 8 and white from it, gives 0, 1/4, 3/4 and 1 across 4 pixels.
+		[Fact]
+		public void PostDownfilterAveragesTapsPixelOffsetApart()
+		{
+			byte[] pixels = null;
+			OnGLFrame((device, sc, context) => {
+				PostDownfilterPipelineActivator.Activte(device);
+				var source = new byte[16 * 4 * 4];
+				for (int i = 0; i < source.Length; i += 4) {
+					byte v = (byte)((i / 4) % 16 < 8 ? 0 : 255);
+					source[i] = source[i + 1] = source[i + 2] = v;
+					source[i + 3] = 255;
+				}
+				ITexture2D sourceMap = PostFXTexture(device, context, 16, 4, source);
+				ITexture2D target = PostFXTexture(device, context, 4, 1, null);
+				var downfilter = (IPostDownfilter)device.CreatePipelineConfiguration("PostDownfilter");
+				downfilter.SourceMap = sourceMap;
+				downfilter.PixelOffset = new SyraLin.Math.Vector2(2f / 16, 2f / 4);
+				context.SetRenderTarget(0, target, 0);
+				context.SetDepthStencil(null, 0);
+				new SyraLin.Render.ViewportStep(0f, 0f, 4, 1, 0f, 1f).Execute(null, sc, context);
+				new SyraLin.Render.ClearStep(new SyraLin.Math.Vector4(0f, 0f, 1f, 0f)).Execute(null, sc, context);
+				// as the scene drawn before it leaves it
+				context.SetPrimitiveTopology(PrimitiveTopology.TriangleList);
+				new SyraLin.Render.ProcessingStep(downfilter).Execute(null, sc, context);
+				pixels = ReadPixels(4, 1);
+			});
+			int[] expected = { 0, 64, 191, 255 };
+			for (int x = 0; x < 4; x++) {
+				Assert.InRange(pixels[x * 4], expected[x] - 2, expected[x] + 2);
+				Assert.Equal(pixels[x * 4], pixels[x * 4 + 2]);
+				Assert.Equal(255, pixels[x * 4 + 3]);
+			}
 		}
 	}
 }
