@@ -162,5 +162,38 @@ namespace Game.Tests
 				Assert.Equal(255, pixels[x * 4 + 3]);
 			}
 		}
+
+		// "PostComposition" draws the scene copy (a render target: its first row is the top of the
+		// screen) to the back buffer and adds the blurred copy onto it.
+		[Fact]
+		public void PostCompositionAddsTheBlurToTheSceneUpright()
+		{
+			byte[] pixels = null;
+			OnGLFrame((device, sc, context) => {
+				PostCompositionPipelineActivator.Activte(device);
+				var source = new byte[4 * 4 * 4];
+				var blur = new byte[source.Length];
+				for (int i = 0; i < source.Length; i += 4) {
+					// red 200 in the top row (the texture's first), 100 below; blue from the blur
+					source[i] = (byte)(i < 16 ? 200 : 100);
+					source[i + 3] = 255;
+					blur[i + 2] = 60;
+					blur[i + 3] = 255;
+				}
+				var composition = (IPostComposition)device.CreatePipelineConfiguration("PostComposition");
+				composition.SourceMap = PostFXTexture(device, context, 4, 4, source);
+				composition.BlurMap = PostFXTexture(device, context, 4, 4, blur);
+				context.SetRenderTarget(0, sc.BackBufferTexture, 0);
+				context.SetDepthStencil(sc.DepthStencilTexture, 0);
+				new SyraLin.Render.ViewportStep(0f, 0f, sc.Width, sc.Height, 0f, 1f).Execute(null, sc, context);
+				new SyraLin.Render.ClearStep(new SyraLin.Math.Vector4(0f, 1f, 0f, 1f)).Execute(null, sc, context);
+				context.SetPrimitiveTopology(PrimitiveTopology.TriangleList);
+				new SyraLin.Render.ProcessingStep(composition).Execute(null, sc, context);
+				pixels = ReadPixels(64, 32);
+			});
+			// glReadPixels gives the bottom row first: row 0 is the bottom of the screen
+			Assert.Equal(new byte[] { 100, 0, 60, 255 }, pixels.AsSpan((2 * 64 + 32) * 4, 4).ToArray());
+			Assert.Equal(new byte[] { 200, 0, 60, 255 }, pixels.AsSpan((29 * 64 + 32) * 4, 4).ToArray());
+		}
 	}
 }
