@@ -7,6 +7,7 @@ using Android.App;
 using Android.OS;
 using OpenTK.Graphics.ES20;
 using SyraLin.Display;
+using SyraLin.Math;
 using Xunit;
 
 namespace Game.Tests
@@ -194,6 +195,41 @@ namespace Game.Tests
 			// glReadPixels gives the bottom row first: row 0 is the bottom of the screen
 			Assert.Equal(new byte[] { 100, 0, 60, 255 }, pixels.AsSpan((2 * 64 + 32) * 4, 4).ToArray());
 			Assert.Equal(new byte[] { 200, 0, 60, 255 }, pixels.AsSpan((29 * 64 + 32) * 4, 4).ToArray());
+		}
+
+		// A trail between two still nodes, aligned to the camera: raising OffsetY lifts the middle of
+		// its arc at the next update, and the ribbon drawn then reaches that height.
+		[Fact]
+		public void TrailInCameraAlignModeRebuildsItsArcForANewOffsetY()
+		{
+			BoundingBox before = BoundingBox.Empty, after = BoundingBox.Empty;
+			OnGLFrame((device, sc, context) => {
+				var scene = new SyraLin.Draw.Scene(device, new BoundingBox(new Vector3(-50f, -50f, -50f), new Vector3(50f, 50f, 50f)));
+				var source = new SyraLin.Draw.Node(scene);
+				source.SetWorldCoordinates(new CoordinateSystem(Matrix.FromTranslation(-10f, 0f, 0f)));
+				var trail = new SyraLin.Draw.Components.Trail(scene);
+				trail.SetWorldCoordinates(new CoordinateSystem(Matrix.FromTranslation(10f, 0f, 0f)));
+				trail.AlignMode = SyraLin.Draw.TrailDrawable.EAlignMode.Camera;
+				trail.Tessellation = 1;
+				trail.ReferenceSource = source;
+				var camera = new SyraLin.Draw.Node(scene);
+				camera.SetInstanceData(SyraLin.Math.Base.Crc32.FromString("CameraPosition"), new Vector3(0f, 0f, 30f));
+				var drawable = (SyraLin.Draw.TrailDrawable)typeof(SyraLin.Draw.Components.Trail)
+					.GetField("m_TrailDrawable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(trail);
+				Action frame = () => {
+					scene.NextFrame();
+					trail.Update();
+					drawable.Draw(0, context, new SyraLin.Draw.IInstanceData[] { trail, camera }, trail.WorldCoordinates);
+				};
+				frame();
+				frame();
+				before = drawable.BoundingBox;
+				trail.OffsetY = 4f;
+				frame();
+				after = drawable.BoundingBox;
+			});
+			Assert.True(before.Max.Y < 2f, before.ToString());
+			Assert.True(after.Max.Y > 4f, after.ToString());
 		}
 	}
 }

@@ -391,10 +391,8 @@ namespace SyraLin.Draw.Components
 			{
 				m_fOffsetY = value;
 
-				// The arc only depends on OffsetY in WorldXZ mode, so other modes skip the
-				// rebuild.
-				if(m_TrailDrawable.AlignMode == TrailDrawable.EAlignMode.WorldXZ)
-					m_bPathDirty = true;
+				// UpdatePath lifts the arc by OffsetY in every align mode, so the path is rebuilt.
+				m_bPathDirty = true;
 			}
 		}
 
