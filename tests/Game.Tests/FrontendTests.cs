@@ -350,6 +350,16 @@ namespace Game.Tests
 			public event SyraLin.Network.Change OnChange { add { } remove { } }
 		}
 
+		// The VisBuilding of a scouted defence unit that no building of MDMain.Instance lists.
+		private static Frontend.View.Base.VisEntities.VisBuilding UnlistedUnitBuilding()
+		{
+			MDUnit unit = MDMain.Instance.Units.First(u => !MDMain.Instance.Buildings.Any(b => b.Unit == u.Id));
+			var visBuilding = (Frontend.View.Base.VisEntities.VisBuilding)System.Runtime.CompilerServices.RuntimeHelpers
+				.GetUninitializedObject(typeof(Frontend.View.Base.VisEntities.VisBuilding));
+			visBuilding.UnitObject = new ScoutedUnit { MDUnitId = (int)unit.Id };
+			return visBuilding;
+		}
+
 		// A scouted base's defence unit that no building of the shipped master data lists (its VisBuilding has
 		// no MDBuilding) fills the scout panel, in both layouts, instead of throwing out of every UI tick.
 		[Fact]
@@ -361,10 +371,7 @@ namespace Game.Tests
 				MDMain.Instance = MDLoader.Load(reader);
 			try
 			{
-				MDUnit unit = MDMain.Instance.Units.First(u => !MDMain.Instance.Buildings.Any(b => b.Unit == u.Id));
-				var visBuilding = (Frontend.View.Base.VisEntities.VisBuilding)System.Runtime.CompilerServices.RuntimeHelpers
-					.GetUninitializedObject(typeof(Frontend.View.Base.VisEntities.VisBuilding));
-				visBuilding.UnitObject = new ScoutedUnit { MDUnitId = (int)unit.Id };
+				Frontend.View.Base.VisEntities.VisBuilding visBuilding = UnlistedUnitBuilding();
 				var window = (Frontend.UI.Windows.Base.BuildingInformationScoutWindow)System.Runtime.CompilerServices.RuntimeHelpers
 					.GetUninitializedObject(typeof(Frontend.UI.Windows.Base.BuildingInformationScoutWindow));
 				MethodInfo update = typeof(Frontend.UI.Windows.Base.BuildingInformationScoutWindow).GetMethod("UpdateBuilding", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -394,10 +401,7 @@ namespace Game.Tests
 			instance.SetValue(null, app);
 			try
 			{
-				MDUnit unit = MDMain.Instance.Units.First(u => !MDMain.Instance.Buildings.Any(b => b.Unit == u.Id));
-				var visBuilding = (Frontend.View.Base.VisEntities.VisBuilding)System.Runtime.CompilerServices.RuntimeHelpers
-					.GetUninitializedObject(typeof(Frontend.View.Base.VisEntities.VisBuilding));
-				visBuilding.UnitObject = new ScoutedUnit { MDUnitId = (int)unit.Id };
+				Frontend.View.Base.VisEntities.VisBuilding visBuilding = UnlistedUnitBuilding();
 				typeof(Frontend.View.Base.VisEntities.VisEntity).GetProperty("Type").SetValue(visBuilding, Frontend.View.Base.VisEntities.EEntityType.Building);
 				var view = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Frontend.View.BaseView));
 				typeof(Application).GetField("m_CurrentView", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(app, view);
