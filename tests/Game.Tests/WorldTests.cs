@@ -424,7 +424,7 @@ namespace Game.Tests
 							byte[] answer = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 500 Internal Server Error\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
 							stream.Write(answer, 0, answer.Length);
 						}
-				} catch (System.Net.Sockets.SocketException) { } catch (ObjectDisposedException) { }
+				} catch (System.Net.Sockets.SocketException) { } catch (InvalidOperationException) { }   // stopped, also between two accepts
 			}) { IsBackground = true }.Start();
 			try {
 				using (var answered = new System.Threading.ManualResetEventSlim())
