@@ -151,6 +151,16 @@ namespace Game.Tests
 			}
 		}
 
+		// A copied flow has an alignment of its own: aligning the copy's rows leaves the original's (they shared one).
+		[Fact]
+		public void CopiedFlowHasItsOwnAlignment()
+		{
+			var flow = new Magma.NUI.Layout.Flow();
+			var copy = (Magma.NUI.Layout.Flow)flow.DeepCopy();
+			copy.HorizontalAlignment.Value = ETextAlignment.Right;
+			Assert.Equal(ETextAlignment.Left, flow.HorizontalAlignment.Value);
+		}
+
 		// A slider record of a template (as data-gen writes one, without children) with a knob a fifth of its track
 		// keeps that knob size (it read the knob size as an Int32 and came to 1, the knob filling the track).
 		[Fact]

@@ -450,9 +450,8 @@ namespace Magma.NUI.Layout
         public override Layouter DeepCopy()
         {
             Flow copy = (Flow)base.DeepCopy();
-            // The alignment reference is not cloned, so the copy holds whatever the base copy
-            // assigned.
             copy.RightToLeft = RightToLeft.DeepCopy();
+            copy.HorizontalAlignment = HorizontalAlignment.DeepCopy();
 
             return copy;
         }
