@@ -1,6 +1,7 @@
 // The UI draws what the windows hold, the base shows its buildings; the base camera looks down.
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using Frontend.View.Camera;
 using GameStaticData;
@@ -245,6 +246,48 @@ namespace Game.Tests
 			};
 			for (float width = 20; width < 300; width++)
 				Assert.Equal(height(glyphs, width), height(text, width));
+		}
+
+		// Stands for the UI render's device context and keeps the x and y of each vertex it is given to draw.
+		public class DrawRecorder : DispatchProxy
+		{
+			public List<Vector2> Vertices = new List<Vector2>();
+
+			protected override object Invoke(MethodInfo method, object[] args)
+			{
+				if (method.Name == "Draw" && args.Length == 3)
+					for (int i = 0; i < (int)args[1]; i++)
+						Vertices.Add(new Vector2(System.BitConverter.ToSingle((byte[])args[2], i * 36), System.BitConverter.ToSingle((byte[])args[2], i * 36 + 4)));
+				return null;
+			}
+		}
+
+		// The vertices the render draws for what draw() hands it, its last batch drawn too.
+		static List<Vector2> Drawn(SyraLin.UI.UIRender render, System.Action draw)
+		{
+			var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+			var context = DispatchProxy.Create<SyraLin.Display.IDeviceContext, DrawRecorder>();
+			typeof(SyraLin.UI.UIRender).GetField("m_Context", flags).SetValue(render, context);
+			draw();
+			typeof(SyraLin.UI.UIRender).GetMethod("FlushCache", flags).Invoke(render, null);
+			return ((DrawRecorder)(object)context).Vertices;
+		}
+
+		// As TextNode draws a base's name in the region: centred text whose glyphs lie in several glyph atlases (of
+		// 48 x 48 pixels here) moves as a whole, every vertex as far from the left-aligned text's as the last (only
+		// the vertices of the last atlas were moved).
+		[Fact]
+		public void CentredTextOverTwoGlyphAtlasesMovesAsAWhole()
+		{
+			SyraLin.UI.UIRender render = SystemFontRender();
+			render.SetGlyphTextureSize(48);
+			SyraLin.UI.IFont font = null;
+			render.CreateFont(true, SystemFontPath, 12, new SyraLin.UI.FontEffect(), f => font = f);
+			List<Vector2> left = Drawn(render, () => render.DrawText(font, "abcdefgh", 0, 0, Matrix.Identity, 0, 0));
+			List<Vector2> centred = Drawn(render, () => render.DrawText(font, "abcdefgh", 0, 0, Matrix.Identity, 0, 0, SyraLin.UI.UIRender.TextAlign.Center));
+			Assert.Equal(48, centred.Count);
+			for (int i = 0; i < centred.Count; i++)
+				Assert.Equal(left[47].X - centred[47].X, left[i].X - centred[i].X);
 		}
 
 		// As Application sets up the interface (a 1280 x 720 screen, the root window's origin at its centre) and

@@ -947,6 +947,33 @@ namespace SyraLin.UI
             VertexData* vertexData = null;
             int counter = 0;
             float totalWidth = 0f;
+
+            // The text is measured before any vertex is written, as a glyph from another atlas
+            // commits the vertices before it, which can then no longer be shifted.
+            if (align != TextAlign.Left)
+                foreach (var c in text)
+                {
+                    var glyph = fnt.GetGlyph(c);
+                    if (glyph == null && (glyph = CreateGlyph(fnt, c)) != null)
+                        fnt.AddGlyph(c, glyph);
+                    if (glyph != null)
+                        totalWidth += glyph.hAdvance;
+                }
+
+            // Apply aligment
+            float diffX = 0;
+            // The offset is rounded to keep glyphs on whole pixels. For example, totalWidth
+            // 101 centred gives System.Math.Round(-50.5) = -50, since .NET rounds halves to even.
+            switch (align)
+            {
+                case TextAlign.Center:
+                    diffX = (float)System.Math.Round(-totalWidth / 2);
+                    break;
+                case TextAlign.Right:
+                    diffX = (float)System.Math.Round(-totalWidth);
+                    break;
+            }
+            x += diffX;
             
 			for (var i = 0; i < text.Length; i++)
 			{
@@ -1065,29 +1092,11 @@ namespace SyraLin.UI
 
                 // Only the horizontal advance moves the pen. Kerning is not applied.
                 x += glyph.hAdvance;
-                totalWidth += glyph.hAdvance;
                 drawCounter += 6;
             }
 
             if (drawCounter > 0)
             {
-                // Apply aligment
-                float diffX = 0;
-                // The offset is rounded to keep glyphs on whole pixels. For example, totalWidth
-                // 101 centred gives System.Math.Round(-50.5) = -50, since .NET rounds halves to even.
-                switch (align)
-                {
-                    case TextAlign.Center:
-                        diffX = (float)System.Math.Round(-totalWidth / 2);
-                        break;
-                    case TextAlign.Right:
-                        diffX = (float)System.Math.Round(-totalWidth);
-                        break;
-                }
-                if (diffX != 0)
-                    for (var i = 0; i < drawCounter; i++)
-                        vertexData[i].X += diffX;
-
 				EndJob(drawCounter);
             }
         }
