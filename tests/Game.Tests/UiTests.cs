@@ -290,6 +290,21 @@ namespace Game.Tests
 				Assert.Equal(left[47].X - centred[47].X, left[i].X - centred[i].X);
 		}
 
+		// An image pie from 12 to 3 o'clock over a rectangle at the origin is fanned from the centre over the top
+		// middle, the top right corner and the right middle (its break angles were taken from the origin: the top
+		// right corner's lay at 3 o'clock, and the top left corner, at the origin itself, threw).
+		[Fact]
+		public void ImagePieOfAQuarterReachesTheRightMiddle()
+		{
+			SyraLin.UI.UIRender render = SystemFontRender();
+			var flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+			var brush = RuntimeHelpers.GetUninitializedObject(typeof(SyraLin.UI.UIRender).Assembly.GetType("SyraLin.UI.ImageBrush"));
+			var texture = System.Activator.CreateInstance(typeof(SyraLin.UI.UIRender).Assembly.GetType("SyraLin.UI.UITexture"), flags, null, new object[] { null, null, 1, 1 }, null);
+			brush.GetType().GetField("m_Texture", flags).SetValue(brush, texture);
+			List<Vector2> drawn = Drawn(render, () => render.DrawPie((SyraLin.UI.IBrush)brush, Matrix.Identity, Vector4.One, Vector4.Zero, 0, 0, 100, 100, 0, (float)System.Math.PI / 2));
+			Assert.Equal(new[] { new Vector2(50, 50), new Vector2(50, 0), new Vector2(100, 0), new Vector2(50, 50), new Vector2(100, 0), new Vector2(100, 50) }, drawn);
+		}
+
 		// As Application sets up the interface (a 1280 x 720 screen, the root window's origin at its centre) and
 		// Window<T> opens MainWindow's template: the window lies at the top left of the screen, as wide as the screen.
 		[Fact]

@@ -1793,13 +1793,13 @@ namespace SyraLin.UI
 			var sliceLines = new float[]
 			{
                 0.0f,
-				(Atan2(new Vector2(x + width, y).Normalized) + HalfPi) % TwoPi,
-				(Atan2(new Vector2(x + width, y + height / 2f).Normalized) + HalfPi) % TwoPi,
-				(Atan2(new Vector2(x + width, y + height).Normalized) + HalfPi) % TwoPi,
-				(Atan2(new Vector2(x + width / 2f, y + height).Normalized) + HalfPi) % TwoPi,
-				(Atan2(new Vector2(x, y + height).Normalized) + HalfPi) % TwoPi,
-				(Atan2(new Vector2(x, y + height / 2f).Normalized) + HalfPi) % TwoPi,
-				(Atan2(new Vector2(x, y).Normalized) + HalfPi) % TwoPi,
+				(Atan2(new Vector2(width / 2f, -height / 2f).Normalized) + HalfPi) % TwoPi,
+				(Atan2(new Vector2(width / 2f, 0f).Normalized) + HalfPi) % TwoPi,
+				(Atan2(new Vector2(width / 2f, height / 2f).Normalized) + HalfPi) % TwoPi,
+				(Atan2(new Vector2(0f, height / 2f).Normalized) + HalfPi) % TwoPi,
+				(Atan2(new Vector2(-width / 2f, height / 2f).Normalized) + HalfPi) % TwoPi,
+				(Atan2(new Vector2(-width / 2f, 0f).Normalized) + HalfPi) % TwoPi,
+				(Atan2(new Vector2(-width / 2f, -height / 2f).Normalized) + HalfPi) % TwoPi,
                 TwoPi,
 			};
 			for (int si = 0; si <= 8; si++)
