@@ -440,6 +440,23 @@ namespace Game.Tests
 			}
 		}
 
+		// A pak that fails to load is deleted only when it is a whole downloaded file that is broken
+		// (the next update fetches it again); a file another stream holds, or a broken range of a
+		// bundle, stays on disk.
+		[Fact]
+		public void PakFileIsDeletedOnlyWhenAWholeFileIsBroken()
+		{
+			string path = Path.GetTempFileName();
+			File.WriteAllBytes(path, Enumerable.Repeat((byte)0xFF, 32).ToArray());   // header offset -1
+			using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+				Assert.ThrowsAny<IOException>(() => new SyraLin.Storage.PAKStorageProvider().AddPak(path, 0, 0, true));
+			Assert.True(File.Exists(path), "a file that could not be opened stays");
+			Assert.Throws<InvalidDataException>(() => new SyraLin.Storage.PAKStorageProvider().AddPak(path, 0, 16, true));
+			Assert.True(File.Exists(path), "the bundle of a broken range stays");
+			Assert.Throws<InvalidDataException>(() => new SyraLin.Storage.PAKStorageProvider().AddPak(path, 0, 0, true));
+			Assert.False(File.Exists(path), "a broken whole file is removed");
+		}
+
 		/// <summary>The game clock's tick now and <paramref name="seconds"/> later (its zero step that much earlier).</summary>
 		static void Later(Connection c, double seconds)
 		{

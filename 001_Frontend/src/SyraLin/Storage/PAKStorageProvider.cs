@@ -149,10 +149,13 @@ namespace SyraLin.Storage
 					PakFileDirect.ParseFile(this, path, offset, size);
 				else
 					PakFileMemoryMapped.ParseFile(this, path, offset, size);
-			} catch (Exception)
+			} catch (Exception e)
 			{
-				// A pak that fails to parse is removed from disk before the error is rethrown.
-				File.Delete(path);
+				// A whole-file pak (a downloaded one, which the next update fetches again) whose data
+				// fails to parse is removed from disk before the error is rethrown; a range of a
+				// bundle, or a file that could not be read, stays.
+				if (size == 0 && (!(e is IOException) || e is EndOfStreamException))
+					File.Delete(path);
 				throw;
 			}
 		}
