@@ -101,6 +101,7 @@ namespace SyraLin.Storage
 			{
 				if (data != null)
 				{
+					bool created = false;
 					try
 					{
 						string directory = Path.GetDirectoryName(fullPath);
@@ -109,14 +110,19 @@ namespace SyraLin.Storage
 							Directory.CreateDirectory(directory);
 						}
 						// CreateNew fails if the file already exists. Any write failure is
-						// ignored, and the data is still handed to the callers.
+						// ignored, and the data is still handed to the callers; a file this
+						// write created but could not finish is removed, so no later load
+						// reads it as the whole data.
 						using (Stream s = new System.IO.FileStream(fullPath, FileMode.CreateNew, FileAccess.Write))
 						{
+							created = true;
 							s.Write(data, 0, data.Length);
 						}
 					}
 					catch (Exception)
 					{
+						if (created)
+							File.Delete(fullPath);
 					}
 				}
 				List<DataLoaded> loadeds;
