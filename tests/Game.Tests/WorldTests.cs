@@ -457,6 +457,39 @@ namespace Game.Tests
 			Assert.False(File.Exists(path), "a broken whole file is removed");
 		}
 
+		/// <summary>A 128 x 128 world of land at terrain layer 25 whose cells 16..23 on both axes (sector (2, 2)) are land cover 14.</summary>
+		sealed class BlockMap : Frontend.View.TerrainGeneratorNew.ITerrainAccess
+		{
+			public uint GetData(int x, int y) { return 25u | (x >= 16 && x < 24 && y >= 16 && y < 24 ? 14u << 11 : 0u); }
+			public byte GetExtendedData(int x, int y) { return 0; }
+			public int GetWidth() { return 128; }
+			public int GetHeight() { return 128; }
+		}
+
+		/// <summary>The region view's terrain generator (grid 5, 3, 5) over <see cref="BlockMap"/>, without a device.</summary>
+		static Frontend.View.TerrainGeneratorNew Generator()
+		{
+			var view = (Frontend.View.RegionView)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Frontend.View.RegionView));
+			view.GridResolution = new SyraLin.Math.Vector3(5f, 3f, 5f);
+			var generator = (Frontend.View.TerrainGeneratorNew)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Frontend.View.TerrainGeneratorNew));
+			typeof(Frontend.View.TerrainGeneratorNew).GetField("m_View", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(generator, view);
+			typeof(Frontend.View.TerrainGeneratorNew).GetField("m_Access", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(generator, new BlockMap());
+			generator.m_GroundTypeTranslate = new byte[16];
+			generator.HeightStep = 1f;
+			return generator;
+		}
+
+		// A sector's land cover factors count its own 64 cells (the block is all land cover 14).
+		[Fact]
+		public void SectorGeometryReadsTheSectorsOwnCells()
+		{
+			Type type = typeof(Frontend.View.TerrainGeneratorNew).GetNestedType("Instance", BindingFlags.NonPublic);
+			object sector = Activator.CreateInstance(type);
+			Func<string, object[], object> call = (name, args) => type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(sector, args);
+			call("Init", new object[] { Generator(), 2, 2 });
+			Assert.Equal(1f, ((float[])call("CalculateLandCoverFactor", null))[14], 3);
+		}
+
 		/// <summary>The game clock's tick now and <paramref name="seconds"/> later (its zero step that much earlier).</summary>
 		static void Later(Connection c, double seconds)
 		{

@@ -1538,7 +1538,7 @@ namespace Frontend.View
                 {
                     for (int i = 0; i < RegionView.RegionSectorSize; i++)
                     {
-                        landCoverfactors[m_LandCover[i + 1, j + 1]] += landCoverFactor;
+                        landCoverfactors[m_LandCover[i + 3, j + 3]] += landCoverFactor;
                     }
                 }
 
