@@ -479,7 +479,8 @@ namespace Game.Tests
 			return generator;
 		}
 
-		// A sector's land cover factors count its own 64 cells (the block is all land cover 14).
+		// A sector's land cover factors count its own 64 cells (the block is all land cover 14), and its placeholders
+		// follow the widest ring of land cover 14 around a cell: the block's middle is a city, its edge a town.
 		[Fact]
 		public void SectorGeometryReadsTheSectorsOwnCells()
 		{
@@ -488,6 +489,9 @@ namespace Game.Tests
 			Func<string, object[], object> call = (name, args) => type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(sector, args);
 			call("Init", new object[] { Generator(), 2, 2 });
 			Assert.Equal(1f, ((float[])call("CalculateLandCoverFactor", null))[14], 3);
+			var placeholders = (ERegionPlaceholderType[])call("CalculatePlaceholders", null);
+			Assert.Equal(ERegionPlaceholderType.City, placeholders[4 * 8 + 4]);
+			Assert.Equal(ERegionPlaceholderType.Town, placeholders[2 * 8 + 0]);
 		}
 
 		/// <summary>The game clock's tick now and <paramref name="seconds"/> later (its zero step that much earlier).</summary>

@@ -1605,20 +1605,20 @@ namespace Frontend.View
                                 dx += m_LandCover[i + 6, j + l] == 14 ? 1 : 0;
                             }
                             int dx7 = dx;
-                            // The checks run in order and a later match overwrites an earlier one.
+                            // The first check that matches decides, the widest ring first.
                             if (dx7 >= 24)
                             {
                                 result[j * RegionView.RegionSectorSize + i] = GameStaticData.ERegionPlaceholderType.City;
                             }
-                            if (dx5 >= 9 && dx5 <= 23)
+                            else if (dx5 >= 9 && dx5 <= 23)
                             {
                                 result[j * RegionView.RegionSectorSize + i] = GameStaticData.ERegionPlaceholderType.Town;
                             }
-                            if (dx3 <= 4)
+                            else if (dx3 <= 4)
                             {
                                 result[j * RegionView.RegionSectorSize + i] = GameStaticData.ERegionPlaceholderType.Country;
                             }
-                            if (dx3 >= 5 && dx3 <= 8)
+                            else if (dx3 >= 5 && dx3 <= 8)
                             {
                                 result[j * RegionView.RegionSectorSize + i] = GameStaticData.ERegionPlaceholderType.Industry;
                             }
