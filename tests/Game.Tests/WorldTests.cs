@@ -494,6 +494,14 @@ namespace Game.Tests
 			Assert.Equal(ERegionPlaceholderType.Town, placeholders[2 * 8 + 0]);
 		}
 
+		// The region's decal system takes its node volume from the terrain: the whole map, 128 cells of 5 on X and Z.
+		[Fact]
+		public void TerrainGivesTheDecalSystemItsBoxAndGeometry()
+		{
+			SyraLin.Terrain.ITerrainSystem terrain = Generator();
+			Assert.Equal(new SyraLin.Math.Vector3(640f, 1000f, 640f), terrain.GetBoundingBox().Max);
+		}
+
 		/// <summary>The game clock's tick now and <paramref name="seconds"/> later (its zero step that much earlier).</summary>
 		static void Later(Connection c, double seconds)
 		{

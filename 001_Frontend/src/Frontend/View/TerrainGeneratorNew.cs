@@ -252,7 +252,7 @@ namespace Frontend.View
 		{
 			SyraLin.Math.Vector3 boundingBoxSize = GridSize;
 			// The height bound is a fixed 1000 height steps.
-			return new SyraLin.Math.BoundingBox(new SyraLin.Math.Vector3(0,0,0), new SyraLin.Math.Vector3(m_Access.GetWidth() * boundingBoxSize.X, 1000 * HeightStep, m_Access.GetHeight() * boundingBoxSize.Y));
+			return new SyraLin.Math.BoundingBox(new SyraLin.Math.Vector3(0,0,0), new SyraLin.Math.Vector3(m_Access.GetWidth() * boundingBoxSize.X, 1000 * HeightStep, m_Access.GetHeight() * boundingBoxSize.Z));
 		}
 		void SyraLin.Terrain.ITerrainSystem.GenerateDecal(SyraLin.Math.Vector2 p1, SyraLin.Math.Vector2 p2, SyraLin.Math.Vector2 p3, SyraLin.Math.Vector2 p4, SyraLin.Math.Vector4 textureRange, uint color, uint[] instanceData, int maxInstanceDataSlots, out byte[] vertices, out ushort[] indices)
 		{
