@@ -494,12 +494,20 @@ namespace Game.Tests
 			Assert.Equal(ERegionPlaceholderType.Town, placeholders[2 * 8 + 0]);
 		}
 
-		// The region's decal system takes its node volume from the terrain: the whole map, 128 cells of 5 on X and Z.
+		// The region's decal system takes its node volume from the terrain: the whole map, 128 cells of 5 on X and Z;
+		// a decal's vertices each hold ten words (position, texture coordinates and range, colour), then its instance data.
 		[Fact]
 		public void TerrainGivesTheDecalSystemItsBoxAndGeometry()
 		{
 			SyraLin.Terrain.ITerrainSystem terrain = Generator();
 			Assert.Equal(new SyraLin.Math.Vector3(640f, 1000f, 640f), terrain.GetBoundingBox().Max);
+			terrain.GenerateDecal(new SyraLin.Math.Vector2(50f, 50f), new SyraLin.Math.Vector2(60f, 50f), new SyraLin.Math.Vector2(50f, 60f), new SyraLin.Math.Vector2(60f, 60f),
+				new SyraLin.Math.Vector4(0f, 0f, 1f, 1f), 0xFF0000FFu, new uint[] { 0x12345678u }, 1, out byte[] vertices, out ushort[] indices);
+			for (int v = 0; v < vertices.Length / 44; v++)
+			{
+				Assert.Equal(0xFF0000FFu, BitConverter.ToUInt32(vertices, v * 44 + 36));
+				Assert.Equal(0x12345678u, BitConverter.ToUInt32(vertices, v * 44 + 40));
+			}
 		}
 
 		/// <summary>The game clock's tick now and <paramref name="seconds"/> later (its zero step that much earlier).</summary>

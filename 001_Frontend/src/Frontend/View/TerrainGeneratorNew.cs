@@ -392,6 +392,13 @@ namespace Frontend.View
 							pUint[to + 9] = color;
 
 							to += 10;
+
+							// instance data
+							for (int k = 0; k < instDataLength; k++)
+							{
+								pUint[to + k] = instanceData[k];
+							}
+							to += instDataLength;
 						}
 					}
 				}
