@@ -273,6 +273,22 @@ namespace Game.Tests
 			}
 		}
 
+		// A guide step that waits for the free finishes goes on when the only running upgrade is
+		// not free (two hours left): no finish is started and the step is told at once.
+		[Fact]
+		public void NoFreeBuildToFinishGoesOnAtOnce()
+		{
+			MDMain.Instance = new MDMain { Buildings = new MDCollection<MDBuilding>(), Exchange = new MDExchange() };
+			var depot = new MDBuilding { Id = 3 };
+			depot.LevelInformation.Add(new MDBuildingLevelData { Id = 2, UpgradeTimeSeconds = 7200 });
+			MDMain.Instance.Buildings.Add(depot);
+			MDMain.Instance.Exchange.TimeExchanges.Add(new MDTimeExchange { Id = 0, PremiumCostConstruction = 10 });
+			var buildings = new List<IBuilding> { Stub<IBuilding>(new Dictionary<string, object> { { "MDBuildingId", 3 }, { "UpgradeLevel", (short)1 }, { "BuildStartStep", 1L } }) };
+			bool finished = false;
+			Stub<IBase>(new Dictionary<string, object> { { "AllBuildings", buildings } }).FinishAllFreeSpeedupConstrutions(() => finished = true);
+			Assert.True(finished);
+		}
+
 		// A base area wider than every ground of the master data finds no ground, and the search
 		// ends.
 		[Fact]

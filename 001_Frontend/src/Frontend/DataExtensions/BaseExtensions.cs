@@ -1815,8 +1815,8 @@ namespace Frontend.DataExtensions
 
 	    /// <summary>
 	    /// Finishes every running build whose remaining time has a premium price of 0.
-	    /// _finishedAllCallback runs once all of those finishes report Ok, or at once when nothing
-	    /// is building.
+	    /// _finishedAllCallback runs once all of those finishes report Ok, or at once when none of
+	    /// the builds is free.
 	    /// </summary>
 	    public static void FinishAllFreeSpeedupConstrutions(this IBase _base, Action _finishedAllCallback = null)
 	    {
@@ -1858,6 +1858,11 @@ namespace Frontend.DataExtensions
 	                            }
 	                        });
 	                    }
+	                }
+	                // With no free finish started there is nothing to wait for.
+	                if (iWaitForFinishBuilding == 0 && _finishedAllCallback != null)
+	                {
+	                    _finishedAllCallback();
 	                }
 	            }
 	            else
