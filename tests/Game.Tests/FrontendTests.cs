@@ -268,6 +268,45 @@ namespace Game.Tests
 			}
 		}
 
+		// A guide left with its reward flag by a failed collect opens a step of another achievement
+		// with no reward: that step shows no reward.
+		[Fact]
+		public void GuideStepOfAnotherAchievementTakesItsOwnRewardFlag()
+		{
+			var app = (Application)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Application));
+			var ui = (Frontend.UI.MainUI)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Frontend.UI.MainUI));
+			typeof(Frontend.UI.MainUI).GetField("m_MainWindow", BindingFlags.NonPublic | BindingFlags.Instance)
+				.SetValue(ui, System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Frontend.UI.Windows.Main.MainWindow)));
+			typeof(Application).GetField("m_MainUI", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(app, ui);
+			FieldInfo instance = typeof(Application).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
+			FieldInfo ownPlayer = typeof(Frontend.Data.DataManager).GetField("s_OwnPlayer", BindingFlags.NonPublic | BindingFlags.Static);
+			var guide = (Frontend.UI.Windows.Achievements.AchievementGuideWindow)System.Runtime.CompilerServices.RuntimeHelpers
+				.GetUninitializedObject(typeof(Frontend.UI.Windows.Achievements.AchievementGuideWindow));
+			FieldInfo reward = typeof(Frontend.UI.Windows.Achievements.AchievementGuideWindow).GetField("m_bCollectReward", BindingFlags.NonPublic | BindingFlags.Instance);
+			reward.SetValue(guide, true);
+			typeof(Frontend.UI.Windows.Achievements.AchievementGuideWindow).GetField("m_CurrentAchievement", BindingFlags.NonPublic | BindingFlags.Instance)
+				.SetValue(guide, EAchievement.TutUpgradeBase);
+			MDMain.Instance = new MDMain { Achievements = new MDCollection<EAchievement, MDAchievement>() };
+			MDMain.Instance.Achievements.Add(new MDAchievement { Id = EAchievement.TutCounterAttacks1, Reward = new MDResourceAmount { Id = EResourceType.Premium, Amount = 10 } });
+			FieldInfo texts = typeof(SyraLin.Localization.Localization).GetField("m_TagTable", BindingFlags.NonPublic | BindingFlags.Static);
+			instance.SetValue(null, app);
+			ownPlayer.SetValue(null, new GameState.Shadow.Player().ClientObject);
+			texts.SetValue(null, new Dictionary<string, string>());
+			try
+			{
+				guide.Open(new AchievementStep(new MDGuidedAchievementStep(), new GuidedAchievement(new MDGuidedAchievement { Id = EAchievement.TutCounterAttacks1 }, null)), false);
+				Assert.False((bool)reward.GetValue(guide));
+			}
+			finally
+			{
+				AchievementController.Instance.DeregisterDataProvider(guide);
+				texts.SetValue(null, null);
+				ownPlayer.SetValue(null, null);
+				instance.SetValue(null, null);
+				Magma.NUI.NuiManager.Reset();
+			}
+		}
+
 		// An update that inserts an item into the player (ItemsInserted, then the item's MDItemId and
 		// Amount) puts it into the player's items, as the inventory lists them.
 		[Fact]

@@ -111,9 +111,8 @@ namespace Frontend.UI.Windows.Achievements
                     PlayReShowAnimation();
                 }
 
-                // The achievement id has to be set before UpdateInformation. That method compares
-                // it with the step's id to decide whether a pending reward flag is kept.
-                m_CurrentAchievement = _step.Achievement.AchievementId;
+                // The achievement id is left to UpdateInformation, which compares the previous one
+                // with the step's id to decide whether a pending reward flag is kept.
                 m_AchievementStep = _step;
                 // Instruction texts restart at index 0 for each new step. GetNextInstruction then
                 // takes the first one and moves the index to 1.
