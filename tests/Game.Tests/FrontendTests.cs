@@ -453,6 +453,59 @@ namespace Game.Tests
 			}
 		}
 
+		private class CollectorBuilding : GameState.IBuilding
+		{
+			public GameState.IBuildingChangeable Changeable { get { return null; } }
+			public long Id { get { return 1; } }
+			public int Coord { get { return 0; } }
+			public short UpgradeLevel { get { return 1; } }
+			public int MDBuildingId { get; set; }
+			public double HitpointRatio { get { return 1; } }
+			public long BuildStartStep { get { return -1; } }
+			public double ResourceAmount { get { return 50; } }
+			public long ResourceStep { get { return 0; } }
+			public double ResourceStorage { get { return 100; } }
+			public double ResourceDelta { get { return 0; } }
+			public bool SparklingNew { get { return false; } }
+			public bool IsConstructionRunning { get { return false; } }
+			public bool IsNewCreatedNotification { get { return false; } }
+			public event SyraLin.Network.Change OnChange { add { } remove { } }
+		}
+
+		// A scouted base's resource building holding resources gets the plain HUD opened for a foreign base:
+		// its UI tick leaves the collect bubble off (collect state NotCollectable), as Open does.
+		[Fact]
+		public void ForeignResourceBuildingHUDTickShowsNoCollectBubble()
+		{
+			MDMain md = MDMain.Instance;
+			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
+				MDMain.Instance = MDLoader.Load(reader);
+			FieldInfo world = typeof(Frontend.Data.DataManager).GetField("s_World", BindingFlags.NonPublic | BindingFlags.Static);
+			FieldInfo player = typeof(Frontend.Data.DataManager).GetField("s_OwnPlayer", BindingFlags.NonPublic | BindingFlags.Static);
+			world.SetValue(null, new GameState.Shadow.World().ClientObject);
+			player.SetValue(null, new GameState.Shadow.Player().ClientObject);
+			try
+			{
+				var visBuilding = (Frontend.View.Base.VisEntities.VisBuilding)System.Runtime.CompilerServices.RuntimeHelpers
+					.GetUninitializedObject(typeof(Frontend.View.Base.VisEntities.VisBuilding));
+				visBuilding.BuildingObject = new CollectorBuilding { MDBuildingId = (int)MDMain.Instance.Buildings.First(b => b.IsResourceProductionBuilding() && !b.IsNuclearPowerPlant()).Id };
+				var ui = (Frontend.UI.BaseUI)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Frontend.UI.BaseUI));
+				typeof(Frontend.UI.UI<Frontend.View.BaseView>).GetProperty("View").SetValue(ui, System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Frontend.View.BaseView)));
+				var hud = (Frontend.UI.Windows.Base.DefaultHUD)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Frontend.UI.Windows.Base.DefaultHUD));
+				typeof(Window<Frontend.UI.UI>).GetProperty("UI").SetValue(hud, ui);
+				typeof(Frontend.UI.Windows.Base.BaseEntityInformationHUD).GetField("m_VisObject", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hud, visBuilding);
+				hud.OnUIUpdateTick();
+				Assert.Equal(Frontend.DataExtensions.EBuildingCollectResourceState.NotCollectable, typeof(Frontend.UI.Windows.Base.BaseEntityInformationHUD)
+					.GetField("m_eCollectState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud));
+			}
+			finally
+			{
+				world.SetValue(null, null);
+				player.SetValue(null, null);
+				MDMain.Instance = md;
+			}
+		}
+
 		private static string MasterDataFile([System.Runtime.CompilerServices.CallerFilePath] string source = null)
 		{
 			return Path.Combine(Path.GetDirectoryName(source), "..", "..", "data", "Binary", "MasterData.bin");

@@ -594,11 +594,11 @@ namespace Frontend.UI.Windows.Base
 
 		/// <summary>
 		/// Polled every UI tick because collect state depends on elapsed server time, not only on
-		/// events.
+		/// events. As in Open, only the player's own base has collect bubbles.
 		/// </summary>
 		public override void OnUIUpdateTick()
 		{
-			if(ShallShowResourceIcon())
+			if(m_bIsOwnBase == true && ShallShowResourceIcon())
 			{
 				UpdateCollectState(false);
 				UpdateCollectIcon();
