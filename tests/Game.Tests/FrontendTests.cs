@@ -506,6 +506,56 @@ namespace Game.Tests
 			}
 		}
 
+		// A level-up window queued while another shows (two unique buildings finishing together) opens when the
+		// first closes and keeps its unlocks: a tap on one of its icons finds the entry for its tooltip.
+		[Fact]
+		public void QueuedLevelUpWindowKeepsItsUnlocks()
+		{
+			MDMain md = MDMain.Instance;
+			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
+				MDMain.Instance = MDLoader.Load(reader);
+			var view = (Frontend.View.BaseView)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Frontend.View.BaseView));
+			var scene = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(SyraLin.Draw.Scene));
+			((SyraLin.Scene.Scene)scene).Timer = new SyraLin.Base.Timer();
+			typeof(Frontend.View.View).GetField("m_Scene", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view, scene);
+			var app = (Application)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Application));
+			FieldInfo instance = typeof(Application).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
+			typeof(Application).GetProperty("BaseView", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(app, view);
+			typeof(Application).GetField("m_CurrentView", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(app, view);
+			var ui = (Frontend.UI.BaseUI)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Frontend.UI.BaseUI));
+			typeof(Frontend.UI.UI<Frontend.View.BaseView>).GetProperty("View").SetValue(ui, view);
+			var window = (Frontend.UI.Windows.Base.BuildingLevelUpWindow)System.Runtime.CompilerServices.RuntimeHelpers
+				.GetUninitializedObject(typeof(Frontend.UI.Windows.Base.BuildingLevelUpWindow));
+			System.Type type = typeof(Frontend.UI.Windows.Base.BuildingLevelUpWindow);
+			typeof(Window<Frontend.UI.BaseUI>).GetField("m_NUIWindow", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, new Magma.NUI.Window());
+			typeof(Window<Frontend.UI.BaseUI>).GetProperty("UI").SetValue(window, ui);
+			var lookup = new Dictionary<Frontend.UI.Windows.Base.UnlockedItemEntry.EUnlockedType, List<Frontend.UI.Windows.Base.UnlockedItemEntry>>();
+			type.GetField("m_LookupUnlockItems", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, lookup);
+			type.GetField("m_SlideAnimations", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, new List<System.Tuple<float, Frontend.UI.Windows.Base.UnlockedItemEntry>>());
+			type.GetField("m_aAlreadyShownBuildings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, new List<System.Tuple<int, int>>());
+			FieldInfo tags = typeof(SyraLin.Localization.Localization).GetField("m_TagTable", BindingFlags.NonPublic | BindingFlags.Static);
+			object oldTags = tags.GetValue(null);
+			tags.SetValue(null, new Dictionary<string, string>());
+			instance.SetValue(null, app);
+			try
+			{
+				int iMDBuildingId = (int)MDMain.Instance.Buildings.First(b => b.IsUnique() && !b.IsHeadquarters()).Id;
+				window.Open(iMDBuildingId, 1, 2, false);
+				string sTag = lookup.Values.SelectMany(l => l).First().ElementNodeName;
+				window.OpenOnClose(iMDBuildingId, 1, 2, false);
+				window.Close();
+				Assert.True(window.IsOpen);
+				Assert.NotNull(type.GetMethod("GetUnlockedItemFromElementId", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { sTag }));
+			}
+			finally
+			{
+				instance.SetValue(null, null);
+				tags.SetValue(null, oldTags);
+				Magma.NUI.NuiManager.Reset();
+				MDMain.Instance = md;
+			}
+		}
+
 		private static string MasterDataFile([System.Runtime.CompilerServices.CallerFilePath] string source = null)
 		{
 			return Path.Combine(Path.GetDirectoryName(source), "..", "..", "data", "Binary", "MasterData.bin");

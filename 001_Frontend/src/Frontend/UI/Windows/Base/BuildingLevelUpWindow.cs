@@ -196,8 +196,8 @@ namespace Frontend.UI.Windows.Base
 
         public void OpenOnClose(int _iMDBuildingId, int _iLevel1, int _iLevel2, bool _bIsNewCreated)
         {
-            // Handlers accumulate with each call. All of them run on the next Close and are then
-            // cleared by Clear(), so each queued open fires at most once.
+            // Handlers accumulate with each call. All of them run on the next Close, whose Clear()
+            // drops them, so each queued open fires at most once.
             OnCloseWindow += (bool result) =>
                 {
                     Open(_iMDBuildingId, _iLevel1, _iLevel2, _bIsNewCreated);
@@ -210,13 +210,13 @@ namespace Frontend.UI.Windows.Base
             // empties it.
             OnBeforeClose();
             base.Close();
-            // The handlers may call Open again. Clear() runs afterwards, so it resets the state
-            // that reopened window just set up, including any handler it added.
-            if (OnCloseWindow != null)
-                OnCloseWindow(true);
-            Frontend.Achievements.AchievementController.Instance.SetCurrentAchievementDeferredConditionTrue(MDGuidedAchievement.EDeferredCondition.BuildingLevelUpWindowClosed);
-
+            // The handlers may call Open again, so Clear() runs before them and the reopened
+            // window keeps the state it sets up; they are taken first, as Clear() drops them.
+            Changed<bool> onCloseWindow = OnCloseWindow;
             Clear();
+            if (onCloseWindow != null)
+                onCloseWindow(true);
+            Frontend.Achievements.AchievementController.Instance.SetCurrentAchievementDeferredConditionTrue(MDGuidedAchievement.EDeferredCondition.BuildingLevelUpWindowClosed);
         }
 
         /// <summary>
