@@ -33,6 +33,8 @@ namespace SyraLin.Network
 		bool m_Open;
 		Timer m_CheckTimer;
 		int m_Timeout = 10000; //10s
+		Timer m_ConnectTimer;
+		int m_ConnectTimeout = 5000; //5s
 		DateTime m_LastDataTime;
 
 		private bool m_FirstOpen = true;
@@ -105,11 +107,23 @@ namespace SyraLin.Network
 					webSocket = m_ConnectingSocket;
 				}
 				if (webSocket != null)
+				{
 					webSocket.Open ();
+					m_ConnectTimer = new Timer (ConnectTimeout, webSocket, m_ConnectTimeout, Timeout.Infinite);
+				}
 			}, null);
 		}
 
 		int m_ReopenCounter;
+
+		// WebSocket4Net's connect for .NET Standard misses a connect that completes at once (it
+		// ignores ConnectAsync returning false), and that socket stays connecting with no event: one
+		// still connecting after the connect timeout is taken as closed, and a new one is opened.
+		void ConnectTimeout(object o)
+		{
+			if (((WebSocket)o).State == WebSocketState.Connecting)
+				Socket_Closed (o, EventArgs.Empty);
+		}
 
 		internal bool Reopen()
 		{
