@@ -52,8 +52,7 @@ namespace Game.Tests
 		public void BuildingConfirmationThatNeverOpensLeavesTheBackButton()
 		{
 			MDMain md = MDMain.Instance;
-			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
-				MDMain.Instance = MDLoader.Load(reader);
+			MDMain.Instance = LoadMasterData();
 			var window = (Frontend.UI.Windows.Base.BuildingCreateConfirmationWindow)System.Runtime.CompilerServices.RuntimeHelpers
 				.GetUninitializedObject(typeof(Frontend.UI.Windows.Base.BuildingCreateConfirmationWindow));
 			typeof(Window<Frontend.UI.BaseUI>).GetField("m_NUIWindow", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, new Magma.NUI.Window());
@@ -348,10 +347,9 @@ namespace Game.Tests
 		[Fact]
 		public void EveryUnitResearchLevelCostsGrind()
 		{
-			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
-				foreach (MDUnit unit in MDLoader.Load(reader).Units)
-					foreach (MDUnitLevelData level in unit.LevelInformation)
-						Assert.NotNull(level.ResearchResourceRequirements.GetByKey(EResourceType.GrindResource));
+			foreach (MDUnit unit in LoadMasterData().Units)
+				foreach (MDUnitLevelData level in unit.LevelInformation)
+					Assert.NotNull(level.ResearchResourceRequirements.GetByKey(EResourceType.GrindResource));
 		}
 
 		// A sound load cancelled while it waits in the queue (a sound node disposed before its turn) has
@@ -406,8 +404,7 @@ namespace Game.Tests
 		{
 			MDMain md = MDMain.Instance;
 			bool bOldVersion = Frontend.Version.UseOldVersion;
-			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
-				MDMain.Instance = MDLoader.Load(reader);
+			MDMain.Instance = LoadMasterData();
 			try
 			{
 				Frontend.View.Base.VisEntities.VisBuilding visBuilding = UnlistedUnitBuilding();
@@ -433,8 +430,7 @@ namespace Game.Tests
 		public void TapOnAUnitNoBuildingListsPlaysItsSound()
 		{
 			MDMain md = MDMain.Instance;
-			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
-				MDMain.Instance = MDLoader.Load(reader);
+			MDMain.Instance = LoadMasterData();
 			var app = (Application)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Application));
 			FieldInfo instance = typeof(Application).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static);
 			instance.SetValue(null, app);
@@ -478,8 +474,7 @@ namespace Game.Tests
 		public void ForeignResourceBuildingHUDTickShowsNoCollectBubble()
 		{
 			MDMain md = MDMain.Instance;
-			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
-				MDMain.Instance = MDLoader.Load(reader);
+			MDMain.Instance = LoadMasterData();
 			FieldInfo world = typeof(Frontend.Data.DataManager).GetField("s_World", BindingFlags.NonPublic | BindingFlags.Static);
 			FieldInfo player = typeof(Frontend.Data.DataManager).GetField("s_OwnPlayer", BindingFlags.NonPublic | BindingFlags.Static);
 			world.SetValue(null, new GameState.Shadow.World().ClientObject);
@@ -512,8 +507,7 @@ namespace Game.Tests
 		public void QueuedLevelUpWindowKeepsItsUnlocks()
 		{
 			MDMain md = MDMain.Instance;
-			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
-				MDMain.Instance = MDLoader.Load(reader);
+			MDMain.Instance = LoadMasterData();
 			var view = (Frontend.View.BaseView)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Frontend.View.BaseView));
 			var scene = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(SyraLin.Draw.Scene));
 			((SyraLin.Scene.Scene)scene).Timer = new SyraLin.Base.Timer();
@@ -554,6 +548,13 @@ namespace Game.Tests
 				Magma.NUI.NuiManager.Reset();
 				MDMain.Instance = md;
 			}
+		}
+
+		/// <summary>The master data of data/Binary, read as DataManager reads it.</summary>
+		private static MDMain LoadMasterData()
+		{
+			using (var reader = new BinaryReader(File.OpenRead(MasterDataFile())))
+				return MDLoader.Load(reader);
 		}
 
 		private static string MasterDataFile([System.Runtime.CompilerServices.CallerFilePath] string source = null)
