@@ -119,10 +119,14 @@ namespace SyraLin.Network
 		// WebSocket4Net's connect for .NET Standard misses a connect that completes at once (it
 		// ignores ConnectAsync returning false), and that socket stays connecting with no event: one
 		// still connecting after the connect timeout is taken as closed, and a new one is opened.
+		// The lock keeps a socket that opens meanwhile from being taken as the active one closed.
 		void ConnectTimeout(object o)
 		{
-			if (((WebSocket)o).State == WebSocketState.Connecting)
-				Socket_Closed (o, EventArgs.Empty);
+			lock (this)
+			{
+				if (o == m_ConnectingSocket && ((WebSocket)o).State == WebSocketState.Connecting)
+					Socket_Closed (o, EventArgs.Empty);
+			}
 		}
 
 		internal bool Reopen()
